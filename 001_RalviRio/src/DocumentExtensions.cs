@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using Lucene.Net.Documents;
+using Cast = System.Linq.Enumerable;
+
+internal static class DocumentExtensions
+{
+	internal static bool IsMessageDocument(this Document doc)
+	{
+		return doc.GetDocumentType() == SortDateSource.Message;
+	}
+
+	internal static SortDateSource GetDocumentType(this Document doc)
+	{
+		string value;
+		if (!doc.TryGet("documenttype", out value) || value == null)
+		{
+			return SortDateSource.Message;
+		}
+		int num;
+		if (!int.TryParse(value, out num))
+		{
+			throw new Exception("Invalid Lucene document type");
+		}
+		if (!Enum.IsDefined(typeof(SortDateSource), num))
+		{
+			throw new Exception("Invalid Lucene document type");
+		}
+		return (SortDateSource)num;
+	}
+
+	internal static bool TryGet(this Document doc, string fieldName, out string fieldValue)
+	{
+		if (doc.FieldExists(fieldName))
+		{
+			fieldValue = doc.Get(fieldName);
+			return true;
+		}
+		fieldValue = null;
+		return false;
+	}
+
+	internal static bool FieldExists(this Document doc, string fieldName)
+	{
+		return Cast.Any<Fieldable>(Cast.Cast<Fieldable>(doc.GetFields()), f => f.Name() == fieldName);
+	}
+
+	internal static string ToIndexString(this SortDateSource documentType)
+	{
+		return ((int)documentType).ToString();
+	}
+}

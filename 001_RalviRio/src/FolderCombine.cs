@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+internal sealed class FolderCombine : List<KeyValuePair<long, string>>
+{
+	public const int FolderCombineMaxCount = 10000;
+
+	public FolderCombine()
+	{
+	}
+
+	public FolderCombine(int capacity) : base(capacity)
+	{
+	}
+
+	public FolderCombine(IEnumerable<KeyValuePair<long, string>> collection) : base(collection)
+	{
+	}
+
+	public static int GetBestCount(int total)
+	{
+		if (total == 0)
+		{
+			return 0;
+		}
+		var num = total / 10000 + (total % 10000 <= 0 ? 0 : 1);
+		return total / num + (total % num <= 0 ? 0 : 1);
+	}
+
+	public byte[] Serialize()
+	{
+		byte[] result;
+		using (var memStream = new RalviRio.Core.MSMemoryStream())
+		{
+			var binaryWriter = new BinaryWriter(memStream, Encoding.UTF8);
+			SerializationHelper.WriteSignature(binaryWriter, "MSFC1");
+			BinaryStringWriter.MSWriteVInt32(binaryWriter, Count);
+			for (var i = 0; i < Count; i++)
+			{
+				BinaryStringWriter.MSWriteVInt64(binaryWriter, this[i].Key);
+				BinaryStringWriter.MSWriteVInt32(binaryWriter, 0);
+				var charArray = this[i].Value.ToCharArray();
+				BinaryStringWriter.MSWriteVInt32(binaryWriter, charArray.Length);
+				binaryWriter.Write(charArray);
+			}
+			binaryWriter.Flush();
+			result = memStream.ToArray();
+		}
+		return result;
+	}
+
+	public static FolderCombine Deserialize(byte[] data)
+	{
+		FolderCombine result;
+		using (var memoryStream = new MemoryStream(data))
+		{
+			var binaryReader = new BinaryReader(memoryStream, Encoding.UTF8);
+			SerializationHelper.RequireSignature(binaryReader, "MSFC1");
+			var num = BinaryStringReader.MSReadVInt32(binaryReader);
+			var folderCombine = new FolderCombine(num);
+			var empty = string.Empty;
+			for (var i = 0; i < num; i++)
+			{
+				var num3 = BinaryStringReader.MSReadVInt64(binaryReader);
+				var num4 = BinaryStringReader.MSReadVInt32(binaryReader);
+				var num5 = BinaryStringReader.MSReadVInt32(binaryReader);
+				var text3 = empty.Substring(0, num4) + new string(binaryReader.ReadChars(num5));
+				folderCombine.Add(new KeyValuePair<long, string>(num3, text3));
+				empty = text3;
+			}
+			result = folderCombine;
+		}
+		return result;
+	}
+
+	public long FromFolderID
+	{
+		get
+		{
+			if (Count == 0)
+			{
+				throw new InvalidOperationException("The folder combine is empty.");
+			}
+			var num = this[0].Key;
+			for (var i = 0; i < Count; i++)
+			{
+				num = Math.Min(num, this[i].Key);
+			}
+			return num;
+		}
+	}
+
+	public long ToFolderID
+	{
+		get
+		{
+			if (Count == 0)
+			{
+				throw new InvalidOperationException("The folder combine is empty.");
+			}
+			var num = this[0].Key;
+			for (var i = 0; i < Count; i++)
+			{
+				num = Math.Max(num, this[i].Key);
+			}
+			return num;
+		}
+	}
+}

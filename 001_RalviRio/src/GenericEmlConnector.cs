@@ -1,0 +1,15 @@
+using RalviRio.Connectors.GenericEml;
+
+   internal sealed class GenericEmlConnector : ConnectorBase {
+      public override string GetInternalName() {
+         return "Generic EML";
+      }
+
+      public override string GetDisplayName() {
+         return SR.DisplayName;
+      }
+
+      public override string GetImageKey() {
+         return "Globe";
+      }
+   }

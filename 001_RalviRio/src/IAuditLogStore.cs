@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+
+internal interface IAuditLogStore : System.IDisposable
+{
+	void WriteEvent(DateTime timestamp, string eventType, string userName, bool success, string[] propertyNames, string[] propertyValues);
+
+	void ReadEvents(
+		DateTime fromTimestampIncluding,
+		DateTime toTimestampExcluding,
+		string filterEventType,
+		string filterUserName,
+		bool? filterSuccess,
+		Func<AuditEventRecord, bool> callback);
+
+	IEnumerable<(string path, Exception exception)> DeleteLogFilesFor(DateTime date);
+
+	DateTime GetOldestLogFileDate();
+
+	AuditLogFile[] GetFileList();
+}

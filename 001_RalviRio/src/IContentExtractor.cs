@@ -1,0 +1,6 @@
+using System.IO;
+
+internal interface IContentExtractor
+{
+	BinaryContent Extract(Stream stream);
+}

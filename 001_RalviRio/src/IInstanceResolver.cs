@@ -1,0 +1,6 @@
+internal interface IInstanceResolver
+{
+	InstanceConfig GetInstanceConfiguration(string instanceIDOrAlias);
+	ServiceClient2 GetServiceClient(string instanceIDOrAlias);
+	IManagementServer GetInstanceHost(string instanceIDOrAlias);
+}

@@ -1,0 +1,8 @@
+using System.Net;
+
+interface IRequestHandlerSelector
+{
+	IHttpRequestProcessor GetHandler(string[] fpath, string[] vpath);
+
+	AuthenticationSchemes SelectAuthenticationScheme(string[] fpath);
+}

@@ -1,0 +1,6 @@
+internal interface IServiceController
+{
+	void Ping();
+	ContextServiceStatus GetServiceStatus();
+	void ReloadBranding();
+}

@@ -1,0 +1,8 @@
+using Rebex.Net;
+
+internal interface ISmtpLoginHandler
+{
+	bool AuthenticationRequired();
+
+	void Login(Smtp smtp);
+}

@@ -1,0 +1,4 @@
+internal interface ITelemetryProvider
+{
+	object GetTelemetry();
+}

@@ -1,0 +1,10 @@
+namespace ImapServer {
+    using System;
+
+    internal sealed class Literals {
+        private Literals() {
+        }
+
+        public static readonly String Placeholder=String.Intern(@"");
+    }
+}

@@ -1,0 +1,77 @@
+using Newtonsoft.Json;
+
+	[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
+	sealed class InstanceHostConfig
+	{
+
+		[JsonProperty("serverName")]
+		public string ServerName
+		{
+			get { return _serverName; }
+			set { _serverName = value; }
+		}
+
+		[JsonProperty("debugLog")]
+		public DebugLogSettings DebugLog
+		{
+			get { return _debugLog; }
+			set { _debugLog = value; }
+		}
+
+		[JsonProperty("listeners")]
+		[JsonConverter(typeof(ListenerConverter))]
+		public ListenerCollection Listeners
+		{
+			get { return _listeners; }
+			set { _listeners = value; }
+		}
+
+		[JsonProperty("serverCertificate")]
+		public CertificateSettings ServerCertificate
+		{
+			get { return _serverCertificate; }
+			set { _serverCertificate = value; }
+		}
+
+		[JsonProperty("managementServerConnection")]
+		public InstanceHostConnectionSettings ManagementServerConnection
+		{
+			get { return _managementServerConnection; }
+			set { _managementServerConnection = value; }
+		}
+
+		string _serverName;
+		DebugLogSettings _debugLog;
+		ListenerCollection _listeners;
+		CertificateSettings _serverCertificate;
+		InstanceHostConnectionSettings _managementServerConnection;
+
+		[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
+		public class InstanceHostConnectionSettings
+		{
+			[JsonProperty("serverName")]
+			public string ServerName
+			{
+				get { return _serverName; }
+				set { _serverName = value; }
+			}
+
+			[JsonProperty("port")]
+			public int Port
+			{
+				get { return _port; }
+				set { _port = value; }
+			}
+
+			[JsonProperty("serverCertificate")]
+			public CertificateSettings ServerCertificate
+			{
+				get { return _serverCertificate; }
+				set { _serverCertificate = value; }
+			}
+
+			string _serverName;
+			int _port;
+			CertificateSettings _serverCertificate;
+		}
+	}

@@ -1,0 +1,8 @@
+internal enum JsonValueType
+{
+	String,
+	Number,
+	Object,
+	Array,
+	Boolean
+}

@@ -1,0 +1,15 @@
+using AutoMapper;
+
+internal sealed class MessageIdentifierProfile : Profile
+{
+    /// <see cref="Profile" />
+    public override string ProfileName => "MessageIdentifierProfile";
+    /// <summary>
+    /// Configure new model by factory.
+    /// </summary>
+    protected override void Configure()
+    {
+        Mapper.CreateMap<RalviRio.RestApi.Models.MessageIdentifier, RalviRio.Common.Types.MessageIdentifier>()
+            .ConstructUsing(src => new RalviRio.Common.Types.MessageIdentifier(src.Gid, src.Mid));
+    }
+}

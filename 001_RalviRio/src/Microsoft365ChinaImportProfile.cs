@@ -1,0 +1,43 @@
+using RalviRio.Connectors.Microsoft365.China;
+
+internal sealed class Microsoft365ChinaImportProfile : Microsoft365ImportProfileBase
+{
+    public Microsoft365ChinaImportProfile( ProfileHost2 host )
+        : base( host )
+    {
+
+    }
+
+    public Microsoft365ChinaImportProfile( ProfileHost2 host, ProfilePreset presets )
+        : base( host, presets )
+    {
+    }
+
+    protected override ConnectorBase CreateConnector()
+    {
+        return new Microsoft365ChinaConnector();
+    }
+
+    protected override string AuthorityBaseUrl => CloudEndpoints.ChinaEndpoints.AuthorityBaseUrl;
+
+    protected override string EwsApiScope => CloudEndpoints.ChinaEndpoints.EwsApiScope;
+
+    public override string AutoDiscoverV2UrlTemplate => CloudEndpoints.ChinaEndpoints.AutoDiscoverV2UrlTemplate;
+
+    public override string AutoDiscoverDomainName => CloudEndpoints.ChinaEndpoints.AutoDiscoverDomainName;
+
+    public override string GetDisplayName()
+    {
+        if ( ArchiveMailbox )
+        {
+            return SR.DisplayNameArchiveMailbox;
+        }
+
+        if ( PublicFolders )
+        {
+            return SR.DisplayNamePublicFolders;
+        }
+
+        return SR.DisplayName;
+    }
+}

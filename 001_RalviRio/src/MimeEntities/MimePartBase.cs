@@ -1,0 +1,9 @@
+namespace MimeEntities
+{
+	public class MimePartBase
+	{
+		public MimePartBase()
+		{
+		}
+	}
+}

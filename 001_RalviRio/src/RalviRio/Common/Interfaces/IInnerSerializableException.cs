@@ -1,0 +1,10 @@
+namespace RalviRio.Common.Interfaces
+{
+	using System.IO;
+
+	internal interface IInnerSerializableException
+	{
+		void SerializeInner(BinaryWriter writer);
+		void DeserializeInner(BinaryReader reader);
+	}
+}

@@ -1,0 +1,11 @@
+namespace RalviRio.Common.Types
+{
+	internal enum AuditLogType
+	{
+		None,
+
+		EventLog,
+
+		FileSystem,
+	}
+}

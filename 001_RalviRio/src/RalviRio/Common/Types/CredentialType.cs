@@ -1,0 +1,11 @@
+namespace RalviRio.Common.Types
+{
+	internal enum CredentialType
+	{
+		None,
+
+		Office365_Modern,
+
+		SignedEnvelope,
+	}
+}

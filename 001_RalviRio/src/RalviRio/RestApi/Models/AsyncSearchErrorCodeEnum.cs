@@ -1,0 +1,15 @@
+namespace RalviRio.RestApi.Models
+{
+	using Newtonsoft.Json;
+	using Newtonsoft.Json.Converters;
+
+	[JsonConverter(typeof(StringEnumConverter))]
+	internal enum AsyncSearchErrorCodeEnum
+	{
+		None,
+
+		Unspecified,
+
+		AccessDenied,
+	}
+}

@@ -1,0 +1,11 @@
+namespace RalviRio.RestApi.Models
+{
+	internal sealed class MessageDelete
+	{
+		public string Reason
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace RalviRio.RestApi.Models
+{
+	internal sealed class MessageHtmlBody : IMessageHtmlBody
+	{
+		public string HtmlBody
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace RalviRio.RestApi.Models
+{
+	internal sealed class OpenIDStatePolling
+	{
+		public string OpenIDState
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace RalviRio.RestApi.Models
+{
+	internal sealed class UserInfo : User
+	{
+		public bool MessageDeleteRequiresReason
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace Rebex.Mime
+{
+	internal sealed class MimeUtil
+	{
+		private MimeUtil() {}
+
+        public static void Assert(bool condition, int id)
+        {
+        }
+	}
+}

@@ -1,0 +1,6 @@
+internal static class StartupInitializer
+{
+    public static void Initialize()
+    {
+    }
+}

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using RalviRio.Common;
+using RalviRio.Common.Interfaces;
+using RalviRio.Common.Types;
+using RalviRio.Connectors.Mozilla;
+
+internal sealed class ThunderbirdImportProfile : ImportProfileBase, IDateFilterable, IExcludeUnReadOption {
+
+   public ThunderbirdImportProfile(ProfileHost2 host)
+      : base(host) {
+      this.ThunderbirdProfile = "default";
+   }
+
+   protected override ConnectorBase CreateConnector() {
+      return new ThunderbirdConnector();
+   }
+
+   public override ImportWorker CreateImportWorker() {
+      return new ProfileImportWorker(this);
+   }
+
+   public string ThunderbirdProfile {
+      get {
+         return this["thunderbirdProfile"];
+      }
+      set {
+         this["thunderbirdProfile"] = value;
+      }
+   }
+
+   public bool ExcludeUnRead {
+      get {
+         return false;
+      }
+      set {
+         // nop
+      }
+   }
+
+   bool IExcludeUnReadOption.ExcludeUnReadSupported { get { return false; } }
+
+   public DateTime? CutOffDate {
+     get {
+       return this.GetDate("cutOffDate");
+     }
+     set {
+       this.SetDate("cutOffDate", value);
+     }
+   }
+
+   public string CutOffDateVariable {
+     get {
+       return this["cutOffDateVariable"];
+     }
+     set {
+       this["cutOffDateVariable"] = value;
+     }
+   }
+
+   public DateTime? CutOffBeforeDate {
+      get {
+        return this.GetDate("cutOffBeforeDate");
+      }
+      set {
+        this.SetDate("cutOffBeforeDate", value);
+      }
+   }
+
+   public string CutOffBeforeDateVariable {
+      get {
+        return this["cutOffBeforeDateVariable"];
+      }
+      set {
+        this["cutOffBeforeDateVariable"] = value;
+      }
+   }
+
+   public List<string> GetThunderbirdProfiles() {
+      List<string> profiles = new List<string>();
+      Dictionary<string, string> thunderbirdProfiles = MozillaProfiles.GetThunderbirdProfiles();
+      if (thunderbirdProfiles != null) {
+         foreach (string profile in thunderbirdProfiles.Keys) {
+            profiles.Add(profile);
+         }
+      }
+      profiles.Sort();
+      return profiles;
+   }
+
+   public override string AutoExcludedSourceFolders {
+      get { return SR.AutoExcludedSourceFolders; }
+   }
+
+   public override FolderTree GetSourceFolders(bool withkeys) {
+      IMailbox mailbox = new ProfileMailbox(ClientKind.Thunderbird, this.ThunderbirdProfile);
+      try {
+         FolderTree folder = mailbox.GetFolders();
+         if (withkeys) {
+            folder.Key = mailbox;
+         }
+         else {
+            DisposeHelper.DisposeAndNull(ref mailbox);
+         }
+         return folder;
+      }
+      catch {
+         DisposeHelper.DisposeAndNull(ref mailbox);
+         throw;
+      }
+   }
+
+   public override bool CanRunAsAnyWindowsUser {
+      get { return this.ThunderbirdProfile != null && this.ThunderbirdProfile.Contains("\\"); }
+   }
+
+   protected override void PostProcessContext(ImportContext context) {
+      context.TargetFolderPatternReceived = "Thunderbird {folder}";
+      context.TargetFolderPatternSent = context.TargetFolderPatternReceived;
+   }
+
+   /// <summary>
+   /// Returns a summary of the profile.
+   /// </summary>
+   public override ProfileSummary GetSummary() {
+      ProfileSummary summary = base.GetSummary();
+      summary.Mailbox = this.ThunderbirdProfile;
+      return summary;
+   }
+}

@@ -1,0 +1,7 @@
+internal static class ClientStartup
+{
+    public static void Initialize()
+    {
+        ClientCommands.Register();
+    }
+}

@@ -1,0 +1,10 @@
+namespace HtmlAgilityPack;
+
+internal enum HtmlNodeType
+{
+    Document,
+    Element,
+    Comment,
+    Text
+}
+#nullable restore

@@ -1,0 +1,10 @@
+sealed class ImapExportWorker : MailboxExportWorkerBase
+{
+    ImapExportProfile imapExportProfile;
+
+    public ImapExportWorker(ImapExportProfile imapExportProfile)
+    : base(imapExportProfile)
+    {
+        this.imapExportProfile = imapExportProfile;
+    }
+}

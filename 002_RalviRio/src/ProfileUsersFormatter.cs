@@ -1,0 +1,26 @@
+internal static class ProfileUsersFormatter
+{
+	public static string FormatUsers(IUserListFilter pu)
+	{
+		int num = ((pu.UserList != null) ? pu.UserList.Count : 0);
+		if (pu.UserListExclude)
+		{
+			switch (num)
+			{
+			case 0:
+				return ConnectorResources.ProfileUsersAll;
+			case 1:
+				return ConnectorResources.ProfileUsersExcludedOne(pu.UserList[0]);
+			default:
+				return ConnectorResources.ProfileUsersExcluded(num);
+			}
+		}
+		switch (num)
+		{
+		case 1:
+			return ConnectorResources.ProfileUsersIncludedOne(pu.UserList[0]);
+		default:
+			return ConnectorResources.ProfileUsersIncluded(num);
+		}
+	}
+}

@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Text;
+using System.Windows.Forms;
+using RalviRio.Common.Mail;
+using RalviRio.Common.Types;
+using RalviRio.Controls;
+
+namespace RalviRio.Common.Modules;
+
+internal sealed class MessageInspectorHeader : Control
+{
+	private MSTextBox _txtSubject;
+
+	private MSTextBox _txtFrom;
+
+	private List<MSTextBox> _fieldTextBoxes = new List<MSTextBox>();
+
+	private List<Control> _valueControls = new List<Control>();
+
+	private const int VerticalMargin = 3;
+
+	private const int FieldValueMargin = 12;
+
+	private const int MaxLinesPerHeaderField = 4;
+
+	private const string LineHeightMeasureText = "Ip";
+
+	public event EventHandler<EventArgs> LinkFolderPathClicked;
+
+	public MessageInspectorHeader()
+	{
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (disposing)
+		{
+			Uninitialize();
+		}
+		base.Dispose(disposing);
+	}
+
+	public void Uninitialize()
+	{
+		DisposeHelper.DisposeAndNull(ref _txtSubject);
+		DisposeHelper.DisposeAndNull(ref _txtFrom);
+		foreach (MSTextBox fieldTextBox in _fieldTextBoxes)
+		{
+			fieldTextBox.Dispose();
+		}
+		_fieldTextBoxes.Clear();
+		foreach (Control valueControl in _valueControls)
+		{
+			valueControl.Dispose();
+		}
+		_valueControls.Clear();
+	}
+
+	public void Initialize(ArchivedMessage msg)
+	{
+		Uninitialize();
+		_txtSubject = CreateTextBox(msg.Mail.Subject);
+		_txtSubject.Font = new Font("Tahoma", 11f, FontStyle.Bold, GraphicsUnit.Point);
+		_txtFrom = CreateTextBox(FormatMailAddressArray(msg.Mail.From));
+		_txtFrom.Font = new Font("Tahoma", 11f, FontStyle.Regular, GraphicsUnit.Point);
+		AddRow(ResourceStrings.MsgFieldArchived, CreateTextBox(msg.ArchiveInfo.ArcDateUtc.ToLocalTime().ToString()));
+		AddRow(ResourceStrings.MsgFieldSent, CreateTextBox(msg.ArchiveInfo.DateUtc.ToLocalTime().ToString()));
+		string text = FormatMailAddressArray(msg.Mail.To);
+		if (!string.IsNullOrWhiteSpace(text))
+		{
+			AddRow(ResourceStrings.MsgFieldTo, CreateTextBox(text));
+		}
+		text = FormatMailAddressArray(msg.Mail.Cc);
+		if (!string.IsNullOrWhiteSpace(text))
+		{
+			AddRow(ResourceStrings.MsgFieldCc, CreateTextBox(text));
+		}
+		text = FormatMailAddressArray(msg.Mail.Bcc);
+		if (!string.IsNullOrWhiteSpace(text))
+		{
+			AddRow(ResourceStrings.MsgFieldBcc, CreateTextBox(text));
+		}
+		string text2 = msg.ArchiveInfo.Folder;
+		if (!string.IsNullOrWhiteSpace(text2))
+		{
+			if (ProductInfo.ProductType == ProductType.Home)
+			{
+				text2 = FolderNameFormatter.ToDisplayFolder(text2, false);
+			}
+			AddRow(ResourceStrings.MsgFieldFolder, CreateLinkLabel(text2, FolderLinkClicked));
+		}
+		LayoutControls();
+	}
+
+	public void LayoutControls()
+	{
+		int num = 0;
+		int width = base.Width;
+		if (_txtSubject != null)
+		{
+			_txtSubject.Left = 0;
+			_txtSubject.Top = num;
+			_txtSubject.Width = width;
+			_txtSubject.Height = ComputeTextBoxHeight(_txtSubject);
+			_txtSubject.Visible = true;
+			num = _txtSubject.Bottom + DpiScaler.Apply(3);
+		}
+		if (_txtFrom != null)
+		{
+			_txtFrom.Left = 0;
+			_txtFrom.Top = num;
+			_txtFrom.Width = width;
+			_txtFrom.Height = ComputeTextBoxHeight(_txtFrom);
+			_txtFrom.Visible = true;
+			num = _txtFrom.Bottom + DpiScaler.Apply(3) * 2;
+		}
+		int num2 = 0;
+		foreach (MSTextBox fieldTextBox in _fieldTextBoxes)
+		{
+			using Graphics dc = fieldTextBox.CreateGraphics();
+			num2 = Math.Max(num2, TextRenderer.MeasureText(dc: dc, text: fieldTextBox.Text, font: fieldTextBox.Font, proposedSize: default(Size), flags: TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding).Width);
+		}
+		num2 += DpiScaler.Apply(12);
+		for (int i = 0; i < _fieldTextBoxes.Count; i++)
+		{
+			MSTextBox mSTextBox = _fieldTextBoxes[i];
+			Control control = _valueControls[i];
+			mSTextBox.Left = 0;
+			mSTextBox.Top = num;
+			mSTextBox.Width = num2;
+			mSTextBox.Height = ComputeTextBoxHeight(mSTextBox);
+			mSTextBox.Visible = true;
+			int num3 = 0;
+			int num4 = 0;
+			if (control is Label)
+			{
+				control.Left = num2 + DpiScaler.Apply(1 + 12);
+			}
+			else
+			{
+				control.Left = num2 + DpiScaler.Apply(4 + 12);
+			}
+			control.Top = num;
+			control.Width = width - control.Left;
+			if (control is TextBox textBox)
+			{
+				num3 = 4 * ComputeTextBoxLineHeight(textBox);
+				num4 = ComputeTextBoxHeight(textBox);
+				control.Height = Math.Min(num4, num3);
+				textBox.ScrollBars = ((num4 > num3) ? ScrollBars.Vertical : ScrollBars.None);
+			}
+			control.Visible = true;
+			num += Math.Max(mSTextBox.Height, control.Height) + DpiScaler.Apply(3);
+		}
+		if (!base.DesignMode)
+		{
+			base.Height = num;
+		}
+	}
+
+	protected override void OnResize(EventArgs e)
+	{
+		base.OnResize(e);
+		LayoutControls();
+	}
+
+	private int ComputeTextBoxHeightForText(TextBox textBox, string text)
+	{
+		if (textBox == null)
+		{
+			throw new ArgumentNullException("textBox");
+		}
+		if (text == null)
+		{
+			text = string.Empty;
+		}
+		using Graphics dc = textBox.CreateGraphics();
+		Size result = TextRenderer.MeasureText(dc: dc, text: text, font: textBox.Font, proposedSize: new Size(textBox.Width, 0), flags: TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding);
+		return result.Height;
+	}
+
+	private int ComputeTextBoxHeight(TextBox textBox)
+	{
+		if (textBox == null)
+		{
+			throw new ArgumentNullException("textBox");
+		}
+		return ComputeTextBoxHeightForText(textBox, textBox.Text ?? string.Empty);
+	}
+
+	private int ComputeTextBoxLineHeight(TextBox textBox)
+	{
+		return ComputeTextBoxHeightForText(textBox, "Ip");
+	}
+
+	private MSTextBox CreateTextBox(string text)
+	{
+		MSTextBox mSTextBox = new MSTextBox();
+		mSTextBox.BackColor = Color.White;
+		mSTextBox.BorderStyle = BorderStyle.None;
+		mSTextBox.Multiline = true;
+		mSTextBox.ReadOnly = true;
+		mSTextBox.Text = text;
+		mSTextBox.Select(0, 0);
+		mSTextBox.RemoveMultilineMargins();
+		mSTextBox.Visible = false;
+		Controls.Add(mSTextBox);
+		return mSTextBox;
+	}
+
+	private void FolderLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+	{
+		LinkFolderPathClicked?.Invoke(sender, EventArgs.Empty);
+	}
+
+	private LinkLabel CreateLinkLabel(string text, LinkLabelLinkClickedEventHandler handler)
+	{
+		LinkLabel linkLabel = new LinkLabel
+		{
+			Text = text
+		};
+		linkLabel.Visible = false;
+		linkLabel.BackColor = Color.White;
+		linkLabel.AutoEllipsis = true;
+		linkLabel.LinkBehavior = LinkBehavior.HoverUnderline;
+		linkLabel.LinkColor = Color.Black;
+		linkLabel.LinkClicked += handler;
+		Controls.Add(linkLabel);
+		return linkLabel;
+	}
+
+	private static string FormatMailAddress(IMailAddress address)
+	{
+		if (address.DisplayName == null && address.EmailAddress == null)
+		{
+			return null;
+		}
+		if (address.DisplayName != null && address.EmailAddress == null)
+		{
+			return address.DisplayName;
+		}
+		if (address.DisplayName == null && address.EmailAddress != null)
+		{
+			return address.EmailAddress;
+		}
+		return address.DisplayName + " <" + address.EmailAddress + ">";
+	}
+
+	private static string FormatMailAddressArray(IMailAddress[] addresses)
+	{
+		if (addresses == null || addresses.Length == 0)
+		{
+			return null;
+		}
+		StringBuilder stringBuilder = new StringBuilder();
+		IMailAddress[] array = addresses;
+		foreach (IMailAddress address in array)
+		{
+			string text = FormatMailAddress(address);
+			if (text != null)
+			{
+				if (stringBuilder.Length != 0)
+				{
+					stringBuilder.Append("; ");
+				}
+				stringBuilder.Append(text);
+			}
+		}
+		return stringBuilder.ToString();
+	}
+
+	private void AddRow(string field, Control valueControl)
+	{
+		MSTextBox item = CreateTextBox(field);
+		item.ForeColor = Color.FromArgb(108, 109, 111);
+		_fieldTextBoxes.Add(item);
+		_valueControls.Add(valueControl);
+	}
+}

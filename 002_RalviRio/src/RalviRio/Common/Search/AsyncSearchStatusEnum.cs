@@ -1,0 +1,10 @@
+namespace RalviRio.Common.Search;
+
+public enum AsyncSearchStatusEnum
+{
+    Active,
+    Finished,
+    Cancelled,
+    Failed
+}
+#nullable restore

@@ -1,0 +1,11 @@
+namespace RalviRio.Common.Types;
+
+public enum ProductType : byte
+{
+    Unknown = 3,
+    Server = 0,
+    ServiceProviderEdition = 1,
+    Home = 2,
+    WebClient = 4
+}
+#nullable restore

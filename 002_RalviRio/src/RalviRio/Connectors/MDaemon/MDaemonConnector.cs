@@ -1,0 +1,23 @@
+using RalviRio.Connectors.MultiMailbox;
+
+namespace RalviRio.Connectors.MDaemon
+{
+    internal sealed class MDaemonConnector: ConnectorBase
+    {
+        #region ConnectorBase Overrides
+
+        public override string GetInternalName()
+            => "MDaemon";
+
+        public override string GetDisplayName()
+            => RalviRio.Connectors.MDaemon.SR.DisplayNameMulti;
+
+        public override BatchImportProfile CreateBatchImportProfile(ConnectorHost host)
+            => new MDaemonBatchImportProfile(host);
+
+        public override string GetImageKey()
+            => "MDaemon";
+
+        #endregion
+    }
+}

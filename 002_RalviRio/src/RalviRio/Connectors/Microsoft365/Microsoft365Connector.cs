@@ -1,0 +1,37 @@
+using RalviRio.RemoteApi;
+
+namespace RalviRio.Connectors.Microsoft365
+{
+    internal sealed class Microsoft365Connector: ConnectorBase
+    {
+        #region ConnectorBase Overrides
+
+        public override string GetDisplayName()
+            => SR.DisplayName;
+
+        public override string GetImageKey()
+            => "Microsoft365";
+
+        public override string GetInternalName()
+            => "Microsoft365";
+
+        public override BatchImportProfile CreateBatchImportProfile(ConnectorHost host)
+            => new Microsoft365BatchImportProfile(host);
+
+        public override ExportProfile CreateExportProfile(ConnectorHost host)
+            => new Microsoft365ExportProfile(host);
+
+        public override ImportProfile CreateImportProfile(ConnectorHost host)
+            => new Microsoft365ImportProfile(host);
+
+        #endregion
+
+        public static string SRDisplayNameBatch
+        {
+            get
+            {
+                return SR.DisplayNameBatch;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace RalviRio.Core;
+
+internal enum WebsiteDeploymentEnvironment
+{
+    DEV,
+    TEST,
+    STAGE,
+    PROD
+}

@@ -1,0 +1,5 @@
+public enum DeploymentEnvironment
+{
+    Staging = 0,
+    Production = 1
+}

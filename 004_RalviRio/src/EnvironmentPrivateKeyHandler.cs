@@ -1,0 +1,1 @@
+public delegate void EnvironmentPrivateKeyHandler(DeploymentEnvironment environment, byte[] privateKey);

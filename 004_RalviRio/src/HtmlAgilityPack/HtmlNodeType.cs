@@ -1,0 +1,10 @@
+namespace HtmlAgilityPack
+{
+    internal enum HtmlNodeType
+    {
+        Document = 0,
+        Element = 1,
+        Comment = 2,
+        Text = 3
+    }
+}

@@ -1,0 +1,5 @@
+internal interface IAccountSettings : IMailboxProvider, IServerConnectionSettings
+{
+    long? CredentialId { get; }
+    string Mailbox { get; }
+}

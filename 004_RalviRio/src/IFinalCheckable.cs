@@ -1,0 +1,4 @@
+internal interface IFinalCheckable
+{
+    bool DoFinalCheck();
+}

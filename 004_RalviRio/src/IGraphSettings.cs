@@ -1,0 +1,8 @@
+internal interface IGraphSettings : IServerConnectionSettings
+{
+    long? CredentialId { get; }
+    MailboxCredential Credential { get; }
+    ServiceEnvironment Environment { get; }
+    IGraphAuthentication GraphAuthentication { get; }
+    string Mailbox { get; }
+}

@@ -1,0 +1,4 @@
+internal interface IHttpMailboxSettings : IServerConnectionSettings
+{
+    string HttpMailbox { get; }
+}

@@ -1,0 +1,5 @@
+internal interface IPageVisibility
+{
+    bool PageShowing(bool testOnly);
+    bool PageAccepting();
+}

@@ -1,0 +1,5 @@
+internal interface ISerializableArchive
+{
+    void Serialize(IArchive dest);
+    void Deserialize(IArchive source);
+}

@@ -1,0 +1,4 @@
+internal interface ITimeoutOptions
+{
+    int Timeout { get; set; }
+}

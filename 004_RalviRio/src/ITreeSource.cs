@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+internal interface ITreeSource
+{
+    IEnumerable<ITreeNodeInfo> NodeInfos { get; }
+}

@@ -1,0 +1,1 @@
+internal delegate void ItemEventHandler(object sender, ItemEventArgs e);

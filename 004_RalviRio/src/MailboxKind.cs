@@ -1,0 +1,6 @@
+internal enum MailboxKind
+{
+    None = 0,
+    PublicFolders = 1,
+    ArchiveMailbox = 2
+}

@@ -1,0 +1,5 @@
+internal enum OAuthAppType
+{
+    OAuthServiceAccount = 0,
+    OAuthInstalledApp = 1
+}

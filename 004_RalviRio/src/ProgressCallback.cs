@@ -1,0 +1,1 @@
+internal delegate bool ProgressCallback(int progressTotal);

@@ -1,0 +1,24 @@
+internal enum PropertyValueType
+{
+    NONE = 0,
+    MSRC_INT32 = 1,
+    MSRC_INT64 = 2,
+    MSRC_SHORT = 3,
+    MSRC_DOUBLE = 4,
+    MSRC_FLOAT = 5,
+    MSRC_STRING = 6,
+    MSRC_WSTRING = 7,
+    MSRC_BUFFER = 8,
+    MSRC_BOOL = 9,
+    MSRC_ARCHIVE = 10,
+    MSRC_ARRAY_INT32 = 11,
+    MSRC_ARRAY_INT64 = 12,
+    MSRC_ARRAY_SHORT = 13,
+    MSRC_ARRAY_DOUBLE = 14,
+    MSRC_ARRAY_FLOAT = 15,
+    MSRC_ARRAY_STRING = 16,
+    MSRC_ARRAY_WSTRING = 17,
+    MSRC_ARRAY_BUFFER = 18,
+    MSRC_ARRAY_BOOL = 19,
+    MSRC_ARRAY_ARCHIVE = 20
+}

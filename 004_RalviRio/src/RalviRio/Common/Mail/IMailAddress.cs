@@ -1,0 +1,8 @@
+namespace RalviRio.Common.Mail
+{
+    internal interface IMailAddress
+    {
+        string DisplayName { get; }
+        string EmailAddress { get; }
+    }
+}

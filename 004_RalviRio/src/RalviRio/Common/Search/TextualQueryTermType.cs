@@ -1,0 +1,12 @@
+namespace RalviRio.Common.Search
+{
+    internal enum TextualQueryTermType
+    {
+        SingleTerm = 0,
+        SingleTermStartsWith = 1,
+        SingleTermEndsWith = 2,
+        SingleTermContains = 3,
+        Phrase = 4,
+        OrList = 5
+    }
+}

@@ -1,0 +1,13 @@
+namespace RalviRio.Vss
+{
+	public enum VssAlternateWriterState
+	{
+		VSS_AWS_UNDEFINED,
+
+		VSS_AWS_NO_ALTERNATE_WRITER,
+
+		VSS_AWS_ALTERNATE_WRITER_EXISTS,
+
+		VSS_AWS_THIS_IS_ALTERNATE_WRITER
+	}
+}

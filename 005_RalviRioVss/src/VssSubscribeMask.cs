@@ -1,0 +1,18 @@
+using System;
+
+namespace RalviRio.Vss
+{
+	[Flags]
+	public enum VssSubscribeMask : UInt32
+	{
+		VSS_SM_POST_SNAPSHOT_FLAG = 0x00000001,
+		
+		VSS_SM_BACKUP_EVENTS_FLAG = 0x00000002,
+		
+		VSS_SM_RESTORE_EVENTS_FLAG = 0x00000004,
+		
+		VSS_SM_IO_THROTTLING_FLAG = 0x00000008,
+		
+		VSS_SM_ALL_FLAGS = 0xFFFFFFFF
+	}
+}

@@ -1,0 +1,12 @@
+namespace RalviRio.Vss
+{
+	public class VssWriterEventArgs<T> : VssWriterEventArgs
+	{
+		public VssWriterEventArgs(T value)
+		{
+			Value = value;
+		}
+
+		public T Value { get; set; }
+	}
+}

@@ -1,0 +1,12 @@
+namespace RalviRio.Vss
+{
+	public enum VssWriterFailure
+	{
+		None,
+		InconsistentSnapshot,
+		NonRetryable,
+		OutOfResources,
+		Retryable,
+		Timeout
+	}
+}

@@ -1,0 +1,12 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using RalviRio.Vss;
+using _GUID = global::_GUID;
+
+namespace RalviRio.Vss
+{
+	[return: MarshalAs(UnmanagedType.U1)]
+	public delegate bool GuidDelegate(_GUID SnapshotSetId);
+}
