@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace RalviRio.Controls {
+
+	/// <summary>
+	/// The resource localizer of a user control.
+	/// </summary>
+	public class ControlLocalizer : ResourceLocalizer {
+
+		public ControlLocalizer() {
+		}
+
+		public ControlLocalizer(IContainer container) : base(container) {
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace RalviRio.Controls {
+
+	/// <summary>
+	/// The resource localizer of a form.
+	/// </summary>
+	public class FormLocalizer : ResourceLocalizer {
+
+		public FormLocalizer() {
+		}
+
+		public FormLocalizer(IContainer container) : base(container) {
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace RalviRio.Controls {
+
+	/// <summary>
+	/// A gallery of items.
+	/// </summary>
+	public class GalleryControl : Control {
+	}
+}

@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace RalviRio.Controls {
+
+	/// <summary>
+	/// A horizontal line.
+	/// </summary>
+	public class Line : Control {
+	}
+}

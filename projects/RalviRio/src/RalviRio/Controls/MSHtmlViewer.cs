@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace RalviRio.Controls {
+
+	/// <summary>
+	/// A view of HTML content.
+	/// </summary>
+	public class MSHtmlViewer : WebBrowser {
+	}
+}

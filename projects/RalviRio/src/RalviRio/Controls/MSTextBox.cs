@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace RalviRio.Controls {
+
+	/// <summary>
+	/// The client's text box.
+	/// </summary>
+	public class MSTextBox : TextBox {
+	}
+}

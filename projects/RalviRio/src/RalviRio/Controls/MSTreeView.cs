@@ -1,0 +1,10 @@
+using System.Windows.Forms;
+
+namespace RalviRio.Controls {
+
+	/// <summary>
+	/// The client's tree view.
+	/// </summary>
+	public class MSTreeView : TreeView {
+	}
+}
