@@ -21,7 +21,7 @@ internal sealed class RemoteApiCommand
 
         string retValue = (string)console.RunWithTerminal(new TerminalRunDelegate((terminalID) =>
         {
-            return SessionContext.Current.Intf.ApiInvoke(terminalID, _methodName, props);
+            return ClientContext.Current.Intf.ApiInvoke(terminalID, _methodName, props);
         }));
 
         if (!string.IsNullOrEmpty(retValue))

@@ -59,7 +59,7 @@ internal static class ClientCommands
         console.WriteLine("");
         console.WriteLine("*** Server-side Commands (Management API) ***");
         console.WriteLine("");
-        console.WriteLine(SessionContext.Current.Intf.ApiHelp().Trim());
+        console.WriteLine(ClientContext.Current.Intf.ApiHelp().Trim());
     }
 
     private static void DoClear(IConsole console, CommandArguments args)
@@ -105,13 +105,13 @@ internal static class ClientCommands
 
     private static void DoLiveLogServerEnable(IConsole console, CommandArguments args)
     {
-        SessionContext.Current.Intf.ServerLiveDebugLogSetEnabled(true);
+        ClientContext.Current.Intf.ServerLiveDebugLogSetEnabled(true);
         console.WriteLine("Server live debug log is enabled.");
     }
 
     private static void DoLiveLogServerDisable(IConsole console, CommandArguments args)
     {
-        SessionContext.Current.Intf.ServerLiveDebugLogSetEnabled(false);
+        ClientContext.Current.Intf.ServerLiveDebugLogSetEnabled(false);
         console.WriteLine("Server live debug log is disabled.");
     }
 
@@ -139,22 +139,22 @@ internal static class ClientCommands
     {
         UserRights requiredRights = (profileCommandType == ProfileCommandType.Archive) ? UserRights.CanConfigureImportProfiles : UserRights.CanConfigureExportProfiles;
 
-        if (!SessionContext.Current.UserInfo.IsAdminOrHasRights(requiredRights))
+        if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(requiredRights))
         {
             throw new ServerAccessDeniedException("Access denied.");
         }
 
-        string userName = args["user"] ?? SessionContext.Current.UserName;
+        string userName = args["user"] ?? ClientContext.Current.UserName;
         ProfileList profiles = new ProfileList();
 
         if (profileCommandType == ProfileCommandType.Archive)
         {
-            profiles.AddRange(SessionContext.Current.Intf.ProfileList(userName, 'I'));
-            profiles.AddRange(SessionContext.Current.Intf.ProfileList(userName, 'B'));
+            profiles.AddRange(ClientContext.Current.Intf.ProfileList(userName, 'I'));
+            profiles.AddRange(ClientContext.Current.Intf.ProfileList(userName, 'B'));
         }
         else
         {
-            profiles.AddRange(SessionContext.Current.Intf.ProfileList(userName, 'E'));
+            profiles.AddRange(ClientContext.Current.Intf.ProfileList(userName, 'E'));
         }
 
         profiles.Sort();
@@ -188,14 +188,14 @@ internal static class ClientCommands
             requiredRights |= ((profileCommandType == ProfileCommandType.Archive) ? UserRights.CanConfigureImportProfiles : UserRights.CanConfigureExportProfiles);
         }
 
-        if (!SessionContext.Current.UserInfo.IsAdminOrHasRights(requiredRights))
+        if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(requiredRights))
         {
             throw new ServerAccessDeniedException("Access denied.");
         }
 
         console.Verbose = args.ArgumentSpecified("verbose");
 
-        string userName = args["user"] ?? SessionContext.Current.UserName;
+        string userName = args["user"] ?? ClientContext.Current.UserName;
 
         string profileName = args["name"];
         long profileID = -1;
@@ -217,7 +217,7 @@ internal static class ClientCommands
 
         if (profileID != -1)
         {
-            profileInfo = SessionContext.Current.Intf.ProfileGetInfo(profileID);
+            profileInfo = ClientContext.Current.Intf.ProfileGetInfo(profileID);
             if (Array.IndexOf(profileTypesToCheck, profileInfo.Type) == -1)
             {
                 throw new ServerAccessDeniedException();
@@ -228,7 +228,7 @@ internal static class ClientCommands
             var profiles = new ProfileList();
             foreach (char profileType in profileTypesToCheck)
             {
-                profiles.AddRange(SessionContext.Current.Intf.ProfileList(userName, profileType));
+                profiles.AddRange(ClientContext.Current.Intf.ProfileList(userName, profileType));
             }
             profileInfo = profiles.FindByName(profileName, true);
         }
@@ -237,7 +237,7 @@ internal static class ClientCommands
         // from the user-specified properties.
         StringBuilder sb = new StringBuilder();
 
-        Profile2 profileConfiguration = Profile2.FromProfileInfo(new RpcProfileAdapter(SessionContext.Current), profileInfo, delegate(PropertyBag properties)
+        Profile2 profileConfiguration = Profile2.FromProfileInfo(new RpcProfileAdapter(ClientContext.Current), profileInfo, delegate(PropertyBag properties)
         {
             foreach (var patchPropertyName in patchPropertyNames)
             {
@@ -310,7 +310,7 @@ internal static class ClientCommands
                 props["raw"] = "true";
                 string retValue = (string)console.RunWithTerminal(new TerminalRunDelegate((terminalID) =>
                 {
-                    return SessionContext.Current.Intf.ApiInvoke(terminalID, "RunTemporaryProfile", props);
+                    return ClientContext.Current.Intf.ApiInvoke(terminalID, "RunTemporaryProfile", props);
                 }));
 
                 if (!string.IsNullOrEmpty(retValue))
@@ -327,7 +327,7 @@ internal static class ClientCommands
 
                 string retValue = (string)console.RunWithTerminal(new TerminalRunDelegate((terminalID) =>
                 {
-                    return SessionContext.Current.Intf.ApiInvoke(terminalID, "RunProfile", props);
+                    return ClientContext.Current.Intf.ApiInvoke(terminalID, "RunProfile", props);
                 }));
 
                 if (!string.IsNullOrEmpty(retValue))
@@ -367,12 +367,12 @@ internal static class ClientCommands
             throw new ArgumentOutOfRangeException("name");
         }
 
-        SessionContext.Current.StoreSetGlobalProperty(name, value, null);
+        ClientContext.Current.StoreSetGlobalProperty(name, value, null);
     }
 
     private static void DoUserList(IConsole console, CommandArguments args)
     {
-        UserInfoList users = SessionContext.Current.Intf.UserList(false, false);
+        UserInfoList users = ClientContext.Current.Intf.UserList(false, false);
         users.Sort();
 
         foreach (var user in users)
@@ -419,7 +419,7 @@ internal static class ClientCommands
             string inputHash = StreamCopier.ComputeHash(inputStream);
 
             inputStream.Seek(0, SeekOrigin.Begin);
-            SessionContext.Current.Intf.TestRpc(inputStream, inputHash, outputCompressableBytes, outputUncompressableBytes, out MSMemoryStream returnedStream, out string returnedStreamHash);
+            ClientContext.Current.Intf.TestRpc(inputStream, inputHash, outputCompressableBytes, outputUncompressableBytes, out MSMemoryStream returnedStream, out string returnedStreamHash);
             using (returnedStream)
             {
                 returnedStream.Seek(0, SeekOrigin.Begin);
@@ -467,7 +467,7 @@ internal static class ClientCommands
     private static void DoXCreateTestUsers(IConsole console, CommandArguments args)
     {
         int count = int.Parse(args.RequireArgument("count"));
-        UserInfoList userInfos = SessionContext.Current.Intf.UserList(false, false);
+        UserInfoList userInfos = ClientContext.Current.Intf.UserList(false, false);
 
         string userPassword = "Password1!";
 
@@ -476,7 +476,7 @@ internal static class ClientCommands
             string userName = "user" + i.ToString(CultureInfo.InvariantCulture).PadLeft(4, '0');
             if (!userInfos.ContainsUserName(userName))
             {
-                SessionContext.Current.Intf.UserAdd(
+                ClientContext.Current.Intf.UserAdd(
                     userName,
                     userPassword,
                     null,
@@ -497,12 +497,12 @@ internal static class ClientCommands
 
     private static void DoXCreateEmailGenProfile(IConsole console, CommandArguments args)
     {
-        EmailGeneratorImportProfile conn = new EmailGeneratorImportProfile(new RpcProfileAdapter(SessionContext.Current));
+        EmailGeneratorImportProfile conn = new EmailGeneratorImportProfile(new RpcProfileAdapter(ClientContext.Current));
 
         ProfileInfo profileInfo = conn.ToProfileInfo();
 
         string name = "E-mail Generator";
-        SessionContext.Current.Intf.ProfileAdd(SessionContext.Current.UserName, 'I', profileInfo.Connector, ref name, conn.Properties, ServerSideExecution2.CreateManual().Serialize());
+        ClientContext.Current.Intf.ProfileAdd(ClientContext.Current.UserName, 'I', profileInfo.Connector, ref name, conn.Properties, ServerSideExecution2.CreateManual().Serialize());
 
         console.WriteLine("The profile '{0}' has been created.", name);
     }

@@ -105,7 +105,7 @@ internal sealed class ConsoleSession : IConsole {
     }
 
     public object RunWithTerminal(TerminalRunDelegate method) {
-        var terminalId = SessionContext.Current.Intf.TerminalCreate();
+        var terminalId = ClientContext.Current.Intf.TerminalCreate();
         try {
             object result = null;
             Exception error = null;
@@ -126,7 +126,7 @@ internal sealed class ConsoleSession : IConsole {
                 }
                 var sawTerminatedMessage = false;
                 try {
-                    var messages = SessionContext.Current.Intf.TerminalReadMessages(terminalId, 1000, true);
+                    var messages = ClientContext.Current.Intf.TerminalReadMessages(terminalId, 1000, true);
                     if (messages != null) {
                         foreach (var message in messages) {
                             if (message is TerminalCompletionMessage) {
@@ -154,7 +154,7 @@ internal sealed class ConsoleSession : IConsole {
             }
             return result;
         } finally {
-            SessionContext.Current.Intf.TerminalClose(terminalId);
+            ClientContext.Current.Intf.TerminalClose(terminalId);
         }
     }
 

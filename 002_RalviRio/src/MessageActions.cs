@@ -64,7 +64,7 @@ internal sealed class MessageActions {
 				if (extension == ".msg") {
 					string tempFile = RalviRio.Core.MSTemp.GetTempFileName();
 					try {
-						SessionContext.Current.MessageRetrieveMimeStream(gid, mid, false, tempFile);
+						ClientContext.Current.MessageRetrieveMimeStream(gid, mid, false, tempFile);
 						OutlookMsgConverter.ToOutlookMsg(tempFile, path, OutlookInstallation.GetOutlookVersion().Major);
 					}
 					finally {
@@ -72,7 +72,7 @@ internal sealed class MessageActions {
 					}
 				}
 				else {
-					SessionContext.Current.MessageRetrieveMimeStream(gid, mid, false, path);
+					ClientContext.Current.MessageRetrieveMimeStream(gid, mid, false, path);
 				}
 			});
 		}
@@ -86,7 +86,7 @@ internal sealed class MessageActions {
 
 		try {
 			ProgressDialog.Show(owner, ResourceStrings.OpRetrieveProgress, ProgressFlags.Threadsafe, (ProgressContext progress) => {
-				SessionContext.Current.MessageRetrieveMimeStream(gid, mid, false, path);
+				ClientContext.Current.MessageRetrieveMimeStream(gid, mid, false, path);
 			});
 
 			if (mua is OutlookUserAgent && command == "print") {
@@ -105,7 +105,7 @@ internal sealed class MessageActions {
 	}
 
 	public DeleteResult DeleteFolders(string[] folders) {
-		if (!SessionContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Delete)) {
+		if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Delete)) {
 			throw new ServerAccessDeniedException(null);
 		}
 
@@ -138,7 +138,7 @@ internal sealed class MessageActions {
 
 		ProgressDialog.Show(owner, ProgressFlags.Threadsafe, (ProgressContext progress) => {
 			foreach (string folder in folders) {
-				SessionContext.Current.Intf.FolderDelete(folder, true);
+				ClientContext.Current.Intf.FolderDelete(folder, true);
 			}
 		});
 
@@ -152,18 +152,18 @@ internal sealed class MessageActions {
 		}
 		else {
 			prefix = folder + "/";
-			list.AddRange(SessionContext.Current.Intf.MessageList(folder, false, false));
+			list.AddRange(ClientContext.Current.Intf.MessageList(folder, false, false));
 		}
 
-		foreach (FolderTreeNode node in SessionContext.Current.Intf.FolderGetChildFolders(folder, int.MaxValue, false).GetAllFolders()) {
+		foreach (FolderTreeNode node in ClientContext.Current.Intf.FolderGetChildFolders(folder, int.MaxValue, false).GetAllFolders()) {
 			if (node.ParentFolder != null) {
-				list.AddRange(SessionContext.Current.Intf.MessageList(prefix + node.FullName, false, false));
+				list.AddRange(ClientContext.Current.Intf.MessageList(prefix + node.FullName, false, false));
 			}
 		}
 	}
 
 	public DeleteResult DeleteMessages(ItemProviderData[] items, bool alreadyConfirmed, string knownReason, Action<ItemProviderData> itemDeletedCallback) {
-		if (!SessionContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Delete)) {
+		if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Delete)) {
 			throw new ServerAccessDeniedException(null);
 		}
 
@@ -191,7 +191,7 @@ internal sealed class MessageActions {
 				dialog.SetStatusText(ResourceStrings.ExpDeletingProgress(i + 1, items.Length));
 
 				ItemProviderData item = items[i];
-				SessionContext.Current.Intf.MessageDelete(item.Gid, item.Mid, reason);
+				ClientContext.Current.Intf.MessageDelete(item.Gid, item.Mid, reason);
 
 				if (itemDeletedCallback != null) {
 					itemDeletedCallback(item);
@@ -240,7 +240,7 @@ internal sealed class MessageActions {
 					dialog.SetStatusText(ResourceStrings.ExpMovingProgress(i + 1, items.Length));
 
 					SearchResultItem item = items[i];
-					SessionContext.Current.Intf.MessageMove(item.Gid, item.Mid, targetFolder);
+					ClientContext.Current.Intf.MessageMove(item.Gid, item.Mid, targetFolder);
 				}
 			});
 		}

@@ -214,7 +214,7 @@ internal sealed class MessageBodyView
 
 			using (Stream dest = FileOpener.OpenCreate(filename))
 			{
-				AttachmentReader.GetAttachmentContents(SessionContext.Current.Intf, attachment, dest);
+				AttachmentReader.GetAttachmentContents(ClientContext.Current.Intf, attachment, dest);
 			}
 
 			return UrlCreateFromPathWrapper(filename);

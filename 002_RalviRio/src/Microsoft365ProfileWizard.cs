@@ -21,9 +21,9 @@ sealed class Microsoft365ProfileWizard : ProfileWizardBase
         showEditor = true;
 
         // Non-admins and RalviRio Home users get the import profile directly, without the dialog.
-        if (!SessionContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home)
+        if (!ClientContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home)
         {
-            return connector.CreateImportProfile(new RpcProfileAdapter(SessionContext.Current));
+            return connector.CreateImportProfile(new RpcProfileAdapter(ClientContext.Current));
         }
 
         return Microsoft365ProfileWizardDialog.ShowDialogGlobal(owner);

@@ -219,11 +219,11 @@ public static class ClientApplication
         rpcClient.Disconnected += new EventHandler(RpcClientDisconnected);
         rpcClient.Reconnected += new EventHandler(RpcClientReconnected);
 
-        SessionContext.Current = rpcClient;
+        ClientContext.Current = rpcClient;
 
         ProductInfo.UniqueID = new Func<string?>(() =>
         {
-            return SessionContext.Current.GlobalProperties.ReadString("msuid");
+            return ClientContext.Current.GlobalProperties.ReadString("msuid");
         });
 
         Application.Run(new MainForm());

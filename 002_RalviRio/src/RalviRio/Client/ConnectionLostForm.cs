@@ -32,7 +32,7 @@ namespace RalviRio.Client
 
     private void btnTerminate_Click(object sender, EventArgs e)
     {
-      SessionContext.Current.TerminateReconnect = true;
+      ClientContext.Current.TerminateReconnect = true;
       this.Close();
     }
 

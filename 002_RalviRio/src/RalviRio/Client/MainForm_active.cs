@@ -62,21 +62,21 @@ namespace RalviRio.Client
 
             this.pnlStatus.GetType().GetProperty("DoubleBuffered", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this.pnlStatus, true, null);
 
-            if (SessionContext.Current is ServerConnection)
+            if (ClientContext.Current is ServerConnection)
             {
-                string host = ((ServerConnection)SessionContext.Current).Host;
+                string host = ((ServerConnection)ClientContext.Current).Host;
                 if (host == "localhost" || host == "127.0.0.1" || host == "[::1]")
                 {
                     host = Environment.MachineName;
                 }
 
                 string name = host.ToUpperInvariant();
-                if (SessionContext.Current.ServerEnvironmentInfo.CloudInstanceID != null)
+                if (ClientContext.Current.ServerEnvironmentInfo.CloudInstanceID != null)
                 {
-                    name = name + "/" + SessionContext.Current.ServerEnvironmentInfo.CloudInstanceID;
+                    name = name + "/" + ClientContext.Current.ServerEnvironmentInfo.CloudInstanceID;
                 }
 
-                this.SetStatusBarTextRight(StringResources.MainConnectedTo(name, SessionContext.Current.UserName));
+                this.SetStatusBarTextRight(StringResources.MainConnectedTo(name, ClientContext.Current.UserName));
             }
             else
             {
@@ -86,13 +86,13 @@ namespace RalviRio.Client
             this.Text = ProductInfo.GetFullAppName(true);
             this.headingMain.Text = ProductInfo.GetFullAppName(true);
 
-            switch (SessionContext.Current.ProductType)
+            switch (ClientContext.Current.ProductType)
             {
                 case ProductType.Server:
                 case ProductType.Unknown:
                 case ProductType.WebClient:
                     {
-                        var license = SessionContext.Current.ValidLicense;
+                        var license = ClientContext.Current.ValidLicense;
                         if (license != null)
                         {
                             if (license.EffectiveIsLimitedTrial)
@@ -113,7 +113,7 @@ namespace RalviRio.Client
                     }
                 case ProductType.Home:
                     {
-                        var license = SessionContext.Current.ValidLicense;
+                        var license = ClientContext.Current.ValidLicense;
                         if (license != null)
                         {
                             ProductInfo.LicenseID = license.LicenseID;
@@ -130,13 +130,13 @@ namespace RalviRio.Client
             _messageOperations = new MessageActions(this, _internetCache);
             _taskManager = new WorkerManagerLauncher(this);
 
-            if (SessionContext.Current.UserInfo.IsCloudArchiveAdmin)
+            if (ClientContext.Current.UserInfo.IsCloudArchiveAdmin)
             {
                 this.quickSearchPanel.Visible = false;
             }
-            else if (SessionContext.Current.UserInfo.IsAdmin && SessionContext.Current.ProductType != ProductType.Home)
+            else if (ClientContext.Current.UserInfo.IsAdmin && ClientContext.Current.ProductType != ProductType.Home)
             {
-                this.quickSearchTextBox.CueBanner = StringResources.QuickSearchArchiveOf(SessionContext.Current.UserName);
+                this.quickSearchTextBox.CueBanner = StringResources.QuickSearchArchiveOf(ClientContext.Current.UserName);
             }
             else
             {
@@ -161,12 +161,12 @@ namespace RalviRio.Client
                 return;
             }
 
-            if (ProductInfo.ProductType == ProductType.Server && SessionContext.Current.UserInfo.IsAdmin)
+            if (ProductInfo.ProductType == ProductType.Server && ClientContext.Current.UserInfo.IsAdmin)
             {
                 this.PerformAdminClientStartupTasks();
             }
 
-            if (SessionContext.Current.UserInfo.IsCloudArchiveAdmin)
+            if (ClientContext.Current.UserInfo.IsCloudArchiveAdmin)
             {
                 this.ExpandAll(WellKnownPage.AdminToolsRootFolder);
             }
@@ -564,11 +564,11 @@ namespace RalviRio.Client
                     _internetCache = null;
                 }
 
-                if (SessionContext.Current != null)
+                if (ClientContext.Current != null)
                 {
                     try
                     {
-                        SessionContext.Current.Intf.SessionLogout();
+                        ClientContext.Current.Intf.SessionLogout();
                     }
                     catch
                     {
@@ -650,7 +650,7 @@ namespace RalviRio.Client
         {
             try
             {
-                SessionContext.Current.Intf.SessionKeepAlive();
+                ClientContext.Current.Intf.SessionKeepAlive();
             }
             catch
             {
@@ -728,7 +728,7 @@ namespace RalviRio.Client
 
         private void PerformAdminClientStartupTasks()
         {
-            if (SessionContext.Current.ValidLicense == null)
+            if (ClientContext.Current.ValidLicense == null)
             {
                 bool dummy;
                 while (true)
@@ -738,8 +738,8 @@ namespace RalviRio.Client
                     {
                         break;
                     }
-                    SessionContext.Current.Intf.LicenseSetInfo(license, out dummy);
-                    SessionContext.Current.InvalidateLicenseCache();
+                    ClientContext.Current.Intf.LicenseSetInfo(license, out dummy);
+                    ClientContext.Current.InvalidateLicenseCache();
                     this.OpenPage(WellKnownPage.StartPage);
 
                     if (dummy == false)
@@ -781,7 +781,7 @@ namespace RalviRio.Client
         {
             string[] pathParts = FolderPathHelper.ToPath(folderPath);
 
-            if (pathParts[0].Equals(SessionContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase))
+            if (pathParts[0].Equals(ClientContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase))
             {
                 pathParts[0] = MasterTreeSR.NodeMyArchive;
             }
@@ -860,7 +860,7 @@ namespace RalviRio.Client
                 quickSearchCriteria.QueryFromToCcBcc = true;
                 quickSearchCriteria.QueryMessageBody = true;
                 quickSearchCriteria.QuerySubject = true;
-                quickSearchCriteria.Folder = SessionContext.Current.UserInfo.IsAdmin ? SessionContext.Current.UserName : null;
+                quickSearchCriteria.Folder = ClientContext.Current.UserInfo.IsAdmin ? ClientContext.Current.UserName : null;
                 quickSearchCriteria.FolderRecurse = true;
 
                 this.SearchResultFolderCriteria = quickSearchCriteria;
@@ -1029,7 +1029,7 @@ namespace RalviRio.Client
                     string[] fromPath = FolderPathHelper.ToPath(fromFolder);
 
                     bool isArchive = fromPath.Length == 1;
-                    if (isArchive && !SessionContext.Current.UserInfo.IsAdmin)
+                    if (isArchive && !ClientContext.Current.UserInfo.IsAdmin)
                     {
                         MessageDisplay.Error(this, RalviRio.Common.SR.ExAccessDenied);
                         return;
@@ -1059,7 +1059,7 @@ namespace RalviRio.Client
 
                         if (isArchive)
                         {
-                            var warnings = SessionContext.Current.Intf.ArchiveGetRenameWarnings(fromFolder, toFolder);
+                            var warnings = ClientContext.Current.Intf.ArchiveGetRenameWarnings(fromFolder, toFolder);
 
                             if (warnings != ArchiveRenameWarning.None)
                             {
@@ -1071,7 +1071,7 @@ namespace RalviRio.Client
                                 }
                             }
                         }
-                        else if (SessionContext.Current.Intf.FolderExists(toFolder))
+                        else if (ClientContext.Current.Intf.FolderExists(toFolder))
                         {
                             if (!MessageDisplay.ConfirmYesNo(this, StringResources.FolderRenameFolderExists))
                             {
@@ -1099,7 +1099,7 @@ namespace RalviRio.Client
                     TerminalSimpleProgressDialog.Run(this, rename ? StringResources.MainFolderRenaming : StringResources.MainFolderMoving, false,
                         delegate(Guid terminalID)
                         {
-                            SessionContext.Current.Intf.FolderMove(terminalID, fromFolder, toFolder);
+                            ClientContext.Current.Intf.FolderMove(terminalID, fromFolder, toFolder);
                             return null;
                         });
 
@@ -1123,7 +1123,7 @@ namespace RalviRio.Client
                 string newName = InputBox.Show(this, StringResources.CreateFolderPrompt, false);
                 if (newName != null)
                 {
-                    SessionContext.Current.Intf.FolderCreate(ftn.FullName + "/" + FolderPathHelper.EncodePart(newName));
+                    ClientContext.Current.Intf.FolderCreate(ftn.FullName + "/" + FolderPathHelper.EncodePart(newName));
                     node.Expand();
                     this.RefreshMasterTree();
                 }
@@ -1202,7 +1202,7 @@ namespace RalviRio.Client
             string folder = GetFolderFromTreeNode(_contextMenuForNode);
             bool isArchive = (folder != null) ? (FolderPathHelper.ToPath(folder).Length == 1) : false;
 
-            var userEffectiveRights = SessionContext.Current.UserEffectiveRights;
+            var userEffectiveRights = ClientContext.Current.UserEffectiveRights;
 
             miArchiveFolderExport.Enabled = ((userEffectiveRights & (UserRights.Export | UserRights.ModifyExportProfiles)) == (UserRights.Export | UserRights.ModifyExportProfiles));
             miArchiveFolderDelete.Enabled = ((userEffectiveRights & (UserRights.Delete)) == (UserRights.Delete));
@@ -1225,7 +1225,7 @@ namespace RalviRio.Client
 
         private void miArchiveFolderExport_DropDownItem_Click(object sender, EventArgs e)
         {
-            if (!SessionContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Export | UserRights.ModifyExportProfiles))
+            if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Export | UserRights.ModifyExportProfiles))
             {
                 throw new ServerAccessDeniedException(null);
             }
@@ -1244,8 +1244,8 @@ namespace RalviRio.Client
                         var profile = wizard.Run(this, out dummy) as ExportProfile;
                         if (profile != null)
                         {
-                            var scope = new FolderExportScope(new RpcProfileAdapter(SessionContext.Current), ftn.FullName);
-                            profile.Owner = SessionContext.Current.UserName;
+                            var scope = new FolderExportScope(new RpcProfileAdapter(ClientContext.Current), ftn.FullName);
+                            profile.Owner = ClientContext.Current.UserName;
                             profile.OverrideScope = scope;
                             profile.SetTemporaryName();
 
@@ -1258,7 +1258,7 @@ namespace RalviRio.Client
 
         private void ctxSearchFolder_Opening(object sender, CancelEventArgs e)
         {
-            var userEffectiveRights = SessionContext.Current.UserEffectiveRights;
+            var userEffectiveRights = ClientContext.Current.UserEffectiveRights;
 
             miSearchFolderExport.Enabled = ((userEffectiveRights & (UserRights.Export | UserRights.ModifyExportProfiles)) == (UserRights.Export | UserRights.ModifyExportProfiles));
             miSearchFolderRename.Enabled = true;
@@ -1279,7 +1279,7 @@ namespace RalviRio.Client
 
         private void miSearchFolderExport_DropDownItem_Click(object sender, EventArgs e)
         {
-            if (!SessionContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Export | UserRights.ModifyExportProfiles))
+            if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Export | UserRights.ModifyExportProfiles))
             {
                 throw new ServerAccessDeniedException(null);
             }
@@ -1298,8 +1298,8 @@ namespace RalviRio.Client
                         var profile = wizard.Run(this, out dummy) as ExportProfile;
                         if (profile != null)
                         {
-                            var scope = new SearchExportScope(new RpcProfileAdapter(SessionContext.Current), searchFolderName);
-                            profile.Owner = SessionContext.Current.UserName;
+                            var scope = new SearchExportScope(new RpcProfileAdapter(ClientContext.Current), searchFolderName);
+                            profile.Owner = ClientContext.Current.UserName;
                             profile.OverrideScope = scope;
                             profile.SetTemporaryName();
 
@@ -1446,7 +1446,7 @@ namespace RalviRio.Client
         {
             if (command == "archive")
             {
-                ProfileList profileList = SessionContext.Current.Intf.ProfileList(SessionContext.Current.UserName, 'I');
+                ProfileList profileList = ClientContext.Current.Intf.ProfileList(ClientContext.Current.UserName, 'I');
 
                 // validate the specified profiles
                 Dictionary<long, ProfileInfo> importProfiles = new Dictionary<long, ProfileInfo>();
@@ -1478,7 +1478,7 @@ namespace RalviRio.Client
                 // run profiles in background
                 foreach (var pair in importProfiles)
                 {
-                    var profileInfo = Profile2.FromProfileInfo(new RpcProfileAdapter(SessionContext.Current), pair.Value);
+                    var profileInfo = Profile2.FromProfileInfo(new RpcProfileAdapter(ClientContext.Current), pair.Value);
                     profileInfo.CheckExecutionTypeConsistency();
 
                     if (profileInfo.RunOnServerSide)
@@ -1488,7 +1488,7 @@ namespace RalviRio.Client
                             throw new UserErrorException(AdminToolsSR.ProfMgrCantRunAutomaticProfile);
                         }
 
-                        var serverWorkerID = SessionContext.Current.Intf.ServerWorkerRunProfile(profileInfo.ProfileID.Value, true, DebugLog.Enabled);
+                        var serverWorkerID = ClientContext.Current.Intf.ServerWorkerRunProfile(profileInfo.ProfileID.Value, true, DebugLog.Enabled);
                         RegisterRunningServerWorker(serverWorkerID, profileInfo.ProfileID);
                     }
                     else

@@ -55,7 +55,7 @@ namespace RalviRio.Client
 		/// </summary>
 		public static void ShowDialog(IWin32Window owner, IPageHost originalPageHost, int gid, long mid)
 		{
-			if (SessionContext.Current.UserInfo.IsAdmin && SessionContext.Current.Intf.MessageIsAdminPreviewBlocked(gid, mid))
+			if (ClientContext.Current.UserInfo.IsAdmin && ClientContext.Current.Intf.MessageIsAdminPreviewBlocked(gid, mid))
 			{
 				throw new ServerAccessDeniedException("Access denied.");
 			}
@@ -109,7 +109,7 @@ namespace RalviRio.Client
 			RetentionPolicy rentInfo;
 			RetentionPolicy autoInfo;
 			RetentionPolicy delInfos;
-			SessionContext.Current.Intf.RetentionPoliciesGetRetentionDetails(archiveInfo.Gid, archiveInfo.Mid, out rentInfo, out autoInfo, out delInfos);
+			ClientContext.Current.Intf.RetentionPoliciesGetRetentionDetails(archiveInfo.Gid, archiveInfo.Mid, out rentInfo, out autoInfo, out delInfos);
 			AdminTools.MessageRetentionDetailsDialog.ShowDialog(this, rentInfo, autoInfo, delInfos, archiveInfo);
 		}
 

@@ -131,7 +131,7 @@ namespace RalviRio.Client
 				else if (args[0] is SearchFolderKey)
 				{
 					// A search folder was passed. Lookup name, load and search search folder.
-					if (SessionContext.Current.ValidLicense == null)
+					if (ClientContext.Current.ValidLicense == null)
 					{
 						// Without a valid license the search folder is not loaded, and an error is
 						// shown once the type checks finish.
@@ -221,9 +221,9 @@ namespace RalviRio.Client
 				// Only admins trigger the server check; for everyone else the message is never
 				// treated as blocked.
 				bool isMessageBlocked = false;
-				if (SessionContext.Current.UserInfo.IsAdmin)
+				if (ClientContext.Current.UserInfo.IsAdmin)
 				{
-					isMessageBlocked = SessionContext.Current.Intf.MessageIsAdminPreviewBlocked(gid, mid);
+					isMessageBlocked = ClientContext.Current.Intf.MessageIsAdminPreviewBlocked(gid, mid);
 				}
 
 				if(isMessageBlocked)
@@ -298,7 +298,7 @@ namespace RalviRio.Client
 			RetentionPolicy rentInfo;
 			RetentionPolicy autoInfo;
 			RetentionPolicy delInfos;
-			SessionContext.Current.Intf.RetentionPoliciesGetRetentionDetails(archiveInfo.Gid, archiveInfo.Mid, out rentInfo, out autoInfo, out delInfos);
+			ClientContext.Current.Intf.RetentionPoliciesGetRetentionDetails(archiveInfo.Gid, archiveInfo.Mid, out rentInfo, out autoInfo, out delInfos);
 			AdminTools.MessageRetentionDetailsDialog.ShowDialog(this, rentInfo, autoInfo, delInfos, archiveInfo);
 		}
 

@@ -15,10 +15,10 @@ public static class Personalization
     {
         if (ProductInfo.ProductType == ProductType.Home)
         {
-            return SessionContext.Current.StoreGetGlobalProperty("public.personalization.name");
+            return ClientContext.Current.StoreGetGlobalProperty("public.personalization.name");
         }
 
-        UserInfo userInfo = SessionContext.Current.UserInfo;
+        UserInfo userInfo = ClientContext.Current.UserInfo;
         if (!string.IsNullOrEmpty(userInfo.FullName))
         {
             return userInfo.FullName;
@@ -48,7 +48,7 @@ public static class Personalization
     {
         if (CanSetName())
         {
-            SessionContext.Current.StoreSetGlobalProperty("public.personalization.name", value, null);
+            ClientContext.Current.StoreSetGlobalProperty("public.personalization.name", value, null);
             return true;
         }
         return false;

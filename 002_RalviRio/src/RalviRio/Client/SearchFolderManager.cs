@@ -3,7 +3,7 @@
  * "SearchCriteria" category. Listing returns sorted name keys, and loading deserializes one entry.
  * Save-as, rename and delete prompt through dialogs and return false when the user cancels or
  * declines, or true once the server calls are made. Every call goes through
- * SessionContext.Current, so a session must exist first.
+ * ClientContext.Current, so a session must exist first.
  */
 using RalviRio.Common;
 using RalviRio.Common.Types;
@@ -34,7 +34,7 @@ namespace RalviRio.Client
   {
     public static IEnumerable<SearchFolderKey> EnumSearchFolders()
     {
-      var list = new List<string>(SessionContext.Current.Intf.UserDataList(SessionContext.Current.UserName, "SearchCriteria"));
+      var list = new List<string>(ClientContext.Current.Intf.UserDataList(ClientContext.Current.UserName, "SearchCriteria"));
       // The sort is culture-aware and ignores case, so "beta", "Alpha" is ordered Alpha, beta.
       list.Sort(delegate (string a, string b)
       {
@@ -50,7 +50,7 @@ namespace RalviRio.Client
 
     public static MessageSearchCriteria Load(SearchFolderKey searchFolderKey, bool fixDateRange)
     {
-      string serializedCriteria = TextNormalizer.Normalize(SessionContext.Current.Intf.UserDataLoad(SessionContext.Current.UserName, "SearchCriteria", searchFolderKey.Name));
+      string serializedCriteria = TextNormalizer.Normalize(ClientContext.Current.Intf.UserDataLoad(ClientContext.Current.UserName, "SearchCriteria", searchFolderKey.Name));
       // A null result after normalization means no stored entry, and the caller gets null instead
       // of criteria.
       if (serializedCriteria == null) return null;
@@ -74,7 +74,7 @@ namespace RalviRio.Client
       }
       // Array.IndexOf matches names exactly, so a name that differs only in case counts as new and
       // skips the overwrite prompt.
-      if (Array.IndexOf(SessionContext.Current.Intf.UserDataList(SessionContext.Current.UserName, "SearchCriteria"), name) != -1)
+      if (Array.IndexOf(ClientContext.Current.Intf.UserDataList(ClientContext.Current.UserName, "SearchCriteria"), name) != -1)
       {
         if (!MessageDisplay.Confirm(owner, StringResources.ExSearchConfirmOverwrite(name)))
         {
@@ -82,7 +82,7 @@ namespace RalviRio.Client
         }
       }
       string serializedCriteria = searchCriteria.SerializeAsString();
-      SessionContext.Current.Intf.UserDataSave(SessionContext.Current.UserName, "SearchCriteria", name, serializedCriteria);
+      ClientContext.Current.Intf.UserDataSave(ClientContext.Current.UserName, "SearchCriteria", name, serializedCriteria);
       return true;
     }
 
@@ -104,7 +104,7 @@ namespace RalviRio.Client
       {
         return false;
       }
-      if (Array.IndexOf(SessionContext.Current.Intf.UserDataList(SessionContext.Current.UserName, "SearchCriteria"), newName) != -1)
+      if (Array.IndexOf(ClientContext.Current.Intf.UserDataList(ClientContext.Current.UserName, "SearchCriteria"), newName) != -1)
       {
         if (!MessageDisplay.Confirm(owner, StringResources.ExSearchConfirmOverwrite(newName)))
         {
@@ -113,9 +113,9 @@ namespace RalviRio.Client
       }
       // The stored text is copied unchanged and saved under the new name before the old one is
       // deleted, so a failing save leaves the original in place.
-      string serializedCriteria = SessionContext.Current.Intf.UserDataLoad(SessionContext.Current.UserName, "SearchCriteria", oldName);
-      SessionContext.Current.Intf.UserDataSave(SessionContext.Current.UserName, "SearchCriteria", newName, serializedCriteria);
-      SessionContext.Current.Intf.UserDataDelete(SessionContext.Current.UserName, "SearchCriteria", oldName);
+      string serializedCriteria = ClientContext.Current.Intf.UserDataLoad(ClientContext.Current.UserName, "SearchCriteria", oldName);
+      ClientContext.Current.Intf.UserDataSave(ClientContext.Current.UserName, "SearchCriteria", newName, serializedCriteria);
+      ClientContext.Current.Intf.UserDataDelete(ClientContext.Current.UserName, "SearchCriteria", oldName);
       return true;
     }
 
@@ -130,7 +130,7 @@ namespace RalviRio.Client
       {
         return false;
       }
-      SessionContext.Current.Intf.UserDataDelete(SessionContext.Current.UserName, "SearchCriteria", name);
+      ClientContext.Current.Intf.UserDataDelete(ClientContext.Current.UserName, "SearchCriteria", name);
       return true;
     }
   }

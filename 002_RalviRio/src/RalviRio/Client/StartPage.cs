@@ -70,7 +70,7 @@ namespace RalviRio.Client
             this._goJobs = this.CreateEventHandler(WellKnownPage.Jobs);
             this._goExportBackup = this.CreateEventHandler(WellKnownPage.ExportBackup);
 
-            if (SessionContext.Current.ProductType == ProductType.Server)
+            if (ClientContext.Current.ProductType == ProductType.Server)
             {
                 this._goStorageLocations = this.CreateEventHandler(WellKnownPage.StorageLocations);
                 this._goFullTextSearch = this.CreateEventHandler(WellKnownPage.FullTextSearch);
@@ -81,17 +81,17 @@ namespace RalviRio.Client
                 this._goOnlineHelpArchiveInout = this.CreateEventHandler("help", "arch_inout");
             }
 
-            if (SessionContext.Current.ProductType == ProductType.Server || SessionContext.Current.ProductType == ProductType.ServiceProviderEdition)
+            if (ClientContext.Current.ProductType == ProductType.Server || ClientContext.Current.ProductType == ProductType.ServiceProviderEdition)
             {
                 this._goEWSConversion = this.CreateEWSConversionEventHandler();
             }
 
-            if (SessionContext.Current.ProductType == ProductType.Home)
+            if (ClientContext.Current.ProductType == ProductType.Home)
             {
                 this._goHomeGeneral = this.CreateEventHandler(WellKnownPage.HomeGeneral);
             }
 
-            if (SessionContext.Current.ProductType != ProductType.Home)
+            if (ClientContext.Current.ProductType != ProductType.Home)
             {
                 this._goSmtpSettings = this.CreateEventHandler(WellKnownPage.SmtpSettings);
                 this._goDirectoryServices = this.CreateEventHandler(WellKnownPage.DirectoryServices);
@@ -169,7 +169,7 @@ namespace RalviRio.Client
 
                 buttonsToDisplay.Add(this.btnHomeKeyProtection);
 
-                if (SessionContext.Current.Intf.StoreMasterKeyIsPasswordProtected())
+                if (ClientContext.Current.Intf.StoreMasterKeyIsPasswordProtected())
                 {
                     btnHomeKeyProtection.Text = StringResources.HomeButtonChangePassword;
                 }
@@ -178,20 +178,20 @@ namespace RalviRio.Client
                     btnHomeKeyProtection.Text = StringResources.HomeButtonActivatePassword;
                 }
             }
-            if (SessionContext.Current.UserInfo.IsAdmin)
+            if (ClientContext.Current.UserInfo.IsAdmin)
             {
                 buttonsToDisplay.Add(this.btnGoAdminTools);
             }
 
-            if (SessionContext.Current.UserInfo.Auth == AuthType.Database && (SessionContext.Current.UserEffectiveRights & UserRights.ChangePassword) == UserRights.ChangePassword)
+            if (ClientContext.Current.UserInfo.Auth == AuthType.Database && (ClientContext.Current.UserEffectiveRights & UserRights.ChangePassword) == UserRights.ChangePassword)
             {
-                if (ProductInfo.ProductType == ProductType.Server || (ProductInfo.ProductType == ProductType.ServiceProviderEdition && !(SessionContext.Current.UserName == "$archiveadmin" || SessionContext.Current.UserName == "$sysadmin")))
+                if (ProductInfo.ProductType == ProductType.Server || (ProductInfo.ProductType == ProductType.ServiceProviderEdition && !(ClientContext.Current.UserName == "$archiveadmin" || ClientContext.Current.UserName == "$sysadmin")))
                 {
                     buttonsToDisplay.Add(this.btnManagePasswords);
                 }
             }
 
-            if (SessionContext.Current.UsedAuthentication == AuthType.Database && ProductInfo.ProductType != ProductType.Home)
+            if (ClientContext.Current.UsedAuthentication == AuthType.Database && ProductInfo.ProductType != ProductType.Home)
             {
                 buttonsToDisplay.Add(this.btnLogout);
             }
@@ -267,7 +267,7 @@ namespace RalviRio.Client
         private void RefreshDashboard()
         {
             this.dashboard.Reset();
-            if (SessionContext.Current.UserInfo.IsAdmin)
+            if (ClientContext.Current.UserInfo.IsAdmin)
             {
                 this.pnlLoadingDashboard.Show();
                 this._currentDashboardGetInfoThread = new Thread(this.DashboardGetInfoThreadStart);
@@ -290,7 +290,7 @@ namespace RalviRio.Client
                 string homeBasePath = "";
                 try
                 {
-                    info = SessionContext.Current.Intf.DashboardGetInfo(DateTime.Now.AddDays(-7).Date.ToUniversalTime());
+                    info = ClientContext.Current.Intf.DashboardGetInfo(DateTime.Now.AddDays(-7).Date.ToUniversalTime());
 
                     if (ProductInfo.ProductType == ProductType.Home)
                     {
@@ -300,7 +300,7 @@ namespace RalviRio.Client
                         }
                         else
                         {
-                            homeBasePath = SessionContext.Current.Intf.StoreGetPath();
+                            homeBasePath = ClientContext.Current.Intf.StoreGetPath();
                         }
                         homeDiskSizeMB = FileListing.GetDirectorySize(homeBasePath) / 1024 / 1024 + 1;
                     }
@@ -376,7 +376,7 @@ namespace RalviRio.Client
             List<DashboardTextRow.TextElement> appVersionElements = new List<DashboardTextRow.TextElement>();
             List<DashboardTextRow.TextElement> updateMessageElements = new List<DashboardTextRow.TextElement>();
             List<DashboardTextRow.TextElement> updateActionElements = new List<DashboardTextRow.TextElement>();
-            if (SessionContext.Current.ProductType == ProductType.Server)
+            if (ClientContext.Current.ProductType == ProductType.Server)
             {
                 if (info.UpdateAvailable != YesNoContract.No)
                 {
@@ -453,7 +453,7 @@ namespace RalviRio.Client
             group.AddRow(SRDashboard.ComplianceRetentionPoliciesDesc, SRDashboard.ComplianceRetentionPoliciesStatistics(info.ComplianceRetentionPoliciesCount, info.ComplianceRetentionPoliciesEnabledCount, info.ComplianceRetentionPoliciesAutomaticDeletionCount), this._goComplianceGeneral);
             group.AddRow(SRDashboard.ComplianceLegalHoldDesc, info.ComplianceGlobalLegalHoldEnabled ? SRDashboard.Enabled : SRDashboard.Disabled, this._goComplianceGeneral);
             group.AddRow(SRDashboard.ComplianceAuditingDesc, String.Format(SRDashboard.ComplianceAuditing, info.ComplianceAuditEventTypesEnabled, info.ComplianceAuditEventTypesTotal), this._goAuditing);
-            if (SessionContext.Current.ProductType == ProductType.ServiceProviderEdition)
+            if (ClientContext.Current.ProductType == ProductType.ServiceProviderEdition)
             {
                 group.AddRow(SRDashboard.ComplianceArchiveAdminAccessEnabledDesc, info.ComplianceArchiveAdminAccessEnabled ? SRDashboard.Enabled : SRDashboard.Disabled);
             }
@@ -473,9 +473,9 @@ namespace RalviRio.Client
 
             #region License
 
-            if (SessionContext.Current.ProductType != ProductType.ServiceProviderEdition)
+            if (ClientContext.Current.ProductType != ProductType.ServiceProviderEdition)
             {
-                LicenseInfo validLicense = SessionContext.Current.ValidLicense;
+                LicenseInfo validLicense = ClientContext.Current.ValidLicense;
                 group = this.dashboard.AddGroup(SRDashboard.LicenseDesc);
                 if (validLicense != null)
                 {
@@ -783,7 +783,7 @@ namespace RalviRio.Client
                             break;
                         case "DashboardMsgSearchIndexRebuildNeeded":
                         case "IndexAttachmentFilterMissing":
-                            if (SessionContext.Current.ProductType == ProductType.Home)
+                            if (ClientContext.Current.ProductType == ProductType.Home)
                             {
                                 invokeHandler = this._goHomeGeneral;
                             }
@@ -855,7 +855,7 @@ namespace RalviRio.Client
             #region Server
 
             group = this.dashboard.AddGroup(SRDashboard.UserServerDesc);
-            group.AddRow(SRDashboard.UserServerConnectedToDesc, ((ServerConnection)(object)SessionContext.Current).Host);
+            group.AddRow(SRDashboard.UserServerConnectedToDesc, ((ServerConnection)(object)ClientContext.Current).Host);
 
             #endregion
 
@@ -1015,7 +1015,7 @@ namespace RalviRio.Client
 
         private void btnCreateBackup_Click(object sender, EventArgs e)
         {
-            bool masterKeyPasswordProtected = SessionContext.Current.Intf.StoreMasterKeyIsPasswordProtected();
+            bool masterKeyPasswordProtected = ClientContext.Current.Intf.StoreMasterKeyIsPasswordProtected();
             bool backupSucceeded = CreateBackupTool.Execute(this);
             if (masterKeyPasswordProtected && backupSucceeded)
             {
@@ -1026,7 +1026,7 @@ namespace RalviRio.Client
 
         private void btnHomeKeyProtection_Click(object sender, EventArgs e)
         {
-            if(SessionContext.Current.Intf.StoreMasterKeyIsPasswordProtected())
+            if(ClientContext.Current.Intf.StoreMasterKeyIsPasswordProtected())
             {
                 if (ArchiveProtectionDialog.ChangePassword(this))
                 {

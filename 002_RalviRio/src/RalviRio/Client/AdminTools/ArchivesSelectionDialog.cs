@@ -122,7 +122,7 @@ namespace RalviRio.Client.AdminTools
 
             if (!readOnly)
             {
-                var children = ApplicationContext.Current.Intf.FolderGetChildFolders(null, 1, false);
+                var children = ClientContext.Current.Intf.FolderGetChildFolders(null, 1, false);
 
                 foreach (var item in children.ChildFolders.Where(folderTreeNode => !string.IsNullOrWhiteSpace(folderTreeNode.Name)).Select(folderTreeNode => folderTreeNode.Name)
                                                            .Concat(archivesMaybeNotInBackend)

@@ -19,7 +19,7 @@ namespace RalviRio.Client.AdminTools
                 fromIncluding = fromIncluding.AddDays(-1);
 
                 var dayCount = (toExcluding - fromIncluding).Days;
-                ApplicationContext.Current.Intf.AuditLogSetPercentProgress(terminalID, 0);
+                ClientContext.Current.Intf.AuditLogSetPercentProgress(terminalID, 0);
 
                 var pgr = new ProgressRange(0, dayCount);
 
@@ -31,10 +31,10 @@ namespace RalviRio.Client.AdminTools
                 for (var i = 0; i < dayCount; i++)
                 {
                     var day = fromIncluding.AddDays(i);
-                    ApplicationContext.Current.Intf.AuditLogSetPercentProgress(terminalID, pgr.GetProgressPercentage(i, dayCount));
+                    ClientContext.Current.Intf.AuditLogSetPercentProgress(terminalID, pgr.GetProgressPercentage(i, dayCount));
 
                     // get data
-                    var fileData = ApplicationContext.Current.Intf.AuditLogGetExportDataForDate(terminalID, day);
+                    var fileData = ClientContext.Current.Intf.AuditLogGetExportDataForDate(terminalID, day);
                     if (fileData.Length >= 5)
                     {
                         // save
@@ -50,12 +50,12 @@ namespace RalviRio.Client.AdminTools
                         // delete
                         if (deleteAfterExport)
                         {
-                            ApplicationContext.Current.Intf.AuditLogDeleteLogFilesForDate(terminalID, day, reason);
+                            ClientContext.Current.Intf.AuditLogDeleteLogFilesForDate(terminalID, day, reason);
                         }
                     }
                 }
 
-                ApplicationContext.Current.Intf.AuditLogSetPercentProgress(terminalID, 100);
+                ClientContext.Current.Intf.AuditLogSetPercentProgress(terminalID, 100);
                 return null;
             }, "AuditLog_Export", true);
         }

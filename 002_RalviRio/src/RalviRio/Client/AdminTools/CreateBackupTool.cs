@@ -20,7 +20,7 @@ namespace RalviRio.Client.AdminTools
                 fbd.SelectedPath = lastHomeBackupTarget;
             }
 
-            var sourceFolder = LicenseInfo.ProductType == ProductType.Home && PortableMode.IsPortable ? PortableMode.PortableBaseDirectory : ApplicationContext.Current.Intf.StoreGetPath();
+            var sourceFolder = LicenseInfo.ProductType == ProductType.Home && PortableMode.IsPortable ? PortableMode.PortableBaseDirectory : ClientContext.Current.Intf.StoreGetPath();
 
             while (fbd.ShowDialog(owner) == DialogResult.OK)
             {
@@ -41,7 +41,7 @@ namespace RalviRio.Client.AdminTools
                 {
                     TerminalProgressDialog.Run(owner, (terminalID) =>
                     {
-                        ApplicationContext.Current.Intf.StoreBackupHome(terminalID, sourceFolder, targetFolder);
+                        ClientContext.Current.Intf.StoreBackupHome(terminalID, sourceFolder, targetFolder);
                         return null;
                     }, "CreateBackupTool_Execute", true);
                 }

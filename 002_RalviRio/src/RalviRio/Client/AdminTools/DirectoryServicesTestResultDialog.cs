@@ -163,7 +163,7 @@ namespace RalviRio.Client.AdminTools
                 }
                 );
 
-            var ldapType = ApplicationContext.Current.GlobalProperties["public.ldap.type"];
+            var ldapType = ClientContext.Current.GlobalProperties["public.ldap.type"];
             if (!DirectoryIdentifierResolver.TryGetIdentifierFromType(ldapType, info.UserName, info.DistinguishedName, tryGetSmtpAddress, out loginName))
             {
                 return false;
@@ -174,7 +174,7 @@ namespace RalviRio.Client.AdminTools
                 ProgressFlags.Threadsafe,
                 delegate(ProgressContext dialog)
                 {
-                   passwordValid = ApplicationContext.Current.Intf.DirectoryTestAuthentication(loginName, password);
+                   passwordValid = ClientContext.Current.Intf.DirectoryTestAuthentication(loginName, password);
                 }
                 );
 
@@ -194,7 +194,7 @@ namespace RalviRio.Client.AdminTools
                 return;
             }
 
-            var initResponse = ApplicationContext.Current.Intf.DirectoryInitOpenIDAuthenticationTest(info.UserName);
+            var initResponse = ClientContext.Current.Intf.DirectoryInitOpenIDAuthenticationTest(info.UserName);
             switch (initResponse.AuthenticationType)
             {
                 case OpenIdAuthenticationType.Internal:
@@ -246,7 +246,7 @@ namespace RalviRio.Client.AdminTools
                                     }
 
                                     dialog.SafeToCancel();
-                                    sessionStateResponse = ApplicationContext.Current.Intf.AuthenticationSessionGetState(initResponse.AuthenticationSessionID.Value);
+                                    sessionStateResponse = ClientContext.Current.Intf.AuthenticationSessionGetState(initResponse.AuthenticationSessionID.Value);
                                     if (sessionStateResponse.State != OpenIdStatus.OpenIDConnectInProgress)
                                     {
                                         break;

@@ -26,8 +26,8 @@ namespace RalviRio.Client.AdminTools
 		{
 			using ( FileGroupAutoCreateDialog dialog = new FileGroupAutoCreateDialog() )
 			{
-				String storePath = ApplicationContext.Current.Intf.StoreGetPath();
-				AutoCreateConfiguration config = ApplicationContext.Current.Intf.StoreGetAutoCreateConfiguration();
+				String storePath = ClientContext.Current.Intf.StoreGetPath();
+				AutoCreateConfiguration config = ClientContext.Current.Intf.StoreGetAutoCreateConfiguration();
 
 				dialog.edtSizeThreshold.Text = config.SizeThreshold?.ToString();
 				dialog.chkSizeThreshold.Checked = config.SizeThreshold != null;
@@ -54,7 +54,7 @@ namespace RalviRio.Client.AdminTools
 						SizeThreshold = dialog.chkSizeThreshold.Checked ? TextNormalizer.ToInt32( dialog.edtSizeThreshold.Text ) : null,
 					};
 
-					ApplicationContext.Current.Intf.StoreSetAutoCreateConfiguration( settings );
+					ClientContext.Current.Intf.StoreSetAutoCreateConfiguration( settings );
 					return true;
 				}
 				else

@@ -52,7 +52,7 @@ namespace RalviRio.Client.AdminTools
             }
 
             this.fileGroup = fileGroup;
-            var passphraseDescription = ApplicationContext.Current.Intf.FileGroupGetPassphraseDescription(fileGroup.FileGroupID);
+            var passphraseDescription = ClientContext.Current.Intf.FileGroupGetPassphraseDescription(fileGroup.FileGroupID);
             this.askForProductKey = passphraseDescription.Kind == PassphraseKind.ProductKey;
 
             edtPassphrase.CharacterCasing = askForProductKey ? CharacterCasing.Upper : CharacterCasing.Lower;
@@ -97,7 +97,7 @@ namespace RalviRio.Client.AdminTools
             }
 
             if (edtPassphrase.TextNormalized != null &&
-                ApplicationContext.Current.Intf.FileGroupEnsureKeyFileIsCurrent(this.fileGroup.FileGroupID, edtPassphrase.TextNormalized))
+                ClientContext.Current.Intf.FileGroupEnsureKeyFileIsCurrent(this.fileGroup.FileGroupID, edtPassphrase.TextNormalized))
             {
                 this.DialogResult = DialogResult.OK;
             }

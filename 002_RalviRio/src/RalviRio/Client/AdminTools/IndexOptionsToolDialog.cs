@@ -62,7 +62,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void Initialize()
 		{
-			string strValue = ApplicationContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
+			string strValue = ClientContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
 			string[] activeExtensions = FileExtensionHelper.NormalizeExtensions(strValue);
 			var activeExtensionSet = new HashSet<string>(activeExtensions);
 
@@ -73,7 +73,7 @@ namespace RalviRio.Client.AdminTools
 
 			UpdateEdtAttachments(activeExtensions);
 
-			bool indexAttachmentsOfPdf = ApplicationContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false;
+			bool indexAttachmentsOfPdf = ClientContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false;
 			this.chkIndexAttachmentsOfPdf.Checked = indexAttachmentsOfPdf;
 			this.chkIndexAttachmentsOfPdf.Enabled = this.filterPDF.Selected;
 
@@ -124,7 +124,7 @@ namespace RalviRio.Client.AdminTools
 
 			if (combinedSelection.Count > 0)
 			{
-				string[] missing = ApplicationContext.Current.Intf.ServerGetMissingFilters(combinedSelection.Select(f => "." + f).ToArray());
+				string[] missing = ClientContext.Current.Intf.ServerGetMissingFilters(combinedSelection.Select(f => "." + f).ToArray());
 				if (missing.Length > 0)
 				{
 					string msg = StringResources.IndexOptionsMissingFilters + Environment.NewLine + Environment.NewLine + String.Join(Environment.NewLine, missing);
@@ -137,8 +137,8 @@ namespace RalviRio.Client.AdminTools
 
 			var combinedSelectionList = combinedSelection.ToList();
 			combinedSelectionList.Sort(StringComparer.InvariantCulture);
-			ApplicationContext.Current.StoreSetGlobalProperty("system.archiving.indexAttachments", String.Join(" ", combinedSelectionList), null);
-			ApplicationContext.Current.GlobalProperties.Write("system.archiving.indexPDFAttachments", this.chkIndexAttachmentsOfPdf.Checked);
+			ClientContext.Current.StoreSetGlobalProperty("system.archiving.indexAttachments", String.Join(" ", combinedSelectionList), null);
+			ClientContext.Current.GlobalProperties.Write("system.archiving.indexPDFAttachments", this.chkIndexAttachmentsOfPdf.Checked);
 			this.DialogResult = DialogResult.OK;
 		}
 

@@ -134,7 +134,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				// The server attempts a write in the folder; any exception means the folder could
 				// not be written.
-				ApplicationContext.Current.Intf.FileSystemTestWrite(normalizedPath);
+				ClientContext.Current.Intf.FileSystemTestWrite(normalizedPath);
 			}
 			catch (Exception)
 			{

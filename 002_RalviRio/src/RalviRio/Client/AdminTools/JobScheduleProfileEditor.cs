@@ -53,7 +53,7 @@ namespace RalviRio.Client.AdminTools
 				return; // Do not initialize controls.
 			}
 
-			profiles = ApplicationContext.Current.Intf.ProfileList(null, null);
+			profiles = ClientContext.Current.Intf.ProfileList(null, null);
 		}
 
 		/// <summary>

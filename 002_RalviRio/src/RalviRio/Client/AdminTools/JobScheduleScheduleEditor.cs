@@ -83,7 +83,7 @@ namespace RalviRio.Client.AdminTools
 			dtpOnceTime.MakeTimePicker();
 			dtpTriggerWeeklyTime.MakeTimePicker();
 
-			_timeZones = ApplicationContext.Current.Intf.TimeZoneList();
+			_timeZones = ClientContext.Current.Intf.TimeZoneList();
 
 			cmbOccurs.Items.Add(StringResources.JobOccursOnce);
 			cmbOccurs.Items.Add(StringResources.JobOccursInterval);

@@ -28,7 +28,7 @@ namespace RalviRio.Client.AdminTools
 				{
 					job = new ScheduledJob();
 					job.JobSchedule = new JobSchedule { Kind = ScheduleType.Daily, Enabled = true, TimeZoneID = TimeZoneInfo.Local.Id };
-					job.Owner = ApplicationContext.Current.UserName;
+					job.Owner = ClientContext.Current.UserName;
 				}
 
 				//NOTE: the editor will dermine if a custom editor should be used

@@ -66,7 +66,7 @@ namespace RalviRio.Client.AdminTools
 				case KnownJob.RunProfile:
 					return command + " --id=0";
 				case KnownJob.SendStatusReport:
-					return command + " --timespan=" + DateRangeConverter.GetStatusReportParamValue(DateRangeConverter.StatusReportDefaultIndex) + " --timeZoneId=\"" + System.TimeZoneInfo.Local.Id + "\" --recipients=\"" + ApplicationContext.Current.GlobalProperties["smtp.default.rcptEmailAddresses"] + "\"";
+					return command + " --timespan=" + DateRangeConverter.GetStatusReportParamValue(DateRangeConverter.StatusReportDefaultIndex) + " --timeZoneId=\"" + System.TimeZoneInfo.Local.Id + "\" --recipients=\"" + ClientContext.Current.GlobalProperties["smtp.default.rcptEmailAddresses"] + "\"";
 				default:
 					return command;
 			}

@@ -60,7 +60,7 @@ namespace RalviRio.Client.AdminTools
 			// Copying into a List allows in-place sorting; an empty result leaves the grid empty
 			// after the clear below.
 			List<SessionInfo> activeSessionList = new List< SessionInfo >(
-                ApplicationContext.Current.Intf.ActiveSessionList() );
+                ClientContext.Current.Intf.ActiveSessionList() );
 
 			// List.Sort is not stable, so sessions with equal creation times may appear in either
 			// order.

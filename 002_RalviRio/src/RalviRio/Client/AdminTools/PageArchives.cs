@@ -97,7 +97,7 @@ namespace RalviRio.Client.AdminTools
 			grid.SmallImageList = ImageListFactory.CreateSmallImageList(
 				new[] { Icons.FolderClosed16, Icons.FolderClosedUser16 });
 
-			miArchivesDelete.Visible = !ApplicationContext.Current.UserInfo.IsCloudArchiveAdmin;
+			miArchivesDelete.Visible = !ClientContext.Current.UserInfo.IsCloudArchiveAdmin;
 		}
 
 		protected override void Dispose(bool disposing)
@@ -167,7 +167,7 @@ namespace RalviRio.Client.AdminTools
 				statTable.Clear();
 
 				FolderStatistics result = (FolderStatistics)TerminalSimpleProgressDialog.Run(this, StringResources.StatisticsCalculating, true, terminalID =>
-					ApplicationContext.Current.Intf.StoreGetFolderStatistics(terminalID, chkGridIncludeStatistics.Checked, null));
+					ClientContext.Current.Intf.StoreGetFolderStatistics(terminalID, chkGridIncludeStatistics.Checked, null));
 
 				long bytes = 0;
 
@@ -249,7 +249,7 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 
-			ArchiveRenameWarning renameWarnings = ApplicationContext.Current.Intf.ArchiveGetRenameWarnings(oldPath, newPath);
+			ArchiveRenameWarning renameWarnings = ClientContext.Current.Intf.ArchiveGetRenameWarnings(oldPath, newPath);
 			if (renameWarnings > 0 && !MessageReporter.WarningYesNo(this, RenameWarningFormatter.GenerateText(renameWarnings, oldPath, newPath)))
 			{
 				return;
@@ -257,7 +257,7 @@ namespace RalviRio.Client.AdminTools
 
 			TerminalSimpleProgressDialog.Run(this, StringResources.ArchiveRenaming, false, terminalID =>
 			{
-				ApplicationContext.Current.Intf.FolderMove(terminalID, oldPath, newPath);
+				ClientContext.Current.Intf.FolderMove(terminalID, oldPath, newPath);
 				return null;
 			});
 

@@ -61,7 +61,7 @@ namespace RalviRio.Client.AdminTools
 			});
 			foreach (AuditEventType item in list)
 			{
-				if (ApplicationContext.Current.ProductType == ProductType.ServiceProviderEdition)
+				if (ClientContext.Current.ProductType == ProductType.ServiceProviderEdition)
 				{
 					if ((FlagsHelper.IsSet<ProductFlags>(AuditEventCatalog.Get(item).Usage, ProductFlags.RalviRioCloudEdition) == false))
 						continue;
@@ -115,7 +115,7 @@ namespace RalviRio.Client.AdminTools
 
 			TerminalSimpleProgressDialog.Run(this, SRCompliance.AuditLogRetrieving, false, terminalID =>
 			{
-				_auditEvents = ApplicationContext.Current.Intf.AuditLogReadEvents(
+				_auditEvents = ClientContext.Current.Intf.AuditLogReadEvents(
 						terminalID, dateRange.FromIncluding, dateRange.ToExcluding,
 						filterEventType, filterUserName,
 						null, maxResults.Value, out resultContainsAllResults);
@@ -286,7 +286,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void btnFilterUserNameBrowse_Click(object sender, EventArgs e)
 		{
-			UserInfo userInfo = UserBrowserDialog.ShowDialog(this, ApplicationContext.Current.Intf.UserList(false, false));
+			UserInfo userInfo = UserBrowserDialog.ShowDialog(this, ClientContext.Current.Intf.UserList(false, false));
 			if (userInfo != null)
 				edtFilterUserName.Text = userInfo.UserName;
 		}

@@ -60,7 +60,7 @@ namespace RalviRio.Client.AdminTools
 
         public void Initialize()
         {
-            if (ApplicationContext.Current.UserInfo.IsCloudArchiveAdmin)
+            if (ClientContext.Current.UserInfo.IsCloudArchiveAdmin)
             {
                 this.SuspendLayout();
                 var delta = this.lblGlobalLegalHoldTitle.Top - this.lblAdminPreviewBlockedTitle.Top;
@@ -104,11 +104,11 @@ namespace RalviRio.Client.AdminTools
 
         private void DoRefresh()
         {
-            bool adminPreviewBlocked = ApplicationContext.Current.StoreGetGlobalPropertyBool("compliance.adminPreviewBlocked") ?? false;
-            bool globalLegalHold = ApplicationContext.Current.StoreGetGlobalPropertyBool("compliance.globalLegalHoldEnabled") ?? false;
-            bool passwordPolicyEnabled = ApplicationContext.Current.StoreGetGlobalPropertyBool("compliance.passwordPolicyEnabled") ?? true;
+            bool adminPreviewBlocked = ClientContext.Current.StoreGetGlobalPropertyBool("compliance.adminPreviewBlocked") ?? false;
+            bool globalLegalHold = ClientContext.Current.StoreGetGlobalPropertyBool("compliance.globalLegalHoldEnabled") ?? false;
+            bool passwordPolicyEnabled = ClientContext.Current.StoreGetGlobalPropertyBool("compliance.passwordPolicyEnabled") ?? true;
 
-            if (!ApplicationContext.Current.UserInfo.IsCloudArchiveAdmin)
+            if (!ClientContext.Current.UserInfo.IsCloudArchiveAdmin)
             {
                 if (adminPreviewBlocked)
                 {
@@ -128,7 +128,7 @@ namespace RalviRio.Client.AdminTools
                                                                 : SRCompliance.GlobalRetentionPoliciesDescription;
                 this.lblGlobalRetentionPoliciesStatistics.Text =
                     BuildRetentionPoliciesStatisticsText(
-                        ApplicationContext.Current.Intf.RetentionPoliciesGet()
+                        ClientContext.Current.Intf.RetentionPoliciesGet()
                     );
             }
 
@@ -172,7 +172,7 @@ namespace RalviRio.Client.AdminTools
 
         private void btnSetAdminPreviewBlocked_Click(object sender, EventArgs e)
         {
-            var userNeedsToEnterPassword = ApplicationContext.Current.UsedAuthentication != Authentication.AuthenticationMethod.ExternalAuth;
+            var userNeedsToEnterPassword = ClientContext.Current.UsedAuthentication != Authentication.AuthenticationMethod.ExternalAuth;
 
             var value = (bool)this.btnSetAdminPreviewBlocked.Tag;
 
@@ -217,7 +217,7 @@ namespace RalviRio.Client.AdminTools
 
         private void btnPasswordPolicy_Click(object sender, EventArgs e)
         {
-            var userNeedsToEnterPassword = ApplicationContext.Current.UsedAuthentication != Authentication.AuthenticationMethod.ExternalAuth;
+            var userNeedsToEnterPassword = ClientContext.Current.UsedAuthentication != Authentication.AuthenticationMethod.ExternalAuth;
 
             var value = (bool)this.btnPasswordPolicy.Tag;
 
@@ -243,26 +243,26 @@ namespace RalviRio.Client.AdminTools
 
         private void DoSetAdminPreviewBlocked(bool value, string reason)
         {
-            ApplicationContext.Current.StoreSetGlobalProperty("compliance.adminPreviewBlocked", value, reason);
+            ClientContext.Current.StoreSetGlobalProperty("compliance.adminPreviewBlocked", value, reason);
             this.DoRefresh();
         }
 
         private void OpenRetentionPoliciesDialog()
         {
-            var existingPolicies = ApplicationContext.Current.Intf.RetentionPoliciesGet();
+            var existingPolicies = ClientContext.Current.Intf.RetentionPoliciesGet();
             var dialog = RetentionPoliciesDialog.ShowDialog(this, existingPolicies);
             if (dialog == null)
             {
                 return;
             }
 
-            ApplicationContext.Current.Intf.RetentionPoliciesSet(dialog);
+            ClientContext.Current.Intf.RetentionPoliciesSet(dialog);
             this.DoRefresh();
         }
 
         private void DoSetGlobalLegalHoldEnabled(bool value)
         {
-            ApplicationContext.Current.StoreSetGlobalProperty("compliance.globalLegalHoldEnabled", value, null);
+            ClientContext.Current.StoreSetGlobalProperty("compliance.globalLegalHoldEnabled", value, null);
             this.DoRefresh();
         }
 
@@ -281,7 +281,7 @@ namespace RalviRio.Client.AdminTools
                         {
                             try
                             {
-                                ApplicationContext.Current.Intf.PasswordPolicyCheck(newPassword, userName);
+                                ClientContext.Current.Intf.PasswordPolicyCheck(newPassword, userName);
                                 password = newPassword;
                                 return null;
                             }
@@ -300,7 +300,7 @@ namespace RalviRio.Client.AdminTools
                 ProgressFlags.Threadsafe,
                 _ =>
                     {
-                        ApplicationContext.Current.Intf.UserAdd(
+                        ClientContext.Current.Intf.UserAdd(
                             userName: userName,
                             password: password,
                             userDomain: null,
@@ -310,12 +310,12 @@ namespace RalviRio.Client.AdminTools
                             capabilities: LoginPrivilege.All,
                             authenticationType: AuthenticationMode.Integrated);
 
-                        ApplicationContext.Current.Intf.UserSetFolderAccess(
+                        ClientContext.Current.Intf.UserSetFolderAccess(
                             userName: userName,
                             folderName: userName,
                             access: FolderAccess.Read);
 
-                        var folderResult = ApplicationContext.Current.Intf.FolderGetChildFolders(
+                        var folderResult = ClientContext.Current.Intf.FolderGetChildFolders(
                             parentFolderName: null,
                             recurse: 1,
                             skipFoldersWithoutAccess: false);
@@ -324,7 +324,7 @@ namespace RalviRio.Client.AdminTools
                         {
                             foreach (var folder in folderResult.ChildFolders)
                             {
-                                ApplicationContext.Current.Intf.UserSetFolderAccess(
+                                ClientContext.Current.Intf.UserSetFolderAccess(
                                     userName: userName,
                                     folderName: folder.Name,
                                     access: FolderAccess.Read);
@@ -335,7 +335,7 @@ namespace RalviRio.Client.AdminTools
                         {
                             Name = StringResources.JobTitleUpdateReadOnlyAccessToAllArchivesForUser(userName),
                             Action = $"SetUserPrivilegesOnAllFolders --userName={userName} --privileges=read",
-                            Owner = ApplicationContext.Current.UserName,
+                            Owner = ClientContext.Current.UserName,
                             JobSchedule = new JobSchedule
                             {
                                 Enabled = true,
@@ -345,7 +345,7 @@ namespace RalviRio.Client.AdminTools
                             }
                         };
 
-                        ApplicationContext.Current.Intf.JobAddOrUpdate(setFolderPrivilegesJob);
+                        ClientContext.Current.Intf.JobAddOrUpdate(setFolderPrivilegesJob);
                     });
 
             this.Host.RefreshFolders();
@@ -355,7 +355,7 @@ namespace RalviRio.Client.AdminTools
 
         private void DoSetPasswordPolicyEnabled(bool value, string reason)
         {
-            ApplicationContext.Current.StoreSetGlobalProperty("compliance.passwordPolicyEnabled", value, reason);
+            ClientContext.Current.StoreSetGlobalProperty("compliance.passwordPolicyEnabled", value, reason);
             this.DoRefresh();
         }
 

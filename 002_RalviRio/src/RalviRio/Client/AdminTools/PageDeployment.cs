@@ -58,12 +58,12 @@ namespace RalviRio.Client.AdminTools
                 }
             }
 
-            this.lblWebAccessUri.Visible = ApplicationContext.Current.UserInfo.IsCloudArchiveAdmin;
-            this.edtWebAccessUri.Visible = ApplicationContext.Current.UserInfo.IsCloudArchiveAdmin;
+            this.lblWebAccessUri.Visible = ClientContext.Current.UserInfo.IsCloudArchiveAdmin;
+            this.edtWebAccessUri.Visible = ClientContext.Current.UserInfo.IsCloudArchiveAdmin;
 
-            if (ApplicationContext.Current.UserInfo.IsCloudArchiveAdmin)
+            if (ClientContext.Current.UserInfo.IsCloudArchiveAdmin)
             {
-                this.edtWebAccessUri.Text = this.GetDefaultWebAccessUri(ApplicationContext.Current);
+                this.edtWebAccessUri.Text = this.GetDefaultWebAccessUri(ClientContext.Current);
             }
             else
             {
@@ -93,7 +93,7 @@ namespace RalviRio.Client.AdminTools
         }
         private void btnDownloadManifest_Click(object sender, EventArgs e)
         {
-            string text = ApplicationContext.Current.UserInfo.IsCloudArchiveAdmin ? this.edtWebAccessUri.Text : this.GetDefaultWebAccessUri(ApplicationContext.Current);
+            string text = ClientContext.Current.UserInfo.IsCloudArchiveAdmin ? this.edtWebAccessUri.Text : this.GetDefaultWebAccessUri(ClientContext.Current);
 
             if (string.IsNullOrWhiteSpace(text) || !Uri.TryCreate(text, UriKind.Absolute, out Uri uri) || !(uri.Scheme == Uri.UriSchemeHttps))
             {
@@ -133,21 +133,21 @@ namespace RalviRio.Client.AdminTools
         }
         private static Guid GetId()
         {
-            string id = ApplicationContext.Current.StoreGetGlobalProperty("teamsapp.AppId");
+            string id = ClientContext.Current.StoreGetGlobalProperty("teamsapp.AppId");
             if (string.IsNullOrWhiteSpace(id))
             {
                 id = Guid.NewGuid().ToString();
-                ApplicationContext.Current.StoreSetGlobalProperty("teamsapp.AppId", id.ToString(), null);
+                ClientContext.Current.StoreSetGlobalProperty("teamsapp.AppId", id.ToString(), null);
             }
 
             return Guid.Parse(id);
         }
         private static string GetUpdatedVersion()
         {
-            string str = ApplicationContext.Current.StoreGetGlobalProperty("teamsapp.Version");
+            string str = ClientContext.Current.StoreGetGlobalProperty("teamsapp.Version");
             string appVersion = AppPackaging.GetNextAppVersion(string.IsNullOrWhiteSpace(str) ? null : new Version(str), new Version(RalviRio.Core.MSEnv.AppVersion)).ToString(3);
 
-            ApplicationContext.Current.StoreSetGlobalProperty("teamsapp.Version", appVersion, null);
+            ClientContext.Current.StoreSetGlobalProperty("teamsapp.Version", appVersion, null);
 
             return appVersion;
         }

@@ -72,7 +72,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			DisposeHelper.DisposeAndNull(ref _subpage);
 
-			string _type = ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.type");
+			string _type = ClientContext.Current.StoreGetGlobalProperty("public.ldap.type");
 
 			cmbType.SelectValue(_type);
 
@@ -83,7 +83,7 @@ namespace RalviRio.Client.AdminTools
 					break;
 
 				case "MDaemon":
-					if ( ApplicationContext.Current.ProductType != ProductType.ServiceProviderEdition )
+					if ( ClientContext.Current.ProductType != ProductType.ServiceProviderEdition )
 						_subpage = new PageDirectoryServicesMDaemon();
 					break;
 
@@ -147,7 +147,7 @@ namespace RalviRio.Client.AdminTools
 			cmbType.Items.Add(new ComboItem<string>("Kerio Connect", "Kerio"));
 			cmbType.Items.Add(new ComboItem<string>("LDAP Generic", "LdapGeneric"));
 
-			if ( ApplicationContext.Current.ProductType != ProductType.ServiceProviderEdition )
+			if ( ClientContext.Current.ProductType != ProductType.ServiceProviderEdition )
 				cmbType.Items.Add(new ComboItem<string>("MDaemon USERLIST.DAT", "MDaemon"));
 
 			cmbType.Items.Add(new ComboItem<string>("Microsoft 365", "Office365OpenIDConnect"));
@@ -175,7 +175,7 @@ namespace RalviRio.Client.AdminTools
 			DirectorySyncResult[] userList = null;
 
 			ProgressDialog.Show(this, ProgressFlags.NoStop | (dryRun ? ProgressFlags.NoDetail : 0), delegate(ProgressContext monitor) {
-				userList = ApplicationContext.Current.Intf.DirectorySync(dryRun);
+				userList = ClientContext.Current.Intf.DirectorySync(dryRun);
 			});
 
 			if ( !dryRun )
@@ -198,7 +198,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			InternalWriteSettings();
 
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.type", cmbType.GetSelectedListItemValue<string>());
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.type", cmbType.GetSelectedListItemValue<string>());
 
 			DoRefresh();
 		}
@@ -220,13 +220,13 @@ namespace RalviRio.Client.AdminTools
 		{
 			((IPageDirectoryServicesSubpage)_subpage).ReadSettings();
 
-			var p = ApplicationContext.Current.GlobalProperties;
+			var p = ClientContext.Current.GlobalProperties;
 			chkDeleteUsers.Checked = p.ReadBoolean("public.ldap.general.deleteUsers") ?? false;
 		}
 
 		private bool InternalWriteSettings()
 		{
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.general.deleteUsers", chkDeleteUsers.Checked);
+			ClientContext.Current.GlobalProperties.Write("public.ldap.general.deleteUsers", chkDeleteUsers.Checked);
 
 			return ((IPageDirectoryServicesSubpage)_subpage).WriteSettings();
 		}
@@ -240,7 +240,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			InternalWriteSettings();
 
-			var p = ApplicationContext.Current.GlobalProperties;
+			var p = ClientContext.Current.GlobalProperties;
 
 			UserRights rights = (UserRights)(p.ReadInt32("public.ldap.defaultPriv.rights") ?? 1);
 			LoginPrivilege logins = (LoginPrivilege)(p.ReadInt32("public.ldap.defaultPriv.login") ?? 63);
@@ -248,7 +248,7 @@ namespace RalviRio.Client.AdminTools
 			FolderAccess ownFolderAccess = (FolderAccess)(p.ReadInt32("public.ldap.defaultPriv.ownFolderAccess") ?? 1);
 			FolderAccessList folderAccess = FolderAccessList.Deserialize(p.ReadString("public.ldap.defaultPriv.folderAccessList"));
 
-			if ( UserPrivilegesDialog.ShowDialog(this, ApplicationContext.Current.Intf.UseOpenIDConnect(), ref rights, ref logins, ref ownFolderAccess, ref folderAccess, ref requireMultiFactorAuth) )
+			if ( UserPrivilegesDialog.ShowDialog(this, ClientContext.Current.Intf.UseOpenIDConnect(), ref rights, ref logins, ref ownFolderAccess, ref folderAccess, ref requireMultiFactorAuth) )
 			{
 				p.Write("public.ldap.defaultPriv.rights", (long)rights);
 				p.Write("public.ldap.defaultPriv.login", (long)logins);

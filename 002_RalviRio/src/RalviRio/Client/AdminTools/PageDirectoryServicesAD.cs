@@ -46,7 +46,7 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 
-			if (ApplicationContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition)
+			if (ClientContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition)
 			{
 				// This runs after localizer.Execute, which assigns the server auto-detect hint as
 				// CueBanner. Clearing it here removes that hint in the service provider edition,
@@ -64,7 +64,7 @@ namespace RalviRio.Client.AdminTools
 			cmbAuthentication.Items.Clear();
 			cmbAuthentication.Items.Add(StringResources.AdsSettingsToolAuthStandard);
 			cmbAuthentication.Items.Add(StringResources.AdsSettingsToolAuthWindows);
-			bool isServiceProvider = ApplicationContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition;
+			bool isServiceProvider = ClientContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition;
 			// Disabling the combo keeps it at index 0, so the service provider edition always uses
 			// a user name and password.
 			cmbAuthentication.Enabled = !isServiceProvider;
@@ -88,25 +88,25 @@ namespace RalviRio.Client.AdminTools
 
 		public void ReadSettings()
 		{
-			edtADServer.Text = ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.server");
-			cmbProtocol.SelectValue(ApplicationContext.Current.GlobalProperties.ReadBoolean("public.ldap.ssl").GetValueOrDefault(false), 0);
-			edtADBaseDN.Text = ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.baseDN");
-			edtADUserName.Text = ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.userName");
-			edtADPassword.Text = ApplicationContext.Current.GlobalProperties.ReadPassword("public.ldap.password");
+			edtADServer.Text = ClientContext.Current.StoreGetGlobalProperty("public.ldap.server");
+			cmbProtocol.SelectValue(ClientContext.Current.GlobalProperties.ReadBoolean("public.ldap.ssl").GetValueOrDefault(false), 0);
+			edtADBaseDN.Text = ClientContext.Current.StoreGetGlobalProperty("public.ldap.baseDN");
+			edtADUserName.Text = ClientContext.Current.StoreGetGlobalProperty("public.ldap.userName");
+			edtADPassword.Text = ClientContext.Current.GlobalProperties.ReadPassword("public.ldap.password");
 
 			// Windows authentication is inferred from a missing user name: a stored name that
 			// normalizes to null selects index 1. Changing the index fires
 			// cmbAuthentication_SelectedIndexChanged, which runs UpdateUI.
-			if (ApplicationContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition)
+			if (ClientContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition)
 				cmbAuthentication.SelectedIndex = 0;
 			else
 				cmbAuthentication.SelectedIndex = edtADUserName.TextNormalized == null ? 1 : 0;
 
 			// Default is to synchronize only Exchange mailboxes.
-			chkADExchangeOnly.Checked = ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.exchangeOnly") != "0";
+			chkADExchangeOnly.Checked = ClientContext.Current.StoreGetGlobalProperty("public.ldap.exchangeOnly") != "0";
 
 			// Default is to synchronize only enabled user accounts.
-			chkADEnabledOnly.Checked = ApplicationContext.Current.GlobalProperties.ReadBoolean("public.ldap.enabledOnly").GetValueOrDefault(true);
+			chkADEnabledOnly.Checked = ClientContext.Current.GlobalProperties.ReadBoolean("public.ldap.enabledOnly").GetValueOrDefault(true);
 
 			// Visible-only applies only together with Exchange-only; without it the box is
 			// disabled and unchecked, so the saved value becomes false.
@@ -114,7 +114,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				// Default is to synchronize only visible mailboxes.
 				chkADVisibleOnly.Enabled = true;
-				chkADVisibleOnly.Checked = ApplicationContext.Current.GlobalProperties.ReadBoolean("public.ldap.visibleOnly").GetValueOrDefault(true);
+				chkADVisibleOnly.Checked = ClientContext.Current.GlobalProperties.ReadBoolean("public.ldap.visibleOnly").GetValueOrDefault(true);
 			}
 			else
 			{
@@ -122,15 +122,15 @@ namespace RalviRio.Client.AdminTools
 				chkADVisibleOnly.Checked = false;
 			}
 
-			cmbADMSUserNameFormat.SelectValue(ApplicationContext.Current.GlobalProperties.ReadString("public.ldap.msUserNameFormat"), 0);
+			cmbADMSUserNameFormat.SelectValue(ClientContext.Current.GlobalProperties.ReadString("public.ldap.msUserNameFormat"), 0);
 
 			// Held in the field, not a control; UpdateUI formats it into edtGroups.
-			_groups = ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.group");
-			cmbADAuthenticationProtocol.SelectValue(ApplicationContext.Current.GlobalProperties.ReadString("public.ldap.authenticationProtocol"), 0);
-			edtADOpenIdDiscoveryUrl.Text = ApplicationContext.Current.GlobalProperties.ReadString("public.ldap.openId.discoveryUrl");
-			edtADOpenIdClientId.Text = ApplicationContext.Current.GlobalProperties.ReadString("public.ldap.openId.clientId");
-			edtADOpenIdRedirectUrl.Text = ApplicationContext.Current.GlobalProperties.ReadString("public.ldap.openId.redirectUrl");
-			chkADOpenIdForceAdfsLogin.Checked = ApplicationContext.Current.GlobalProperties.ReadBoolean("public.ldap.openId.forceAdfsLogin").GetValueOrDefault(false);
+			_groups = ClientContext.Current.StoreGetGlobalProperty("public.ldap.group");
+			cmbADAuthenticationProtocol.SelectValue(ClientContext.Current.GlobalProperties.ReadString("public.ldap.authenticationProtocol"), 0);
+			edtADOpenIdDiscoveryUrl.Text = ClientContext.Current.GlobalProperties.ReadString("public.ldap.openId.discoveryUrl");
+			edtADOpenIdClientId.Text = ClientContext.Current.GlobalProperties.ReadString("public.ldap.openId.clientId");
+			edtADOpenIdRedirectUrl.Text = ClientContext.Current.GlobalProperties.ReadString("public.ldap.openId.redirectUrl");
+			chkADOpenIdForceAdfsLogin.Checked = ClientContext.Current.GlobalProperties.ReadBoolean("public.ldap.openId.forceAdfsLogin").GetValueOrDefault(false);
 
 			UpdateUI();
 		}
@@ -146,41 +146,41 @@ namespace RalviRio.Client.AdminTools
 		/// </summary>
 		public bool WriteSettingsInternal(bool validateGroup)
 		{
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.server", edtADServer.TextNormalized, null);
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.ssl", new bool?(cmbProtocol.GetSelectedListItemValue<bool>()));
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.baseDN", edtADBaseDN.TextNormalized, null);
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.server", edtADServer.TextNormalized, null);
+			ClientContext.Current.GlobalProperties.Write("public.ldap.ssl", new bool?(cmbProtocol.GetSelectedListItemValue<bool>()));
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.baseDN", edtADBaseDN.TextNormalized, null);
 			// With Windows authentication the stored user name and password are cleared to null.
 			// In the service provider edition the typed credentials are always written, because
 			// index 1 cannot be chosen there.
-			if (ApplicationContext.Current.ProductType != RalviRio.Common.Types.ProductType.ServiceProviderEdition && cmbAuthentication.SelectedIndex == 1)
+			if (ClientContext.Current.ProductType != RalviRio.Common.Types.ProductType.ServiceProviderEdition && cmbAuthentication.SelectedIndex == 1)
 			{
-				ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.userName", null, null);
-				ApplicationContext.Current.GlobalProperties.WritePassword("public.ldap.password", null);
+				ClientContext.Current.StoreSetGlobalProperty("public.ldap.userName", null, null);
+				ClientContext.Current.GlobalProperties.WritePassword("public.ldap.password", null);
 			}
 			else
 			{
-				ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.userName", edtADUserName.TextNormalized, null);
-				ApplicationContext.Current.GlobalProperties.WritePassword("public.ldap.password", edtADPassword.Text);
+				ClientContext.Current.StoreSetGlobalProperty("public.ldap.userName", edtADUserName.TextNormalized, null);
+				ClientContext.Current.GlobalProperties.WritePassword("public.ldap.password", edtADPassword.Text);
 			}
 			// Written as a "1"/"0" string to match the comparison with "0" in ReadSettings.
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.exchangeOnly", chkADExchangeOnly.Checked ? "1" : "0", null);
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.enabledOnly", new bool?(chkADEnabledOnly.Checked));
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.visibleOnly", new bool?(chkADVisibleOnly.Checked));
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.group", _groups, null);
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.msUserNameFormat", cmbADMSUserNameFormat.GetSelectedListItemValue<string>());
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.authenticationProtocol", cmbADAuthenticationProtocol.GetSelectedListItemValue<string>());
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.openId.discoveryUrl", edtADOpenIdDiscoveryUrl.TextNormalized);
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.openId.clientId", edtADOpenIdClientId.TextNormalized);
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.openId.redirectUrl", edtADOpenIdRedirectUrl.TextNormalized);
-			ApplicationContext.Current.GlobalProperties.Write("public.ldap.openId.forceAdfsLogin", new bool?(chkADOpenIdForceAdfsLogin.Checked));
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.exchangeOnly", chkADExchangeOnly.Checked ? "1" : "0", null);
+			ClientContext.Current.GlobalProperties.Write("public.ldap.enabledOnly", new bool?(chkADEnabledOnly.Checked));
+			ClientContext.Current.GlobalProperties.Write("public.ldap.visibleOnly", new bool?(chkADVisibleOnly.Checked));
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.group", _groups, null);
+			ClientContext.Current.GlobalProperties.Write("public.ldap.msUserNameFormat", cmbADMSUserNameFormat.GetSelectedListItemValue<string>());
+			ClientContext.Current.GlobalProperties.Write("public.ldap.authenticationProtocol", cmbADAuthenticationProtocol.GetSelectedListItemValue<string>());
+			ClientContext.Current.GlobalProperties.Write("public.ldap.openId.discoveryUrl", edtADOpenIdDiscoveryUrl.TextNormalized);
+			ClientContext.Current.GlobalProperties.Write("public.ldap.openId.clientId", edtADOpenIdClientId.TextNormalized);
+			ClientContext.Current.GlobalProperties.Write("public.ldap.openId.redirectUrl", edtADOpenIdRedirectUrl.TextNormalized);
+			ClientContext.Current.GlobalProperties.Write("public.ldap.openId.forceAdfsLogin", new bool?(chkADOpenIdForceAdfsLogin.Checked));
 
 			// The checks combine with &= rather than short-circuiting, so every ValidateNotEmpty
 			// call runs even after an earlier one fails.
 			bool valid = true;
 
-			if (ApplicationContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition)
+			if (ClientContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition)
 				valid &= ImageListFactory.ValidateNotEmpty(new TextBox[] { edtADServer });
-			if (ApplicationContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition || cmbAuthentication.SelectedIndex == 0)
+			if (ClientContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition || cmbAuthentication.SelectedIndex == 0)
 				valid &= ImageListFactory.ValidateNotEmpty(new TextBox[] { edtADUserName, edtADPassword });
 
 			// The three OpenID fields are required only when index 1, AD FS (OpenID Connect), is
@@ -254,9 +254,9 @@ namespace RalviRio.Client.AdminTools
 		{
 			bool valid = true;
 
-			if (ApplicationContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition)
+			if (ClientContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition)
 				valid &= ImageListFactory.ValidateNotEmpty(new TextBox[] { edtADServer });
-			if (ApplicationContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition || cmbAuthentication.SelectedIndex == 0)
+			if (ClientContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition || cmbAuthentication.SelectedIndex == 0)
 				valid &= ImageListFactory.ValidateNotEmpty(new TextBox[] { edtADUserName, edtADPassword });
 
 			if (!valid)
@@ -278,7 +278,7 @@ namespace RalviRio.Client.AdminTools
 				password = edtADPassword.Text;
 			}
 
-			FolderNode computerInfo = ApplicationContext.Current.Intf.DirectoryGetADBaseDNBrowseTree(server, protocol, userName, password);
+			FolderNode computerInfo = ClientContext.Current.Intf.DirectoryGetADBaseDNBrowseTree(server, protocol, userName, password);
 
 			bool? disableCreateNewFolder = null;
 
@@ -311,7 +311,7 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 
-			DirectoryGroup[] groups = ApplicationContext.Current.Intf.DirectoryGetGroups();
+			DirectoryGroup[] groups = ClientContext.Current.Intf.DirectoryGetGroups();
 
 			List<string> selectedGroups = new List<string> { };
 			// A null _groups is split as an empty string.

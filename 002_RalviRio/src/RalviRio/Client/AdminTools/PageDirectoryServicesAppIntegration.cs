@@ -214,7 +214,7 @@ namespace RalviRio.Client.AdminTools
 
 		public void ReadSettings()
 			{
-			GlobalPropertyStore gp = ApplicationContext.Current.GlobalProperties;
+			GlobalPropertyStore gp = ClientContext.Current.GlobalProperties;
 
 			this.edtUrl.Text = gp.ReadString("public.ldap.appIntegration.url");
 			// A missing stored flag reads as unchecked.
@@ -229,7 +229,7 @@ namespace RalviRio.Client.AdminTools
 
 		public bool WriteSettings()
 			{
-			GlobalPropertyStore gp = ApplicationContext.Current.GlobalProperties;
+			GlobalPropertyStore gp = ClientContext.Current.GlobalProperties;
 
 			gp.Write("public.ldap.appIntegration.url", this.edtUrl.TextNormalized);
 			gp.Write("public.ldap.appIntegration.ignoreSslPolicyErrors", (bool?)this.chkIgnoreSSLPolicyErrors.Checked);

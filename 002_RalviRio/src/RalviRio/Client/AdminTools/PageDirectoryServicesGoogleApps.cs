@@ -358,7 +358,7 @@ namespace RalviRio.Client.AdminTools
 				// The fetch runs under a progress dialog; groups is filled inside the delegate and
 				// stays null if the call never assigns it.
 				ProgressDialog.Show(this, ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable, delegate (ProgressContext context) {
-					groups = ApplicationContext.Current.Intf.DirectoryGetGroups();
+					groups = ClientContext.Current.Intf.DirectoryGetGroups();
 					});
 
 				// The browser edits this list in place; a stored value holding two names yields a
@@ -403,7 +403,7 @@ namespace RalviRio.Client.AdminTools
 
 		public void ReadSettings()
 			{
-			GlobalPropertyStore gp = ApplicationContext.Current.GlobalProperties;
+			GlobalPropertyStore gp = ClientContext.Current.GlobalProperties;
 
 			edtServiceAccountEmailAddress.Text = gp.ReadString("public.ldap.googleApps.serviceAccountEmailAddress");
 			edtAdminUserName.Text = gp.ReadString("public.ldap.googleApps.adminUserName");
@@ -420,7 +420,7 @@ namespace RalviRio.Client.AdminTools
 		public bool WriteSettings()
 			{
 			bool success = true;
-			GlobalPropertyStore gp = ApplicationContext.Current.GlobalProperties;
+			GlobalPropertyStore gp = ClientContext.Current.GlobalProperties;
 
 			// Every value is written before any check runs, so a failed check still leaves the
 			// entered values stored.

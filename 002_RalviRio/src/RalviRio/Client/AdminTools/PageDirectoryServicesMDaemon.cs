@@ -54,38 +54,38 @@ namespace RalviRio.Client.AdminTools
 
 		public void ReadSettings()
 		{
-			this.edtAppPath.Text = ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.appPath");
+			this.edtAppPath.Text = ClientContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.appPath");
 
 			int codePage =
-				TextNormalizer.ToInt32(ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.codePage"))
+				TextNormalizer.ToInt32(ClientContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.codePage"))
 				?? 0;
 			this.cmbCodePage.SelectValue(codePage, 0);
 
-			this._groups = TextNormalizer.Normalize(ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.groups"));
+			this._groups = TextNormalizer.Normalize(ClientContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.groups"));
 
-			this.edtHost.Text = ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.auth.imap.host");
-			this.cmbProtocol.SelectValue(ApplicationContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.auth.imap.protocol"), ImapProtocolDefaultIndex);
-			this.chkIgnoreSSLPolicyErrors.Checked = ApplicationContext.Current.StoreGetGlobalPropertyBool("public.ldap.mdaemon.auth.imap.ignoreSslPolicyErrors") ?? false;
+			this.edtHost.Text = ClientContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.auth.imap.host");
+			this.cmbProtocol.SelectValue(ClientContext.Current.StoreGetGlobalProperty("public.ldap.mdaemon.auth.imap.protocol"), ImapProtocolDefaultIndex);
+			this.chkIgnoreSSLPolicyErrors.Checked = ClientContext.Current.StoreGetGlobalPropertyBool("public.ldap.mdaemon.auth.imap.ignoreSslPolicyErrors") ?? false;
 
 			this.UpdateUI();
 		}
 
 		public bool WriteSettings()
 		{
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.appPath", this.edtAppPath.TextNormalized, null);
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.appPath", this.edtAppPath.TextNormalized, null);
 
 			int i = this.cmbCodePage.GetSelectedListItemValue<int>();
 			if (i != 0)
-				ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.codePage", i.ToString(CultureInfo.InvariantCulture), null);
+				ClientContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.codePage", i.ToString(CultureInfo.InvariantCulture), null);
 			else
-				ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.codePage", null, null);
+				ClientContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.codePage", null, null);
 
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.groups", this._groups, null);
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.groups", this._groups, null);
 
 
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.auth.imap.host", this.edtHost.TextNormalized, null);
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.auth.imap.protocol", this.cmbProtocol.Text, null);
-			ApplicationContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.auth.imap.ignoreSslPolicyErrors", this.chkIgnoreSSLPolicyErrors.Checked, null);
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.auth.imap.host", this.edtHost.TextNormalized, null);
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.auth.imap.protocol", this.cmbProtocol.Text, null);
+			ClientContext.Current.StoreSetGlobalProperty("public.ldap.mdaemon.auth.imap.ignoreSslPolicyErrors", this.chkIgnoreSSLPolicyErrors.Checked, null);
 
 			return true;
 		}
@@ -100,7 +100,7 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 
-			DirectoryGroup[] groups = ApplicationContext.Current.Intf.DirectoryGetGroups();
+			DirectoryGroup[] groups = ClientContext.Current.Intf.DirectoryGetGroups();
 
 			List<string> selectedAddresses = new List<string>(TextNormalizer.SafeSplit(this._groups ?? string.Empty, ' '));
 

@@ -37,7 +37,7 @@ namespace RalviRio.Client.AdminTools
 
 		public void ReadSettings()
 		{
-			GlobalPropertyStore globalProperties = ApplicationContext.Current.GlobalProperties;
+			GlobalPropertyStore globalProperties = ClientContext.Current.GlobalProperties;
 			this.credId = globalProperties.ReadInt64(GlobalPropertyOffice365Credential);
 			this.chkExchangeOnly.Checked = (globalProperties.ReadBoolean(GlobalPropertyOffice365LicensedExchangeOnlineOnly).GetValueOrDefault(true));
 			this.chkEnabledOnly.Checked = (globalProperties.ReadBoolean(GlobalPropertyOffice365EnabledOnly).GetValueOrDefault(false));
@@ -51,7 +51,7 @@ namespace RalviRio.Client.AdminTools
 		public bool WriteSettings()
 		{
 			bool ok = true;
-			GlobalPropertyStore globalProperties = ApplicationContext.Current.GlobalProperties;
+			GlobalPropertyStore globalProperties = ClientContext.Current.GlobalProperties;
 			globalProperties.Write(GlobalPropertyOffice365Credential, this.credId);
 			globalProperties.Write(GlobalPropertyOffice365LicensedExchangeOnlineOnly, new bool?(this.chkExchangeOnly.Checked));
 			globalProperties.Write(GlobalPropertyOffice365EnabledOnly, new bool?(this.chkEnabledOnly.Checked));
@@ -75,7 +75,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				this.credentialList = new CredentialList();
 				this.credentialList.AddRange(
-					from x in ApplicationContext.Current.Intf.CredentialsGet()
+					from x in ClientContext.Current.Intf.CredentialsGet()
 					where x.Type == SignatureMode.Office365_Modern
 					select x
 				);
@@ -116,7 +116,7 @@ namespace RalviRio.Client.AdminTools
 			DirectoryGroup[] groups = null;
 			ProgressDialog.Show(this, ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable, delegate(ProgressContext x)
 			{
-				groups = ApplicationContext.Current.Intf.DirectoryGetGroups();
+				groups = ClientContext.Current.Intf.DirectoryGetGroups();
 			});
 
 			List<string> selectedGroups = new List<string>(TextNormalizer.SafeSplit(this.groups ?? String.Empty, ','));

@@ -59,8 +59,8 @@ namespace RalviRio.Client.AdminTools
 
 		private void UpdateAttachmentsCurrentlyIndexedLabel()
 		{
-			string indexAttachmentOptions = ApplicationContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
-			bool indexPDFs = ApplicationContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false;
+			string indexAttachmentOptions = ClientContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
+			bool indexPDFs = ClientContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false;
 			string extensions = FileExtensionHelper.NormalizeExtensionsForUI (indexAttachmentOptions, indexPDFs);
 			lblAttachmentsCurrentlyIndexed.Text = extensions;
 		}
@@ -80,9 +80,9 @@ namespace RalviRio.Client.AdminTools
 			{
 				ProgressDialog.Show(this, ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable, new ProgressDialog.ProgressDialogMethod(delegate(ProgressContext dialog) {
 
-					FileGroupCollection fileGroups = ApplicationContext.Current.Intf.FileGroupList(false);
+					FileGroupCollection fileGroups = ClientContext.Current.Intf.FileGroupList(false);
 
-					tempIndexList = ApplicationContext.Current.Intf.IndexList();
+					tempIndexList = ClientContext.Current.Intf.IndexList();
 					tempIndexList.Sort(new Comparison<IndexInfo>(this.InternalSortIndexList));
 
 					FileGroup thisFileGroup = null;
@@ -204,7 +204,7 @@ namespace RalviRio.Client.AdminTools
 						StringResources.FullTextSearchRebuilding(i + 1, check.Count),
 						true,
 						delegate(Guid terminalID) {
-							ApplicationContext.Current.Intf.IndexRebuild(terminalID, indexInfo.FolderFullName, indexInfo.FileGroupID);
+							ClientContext.Current.Intf.IndexRebuild(terminalID, indexInfo.FolderFullName, indexInfo.FileGroupID);
 								return null;
 							}
 						);
@@ -220,8 +220,8 @@ namespace RalviRio.Client.AdminTools
 		{
 			// display dialog
 			string indexAttachmentOption = TextNormalizer.Normalize (
-				ApplicationContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments"));
-			bool pdfIndexing = ApplicationContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false;
+				ClientContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments"));
+			bool pdfIndexing = ClientContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false;
 			IndexOptionsToolDialog.ShowToolDialog (this);
 
 			// update UI
@@ -229,9 +229,9 @@ namespace RalviRio.Client.AdminTools
 
 			// Have indexing options changed between these two calls? Then warn admin!
 			string newIndexAttachmentOption = TextNormalizer.Normalize (
-				ApplicationContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments"));
-			bool newPdfIndexing = ApplicationContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false;
-			if (FileExtensionHelper.WouldIndicesChangeOnRebuild(indexAttachmentOption, newIndexAttachmentOption, pdfIndexing != newPdfIndexing, ApplicationContext.Current.Intf))
+				ClientContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments"));
+			bool newPdfIndexing = ClientContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false;
+			if (FileExtensionHelper.WouldIndicesChangeOnRebuild(indexAttachmentOption, newIndexAttachmentOption, pdfIndexing != newPdfIndexing, ClientContext.Current.Intf))
 			{
 				MessageReporter.Warning(this, StringResources.FullTextSearchIndexAttachmentsChanged);
 			}

@@ -61,18 +61,18 @@ namespace RalviRio.Client.AdminTools
 			}
 			else
 			{
-				edtMasterPath.Text = ApplicationContext.Current.Intf.StoreGetPath();
+				edtMasterPath.Text = ClientContext.Current.Intf.StoreGetPath();
 			}
 
 			long size1;
 			long size2;
 			long size3;
-			ApplicationContext.Current.Intf.StoreGetSize(out size1, out size2, out size3);
+			ClientContext.Current.Intf.StoreGetSize(out size1, out size2, out size3);
 			long size = size1 + size2 + size3;
 			lblCompactSize.Text = ((size / 1024 / 1024) + 1).ToString("#,##0", System.Globalization.CultureInfo.CurrentCulture) + " MB";
 
 			bool indexStateGood = true;
-			foreach (IndexInfo indexInfo in ApplicationContext.Current.Intf.IndexList())
+			foreach (IndexInfo indexInfo in ClientContext.Current.Intf.IndexList())
 			{
 				if ((!indexInfo.FileExists) || (indexInfo.RebuildRecommended) || (indexInfo.RebuildRequired) || (indexInfo.Version != 2))
 				{
@@ -91,13 +91,13 @@ namespace RalviRio.Client.AdminTools
 				lblIndexState.Text = StringResources.HomeGeneralIndexNeedsRebuild;
 			}
 
-			string indexAttachments = ApplicationContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
-			bool indexPDFAttachments = (ApplicationContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false);
+			string indexAttachments = ClientContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
+			bool indexPDFAttachments = (ClientContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false);
 
 			edtAttachmentsExtensions.Text = FileExtensionHelper.NormalizeExtensionsForUI(indexAttachments, indexPDFAttachments);
 
-			chkSendTelemetry.Checked = ApplicationContext.Current.Intf.TelemetryGetEnabled();
-			chkAutomaticUpdateCheck.Checked = ApplicationContext.Current.Intf.UpdateCheckGetEnabled() == true;
+			chkSendTelemetry.Checked = ClientContext.Current.Intf.TelemetryGetEnabled();
+			chkAutomaticUpdateCheck.Checked = ClientContext.Current.Intf.UpdateCheckGetEnabled() == true;
 		}
 
 		/// <summary>
@@ -177,14 +177,14 @@ namespace RalviRio.Client.AdminTools
 		private void DoIndexRebuild()
 		{
 			bool anyRebuilt = false;
-			IndexInfoList indices = ApplicationContext.Current.Intf.IndexList();
+			IndexInfoList indices = ClientContext.Current.Intf.IndexList();
 			foreach (IndexInfo indexInfo in indices)
 			{
 				try
 				{
 					TerminalSimpleProgressDialog.Run(this, (indices[0].Version == 2) ? RalviRio.Client.StringResources.RebuildingSearchIndex : RalviRio.Client.StringResources.UpdatingSearchIndex, true, new TerminalSimpleProgressDialog.RunWithTerminalMethod(delegate(Guid terminalID)
 					{
-						ApplicationContext.Current.Intf.IndexRebuild(terminalID, indexInfo.FolderFullName, indexInfo.FileGroupID);
+						ClientContext.Current.Intf.IndexRebuild(terminalID, indexInfo.FolderFullName, indexInfo.FileGroupID);
 						return null;
 					}));
 					anyRebuilt = true;
@@ -211,18 +211,18 @@ namespace RalviRio.Client.AdminTools
 
 		private void btnIndexAttachmentsEdit_Click(object sender, EventArgs e)
 		{
-			string oldIndexAttachments = ApplicationContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
-			bool oldIndexPDFAttachments = (ApplicationContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false);
+			string oldIndexAttachments = ClientContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
+			bool oldIndexPDFAttachments = (ClientContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false);
 
 			IndexOptionsToolDialog.ShowToolDialog(this);
 			DoRefresh();
 
-			string newIndexAttachments = ApplicationContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
-			bool newIndexPDFAttachments = (ApplicationContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false);
+			string newIndexAttachments = ClientContext.Current.StoreGetGlobalProperty("system.archiving.indexAttachments");
+			bool newIndexPDFAttachments = (ClientContext.Current.GlobalProperties.ReadBoolean("system.archiving.indexPDFAttachments") ?? false);
 
 			if (
 				(
-					FileExtensionHelper.WouldIndicesChangeOnRebuild(oldIndexAttachments, newIndexAttachments, oldIndexPDFAttachments != newIndexPDFAttachments, ApplicationContext.Current.Intf)) &&
+					FileExtensionHelper.WouldIndicesChangeOnRebuild(oldIndexAttachments, newIndexAttachments, oldIndexPDFAttachments != newIndexPDFAttachments, ClientContext.Current.Intf)) &&
 				MessageReporter.Confirm(this, StringResources.HomeGeneralAttachmentsChangedIndexRebuild)
 			)
 			{
@@ -236,7 +236,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			TerminalProgressDialog.Run(null, new TerminalProgressDialog.RunWithTerminalMethod(delegate(Guid terminalID)
 				{
-					ApplicationContext.Current.Intf.HomeCompact(terminalID);
+					ClientContext.Current.Intf.HomeCompact(terminalID);
 					return null;
 				}), "HomeGeneral_CompactCmd", true);
 			DoRefresh();
@@ -246,7 +246,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			TerminalProgressDialog.Run(null, new TerminalProgressDialog.RunWithTerminalMethod(delegate(Guid terminalID)
 			{
-				ApplicationContext.Current.Intf.FileGroupVerify(terminalID, null, true);
+				ClientContext.Current.Intf.FileGroupVerify(terminalID, null, true);
 				return null;
 			}), "HomeGeneral_VerifyStore", true);
 			DoRefresh();
@@ -257,17 +257,17 @@ namespace RalviRio.Client.AdminTools
 
 		private void chkSendTelemetry_CheckedChanged(object sender, System.EventArgs e)
 		{
-			ApplicationContext.Current.Intf.TelemetrySetEnabled(chkSendTelemetry.Checked);
+			ClientContext.Current.Intf.TelemetrySetEnabled(chkSendTelemetry.Checked);
 		}
 
 		private void lklSendTelemetrySample_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			TextViewerDialog.ShowDialog(this, ApplicationContext.Current.Intf.TelemetryGenerateCurrentJSON(), 2);
+			TextViewerDialog.ShowDialog(this, ClientContext.Current.Intf.TelemetryGenerateCurrentJSON(), 2);
 		}
 
 		private void chkAutomaticUpdateCheck_CheckedChanged(object sender, EventArgs e)
 		{
-			ApplicationContext.Current.Intf.UpdateCheckSetEnabled(chkAutomaticUpdateCheck.Checked);
+			ClientContext.Current.Intf.UpdateCheckSetEnabled(chkAutomaticUpdateCheck.Checked);
 		}
 
         #endregion

@@ -186,7 +186,7 @@ namespace RalviRio.Client.AdminTools
 			}
 			this._progressStateImages = ImageListFactory.CreateImageList(16, Padding.Empty, images);
 			this.gridJobs.StateImageList = this._progressStateImages;
-			this._profileList = ApplicationContext.Current.Intf.ProfileList(null, null);
+			this._profileList = ClientContext.Current.Intf.ProfileList(null, null);
 			this.DoRefresh();
 			this.SetColumnWidth();
 			this.UpdateContextMenu();
@@ -195,8 +195,8 @@ namespace RalviRio.Client.AdminTools
 
 		private void LayoutTopMenu()
 		{
-			bool isServiceProvider = ApplicationContext.Current.ProductType == ProductType.ServiceProviderEdition;
-			bool isOnPremisesTenant = ApplicationContext.Current.UserInfo.IsCloudArchiveAdmin;
+			bool isServiceProvider = ClientContext.Current.ProductType == ProductType.ServiceProviderEdition;
+			bool isOnPremisesTenant = ClientContext.Current.UserInfo.IsCloudArchiveAdmin;
 			this.miBackup.Visible = !isServiceProvider;
 			this.miMaintenance.Visible = !isServiceProvider;
 			this.miRebuildIndex.Visible = !isServiceProvider;
@@ -225,7 +225,7 @@ namespace RalviRio.Client.AdminTools
 		}
 		private void DoRefresh(long? selectJobid)
 		{
-			RefreshGrid(ApplicationContext.Current.Intf.JobStatusList(), selectJobid);
+			RefreshGrid(ClientContext.Current.Intf.JobStatusList(), selectJobid);
 		}
 
 		private void RefreshGrid(JobStatusCollection statusList)
@@ -416,10 +416,10 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 			ScheduledJob job;
-			job = ApplicationContext.Current.Intf.JobGetInfo(status.JobID);
+			job = ClientContext.Current.Intf.JobGetInfo(status.JobID);
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobInfoEdit, StringResources.JobInfoEdit, ModifierKeys.HasFlag(Keys.Shift), null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}
@@ -561,7 +561,7 @@ namespace RalviRio.Client.AdminTools
 			}
 			foreach (var status in jobs)
 			{
-				ApplicationContext.Current.Intf.JobDelete(status.JobID);
+				ClientContext.Current.Intf.JobDelete(status.JobID);
 			}
 			this.DoRefresh();
 		}
@@ -573,12 +573,12 @@ namespace RalviRio.Client.AdminTools
 			{
 				return;
 			}
-			if (ApplicationContext.Current.UserName == "$archiveadmin")
+			if (ClientContext.Current.UserName == "$archiveadmin")
 			{
 				return;
 			}
 
-			var userList = ApplicationContext.Current.Intf.UserList(false, false);
+			var userList = ClientContext.Current.Intf.UserList(false, false);
 			// Exclude the archive admin for export jobs.
 			Func<UserInfo, bool> userFilter;
 			if (statuss.Any(status => IsExportJob(status.Job)))
@@ -604,7 +604,7 @@ namespace RalviRio.Client.AdminTools
 				if (!string.Equals(selectedUser.UserName, status.Job.Owner, StringComparison.InvariantCultureIgnoreCase))
 				{
 					status.Job.Owner = selectedUser.UserName;
-					ApplicationContext.Current.Intf.JobAddOrUpdate(status.Job);
+					ClientContext.Current.Intf.JobAddOrUpdate(status.Job);
 				}
 			}
 			this.DoRefresh();
@@ -642,7 +642,7 @@ namespace RalviRio.Client.AdminTools
 			foreach (var status in statuss)
 			{
 				status.Job.JobSchedule.Enabled = setEnabled;
-				ApplicationContext.Current.Intf.JobAddOrUpdate(status.Job);
+				ClientContext.Current.Intf.JobAddOrUpdate(status.Job);
 			}
 			this.DoRefresh();
 		}
@@ -833,7 +833,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				foreach (var selectedStatus in selectedStatuss)
 				{
-					ApplicationContext.Current.Intf.JobCancelAsync(selectedStatus.JobID);
+					ClientContext.Current.Intf.JobCancelAsync(selectedStatus.JobID);
 				}
 			}
 			this.DoRefresh();
@@ -849,7 +849,7 @@ namespace RalviRio.Client.AdminTools
 
 			foreach (var selectedStatus in selectedStatuss)
 			{
-				ApplicationContext.Current.Intf.JobRun(selectedStatus.Job.ID);
+				ClientContext.Current.Intf.JobRun(selectedStatus.Job.ID);
 			}
 			this.DoRefresh();
 		}
@@ -918,7 +918,7 @@ namespace RalviRio.Client.AdminTools
 			ScheduledJob job = null;
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 			}
 		}
@@ -943,7 +943,7 @@ namespace RalviRio.Client.AdminTools
 			isRefreshing = true;
 			try
 			{
-				statusList = await Task.Run(() => ApplicationContext.Current.Intf.JobStatusList());
+				statusList = await Task.Run(() => ClientContext.Current.Intf.JobStatusList());
 				RefreshGrid(statusList);
 			}
 			finally
@@ -996,7 +996,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			this.miPasteJob.Enabled = Clipboard.ContainsData("RalviRioJobV1");
 			
-			bool isOnPremisesTenant = ApplicationContext.Current.UserInfo.IsCloudArchiveAdmin;
+			bool isOnPremisesTenant = ClientContext.Current.UserInfo.IsCloudArchiveAdmin;
 			this.miChangeOwner.Visible = !isOnPremisesTenant;
 
 			var status = GetSelectedJobStatuss();
@@ -1104,7 +1104,7 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 			string report = null;
-			ProgressDialog.Show(this, ProgressFlags.Threadsafe, dialog => report = ApplicationContext.Current.Intf.JobResultDownload(status.Job.LastJobResultID.Value));
+			ProgressDialog.Show(this, ProgressFlags.Threadsafe, dialog => report = ClientContext.Current.Intf.JobResultDownload(status.Job.LastJobResultID.Value));
 			report = "Job    : " + status.Job.Name + Environment.NewLine + "Action : " + status.Job.Action + Environment.NewLine + Environment.NewLine + report;
 			TextViewerDialog.ShowDialog(this, report, 2.5f);
 		}
@@ -1151,7 +1151,7 @@ namespace RalviRio.Client.AdminTools
 			var job = ScheduledJob.Deserialize(new BinaryReader(memoryStream));
 			job.ID = 0L;
 			job.Name = CreateUniqueJobName(job.Name);
-			job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+			job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 			this.DoRefresh(job.ID);
 			this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 		}
@@ -1162,7 +1162,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				Name = CreateUniqueJobName(StringResources.JobTitleMaintenance),
 				Action = KnownJobsMapping.GetCommandAndInitialParametersForKnownJob(KnownJobsMapping.KnownJob.MaintainFileSystemDatabases),
-				Owner = ApplicationContext.Current.UserName,
+				Owner = ClientContext.Current.UserName,
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
@@ -1174,7 +1174,7 @@ namespace RalviRio.Client.AdminTools
 			};
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}
@@ -1186,7 +1186,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				Name = CreateUniqueJobName(StringResources.JobTitleVerify),
 				Action = KnownJobsMapping.GetCommandAndInitialParametersForKnownJob(KnownJobsMapping.KnownJob.VerifyStores),
-				Owner = ApplicationContext.Current.UserName,
+				Owner = ClientContext.Current.UserName,
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
@@ -1199,7 +1199,7 @@ namespace RalviRio.Client.AdminTools
 			};
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}
@@ -1211,7 +1211,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				Name = CreateUniqueJobName(StringResources.JobTitleRebuildIndex),
 				Action = KnownJobsMapping.GetCommandAndInitialParametersForKnownJob(KnownJobsMapping.KnownJob.RebuildSelectedStoreIndexes),
-				Owner = ApplicationContext.Current.UserName,
+				Owner = ClientContext.Current.UserName,
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
@@ -1222,7 +1222,7 @@ namespace RalviRio.Client.AdminTools
 			};
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}
@@ -1234,7 +1234,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				Name = CreateUniqueJobName(StringResources.JobTitleBackup),
 				Action = KnownJobsMapping.GetCommandAndInitialParametersForKnownJob(KnownJobsMapping.KnownJob.CreateBackup),
-				Owner = ApplicationContext.Current.UserName,
+				Owner = ClientContext.Current.UserName,
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
@@ -1245,7 +1245,7 @@ namespace RalviRio.Client.AdminTools
 			};
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}
@@ -1257,7 +1257,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				Name = string.Empty,
 				Action = KnownJobsMapping.GetCommandAndInitialParametersForKnownJob(KnownJobsMapping.KnownJob.RunProfile),
-				Owner = ApplicationContext.Current.UserName,
+				Owner = ClientContext.Current.UserName,
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
@@ -1269,7 +1269,7 @@ namespace RalviRio.Client.AdminTools
 			;
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, 'I'))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}
@@ -1281,7 +1281,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				Name = string.Empty,
 				Action = KnownJobsMapping.GetCommandAndInitialParametersForKnownJob(KnownJobsMapping.KnownJob.RunProfile),
-				Owner = ApplicationContext.Current.UserName,
+				Owner = ClientContext.Current.UserName,
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
@@ -1293,7 +1293,7 @@ namespace RalviRio.Client.AdminTools
 			;
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, 'E'))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}
@@ -1305,7 +1305,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				Name = CreateUniqueJobName(StringResources.JobTitleDirectorySync),
 				Action = KnownJobsMapping.GetCommandAndInitialParametersForKnownJob(KnownJobsMapping.KnownJob.DirectorySync),
-				Owner = ApplicationContext.Current.UserName,
+				Owner = ClientContext.Current.UserName,
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
@@ -1316,7 +1316,7 @@ namespace RalviRio.Client.AdminTools
 			};
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}
@@ -1327,7 +1327,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				Name = CreateUniqueJobName(StringResources.JobTitleSendStatusReport),
 				Action = KnownJobsMapping.GetCommandAndInitialParametersForKnownJob(KnownJobsMapping.KnownJob.SendStatusReport),
-				Owner = ApplicationContext.Current.UserName,
+				Owner = ClientContext.Current.UserName,
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
@@ -1339,7 +1339,7 @@ namespace RalviRio.Client.AdminTools
 			;
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}
@@ -1359,7 +1359,7 @@ namespace RalviRio.Client.AdminTools
 			}
 			var job = selectedStatus.Job;
 			job.Name = name;
-			job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+			job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 			this.DoRefresh(job.ID);
 			this.UpdateInfoContainer(selectedStatus, true);
 		}
@@ -1406,7 +1406,7 @@ namespace RalviRio.Client.AdminTools
 			ScheduledJob job = null;
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 			}
 		}
@@ -1417,7 +1417,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				Name = this.CreateUniqueJobName(StringResources.JobTitleProcessRetentionPolicies),
 				Action = KnownJobsMapping.GetCommandAndInitialParametersForKnownJob(KnownJobsMapping.KnownJob.ProcessRetentionPolicies),
-				Owner = ApplicationContext.Current.UserName,
+				Owner = ClientContext.Current.UserName,
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
@@ -1428,7 +1428,7 @@ namespace RalviRio.Client.AdminTools
 			};
 			if (JobSchedulerDialog.Show(this, ref job, StringResources.JobTitleNew, StringResources.JobTitleNew, false, null))
 			{
-				job = ApplicationContext.Current.Intf.JobAddOrUpdate(job);
+				job = ClientContext.Current.Intf.JobAddOrUpdate(job);
 				this.DoRefresh(job.ID);
 				this.UpdateInfoContainer(GetSelectedJobStatus(), true);
 			}

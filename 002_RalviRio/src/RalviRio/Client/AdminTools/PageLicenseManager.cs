@@ -71,7 +71,7 @@ namespace RalviRio.Client.AdminTools
 			try
 			{
 				bool isValid;
-				string licenseInfo = TextNormalizer.Normalize(ApplicationContext.Current.Intf.LicenseGetInfo(out isValid));
+				string licenseInfo = TextNormalizer.Normalize(ClientContext.Current.Intf.LicenseGetInfo(out isValid));
 
 				LicenseInfo license = new LicenseInfo(); license.FromString(licenseInfo);
 				_currentProductKey = license.ProductKey;
@@ -106,7 +106,7 @@ namespace RalviRio.Client.AdminTools
 
 				memo.Text = licenseInfo;
 
-				chkAutomaticLicenseUpdate.Checked = ApplicationContext.Current.Intf.LicenseUpdateCheckGetEnabled();
+				chkAutomaticLicenseUpdate.Checked = ClientContext.Current.Intf.LicenseUpdateCheckGetEnabled();
 			}
 			finally
 			{
@@ -170,10 +170,10 @@ namespace RalviRio.Client.AdminTools
 
 		private void InternalImportLicense(string info, out bool valid)
 		{
-			ApplicationContext.Current.Intf.LicenseSetInfo(info, out valid);
+			ClientContext.Current.Intf.LicenseSetInfo(info, out valid);
 
 			RefreshCurrentLicense();
-			ApplicationContext.Current.InvalidateLicenseCache();
+			ClientContext.Current.InvalidateLicenseCache();
 		}
 
 		private void btnShop_Click(object sender, EventArgs e)
@@ -186,7 +186,7 @@ namespace RalviRio.Client.AdminTools
 			if (_initializing)
 				return;
 
-			ApplicationContext.Current.Intf.LicenseUpdateCheckSetEnabled(chkAutomaticLicenseUpdate.Checked);
+			ClientContext.Current.Intf.LicenseUpdateCheckSetEnabled(chkAutomaticLicenseUpdate.Checked);
 		}
 
 		protected override void Dispose(bool disposing)

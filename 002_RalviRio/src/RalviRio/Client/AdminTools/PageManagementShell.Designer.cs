@@ -94,7 +94,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void btnCancel_Click(object sender, EventArgs e)
 		{
-			ApplicationContext.Current.Intf.TerminalCancelAsync(this.activeTerminalID);
+			ClientContext.Current.Intf.TerminalCancelAsync(this.activeTerminalID);
 		}
 
 		#endregion

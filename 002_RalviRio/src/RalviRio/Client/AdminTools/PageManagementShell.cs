@@ -148,7 +148,7 @@ namespace RalviRio.Client.AdminTools
 
 			try
 			{
-				this.activeTerminalID = ApplicationContext.Current.Intf.TerminalCreate();
+				this.activeTerminalID = ClientContext.Current.Intf.TerminalCreate();
 				this.btnCancel.Visible = true;
 
 				try
@@ -185,7 +185,7 @@ namespace RalviRio.Client.AdminTools
 
 						try
 						{
-							TerminalMessage[] messages = ApplicationContext.Current.Intf.TerminalReadMessages(
+							TerminalMessage[] messages = ClientContext.Current.Intf.TerminalReadMessages(
 								this.activeTerminalID, 100, true);
 
 							if (messages != null)
@@ -244,7 +244,7 @@ namespace RalviRio.Client.AdminTools
 				}
 				finally
 				{
-					ApplicationContext.Current.Intf.TerminalClose(this.activeTerminalID);
+					ClientContext.Current.Intf.TerminalClose(this.activeTerminalID);
 					this.activeTerminalID = Guid.Empty;
 					this.btnCancel.Visible = false;
 				}

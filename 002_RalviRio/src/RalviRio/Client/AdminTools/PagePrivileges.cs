@@ -75,7 +75,7 @@ namespace RalviRio.Client.AdminTools
 			string currentFolder;
 			int imageIndex;
 
-			foreach( UserInfo userInfo in ApplicationContext.Current.Intf.UserList( true, false ) )
+			foreach( UserInfo userInfo in ClientContext.Current.Intf.UserList( true, false ) )
 			{
 				// Admins produce no rows; only their names are added to the set.
 				if( userInfo.IsAdmin )
@@ -93,7 +93,7 @@ namespace RalviRio.Client.AdminTools
 			}
 
 			// Add those folders that have no users with specific access rights.
-			FolderTreeNode foldersRoot = ApplicationContext.Current.Intf.FolderGetChildFolders(
+			FolderTreeNode foldersRoot = ClientContext.Current.Intf.FolderGetChildFolders(
 				null, // root folder
 				1, // one level deep
 				false

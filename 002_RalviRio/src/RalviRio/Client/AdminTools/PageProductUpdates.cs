@@ -67,23 +67,23 @@ namespace RalviRio.Client.AdminTools
 		/// </summary>
 		private void DoRefresh()
 		{
-			chkSendTelemetry.Checked = ApplicationContext.Current.Intf.TelemetryGetEnabled();
-			chkAutomaticUpdateCheck.Checked = ApplicationContext.Current.Intf.UpdateCheckGetEnabled().GetValueOrDefault();
+			chkSendTelemetry.Checked = ClientContext.Current.Intf.TelemetryGetEnabled();
+			chkAutomaticUpdateCheck.Checked = ClientContext.Current.Intf.UpdateCheckGetEnabled().GetValueOrDefault();
 		}
 
 		private void lklSendTelemetrySample_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			TextViewerDialog.ShowDialog(this, ApplicationContext.Current.Intf.TelemetryGenerateCurrentJSON(), 2f);
+			TextViewerDialog.ShowDialog(this, ClientContext.Current.Intf.TelemetryGenerateCurrentJSON(), 2f);
 		}
 
 		private void chkAutomaticUpdateCheck_CheckedChanged(object sender, EventArgs e)
 		{
-			ApplicationContext.Current.Intf.UpdateCheckSetEnabled(chkAutomaticUpdateCheck.Checked);
+			ClientContext.Current.Intf.UpdateCheckSetEnabled(chkAutomaticUpdateCheck.Checked);
 		}
 
 		private void chkSendTelemetry_CheckedChanged(object sender, EventArgs e)
 		{
-			ApplicationContext.Current.Intf.TelemetrySetEnabled(chkSendTelemetry.Checked);
+			ClientContext.Current.Intf.TelemetrySetEnabled(chkSendTelemetry.Checked);
 		}
 
 		protected override void Dispose(bool disposing)

@@ -1,6 +1,6 @@
 /*
  * Runs the profile manager page. A grid lists archive or export profiles fetched through
- * ApplicationContext.Current.Intf, a right-hand pane describes the selected profile, and a row of
+ * ClientContext.Current.Intf, a right-hand pane describes the selected profile, and a row of
  * wizard controls creates new profiles. IPage2.Initialize picks the page type from its arguments
  * and calls Initialize, which builds the wizard controls and image lists and calls DoRefresh. The
  * host later calls InitializedAndShown, which adds any profile handed in. DoRefresh reloads
@@ -41,7 +41,7 @@ using RalviRio.Client.ProfileConversion;
 namespace RalviRio.Client.AdminTools
 {
     /// <summary>
-    /// Every profile command sends its change to the server through ApplicationContext.Current.Intf
+    /// Every profile command sends its change to the server through ClientContext.Current.Intf
     /// and then reloads the whole grid with DoRefresh, so the grid never holds edits of its own.
     /// </summary>
     public class PageProfiles : MSUserControl, IPage, IPage2, IPageNotify, IHelpTopicProvider
@@ -187,7 +187,7 @@ namespace RalviRio.Client.AdminTools
             try
             {
 
-                bool isAdmin = ApplicationContext.Current.UserInfo.IsAdmin;
+                bool isAdmin = ClientContext.Current.UserInfo.IsAdmin;
 
                 // Export pages swap in the export icon and copy their help text from the hidden
                 // lblHelpTextExportBackup label.
@@ -406,19 +406,19 @@ namespace RalviRio.Client.AdminTools
         /// </summary>
         private ProfileInfo[] InternalRetrieveProfileList(bool allUsers)
         {
-            string user = allUsers ? null : ApplicationContext.Current.UserName;
+            string user = allUsers ? null : ClientContext.Current.UserName;
             ProfileList infoList;
             switch (this.type)
             {   
                 case ProfileManagerType.Archive:
 
-                    infoList = ApplicationContext.Current.Intf.ProfileList(user, 'I');
-                    infoList.AddRange(ApplicationContext.Current.Intf.ProfileList(user, 'B'));
+                    infoList = ClientContext.Current.Intf.ProfileList(user, 'I');
+                    infoList.AddRange(ClientContext.Current.Intf.ProfileList(user, 'B'));
                     break;
 
                 case ProfileManagerType.Export:
 
-                    infoList = ApplicationContext.Current.Intf.ProfileList(user, 'E');
+                    infoList = ClientContext.Current.Intf.ProfileList(user, 'E');
                     break;
 
                 default:
@@ -431,12 +431,12 @@ namespace RalviRio.Client.AdminTools
 
         private ProfileStatus[] InternalRetrieveProfileStatusList(bool allUsers)
         {
-            string user = allUsers ? null : ApplicationContext.Current.UserName;
+            string user = allUsers ? null : ClientContext.Current.UserName;
             // Uses the same type characters as InternalRetrieveProfileList and
             // DoProfileStatusListUpdateTimerTick; the three must stay in step, or rows will have
             // no status.
             char[] types = (this.type == ProfileManagerType.Archive) ? new char[] { 'I', 'B' } : new char[] { 'E' };
-            return ApplicationContext.Current.Intf.ProfileStatusList(user, types);
+            return ClientContext.Current.Intf.ProfileStatusList(user, types);
         }
 
         /// <summary>
@@ -476,12 +476,12 @@ namespace RalviRio.Client.AdminTools
         private bool AddProfile(Profile2 profile, bool showEditor)
         {
             UserRights permissionNeeded = (type == ProfileManagerType.Archive) ? UserRights.CreateImportProfiles : UserRights.CreateExportProfiles;
-            if (!ApplicationContext.Current.UserInfo.IsAdminOrHasRights(permissionNeeded))
+            if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(permissionNeeded))
                 throw new ServerAccessDeniedException(null);
             
             // Owner is always set to the current user, so pasted, dropped or preset profiles
             // become the caller's own even if they came from another user.
-            profile.Owner = ApplicationContext.Current.UserName;
+            profile.Owner = ClientContext.Current.UserName;
 
             if (showEditor)
             {
@@ -494,7 +494,7 @@ namespace RalviRio.Client.AdminTools
             string nameChecked = info.Name;
             // The name is passed by ref and the server may return a different one, which is copied
             // back so later messages use the stored name.
-            profile.ProfileID = ApplicationContext.Current.Intf.ProfileAdd(profile.Owner, info.Type, info.Connector, ref nameChecked, info.Properties, info.ServerSideExecution);
+            profile.ProfileID = ClientContext.Current.Intf.ProfileAdd(profile.Owner, info.Type, info.Connector, ref nameChecked, info.Properties, info.ServerSideExecution);
             profile.Name = nameChecked;
                         
             // The refresh selects the new row by the ID the server just returned.
@@ -537,7 +537,7 @@ namespace RalviRio.Client.AdminTools
             Host.PostProcessProfileStatusList(profileStatusList);
             this._profileStatusList = profileStatusList;
                         
-            IServerContext context = new RpcProfileAdapter(ApplicationContext.Current);
+            IServerContext context = new RpcProfileAdapter(ClientContext.Current);
 
             List<Profile2> profileList = new List<Profile2>();
             foreach (ProfileInfo info in profileInfoList)
@@ -768,7 +768,7 @@ namespace RalviRio.Client.AdminTools
         private void DoProfileRun(Profile2[] profiles)
         {
             // Only archive pages require a valid licence; export runs skip this check.
-            if (this.type == ProfileManagerType.Archive && ApplicationContext.Current.ValidLicense == null)
+            if (this.type == ProfileManagerType.Archive && ClientContext.Current.ValidLicense == null)
                 throw new UserErrorException(RalviRio.Client.StringResources.LicenseExpired);
 
             if (LicenseInfo.ProductType == ProductType.Home)
@@ -777,7 +777,7 @@ namespace RalviRio.Client.AdminTools
                 // current user's 'I' profiles are fetched once and counted per connector.
                 if (Array.FindIndex(profiles, (Profile2 m) => { return m.Type == 'I'; }) != -1)
                 {                   
-                    ProfileList pList = ApplicationContext.Current.Intf.ProfileList(ApplicationContext.Current.UserName, 'I');
+                    ProfileList pList = ClientContext.Current.Intf.ProfileList(ClientContext.Current.UserName, 'I');
 
                     // Each connector is checked once even when several selected profiles share it;
                     // connectors not found in the registry are skipped.
@@ -804,7 +804,7 @@ namespace RalviRio.Client.AdminTools
             }
                 
             UserRights permissionNeeded = (this.type == ProfileManagerType.Archive) ? UserRights.RunProfiles : UserRights.RunExportProfiles;
-            if (!ApplicationContext.Current.UserInfo.IsAdminOrHasRights(permissionNeeded))
+            if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(permissionNeeded))
                 throw new ServerAccessDeniedException(null);
 
 
@@ -825,7 +825,7 @@ namespace RalviRio.Client.AdminTools
                     if (profile.ServerSideExecution.Automatic)
                         throw new UserErrorException(StringResources.ProfMgrCantRunAutomaticProfile);
 
-                    MSBinaryString key = ApplicationContext.Current.Intf.ServerWorkerRunProfile(profile.ProfileID.Value, true, DebugLog.Enabled);
+                    MSBinaryString key = ClientContext.Current.Intf.ServerWorkerRunProfile(profile.ProfileID.Value, true, DebugLog.Enabled);
                     Host.RegisterRunningServerWorker(key, profile.ProfileID);
                 }
                 else
@@ -926,7 +926,7 @@ namespace RalviRio.Client.AdminTools
             foreach (Profile2 profile in profiles)
             {
                 if (profile.ProfileID != null)
-                    ApplicationContext.Current.Intf.ProfileDelete(profile.ProfileID.Value);
+                    ClientContext.Current.Intf.ProfileDelete(profile.ProfileID.Value);
             }
             DoRefresh();
         }
@@ -980,7 +980,7 @@ namespace RalviRio.Client.AdminTools
                 return;
 
             ProfileInfo info = profileNew.ToProfileInfo();
-            ApplicationContext.Current.Intf.ProfileUpdate(profile.ProfileID.Value, info.Properties, info.ServerSideExecution);
+            ClientContext.Current.Intf.ProfileUpdate(profile.ProfileID.Value, info.Properties, info.ServerSideExecution);
             DoRefresh();
             if (profileNew.RunRequested)
                 this.DoProfileRun(new Profile2[] { profileNew });
@@ -1000,7 +1000,7 @@ namespace RalviRio.Client.AdminTools
                 return;
 
             // The server may adjust the requested name; the reload shows whatever name was stored.
-            ApplicationContext.Current.Intf.ProfileRename(profile.ProfileID.Value, ref newName);
+            ClientContext.Current.Intf.ProfileRename(profile.ProfileID.Value, ref newName);
             DoRefresh();
         }
 
@@ -1011,10 +1011,10 @@ namespace RalviRio.Client.AdminTools
         /// </summary>
         private void DoProfileChangeUserName(long profileID)
         {
-            ProfileInfo info = ApplicationContext.Current.Intf.ProfileGetInfo(profileID);
+            ProfileInfo info = ClientContext.Current.Intf.ProfileGetInfo(profileID);
             string owner = info.Owner;
 
-            UserInfoList users = ApplicationContext.Current.Intf.UserList(false, false);
+            UserInfoList users = ClientContext.Current.Intf.UserList(false, false);
 
             if (info.Type == 'E')
             {
@@ -1037,12 +1037,12 @@ namespace RalviRio.Client.AdminTools
             // own folder, the target folder is rewritten before ownership moves. In the
             // ServiceProviderEdition, with a new owner starting with "$", the old owner is kept as
             // the explicit target; otherwise the target is set to null.
-            ImportProfile2 profile = Profile2.FromProfileInfo(new RpcProfileAdapter(ApplicationContext.Current), info) as ImportProfile2;
+            ImportProfile2 profile = Profile2.FromProfileInfo(new RpcProfileAdapter(ClientContext.Current), info) as ImportProfile2;
             if (profile != null)
             {
                 if (profile.ProfileHasSingleTargetArchive && string.Equals(profile.EffectiveTargetUserFolder, owner, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    if (ApplicationContext.Current.ProductType == ProductType.ServiceProviderEdition && newOwner.StartsWith("$", StringComparison.Ordinal))
+                    if (ClientContext.Current.ProductType == ProductType.ServiceProviderEdition && newOwner.StartsWith("$", StringComparison.Ordinal))
                         profile.TargetUserFolder = owner;
                     else
                         profile.TargetUserFolder = null;
@@ -1050,11 +1050,11 @@ namespace RalviRio.Client.AdminTools
                     ProfileInfo info2 = profile.ToProfileInfo();
                     // This update is sent before ProfileChangeUserName, so the profile's settings
                     // are already rewritten when ownership changes.
-                    ApplicationContext.Current.Intf.ProfileUpdate(profileID, info2.Properties, info2.ServerSideExecution);
+                    ClientContext.Current.Intf.ProfileUpdate(profileID, info2.Properties, info2.ServerSideExecution);
                 }
             }            
                         
-            ApplicationContext.Current.Intf.ProfileChangeUserName(profileID, newOwner);
+            ClientContext.Current.Intf.ProfileChangeUserName(profileID, newOwner);
             DoRefresh();
         }
 
@@ -1138,7 +1138,7 @@ namespace RalviRio.Client.AdminTools
                 return;
 
             InternalCopy(info);
-            ApplicationContext.Current.Intf.ProfileDelete(info.ProfileID.Value);
+            ClientContext.Current.Intf.ProfileDelete(info.ProfileID.Value);
             DoRefresh();
         }
 
@@ -1177,7 +1177,7 @@ namespace RalviRio.Client.AdminTools
             // The bytes are read back as ProfileInfo and rebuilt against the current connection.
             // AddProfile then sets the current user as owner, and the server may change the name.
             ProfileInfo info = ProfileInfo.Deserialize(new BinaryReader(ms));
-            Profile2 profile = Profile2.FromProfileInfo(new RpcProfileAdapter(ApplicationContext.Current), info);
+            Profile2 profile = Profile2.FromProfileInfo(new RpcProfileAdapter(ClientContext.Current), info);
             AddProfile(profile, false);
         }
 
@@ -1212,7 +1212,7 @@ namespace RalviRio.Client.AdminTools
             if (!DisplayRunForOtherUsersWarningIfNeeded(profile))
                 return;
 
-            ActivationState mfaStatus = ApplicationContext.Current.Intf.UserGetInfo(ApplicationContext.Current.UserName, false, false).MFAStatus;
+            ActivationState mfaStatus = ClientContext.Current.Intf.UserGetInfo(ClientContext.Current.UserName, false, false).MFAStatus;
             if (TaskSchedulerWizardDialog.ShowToolDialog(this, profile, mfaStatus))
                 this.Host.OpenPage(WellKnownPage.ScheduledTasks);
         }
@@ -1262,7 +1262,7 @@ namespace RalviRio.Client.AdminTools
                 if (!profile.CanRunAsAnyWindowsUser)
                 {                                                    
                     string profileOwner = aProfile.TargetUserFolder ?? aProfile.Owner;
-                    if (string.Compare(ApplicationContext.Current.UserName, profileOwner, StringComparison.InvariantCultureIgnoreCase) != 0)
+                    if (string.Compare(ClientContext.Current.UserName, profileOwner, StringComparison.InvariantCultureIgnoreCase) != 0)
                     {
                         if (MessageBox.Show(this, RalviRio.Client.StringResources.ImportCantBeRunAsAnyWinUser(profile.GetDisplayName(), profileOwner, SystemInformation.UserDomainName + @"\" + SystemInformation.UserName), "RalviRio", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) != DialogResult.OK)
                             return false;
@@ -1288,8 +1288,8 @@ namespace RalviRio.Client.AdminTools
         /// </summary>
         private void UpdateUI()
         {
-            bool isAdmin = ApplicationContext.Current.UserInfo.IsAdmin;
-            UserRights rights = ApplicationContext.Current.UserEffectiveRights;
+            bool isAdmin = ClientContext.Current.UserInfo.IsAdmin;
+            UserRights rights = ClientContext.Current.UserEffectiveRights;
 
             bool isHome = (LicenseInfo.ProductType == ProductType.Home);
 
@@ -1329,7 +1329,7 @@ namespace RalviRio.Client.AdminTools
             // Scheduling needs a login other than external authentication and exactly one selected
             // profile, which must be client-side, plus read rights. In the ServiceProviderEdition
             // the user name must also not start with "$".
-            bool canSchedule = !(ApplicationContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.ExternalAuth) && contains_SSX && canRead && selCount == 1 && (ApplicationContext.Current.ProductType != ProductType.ServiceProviderEdition || !ApplicationContext.Current.UserName.StartsWith("$", StringComparison.Ordinal));
+            bool canSchedule = !(ClientContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.ExternalAuth) && contains_SSX && canRead && selCount == 1 && (ClientContext.Current.ProductType != ProductType.ServiceProviderEdition || !ClientContext.Current.UserName.StartsWith("$", StringComparison.Ordinal));
 
             miProfileRun.Enabled = canRun;
             miProfileScheduleSeparator.Visible = isModal;
@@ -1567,7 +1567,7 @@ namespace RalviRio.Client.AdminTools
                         TextViewerDialog.ShowDialog(this, xml, 2.0f);
                     }
                 }
-                else if (ApplicationContext.Current.UserInfo.IsAdmin)
+                else if (ClientContext.Current.UserInfo.IsAdmin)
                 {
                     if (e.KeyCode == Keys.C)
                         ProfileConversionDialog.ShowToolDialog(this);
@@ -1654,8 +1654,8 @@ namespace RalviRio.Client.AdminTools
                     if (!profile.RunOnServerSide)
                         continue;
 
-                    ProfileInfo info = ApplicationContext.Current.Intf.ProfileGetInfo(profile.ProfileID.Value);
-                    ApplicationContext.Current.Intf.ProfileUpdate(info.ProfileID.Value, info.Properties, ssxModified.Serialize());
+                    ProfileInfo info = ClientContext.Current.Intf.ProfileGetInfo(profile.ProfileID.Value);
+                    ClientContext.Current.Intf.ProfileUpdate(info.ProfileID.Value, info.Properties, ssxModified.Serialize());
                 }
                 DoRefresh();
             }
@@ -1675,7 +1675,7 @@ namespace RalviRio.Client.AdminTools
                 if (!profile.RunOnServerSide)
                     continue;
 
-                ProfileInfo info = ApplicationContext.Current.Intf.ProfileGetInfo(profile.ProfileID.Value);
+                ProfileInfo info = ClientContext.Current.Intf.ProfileGetInfo(profile.ProfileID.Value);
                                
                 ServerSideExecution2 ssxNew;
                 // The test uses the grid's copy of the profile, but the settings kept are
@@ -1687,7 +1687,7 @@ namespace RalviRio.Client.AdminTools
 
                 ServerSideExecution2 ssxNew2 = new ServerSideExecution2(false, ssxNew.AutomaticPauseBetweenExecutions, ssxNew.AutomaticMaintenanceWindows);
 
-                ApplicationContext.Current.Intf.ProfileUpdate(info.ProfileID.Value, info.Properties, ssxNew2.Serialize());
+                ClientContext.Current.Intf.ProfileUpdate(info.ProfileID.Value, info.Properties, ssxNew2.Serialize());
             }
             DoRefresh();
         }
@@ -1753,7 +1753,7 @@ namespace RalviRio.Client.AdminTools
                         ProgressDialog.Show(
                             this, 
                             ProgressFlags.Threadsafe,
-                            (tag) => report = ApplicationContext.Current.Intf.WorkerResultDownloadReport(status.LastWorkerResultID.Value)
+                            (tag) => report = ClientContext.Current.Intf.WorkerResultDownloadReport(status.LastWorkerResultID.Value)
                             );
                         WorkerReportDialog.ShowDialog(this, report, null);
                     }
@@ -1782,7 +1782,7 @@ namespace RalviRio.Client.AdminTools
             profileStatusListUpdateTimer.Enabled = false;
 
             Thread callingThread = Thread.CurrentThread;
-            string userName = this.chkAllUsers.Checked ? null : ApplicationContext.Current.UserName;
+            string userName = this.chkAllUsers.Checked ? null : ClientContext.Current.UserName;
             char[] types = (this.type == ProfileManagerType.Archive) ? new char[] { 'I', 'B' } : new char[] { 'E' };
 
             new Action(delegate()
@@ -1795,7 +1795,7 @@ namespace RalviRio.Client.AdminTools
                             ProfileStatus[] tempProfileStatusList = null;
                             try
                             {
-                                tempProfileStatusList = ApplicationContext.Current.Intf.ProfileStatusList(userName, types);
+                                tempProfileStatusList = ClientContext.Current.Intf.ProfileStatusList(userName, types);
                             }
                             catch (Exception ex)
                             {

@@ -163,7 +163,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void ReadSettings()
 		{
-			GlobalPropertyStore globalProperties = ApplicationContext.Current.GlobalProperties;
+			GlobalPropertyStore globalProperties = ClientContext.Current.GlobalProperties;
 			SmtpSettings smtpSettings = new SmtpSettings();
 			smtpSettings.ReadProperties(globalProperties);
 			this.cmbConnectionType.SelectValue(smtpSettings.AuthenticationType, 0);
@@ -186,7 +186,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void WriteSettings()
 		{
-			GlobalPropertyStore globalProperties = ApplicationContext.Current.GlobalProperties;
+			GlobalPropertyStore globalProperties = ClientContext.Current.GlobalProperties;
 			this.GetSettingsFromUI().WriteProperties(globalProperties);
 		}
 
@@ -219,7 +219,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				this.credentialList = new CredentialList();
 				this.credentialList.AddRange(
-					from x in ApplicationContext.Current.Intf.CredentialsGet()
+					from x in ClientContext.Current.Intf.CredentialsGet()
 					where x.Type == SignatureMode.Office365_Modern
 					select x);
 			}
@@ -302,7 +302,7 @@ namespace RalviRio.Client.AdminTools
 			this.WriteSettings();
 			try
 			{
-				ProgressDialog.Show(this, StringResources.SmtpSettingsToolTestSending, ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable, (ProgressContext p) => ApplicationContext.Current.Intf.MessageSend(null, StringResources.SmtpSettingsToolTestSubject, StringResources.SmtpSettingsToolTestBodyText, null, null, null));
+				ProgressDialog.Show(this, StringResources.SmtpSettingsToolTestSending, ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable, (ProgressContext p) => ClientContext.Current.Intf.MessageSend(null, StringResources.SmtpSettingsToolTestSubject, StringResources.SmtpSettingsToolTestBodyText, null, null, null));
 				MessageReporter.Information(this, StringResources.SmtpSettingsToolTestSendSucceeded);
 			}
 			catch (Exception exception)
@@ -452,7 +452,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void cmbConnectionType_SelectionChangeCommitted(object sender, EventArgs e)
 		{
-			ApplicationContext.Current.StoreSetGlobalProperty("smtp.default.connectiontype", this.cmbConnectionType.GetSelectedListItemValue<string>(), null);
+			ClientContext.Current.StoreSetGlobalProperty("smtp.default.connectiontype", this.cmbConnectionType.GetSelectedListItemValue<string>(), null);
 			this.UpdateUI();
 		}
 

@@ -91,7 +91,7 @@ namespace RalviRio.Client.AdminTools
             });
             grid.StateImageList = grid.SmallImageList;
 
-            lblStorePath.Text = ApplicationContext.Current.Intf.StoreGetPath();
+            lblStorePath.Text = ClientContext.Current.Intf.StoreGetPath();
             btnMasterChange.Left = lblStorePath.Right + DpiScaler.Apply(16);
 
         }
@@ -121,12 +121,12 @@ namespace RalviRio.Client.AdminTools
             FileGroupCollection temp = null;
             ProgressDialog.Show(this, ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable, delegate (ProgressContext dialog)
             {
-                temp = ApplicationContext.Current.Intf.FileGroupList(includeSize);
+                temp = ClientContext.Current.Intf.FileGroupList(includeSize);
             });
             this.fileGroupList = temp;
             this.fileGroupList.Sort(InternalSortFileGroupList);
 
-            ApplicationContext.Current.Intf.StoreGetPath();
+            ClientContext.Current.Intf.StoreGetPath();
             bool needsUpgrade = false;
 
             grid.Rows.Clear();
@@ -432,7 +432,7 @@ namespace RalviRio.Client.AdminTools
             {
                 ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext dialog)
                 {
-                    ApplicationContext.Current.Intf.FileGroupSynchronize();
+                    ClientContext.Current.Intf.FileGroupSynchronize();
                 });
             }
             catch (Exception ex)
@@ -452,7 +452,7 @@ namespace RalviRio.Client.AdminTools
                 DateTime cutoff = DateTime.Now;
                 cutoff = cutoff.AddDays(-7);
                 cutoff = cutoff.Date;
-                dashboardInfo = ApplicationContext.Current.Intf.DashboardGetInfo(cutoff.ToUniversalTime());
+                dashboardInfo = ClientContext.Current.Intf.DashboardGetInfo(cutoff.ToUniversalTime());
                 this.ProcessStoreDashboardMessages(dashboardInfo.Messages);
             }
             catch (Exception ex)
@@ -602,8 +602,8 @@ namespace RalviRio.Client.AdminTools
                 {
                     ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext dialog)
                     {
-                        ApplicationContext.Current.Intf.FileGroupCreate(properties);
-                        ApplicationContext.Current.Intf.FileGroupAttach(name, properties, setCurrent ? FileGroupState.Current : FileGroupState.Normal);
+                        ClientContext.Current.Intf.FileGroupCreate(properties);
+                        ClientContext.Current.Intf.FileGroupAttach(name, properties, setCurrent ? FileGroupState.Current : FileGroupState.Normal);
                     });
 
                     DisableAutoCreateIfNeeded(properties, setCurrent);
@@ -647,8 +647,8 @@ namespace RalviRio.Client.AdminTools
                     ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext dialog)
                     {
                         if (properties.IsInternalFileGroup && !properties.UseSeparatePaths)
-                            properties = ApplicationContext.Current.Intf.FileGroupMaybeFixStandardStore(properties);
-                        fileGroupID = ApplicationContext.Current.Intf.FileGroupAttach(name, properties, setCurrent ? FileGroupState.Current : FileGroupState.Normal);
+                            properties = ClientContext.Current.Intf.FileGroupMaybeFixStandardStore(properties);
+                        fileGroupID = ClientContext.Current.Intf.FileGroupAttach(name, properties, setCurrent ? FileGroupState.Current : FileGroupState.Normal);
                     });
 
                     DisableAutoCreateIfNeeded(properties, setCurrent);
@@ -692,7 +692,7 @@ namespace RalviRio.Client.AdminTools
             {
                 ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext dialog)
                 {
-                    ApplicationContext.Current.Intf.FileGroupDetach(fileGroup.FileGroupID);
+                    ClientContext.Current.Intf.FileGroupDetach(fileGroup.FileGroupID);
                 });
             }
             catch (Exception ex)
@@ -720,7 +720,7 @@ namespace RalviRio.Client.AdminTools
             {
                 TerminalProgressDialog.Run(this, delegate (Guid terminalID)
                 {
-                    ApplicationContext.Current.Intf.FileGroupVerify(terminalID, gid, true);
+                    ClientContext.Current.Intf.FileGroupVerify(terminalID, gid, true);
                     return null;
                 }, "StorageLocations_FGVerify", true);
             }
@@ -748,7 +748,7 @@ namespace RalviRio.Client.AdminTools
             {
                 TerminalProgressDialog.Run(this, delegate (Guid terminalID)
                 {
-                    ApplicationContext.Current.Intf.FileGroupUpgrade(terminalID, gid ?? -1);
+                    ClientContext.Current.Intf.FileGroupUpgrade(terminalID, gid ?? -1);
                     return null;
                 }, "StorageLocations_Upgrade", true);
             }
@@ -774,7 +774,7 @@ namespace RalviRio.Client.AdminTools
             {
                 TerminalProgressDialog.Run(this, delegate(Guid terminalID)
                 {
-                    ApplicationContext.Current.Intf.FileGroupCompact(terminalID, gid);
+                    ClientContext.Current.Intf.FileGroupCompact(terminalID, gid);
                     return null;
                 }, "StorageLocations_FGCompact", true);
             }
@@ -796,7 +796,7 @@ namespace RalviRio.Client.AdminTools
             {
                 ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext dialog)
                 {
-                    ApplicationContext.Current.Intf.StoreRefreshStatistics();
+                    ClientContext.Current.Intf.StoreRefreshStatistics();
                 });
             }
             catch (Exception ex)
@@ -869,7 +869,7 @@ namespace RalviRio.Client.AdminTools
 
             // if we are leaving the current state or disabling, warn about cancelling jobs
             StringBuilder sbWarnMessage = new StringBuilder();
-            if ((oldState == FileGroupState.Current || newState == FileGroupState.Disabled) && ApplicationContext.Current.Intf.StoreCanRunArchiveProfiles())
+            if ((oldState == FileGroupState.Current || newState == FileGroupState.Disabled) && ClientContext.Current.Intf.StoreCanRunArchiveProfiles())
             {
                 sbWarnMessage.AppendLine("• " + StringResources.SLocFGWarningCancelRunningJobs);
                 sbWarnMessage.AppendLine("• " + StringResources.SLocFGWarningDisableArchiving);
@@ -878,8 +878,8 @@ namespace RalviRio.Client.AdminTools
             // if we are disabling filegroup let's see if we have retention policies enabled
             if (FlagsHelper.In(newState, new[] { FileGroupState.Disabled, FileGroupState.WriteProtected }))
             {
-                RetentionPolicyCollection rps = ApplicationContext.Current.Intf.RetentionPoliciesGet();
-                if (rps != null && rps.Any(p => p.Enabled) && ApplicationContext.Current.Intf.RetentionPoliciesGetErrors() == RetentionPolicyErrors.None)
+                RetentionPolicyCollection rps = ClientContext.Current.Intf.RetentionPoliciesGet();
+                if (rps != null && rps.Any(p => p.Enabled) && ClientContext.Current.Intf.RetentionPoliciesGetErrors() == RetentionPolicyErrors.None)
                 {
                     sbWarnMessage.AppendLine("• " + StringResources.SLocFGWarningRetentionPolicies);
                 }
@@ -897,7 +897,7 @@ namespace RalviRio.Client.AdminTools
             {
                 ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext dialog)
                 {
-                    ApplicationContext.Current.Intf.FileGroupSetRequestedState(fileGroup.FileGroupID, newState);
+                    ClientContext.Current.Intf.FileGroupSetRequestedState(fileGroup.FileGroupID, newState);
                 });
 
                 DisableAutoCreateIfNeeded(fileGroup.Properties, newState == FileGroupState.Current);
@@ -946,9 +946,9 @@ namespace RalviRio.Client.AdminTools
                     ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext dialog)
                     {
                         if (name != fg.Name)
-                            ApplicationContext.Current.Intf.FileGroupRename(fg.FileGroupID, name);
+                            ClientContext.Current.Intf.FileGroupRename(fg.FileGroupID, name);
                         if (!properties.Equals(fg.Properties))
-                            ApplicationContext.Current.Intf.FileGroupSetProperties(fg.FileGroupID, properties);
+                            ClientContext.Current.Intf.FileGroupSetProperties(fg.FileGroupID, properties);
                     });
                 }
                 catch (Exception ex)
@@ -988,7 +988,7 @@ namespace RalviRio.Client.AdminTools
             {
                 ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext dialog)
                 {
-                    ApplicationContext.Current.Intf.FileGroupRename(fileGroup.FileGroupID, newName);
+                    ClientContext.Current.Intf.FileGroupRename(fileGroup.FileGroupID, newName);
                 });
             }
             catch (Exception ex)
@@ -1103,16 +1103,16 @@ namespace RalviRio.Client.AdminTools
 
         private void DisableAutoCreateIfNeeded(FileGroupProperties properties, bool current)
         {
-            if (properties.IsExternalFileGroup && current && TextNormalizer.Normalize(ApplicationContext.Current.StoreGetGlobalProperty("system.storeAutoCreate.mode")) == "legacy")
+            if (properties.IsExternalFileGroup && current && TextNormalizer.Normalize(ClientContext.Current.StoreGetGlobalProperty("system.storeAutoCreate.mode")) == "legacy")
             {
-                ApplicationContext.Current.StoreSetGlobalProperty("system.storeAutoCreate.enabled", "0", null);
+                ClientContext.Current.StoreSetGlobalProperty("system.storeAutoCreate.enabled", "0", null);
                 MessageReporter.Warning(this, StringResources.SLocAutoCreateHasBeenDisabled);
             }
         }
 
         private void btnMasterChange_Click(object sender, EventArgs e)
         {
-            if (!ApplicationContext.Current.IsLocal || LicenseInfo.ServerConfigExecutablePath == null)
+            if (!ClientContext.Current.IsLocal || LicenseInfo.ServerConfigExecutablePath == null)
                 throw new UserErrorException(StringResources.SLocChangeMasterLocalReqd);
 
             if (MessageReporter.Confirm(this, StringResources.SLocChangeMasterDirectory))
@@ -1174,7 +1174,7 @@ namespace RalviRio.Client.AdminTools
             {
                 TerminalProgressDialog.Run(this, delegate (Guid terminalID)
                 {
-                    ApplicationContext.Current.Intf.StoreMaintainFileSystemDatabases(terminalID);
+                    ClientContext.Current.Intf.StoreMaintainFileSystemDatabases(terminalID);
                     return null;
                 }, "StorageLocations_AllMaintainFSDatabases", true);
             }

@@ -79,7 +79,7 @@ namespace RalviRio.Client.AdminTools
 		}
 
 		private void DoRefresh() {
-			UserInfoList userList = ApplicationContext.Current.Intf.UserList(false, true);
+			UserInfoList userList = ClientContext.Current.Intf.UserList(false, true);
 			userList.Sort(new Comparison<RalviRio.Common.Types.UserInfo>(InternalSortUserList));
 			grid.Rows.Clear();
 			grid.QuickSearch = null;
@@ -131,7 +131,7 @@ namespace RalviRio.Client.AdminTools
 		}
 
 		private bool IsCloudSpecialUser(string userName) {
-			return MessageIdNormalizer.IsCloudSpecialUser(ApplicationContext.Current.ProductType, userName);
+			return MessageIdNormalizer.IsCloudSpecialUser(ClientContext.Current.ProductType, userName);
 		}
 
 		private static string FormatEmailAddresses(RalviRio.Common.Types.UserInfo userInfo) {
@@ -188,7 +188,7 @@ namespace RalviRio.Client.AdminTools
 			bool flag = false;
 			bool flag2 = false;
 			foreach (string text in selectedKeys) {
-				if (string.Compare(text, ApplicationContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase) == 0) {
+				if (string.Compare(text, ClientContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase) == 0) {
 					flag = true;
 				}
 				if (IsCloudSpecialUser(text)) {
@@ -214,7 +214,7 @@ namespace RalviRio.Client.AdminTools
 					return;
 				}
 			} else {
-				GlobalPropertyStore globalProperties = ApplicationContext.Current.GlobalProperties;
+				GlobalPropertyStore globalProperties = ClientContext.Current.GlobalProperties;
 				UserRights newRights = (UserRights)(globalProperties.ReadInt32("public.ldap.defaultPriv.rights") ?? 1);
 				LoginPrivilege newLoginPrivileges = (LoginPrivilege)(globalProperties.ReadInt32("public.ldap.defaultPriv.login") ?? 63);
 				bool initializeMfa = globalProperties.ReadBoolean("public.ldap.defaultPriv.mfa") ?? false;
@@ -226,22 +226,22 @@ namespace RalviRio.Client.AdminTools
 						dialog.ShowCancelButton();
 						foreach (string text2 in selected) {
 							dialog.SafeToCancel();
-							RalviRio.Common.Types.UserInfo userInfo = ApplicationContext.Current.Intf.UserGetInfo(text2, false, false);
+							RalviRio.Common.Types.UserInfo userInfo = ClientContext.Current.Intf.UserGetInfo(text2, false, false);
 							if (userInfo.IsAdmin) {
 								unupdatedAdmins = true;
 							} else {
-								ApplicationContext.Current.Intf.UserUpdate(text2, userInfo.DistinguishedName, userInfo.FullName, userInfo.IsAdmin, newRights, newLoginPrivileges, userInfo.Auth);
+								ClientContext.Current.Intf.UserUpdate(text2, userInfo.DistinguishedName, userInfo.FullName, userInfo.IsAdmin, newRights, newLoginPrivileges, userInfo.Auth);
 								if (userInfo.MFAStatus == ActivationState.Disabled && initializeMfa) {
-									ApplicationContext.Current.Intf.UserInitializeMFA(userInfo.UserName);
+									ClientContext.Current.Intf.UserInitializeMFA(userInfo.UserName);
 								}
 								if (userInfo.MFAStatus != ActivationState.Disabled && !initializeMfa) {
-									ApplicationContext.Current.Intf.UserDisableMFA(userInfo.UserName);
+									ClientContext.Current.Intf.UserDisableMFA(userInfo.UserName);
 								}
-								ApplicationContext.Current.Intf.UserClearFolderAccess(text2);
+								ClientContext.Current.Intf.UserClearFolderAccess(text2);
 								foreach (KeyValuePair<string, FolderAccess> keyValuePair in newFolderAccessList) {
-									ApplicationContext.Current.Intf.UserSetFolderAccess(text2, keyValuePair.Key, keyValuePair.Value);
+									ClientContext.Current.Intf.UserSetFolderAccess(text2, keyValuePair.Key, keyValuePair.Value);
 								}
-								ApplicationContext.Current.Intf.UserSetFolderAccess(text2, FolderPathHelper.EncodePart(text2), newOwnFolderAccess);
+								ClientContext.Current.Intf.UserSetFolderAccess(text2, FolderPathHelper.EncodePart(text2), newOwnFolderAccess);
 							}
 						}
 					});
@@ -260,8 +260,8 @@ namespace RalviRio.Client.AdminTools
 			}
 			string text2 = text;
 			text = text.ToLowerInvariant();
-			ApplicationContext.Current.Intf.UserAdd(text, PasswordGenerator.Generate(text), null, text2, false, UserRights.Login | UserRights.ChangePassword | UserRights.Import | UserRights.ModifyImportProfiles, LoginPrivilege.All, AuthenticationMode.Integrated);
-			ApplicationContext.Current.Intf.UserSetFolderAccess(text, text, FolderAccess.Read | FolderAccess.Write);
+			ClientContext.Current.Intf.UserAdd(text, PasswordGenerator.Generate(text), null, text2, false, UserRights.Login | UserRights.ChangePassword | UserRights.Import | UserRights.ModifyImportProfiles, LoginPrivilege.All, AuthenticationMode.Integrated);
+			ClientContext.Current.Intf.UserSetFolderAccess(text, text, FolderAccess.Read | FolderAccess.Write);
 			DoRefresh();
 			grid.SelectedKey = text;
 			Host.RefreshFolders();
@@ -280,7 +280,7 @@ namespace RalviRio.Client.AdminTools
 			}
 			newUserName = newUserName.ToLowerInvariant();
 			ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate {
-				ApplicationContext.Current.Intf.UserRename(oldUserName, newUserName);
+				ClientContext.Current.Intf.UserRename(oldUserName, newUserName);
 			});
 			DoRefresh();
 			grid.SelectedKey = newUserName;
@@ -295,7 +295,7 @@ namespace RalviRio.Client.AdminTools
 			}
 			foreach (object obj in selected) {
 				string text = (string)obj;
-				if (string.Compare(text, ApplicationContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase) == 0) {
+				if (string.Compare(text, ClientContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase) == 0) {
 					throw new ServerAccessDeniedException("Access denied.");
 				}
 			}
@@ -311,7 +311,7 @@ namespace RalviRio.Client.AdminTools
 					dialog.ShowCancelButton();
 					foreach (string text2 in selected) {
 						dialog.SafeToCancel();
-						ApplicationContext.Current.Intf.UserDelete(text2);
+						ClientContext.Current.Intf.UserDelete(text2);
 					}
 				});
 			} catch (ServerCancelledException) {

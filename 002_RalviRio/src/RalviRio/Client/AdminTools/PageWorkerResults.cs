@@ -306,7 +306,7 @@ namespace RalviRio.Client.AdminTools
 			this.cmbDeleteRecentTasksAfterInterval.SelectedIndex = 0;
 
 
-			this.pnlDeleteRecentTasksAfter.Visible = ApplicationContext.Current.UserInfo.IsAdmin;
+			this.pnlDeleteRecentTasksAfter.Visible = ClientContext.Current.UserInfo.IsAdmin;
 			this.dateRangeControl.SetDateRange(new DateRangeSpec(DateRangeType.Today));
 			this.cmbResultType.Enabled = false;
 		}
@@ -378,7 +378,7 @@ namespace RalviRio.Client.AdminTools
 				this.btnApplyDateRange.Location = new Point(this.cmbFilter.Location.X + DpiScaler.Apply(20), this.cmbFilter.Location.Y - 1);
 				this.cmbFilter.Location = this.cmbResultType.Location;
 
-				this._profileList = ApplicationContext.Current.Intf.ProfileList(null);
+				this._profileList = ClientContext.Current.Intf.ProfileList(null);
 
 				this.grid.ColumnTextAligns = "L;L;L;L;L;L";
 			}
@@ -430,7 +430,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void DoRefresh(bool retrieveData = true)
 		{
-			string userName = ApplicationContext.Current.UserInfo.IsAdmin ? null : ApplicationContext.Current.UserName;
+			string userName = ClientContext.Current.UserInfo.IsAdmin ? null : ClientContext.Current.UserName;
 			ResultType typeCheckBoxes = (ResultType)this.cmbResultType.GetSelectedListItemValue<ResultType>();
 			this._list = new List<ResultInfo>();
 
@@ -438,7 +438,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				if (retrieveData)
 				{
-					this.wlist = ApplicationContext.Current.Intf.WorkerResultList(
+					this.wlist = ClientContext.Current.Intf.WorkerResultList(
 						this.dateRangeControl.GetDateRange().Eval(true),
 						this._restrictToID,
 						userName
@@ -459,7 +459,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				if (retrieveData)
 				{
-					this.jlist = ApplicationContext.Current.Intf.JobResultList(
+					this.jlist = ClientContext.Current.Intf.JobResultList(
 						this.dateRangeControl.GetDateRange().Eval(true),
 						this._restrictToID
 					);
@@ -562,7 +562,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void ReadSettings()
 		{
-			if (ApplicationContext.Current.UserInfo.IsAdmin && this._restrictToType != ResultType.None)
+			if (ClientContext.Current.UserInfo.IsAdmin && this._restrictToType != ResultType.None)
 			{
 				string storeKey;
 				string defaultValue;
@@ -586,7 +586,7 @@ namespace RalviRio.Client.AdminTools
 
 				DateInterval interval;
 				int number;
-				DateIntervalFormatter.Deserialize(TextNormalizer.Normalize(ApplicationContext.Current.StoreGetGlobalProperty(storeKey)) ?? defaultValue, out interval, out number);
+				DateIntervalFormatter.Deserialize(TextNormalizer.Normalize(ClientContext.Current.StoreGetGlobalProperty(storeKey)) ?? defaultValue, out interval, out number);
 				this.cmbDeleteRecentTasksAfterInterval.SelectedIndex = (int)interval;
 				this.edtDeleteRecentTasksAfterNumber.Text = number.ToString();
 			}
@@ -594,7 +594,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void WriteSettings()
 		{
-			if (ApplicationContext.Current.UserInfo.IsAdmin && this._restrictToType != ResultType.None)
+			if (ClientContext.Current.UserInfo.IsAdmin && this._restrictToType != ResultType.None)
 			{
 				string storeKey;
 				switch (this._restrictToType)
@@ -614,7 +614,7 @@ namespace RalviRio.Client.AdminTools
 				}
 
 				string value = DateIntervalFormatter.Serialize((DateInterval)this.cmbDeleteRecentTasksAfterInterval.SelectedIndex, edtDeleteRecentTasksAfterNumber.TextNormalized.ToInt32() ?? 1);
-				ApplicationContext.Current.StoreSetGlobalProperty(storeKey, value, null);
+				ClientContext.Current.StoreSetGlobalProperty(storeKey, value, null);
 			}
 		}
 
@@ -637,7 +637,7 @@ namespace RalviRio.Client.AdminTools
 
 				ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext a)
 				{
-					report = ApplicationContext.Current.Intf.WorkerResultDownloadReport(item.ID);
+					report = ClientContext.Current.Intf.WorkerResultDownloadReport(item.ID);
 				});
 
 				WorkerReportDialog.ShowDialog(this, report, null);
@@ -648,7 +648,7 @@ namespace RalviRio.Client.AdminTools
 
 				ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate (ProgressContext a)
 				{
-					report = ApplicationContext.Current.Intf.JobResultDownload(item.ID);
+					report = ClientContext.Current.Intf.JobResultDownload(item.ID);
 				});
 
 				report = "Job    : " + item.JobInfo.JobName + Environment.NewLine +

@@ -89,7 +89,7 @@ namespace RalviRio.Client.AdminTools
 
 				dialog.rdbTriggerOther.Checked = false;
 
-				bool usesStandardAuthentication = ApplicationContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.Standard;
+				bool usesStandardAuthentication = ClientContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.Standard;
 
 				// adjust control visibility based on passed params
 				dialog.mustUseAppPassword = mfaStatus != ActivationState.Disabled;
@@ -115,7 +115,7 @@ namespace RalviRio.Client.AdminTools
 					{
 						// validate password
 						if (!ValidatePassword(
-							ApplicationContext.Current.UserName,
+							ClientContext.Current.UserName,
 							dialog.edtPassword.Text,
 							dialog.mustUseAppPassword))
 						{
@@ -212,7 +212,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void UpdateUI()
 		{
-			this.btnOK.Enabled = ((ApplicationContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.Windows) ||
+			this.btnOK.Enabled = ((ClientContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.Windows) ||
 				(TextNormalizer.Normalize(this.edtPassword.Text) != null)) &&
 				(TextNormalizer.Normalize(this.edtTaskName.Text) != null);
 
@@ -272,7 +272,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			// validate password
 			if (!ValidatePassword(
-				ApplicationContext.Current.UserName,
+				ClientContext.Current.UserName,
 				this.edtPassword.Text,
 				mustUseAppPassword))
 			{
@@ -280,7 +280,7 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 
-			if (ApplicationContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.Standard)
+			if (ClientContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.Standard)
 			{
 				InteractiveCopyCommandLine(this, this.cmd, this.edtPassword.Text);
 			}
@@ -336,9 +336,9 @@ namespace RalviRio.Client.AdminTools
 		{
 			System.Text.StringBuilder launcherArguments = new System.Text.StringBuilder();
 
-			if (ApplicationContext.Current is ServerConnection)
+			if (ClientContext.Current is ServerConnection)
 			{
-				var remote = (ServerConnection)ApplicationContext.Current;
+				var remote = (ServerConnection)ClientContext.Current;
 				launcherArguments.AppendFormat(@"--h=""{0}"" ", remote.OriginalHostAndPort);
 
 				if (!CertificateHelper2.ThumbprintImplicitlyAccepted && CertificateHelper2.AcceptedThumbprint != null)
@@ -353,7 +353,7 @@ namespace RalviRio.Client.AdminTools
 					launcherArguments.Append("--" + CommandArguments.WindowsCredentialStoreIdentifier + @"=""" + storeName + @""" ");
 				}
 			}
-			else if (ApplicationContext.Current is LocalSession)
+			else if (ClientContext.Current is LocalSession)
 			{
 				launcherArguments.Append("--cmd ");
 			}
@@ -441,20 +441,20 @@ namespace RalviRio.Client.AdminTools
 
 		private static bool ValidatePassword(string userName, string password, bool mustUseAppPassword)
 		{
-			if (ApplicationContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.Windows)
+			if (ClientContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.Windows)
 			{
 				return true;
 			}
 
 			// if MFA is active, validate app-password
 			if (mustUseAppPassword)
-				return ApplicationContext.Current.Intf.SessionValidateAppPassword(userName, password);
+				return ClientContext.Current.Intf.SessionValidateAppPassword(userName, password);
 
 			// otherwise validate credentials first, then app-password
-			var result = ApplicationContext.Current.Intf.SessionValidateCredentials(userName, password);
+			var result = ClientContext.Current.Intf.SessionValidateCredentials(userName, password);
 			if (!result)
 			{
-				result = ApplicationContext.Current.Intf.SessionValidateAppPassword(userName, password);
+				result = ClientContext.Current.Intf.SessionValidateAppPassword(userName, password);
 			}
 
 			return result;

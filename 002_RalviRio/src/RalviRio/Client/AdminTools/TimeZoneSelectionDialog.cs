@@ -43,7 +43,7 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 
-			var intf = ApplicationContext.Current.Intf;
+			var intf = ClientContext.Current.Intf;
 			TimeZoneCatalog timeZoneList = intf.TimeZoneList();
 			cmbTimeZone.DataSource = timeZoneList;
 			cmbTimeZone.DisplayMember = "DisplayName";

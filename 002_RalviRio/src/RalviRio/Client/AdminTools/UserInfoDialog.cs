@@ -134,11 +134,11 @@ namespace RalviRio.Client.AdminTools
         {
             RalviRio.Common.Types.UserInfo info;
 
-            info = ApplicationContext.Current.Intf.UserGetInfo(userName, true, true);
+            info = ClientContext.Current.Intf.UserGetInfo(userName, true, true);
 
-            appPasswordContextNames = new List<string>(ApplicationContext.Current.Intf.UserDataList(userName, "AppPassword"));
+            appPasswordContextNames = new List<string>(ClientContext.Current.Intf.UserDataList(userName, "AppPassword"));
 
-            backendUsesOIDC = ApplicationContext.Current.Intf.UseOpenIDConnect();
+            backendUsesOIDC = ClientContext.Current.Intf.UseOpenIDConnect();
 
             lblTitle.Text = info.UserName;
 
@@ -151,7 +151,7 @@ namespace RalviRio.Client.AdminTools
 
             cmbAuth.SelectedIndex = (info.Auth == AuthenticationMode.Integrated) ? ImExModeUnlimited : ImExModeRun;
             chkIsAdmin.Checked = info.IsAdmin;
-            chkIsAdmin.Enabled = (info.UserName != ApplicationContext.Current.UserName);
+            chkIsAdmin.Enabled = (info.UserName != ClientContext.Current.UserName);
 
             UserRights rights = info.Rights;
 
@@ -308,7 +308,7 @@ namespace RalviRio.Client.AdminTools
 
             if ((!chkIsAdmin.Checked) && ((rights & UserRights.Import) == UserRights.Import))
             {
-                FolderAccessList list = ApplicationContext.Current.Intf.UserGetInfo(userName, true, false).FolderAccessList;
+                FolderAccessList list = ClientContext.Current.Intf.UserGetInfo(userName, true, false).FolderAccessList;
 
                 if ((list.Count > 0) && (!list.ContainsFolderAccess(FolderAccess.Write)))
                 {
@@ -318,7 +318,7 @@ namespace RalviRio.Client.AdminTools
 
             if ((!chkIsAdmin.Checked) && ((rights & UserRights.Delete) == UserRights.Delete))
             {
-                FolderAccessList list = ApplicationContext.Current.Intf.UserGetInfo(userName, true, false).FolderAccessList;
+                FolderAccessList list = ClientContext.Current.Intf.UserGetInfo(userName, true, false).FolderAccessList;
 
                 if ((list.Count > 0) && (!list.ContainsFolderAccess(FolderAccess.Delete)))
                 {
@@ -333,27 +333,27 @@ namespace RalviRio.Client.AdminTools
                 if (MessageReporter.Show(this, StringResources.UsersToolWarningOIDCMFAIncompatibility, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) != DialogResult.OK) return;
             }
 
-            ApplicationContext.Current.Intf.UserUpdate(userName, TextNormalizer.Normalize(edtDistinguishedName.Text), TextNormalizer.Normalize(edtFullName.Text), chkIsAdmin.Checked, rights, loginPrivileges, auth);
+            ClientContext.Current.Intf.UserUpdate(userName, TextNormalizer.Normalize(edtDistinguishedName.Text), TextNormalizer.Normalize(edtFullName.Text), chkIsAdmin.Checked, rights, loginPrivileges, auth);
 
             if (initialMfaStatus == ActivationState.Off)
             {
                 if (chkMultiFactorAuthentication.Checked)
                 {
-                    ApplicationContext.Current.Intf.UserInitializeMFA(userName);
+                    ClientContext.Current.Intf.UserInitializeMFA(userName);
                 }
             }
             else
             {
                 if (!chkMultiFactorAuthentication.Checked)
                 {
-                    ApplicationContext.Current.Intf.UserDisableMFA(userName);
+                    ClientContext.Current.Intf.UserDisableMFA(userName);
                 }
             }
 
             if (chkIsAdmin.Checked)
             {
-                ApplicationContext.Current.Intf.UserClearFolderAccess(userName);
-                ApplicationContext.Current.Intf.UserSetFolderAccess(userName, userName, FolderAccess.Full);
+                ClientContext.Current.Intf.UserClearFolderAccess(userName);
+                ClientContext.Current.Intf.UserSetFolderAccess(userName, userName, FolderAccess.Full);
             }
 
             if (emailAddressesChanged)
@@ -373,7 +373,7 @@ namespace RalviRio.Client.AdminTools
                     amail.AddIfNotInList(s2, StringComparison.Ordinal);
                 }
 
-                ApplicationContext.Current.Intf.UserSetMappings(userName, "SMTP", amail.ToArray());
+                ClientContext.Current.Intf.UserSetMappings(userName, "SMTP", amail.ToArray());
             }
 
             if (pop3UserNamesChanged)
@@ -393,7 +393,7 @@ namespace RalviRio.Client.AdminTools
                     amail.AddIfNotInList(s2, StringComparison.Ordinal);
                 }
 
-                ApplicationContext.Current.Intf.UserSetMappings(userName, "POP3", amail.ToArray());
+                ClientContext.Current.Intf.UserSetMappings(userName, "POP3", amail.ToArray());
             }
 
             DialogResult = DialogResult.OK;
@@ -410,9 +410,9 @@ namespace RalviRio.Client.AdminTools
 
             if (FolderAccessDialog.ShowDialog(this, folderName, ref access))
             {
-                ApplicationContext.Current.Intf.UserSetFolderAccess(userName, folderName, access);
+                ClientContext.Current.Intf.UserSetFolderAccess(userName, folderName, access);
 
-                RefreshFolderAccess(ApplicationContext.Current.Intf.UserGetInfo(userName, true, false));
+                RefreshFolderAccess(ClientContext.Current.Intf.UserGetInfo(userName, true, false));
             }
         }
 
@@ -429,16 +429,16 @@ namespace RalviRio.Client.AdminTools
 
             string folderName = item.SubItems[0].Text;
 
-            ApplicationContext.Current.Intf.UserSetFolderAccess(userName, folderName, FolderAccess.None);
+            ClientContext.Current.Intf.UserSetFolderAccess(userName, folderName, FolderAccess.None);
 
-            RefreshFolderAccess(ApplicationContext.Current.Intf.UserGetInfo(userName, true, false));
+            RefreshFolderAccess(ClientContext.Current.Intf.UserGetInfo(userName, true, false));
         }
 
         private void btnFolderAccessNew_Click(object sender, EventArgs e)
         {
             RalviRio.Common.Types.FolderTreeNode main;
 
-            main = ApplicationContext.Current.Intf.FolderGetChildFolders(null, 1, false);
+            main = ClientContext.Current.Intf.FolderGetChildFolders(null, 1, false);
 
             FolderNode folders = new FolderNode();
 
@@ -463,9 +463,9 @@ namespace RalviRio.Client.AdminTools
 
                 if (FolderAccessDialog.ShowDialog(this, folderName, ref access))
                 {
-                    ApplicationContext.Current.Intf.UserSetFolderAccess(userName, folderName, access);
+                    ClientContext.Current.Intf.UserSetFolderAccess(userName, folderName, access);
 
-                    RefreshFolderAccess(ApplicationContext.Current.Intf.UserGetInfo(userName, true, false));
+                    RefreshFolderAccess(ClientContext.Current.Intf.UserGetInfo(userName, true, false));
                 }
             }
         }
@@ -489,13 +489,13 @@ namespace RalviRio.Client.AdminTools
         {
             if (!initialized) return;
 
-            bool adminPreviewBlocked = (ApplicationContext.Current.Intf.StoreGetGlobalProperty("compliance.adminPreviewBlocked") == "1");
+            bool adminPreviewBlocked = (ClientContext.Current.Intf.StoreGetGlobalProperty("compliance.adminPreviewBlocked") == "1");
 
             bool isAdmin = chkIsAdmin.Checked;
             bool authIntegrated = (cmbAuth.SelectedIndex == 0);
             bool multiFactorAuthenticationEnabled = chkMultiFactorAuthentication.Checked;
 
-            bool isServer = (ApplicationContext.Current.ProductType == ProductType.Server);
+            bool isServer = (ClientContext.Current.ProductType == ProductType.Server);
 
             bool validUserAuthSettings = authIntegrated || !backendUsesOIDC && !multiFactorAuthenticationEnabled;
 
@@ -584,7 +584,7 @@ namespace RalviRio.Client.AdminTools
             {
                 try
                 {
-                    ApplicationContext.Current.Intf.UserSetPassword(userName, password);
+                    ClientContext.Current.Intf.UserSetPassword(userName, password);
                     return null;
                 }
                 catch (Exception ex)
@@ -598,7 +598,7 @@ namespace RalviRio.Client.AdminTools
         {
             if (MessageReporter.ConfirmYesNo(this, StringResources.ReinitializeMFAConfirmation))
             {
-                ApplicationContext.Current.Intf.UserInitializeMFA(userName);
+                ClientContext.Current.Intf.UserInitializeMFA(userName);
             }
         }
 
@@ -608,7 +608,7 @@ namespace RalviRio.Client.AdminTools
             {
                 while (appPasswordContextNames.Count > 0)
                 {
-                    ApplicationContext.Current.Intf.UserDataDeleteAppPassword(userName, appPasswordContextNames.Last());
+                    ClientContext.Current.Intf.UserDataDeleteAppPassword(userName, appPasswordContextNames.Last());
                     appPasswordContextNames.RemoveAt(appPasswordContextNames.Count - 1);
                 }
 

@@ -343,7 +343,7 @@ namespace RalviRio.Client.AdminTools
         private void btnFolderAccessNew_Click(object sender, EventArgs e)
         {
             // Get the root folder.
-            FolderTreeNode fr = ApplicationContext.Current.Intf.FolderGetChildFolders(null, 1, false);
+            FolderTreeNode fr = ClientContext.Current.Intf.FolderGetChildFolders(null, 1, false);
 
             FolderNode excludeNode = new FolderNode();
             if (fr.HasChildFolders)

@@ -112,8 +112,8 @@ namespace RalviRio.Client.Cmd {
 					}
 
 					productInstance.RetryTimeout = 60;
-					SessionContext.Current = productInstance;
-					ProductInfo.UniqueID = () => SessionContext.Current.GlobalProperties.ReadString("msuid");
+					ClientContext.Current = productInstance;
+					ProductInfo.UniqueID = () => ClientContext.Current.GlobalProperties.ReadString("msuid");
 
 					// Run the command that was specified
 					var ranCommand = false;
@@ -149,7 +149,7 @@ namespace RalviRio.Client.Cmd {
 					Console.ReadLine();
 				}
 				try {
-					SessionContext.Current?.Intf.SessionLogout();
+					ClientContext.Current?.Intf.SessionLogout();
 				} catch { }
 				return ExitCode;
 			} finally {

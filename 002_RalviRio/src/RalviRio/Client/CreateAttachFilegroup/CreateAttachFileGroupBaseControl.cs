@@ -70,7 +70,7 @@ namespace RalviRio.Client.CreateAttachFilegroup
 				}
 				return StringResources.NoValidPath(input.Text);
 			}
-			if (mustBeEmptyOrNotExisting && !ImageListFactory.Validate(SessionContext.Current.Intf.FileSystemDirectoryIsEmpty(input.Text, true), new Control[] { input }))
+			if (mustBeEmptyOrNotExisting && !ImageListFactory.Validate(ClientContext.Current.Intf.FileSystemDirectoryIsEmpty(input.Text, true), new Control[] { input }))
 			{
 				return StringResources.FolderNotEmpty(input.Text);
 			}

@@ -46,7 +46,7 @@ namespace RalviRio.Client.CreateAttachFilegroup
 			ref bool setCurrent
 			)
 		{
-			masterDatabasePath = SessionContext.Current.Intf.StoreGetPath();
+			masterDatabasePath = ClientContext.Current.Intf.StoreGetPath();
 
 			// If this is create or attach mode and no properties are provided, assume Firebird and generate standard properties
 			if (FlagsHelper.In(showKind, new[] { AdminTools.CreateAttachFileGroupDialogShowKind.Attach, AdminTools.CreateAttachFileGroupDialogShowKind.Create }) &&

@@ -272,7 +272,7 @@ namespace RalviRio.Client.CreateAttachFilegroup
                                     ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable,
                                     delegate (ProgressContext functions)
                                     {
-                                        SessionContext.Current.Intf.FileGroupConnectivityCheck(_properties);
+                                        ClientContext.Current.Intf.FileGroupConnectivityCheck(_properties);
                                     });
                 MessageDisplay.Information(this, StringResources.CAEFGDlgConnectivityCheckSucceeded);
             }
@@ -323,7 +323,7 @@ namespace RalviRio.Client.CreateAttachFilegroup
                                 ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable,
                                 delegate (ProgressContext functions)
                                 {
-                                    databases = SessionContext.Current.Intf.FileGroupListOfKnownDatabases(_properties);
+                                    databases = ClientContext.Current.Intf.FileGroupListOfKnownDatabases(_properties);
                                 });
             if (databases != null)
             {

@@ -21,7 +21,7 @@ namespace RalviRio.Client.CreateAttachFilegroup
 			InitializeComponent();
 			localizer.Execute(this.GetType().Assembly);
 
-			this._masterDatabasePath = SessionContext.Current.Intf.StoreGetPath();
+			this._masterDatabasePath = ClientContext.Current.Intf.StoreGetPath();
 		}
 
 		#endregion

@@ -239,7 +239,7 @@ namespace RalviRio.Client.CreateAttachFilegroup
 
                 ProgressDialog.Show(this, this.btnTest.Text + "...", ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable, delegate (ProgressContext progressDialog)
                 {
-                    SessionContext.Current.Intf.FileGroupConnectivityCheck(_properties);
+                    ClientContext.Current.Intf.FileGroupConnectivityCheck(_properties);
                 });
 
                 MessageDisplay.Information(this, StringResources.CAEFGDlgConnectivityCheckSucceeded);
@@ -314,7 +314,7 @@ namespace RalviRio.Client.CreateAttachFilegroup
             // Attempt a connection, could take a while.
             ProgressDialog.Show(this, StringResources.CAEFGDlgIdentifyDBs, ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable, delegate(ProgressContext progressDialog)
             {
-                databases = SessionContext.Current.Intf.FileGroupListOfKnownDatabases(_properties);
+                databases = ClientContext.Current.Intf.FileGroupListOfKnownDatabases(_properties);
             });
             
            

@@ -158,7 +158,7 @@ namespace RalviRio.Client.CredentialManager
 
         private List<Credential> GetFilteredCredentialList()
         {
-            var allCredentials = SessionContext.Current.Intf.CredentialsGet();
+            var allCredentials = ClientContext.Current.Intf.CredentialsGet();
 
             if (FilteredCredentialType == SignatureMode.None)
             {
@@ -207,7 +207,7 @@ namespace RalviRio.Client.CredentialManager
                 {
                     if (MessageDisplay.Confirm(this, StringResources.CredentialsDelete(credential.Description)))
                     {
-                        SessionContext.Current.Intf.CredentialDelete(credentialId);
+                        ClientContext.Current.Intf.CredentialDelete(credentialId);
                         CredentialList = GetFilteredCredentialList();
                         SelectedCredentialId = null;
                         grid.SelectedKey = null;

@@ -150,12 +150,12 @@ namespace RalviRio.Client.CredentialManager
 							TenantId = this.edtDirectoryId.TextNormalized,
 							Certificate = this.certificate
 						};
-						SessionContext.Current.Intf.CredentialChangeDescription(this.credentialID.Value, this.edtName.TextNormalized);
-						SessionContext.Current.Intf.CredentialChangeSettings(this.credentialID.Value, settingAs);
+						ClientContext.Current.Intf.CredentialChangeDescription(this.credentialID.Value, this.edtName.TextNormalized);
+						ClientContext.Current.Intf.CredentialChangeSettings(this.credentialID.Value, settingAs);
 					}
 					else
 					{
-						Credential credential = SessionContext.Current.Intf.CredentialAdd(this.Credential);
+						Credential credential = ClientContext.Current.Intf.CredentialAdd(this.Credential);
 						this.credentialID = credential.CredentialId;
 					}
 					base.DialogResult = DialogResult.OK;
@@ -174,7 +174,7 @@ namespace RalviRio.Client.CredentialManager
 
 		private bool CheckUniqueCredentialDescription()
 		{
-			CredentialList credentialsGet = SessionContext.Current.Intf.CredentialsGet();
+			CredentialList credentialsGet = ClientContext.Current.Intf.CredentialsGet();
 			if (this.credentialID.HasValue)
 			{
 				credentialsGet.RemoveAll((Credential x) => x.CredentialId.Value == this.credentialID.Value);
@@ -215,7 +215,7 @@ namespace RalviRio.Client.CredentialManager
 
 		private void GenerateCertificate()
 		{
-			string current = ProductInfo.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition ? SessionContext.Current.ServerEnvironmentInfo.CloudInstanceID : ProductInfo.GetServerServiceDisplayName();
+			string current = ProductInfo.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition ? ClientContext.Current.ServerEnvironmentInfo.CloudInstanceID : ProductInfo.GetServerServiceDisplayName();
 			try
 			{
 				this.certificate = CertificateHelper.CreateNewSelfSignedCertificate(current, RalviRio.Core.MSConstants.Microsoft365AppCertificateLifetimeInDays);

@@ -65,11 +65,11 @@ public partial class ArchiveProtectionChangePasswordControl : MSUserControl, IAr
 
             if( wizard.PasswordRemoved )
             {
-                SessionContext.Current.Intf.StoreChangeMasterKeyPassword( wizard.OldPassword, null );
+                ClientContext.Current.Intf.StoreChangeMasterKeyPassword( wizard.OldPassword, null );
             }
             else
             {
-                SessionContext.Current.Intf.StoreChangeMasterKeyPassword( wizard.OldPassword, wizard.NewPassword );
+                ClientContext.Current.Intf.StoreChangeMasterKeyPassword( wizard.OldPassword, wizard.NewPassword );
             }
             return true;
         }

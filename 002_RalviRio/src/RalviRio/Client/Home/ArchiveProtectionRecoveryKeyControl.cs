@@ -34,7 +34,7 @@ public partial class ArchiveProtectionRecoveryKeyControl : MSUserControl, IArchi
         }
 
         string newPassword = wizard.NewPassword;
-        SessionContext.Current.Intf.StoreChangeMasterKeyPassword( null, newPassword );
+        ClientContext.Current.Intf.StoreChangeMasterKeyPassword( null, newPassword );
         return true;
     }
 
@@ -80,7 +80,7 @@ public partial class ArchiveProtectionRecoveryKeyControl : MSUserControl, IArchi
 
         if( !recoveryKeyExported )
         {
-            passphraseData = SessionContext.Current.Intf.StoreGenerateRecoveryKey( false );
+            passphraseData = ClientContext.Current.Intf.StoreGenerateRecoveryKey( false );
         }
     }
 

@@ -517,18 +517,18 @@ namespace RalviRio.Client.MasterTree
 	{
 		public MasterTreeModel()
 		{
-			string userName = SessionContext.Current.UserName;
-			bool isAdmin = SessionContext.Current.UserInfo.IsAdmin;
-			UserRights effectiveRights = SessionContext.Current.UserEffectiveRights;
-			bool isServiceProviderEdition = (SessionContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition);
-			bool isCloudArchiveAdmin = (SessionContext.Current.UserInfo.IsCloudArchiveAdmin);
+			string userName = ClientContext.Current.UserName;
+			bool isAdmin = ClientContext.Current.UserInfo.IsAdmin;
+			UserRights effectiveRights = ClientContext.Current.UserEffectiveRights;
+			bool isServiceProviderEdition = (ClientContext.Current.ProductType == RalviRio.Common.Types.ProductType.ServiceProviderEdition);
+			bool isCloudArchiveAdmin = (ClientContext.Current.UserInfo.IsCloudArchiveAdmin);
 
 			{ // START PAGE
 				Type pageType = typeof(StartPage);
 				_nodes.Add(Register(WellKnownPage.StartPage, new PageNode(SR.NodeStartPage, MasterTreeImages.StartPageImageKey, pageType)));
 			}
 
-			RalviRio.Common.Types.FolderTreeNode otherArchives = SessionContext.Current.Intf.FolderGetChildFolders(null, 1, true);
+			RalviRio.Common.Types.FolderTreeNode otherArchives = ClientContext.Current.Intf.FolderGetChildFolders(null, 1, true);
 			if (otherArchives.HasChildFolders)
 			{
 
@@ -540,7 +540,7 @@ namespace RalviRio.Client.MasterTree
 
 				if (myArchive != null)
 				{
-					var myArchiveNode = new FolderNode2(SessionContext.Current.Intf, myArchive, MasterTreeImages.FolderClosedImageKey);
+					var myArchiveNode = new FolderNode2(ClientContext.Current.Intf, myArchive, MasterTreeImages.FolderClosedImageKey);
 					myArchiveNode.OverrideText = SR.NodeMyArchive;
 					_nodes.Add(myArchiveNode);
 					Register(WellKnownPage.MyArchiveRootFolder, myArchiveNode);
@@ -549,11 +549,11 @@ namespace RalviRio.Client.MasterTree
 				if ((myArchive != null && allArchives.Count > 1) || (myArchive == null && allArchives.Count > 0))
 				{
 					bool isOtherArchivesBlocked = false;
-					if (SessionContext.Current.UserInfo.IsAdmin)
+					if (ClientContext.Current.UserInfo.IsAdmin)
 					{
 						isOtherArchivesBlocked =
-							(SessionContext.Current.StoreGetGlobalProperty("compliance.adminPreviewBlocked") == "1") ||
-							SessionContext.Current.UserInfo.IsCloudArchiveAdmin;
+							(ClientContext.Current.StoreGetGlobalProperty("compliance.adminPreviewBlocked") == "1") ||
+							ClientContext.Current.UserInfo.IsCloudArchiveAdmin;
 					}
 					var otherArchivesFolderNode = new PageNode(
 						isOtherArchivesBlocked ? SR.NodeOtherArchivesBlocked : SR.NodeOtherArchives,
@@ -564,7 +564,7 @@ namespace RalviRio.Client.MasterTree
 						if (folderTreeNode != myArchive)
 						{
 							FolderNode2 otherArchive = new FolderNode2(
-								SessionContext.Current.Intf,
+								ClientContext.Current.Intf,
 								folderTreeNode,
 								otherArchivesFolderNode.ImageKey);
 							otherArchive.OverrideText = SR.NodeArchiveOf(folderTreeNode.Name);
@@ -644,13 +644,13 @@ namespace RalviRio.Client.MasterTree
 						complianceFolderChildren.Add(Register(WellKnownPage.ComplianceGeneral, new PageNode(SR.NodeComplianceGeneral, MasterTreeImages.ComplianceGeneralImageKey, userPageType)));
 					}
 
-					if (FlagsHelper.In<LogDestination>(SessionContext.Current.ServerEnvironmentInfo.AuditLogType, LogDestination.EventLog, LogDestination.FileSystem))
+					if (FlagsHelper.In<LogDestination>(ClientContext.Current.ServerEnvironmentInfo.AuditLogType, LogDestination.EventLog, LogDestination.FileSystem))
 					{ // AUDITING
 						Type userPageType = typeof(RalviRio.Client.AdminTools.PageAuditing);
 						complianceFolderChildren.Add(Register(WellKnownPage.Auditing, new PageNode(SR.NodeAuditing, MasterTreeImages.AuditingImageKey, userPageType)));
 					}
 
-					if (SessionContext.Current.ServerEnvironmentInfo.AuditLogType == LogDestination.FileSystem)
+					if (ClientContext.Current.ServerEnvironmentInfo.AuditLogType == LogDestination.FileSystem)
 					{ // AUDIT LOG
 						Type userPageType = typeof(RalviRio.Client.AdminTools.PageAuditLog);
 						complianceFolderChildren.Add(Register(WellKnownPage.AuditLog, new PageNode(SR.NodeAuditLog, MasterTreeImages.AuditLogImageKey, userPageType)));

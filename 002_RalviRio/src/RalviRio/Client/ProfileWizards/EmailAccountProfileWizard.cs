@@ -25,7 +25,7 @@ namespace RalviRio.Client.ProfileWizards
                     // Check Thunderbird 
                     void Method(ProgressContext p)
                     {
-                        thunderbirdServerConfig = SessionContext.Current.Intf.ProfileThunderbirdAutoConfig(emailAddress);
+                        thunderbirdServerConfig = ClientContext.Current.Intf.ProfileThunderbirdAutoConfig(emailAddress);
                     }
 
                     // Check Thunderbird / Mozilla Servers
@@ -43,7 +43,7 @@ namespace RalviRio.Client.ProfileWizards
                 {
                     // It's a Gmail account.
 
-                    GoogleAppsImportProfile gmailArchivingConnector = new GoogleAppsImportProfile((IServerContext)new RpcProfileAdapter(SessionContext.Current), OAuthClientType.OAuthInstalledApp);
+                    GoogleAppsImportProfile gmailArchivingConnector = new GoogleAppsImportProfile((IServerContext)new RpcProfileAdapter(ClientContext.Current), OAuthClientType.OAuthInstalledApp);
                     string oAuthToken = GoogleMailConsentDialog.AuthorizeGoogleMailAccess(owner, emailAddress);
                     if (oAuthToken == null)
                     {
@@ -61,7 +61,7 @@ namespace RalviRio.Client.ProfileWizards
                 {
                     // It's an Outlook.com account.
 
-                    OutlookComImportProfile exchangeConnector = new OutlookComImportProfile(new RpcProfileAdapter(SessionContext.Current));
+                    OutlookComImportProfile exchangeConnector = new OutlookComImportProfile(new RpcProfileAdapter(ClientContext.Current));
                     string oAuthToken = Task.Run(async () => await OutlookComAuthorization.AuthorizeOutlookComAccess(null, emailAddress)).Result;
                     if (oAuthToken == null)
                     {

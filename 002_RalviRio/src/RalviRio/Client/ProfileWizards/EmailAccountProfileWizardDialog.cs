@@ -161,11 +161,11 @@ namespace RalviRio.Client.ProfileWizards
 		{
 			EwsAutoConfig settings = null;
 
-			string owner = SessionContext.Current.UserName;
+			string owner = ClientContext.Current.UserName;
 			bool journalMailbox = false;
 			string mailBox = TextNormalizer.Normalize(edtEmailAddress.Text);
 			string password = edtPassword.Text;
-			IServerContext profileHost = new RpcProfileAdapter(SessionContext.Current);
+			IServerContext profileHost = new RpcProfileAdapter(ClientContext.Current);
 
 			try
 			{
@@ -197,13 +197,13 @@ namespace RalviRio.Client.ProfileWizards
 					ProgressDialog.Show(this, StringResources.EmailAccountDetecting, ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable,
 						delegate (ProgressContext progress)
 						{
-							settings = SessionContext.Current.Intf.ProfileEWSAutoConfig(owner, mailBox, null, password, journalMailbox, ignoreSSLPolicyErrors);
+							settings = ClientContext.Current.Intf.ProfileEWSAutoConfig(owner, mailBox, null, password, journalMailbox, ignoreSSLPolicyErrors);
 							if (settings == null)
 							{
 								// Mozilla autoconfig
 								if (_thunderbirdServerConfig == null || _thunderbirdAutoDiscoverLastAddress != mailBox)
 								{
-									_thunderbirdServerConfig = SessionContext.Current.Intf.ProfileThunderbirdAutoConfig(mailBox);
+									_thunderbirdServerConfig = ClientContext.Current.Intf.ProfileThunderbirdAutoConfig(mailBox);
 									_thunderbirdAutoDiscoverLastAddress = mailBox;
 								}
 								if (_thunderbirdServerConfig != null)
@@ -329,7 +329,7 @@ namespace RalviRio.Client.ProfileWizards
 			}
 
 			ProfileInfo profileInfoTemp = profile.ToProfileInfo();
-			SessionContext.Current.Intf.ProfileTest(profileInfoTemp.Owner, profileInfoTemp.Type, profileInfoTemp.Connector,
+			ClientContext.Current.Intf.ProfileTest(profileInfoTemp.Owner, profileInfoTemp.Type, profileInfoTemp.Connector,
 				profileInfoTemp.Properties, DebugLog.Enabled);
 
 			return new EwsAutoConfig(profileInfoTemp, false);

@@ -23,7 +23,7 @@ namespace RalviRio.Client.ProfileWizards
 		public override Profile2 Run(IWin32Window owner, out bool showEditor)
 		{
 			showEditor = true;
-			if (!SessionContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home) return new FileSystemImportProfile(new RpcProfileAdapter(SessionContext.Current));
+			if (!ClientContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home) return new FileSystemImportProfile(new RpcProfileAdapter(ClientContext.Current));
 			return EmailFilesProfileWizardDialog.ShowDialogEx(owner);
 		}
 

@@ -26,15 +26,15 @@ namespace RalviRio.Client.ProfileWizards
         }
         if (wizardDialog.rdbMailboxSingle.Checked)
         { // single mailbox profile
-          return new FileSystemImportProfile(new RpcProfileAdapter(SessionContext.Current)) { CustomFileExtensions = "eml msg", ReadXRalviRioHeaders = false };
+          return new FileSystemImportProfile(new RpcProfileAdapter(ClientContext.Current)) { CustomFileExtensions = "eml msg", ReadXRalviRioHeaders = false };
         }
         else if (wizardDialog.rdbMailboxMultiple.Checked)
         { // multiple mailboxes profile
-          return new MultipleMailboxProfile(new RpcProfileAdapter(SessionContext.Current));
+          return new MultipleMailboxProfile(new RpcProfileAdapter(ClientContext.Current));
         }
         else if (wizardDialog.rdbMailboxExport.Checked)
         { // export profile
-          return new FileSystemImportProfile(new RpcProfileAdapter(SessionContext.Current)) { CustomFileExtensions = "eml", ReadXRalviRioHeaders = true };
+          return new FileSystemImportProfile(new RpcProfileAdapter(ClientContext.Current)) { CustomFileExtensions = "eml", ReadXRalviRioHeaders = true };
         }
         return null; // should not happen
       }

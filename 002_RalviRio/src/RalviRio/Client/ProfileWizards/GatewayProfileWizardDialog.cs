@@ -52,7 +52,7 @@ namespace RalviRio.Client.ProfileWizards
 
             if (sourceType != null)
             {
-                GatewayImportProfile connector = new(new RpcProfileAdapter(SessionContext.Current))
+                GatewayImportProfile connector = new(new RpcProfileAdapter(ClientContext.Current))
                 {
                     SourceType = sourceType.Value
                 };

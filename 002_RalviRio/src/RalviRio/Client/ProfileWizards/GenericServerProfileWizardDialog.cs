@@ -70,10 +70,10 @@ namespace RalviRio.Client.ProfileWizards
 				List<Control> shownControls = new List< Control >();
 				shownControls.Add( frm.rdbMailboxSingle );
 				shownControls.Add( frm.rdbMailboxSinglePop3 );
-				if( SessionContext.Current.UserInfo.IsAdmin )
+				if( ClientContext.Current.UserInfo.IsAdmin )
 				{
 					shownControls.Add( frm.rdbMultiMailbox );
-					if( SessionContext.Current.ProductType != ProductType.ServiceProviderEdition )
+					if( ClientContext.Current.ProductType != ProductType.ServiceProviderEdition )
 					{
 						shownControls.Add( frm.rdbMultiMailboxCsv );
 					}
@@ -104,23 +104,23 @@ namespace RalviRio.Client.ProfileWizards
 
 				if( frm.rdbMailboxSingle.Checked )
 				{
-					return new ImapImportProfile( new RpcProfileAdapter( SessionContext.Current ) );
+					return new ImapImportProfile( new RpcProfileAdapter( ClientContext.Current ) );
 				}
 				if ( frm.rdbMailboxSinglePop3.Checked )
 				{
-					 return new Pop3ImportProfile( new RpcProfileAdapter( SessionContext.Current ) );
+					 return new Pop3ImportProfile( new RpcProfileAdapter( ClientContext.Current ) );
 				}
 				if( frm.rdbMultiMailbox.Checked )
 				{
-					return new MultiMailboxImportProfile( new RpcProfileAdapter( SessionContext.Current ) );
+					return new MultiMailboxImportProfile( new RpcProfileAdapter( ClientContext.Current ) );
 				}
 				if( frm.rdbMultiMailboxCsv.Checked )
 				{
-					return new ImapBatchImportProfile( new RpcProfileAdapter( SessionContext.Current ) );
+					return new ImapBatchImportProfile( new RpcProfileAdapter( ClientContext.Current ) );
 				}
 				if( frm.rdbMailboxMultidrop.Checked )
 				{
-					return new MultidropMailboxProfile( new RpcProfileAdapter( SessionContext.Current ) );
+					return new MultidropMailboxProfile( new RpcProfileAdapter( ClientContext.Current ) );
 				}
 
 				return null;

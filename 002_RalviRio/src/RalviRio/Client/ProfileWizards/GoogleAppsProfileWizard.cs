@@ -10,9 +10,9 @@ namespace RalviRio.Client.ProfileWizards
     public override Profile2 Run(IWin32Window owner, out bool showEditor)
     {
       showEditor = true;
-      if (!SessionContext.Current.UserInfo.IsAdmin || (ProductInfo.ProductType == ProductType.Home))
+      if (!ClientContext.Current.UserInfo.IsAdmin || (ProductInfo.ProductType == ProductType.Home))
       {
-        return new GoogleAppsImportProfile((IServerContext)new RpcProfileAdapter(SessionContext.Current), OAuthClientType.OAuthInstalledApp);
+        return new GoogleAppsImportProfile((IServerContext)new RpcProfileAdapter(ClientContext.Current), OAuthClientType.OAuthInstalledApp);
       }
       return GoogleAppsProfileWizardDialog.ShowDialogEx(owner);
     }

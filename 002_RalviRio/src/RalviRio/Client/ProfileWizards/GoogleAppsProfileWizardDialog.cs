@@ -26,15 +26,15 @@ namespace RalviRio.Client.ProfileWizards
         }
         if (wizardDialog.rdbMailboxSingle.Checked)
         { // single mailbox profile
-          return new GoogleAppsImportProfile((IServerContext)new RpcProfileAdapter(SessionContext.Current), OAuthClientType.OAuthServiceAccount);
+          return new GoogleAppsImportProfile((IServerContext)new RpcProfileAdapter(ClientContext.Current), OAuthClientType.OAuthServiceAccount);
         }
         else if (wizardDialog.rdbMailboxMultiple.Checked)
         { // multiple mailboxes profile
-          return new GoogleAppsBatchImportProfile(new RpcProfileAdapter(SessionContext.Current));
+          return new GoogleAppsBatchImportProfile(new RpcProfileAdapter(ClientContext.Current));
         }
         else if (wizardDialog.rdbMailboxMultiDrop.Checked)
         { // multidrop profile
-          return new MultidropMailboxProfile(new RpcProfileAdapter(SessionContext.Current)) { 
+          return new MultidropMailboxProfile(new RpcProfileAdapter(ClientContext.Current)) { 
             SubType = MultidropMailboxProfile.MultidropSubType.GoogleApps,
             InboxRelativeTargetFolder = "{u-email}/" + GoogleAppsConnector.DefaultInboxTargetFolder(),
             SentRelativeTargetFolder = "{u-email}/" + GoogleAppsConnector.DefaultSentItemsTargetFolder() 

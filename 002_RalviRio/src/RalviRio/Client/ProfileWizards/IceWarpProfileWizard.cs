@@ -9,9 +9,9 @@ namespace RalviRio.Client.ProfileWizards
     public override Profile2 Run(IWin32Window owner, out bool showEditor)
     {
       showEditor = true;
-      if (!SessionContext.Current.UserInfo.IsAdmin || (ProductInfo.ProductType == ProductType.Home))
+      if (!ClientContext.Current.UserInfo.IsAdmin || (ProductInfo.ProductType == ProductType.Home))
       {
-        return new ImapImportProfile(new RpcProfileAdapter(SessionContext.Current)) { SubType = ImapImportProfile.ImapServerType.IceWarp };
+        return new ImapImportProfile(new RpcProfileAdapter(ClientContext.Current)) { SubType = ImapImportProfile.ImapServerType.IceWarp };
       }
       return IceWarpProfileWizardDialog.ShowDialogEx(owner);
     }

@@ -225,17 +225,17 @@ namespace RalviRio.Client.ProfileWizards {
                     return null;
                 }
                 if (dlg.rdbMailboxSingle.Checked) {
-                    definition = new ImapImportProfile(new RpcProfileAdapter(SessionContext.Current)) {
+                    definition = new ImapImportProfile(new RpcProfileAdapter(ClientContext.Current)) {
                         SubType = ImapImportProfile.ImapServerType.IceWarp
                     };
                 }
                 else if (dlg.rdbMailboxMultiple.Checked) {
-                    definition = new MultiMailboxImportProfile(new RpcProfileAdapter(SessionContext.Current)) {
+                    definition = new MultiMailboxImportProfile(new RpcProfileAdapter(ClientContext.Current)) {
                         SubType = MultiMailboxImportProfile.MultiMailboxSubType.IceWarp
                     };
                 }
                 else if (dlg.rdbMailboxMultidrop.Checked) {
-                    definition = new MultidropMailboxProfile(new RpcProfileAdapter(SessionContext.Current)) {
+                    definition = new MultidropMailboxProfile(new RpcProfileAdapter(ClientContext.Current)) {
                         SubType = MultidropMailboxProfile.MultidropSubType.IceWarp
                     };
                 }

@@ -15,8 +15,8 @@ namespace RalviRio.Client.ProfileWizards {
 
         public override Profile2 Run(IWin32Window owner, out bool showEditor) {
             showEditor = true;
-            if (!SessionContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home) {
-                return new ImapImportProfile(new RpcProfileAdapter(SessionContext.Current)) {
+            if (!ClientContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home) {
+                return new ImapImportProfile(new RpcProfileAdapter(ClientContext.Current)) {
                     SubType = ImapImportProfile.ImapServerType.Kerio
                 };
             }
@@ -251,17 +251,17 @@ namespace RalviRio.Client.ProfileWizards {
                     return null;
                 }
                 if (dlg.rdbMailboxSingle.Checked) {
-                    definition = new ImapImportProfile(new RpcProfileAdapter(SessionContext.Current)) {
+                    definition = new ImapImportProfile(new RpcProfileAdapter(ClientContext.Current)) {
                         SubType = ImapImportProfile.ImapServerType.Kerio
                     };
                 }
                 else if (dlg.rdbMailboxMultiple.Checked) {
-                    definition = new MultiMailboxImportProfile(new RpcProfileAdapter(SessionContext.Current)) {
+                    definition = new MultiMailboxImportProfile(new RpcProfileAdapter(ClientContext.Current)) {
                         SubType = MultiMailboxImportProfile.MultiMailboxSubType.Kerio
                     };
                 }
                 else if (dlg.rdbMailboxMultidrop.Checked) {
-                    definition = new MultidropMailboxProfile(new RpcProfileAdapter(SessionContext.Current)) {
+                    definition = new MultidropMailboxProfile(new RpcProfileAdapter(ClientContext.Current)) {
                         SubType = MultidropMailboxProfile.MultidropSubType.Kerio
                     };
                 }

@@ -13,8 +13,8 @@ namespace RalviRio.Client.ProfileWizards
         {
             showEditor = true;
 
-            if (!SessionContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home)
-                return new ImapImportProfile(new RpcProfileAdapter(SessionContext.Current)) { SubType = ImapImportProfile.ImapServerType.MDaemon };
+            if (!ClientContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home)
+                return new ImapImportProfile(new RpcProfileAdapter(ClientContext.Current)) { SubType = ImapImportProfile.ImapServerType.MDaemon };
 
             return MDaemonProfileWizardDialog.ShowDialogEx(owner);
         }

@@ -37,17 +37,17 @@ namespace RalviRio.Client.ProfileWizards
 
                 if (dlg.rdbMailboxSingle.Checked)
                 {
-                    return new ImapImportProfile(new RpcProfileAdapter(SessionContext.Current)) { SubType = ImapImportProfile.ImapServerType.MDaemon };
+                    return new ImapImportProfile(new RpcProfileAdapter(ClientContext.Current)) { SubType = ImapImportProfile.ImapServerType.MDaemon };
                 }
 
                 if (dlg.rdbMailboxMultiple.Checked)
                 {
-                    return new MultiMailboxImportProfile(new RpcProfileAdapter(SessionContext.Current)) { SubType = MultiMailboxImportProfile.MultiMailboxSubType.MDaemon };
+                    return new MultiMailboxImportProfile(new RpcProfileAdapter(ClientContext.Current)) { SubType = MultiMailboxImportProfile.MultiMailboxSubType.MDaemon };
                 }
 
                 if (dlg.rdbMailboxMultidrop.Checked)
                 {
-                    return new MultidropMailboxProfile(new RpcProfileAdapter(SessionContext.Current)) { SubType = MultidropMailboxProfile.MultidropSubType.MDaemon };
+                    return new MultidropMailboxProfile(new RpcProfileAdapter(ClientContext.Current)) { SubType = MultidropMailboxProfile.MultidropSubType.MDaemon };
                 }
 
                 return null;

@@ -48,22 +48,22 @@ public class Microsoft365ProfileWizardDialog : MSForm, IHelpTopicProvider
         return dialog.ShowDialog(owner) != DialogResult.OK
             ? null
             : dialog.rdbSingleMailbox.Checked
-                ? new Microsoft365GlobalImportProfile(new RpcProfileAdapter(SessionContext.Current))
+                ? new Microsoft365GlobalImportProfile(new RpcProfileAdapter(ClientContext.Current))
                 : dialog.rdbMultipleMailboxes.Checked
-                    ? new Microsoft365GlobalBatchImportProfile(new RpcProfileAdapter(SessionContext.Current))
+                    ? new Microsoft365GlobalBatchImportProfile(new RpcProfileAdapter(ClientContext.Current))
                     : dialog.rdbPublicFolders.Checked
-                        ? new Microsoft365GlobalImportProfile(new RpcProfileAdapter(SessionContext.Current), MailboxKind.PublicFolders)
+                        ? new Microsoft365GlobalImportProfile(new RpcProfileAdapter(ClientContext.Current), MailboxKind.PublicFolders)
                         : dialog.rdbJournaling.Checked
-                            ? new GatewayImportProfile(new RpcProfileAdapter(SessionContext.Current))
+                            ? new GatewayImportProfile(new RpcProfileAdapter(ClientContext.Current))
                             {
                                 SourceType = GatewayImportProfile.SourceKind.ExchangeOnline,
                                 InboxRelativeTargetFolder = "Journal Incoming",
                                 SentRelativeTargetFolder = "Journal Outgoing"
                             }
                             : dialog.rdbSingleArchiveMailbox.Checked
-                                ? new Microsoft365GlobalImportProfile(new RpcProfileAdapter(SessionContext.Current), MailboxKind.ArchiveMailbox)
+                                ? new Microsoft365GlobalImportProfile(new RpcProfileAdapter(ClientContext.Current), MailboxKind.ArchiveMailbox)
                                 : dialog.rdbMultipleArchiveMailboxes.Checked
-                                    ? new Microsoft365GlobalBatchImportProfile(new RpcProfileAdapter(SessionContext.Current), MailboxKind.ArchiveMailbox)
+                                    ? new Microsoft365GlobalBatchImportProfile(new RpcProfileAdapter(ClientContext.Current), MailboxKind.ArchiveMailbox)
                                     : null;
     }
 
@@ -76,22 +76,22 @@ public class Microsoft365ProfileWizardDialog : MSForm, IHelpTopicProvider
         return dialog.ShowDialog(owner) != DialogResult.OK
             ? null
             : dialog.rdbSingleMailbox.Checked
-                ? new Microsoft365ChinaImportProfile(new RpcProfileAdapter(SessionContext.Current))
+                ? new Microsoft365ChinaImportProfile(new RpcProfileAdapter(ClientContext.Current))
                 : dialog.rdbMultipleMailboxes.Checked
-                    ? new Microsoft365ChinaBatchImportProfile(new RpcProfileAdapter(SessionContext.Current))
+                    ? new Microsoft365ChinaBatchImportProfile(new RpcProfileAdapter(ClientContext.Current))
                     : dialog.rdbPublicFolders.Checked
-                        ? new Microsoft365ChinaImportProfile(new RpcProfileAdapter(SessionContext.Current), MailboxKind.PublicFolders)
+                        ? new Microsoft365ChinaImportProfile(new RpcProfileAdapter(ClientContext.Current), MailboxKind.PublicFolders)
                         : dialog.rdbJournaling.Checked
-                            ? new GatewayImportProfile(new RpcProfileAdapter(SessionContext.Current))
+                            ? new GatewayImportProfile(new RpcProfileAdapter(ClientContext.Current))
                             {
                                 SourceType = GatewayImportProfile.SourceKind.ExchangeOnline,
                                 InboxRelativeTargetFolder = "Journal Incoming",
                                 SentRelativeTargetFolder = "Journal Outgoing"
                             }
                             : dialog.rdbSingleArchiveMailbox.Checked
-                                ? new Microsoft365ChinaImportProfile(new RpcProfileAdapter(SessionContext.Current), MailboxKind.ArchiveMailbox)
+                                ? new Microsoft365ChinaImportProfile(new RpcProfileAdapter(ClientContext.Current), MailboxKind.ArchiveMailbox)
                                 : dialog.rdbMultipleArchiveMailboxes.Checked
-                                    ? new Microsoft365ChinaBatchImportProfile(new RpcProfileAdapter(SessionContext.Current), MailboxKind.ArchiveMailbox)
+                                    ? new Microsoft365ChinaBatchImportProfile(new RpcProfileAdapter(ClientContext.Current), MailboxKind.ArchiveMailbox)
                                     : null;
     }
 

@@ -25,7 +25,7 @@ namespace RalviRio.Client.ProfileWizards
 
             showEditor = true;
 
-            RpcProfileAdapter profileContext = new RpcProfileAdapter(SessionContext.Current);
+            RpcProfileAdapter profileContext = new RpcProfileAdapter(ClientContext.Current);
 
             return this.connector.CreateProfile(profileContext, 'I');
         }

@@ -11,8 +11,8 @@ namespace RalviRio.Client.ProfileWizards {
 
         public override Profile2 Run(IWin32Window owner, out bool showEditor) {
             showEditor = true;
-            if (!SessionContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home) {
-                return new OutlookProfileSettings(new RpcProfileAdapter(SessionContext.Current)) {
+            if (!ClientContext.Current.UserInfo.IsAdmin || ProductInfo.ProductType == ProductType.Home) {
+                return new OutlookProfileSettings(new RpcProfileAdapter(ClientContext.Current)) {
                     OutlookProfile = "\\"
                 };
             }

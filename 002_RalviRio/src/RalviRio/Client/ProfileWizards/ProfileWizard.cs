@@ -28,7 +28,7 @@ namespace RalviRio.Client.ProfileWizards
         public override Profile2 Run(IWin32Window owner, out bool showEditor)
         {
             showEditor = true;
-            return this._connector.CreateProfile(new RpcProfileAdapter(SessionContext.Current), this._type);
+            return this._connector.CreateProfile(new RpcProfileAdapter(ClientContext.Current), this._type);
         }
 
         public override string GetImageKey()

@@ -38,8 +38,8 @@ namespace RalviRio.Client.ProfileWizards
                 return;
             }
 
-            var isAdministrator = SessionContext.Current.UserInfo.IsAdmin;
-            var isHome = SessionContext.Current.ProductType == ProductType.Home;
+            var isAdministrator = ClientContext.Current.UserInfo.IsAdmin;
+            var isHome = ClientContext.Current.ProductType == ProductType.Home;
 
             // Archive profile wizards
 
@@ -57,7 +57,7 @@ namespace RalviRio.Client.ProfileWizards
             {
                 ArchiveProfileWizardGroup_Servers.Wizards.Add(new GoogleAppsProfileWizard());
             }
-            if (SessionContext.Current.ProductType != ProductType.ServiceProviderEdition)
+            if (ClientContext.Current.ProductType != ProductType.ServiceProviderEdition)
             {
                 ArchiveProfileWizardGroup_Servers.Wizards.Add(new ProfileWizard(new GoogleMailConnector(), 'I'));
             }
@@ -105,7 +105,7 @@ namespace RalviRio.Client.ProfileWizards
             {
                 exportProfileWizardGroup_Servers.Wizards.Add(new ProfileWizard(new GoogleAppsConnector(), 'E'));
             }
-            if (SessionContext.Current.ProductType != ProductType.ServiceProviderEdition)
+            if (ClientContext.Current.ProductType != ProductType.ServiceProviderEdition)
             {
                 exportProfileWizardGroup_Servers.Wizards.Add(new ProfileWizard(new GoogleMailConnector(), 'E'));
             }

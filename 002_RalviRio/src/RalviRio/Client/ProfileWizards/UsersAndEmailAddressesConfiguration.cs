@@ -48,7 +48,7 @@ namespace RalviRio.Client.ProfileWizards
         /// </summary>
         static bool UsersAndEmailAddressesConfigured()
         {
-            var userDict = SessionContext.Current.UserPrimarySmtpMappingDictBySmtpAddress();
+            var userDict = ClientContext.Current.UserPrimarySmtpMappingDictBySmtpAddress();
 
             return userDict.Count > 0;
         }

@@ -31,7 +31,7 @@ namespace RalviRio.Client.Profiles
 			this.edtCustomFileExtensions.Text = p.CustomFileExtensions;
 			this.edtCustomFileExtensions.Visible = p.CustomFileExtensions != null;
 			this.chkVerifySignature.Checked = p.VerifySignature;
-			SuggestProfileName( new FileSystemImportProfile( new RpcProfileAdapter( SessionContext.Current ) ).GetDisplayName() );
+			SuggestProfileName( new FileSystemImportProfile( new RpcProfileAdapter( ClientContext.Current ) ).GetDisplayName() );
 		}
 
 		public override void WriteToProfile( Profile2 profile )
@@ -79,7 +79,7 @@ namespace RalviRio.Client.Profiles
 			{
 				folder = null; // sonst entstünde ein Vorschlag mit Leerzeichen am Ende
 			}
-			string suggestion = new FileSystemImportProfile( new RpcProfileAdapter( SessionContext.Current ) ).GetDisplayName();
+			string suggestion = new FileSystemImportProfile( new RpcProfileAdapter( ClientContext.Current ) ).GetDisplayName();
 			if( folder != null )
 			{
 				suggestion += " " + folder;

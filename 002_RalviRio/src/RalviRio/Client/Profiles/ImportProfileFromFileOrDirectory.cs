@@ -29,8 +29,8 @@ public static class ImportProfileFromFileOrDirectory
 
 	private static ImportProfile2 InternalCreateFileSystem(string path)
 	{
-		return new FileSystemImportProfile(new RpcProfileAdapter(SessionContext.Current)) {
-			Owner = SessionContext.Current.UserName, 
+		return new FileSystemImportProfile(new RpcProfileAdapter(ClientContext.Current)) {
+			Owner = ClientContext.Current.UserName, 
 			Path = path, 
 			Name = PathHelper.SafeGetFileName(path.TrimEnd(System.IO.Path.DirectorySeparatorChar))
 		};
@@ -38,8 +38,8 @@ public static class ImportProfileFromFileOrDirectory
 
 	private static ImportProfile2 InternalCreateMbox(string path)
 	{
-		return new MboxImportProfile(new RpcProfileAdapter(SessionContext.Current)) {
-			Owner = SessionContext.Current.UserName, 
+		return new MboxImportProfile(new RpcProfileAdapter(ClientContext.Current)) {
+			Owner = ClientContext.Current.UserName, 
 			Path = path, 
 			Name = PathHelper.SafeGetFileName(path)
 		};
@@ -47,8 +47,8 @@ public static class ImportProfileFromFileOrDirectory
 
 	private static ImportProfile2 InternalCreateRfc822(string path)
 	{
-		return new FileSystemImportProfile(new RpcProfileAdapter(SessionContext.Current)) {
-			Owner = SessionContext.Current.UserName, 
+		return new FileSystemImportProfile(new RpcProfileAdapter(ClientContext.Current)) {
+			Owner = ClientContext.Current.UserName, 
 			Path = path, 
 			Name = null
 		};
@@ -56,8 +56,8 @@ public static class ImportProfileFromFileOrDirectory
 
 	private static ImportProfile2 InternalCreateOutlookMsg(string path)
 	{
-		return new OutlookMsgImportSource(new RpcProfileAdapter(SessionContext.Current)) {
-			Owner = SessionContext.Current.UserName, 
+		return new OutlookMsgImportSource(new RpcProfileAdapter(ClientContext.Current)) {
+			Owner = ClientContext.Current.UserName, 
 			Path = path, 
 			Name = null
 		};
@@ -65,8 +65,8 @@ public static class ImportProfileFromFileOrDirectory
 
 	private static ImportProfile2 InternalCreateOutlookPST(string path)
 	{
-		return new OutlookProfileSettings(new RpcProfileAdapter(SessionContext.Current)) {
-			Owner = SessionContext.Current.UserName, 
+		return new OutlookProfileSettings(new RpcProfileAdapter(ClientContext.Current)) {
+			Owner = ClientContext.Current.UserName, 
 			OutlookProfile = path, 
 			Name = PathHelper.SafeGetFileName(path)
 		};

@@ -89,7 +89,7 @@ namespace RalviRio.Client.Profiles
 			if (credentialList == null)
 			{
 				credentialList = new CredentialList();
-				credentialList.AddRange(SessionContext.Current.Intf.CredentialsGet().Where(x => x.Type == SignatureMode.Office365_Modern));
+				credentialList.AddRange(ClientContext.Current.Intf.CredentialsGet().Where(x => x.Type == SignatureMode.Office365_Modern));
 			}
 
 			cmbCredentials.Items.Clear();

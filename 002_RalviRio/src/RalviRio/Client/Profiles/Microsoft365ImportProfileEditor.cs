@@ -108,7 +108,7 @@ public class Microsoft365ImportProfileEditor : ProfileEditorBase, IHelpTopicProv
 		if (credentialList == null)
 		{
 			credentialList = new CredentialList();
-			credentialList.AddRange(SessionContext.Current.Intf.CredentialsGet().Where((Credential x) => x.Type == SignatureMode.Office365_Modern));
+			credentialList.AddRange(ClientContext.Current.Intf.CredentialsGet().Where((Credential x) => x.Type == SignatureMode.Office365_Modern));
 		}
 		cmbCredentials.Items.Clear();
 		cmbCredentials.Items.AddRange(credentialList.ToArray());

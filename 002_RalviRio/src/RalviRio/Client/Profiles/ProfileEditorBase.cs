@@ -139,7 +139,7 @@ namespace RalviRio.Client.Profiles
 			if (edtCatchallTargetFolder == null) throw new ArgumentNullException(nameof(edtCatchallTargetFolder));
 
 			ArchiveFolderBrowserDialog.Options dialogOptions = ArchiveFolderBrowserDialog.Options.None;
-			if (SessionContext.Current.UserInfo.IsCloudArchiveAdmin || (SessionContext.Current.StoreGetGlobalPropertyBool("compliance.adminPreviewBlocked") ?? true))
+			if (ClientContext.Current.UserInfo.IsCloudArchiveAdmin || (ClientContext.Current.StoreGetGlobalPropertyBool("compliance.adminPreviewBlocked") ?? true))
 			{
 				dialogOptions |= ArchiveFolderBrowserDialog.Options.LimitArchivesToFirstLevel;
 			}

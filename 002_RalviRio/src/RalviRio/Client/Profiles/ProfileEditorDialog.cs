@@ -258,7 +258,7 @@ namespace RalviRio.Client.Profiles
 				if (p.RunOnServerSide)
 				{
 					ProfileInfo profileInfo = p.ToProfileInfo();
-					return SessionContext.Current.Intf.ProfileGetFolders(profileInfo.Owner, profileInfo.Type, profileInfo.Connector, profileInfo.Properties, DebugLog.Enabled);
+					return ClientContext.Current.Intf.ProfileGetFolders(profileInfo.Owner, profileInfo.Type, profileInfo.Connector, profileInfo.Properties, DebugLog.Enabled);
 				}
 				else
 				{
@@ -306,7 +306,7 @@ namespace RalviRio.Client.Profiles
 					if (_profile.RunOnServerSide)
 					{
 						ProfileInfo profileInfo = _profile.ToProfileInfo();
-						SessionContext.Current.Intf.ProfileTest(profileInfo.Owner, profileInfo.Type, profileInfo.Connector, profileInfo.Properties, DebugLog.Enabled);
+						ClientContext.Current.Intf.ProfileTest(profileInfo.Owner, profileInfo.Type, profileInfo.Connector, profileInfo.Properties, DebugLog.Enabled);
 					}
 					else if (_profile is ITestable)
 					{

@@ -70,7 +70,7 @@ namespace RalviRio.Client.Profiles
 
             ExportScope selectedScope = null;
             if (scope != null)
-                selectedScope = ExportScope.Deserialize(new RpcProfileAdapter(SessionContext.Current), scope);
+                selectedScope = ExportScope.Deserialize(new RpcProfileAdapter(ClientContext.Current), scope);
 
             specialHasOverrideScope = template.OverrideScope != null;
 
@@ -107,7 +107,7 @@ namespace RalviRio.Client.Profiles
 
                 if (!specialHasOverrideScope)
                 {
-                    FolderNode root = ExportScope.CreateBrowseTree(new RpcProfileAdapter(SessionContext.Current));
+                    FolderNode root = ExportScope.CreateBrowseTree(new RpcProfileAdapter(ClientContext.Current));
                     FillTreeView(treeView, root);
                 }
 

@@ -73,9 +73,9 @@ namespace RalviRio.Client.Profiles
             if (this._isFirstShow)
             {
                 if (dialog.ProfileTemplate is ImportProfile2 || dialog.ProfileTemplate is ImportProfileBase)
-                    this._canRun = FlagsHelper.IsSet(SessionContext.Current.UserEffectiveRights, UserRights.Import);
+                    this._canRun = FlagsHelper.IsSet(ClientContext.Current.UserEffectiveRights, UserRights.Import);
 				else if (dialog.ProfileTemplate is ExportProfile)
-					this._canRun = FlagsHelper.IsSet(SessionContext.Current.UserEffectiveRights, UserRights.Export);
+					this._canRun = FlagsHelper.IsSet(ClientContext.Current.UserEffectiveRights, UserRights.Export);
 				else
 					this._canRun = false;
 

@@ -92,7 +92,7 @@ namespace RalviRio.Client.Profiles {
 		/// </summary>
 		private void PopulateGrid() {
 			grid.Rows.Clear();
-			Dictionary<string, string> userDictionary = SessionContext.Current.UserPrimarySmtpMappingDictByUserName();
+			Dictionary<string, string> userDictionary = ClientContext.Current.UserPrimarySmtpMappingDictByUserName();
 			List<string> sortedNames = new List<string>(userDictionary.Keys);
 			sortedNames.Sort();
 			foreach(string userName in sortedNames) {

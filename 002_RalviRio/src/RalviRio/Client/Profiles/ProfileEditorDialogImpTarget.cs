@@ -57,7 +57,7 @@ namespace RalviRio.Client.Profiles
         /// <returns>True on success, false to skip this page.</returns>
         public bool PageShowing(bool testOnly)
         {
-            if (!SessionContext.Current.UserInfo.IsAdmin)
+            if (!ClientContext.Current.UserInfo.IsAdmin)
                 return false; // Do not show in GUI
 
             ImportProfile2 template = dialog.ProfileTemplate as ImportProfile2;
@@ -89,12 +89,12 @@ namespace RalviRio.Client.Profiles
 
         private void PopulateGrid()
         {
-            UserInfoList list = SessionContext.Current.Intf.UserList(false, false);
+            UserInfoList list = ClientContext.Current.Intf.UserList(false, false);
             list.Sort();
 
             this.grid.Rows.Clear();
 
-			bool isServiceProvider = (SessionContext.Current.ProductType == ProductType.ServiceProviderEdition);
+			bool isServiceProvider = (ClientContext.Current.ProductType == ProductType.ServiceProviderEdition);
 			foreach (UserInfo userInfo in list)
 			{
 				if (isServiceProvider && userInfo.UserName.StartsWith("$", StringComparison.Ordinal))
@@ -145,8 +145,8 @@ namespace RalviRio.Client.Profiles
             userName = userName.ToLowerInvariant();
 
             // Create the user and ensure it has read access on its very own mailbox
-			SessionContext.Current.Intf.UserAdd(userName, PasswordGenerator.Generate(userName), null, fullName, false, UserRights.Login | UserRights.ChangePassword, LoginPrivilege.All, AuthenticationMode.Integrated);
-			SessionContext.Current.Intf.UserSetFolderAccess(userName, userName, FolderAccess.Read);
+			ClientContext.Current.Intf.UserAdd(userName, PasswordGenerator.Generate(userName), null, fullName, false, UserRights.Login | UserRights.ChangePassword, LoginPrivilege.All, AuthenticationMode.Integrated);
+			ClientContext.Current.Intf.UserSetFolderAccess(userName, userName, FolderAccess.Read);
 
             this.PopulateGrid();
             this.grid.SelectedKey = userName;

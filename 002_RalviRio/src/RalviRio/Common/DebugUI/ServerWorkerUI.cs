@@ -187,7 +187,7 @@ namespace RalviRio.Common.DebugUI
 
 		private void timer_Tick(object sender, EventArgs e)
 		{
-			_list = SessionContext.Current.Intf.ServerWorkerList();
+			_list = ClientContext.Current.Intf.ServerWorkerList();
 			// Rows are rebuilt from scratch on every tick.
 			grid.Rows.Clear();
 			int i = -1;

@@ -70,7 +70,7 @@ namespace RalviRio.Common.Dialogs
 					dialog.StartPosition = FormStartPosition.CenterScreen;
 
 				dialog.contextNames = contextNames;
-				dialog.edtAppPassword.Text = PasswordGenerator.Generate(SessionContext.Current.UserName);
+				dialog.edtAppPassword.Text = PasswordGenerator.Generate(ClientContext.Current.UserName);
 				if (dialog.ShowDialog(owner) != DialogResult.OK)
 					return false;
 

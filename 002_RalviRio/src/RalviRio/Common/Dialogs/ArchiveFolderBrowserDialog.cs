@@ -111,7 +111,7 @@ namespace RalviRio.Common.Dialogs
 		private void DoRefresh()
 		{
 			var folders = new List<ITreeNodeInfo>();
-			var rootFolder = SessionContext.Current.Intf.FolderGetChildFolders(null, 1, this.filterIfAdminPreviewBlocked);
+			var rootFolder = ClientContext.Current.Intf.FolderGetChildFolders(null, 1, this.filterIfAdminPreviewBlocked);
 			if (rootFolder.HasChildFolders)
 			{
 				foreach (var folder in rootFolder.ChildFolders)
@@ -121,7 +121,7 @@ namespace RalviRio.Common.Dialogs
 						folder.SetChildFolders(new List<FolderTreeNode>());
 					}
 
-					var node = new FolderNode2(SessionContext.Current.Intf, folder, null);
+					var node = new FolderNode2(ClientContext.Current.Intf, folder, null);
 					if (ProductInfo.ProductType == ProductType.Home)
 					{
 						if (string.Compare(folder.Name, "default", StringComparison.InvariantCultureIgnoreCase) != 0)
@@ -182,7 +182,7 @@ namespace RalviRio.Common.Dialogs
 			{
 				//If there's no match, we can just append a completely new folder
 				var newFolder = CreateVirtualFolder(folderPath, rootFolder);
-				model.Add(new FolderNode2(SessionContext.Current.Intf, newFolder, null));
+				model.Add(new FolderNode2(ClientContext.Current.Intf, newFolder, null));
 			}
 		}
 
@@ -267,7 +267,7 @@ namespace RalviRio.Common.Dialogs
 			var name = InputBox.Show(this, SR.ArchiveFolderBrowserNewPrompt, false);
 			if (name == null) return;
 			var fullPath = folder.FullName + "/" + FolderPathHelper.EncodePart(name);
-			SessionContext.Current.Intf.FolderCreate(fullPath);
+			ClientContext.Current.Intf.FolderCreate(fullPath);
 			DoRefresh();
 			SetCurrentFolder(fullPath);
 		}

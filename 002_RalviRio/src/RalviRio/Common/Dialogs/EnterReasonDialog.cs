@@ -42,7 +42,7 @@ namespace RalviRio.Common.Dialogs
 		{
 			using (var dialog = new EnterReasonDialog(description, icon))
 			{
-				var showReason = SessionContext.Current.Intf.AuditEnabled(auditEventType);
+				var showReason = ClientContext.Current.Intf.AuditEnabled(auditEventType);
 				dialog.SetReasonLayout(showReason);
 				dialog.btnOK.Enabled = !showReason;
 				var result = dialog.ShowDialog(owner) == DialogResult.OK;

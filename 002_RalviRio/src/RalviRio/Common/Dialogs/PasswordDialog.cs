@@ -109,7 +109,7 @@ namespace RalviRio.Common.Dialogs
 						}
 						try
 						{
-							SessionContext.Current.Intf.SessionChangePassword(oldPassword, newPassword);
+							ClientContext.Current.Intf.SessionChangePassword(oldPassword, newPassword);
 							MessageDisplay.Show(owner, Resources2.PasswordDialogSucceeded, MessageBoxButtons.OK,
 									MessageBoxIcon.Information);
 
@@ -259,7 +259,7 @@ namespace RalviRio.Common.Dialogs
 		{
 			// The list box shows the server's names directly, and the same array is kept for the
 			// add dialog.
-			this.appPasswordContextNames = SessionContext.Current.Intf.UserDataList(SessionContext.Current.UserName, "AppPassword");
+			this.appPasswordContextNames = ClientContext.Current.Intf.UserDataList(ClientContext.Current.UserName, "AppPassword");
 			this.lbAppPasswords.BeginUpdate();
 			try
 			{
@@ -278,7 +278,7 @@ namespace RalviRio.Common.Dialogs
 			// new name and password.
 			if (AppPasswordDialog.ShowModal(this, this.appPasswordContextNames.ToList(), out string appPasswordContextName, out string appPassword))
 			{
-				SessionContext.Current.Intf.UserDataSaveAppPassword(SessionContext.Current.UserName, appPasswordContextName, appPassword);
+				ClientContext.Current.Intf.UserDataSaveAppPassword(ClientContext.Current.UserName, appPasswordContextName, appPassword);
 				this.RefreshAppPasswords();
 			}
 
@@ -299,7 +299,7 @@ namespace RalviRio.Common.Dialogs
 			string appPasswordContextName = this.lbAppPasswords.Items[index].ToString();
 			if (MessageDisplay.ConfirmYesNo(this, Resources2.PasswordDialogConfirmDeleteAppPassword(appPasswordContextName)))
 			{
-				SessionContext.Current.Intf.UserDataDeleteAppPassword(SessionContext.Current.UserName, appPasswordContextName);
+				ClientContext.Current.Intf.UserDataDeleteAppPassword(ClientContext.Current.UserName, appPasswordContextName);
 				this.btnDeleteAppPassword.Enabled = false;
 
 				this.RefreshAppPasswords();

@@ -102,7 +102,7 @@ internal sealed class RequirePasswordAsConfirmationDialog : MSForm
 
 	private void btnOK_Click(object sender, EventArgs e)
 	{
-		if (SessionContext.Current.Intf.SessionValidateCredentials(SessionContext.Current.UserName, edtPassword.Text))
+		if (ClientContext.Current.Intf.SessionValidateCredentials(ClientContext.Current.UserName, edtPassword.Text))
 		{
 			base.DialogResult = DialogResult.OK;
 			return;

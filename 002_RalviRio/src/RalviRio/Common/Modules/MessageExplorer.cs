@@ -31,8 +31,8 @@ namespace RalviRio.Common.Modules
 			localizer.Execute(this.GetType().Assembly);
 
 			// Set visibility according to user's effective rights and admin status
-			var effectiveRights = SessionContext.Current.UserEffectiveRights;
-			miChangeType.Visible = SessionContext.Current.UserInfo.IsAdmin;
+			var effectiveRights = ClientContext.Current.UserEffectiveRights;
+			miChangeType.Visible = ClientContext.Current.UserInfo.IsAdmin;
 			miDeleteMessage.Visible = (effectiveRights & UserRights.Delete) == UserRights.Delete;
 			miExport.Visible = (effectiveRights & (UserRights.Export | UserRights.ModifyExportProfiles)) == (UserRights.Export | UserRights.ModifyExportProfiles);
 
@@ -55,7 +55,7 @@ namespace RalviRio.Common.Modules
 			try
 			{
 				results = (MessageSearchResult)TerminalSimpleProgressDialog.Run(this, ResourceStrings.MessageExplorerSearching, false,
-					terminalID => SessionContext.Current.Intf.MessageSearch(terminalID, criteria, false));
+					terminalID => ClientContext.Current.Intf.MessageSearch(terminalID, criteria, false));
 			}
 			catch (ServerCancelledException)
 			{
@@ -249,7 +249,7 @@ namespace RalviRio.Common.Modules
 
 		private void ExportMenuItem_Click(object sender, EventArgs e)
 		{
-			if (!SessionContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Export | UserRights.ModifyExportProfiles))
+			if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Export | UserRights.ModifyExportProfiles))
 				throw new ServerAccessDeniedException(null);
 
 			var selection = this.listBox.SelectedItems;
@@ -268,7 +268,7 @@ namespace RalviRio.Common.Modules
 				newScopeObjs.Add(o);
 			}
 
-			var newScope = new ExportScope2(new RpcProfileAdapter(SessionContext.Current));
+			var newScope = new ExportScope2(new RpcProfileAdapter(ClientContext.Current));
 			newScope.Selection = newScopeObjs;
 
 			{
@@ -276,7 +276,7 @@ namespace RalviRio.Common.Modules
 				if (newProfile == null)
 					return;
 
-				newProfile.Owner = SessionContext.Current.UserName;
+				newProfile.Owner = ClientContext.Current.UserName;
 				newProfile.OverrideScope = newScope;
 				newProfile.SetTemporaryName();
 
@@ -317,7 +317,7 @@ namespace RalviRio.Common.Modules
 
 		private void DoChangeType(bool sent)
 		{
-			if (!SessionContext.Current.UserInfo.IsAdmin)
+			if (!ClientContext.Current.UserInfo.IsAdmin)
 				throw new ServerAccessDeniedException(null);
 
 			var mails = listBox.SelectedItems;
@@ -338,7 +338,7 @@ namespace RalviRio.Common.Modules
 						dialog.SetStatusText(ResourceStrings.ExpChangingTypeProgress(i + 1, mails.Length));
 
 						var m = mails[i];
-						SessionContext.Current.Intf.MessageSetSent(m.Gid, m.Mid, sent);
+						ClientContext.Current.Intf.MessageSetSent(m.Gid, m.Mid, sent);
 					}
 				});
 

@@ -95,7 +95,7 @@ namespace RalviRio.Common.Modules {
 			this._messageOperations = new MessageActions(this, this._host.InternetCache);
 			this._internetCache = new InternetCache2();
 			this._body = new MessageBodyView(this.bodyContainer, this._internetCache, this.cmsBody, InspectorUnblockImagesShow, InspectorCssWarningShow);
-			UserRights rights = SessionContext.Current.UserEffectiveRights;
+			UserRights rights = ClientContext.Current.UserEffectiveRights;
 			this.miSourceGroup.Visible = ((rights & (UserRights.Export | UserRights.ModifyExportProfiles)) == (UserRights.Export | UserRights.ModifyExportProfiles));
 			this.miDeleteGroup.Visible = ((rights & UserRights.Delete) == UserRights.Delete);
 			this.miDelete.Visible = ((rights & UserRights.Delete) == UserRights.Delete);
@@ -113,7 +113,7 @@ namespace RalviRio.Common.Modules {
 		}
 
 		void LinkFolderPathEvent(object sender, EventArgs e) {
-			if (MessageLoader.RefreshFolderInformation(SessionContext.Current.Intf, _msg)) {
+			if (MessageLoader.RefreshFolderInformation(ClientContext.Current.Intf, _msg)) {
 				//re-set the Mail Header control (for the same message) to the information from the server
 				this.messageInspectorHeader.Initialize(this._msg);
 			}
@@ -129,8 +129,8 @@ namespace RalviRio.Common.Modules {
 
 		private void SetRetentionDetailsVisibility() {
 			bool isVisible = false;
-			if (ProductInfo.ProductType != ProductType.Home && SessionContext.Current.UserInfo.IsAdmin && !SessionContext.Current.UserInfo.IsCloudArchiveAdmin) {
-				isVisible = SessionContext.Current.Intf.RetentionPoliciesGet().Any(r => r.Enabled);
+			if (ProductInfo.ProductType != ProductType.Home && ClientContext.Current.UserInfo.IsAdmin && !ClientContext.Current.UserInfo.IsCloudArchiveAdmin) {
+				isVisible = ClientContext.Current.Intf.RetentionPoliciesGet().Any(r => r.Enabled);
 			}
 			this.miRetentionGroup.Visible = isVisible;
 			this.miRetentionDetails.Visible = isVisible;
@@ -156,12 +156,12 @@ namespace RalviRio.Common.Modules {
 			this._msgCssWarning = false;
 			if (gid != -1 && mid != -1) {
 				try {
-					LicenseInfo license = SessionContext.Current.ValidLicense;
+					LicenseInfo license = ClientContext.Current.ValidLicense;
 					if (license == null) {
 						throw new ServerLicenseException(ResourceStrings.InspectorLicenseExpired);
 					}
 
-					this._msg = MessageLoader.OpenMessageForDisplay(SessionContext.Current.Intf, gid, mid);
+					this._msg = MessageLoader.OpenMessageForDisplay(ClientContext.Current.Intf, gid, mid);
 
 					if (license.EffectiveIsLimitedTrial) {
 						DateTime arcDateUtc = _msg.ArchiveInfo.ArcDateUtc;
@@ -279,7 +279,7 @@ namespace RalviRio.Common.Modules {
 
 		void InternalSaveAttachment(MessageAttachment attachment, string path) {
 			using (Stream fs = FileOpener.OpenCreate(path)) {
-				AttachmentReader.GetAttachmentContents(SessionContext.Current.Intf, attachment, fs);
+				AttachmentReader.GetAttachmentContents(ClientContext.Current.Intf, attachment, fs);
 			}
 		}
 
@@ -304,7 +304,7 @@ namespace RalviRio.Common.Modules {
 		void miShowSource_Click(object sender, EventArgs e) {
 			if (this._msg != null) {
 				string mimeSource;
-				using (MSMemoryStream msMemoryStream = SessionContext.Current.Intf.MessageRetrieveMimeStream(this._msg.ArchiveInfo.Gid,	this._msg.ArchiveInfo.Mid, false)) {
+				using (MSMemoryStream msMemoryStream = ClientContext.Current.Intf.MessageRetrieveMimeStream(this._msg.ArchiveInfo.Gid,	this._msg.ArchiveInfo.Mid, false)) {
 					mimeSource = Encoding.Default.GetString(msMemoryStream.ToArray().Where(x => x != '\0').ToArray());
 				}
 				TextViewerDialog.ShowDialog(this, mimeSource, 2.5f);
@@ -336,7 +336,7 @@ namespace RalviRio.Common.Modules {
 			if (this._msg == null) {
 				return;
 			}
-			if (!SessionContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Delete)) {
+			if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(UserRights.Delete)) {
 				throw new ServerAccessDeniedException(null);
 			}
 			string reason;
@@ -345,7 +345,7 @@ namespace RalviRio.Common.Modules {
 				return;
 			}
 			try {
-				SessionContext.Current.Intf.MessageDelete(this._msg.ArchiveInfo.Gid,
+				ClientContext.Current.Intf.MessageDelete(this._msg.ArchiveInfo.Gid,
 					this._msg.ArchiveInfo.Mid, reason);
 				this._host.NotifyMessageDeleted(this._msg.ArchiveInfo.Gid, this._msg.ArchiveInfo.Mid);
 			} catch (Exception ex) {
@@ -362,7 +362,7 @@ namespace RalviRio.Common.Modules {
 				e.Value.FileName,
 				toStream => {
 					try {
-						AttachmentReader.GetAttachmentContents(SessionContext.Current.Intf, e.Value, toStream);
+						AttachmentReader.GetAttachmentContents(ClientContext.Current.Intf, e.Value, toStream);
 					} catch { }
 				}
 			);

@@ -171,14 +171,14 @@ namespace RalviRio.Common.Progress
 
 		private void btnCancel_Click(object sender, EventArgs e)
 		{
-			SessionContext.Current.Intf.TerminalCancelAsync(this.activeTerminalID);
+			ClientContext.Current.Intf.TerminalCancelAsync(this.activeTerminalID);
 		}
 
 		private void TerminalProgressDialog_Shown(object sender, EventArgs e)
 		{
 			try
 			{
-				this.activeTerminalID = SessionContext.Current.Intf.TerminalCreate();
+				this.activeTerminalID = ClientContext.Current.Intf.TerminalCreate();
 				this.running = true;
 				this.btnCancel.Enabled = this.cancelable;
 				this.btnClose.Enabled = false;
@@ -211,7 +211,7 @@ namespace RalviRio.Common.Progress
 						try
 						{
 							// Read all messages forwarded by the terminal
-							var messages = SessionContext.Current.Intf.TerminalReadMessages(this.activeTerminalID, 100, true);
+							var messages = ClientContext.Current.Intf.TerminalReadMessages(this.activeTerminalID, 100, true);
 							if (messages != null)
 							{
 								var sb = new StringBuilder();
@@ -279,7 +279,7 @@ namespace RalviRio.Common.Progress
 				}
 				finally
 				{
-					SessionContext.Current.Intf.TerminalClose(this.activeTerminalID);
+					ClientContext.Current.Intf.TerminalClose(this.activeTerminalID);
 					this.activeTerminalID = Guid.Empty;
 				}
 			}

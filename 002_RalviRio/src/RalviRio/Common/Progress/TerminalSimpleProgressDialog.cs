@@ -37,7 +37,7 @@ namespace RalviRio.Common.Progress
 
 		public static object Run(IWin32Window owner, string title, bool showImmediately, RunWithTerminalMethod method)
 		{
-			var terminalID = SessionContext.Current.Intf.TerminalCreate();
+			var terminalID = ClientContext.Current.Intf.TerminalCreate();
 
 			// Wrap the supplied method in a thread to prevent it from running on the GUI thread
 			object threadResult = null;
@@ -58,7 +58,7 @@ namespace RalviRio.Common.Progress
 			// Don't show the dialog if the method completes immediately
 			if (!showImmediately && thread.Join(1000))
 			{
-				SessionContext.Current.Intf.TerminalClose(terminalID);
+				ClientContext.Current.Intf.TerminalClose(terminalID);
 
 				if (threadException != null)
 				{
@@ -79,7 +79,7 @@ namespace RalviRio.Common.Progress
 				dialog.ShowDialog(owner);
 			}
 
-			SessionContext.Current.Intf.TerminalClose(terminalID);
+			ClientContext.Current.Intf.TerminalClose(terminalID);
 
 			if (threadException != null)
 			{
@@ -101,7 +101,7 @@ namespace RalviRio.Common.Progress
 
 		private void btnCancel_Click(object sender, EventArgs e)
 		{
-			SessionContext.Current.Intf.TerminalCancelAsync(terminalID);
+			ClientContext.Current.Intf.TerminalCancelAsync(terminalID);
 			btnCancel.Enabled = false;
 		}
 
@@ -116,7 +116,7 @@ namespace RalviRio.Common.Progress
 				try
 				{
 					// Read all messages forwarded by the terminal
-					var messages = SessionContext.Current.Intf.TerminalReadMessages(terminalID, 100, true);
+					var messages = ClientContext.Current.Intf.TerminalReadMessages(terminalID, 100, true);
 					if (messages != null)
 					{
 						foreach (var message in messages)

@@ -59,9 +59,9 @@ namespace RalviRio.Common.WorkerUI
 
 		private void TaskControl_Disposed(object sender,EventArgs e)
 		{
-			if(SessionContext.Current!=null)
+			if(ClientContext.Current!=null)
 			{
-				SessionContext.Current.Intf.ServerWorkerFree(_serverWorkerID);
+				ClientContext.Current.Intf.ServerWorkerFree(_serverWorkerID);
 			}
 
 			if(_debugLogTempPath!=null)
@@ -84,7 +84,7 @@ namespace RalviRio.Common.WorkerUI
 		public void CancelWorker()
 		{
 			_cancellationRequested=true;
-			SessionContext.Current.Intf.ServerWorkerCancelAsync(_serverWorkerID);
+			ClientContext.Current.Intf.ServerWorkerCancelAsync(_serverWorkerID);
 		}
 
 		private void ShowTaskDetails()
@@ -135,7 +135,7 @@ namespace RalviRio.Common.WorkerUI
 				{
 					try
 					{
-						status=SessionContext.Current.Intf.ServerWorkerGetStatus(_serverWorkerID,status!=null ? status.StatusVersion : -1L,2500);
+						status=ClientContext.Current.Intf.ServerWorkerGetStatus(_serverWorkerID,status!=null ? status.StatusVersion : -1L,2500);
 					}
 					catch(Exception ex)
 					{
@@ -301,7 +301,7 @@ namespace RalviRio.Common.WorkerUI
 			string path=null;
 			ProgressDialog.Show(this,ProgressFlags.Threadsafe,new ProgressDialog.ProgressDialogMethod(delegate(ProgressContext context)
 			{
-				using(MSMemoryStream log=SessionContext.Current.Intf.ServerWorkerDownloadDebugLog(_serverWorkerID))
+				using(MSMemoryStream log=ClientContext.Current.Intf.ServerWorkerDownloadDebugLog(_serverWorkerID))
 				{
 					path=Path.Combine(MSTemp.GetTempFileDirectory(),Guid.NewGuid().ToString()+".log");
 					using(FileStream file=new FileStream(path,FileMode.Create,FileAccess.Write,FileShare.None))

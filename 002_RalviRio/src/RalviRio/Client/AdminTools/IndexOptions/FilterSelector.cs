@@ -157,7 +157,7 @@ namespace RalviRio.Client.AdminTools.IndexOptions
 			{
 				// Extensions are sent with a leading dot, so "pdf" becomes ".pdf". A single
 				// missing filter marks the whole option unavailable.
-				string[] missingFilters = SessionContext.Current.Intf.ServerGetMissingFilters(FileTypes.Select(f => "." + f).ToArray());
+				string[] missingFilters = ClientContext.Current.Intf.ServerGetMissingFilters(FileTypes.Select(f => "." + f).ToArray());
 				FilterAvailable = missingFilters.Length == 0;
 			}
 			else

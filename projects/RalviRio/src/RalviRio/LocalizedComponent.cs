@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace RalviRio.Controls {
+namespace RalviRio {
 
 	/// <summary>
 	/// A component without a window that a localizer can hold a resource name for.

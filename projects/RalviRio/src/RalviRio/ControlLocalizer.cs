@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace RalviRio.Controls {
+namespace RalviRio {
 
 	/// <summary>
 	/// The resource localizer of a user control.

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Resources;
 
-namespace RalviRio.Controls {
+namespace RalviRio {
 
 	/// <summary>
 	/// Sets the texts of a form's components from the resource strings named by SetResourceName:
