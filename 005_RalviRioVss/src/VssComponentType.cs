@@ -6,6 +6,6 @@ namespace RalviRio.Vss
 
 		Database = 1,
 
-		Filegroup = 2
+		FileGroup = 2
 	}
 }

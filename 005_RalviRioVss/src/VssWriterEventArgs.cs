@@ -7,7 +7,7 @@ namespace RalviRio.Vss
 		public VssWriterEventArgs()
 		{
 			Fatal = false;
-			Failure = VssWriterFailure.None;
+			Failure = VssWriterFailure.Success;
 		}
 
 		public VssWriterFailure Failure { get; set; }

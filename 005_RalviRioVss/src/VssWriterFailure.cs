@@ -2,7 +2,7 @@ namespace RalviRio.Vss
 {
 	public enum VssWriterFailure
 	{
-		None,
+		Success,
 		InconsistentSnapshot,
 		NonRetryable,
 		OutOfResources,

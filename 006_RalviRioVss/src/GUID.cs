@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using RalviRio.Vss;
-using _GUID = global::_GUID;
 
 namespace RalviRio.Vss
 {
