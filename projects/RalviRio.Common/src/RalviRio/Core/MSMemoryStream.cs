@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+
+namespace RalviRio.Core
+{
+	/// <summary>
+	/// A memory stream sized in long values that is passed whole in remote calls (Serialize/Deserialize: length, then the bytes).
+	/// </summary>
+	public class MSMemoryStream : MemoryStream
+	{
+		public MSMemoryStream()
+		{
+		}
+
+		public MSMemoryStream(long capacity)
+			: base(checked((int)capacity))
+		{
+		}
+
+		public void Serialize(BinaryWriter writer)
+		{
+			writer.Write(Length);
+			writer.Write(GetBuffer(), 0, checked((int)Length));
+		}
+
+		public static MSMemoryStream Deserialize(BinaryReader reader)
+		{
+			long length = reader.ReadInt64();
+			var stream = new MSMemoryStream(length);
+			byte[] data = reader.ReadBytes(checked((int)length));
+			if (data.Length != length)
+				throw new EndOfStreamException();
+			stream.Write(data, 0, data.Length);
+			stream.Position = 0;
+			return stream;
+		}
+	}
+}
