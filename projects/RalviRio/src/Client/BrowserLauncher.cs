@@ -1,0 +1,76 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+
+/// <summary>
+/// Opens addresses in the web browser, files in their programs, and helps text boxes with paths.
+/// </summary>
+internal static class BrowserLauncher
+{
+    /// <summary>
+    /// Opens the address in the default web browser; with mustSucceed the failure is thrown, otherwise shown.
+    /// </summary>
+    public static void OpenInWebBrowser(string url, bool mustSucceed)
+    {
+        try
+        {
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+        }
+        catch (Exception ex) when (!mustSucceed)
+        {
+            MessageDisplay.Exception(null, ex);
+        }
+    }
+
+    public static void OpenFile(string path, bool alwaysShowOpenAsDialog)
+    {
+        if (alwaysShowOpenAsDialog)
+        {
+            Process.Start(new ProcessStartInfo("rundll32.exe", "shell32.dll,OpenAs_RunDLL " + path) { UseShellExecute = false });
+        }
+        else
+        {
+            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+        }
+    }
+
+    public static void OpenInNotepad(string path)
+    {
+        Process.Start(new ProcessStartInfo("notepad.exe", "\"" + path + "\"") { UseShellExecute = true });
+    }
+
+    public static void SelectInWindowsExplorer(string path)
+    {
+        Process.Start(new ProcessStartInfo("explorer.exe", "/select,\"" + path + "\"") { UseShellExecute = true });
+    }
+
+    /// <summary>
+    /// Whether opening the file could run code (programs and scripts).
+    /// </summary>
+    public static bool IsUnsafeFile(string fileName)
+    {
+        string extension = (Path.GetExtension(fileName) ?? string.Empty).ToLowerInvariant();
+        switch (extension)
+        {
+            case ".exe": case ".com": case ".bat": case ".cmd": case ".scr": case ".pif": case ".msi": case ".msp":
+            case ".vbs": case ".vbe": case ".js": case ".jse": case ".wsf": case ".wsh": case ".ps1": case ".hta":
+            case ".cpl": case ".jar": case ".lnk": case ".reg": case ".dll":
+                return true;
+            default:
+                return false;
+        }
+    }
+
+    public static void AutoCompleteFiles(TextBox textBox)
+    {
+        textBox.AutoCompleteSource = AutoCompleteSource.FileSystem;
+        textBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
+    }
+
+    public static void AutoCompleteDirectories(TextBox textBox)
+    {
+        textBox.AutoCompleteSource = AutoCompleteSource.FileSystemDirectories;
+        textBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
+    }
+}
