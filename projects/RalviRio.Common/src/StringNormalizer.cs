@@ -34,7 +34,7 @@ public static class StringNormalizer
 	}
 
 	/// <summary>
-	/// The normalized items of a separated list (blank items left out); null where the list is blank.
+	/// The normalized items of a separated list (blank items left out); null where the list is null.
 	/// </summary>
 	public static string[] SafeSplit(string s, char separator)
 	{
@@ -42,19 +42,22 @@ public static class StringNormalizer
 	}
 
 	/// <summary>
-	/// The normalized items of a separated list that the filter (if any) accepts; null where the list is blank.
+	/// The normalized items of a separated list (blank items left out); null where the list is null.
+	/// An item the validator (if any) refuses throws ArgumentOutOfRangeException.
 	/// </summary>
-	public static string[] SafeSplit(string s, char separator, Func<string, bool> filter)
+	public static string[] SafeSplit(string s, char separator, Func<string, bool> validator)
 	{
-		s = Normalize(s);
 		if (s == null)
 			return null;
 		var items = new List<string>();
 		foreach (string part in s.Split(separator))
 		{
 			string item = Normalize(part);
-			if (item != null && (filter == null || filter(item)))
-				items.Add(item);
+			if (item == null)
+				continue;
+			if (validator != null && !validator(item))
+				throw new ArgumentOutOfRangeException(nameof(s), item, "The list holds an invalid item.");
+			items.Add(item);
 		}
 		return items.ToArray();
 	}
