@@ -18,6 +18,7 @@ using System.Threading;
 using Rebex;
 using Rebex.IO;
 using Rebex.Mime;
+using Rebex.Mime.Util;
 using Rebex.Mime.Headers;
 using Rebex.Net.ImapProtocol;
 using Rebex.Security.Authentication;
@@ -1111,7 +1112,7 @@ namespace Rebex.Net
 				{
 					return true;
 				}
-				return (ListFolderInternal(folder, checkSubscribed: false) != null) ? true : false;
+				return (ListFolderInternal(folder, throwOnError: false) != null) ? true : false;
 			}
 			catch (Exception ex)
 			{

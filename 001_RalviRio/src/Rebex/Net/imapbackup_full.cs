@@ -223,7 +223,7 @@ namespace Rebex.Net
 				// WriteCommand and ReadResponse are called directly instead of Execute, so the
 				// response can be inspected for OK and READ-ONLY before ProcessResponse sees it.
 				ImapResponse response = ReadResponse(command, ImapResponseKind.Command, tag, false);
-				if (response.Code == ImapCode.OK)
+				if (response.Code == ImapResponseCode.Ok)
 				{
 					// check the mode that was actually established
 					readOnly |= response.FindFirstLine("OK", "READ-ONLY") != null;

@@ -1,0 +1,46 @@
+#!/usr/bin/env bash
+# IMAP server for the tests: Debian's dovecot-imapd on localhost:143 with one test account
+# (user "rrtest", password "rrtest"), plaintext login allowed, mail in a maildir under /var/tmp/rr-dovecot.
+# Idempotent: installs only when missing, rewrites its own config, (re)starts dovecot.
+set -euo pipefail
+export DEBIAN_FRONTEND=noninteractive
+if ! dpkg -s dovecot-imapd >/dev/null 2>&1; then
+  apt-get update -qq
+  apt-get install -y -qq dovecot-imapd >/dev/null
+fi
+base=/var/tmp/rr-dovecot
+mkdir -p "$base/mail"
+user=$(id -un dovecot 2>/dev/null || echo root)
+chown -R "$(id -u dovecot)":"$(id -g dovecot)" "$base" 2>/dev/null || true
+printf 'rrtest:{PLAIN}rrtest:%s:%s::%s/mail/%%u::\n' "$(id -u dovecot)" "$(id -g dovecot)" "$base" > "$base/passwd"
+cat > /etc/dovecot/local.conf <<CONF
+# written by .ci/services/dovecot.sh (test IMAP server)
+protocols = imap
+listen = 127.0.0.1
+ssl = no
+disable_plaintext_auth = no
+auth_mechanisms = plain login
+mail_location = maildir:~/Maildir
+first_valid_uid = 0
+passdb {
+  driver = passwd-file
+  args = scheme=PLAIN username_format=%u $base/passwd
+}
+userdb {
+  driver = passwd-file
+  args = username_format=%u $base/passwd
+}
+CONF
+# the packaged auth includes (system users) are not wanted next to the test account
+sed -i 's/^!include auth-system.conf.ext/#!include auth-system.conf.ext/' /etc/dovecot/conf.d/10-auth.conf
+if doveadm reload >/dev/null 2>&1; then
+  :
+else
+  dovecot
+fi
+for i in $(seq 1 50); do
+  (exec 3<>/dev/tcp/127.0.0.1/143) 2>/dev/null && exit 0
+  sleep 0.2
+done
+echo "dovecot did not start" >&2
+exit 1
