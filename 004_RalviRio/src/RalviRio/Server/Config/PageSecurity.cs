@@ -8,7 +8,7 @@ using RalviRio.Core;
 
 public class PageSecurity : MSUserControl, IConfigPage
 {
-	public MasterKeyManager? keyManagement;
+	public KeyManager? keyManagement;
 	private bool masterKeyNeedsRecovery;
 	private IConfigPageHost? host;
 
@@ -60,7 +60,7 @@ public class PageSecurity : MSUserControl, IConfigPage
 	{
 		try
 		{
-			this.keyManagement = MasterKeyManager.FromKeyFile( System.IO.Path.Combine( ApplicationHost.Instance.DataDirectory, "RalviRioMaster.fdb" ) );
+			this.keyManagement = KeyManager.FromKeyFile( System.IO.Path.Combine( ApplicationHost.Instance.DataDirectory, "RalviRioMaster.fdb" ) );
 		}
 		catch ( System.IO.FileNotFoundException )
 		{
@@ -173,7 +173,7 @@ public class PageSecurity : MSUserControl, IConfigPage
 				{
 					if ( !this.keyManagement.RecoverMasterKey( this.Host.ProductKey ) )
 					{
-						MessageBoxes.Error( this, SR.RecoveryError );
+						MessageDisplay.Error( this, SR.RecoveryError );
 						return;
 					}
 				}
@@ -182,7 +182,7 @@ public class PageSecurity : MSUserControl, IConfigPage
 					if ( !ShowCheckPassphraseDialog( CheckPassphraseDialog.DialogKind.LocksmithWithRecovery, out recoveryKeyPassphrase ) ) { return; }
 					if ( !this.keyManagement.RecoverMasterKey( recoveryKeyPassphrase! ) )
 					{
-						MessageBoxes.Error( this, SR.RecoveryError );
+						MessageDisplay.Error( this, SR.RecoveryError );
 						return;
 					}
 				}
@@ -209,13 +209,13 @@ public class PageSecurity : MSUserControl, IConfigPage
 	{
 		try
 		{
-			ClientCredentialStore g = new ClientCredentialStore( ClientCredentialStore.CredentialScope.Enterprise );
-			g[ ClientCredentialStore.ClientLoginAuthenticationKey, true ] = null;
-			g[ ClientCredentialStore.ClientLoginUsernameKey, true ] = null;
-			g[ ClientCredentialStore.ClientLoginPasswordKey, true ] = null;
+			CredentialStore g = new CredentialStore( CredentialStore.LicenseEdition.Enterprise );
+			g[ CredentialStore.ClientLoginAuthenticationKey, true ] = null;
+			g[ CredentialStore.ClientLoginUsernameKey, true ] = null;
+			g[ CredentialStore.ClientLoginPasswordKey, true ] = null;
 
-			ClientCredentialStore lm = new ClientCredentialStore( ClientCredentialStore.CredentialScope.LocalMachine );
-			lm[ ClientCredentialStore.ClientLoginTrustedDeviceTokenKey, true ] = null;
+			CredentialStore lm = new CredentialStore( CredentialStore.LicenseEdition.LocalMachine );
+			lm[ CredentialStore.ClientLoginTrustedDeviceTokenKey, true ] = null;
 
 			using ( var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey( MSConstants.RegistryRalviRioLoginKey, true ) )
 			{
@@ -228,7 +228,7 @@ public class PageSecurity : MSUserControl, IConfigPage
 		}
 		catch ( Exception ex )
 		{
-			ErrorLogger.ExceptionInContext( nameof( PageSecurity ), ex, nameof( this.ResetClientCredentials ), 232 );
+			Logger.ExceptionInContext( nameof( PageSecurity ), ex, nameof( this.ResetClientCredentials ), 232 );
 		}
 	}
 
@@ -241,7 +241,7 @@ public class PageSecurity : MSUserControl, IConfigPage
 			{
 				if ( !this.keyManagement.RecoverMasterKey( passphrase! ) )
 				{
-					MessageBoxes.Error( this, SR.RecoveryError );
+					MessageDisplay.Error( this, SR.RecoveryError );
 					return;
 				}
 				if ( string.IsNullOrEmpty( this.Host.ProductKey ) ) { throw new Exception( "Product key is null or empty" ); }
@@ -249,16 +249,16 @@ public class PageSecurity : MSUserControl, IConfigPage
 				this.UpdateKeyManagement();
 				this.UpdateUI( false );		// may have changed, as this uses the product key as passphrase!
 
-				MessageBoxes.Information( this, SR.RecoverySuccess );
+				MessageDisplay.Information( this, SR.RecoverySuccess );
 			}
 		}
 		else
 		{
-			MessageBoxes.Information( this, SR.RecoveryPassphraseChangeNoKeyFile );
+			MessageDisplay.Information( this, SR.RecoveryPassphraseChangeNoKeyFile );
 		}
 	}
 
-	bool GetRecoveryKeyPassphrase( MasterKeyManager keyManagement, out string? passphrase )
+	bool GetRecoveryKeyPassphrase( KeyManager keyManagement, out string? passphrase )
 	{
 		if ( !string.IsNullOrEmpty( this.Host.ProductKey ) && keyManagement.IsCorrectPassphrase( this.Host.ProductKey ) )
 		{
@@ -288,11 +288,11 @@ public class PageSecurity : MSUserControl, IConfigPage
 					this.keyManagement.SetProductKey( this.Host.ProductKey );
 
 					newPassphrase = null!;
-					ok = MessageBoxes.ConfirmYesNo( this, SR.RecoveryPassphraseReallyReset );
+					ok = MessageDisplay.ConfirmYesNo( this, SR.RecoveryPassphraseReallyReset );
 				}
 				else
 				{
-					newPassphrase = MasterKeyManager.GeneratePassphrase();
+					newPassphrase = KeyManager.GeneratePassphrase();
 					var passphraseId = this.keyManagement.ReservePassphraseId().ToString();
 
 					ok = PrintPassphraseDialog.ShowDialog_( this, newPassphrase, passphraseId ) == DialogResult.OK;
@@ -301,7 +301,7 @@ public class PageSecurity : MSUserControl, IConfigPage
 				if ( !ok )
 				{
 					this.keyManagement.DiscardReservedPassphraseId();
-					MessageBoxes.Information( this, SR.RecoveryPassphraseChangeNoChange );
+					MessageDisplay.Information( this, SR.RecoveryPassphraseChangeNoChange );
 					return;
 				}
 
@@ -310,13 +310,13 @@ public class PageSecurity : MSUserControl, IConfigPage
 
 				currentPassphrase = toProductKey ? this.Host.ProductKey : newPassphrase;
 				this.lblShowPassphraseKind.Text = toProductKey ? SR.RecoveryPassphraseKindProductKey : SR.RecoveryPassphraseKindRandom;
-				MessageBoxes.Information( this, toProductKey ? SR.RecoveryPassphraseResetSuccess : SR.RecoveryPassphraseChangeSuccess );
+				MessageDisplay.Information( this, toProductKey ? SR.RecoveryPassphraseResetSuccess : SR.RecoveryPassphraseChangeSuccess );
 				this.UpdateUI( false );
 			}
 		}
 		else
 		{
-			MessageBoxes.Information( this, SR.RecoveryPassphraseChangeNoKeyFile );
+			MessageDisplay.Information( this, SR.RecoveryPassphraseChangeNoKeyFile );
 		}
 	}
 
