@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 /// <summary>
@@ -27,6 +28,12 @@ internal static class HelpService
                 {
                     return topicId;
                 }
+            }
+
+            var attribute = (HelpTopicAttribute)Attribute.GetCustomAttribute(control.GetType(), typeof(HelpTopicAttribute));
+            if (attribute != null)
+            {
+                return attribute.TopicId;
             }
         }
 
