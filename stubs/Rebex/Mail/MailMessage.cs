@@ -126,7 +126,7 @@ namespace Rebex.Mail
 
 		public MailMessage()
 		{
-			_message = new MimeKit.MimeMessage();
+			_message = MimeMessage.CreateEmpty();
 			Split();
 		}
 
@@ -140,7 +140,7 @@ namespace Rebex.Mail
 
 		public MimeOptions Options { get; set; }
 
-		public MimeHeaderCollection Headers { get { return new MimeHeaderCollection(_message.Headers); } }
+		public MimeHeaderCollection Headers { get { return new MimeHeaderCollection(_message.Headers, _message.Body == null ? null : _message.Body.Headers); } }
 
 		public string Subject
 		{

@@ -193,31 +193,63 @@ namespace Rebex.Mime
 		}
 	}
 
-	/// <summary>The headers of a message or entity (a view on MimeKit's header list).</summary>
+	/// <summary>
+	/// The headers of a message or entity: a view on MimeKit's header list. For a message the Content-* headers,
+	/// which MimeKit keeps on the body, are part of the view too.
+	/// </summary>
 	public class MimeHeaderCollection : IEnumerable
 	{
 		private readonly MimeKit.HeaderList _list;
+		private readonly MimeKit.HeaderList _content;
 
-		internal MimeHeaderCollection(MimeKit.HeaderList list)
+		internal MimeHeaderCollection(MimeKit.HeaderList list) : this(list, null)
+		{
+		}
+
+		internal MimeHeaderCollection(MimeKit.HeaderList list, MimeKit.HeaderList content)
 		{
 			_list = list;
+			_content = content;
 		}
 
 		public MimeHeaderCollection() : this(new MimeKit.HeaderList())
 		{
 		}
 
-		public int Count { get { return _list.Count; } }
+		private List<MimeKit.Header> All()
+		{
+			List<MimeKit.Header> all = new List<MimeKit.Header>(_list);
+			if (_content != null)
+			{
+				foreach (MimeKit.Header h in _content)
+				{
+					if (h.Field.StartsWith("Content-", StringComparison.OrdinalIgnoreCase) && !_list.Contains(h.Field))
+						all.Add(h);
+				}
+			}
+			return all;
+		}
 
-		public MimeHeader this[int index] { get { return new MimeHeader(_list[index]); } }
+		private MimeKit.HeaderList ListFor(string name)
+		{
+			return _content != null && name.StartsWith("Content-", StringComparison.OrdinalIgnoreCase) ? _content : _list;
+		}
+
+		public int Count { get { return All().Count; } }
+
+		public MimeHeader this[int index] { get { return new MimeHeader(All()[index]); } }
 
 		/// <summary>The first header of that name, or null.</summary>
 		public MimeHeader this[string name]
 		{
 			get
 			{
-				int i = _list.IndexOf(name);
-				return i < 0 ? null : new MimeHeader(_list[i]);
+				foreach (MimeKit.Header h in All())
+				{
+					if (string.Equals(h.Field, name, StringComparison.OrdinalIgnoreCase))
+						return new MimeHeader(h);
+				}
+				return null;
 			}
 		}
 
@@ -225,7 +257,7 @@ namespace Rebex.Mime
 		{
 			if (header == null)
 				throw new ArgumentNullException("header");
-			_list.Add(CreateHeader(header.Name, header.Raw));
+			ListFor(header.Name).Add(CreateHeader(header.Name, header.Raw));
 		}
 
 		public void Add(string name, object value)
@@ -246,11 +278,12 @@ namespace Rebex.Mime
 			while (_list.Remove(name))
 			{
 			}
-		}
-
-		public void RemoveAt(int index)
-		{
-			_list.RemoveAt(index);
+			if (_content != null)
+			{
+				while (_content.Remove(name))
+				{
+				}
+			}
 		}
 
 		public void Clear()
@@ -260,13 +293,13 @@ namespace Rebex.Mime
 
 		public bool Contains(string name)
 		{
-			return _list.Contains(name);
+			return this[name] != null;
 		}
 
 		public IEnumerator GetEnumerator()
 		{
-			for (int i = 0; i < _list.Count; i++)
-				yield return new MimeHeader(_list[i]);
+			foreach (MimeKit.Header h in All())
+				yield return new MimeHeader(h);
 		}
 
 		internal static MimeKit.Header CreateHeader(string name, string raw)
@@ -562,8 +595,16 @@ namespace Rebex.Mime
 	{
 		internal MimeKit.MimeMessage Message;
 
-		public MimeMessage() : this(new MimeKit.MimeMessage())
+		public MimeMessage() : this(CreateEmpty())
 		{
+		}
+
+		/// <summary>A message with no headers at all (MimeKit's constructor adds some).</summary>
+		internal static MimeKit.MimeMessage CreateEmpty()
+		{
+			MimeKit.MimeMessage message = new MimeKit.MimeMessage();
+			message.Headers.Clear();
+			return message;
 		}
 
 		internal MimeMessage(MimeKit.MimeMessage message) : base(message.Body)
@@ -579,7 +620,7 @@ namespace Rebex.Mime
 			Entity = body;
 		}
 
-		public override MimeHeaderCollection Headers { get { return new MimeHeaderCollection(Message.Headers); } }
+		public override MimeHeaderCollection Headers { get { return new MimeHeaderCollection(Message.Headers, Message.Body == null ? null : Message.Body.Headers); } }
 
 		public string Subject
 		{

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Text;
+using Rebex.Mime;
+using Rebex.Net;
+using Xunit;
+
+namespace RalviRio.Tests.Rebex
+{
+	/// <summary>
+	/// The in-tree IMAP client against the dovecot that .ci/services/dovecot.sh starts on localhost
+	/// (account rrtest/rrtest; RR_IMAP_HOST and RR_IMAP_PORT point elsewhere).
+	/// </summary>
+	public class ImapClientTests
+	{
+		private static string Host { get { return Environment.GetEnvironmentVariable("RR_IMAP_HOST") ?? "localhost"; } }
+
+		private static int Port { get { return int.Parse(Environment.GetEnvironmentVariable("RR_IMAP_PORT") ?? "143"); } }
+
+		private static Imap Connect()
+		{
+			Imap imap = new Imap();
+			imap.Timeout = 20000;
+			imap.Connect(Host, Port);
+			imap.Login("rrtest", "rrtest");
+			return imap;
+		}
+
+		[Fact]
+		public void LogsInListsFoldersAndFetchesStoredMessage()
+		{
+			string folder = "RR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string raw = "From: Alice <alice@example.org>\r\nTo: bob@example.org\r\nSubject: Quarterly report\r\n" +
+				"Message-ID: <q1@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nNumbers are up.\r\n";
+			using (Imap imap = Connect())
+			{
+				imap.CreateFolder(folder);
+				try
+				{
+					imap.StoreMessage(folder, new MemoryStream(Encoding.ASCII.GetBytes(raw)));
+
+					bool listed = false;
+					foreach (ImapFolder f in imap.GetFolderList())
+						listed |= f.Name == folder;
+					Assert.True(listed, "the new folder is listed");
+
+					imap.SelectFolder(folder);
+					ImapMessageCollection list = imap.GetMessageList(ImapListFields.Envelope);
+					Assert.Equal(1, list.Count);
+					Assert.Equal("Quarterly report", list[0].Subject);
+					Assert.Equal("alice@example.org", list[0].From[0].Address);
+
+					MimeMessage message = imap.GetMimeMessage(list[0].UniqueId);
+					Assert.Equal("Quarterly report", message.Subject);
+					Assert.Contains("Numbers are up.", message.ContentString);
+				}
+				finally
+				{
+					imap.SelectFolder("INBOX");
+					imap.DeleteFolder(folder);
+					imap.Disconnect();
+				}
+			}
+		}
+
+		[Fact]
+		public void WrongPasswordIsRefusedByTheServer()
+		{
+			using (Imap imap = new Imap())
+			{
+				imap.Timeout = 20000;
+				imap.Connect(Host, Port);
+				ImapException ex = Assert.Throws<ImapException>(() => imap.Login("rrtest", "not-the-password"));
+				Assert.Equal(ImapExceptionStatus.ProtocolError, ex.Status);
+				Assert.False(imap.IsAuthenticated);
+			}
+		}
+	}
+}
