@@ -3,8 +3,8 @@ using System.IO;
 
 internal sealed class AttachmentNameAnalyzer : Analyzer
 {
-    public override TokenStream TokenStream(string fieldName, System.IO.TextReader reader)
+    protected override TokenStreamComponents CreateComponents(string fieldName, System.IO.TextReader reader)
     {
-        return new FileNameTokenizer(reader);
+        return new TokenStreamComponents(new FileNameTokenizer(reader));
     }
 }

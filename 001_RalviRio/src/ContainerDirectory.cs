@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using RalviRio.Common.Interfaces;
 using RalviRio.Core;
@@ -58,7 +59,7 @@ internal sealed class ContainerDirectory : IndexDirectory
 
 	#region Directory implementation
 
-	public override void Close()
+	public void Close()
 	{
 		InternalCloseContainerFile();
 		DisposeHelper.DisposeAndNull(ref xlock);
@@ -71,12 +72,17 @@ internal sealed class ContainerDirectory : IndexDirectory
 		isDisposed = true;
 	}
 
+	protected override void Dispose(bool disposing)
+	{
+		Dispose();
+	}
+
 	public override bool IsDisposed
 	{
 		get { return isDisposed; }
 	}
 
-	public override string[] List()
+	public override string[] ListAll()
 	{
 		return containerFile.EnumStreams();
 	}
@@ -86,12 +92,12 @@ internal sealed class ContainerDirectory : IndexDirectory
 		return Array.IndexOf(containerFile.EnumStreams(), name) != -1;
 	}
 
-	public override long FileModified(string name)
+	public long FileModified(string name)
 	{
 		return 0;
 	}
 
-	public override void TouchFile(string name)
+	public void TouchFile(string name)
 	{
 	}
 
@@ -108,17 +114,21 @@ internal sealed class ContainerDirectory : IndexDirectory
 		containerFile.DestroyStream(name);
 	}
 
-	public override void RenameFile(string @from, string to)
+	public void RenameFile(string @from, string to)
 	{
 		containerFile.RenameStream(@from, to);
 	}
 
-	public override Lucene.Net.Store.IndexOutput CreateOutput(string name)
+	public override Lucene.Net.Store.IndexOutput CreateOutput(string name, Lucene.Net.Store.IOContext context)
 	{
 		return new ContainerIndexOutput(containerFile, name);
 	}
 
-	public override Lucene.Net.Store.IndexInput OpenInput(string name)
+	public override void Sync(ICollection<string> names)
+	{
+	}
+
+	public override Lucene.Net.Store.IndexInput OpenInput(string name, Lucene.Net.Store.IOContext context)
 	{
 		return new ContainerIndexInput(containerFile.OpenStreamReadOnly(name));
 	}

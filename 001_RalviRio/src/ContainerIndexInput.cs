@@ -25,6 +25,7 @@ internal sealed class ContainerIndexInput : BufferedIndexInput, IDisposable
 	#region Constructors
 
 	private ContainerIndexInput()
+		: base("ContainerIndexInput")
 	{ }
 
 	/// <summary>
@@ -32,6 +33,7 @@ internal sealed class ContainerIndexInput : BufferedIndexInput, IDisposable
 	/// </summary>
 	/// <param name="stream">The source stream to operate therein.</param>
 	public ContainerIndexInput(ContainerStream stream)
+		: base("ContainerIndexInput")
 	{
 		this.isClone = false;
 		this.istream = stream;
@@ -42,17 +44,14 @@ internal sealed class ContainerIndexInput : BufferedIndexInput, IDisposable
 
 	#region BufferedIndexInput overrides
 
-	public override long Length()
-	{
-		return this.istream.Length;
-	}
+	public override long Length => this.istream.Length;
 
-	public override void SeekInternal(long position)
+	protected override void SeekInternal(long position)
 	{
 		this.ipos = position;
 	}
 
-	public override void ReadInternal(byte[] b, int offset, int len)
+	protected override void ReadInternal(byte[] b, int offset, int len)
 	{
 		int totalBytesRead = 0;
 		do
@@ -71,12 +70,12 @@ internal sealed class ContainerIndexInput : BufferedIndexInput, IDisposable
 
 	#region IDisposable implementation
 
-	public void Dispose()
+	public new void Dispose()
 	{
-		Close();
+		Dispose(true);
 	}
 
-	public override void Close()
+	protected override void Dispose(bool disposing)
 	{
 		if (!this.isClone)
 		{

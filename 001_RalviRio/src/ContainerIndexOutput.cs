@@ -40,10 +40,7 @@ internal sealed class ContainerIndexOutput : BufferedIndexOutput, IDisposable
 
 	#region BufferedIndexOutput overrides
 
-	public override long Length()
-	{
-		return this.bufferStream.Length;
-	}
+	public override long Length => this.bufferStream.Length;
 
 	public override void Seek(long pos)
 	{
@@ -51,23 +48,23 @@ internal sealed class ContainerIndexOutput : BufferedIndexOutput, IDisposable
 		this.bufferStream.Seek(pos, SeekOrigin.Begin);
 	}
 
-	public override void FlushBuffer(byte[] b, int size)
+	protected override void FlushBuffer(byte[] b, int offset, int size)
 	{
-		this.bufferStream.Write(b, 0, size);
+		this.bufferStream.Write(b, offset, size);
 	}
 
 	#endregion
 
 	#region IDisposable implementation
 
-	public void Dispose()
+	public new void Dispose()
 	{
-		Close();
+		Dispose(true);
 	}
 
-	public override void Close()
+	protected override void Dispose(bool disposing)
 	{
-		base.Close();
+		base.Dispose(disposing);
 		if (this.bufferStream != null && this.containerFile != null && this.name != null)
 		{
 			this.bufferStream.Seek(0, SeekOrigin.Begin);

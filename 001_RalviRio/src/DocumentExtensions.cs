@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Lucene.Net.Documents;
+using Lucene.Net.Index;
 using Cast = System.Linq.Enumerable;
 
 internal static class DocumentExtensions
@@ -42,7 +43,7 @@ internal static class DocumentExtensions
 
 	internal static bool FieldExists(this Document doc, string fieldName)
 	{
-		return Cast.Any<Fieldable>(Cast.Cast<Fieldable>(doc.GetFields()), f => f.Name() == fieldName);
+		return Cast.Any<IIndexableField>(Cast.Cast<IIndexableField>(doc.Fields), f => f.Name == fieldName);
 	}
 
 	internal static string ToIndexString(this SortDateSource documentType)

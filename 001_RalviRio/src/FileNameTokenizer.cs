@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.TokenAttributes;
 
 internal sealed class FileNameTokenizer : Tokenizer
 {
@@ -12,12 +13,21 @@ internal sealed class FileNameTokenizer : Tokenizer
 
     private const int maxTermLength = 255;
 
+    private readonly ICharTermAttribute termAttribute;
+
     public FileNameTokenizer(TextReader input)
         : base(input)
     {
         tokenqueue = new Queue<Token>();
+        termAttribute = AddAttribute<ICharTermAttribute>();
+    }
 
-        foreach (var s in input.ReadToEnd().ToLowerInvariant().Split(new char[] { '|' }))
+    public override void Reset()
+    {
+        base.Reset();
+        tokenqueue.Clear();
+
+        foreach (var s in m_input.ReadToEnd().ToLowerInvariant().Split(new char[] { '|' }))
         {
             var extension = FileNameHelper.SafeGetExtension(s);
             tokenqueue.Enqueue(CreateToken(s));
@@ -37,7 +47,19 @@ internal sealed class FileNameTokenizer : Tokenizer
         }
     }
 
-    public override Token Next()
+    public override bool IncrementToken()
+    {
+        Token token = Next();
+        if (token == null)
+        {
+            return false;
+        }
+        ClearAttributes();
+        termAttribute.SetEmpty().Append(token.ToString());
+        return true;
+    }
+
+    public Token Next()
     {
         if (tokenqueue.Count == 0)
         {

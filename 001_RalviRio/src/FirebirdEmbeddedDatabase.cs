@@ -49,8 +49,10 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 		}
 		Firebird4BasePath = Path.Combine( MSEnv.AppDir, "Firebird4_" + ( MSEnv.Is64BitProcess ? "x64" : "x86" ) );
 		Firebird4ClientLibraryPath = Path.Combine( Firebird4BasePath, "fbclient.dll" );
-
-		FbConnection.DiSetupConnectionPoolManager( CreateActiveConnectionsList );
+		if( !File.Exists( Firebird4ClientLibraryPath ) )
+		{
+			Firebird4ClientLibraryPath = "fbclient";
+		}
 	}
 	private static string Firebird4BasePath;
 	private static string Firebird4ClientLibraryPath;

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.TokenAttributes;
 
 static class IndexDateFormat
 {
@@ -23,23 +24,43 @@ static class IndexDateFormat
 
     internal class DateAnalyzer : Analyzer
     {
-        public override TokenStream TokenStream(string fieldName, TextReader reader)
+        protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
         {
-            return new SingleValueTokenStream(IndexDateFormat.ToQueryText(IndexDateFormat.FromString(reader.ReadToEnd())));
+            return new TokenStreamComponents(new SingleValueTokenStream(reader));
         }
 
-        internal class SingleValueTokenStream : TokenStream
+        internal sealed class SingleValueTokenStream : Tokenizer
         {
             string value;
             bool isread;
+            readonly ICharTermAttribute termAttribute;
 
-            internal SingleValueTokenStream(string value)
+            internal SingleValueTokenStream(TextReader reader)
+                : base(reader)
             {
-                this.value = value;
+                this.termAttribute = AddAttribute<ICharTermAttribute>();
+            }
+
+            public override void Reset()
+            {
+                base.Reset();
+                this.value = IndexDateFormat.ToQueryText(IndexDateFormat.FromString(m_input.ReadToEnd()));
                 this.isread = false;
             }
 
-            public override Token Next()
+            public override bool IncrementToken()
+            {
+                Token token = Next();
+                if (token == null)
+                {
+                    return false;
+                }
+                ClearAttributes();
+                termAttribute.SetEmpty().Append(token.ToString());
+                return true;
+            }
+
+            public Token Next()
             {
                 if (isread)
                 {

@@ -5,7 +5,7 @@ using System;
 /// <summary>
 ///   Implements a file system access among several IndexReader/IndexWriter instances
 /// </summary>
-internal abstract class IndexDirectory : Lucene.Net.Store.Directory, IDisposable, IKeyed<int>
+internal abstract class IndexDirectory : Lucene.Net.Store.BaseDirectory, IDisposable, IKeyed<int>
 {
 	private SearchIndexBase owner;
 	private DateTime lastAccessTimeUtc;
@@ -68,7 +68,7 @@ internal abstract class IndexDirectory : Lucene.Net.Store.Directory, IDisposable
 	{
 		if (this.activeWriter != null)
 		{
-			this.activeWriter.Close();
+			this.activeWriter.Dispose();
 			this.activeWriter = null;
 			Logger.Info("Index Writer closed.");
 		}

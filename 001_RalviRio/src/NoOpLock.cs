@@ -15,7 +15,7 @@ internal sealed class NoOpLock : Lock
         return true;
     }
 
-    public override void Release()
+    protected override void Dispose(bool disposing)
     {
     }
 }
