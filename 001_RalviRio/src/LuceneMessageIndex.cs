@@ -20,19 +20,19 @@ sealed class LuceneMessageIndex : MessageOperations
     {
         Document doc = new Document();
 
-        DocSet(doc, "id", archiveInfo.Mid.ToString(), true, global::Lucene.Net.Documents.Field.Index.UN_TOKENIZED);
-        DocSet(doc, "date", IndexDateFormat.ToString(archiveInfo.DateUtc), true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "from", ToIndexString(messageIndexInfo.From), true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "to", ToIndexString(messageIndexInfo.To), true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "cc", ToIndexString(messageIndexInfo.Cc), true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "bcc", ToIndexString(messageIndexInfo.Bcc), true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "subject", messageIndexInfo.Subject, true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "flags", FlagsIndexFormatter.GetIndexString((MessageFlags)archiveInfo.Flags), true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "priority", messageIndexInfo.Priority.ToString(), true, global::Lucene.Net.Documents.Field.Index.UN_TOKENIZED);
-        DocSet(doc, "attachments", ToAttachmentsIndexString(messageIndexInfo.Attachments), false, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "size", SizeQuery.ToString(archiveInfo.Size), true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "archivedate", IndexDateFormat.ToString(archiveInfo.ArcDateUtc), true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
-        DocSet(doc, "documenttype", DocumentExtensions.ToIndexString(SortDateSource.Message), true, global::Lucene.Net.Documents.Field.Index.UN_TOKENIZED);
+        DocSet(doc, "id", archiveInfo.Mid.ToString(), true, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED);
+        DocSet(doc, "date", IndexDateFormat.ToString(archiveInfo.DateUtc), true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "from", ToIndexString(messageIndexInfo.From), true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "to", ToIndexString(messageIndexInfo.To), true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "cc", ToIndexString(messageIndexInfo.Cc), true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "bcc", ToIndexString(messageIndexInfo.Bcc), true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "subject", messageIndexInfo.Subject, true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "flags", FlagsIndexFormatter.GetIndexString((MessageFlags)archiveInfo.Flags), true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "priority", messageIndexInfo.Priority.ToString(), true, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED);
+        DocSet(doc, "attachments", ToAttachmentsIndexString(messageIndexInfo.Attachments), false, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "size", SizeQuery.ToString(archiveInfo.Size), true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "archivedate", IndexDateFormat.ToString(archiveInfo.ArcDateUtc), true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
+        DocSet(doc, "documenttype", DocumentExtensions.ToIndexString(SortDateSource.Message), true, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED);
 
         if (messageIndexInfo.Body != null)
         {
@@ -150,9 +150,9 @@ sealed class LuceneMessageIndex : MessageOperations
 
     #region Delete
 
-    public override void MessageDelete(IndexReader reader, long mid)
+    public override void MessageDelete(IndexWriter writer, long mid)
     {
-        reader.DeleteDocuments(new Term("id", mid.ToString()));
+        writer.DeleteDocuments(new Term("id", mid.ToString()));
     }
 
     #endregion
@@ -163,17 +163,17 @@ sealed class LuceneMessageIndex : MessageOperations
     {
         BooleanQuery query = new BooleanQuery();
 
-        query.Add(new TermQuery(new Term("id", mid.ToString())), BooleanClause.Occur.MUST);
+        query.Add(new TermQuery(new Term("id", mid.ToString())), Occur.MUST);
 
         query.Add(new TermQuery(new Term("documenttype", DocumentExtensions.ToIndexString(SortDateSource.ArchiveDate))), 
-            BooleanClause.Occur.MUST_NOT);
+            Occur.MUST_NOT);
 
-        Hits hits = searcher.Search(query);
+        ScoreDoc[] hits = searcher.Search(query, Math.Max(1, searcher.IndexReader.MaxDoc)).ScoreDocs;
 
-        int length = hits.Length();
+        int length = hits.Length;
         for (int i = 0; i < length; i++)
         {
-            Document doc = hits.Doc(i);
+            Document doc = searcher.Doc(hits[i].Doc);
 
             if (DocumentExtensions.IsMessageDocument(doc))
             {
@@ -192,17 +192,17 @@ sealed class LuceneMessageIndex : MessageOperations
     {
         BooleanQuery query = new BooleanQuery();
 
-        query.Add(new TermQuery(new Term("documenttype", DocumentExtensions.ToIndexString(SortDateSource.ArchiveDate))), BooleanClause.Occur.MUST);
+        query.Add(new TermQuery(new Term("documenttype", DocumentExtensions.ToIndexString(SortDateSource.ArchiveDate))), Occur.MUST);
         if (mid.HasValue)
         {
-            query.Add(new TermQuery(new Term("id", mid.Value.ToString())), BooleanClause.Occur.MUST);
+            query.Add(new TermQuery(new Term("id", mid.Value.ToString())), Occur.MUST);
         }
 
-        Hits hits = searcher.Search(query);
-        int numHits = hits.Length();
+        ScoreDoc[] hits = searcher.Search(query, Math.Max(1, searcher.IndexReader.MaxDoc)).ScoreDocs;
+        int numHits = hits.Length;
         for (int i = 0; i < numHits; i++)
         {
-            Document doc = hits.Doc(i);
+            Document doc = searcher.Doc(hits[i].Doc);
             try
             {
                 string archiveDateString;
@@ -249,16 +249,16 @@ sealed class LuceneMessageIndex : MessageOperations
             if (mid != null)
             {
                 BooleanQuery midQuery = new BooleanQuery();
-                midQuery.Add(query, BooleanClause.Occur.MUST);
-                midQuery.Add(new TermQuery(new Term("id", mid.Value.ToString())), BooleanClause.Occur.MUST);
+                midQuery.Add(query, Occur.MUST);
+                midQuery.Add(new TermQuery(new Term("id", mid.Value.ToString())), Occur.MUST);
                 query = midQuery;
             }
 
-            Hits hits = searcher.Search(query);
-            int numHits = hits.Length();
+            ScoreDoc[] hits = searcher.Search(query, Math.Max(1, searcher.IndexReader.MaxDoc)).ScoreDocs;
+            int numHits = hits.Length;
             for (int i = 0; i < numHits; i++)
             {
-                Document doc = hits.Doc(i);
+                Document doc = searcher.Doc(hits[i].Doc);
 
                 if (DocumentExtensions.IsMessageDocument(doc))
                 {
@@ -402,11 +402,11 @@ sealed class LuceneMessageIndex : MessageOperations
                 {
                     if (term.Exclude)
                     {
-                        luceneRoot.Add(query, BooleanClause.Occur.MUST_NOT);
+                        luceneRoot.Add(query, Occur.MUST_NOT);
                     }
                     else
                     {
-                        luceneRoot.Add(query, BooleanClause.Occur.MUST);
+                        luceneRoot.Add(query, Occur.MUST);
                     }
                 }
             }
@@ -436,11 +436,11 @@ sealed class LuceneMessageIndex : MessageOperations
 
                         if (term.Exclude)
                         {
-                            luceneRoot.Add(query, BooleanClause.Occur.MUST_NOT);
+                            luceneRoot.Add(query, Occur.MUST_NOT);
                         }
                         else
                         {
-                            luceneRoot.Add(query, BooleanClause.Occur.MUST);
+                            luceneRoot.Add(query, Occur.MUST);
                         }
                     }
                 }
@@ -452,19 +452,19 @@ sealed class LuceneMessageIndex : MessageOperations
                     if (queryTo != null)
                     {
                         BooleanQuery recipientQuery = new BooleanQuery();
-                        recipientQuery.SetMinimumNumberShouldMatch(1);
-                        recipientQuery.Add(queryTo, BooleanClause.Occur.SHOULD);
-                        recipientQuery.Add(ToLuceneQuery(term, "cc"), BooleanClause.Occur.SHOULD);
+                        recipientQuery.MinimumNumberShouldMatch = 1;
+                        recipientQuery.Add(queryTo, Occur.SHOULD);
+                        recipientQuery.Add(ToLuceneQuery(term, "cc"), Occur.SHOULD);
                         recipientQuery.Add(ToBccQuery(ToLuceneQuery(term, "bcc"), isAdminOrRetententionPolicy), 
-                            BooleanClause.Occur.SHOULD);
+                            Occur.SHOULD);
 
                         if (term.Exclude)
                         {
-                            luceneRoot.Add(recipientQuery, BooleanClause.Occur.MUST_NOT);
+                            luceneRoot.Add(recipientQuery, Occur.MUST_NOT);
                         }
                         else
                         {
-                            luceneRoot.Add(recipientQuery, BooleanClause.Occur.MUST);
+                            luceneRoot.Add(recipientQuery, Occur.MUST);
                         }
                     }
                 }
@@ -473,9 +473,9 @@ sealed class LuceneMessageIndex : MessageOperations
 
         if (criteria.DateRange != MessageSearchCriteria.DateRangeEnum.All)
         {
-            ConstantScoreRangeQuery query = new ConstantScoreRangeQuery("date", IndexDateFormat.ToQueryText(criteria.DateRangeFrom), IndexDateFormat.ToQueryText(criteria.DateRangeTo), true, true);
+            TermRangeQuery query = TermRangeQuery.NewStringRange("date", IndexDateFormat.ToQueryText(criteria.DateRangeFrom), IndexDateFormat.ToQueryText(criteria.DateRangeTo), true, true);
 
-            luceneRoot.Add(query, BooleanClause.Occur.MUST);
+            luceneRoot.Add(query, Occur.MUST);
         }
 
         if (criteria.HasAttachments.HasValue)
@@ -484,11 +484,11 @@ sealed class LuceneMessageIndex : MessageOperations
 
             if (criteria.HasAttachments.Value)
             {
-                luceneRoot.Add(query, BooleanClause.Occur.MUST);
+                luceneRoot.Add(query, Occur.MUST);
             }
             else
             {
-                luceneRoot.Add(query, BooleanClause.Occur.MUST_NOT);
+                luceneRoot.Add(query, Occur.MUST_NOT);
             }
         }
 
@@ -497,25 +497,25 @@ sealed class LuceneMessageIndex : MessageOperations
             Query query = null;
             switch (criteria.Priority)
             {
-                case MessageSearchCriteria.PriorityEnum.High: query = new ConstantScoreRangeQuery("priority", null, "2", true, true); break;
+                case MessageSearchCriteria.PriorityEnum.High: query = TermRangeQuery.NewStringRange("priority", null, "2", true, true); break;
                 case MessageSearchCriteria.PriorityEnum.Normal: query = new TermQuery(new Term("priority", "3")); break;
-                case MessageSearchCriteria.PriorityEnum.Low: query = new ConstantScoreRangeQuery("priority", "4", null, true, true); break;
+                case MessageSearchCriteria.PriorityEnum.Low: query = TermRangeQuery.NewStringRange("priority", "4", null, true, true); break;
             }
             if (query != null)
             {
-                luceneRoot.Add(query, BooleanClause.Occur.MUST);
+                luceneRoot.Add(query, Occur.MUST);
             }
         }
 
         if (criteria.SizeMin.HasValue || criteria.SizeMax.HasValue)
         {
-            luceneRoot.Add(SizeQuery.ToQuery(criteria.SizeMin, criteria.SizeMax), BooleanClause.Occur.MUST);
+            luceneRoot.Add(SizeQuery.ToQuery(criteria.SizeMin, criteria.SizeMax), Occur.MUST);
         }
 
         bool onlyExcludeClauses = true;
-        foreach (var clause in luceneRoot.GetClauses())
+        foreach (var clause in luceneRoot.Clauses)
         {
-            if (clause.GetOccur() != BooleanClause.Occur.MUST_NOT)
+            if (clause.Occur != Occur.MUST_NOT)
             {
                 onlyExcludeClauses = false;
                 break;
@@ -525,7 +525,7 @@ sealed class LuceneMessageIndex : MessageOperations
         {
             // If there are no MUST or SHOULD clauses we add a MUST clause for all documents. Otherwise
             // the MUST_NOT clause(s) would not produce any results.
-            luceneRoot.Add(new MatchAllDocsQuery(), BooleanClause.Occur.MUST);
+            luceneRoot.Add(new MatchAllDocsQuery(), Occur.MUST);
         }
 
         return luceneRoot;
@@ -621,35 +621,35 @@ sealed class LuceneMessageIndex : MessageOperations
                     if (ToLuceneQuery(term, "subject") != null)
                     {
                         BooleanQuery querySpecial = new BooleanQuery();
-                        querySpecial.SetMinimumNumberShouldMatch(1);
+                        querySpecial.MinimumNumberShouldMatch = 1;
 
                         if (criteria.QueryFromToCcBcc)
                         {
-                            querySpecial.Add(ToLuceneQuery(term, "from"), BooleanClause.Occur.SHOULD);
-                            querySpecial.Add(ToLuceneQuery(term, "to"), BooleanClause.Occur.SHOULD);
-                            querySpecial.Add(ToLuceneQuery(term, "cc"), BooleanClause.Occur.SHOULD);
-                            querySpecial.Add(ToBccQuery(ToLuceneQuery(term, "bcc"), isAdminOrRetententionPolicy), BooleanClause.Occur.SHOULD);
+                            querySpecial.Add(ToLuceneQuery(term, "from"), Occur.SHOULD);
+                            querySpecial.Add(ToLuceneQuery(term, "to"), Occur.SHOULD);
+                            querySpecial.Add(ToLuceneQuery(term, "cc"), Occur.SHOULD);
+                            querySpecial.Add(ToBccQuery(ToLuceneQuery(term, "bcc"), isAdminOrRetententionPolicy), Occur.SHOULD);
                         }
 
                         if (criteria.QuerySubject)
                         {
-                            querySpecial.Add(ToLuceneQuery(term, "subject"), BooleanClause.Occur.SHOULD);
+                            querySpecial.Add(ToLuceneQuery(term, "subject"), Occur.SHOULD);
                         }
 
                         if (criteria.QueryAttachments)
                         {
-                            querySpecial.Add(ToLuceneQuery(term, "attachments"), BooleanClause.Occur.SHOULD);
+                            querySpecial.Add(ToLuceneQuery(term, "attachments"), Occur.SHOULD);
                             attachmentTermText.Add(term.Text);
                         }
 
                         if (criteria.QueryMessageBody)
                         {
-                            querySpecial.Add(ToLuceneQuery(term, "bcontent"), BooleanClause.Occur.SHOULD);
+                            querySpecial.Add(ToLuceneQuery(term, "bcontent"), Occur.SHOULD);
                         }
 
                         if (criteria.QueryAttachmentContents)
                         {
-                            querySpecial.Add(ToLuceneQuery(term, "acontent"), BooleanClause.Occur.SHOULD);
+                            querySpecial.Add(ToLuceneQuery(term, "acontent"), Occur.SHOULD);
                         }
 
                         query = querySpecial;
@@ -661,11 +661,11 @@ sealed class LuceneMessageIndex : MessageOperations
             {
                 if (withinOrList)
                 {
-                    result.Add(query, BooleanClause.Occur.SHOULD);
+                    result.Add(query, Occur.SHOULD);
                 }
                 else
                 {
-                    result.Add(query, term.Exclude ? BooleanClause.Occur.MUST_NOT : BooleanClause.Occur.MUST);
+                    result.Add(query, term.Exclude ? Occur.MUST_NOT : Occur.MUST);
                 }
             }
         }
@@ -681,8 +681,8 @@ sealed class LuceneMessageIndex : MessageOperations
         }
 
         BooleanQuery filterQuery = new BooleanQuery();
-        filterQuery.Add(query, BooleanClause.Occur.MUST);
-        filterQuery.Add(new TermQuery(new Term("flags", "outgoing")), BooleanClause.Occur.MUST);
+        filterQuery.Add(query, Occur.MUST);
+        filterQuery.Add(new TermQuery(new Term("flags", "outgoing")), Occur.MUST);
 
         return filterQuery;
     }
@@ -710,14 +710,14 @@ sealed class LuceneMessageIndex : MessageOperations
             BooleanQuery query = new BooleanQuery();
 
             Term midTerm = new Term("id", messageInfo.Mid.ToString());
-            query.Add(new TermQuery(midTerm), BooleanClause.Occur.MUST);
+            query.Add(new TermQuery(midTerm), Occur.MUST);
 
-            Hits hits = searcher.Search(query);
+            ScoreDoc[] hits = searcher.Search(query, Math.Max(1, searcher.IndexReader.MaxDoc)).ScoreDocs;
             if (hits == null)
             {
                 return null;
             }
-            int hitCount = hits.Length();
+            int hitCount = hits.Length;
             if (hitCount == 0)
             {
                 return null;
@@ -727,7 +727,7 @@ sealed class LuceneMessageIndex : MessageOperations
 
             for (int i = 0; i < hitCount; i++)
             {
-                Document doc = hits.Doc(i);
+                Document doc = searcher.Doc(hits[i].Doc);
 
                 string archiveDateIndexString;
                 if (!archiveDate.HasValue && DocumentExtensions.TryGet(doc, "archivedate", out archiveDateIndexString))
@@ -756,7 +756,6 @@ sealed class LuceneMessageIndex : MessageOperations
         }
         finally
         {
-            searcher.Close();
         }
     }
 
@@ -778,9 +777,9 @@ sealed class LuceneMessageIndex : MessageOperations
         if (!DocumentExtensions.FieldExists(doc, "archivedate"))
         {
             Document archiveDateDoc = new Document();
-            DocSet(archiveDateDoc, "id", messageInfo.Mid.ToString(), true, global::Lucene.Net.Documents.Field.Index.UN_TOKENIZED);
-            DocSet(archiveDateDoc, "documenttype", DocumentExtensions.ToIndexString(SortDateSource.ArchiveDate), true, global::Lucene.Net.Documents.Field.Index.UN_TOKENIZED);
-            DocSet(archiveDateDoc, "archivedate", IndexDateFormat.ToString(messageInfo.ArcDate), true, global::Lucene.Net.Documents.Field.Index.TOKENIZED);
+            DocSet(archiveDateDoc, "id", messageInfo.Mid.ToString(), true, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED);
+            DocSet(archiveDateDoc, "documenttype", DocumentExtensions.ToIndexString(SortDateSource.ArchiveDate), true, global::Lucene.Net.Documents.Field.Index.NOT_ANALYZED);
+            DocSet(archiveDateDoc, "archivedate", IndexDateFormat.ToString(messageInfo.ArcDate), true, global::Lucene.Net.Documents.Field.Index.ANALYZED);
             writer.AddDocument(archiveDateDoc);
             return true;
         }

@@ -8,6 +8,7 @@ using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.QueryParsers;
 using Lucene.Net.Search;
+using Lucene.Net.Util;
 using RalviRio;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
@@ -52,7 +53,7 @@ internal sealed class LuceneSearchIndex : SearchIndexBase
 		using (var directory = new ContainerDirectory(null, path, null))
 		{
 			InternalCheckIndexIdentifier(directory, fileGroupIdentifier, folder);
-			new IndexWriter((Lucene.Net.Store.Directory)directory, new StandardAnalyzer(), true).Close();
+			new IndexWriter((Lucene.Net.Store.Directory)directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new StandardAnalyzer(LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.CREATE }).Dispose();
 		}
     }
 
@@ -144,7 +145,7 @@ internal sealed class LuceneSearchIndex : SearchIndexBase
         lock (createReaderLock)
         {
             fsdir.CloseActiveWriter();
-            return IndexReader.Open(fsdir);
+            return DirectoryReader.Open(fsdir);
         }
     }
 
@@ -155,11 +156,10 @@ internal sealed class LuceneSearchIndex : SearchIndexBase
             return fsdir.ActiveWriter;
         }
 
-        var activeWriter = new IndexWriter(fsdir, Analyzer, false);
-        activeWriter.SetMaxFieldLength(int.MaxValue);
-        activeWriter.SetUseCompoundFile(false);
-        activeWriter.SetMergeFactor(10);
-        activeWriter.SetMaxBufferedDocs(100);
+        var activeWriter = new IndexWriter(fsdir, new IndexWriterConfig(LuceneVersion.LUCENE_48, Analyzer) { OpenMode = OpenMode.APPEND,
+            UseCompoundFile = false,
+            MergePolicy = new LogByteSizeMergePolicy { MergeFactor = 10, NoCFSRatio = 0.0 },
+            MaxBufferedDocs = 100 });
         fsdir.ActiveWriter = activeWriter;
         return activeWriter;
     }
@@ -200,15 +200,8 @@ internal sealed class LuceneSearchIndex : SearchIndexBase
         {
             using (fsdir.XLock.Acquire(true, DefaultTimeout, false, false, "PubWrite_MessageDelete"))
             {
-                var reader = CreateReader(fsdir);
-                try
-                {
-                    luceneOp.MessageDelete(reader, mid);
-                }
-                finally
-                {
-                    reader.Close();
-                }
+                var writer = EnsureActiveWriter(fsdir);
+                luceneOp.MessageDelete(writer, mid);
             }
         }
         finally
@@ -283,12 +276,11 @@ internal sealed class LuceneSearchIndex : SearchIndexBase
                         }
                         finally
                         {
-                            searcher.Close();
                         }
                     }
                     finally
                     {
-                        reader.Close();
+                        reader.Dispose();
                     }
                 }
             }
@@ -332,12 +324,11 @@ internal sealed class LuceneSearchIndex : SearchIndexBase
                         }
                         finally
                         {
-                            searcher.Close();
                         }
                     }
                     finally
                     {
-                        reader.Close();
+                        reader.Dispose();
                     }
                 }
             }
@@ -423,7 +414,7 @@ internal sealed class LuceneSearchIndex : SearchIndexBase
                         }
                         finally
                         {
-                            reader.Close();
+                            reader.Dispose();
                         }
                     }
 

@@ -16,7 +16,7 @@ internal abstract class MessageOperations
     MessageArchiveInfo archiveInfo
   );
 
-  public abstract void MessageDelete(IndexReader reader, long mid);
+  public abstract void MessageDelete(IndexWriter writer, long mid);
 
   public abstract bool MessageVerify(IndexSearcher searcher, long mid);
 

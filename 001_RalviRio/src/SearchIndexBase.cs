@@ -1,4 +1,5 @@
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Miscellaneous;
 using RalviRio.Common.Types;
 using RalviRio.Storage;
 using System;
@@ -81,12 +82,13 @@ internal abstract class SearchIndexBase : IDisposable
 
     private static Analyzer CreateAnalyzer()
     {
-        var analyzer = new PerFieldAnalyzerWrapper(new SearchAnalyzer());
-        analyzer.AddAnalyzer("attachments", new AttachmentNameAnalyzer());
-        analyzer.AddAnalyzer("filename", new AttachmentNameAnalyzer());
-        analyzer.AddAnalyzer("date", new IndexDateFormat.DateAnalyzer());
-        analyzer.AddAnalyzer("archivedate", new IndexDateFormat.DateAnalyzer());
-        analyzer.AddAnalyzer("size", new SizeQuery.SizeAnalyzer());
+        var fieldAnalyzers = new Dictionary<string, Analyzer>();
+        fieldAnalyzers.Add("attachments", new AttachmentNameAnalyzer());
+        fieldAnalyzers.Add("filename", new AttachmentNameAnalyzer());
+        fieldAnalyzers.Add("date", new IndexDateFormat.DateAnalyzer());
+        fieldAnalyzers.Add("archivedate", new IndexDateFormat.DateAnalyzer());
+        fieldAnalyzers.Add("size", new SizeQuery.SizeAnalyzer());
+        var analyzer = new PerFieldAnalyzerWrapper(new SearchAnalyzer(), fieldAnalyzers);
         return analyzer;
     }
 }

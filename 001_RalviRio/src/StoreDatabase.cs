@@ -6,6 +6,7 @@ using System.Data.Common;
 using System.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.TokenAttributes;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.Search;
@@ -15,12 +16,12 @@ internal static class SizeQuery
 {
 	public static System.String ToString(System.Int64 size)
 	{
-		return Lucene.Net.Documents.NumberTools.LongToString(size);
+		return size.ToString(System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	public static System.Int64 FromString(System.String str)
 	{
-		return Lucene.Net.Documents.NumberTools.StringToLong(str);
+		return System.Int64.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 
@@ -28,38 +29,38 @@ internal static class SizeQuery
 	public static Lucene.Net.Search.Query ToQuery(System.Nullable<System.Int64> minSize, System.Nullable<System.Int64> maxSize)
 	{
 		if (minSize.HasValue && maxSize.HasValue) {
-			return new ConstantScoreRangeQuery("size", ToQueryText(minSize.Value), ToQueryText(maxSize.Value), true, true);
+			return TermRangeQuery.NewStringRange("size", ToQueryText(minSize.Value), ToQueryText(maxSize.Value), true, true);
 		} else if (minSize.HasValue) {
 			BooleanQuery ret = new BooleanQuery();
 			System.String queryText = ToQueryText(minSize.Value);
-			ret.Add(new ConstantScoreRangeQuery("size", queryText, null, true, true), BooleanClause.Occur.SHOULD);
+			ret.Add(TermRangeQuery.NewStringRange("size", queryText, null, true, true), Occur.SHOULD);
 			char first = queryText[0];
 			if (first == 'a') {
-				ret.Add(new PrefixQuery(new Term("size", "b")), BooleanClause.Occur.SHOULD);
+				ret.Add(new PrefixQuery(new Term("size", "b")), Occur.SHOULD);
 			}
 			if (first == 'a' || first == 'b') {
-				ret.Add(new PrefixQuery(new Term("size", "c")), BooleanClause.Occur.SHOULD);
+				ret.Add(new PrefixQuery(new Term("size", "c")), Occur.SHOULD);
 			}
 			if (first == 'a' || first == 'b' || first == 'c') {
-				ret.Add(new TermQuery(new Term("size", "d")), BooleanClause.Occur.SHOULD);
+				ret.Add(new TermQuery(new Term("size", "d")), Occur.SHOULD);
 			}
-			ret.SetMinimumNumberShouldMatch(1);
+			ret.MinimumNumberShouldMatch = 1;
 			return ret;
 		} else if (maxSize.HasValue) {
 			BooleanQuery ret = new BooleanQuery();
 			System.String queryText = ToQueryText(maxSize.Value);
-			ret.Add(new ConstantScoreRangeQuery("size", null, queryText, true, true), BooleanClause.Occur.SHOULD);
+			ret.Add(TermRangeQuery.NewStringRange("size", null, queryText, true, true), Occur.SHOULD);
 			char first = queryText[0];
 			if (first == 'b' || first == 'c' || first == 'd') {
-				ret.Add(new TermQuery(new Term("size", "a")), BooleanClause.Occur.SHOULD);
+				ret.Add(new TermQuery(new Term("size", "a")), Occur.SHOULD);
 			}
 			if (first == 'c' || first == 'd') {
-				ret.Add(new PrefixQuery(new Term("size", "b")), BooleanClause.Occur.SHOULD);
+				ret.Add(new PrefixQuery(new Term("size", "b")), Occur.SHOULD);
 			}
 			if (first == 'd') {
-				ret.Add(new PrefixQuery(new Term("size", "c")), BooleanClause.Occur.SHOULD);
+				ret.Add(new PrefixQuery(new Term("size", "c")), Occur.SHOULD);
 			}
-			ret.SetMinimumNumberShouldMatch(1);
+			ret.MinimumNumberShouldMatch = 1;
 			return ret;
 		} else {
 			throw new InvalidOperationException();
@@ -84,21 +85,37 @@ internal static class SizeQuery
 
 	public class SizeAnalyzer : Lucene.Net.Analysis.Analyzer
 	{
-		public override Lucene.Net.Analysis.TokenStream TokenStream(System.String fieldName, System.IO.TextReader reader)
+		protected override TokenStreamComponents CreateComponents(System.String fieldName, System.IO.TextReader reader)
 		{
-			return new SizeTokenStream(ToQueryText(FromString(reader.ReadToEnd())));
+			return new TokenStreamComponents(new SizeTokenStream(reader));
 		}
 
-		internal class SizeTokenStream : Lucene.Net.Analysis.TokenStream
+		internal sealed class SizeTokenStream : Lucene.Net.Analysis.Tokenizer
 		{
-			internal SizeTokenStream(string value)
+			internal SizeTokenStream(System.IO.TextReader reader) : base(reader)
 			{
-				this.value = value;
-				this.isread = false;
+				this.termAttribute = AddAttribute<ICharTermAttribute>();
 			}
 			private string value;
 			private bool isread;
-			public override Token Next()
+			private readonly ICharTermAttribute termAttribute;
+			public override void Reset()
+			{
+				base.Reset();
+				this.value = ToQueryText(FromString(m_input.ReadToEnd()));
+				this.isread = false;
+			}
+			public override bool IncrementToken()
+			{
+				Token token = Next();
+				if (token == null) {
+					return false;
+				}
+				ClearAttributes();
+				termAttribute.SetEmpty().Append(token.ToString());
+				return true;
+			}
+			public Token Next()
 			{
 				if (isread) {
 					return null;
@@ -114,9 +131,9 @@ internal static class SizeQuery
 
 internal sealed class SearchAnalyzer : Analyzer
 {
-	public override TokenStream TokenStream(System.String fieldName, System.IO.TextReader reader)
+	protected override TokenStreamComponents CreateComponents(System.String fieldName, System.IO.TextReader reader)
 	{
-		return new SearchTokenizer(reader);
+		return new TokenStreamComponents(new SearchTokenizer(reader));
 	}
 }
 
@@ -130,8 +147,10 @@ internal sealed class SearchTokenizer : Tokenizer
 	private static char[] addtlTokenSeparators = { ',', '.', ';', '-', '_', '@', '\\', '/', '\0' };
 	private System.Text.StringBuilder sb;
 	private const int maxTermLength = 255;
+	private readonly ICharTermAttribute termAttribute;
 	public SearchTokenizer(System.IO.TextReader input) : base(input)
 	{
+		termAttribute = AddAttribute<ICharTermAttribute>();
 		charBuffer = new char[4096];
 		charLen = 0;
 		charPos = -1;
@@ -140,16 +159,35 @@ internal sealed class SearchTokenizer : Tokenizer
 		sb = new System.Text.StringBuilder();
 	}
 
-	public override Token Next()
+	public override void Reset()
+	{
+		base.Reset();
+		charLen = 0;
+		charPos = -1;
+		tokenqueue.Clear();
+	}
+
+	public override bool IncrementToken()
+	{
+		Token token = Next();
+		if (token == null) {
+			return false;
+		}
+		ClearAttributes();
+		termAttribute.SetEmpty().Append(token.ToString());
+		return true;
+	}
+
+	public Token Next()
 	{
 		if (tokenqueue.Count > 0) {
-			tokenObj.SetTermText(tokenqueue.Dequeue());
+			tokenObj.SetEmpty().Append(tokenqueue.Dequeue());
 			return tokenObj;
 		} else {
 			while (true) {
 				charPos++;
 				if (charPos >= charLen) {
-					charLen = input.Read(charBuffer, 0, charBuffer.Length);
+					charLen = m_input.Read(charBuffer, 0, charBuffer.Length);
 					if (charLen == 0) {
 						return null;
 					}
@@ -163,9 +201,9 @@ internal sealed class SearchTokenizer : Tokenizer
 					while (true) {
 						charPos++;
 						if (charPos >= charLen) {
-							charLen = input.Read(charBuffer, 0, charBuffer.Length);
+							charLen = m_input.Read(charBuffer, 0, charBuffer.Length);
 							if (charLen == 0) {
-								tokenObj.SetTermText(CreateToken(sb.ToString(), queueAddtlTokens));
+								tokenObj.SetEmpty().Append(CreateToken(sb.ToString(), queueAddtlTokens));
 								return tokenObj;
 							}
 							charPos = 0;
@@ -181,7 +219,7 @@ internal sealed class SearchTokenizer : Tokenizer
 					}
 					System.String str = CreateToken(sb.ToString(), queueAddtlTokens);
 					if (str != null) {
-						tokenObj.SetTermText(str);
+						tokenObj.SetEmpty().Append(str);
 						return tokenObj;
 					}
 					// Otherwise we have an empty token, continue
@@ -286,7 +324,7 @@ internal static class ComponentInitializer
 
 		FirebirdEmbeddedDatabase.Initialize();
 
-		BooleanQuery.SetMaxClauseCount(4096);
+		BooleanQuery.MaxClauseCount = 4096;
 	}
 }
 

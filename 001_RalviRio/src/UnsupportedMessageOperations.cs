@@ -22,7 +22,7 @@ internal sealed class UnsupportedMessageOperations : MessageOperations
       throw new NotSupportedException();
     }
 
-    public override void MessageDelete(IndexReader reader, long mid)
+    public override void MessageDelete(IndexWriter writer, long mid)
     {
       throw new NotSupportedException();
     }
