@@ -74,7 +74,7 @@ internal sealed class LetsEncryptCertificateManager : IDisposable {
                     try {
                         Logger.Info ($"Let's Encrypt: Certificate {certificate.Thumbprint} is due for renewal.");
                         Logger.Info ($"Let's Encrypt: Request certificate from Let's Encrypt {(useLetsEncryptStagingEnvironment ? "Staging" : "Production")} environment.");
-                        var cert = await IssuedCertificate.OrderCertificateAsync (null, useLetsEncryptStagingEnvironment ? DeploymentEnvironment.Staging : DeploymentEnvironment.Production, account, NewAccountCreatedDelegate, httpChallengePport, certificate.DomainNames.ToArray ());
+                        var cert = await CertificateOrderer.OrderCertificateAsync (null, useLetsEncryptStagingEnvironment ? DeploymentEnvironment.Staging : DeploymentEnvironment.Production, account, NewAccountCreatedDelegate, httpChallengePport, certificate.DomainNames.ToArray ());
                         if (cert != null) {
                             Logger.Info ($"Let's Encrypt: Certificate request succeeded. Installing certificate in machine certificate store.");
                             string password = PasswordGenerator.Generate ("letsencrypt");

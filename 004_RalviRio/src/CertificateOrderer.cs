@@ -9,7 +9,7 @@ using RalviRio.LetsEncrypt;
 using Microsoft.Owin.Hosting;
 using Owin;
 
-public sealed class CertificateOrderer
+internal sealed class CertificateOrderer
 {
     private readonly DeploymentEnvironment environment;
     private readonly LetsEncryptAccount account;
@@ -54,7 +54,7 @@ public sealed class CertificateOrderer
         IProgress<string> progress,
         DeploymentEnvironment environment,
         LetsEncryptAccount account,
-        EnvironmentPrivateKeyHandler newAccountCreatedDelegate,
+        EnvironmentKeyHandler newAccountCreatedDelegate,
         int httpChallengePort,
         params string[] domainNames)
     {
@@ -79,20 +79,20 @@ public sealed class CertificateOrderer
     /// <param name="progress">Receives progress information.</param>
     /// <param name="newAccountCreatedDelegate">Called when a new account has been created.</param>
     /// <returns>a Task object</returns>
-    private async Task Connect(IProgress<string> progress, EnvironmentPrivateKeyHandler newAccountCreatedDelegate)
+    private async Task Connect(IProgress<string> progress, EnvironmentKeyHandler newAccountCreatedDelegate)
     {
         Uri acmeUri = environment.ToUrl();
         if (account.PrivateKeys.TryGetValue(environment, out var accountKeyPem))
         {
             progress?.Report(SR.ProgressSigningIn(environment == DeploymentEnvironment.Production ? "Production" : "Staging"));
-            ErrorLogger.Info($"Let's Encrypt: Connecting with {account.EmailAddress} to {acmeUri.ToString()}");
+            Logger.Info($"Let's Encrypt: Connecting with {account.EmailAddress} to {acmeUri.ToString()}");
             acmeContext = new AcmeContext(acmeUri, KeyFactory.FromDer(accountKeyPem));
             await acmeContext.Account();
         }
         else
         {
             progress?.Report(SR.ProgressCreatingNewAccount(environment == DeploymentEnvironment.Production ? "Production" : "Staging"));
-            ErrorLogger.Info($"Let's Encrypt: Private key not available; creating new account with {account.EmailAddress} for {acmeUri.ToString()}");
+            Logger.Info($"Let's Encrypt: Private key not available; creating new account with {account.EmailAddress} for {acmeUri.ToString()}");
             acmeContext = new AcmeContext(acmeUri);
             await acmeContext.NewAccount(account.EmailAddress, true);
             accountKeyPem = acmeContext.AccountKey.ToDer();
@@ -108,28 +108,28 @@ public sealed class CertificateOrderer
     private async Task<OrderStatus> CreateOrder(IProgress<string> progress)
     {
         progress?.Report(SR.ProgressInitializeEnrollment(string.Join(", ", domainNames)));
-        ErrorLogger.Info($"Let's Encrypt: Creating a new order for {string.Join(", ", domainNames)}");
+        Logger.Info($"Let's Encrypt: Creating a new order for {string.Join(", ", domainNames)}");
         orderContext = await acmeContext.NewOrder(domainNames);
         var order = await orderContext.Resource();
-        ErrorLogger.Info($"Let's Encrypt: Order details - Location: {orderContext.Location.ToString()}, Expires: {order.Expires}, Status = {order.Status}");
+        Logger.Info($"Let's Encrypt: Order details - Location: {orderContext.Location.ToString()}, Expires: {order.Expires}, Status = {order.Status}");
         return order.Status.GetValueOrDefault();
     }
 
     private async Task CreateChallenges(IProgress<string> progress)
     {
         progress?.Report(SR.ProgressCreatingChallenges);
-        ErrorLogger.Info($"Let's Encrypt: Requesting authorization contexts for order {orderContext.Location.ToString()}");
+        Logger.Info($"Let's Encrypt: Requesting authorization contexts for order {orderContext.Location.ToString()}");
         authorizationContextList = await orderContext.Authorizations();
         challengeContextList = new List<IChallengeContext>();
         foreach (var authorizationContext in authorizationContextList)
         {
-            ErrorLogger.Info($"Let's Encrypt: Requesting http-01 challenge context for authorization {authorizationContext.Location.ToString()}");
+            Logger.Info($"Let's Encrypt: Requesting http-01 challenge context for authorization {authorizationContext.Location.ToString()}");
             var httpChallengeContext = await authorizationContext.Http();
             if (httpChallengeContext == null)
             {
                 throw new InvalidOperationException($"Let's Encrypt: There is no http-01 challenge available for authorization {authorizationContext.Location.ToString()}.");
             }
-            ErrorLogger.Info($"Let's Encrypt: http-01 challenge context received ({httpChallengeContext.Location.ToString()})");
+            Logger.Info($"Let's Encrypt: http-01 challenge context received ({httpChallengeContext.Location.ToString()})");
             challengeContextList.Add(httpChallengeContext);
         }
     }
@@ -137,16 +137,16 @@ public sealed class CertificateOrderer
     private IDisposable StartupChallengeResponseServer(IProgress<string> progress)
     {
         progress?.Report(SR.ProgressStartingValidationServer(httpChallengePort));
-        ErrorLogger.Info("Let's Encrypt: Starting validation response server ...");
+        Logger.Info("Let's Encrypt: Starting validation response server ...");
         var startOptions = new StartOptions();
         foreach (var challengeContext in challengeContextList)
         {
             var challengeUrl = $"http://+:{httpChallengePort}/.well-known/acme-challenge/{challengeContext.Token}";
-            ErrorLogger.Info("Let's Encrypt: Preparing challenge/response endpoint on " + challengeUrl);
+            Logger.Info("Let's Encrypt: Preparing challenge/response endpoint on " + challengeUrl);
             startOptions.Urls.Add(challengeUrl);
         }
         var disposableServer = WebApp.Start(startOptions, Configuration); 
-        ErrorLogger.Info("Let's Encrypt: Challenge response server started");
+        Logger.Info("Let's Encrypt: Challenge response server started");
         return disposableServer;
     }
 
@@ -155,18 +155,18 @@ public sealed class CertificateOrderer
         appBuilder.Run(async context =>
         {
             var token = context.Request.PathBase.Value.Split('/').Last();
-            ErrorLogger.Info(@"Let's Encrypt: Response for challenge """ + token + @""" requested.");
+            Logger.Info(@"Let's Encrypt: Response for challenge """ + token + @""" requested.");
 
             var response = GetChallengeResponse(token);
 
             if (response != null)
             {
-                ErrorLogger.Info(@"Let's Encrypt: Sending response for challenge """ + token + @""".");
+                Logger.Info(@"Let's Encrypt: Sending response for challenge """ + token + @""".");
                 await context.Response.WriteAsync(response);
             }
             else
             {
-                ErrorLogger.Warn(@"Let's Encrypt: Response for challenge """ + token + @""" not found.");
+                Logger.Warn(@"Let's Encrypt: Response for challenge """ + token + @""" not found.");
                 context.Response.StatusCode = 404;
                 await context.Response.WriteAsync("Not found");
             }
@@ -186,7 +186,7 @@ public sealed class CertificateOrderer
     private async Task InitiateValidation(IProgress<string> progress)
     {
         progress?.Report(SR.ProgressInitiatingValidation);
-        ErrorLogger.Info("Let's Encrypt: Initiating ACME challenge response process ...");
+        Logger.Info("Let's Encrypt: Initiating ACME challenge response process ...");
         foreach (var challengeContext in challengeContextList)
         {
             // start verification process
@@ -201,7 +201,7 @@ public sealed class CertificateOrderer
     private async Task RequestCertificate(IProgress<string> progress)
     {
         progress?.Report(SR.ProgressRequestingCertificate);
-        ErrorLogger.Info("Let's Encrypt: Downloading certificate for " + string.Join(", ", domainNames));
+        Logger.Info("Let's Encrypt: Downloading certificate for " + string.Join(", ", domainNames));
         certificatePrivateKey = KeyFactory.NewKey(KeyAlgorithm.RS256);
         var csr = new CsrInfo
         {

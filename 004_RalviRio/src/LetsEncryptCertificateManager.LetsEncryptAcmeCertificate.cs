@@ -19,7 +19,7 @@ static class AcmeServerExtensions
     }
 }
 
-public sealed class LetsEncryptAccount
+internal sealed class LetsEncryptAccount
 {
     private readonly Dictionary<DeploymentEnvironment, byte[]> privateKeys = new Dictionary<DeploymentEnvironment, byte[]>();
 
