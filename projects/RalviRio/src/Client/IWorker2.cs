@@ -1,0 +1,6 @@
+/// <summary>
+/// A worker that runs a profile (ProfileWorker).
+/// </summary>
+public interface IWorker2
+{
+}
