@@ -28,6 +28,24 @@ namespace Rebex
 
 namespace Rebex.Mime
 {
+	internal static class MailUtil
+	{
+		/// <summary>The date of the newest Received header (the text after its last ';'), or null.</summary>
+		public static MailDateTime GetReceivedDate(MimeHeaderCollection headers)
+		{
+			foreach (MimeHeader header in headers)
+			{
+				if (!string.Equals(header.Name, "Received", StringComparison.OrdinalIgnoreCase))
+					continue;
+				int semicolon = header.Raw.LastIndexOf(';');
+				MailDateTime date;
+				if (semicolon >= 0 && MailDateTime.TryParse(header.Raw.Substring(semicolon + 1).Trim(), out date))
+					return date;
+			}
+			return null;
+		}
+	}
+
 	[Flags]
 	public enum MimeOptions
 	{

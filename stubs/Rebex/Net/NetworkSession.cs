@@ -167,7 +167,7 @@ namespace Rebex
 
 	internal static class LinqExtensions
 	{
-		public static System.Collections.Generic.IEnumerable<T> SafeCast<T>(System.Collections.IEnumerable source)
+		public static System.Collections.Generic.IEnumerable<T> SafeCast<T>(this System.Collections.IEnumerable source)
 		{
 			foreach (object o in source)
 				yield return (T)o;

@@ -109,6 +109,25 @@ namespace Rebex.Security.Certificates
 			}
 		}
 
+		/// <summary>Signs the data with the certificate's private key.</summary>
+		public byte[] SignMessage(byte[] data, Rebex.Security.Cryptography.SignatureParameters parameters)
+		{
+			System.Security.Cryptography.RSA rsa = _certificate.GetRSAPrivateKey();
+			if (rsa == null)
+				throw new System.Security.Cryptography.CryptographicException("The certificate has no RSA private key.");
+			System.Security.Cryptography.HashAlgorithmName hash;
+			switch (parameters == null ? Rebex.Security.Cryptography.HashingAlgorithmId.SHA256 : parameters.HashAlgorithm)
+			{
+				case Rebex.Security.Cryptography.HashingAlgorithmId.SHA1: hash = System.Security.Cryptography.HashAlgorithmName.SHA1; break;
+				case Rebex.Security.Cryptography.HashingAlgorithmId.SHA384: hash = System.Security.Cryptography.HashAlgorithmName.SHA384; break;
+				case Rebex.Security.Cryptography.HashingAlgorithmId.SHA512: hash = System.Security.Cryptography.HashAlgorithmName.SHA512; break;
+				default: hash = System.Security.Cryptography.HashAlgorithmName.SHA256; break;
+			}
+			System.Security.Cryptography.RSASignaturePadding padding = parameters != null && parameters.PaddingScheme == Rebex.Security.Cryptography.SignaturePaddingScheme.Pss
+				? System.Security.Cryptography.RSASignaturePadding.Pss : System.Security.Cryptography.RSASignaturePadding.Pkcs1;
+			return rsa.SignData(data, hash, padding);
+		}
+
 		public byte[] ToDer()
 		{
 			return _certificate.Export(X509ContentType.Cert);

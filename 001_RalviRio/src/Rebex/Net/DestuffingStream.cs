@@ -6,6 +6,7 @@
  */
 using System.IO;
 using Rebex.IO;
+using Rebex.Mime.Util;
 
 namespace Rebex.Net
 {

@@ -165,6 +165,11 @@ namespace Rebex.Mime.Util
 					Process(false);
 				}
 			}
+			OnClosing();
+		}
+
+		protected virtual void OnClosing()
+		{
 		}
 
 		public override bool CanRead
