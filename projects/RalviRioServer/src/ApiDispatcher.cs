@@ -5,14 +5,12 @@
  * responses in the same order.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using RalviRio.Common;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
-using RalviRio.Common.Utility;
-using RalviRio.Common.Search;
 using RalviRio.Core;
-using Rebex.Net;
 
 internal static class ApiDispatcher
 {
@@ -22,7 +20,7 @@ internal static class ApiDispatcher
 		{
 			case "ActiveSessionList":
 				{
-					SessionInfo[] rv;
+					ActiveSession[] rv;
 					try
 					{
 						rv = session.ActiveSessionList();
@@ -33,14 +31,14 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<SessionInfo[]>(writer, rv);
+					ApiSerializer.Write<ActiveSession[]>(writer, rv);
 					return;
 				}
 			case "ApiInvoke":
 				{
 					Guid terminalID = ApiSerializer.Read<Guid>(reader);
 					string methodName = ApiSerializer.Read<string>(reader);
-					PropertyBag args = ApiSerializer.Read<PropertyBag>(reader);
+					RecoveryProperties args = ApiSerializer.Read<RecoveryProperties>(reader);
 					string rv;
 					try
 					{
@@ -99,7 +97,7 @@ internal static class ApiDispatcher
 					bool? filterSuccess = ApiSerializer.Read<bool?>(reader);
 					int maxResults = ApiSerializer.Read<int>(reader);
 					bool resultContainsAllResults;
-					AuditEvent[] rv;
+					AuditEventRecord[] rv;
 					try
 					{
 						rv = session.AuditLogReadEvents(terminalID, fromTimestampIncluding, toTimestampExcluding, filterEventType, filterUserName, filterSuccess, maxResults, out resultContainsAllResults);
@@ -110,7 +108,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<AuditEvent[]>(writer, rv);
+					ApiSerializer.Write<AuditEventRecord[]>(writer, rv);
 					ApiSerializer.Write<bool>(writer, resultContainsAllResults);
 					return;
 				}
@@ -234,7 +232,7 @@ internal static class ApiDispatcher
 			case "DirectorySync":
 				{
 					bool dryRun = ApiSerializer.Read<bool>(reader);
-					DirectorySyncResult[] rv;
+					DirectoryUser[] rv;
 					try
 					{
 						rv = session.DirectorySync(dryRun);
@@ -245,7 +243,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<DirectorySyncResult[]>(writer, rv);
+					ApiSerializer.Write<DirectoryUser[]>(writer, rv);
 					return;
 				}
 			case "DirectoryTestAuthentication":
@@ -268,11 +266,11 @@ internal static class ApiDispatcher
 				}
 			case "DirectoryInitOpenIDAuthenticationTest":
 				{
-					string userName = ApiSerializer.Read<string>(reader);
-					AuthenticationInitResponse rv;
+					string username = ApiSerializer.Read<string>(reader);
+					AuthenticationResult2 rv;
 					try
 					{
-						rv = session.DirectoryInitOpenIDAuthenticationTest(userName);
+						rv = session.DirectoryInitOpenIDAuthenticationTest(username);
 					}
 					catch (Exception ex)
 					{
@@ -280,7 +278,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<AuthenticationInitResponse>(writer, rv);
+					ApiSerializer.Write<AuthenticationResult2>(writer, rv);
 					return;
 				}
 			case "DirectoryGetADBaseDNBrowseTree":
@@ -289,7 +287,7 @@ internal static class ApiDispatcher
 					bool ssl = ApiSerializer.Read<bool>(reader);
 					string userName = ApiSerializer.Read<string>(reader);
 					string password = ApiSerializer.Read<string>(reader);
-					FolderNode rv;
+					BrowseTreeNode rv;
 					try
 					{
 						rv = session.DirectoryGetADBaseDNBrowseTree(serverName, ssl, userName, password);
@@ -300,7 +298,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<FolderNode>(writer, rv);
+					ApiSerializer.Write<BrowseTreeNode>(writer, rv);
 					return;
 				}
 			case "DirectoryGetLdapBaseDNBrowseTree":
@@ -310,7 +308,7 @@ internal static class ApiDispatcher
 					bool ignoreSslPolicyErrors = ApiSerializer.Read<bool>(reader);
 					string userName = ApiSerializer.Read<string>(reader);
 					string password = ApiSerializer.Read<string>(reader);
-					FolderNode rv;
+					BrowseTreeNode rv;
 					try
 					{
 						rv = session.DirectoryGetLdapBaseDNBrowseTree(serverName, protocol, ignoreSslPolicyErrors, userName, password);
@@ -321,7 +319,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<FolderNode>(writer, rv);
+					ApiSerializer.Write<BrowseTreeNode>(writer, rv);
 					return;
 				}
 			case "UseOpenIDConnect":
@@ -371,7 +369,7 @@ internal static class ApiDispatcher
 				}
 			case "StoreBackup":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					System.Guid terminalID = ApiSerializer.Read<System.Guid>(reader);
 					string targetDirectory = ApiSerializer.Read<string>(reader);
 					bool excludeIndex = ApiSerializer.Read<bool>(reader);
 					try
@@ -635,7 +633,7 @@ internal static class ApiDispatcher
 			case "FileGroupList":
 				{
 					bool includeSize = ApiSerializer.Read<bool>(reader);
-					FileGroupCollection rv;
+					FileGroupList rv;
 					try
 					{
 						rv = session.FileGroupList(includeSize);
@@ -646,7 +644,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<FileGroupCollection>(writer, rv);
+					ApiSerializer.Write<FileGroupList>(writer, rv);
 					return;
 				}
 			case "FileGroupSetRequestedState":
@@ -865,7 +863,7 @@ internal static class ApiDispatcher
 				{
 					string sourceArchive = ApiSerializer.Read<string>(reader);
 					string targetArchive = ApiSerializer.Read<string>(reader);
-					ArchiveRenameWarning rv;
+					RenameWarning rv;
 					try
 					{
 						rv = session.ArchiveGetRenameWarnings(sourceArchive, targetArchive);
@@ -876,7 +874,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ArchiveRenameWarning>(writer, rv);
+					ApiSerializer.Write<RenameWarning>(writer, rv);
 					return;
 				}
 			case "FolderCreate":
@@ -930,7 +928,7 @@ internal static class ApiDispatcher
 					string folder = ApiSerializer.Read<string>(reader);
 					int maxLevels = ApiSerializer.Read<int>(reader);
 					bool filterIfAdminPreviewBlocked = ApiSerializer.Read<bool>(reader);
-					FolderTreeNode rv;
+					RalviRio.Common.Types.FolderTreeNode rv;
 					try
 					{
 						rv = session.FolderGetChildFolders(folder, maxLevels, filterIfAdminPreviewBlocked);
@@ -941,7 +939,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<FolderTreeNode>(writer, rv);
+					ApiSerializer.Write<RalviRio.Common.Types.FolderTreeNode>(writer, rv);
 					return;
 				}
 			case "FolderGetChildFoldersGeneral":
@@ -950,7 +948,7 @@ internal static class ApiDispatcher
 					int maxLevels = ApiSerializer.Read<int>(reader);
 					bool filterIfAdminPreviewBlocked = ApiSerializer.Read<bool>(reader);
 					bool dontFilterFirstLevel = ApiSerializer.Read<bool>(reader);
-					FolderTreeNode rv;
+					RalviRio.Common.Types.FolderTreeNode rv;
 					try
 					{
 						rv = session.FolderGetChildFoldersGeneral(folder, maxLevels, filterIfAdminPreviewBlocked, dontFilterFirstLevel);
@@ -961,7 +959,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<FolderTreeNode>(writer, rv);
+					ApiSerializer.Write<RalviRio.Common.Types.FolderTreeNode>(writer, rv);
 					return;
 				}
 			case "FolderExists":
@@ -1198,7 +1196,7 @@ internal static class ApiDispatcher
 					MSMemoryStream mimeStream = ApiSerializer.Read<MSMemoryStream>(reader);
 					ArchiveJob[] jobs = ApiSerializer.Read<ArchiveJob[]>(reader);
 					DateTime? arcDateUtc = ApiSerializer.Read<DateTime?>(reader);
-					ArchiveResult[] rv;
+					ArchivedMessageResult[] rv;
 					try
 					{
 						rv = session.MessageArchive(mimeStream, jobs, arcDateUtc);
@@ -1209,7 +1207,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ArchiveResult[]>(writer, rv);
+					ApiSerializer.Write<ArchivedMessageResult[]>(writer, rv);
 					return;
 				}
 			case "MessageArchiveFinished":
@@ -1249,7 +1247,7 @@ internal static class ApiDispatcher
 					string folder = ApiSerializer.Read<string>(reader);
 					string messageID = ApiSerializer.Read<string>(reader);
 					string headerHash = ApiSerializer.Read<string>(reader);
-					bool headerHashMapi = ApiSerializer.Read<bool>(reader);
+					bool headerHashContainsMapiClientSubmitTime = ApiSerializer.Read<bool>(reader);
 					DateTime? date = ApiSerializer.Read<DateTime?>(reader);
 					bool sent = ApiSerializer.Read<bool>(reader);
 					bool autoMove = ApiSerializer.Read<bool>(reader);
@@ -1258,10 +1256,10 @@ internal static class ApiDispatcher
 					DateTime? arcDate;
 					int? gid;
 					long? mid;
-					MessageRequiredAction rv;
+					RequiredAction rv;
 					try
 					{
-						rv = session.MessageGetRequiredAction(folder, messageID, headerHash, headerHashMapi, date, sent, autoMove, gidHint, midHint, out arcDate, out gid, out mid);
+						rv = session.MessageGetRequiredAction(folder, messageID, headerHash, headerHashContainsMapiClientSubmitTime, date, sent, autoMove, gidHint, midHint, out arcDate, out gid, out mid);
 					}
 					catch (Exception ex)
 					{
@@ -1269,7 +1267,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<MessageRequiredAction>(writer, rv);
+					ApiSerializer.Write<RequiredAction>(writer, rv);
 					ApiSerializer.Write<DateTime?>(writer, arcDate);
 					ApiSerializer.Write<int?>(writer, gid);
 					ApiSerializer.Write<long?>(writer, mid);
@@ -1298,7 +1296,7 @@ internal static class ApiDispatcher
 					string folder = ApiSerializer.Read<string>(reader);
 					bool complete = ApiSerializer.Read<bool>(reader);
 					bool checkBlockedAdminPreview = ApiSerializer.Read<bool>(reader);
-					MessageKeyList rv;
+					MessageInfoList rv;
 					try
 					{
 						rv = session.MessageList(folder, complete, checkBlockedAdminPreview);
@@ -1309,13 +1307,13 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<MessageKeyList>(writer, rv);
+					ApiSerializer.Write<MessageInfoList>(writer, rv);
 					return;
 				}
 			case "MessageListImap":
 				{
 					string folder = ApiSerializer.Read<string>(reader);
-					ImapMessageList rv;
+					MessageList rv;
 					try
 					{
 						rv = session.MessageListImap(folder);
@@ -1326,7 +1324,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ImapMessageList>(writer, rv);
+					ApiSerializer.Write<MessageList>(writer, rv);
 					return;
 				}
 			case "MessageMove":
@@ -1467,7 +1465,7 @@ internal static class ApiDispatcher
 					Guid terminalID = ApiSerializer.Read<Guid>(reader);
 					MessageSearchCriteria criteria = ApiSerializer.Read<MessageSearchCriteria>(reader);
 					bool idsOnly = ApiSerializer.Read<bool>(reader);
-					MessageSearchResult rv;
+					SearchResult2 rv;
 					try
 					{
 						rv = session.MessageSearch(terminalID, criteria, idsOnly);
@@ -1478,7 +1476,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<MessageSearchResult>(writer, rv);
+					ApiSerializer.Write<SearchResult2>(writer, rv);
 					return;
 				}
 			case "MessageSend":
@@ -1542,7 +1540,7 @@ internal static class ApiDispatcher
 					char type = ApiSerializer.Read<char>(reader);
 					string connector = ApiSerializer.Read<string>(reader);
 					string name = ApiSerializer.Read<string>(reader);
-					PropertyBag properties = ApiSerializer.Read<PropertyBag>(reader);
+					RecoveryProperties properties = ApiSerializer.Read<RecoveryProperties>(reader);
 					string serverSideExecution = ApiSerializer.Read<string>(reader);
 					long rv;
 					try
@@ -1563,7 +1561,7 @@ internal static class ApiDispatcher
 				{
 					long profileID = ApiSerializer.Read<long>(reader);
 					string connector = ApiSerializer.Read<string>(reader);
-					PropertyBag properties = ApiSerializer.Read<PropertyBag>(reader);
+					RecoveryProperties properties = ApiSerializer.Read<RecoveryProperties>(reader);
 					try
 					{
 						session.ProfileConnectorChange(profileID, connector, properties);
@@ -1646,7 +1644,7 @@ internal static class ApiDispatcher
 			case "ProfileGetInfo":
 				{
 					long profileID = ApiSerializer.Read<long>(reader);
-					ProfileInfo rv;
+					Profile2 rv;
 					try
 					{
 						rv = session.ProfileGetInfo(profileID);
@@ -1657,12 +1655,12 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ProfileInfo>(writer, rv);
+					ApiSerializer.Write<Profile2>(writer, rv);
 					return;
 				}
 			case "ProfileDict":
 				{
-					ObjectDictionary rv;
+					ProfileDictionary rv;
 					try
 					{
 						rv = session.ProfileDict();
@@ -1673,13 +1671,13 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ObjectDictionary>(writer, rv);
+					ApiSerializer.Write<ProfileDictionary>(writer, rv);
 					return;
 				}
 			case "ProfileUpdate":
 				{
 					long profileID = ApiSerializer.Read<long>(reader);
-					PropertyBag properties = ApiSerializer.Read<PropertyBag>(reader);
+					RecoveryProperties properties = ApiSerializer.Read<RecoveryProperties>(reader);
 					string serverSideExecution = ApiSerializer.Read<string>(reader);
 					try
 					{
@@ -1715,7 +1713,7 @@ internal static class ApiDispatcher
 					string userName = ApiSerializer.Read<string>(reader);
 					char type = ApiSerializer.Read<char>(reader);
 					string connector = ApiSerializer.Read<string>(reader);
-					PropertyBag properties = ApiSerializer.Read<PropertyBag>(reader);
+					RecoveryProperties properties = ApiSerializer.Read<RecoveryProperties>(reader);
 					bool writeConnectionDebugLog = ApiSerializer.Read<bool>(reader);
 					try
 					{
@@ -1734,9 +1732,9 @@ internal static class ApiDispatcher
 					string userName = ApiSerializer.Read<string>(reader);
 					char type = ApiSerializer.Read<char>(reader);
 					string connector = ApiSerializer.Read<string>(reader);
-					PropertyBag properties = ApiSerializer.Read<PropertyBag>(reader);
+					RecoveryProperties properties = ApiSerializer.Read<RecoveryProperties>(reader);
 					bool writeConnectionDebugLog = ApiSerializer.Read<bool>(reader);
-					FolderNode rv;
+					BrowseTreeNode rv;
 					try
 					{
 						rv = session.ProfileGetFolders(userName, type, connector, properties, writeConnectionDebugLog);
@@ -1747,13 +1745,13 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<FolderNode>(writer, rv);
+					ApiSerializer.Write<BrowseTreeNode>(writer, rv);
 					return;
 				}
 			case "ProfileThunderbirdAutoConfig":
 				{
 					string mailAddress = ApiSerializer.Read<string>(reader);
-					ThunderbirdAutoConfig rv;
+					ThunderbirdConfig rv;
 					try
 					{
 						rv = session.ProfileThunderbirdAutoConfig(mailAddress);
@@ -1764,7 +1762,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ThunderbirdAutoConfig>(writer, rv);
+					ApiSerializer.Write<ThunderbirdConfig>(writer, rv);
 					return;
 				}
 			case "ProfileEWSAutoConfig":
@@ -1775,7 +1773,7 @@ internal static class ApiDispatcher
 					string password = ApiSerializer.Read<string>(reader);
 					bool journalMailbox = ApiSerializer.Read<bool>(reader);
 					bool ignoreSSLPolicyErrors = ApiSerializer.Read<bool>(reader);
-					EwsAutoConfig rv;
+					EwsAutoConfigResult rv;
 					try
 					{
 						rv = session.ProfileEWSAutoConfig(owner, mailAddress, userName, password, journalMailbox, ignoreSSLPolicyErrors);
@@ -1786,7 +1784,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<EwsAutoConfig>(writer, rv);
+					ApiSerializer.Write<EwsAutoConfigResult>(writer, rv);
 					return;
 				}
 			case "ProfileChangePasswordSilent":
@@ -2230,10 +2228,10 @@ internal static class ApiDispatcher
 				}
 			case "StoreMaintainFileSystemDatabases":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					Guid terminalId = ApiSerializer.Read<Guid>(reader);
 					try
 					{
-						session.StoreMaintainFileSystemDatabases(terminalID);
+						session.StoreMaintainFileSystemDatabases(terminalId);
 					}
 					catch (Exception ex)
 					{
@@ -2261,7 +2259,7 @@ internal static class ApiDispatcher
 				}
 			case "StoreRecover":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					System.Guid terminalID = ApiSerializer.Read<System.Guid>(reader);
 					int gid = ApiSerializer.Read<int>(reader);
 					string encryptionKey = ApiSerializer.Read<string>(reader);
 					bool recoverDeletedMessages = ApiSerializer.Read<bool>(reader);
@@ -2295,7 +2293,7 @@ internal static class ApiDispatcher
 				}
 			case "StoreRepairDatabase":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					System.Guid terminalID = ApiSerializer.Read<System.Guid>(reader);
 					int gid = ApiSerializer.Read<int>(reader);
 					try
 					{
@@ -2311,7 +2309,7 @@ internal static class ApiDispatcher
 				}
 			case "StoreGetAutoCreateConfiguration":
 				{
-					AutoCreateConfiguration rv;
+					AutoCreateStoreConfiguration rv;
 					try
 					{
 						rv = session.StoreGetAutoCreateConfiguration();
@@ -2322,12 +2320,12 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<AutoCreateConfiguration>(writer, rv);
+					ApiSerializer.Write<AutoCreateStoreConfiguration>(writer, rv);
 					return;
 				}
 			case "StoreSetAutoCreateConfiguration":
 				{
-					AutoCreateConfig config = ApiSerializer.Read<AutoCreateConfig>(reader);
+					AutoCreateConfiguration config = ApiSerializer.Read<AutoCreateConfiguration>(reader);
 					try
 					{
 						session.StoreSetAutoCreateConfiguration(config);
@@ -2342,10 +2340,10 @@ internal static class ApiDispatcher
 				}
 			case "HomeCompact":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					Guid terminalId = ApiSerializer.Read<Guid>(reader);
 					try
 					{
-						session.HomeCompact(terminalID);
+						session.HomeCompact(terminalId);
 					}
 					catch (Exception ex)
 					{
@@ -2357,7 +2355,7 @@ internal static class ApiDispatcher
 				}
 			case "MasterCompact":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					System.Guid terminalID = ApiSerializer.Read<System.Guid>(reader);
 					try
 					{
 						session.MasterCompact(terminalID);
@@ -2394,7 +2392,7 @@ internal static class ApiDispatcher
 					string name = ApiSerializer.Read<string>(reader);
 					string connector = ApiSerializer.Read<string>(reader);
 					char type = ApiSerializer.Read<char>(reader);
-					PropertyBag properties = ApiSerializer.Read<PropertyBag>(reader);
+					RecoveryProperties properties = ApiSerializer.Read<RecoveryProperties>(reader);
 					bool debugLogEnabled = ApiSerializer.Read<bool>(reader);
 					bool writeConnectionDebugLog = ApiSerializer.Read<bool>(reader);
 					MSBinaryString rv;
@@ -2479,7 +2477,7 @@ internal static class ApiDispatcher
 				}
 			case "ServerWorkerList":
 				{
-					ServerWorker[] rv;
+					WorkerInfo[] rv;
 					try
 					{
 						rv = session.ServerWorkerList();
@@ -2490,7 +2488,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ServerWorker[]>(writer, rv);
+					ApiSerializer.Write<WorkerInfo[]>(writer, rv);
 					return;
 				}
 			case "WorkerResultAdd":
@@ -2503,7 +2501,7 @@ internal static class ApiDispatcher
 					DateTime completeTime = ApiSerializer.Read<DateTime>(reader);
 					string machineName = ApiSerializer.Read<string>(reader);
 					int itemsArchived = ApiSerializer.Read<int>(reader);
-					WorkerReport report = ApiSerializer.Read<WorkerReport>(reader);
+					WorkerResultReport report = ApiSerializer.Read<WorkerResultReport>(reader);
 					try
 					{
 						session.WorkerResultAdd(profileID, tempName, type, result, startTime, completeTime, machineName, itemsArchived, report);
@@ -2518,10 +2516,10 @@ internal static class ApiDispatcher
 				}
 			case "WorkerResultList":
 				{
-					DateRangeSpec dateRangeUtc = ApiSerializer.Read<DateRangeSpec>(reader);
+					DateRange dateRangeUtc = ApiSerializer.Read<DateRange>(reader);
 					long? profileID = ApiSerializer.Read<long?>(reader);
 					string userName = ApiSerializer.Read<string>(reader);
-					WorkerResultCollection rv;
+					WorkerResultList rv;
 					try
 					{
 						rv = session.WorkerResultList(dateRangeUtc, profileID, userName);
@@ -2532,13 +2530,13 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<WorkerResultCollection>(writer, rv);
+					ApiSerializer.Write<WorkerResultList>(writer, rv);
 					return;
 				}
 			case "WorkerResultDownloadReport":
 				{
 					long workerResultID = ApiSerializer.Read<long>(reader);
-					WorkerReport rv;
+					WorkerResultReport rv;
 					try
 					{
 						rv = session.WorkerResultDownloadReport(workerResultID);
@@ -2549,15 +2547,15 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<WorkerReport>(writer, rv);
+					ApiSerializer.Write<WorkerResultReport>(writer, rv);
 					return;
 				}
 			case "TerminalCancelAsync":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					Guid terminalId = ApiSerializer.Read<Guid>(reader);
 					try
 					{
-						session.TerminalCancelAsync(terminalID);
+						session.TerminalCancelAsync(terminalId);
 					}
 					catch (Exception ex)
 					{
@@ -2569,10 +2567,10 @@ internal static class ApiDispatcher
 				}
 			case "TerminalClose":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					Guid terminalId = ApiSerializer.Read<Guid>(reader);
 					try
 					{
-						session.TerminalClose(terminalID);
+						session.TerminalClose(terminalId);
 					}
 					catch (Exception ex)
 					{
@@ -2600,13 +2598,13 @@ internal static class ApiDispatcher
 				}
 			case "TerminalReadMessages":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					Guid terminalId = ApiSerializer.Read<Guid>(reader);
 					int waitMilliseconds = ApiSerializer.Read<int>(reader);
 					bool clear = ApiSerializer.Read<bool>(reader);
 					TerminalMessage[] rv;
 					try
 					{
-						rv = session.TerminalReadMessages(terminalID, waitMilliseconds, clear);
+						rv = session.TerminalReadMessages(terminalId, waitMilliseconds, clear);
 					}
 					catch (Exception ex)
 					{
@@ -2619,10 +2617,10 @@ internal static class ApiDispatcher
 				}
 			case "TerminalTest":
 				{
-					Guid terminalID = ApiSerializer.Read<Guid>(reader);
+					Guid terminalId = ApiSerializer.Read<Guid>(reader);
 					try
 					{
-						session.TerminalTest(terminalID);
+						session.TerminalTest(terminalId);
 					}
 					catch (Exception ex)
 					{
@@ -2680,9 +2678,9 @@ internal static class ApiDispatcher
 					string distinguishedName = ApiSerializer.Read<string>(reader);
 					string fullName = ApiSerializer.Read<string>(reader);
 					bool isAdmin = ApiSerializer.Read<bool>(reader);
-					UserRights rights = ApiSerializer.Read<UserRights>(reader);
-					LoginPrivilege loginPrivileges = ApiSerializer.Read<LoginPrivilege>(reader);
-					AuthenticationMode auth = ApiSerializer.Read<AuthenticationMode>(reader);
+					UserRights2 rights = ApiSerializer.Read<UserRights2>(reader);
+					LoginPrivileges loginPrivileges = ApiSerializer.Read<LoginPrivileges>(reader);
+					AuthenticationType auth = ApiSerializer.Read<AuthenticationType>(reader);
 					try
 					{
 						session.UserAdd(userName, password, distinguishedName, fullName, isAdmin, rights, loginPrivileges, auth);
@@ -2870,7 +2868,7 @@ internal static class ApiDispatcher
 				{
 					bool includeFolderAccess = ApiSerializer.Read<bool>(reader);
 					bool includeMappings = ApiSerializer.Read<bool>(reader);
-					UserInfoList rv;
+					UserList rv;
 					try
 					{
 						rv = session.UserList(includeFolderAccess, includeMappings);
@@ -2881,7 +2879,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<UserInfoList>(writer, rv);
+					ApiSerializer.Write<UserList>(writer, rv);
 					return;
 				}
 			case "UserPrimarySmtpMappingDict":
@@ -2971,9 +2969,9 @@ internal static class ApiDispatcher
 					string distinguishedName = ApiSerializer.Read<string>(reader);
 					string fullName = ApiSerializer.Read<string>(reader);
 					bool isAdmin = ApiSerializer.Read<bool>(reader);
-					UserRights rights = ApiSerializer.Read<UserRights>(reader);
-					LoginPrivilege loginPrivileges = ApiSerializer.Read<LoginPrivilege>(reader);
-					AuthenticationMode auth = ApiSerializer.Read<AuthenticationMode>(reader);
+					UserRights2 rights = ApiSerializer.Read<UserRights2>(reader);
+					LoginPrivileges loginPrivileges = ApiSerializer.Read<LoginPrivileges>(reader);
+					AuthenticationType auth = ApiSerializer.Read<AuthenticationType>(reader);
 					try
 					{
 						session.UserUpdate(userName, distinguishedName, fullName, isAdmin, rights, loginPrivileges, auth);
@@ -3018,10 +3016,10 @@ internal static class ApiDispatcher
 				}
 			case "CloudSetArchiveAdminEnabled":
 				{
-					bool enabled = ApiSerializer.Read<bool>(reader);
+					bool value = ApiSerializer.Read<bool>(reader);
 					try
 					{
-						session.CloudSetArchiveAdminEnabled(enabled);
+						session.CloudSetArchiveAdminEnabled(value);
 					}
 					catch (Exception ex)
 					{
@@ -3049,7 +3047,7 @@ internal static class ApiDispatcher
 				}
 			case "CloudGetProcessLiveStatistics":
 				{
-					CloudProcessStatistics rv;
+					ProcessStatistics rv;
 					try
 					{
 						rv = session.CloudGetProcessLiveStatistics();
@@ -3060,7 +3058,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<CloudProcessStatistics>(writer, rv);
+					ApiSerializer.Write<ProcessStatistics>(writer, rv);
 					return;
 				}
 			case "CloudGetUserLicenseCount":
@@ -3083,7 +3081,7 @@ internal static class ApiDispatcher
 				}
 			case "TimeZoneList":
 				{
-					TimeZoneCatalog rv;
+					TimeZoneList rv;
 					try
 					{
 						rv = session.TimeZoneList();
@@ -3094,13 +3092,13 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<TimeZoneCatalog>(writer, rv);
+					ApiSerializer.Write<TimeZoneList>(writer, rv);
 					return;
 				}
 			case "JobGetInfo":
 				{
-					long jobID = ApiSerializer.Read<long>(reader);
-					ScheduledJob rv;
+					Int64 jobID = ApiSerializer.Read<Int64>(reader);
+					Job rv;
 					try
 					{
 						rv = session.JobGetInfo(jobID);
@@ -3111,12 +3109,12 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ScheduledJob>(writer, rv);
+					ApiSerializer.Write<Job>(writer, rv);
 					return;
 				}
 			case "JobDelete":
 				{
-					long jobID = ApiSerializer.Read<long>(reader);
+					Int64 jobID = ApiSerializer.Read<Int64>(reader);
 					try
 					{
 						session.JobDelete(jobID);
@@ -3131,7 +3129,7 @@ internal static class ApiDispatcher
 				}
 			case "JobRun":
 				{
-					long jobID = ApiSerializer.Read<long>(reader);
+					Int64 jobID = ApiSerializer.Read<Int64>(reader);
 					try
 					{
 						session.JobRun(jobID);
@@ -3146,8 +3144,8 @@ internal static class ApiDispatcher
 				}
 			case "JobAddOrUpdate":
 				{
-					ScheduledJob job = ApiSerializer.Read<ScheduledJob>(reader);
-					ScheduledJob rv;
+					Job job = ApiSerializer.Read<Job>(reader);
+					Job rv;
 					try
 					{
 						rv = session.JobAddOrUpdate(job);
@@ -3158,12 +3156,12 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ScheduledJob>(writer, rv);
+					ApiSerializer.Write<Job>(writer, rv);
 					return;
 				}
 			case "JobCancelAsync":
 				{
-					long jobID = ApiSerializer.Read<long>(reader);
+					Int64 jobID = ApiSerializer.Read<Int64>(reader);
 					try
 					{
 						session.JobCancelAsync(jobID);
@@ -3178,9 +3176,9 @@ internal static class ApiDispatcher
 				}
 			case "JobResultList":
 				{
-					DateRangeSpec dateRangeUtc = ApiSerializer.Read<DateRangeSpec>(reader);
-					long? jobID = ApiSerializer.Read<long?>(reader);
-					JobResultCollection rv;
+					DateRange dateRangeUtc = ApiSerializer.Read<DateRange>(reader);
+					Int64? jobID = ApiSerializer.Read<Int64?>(reader);
+					JobResultList rv;
 					try
 					{
 						rv = session.JobResultList(dateRangeUtc, jobID);
@@ -3191,7 +3189,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<JobResultCollection>(writer, rv);
+					ApiSerializer.Write<JobResultList>(writer, rv);
 					return;
 				}
 			case "JobStatusList":
@@ -3285,7 +3283,7 @@ internal static class ApiDispatcher
 					int? messageIndexStart = ApiSerializer.Read<int?>(reader);
 					int? messageCount = ApiSerializer.Read<int?>(reader);
 					string sortCriteria = ApiSerializer.Read<string>(reader);
-					MessageSearchResult rv;
+					SearchResult2 rv;
 					try
 					{
 						rv = session.MessageSearchAsyncResultGetItems(cacheID, messageIndexStart, messageCount, sortCriteria);
@@ -3296,7 +3294,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<MessageSearchResult>(writer, rv);
+					ApiSerializer.Write<SearchResult2>(writer, rv);
 					return;
 				}
 			case "MessageSearchAsyncResultFindItem":
@@ -3305,7 +3303,7 @@ internal static class ApiDispatcher
 					int gid = ApiSerializer.Read<int>(reader);
 					long mid = ApiSerializer.Read<long>(reader);
 					string sortCriteria = ApiSerializer.Read<string>(reader);
-					MessageSearchResult rv;
+					SearchResult2 rv;
 					try
 					{
 						rv = session.MessageSearchAsyncResultFindItem(cacheID, gid, mid, sortCriteria);
@@ -3316,7 +3314,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<MessageSearchResult>(writer, rv);
+					ApiSerializer.Write<SearchResult2>(writer, rv);
 					return;
 				}
 			case "MessageSearchAsyncResultKeepAlive":
@@ -3484,7 +3482,7 @@ internal static class ApiDispatcher
 				{
 					DateRangeType? dateRange = ApiSerializer.Read<DateRangeType?>(reader);
 					string[] recipients = ApiSerializer.Read<string[]>(reader);
-					TimeZoneItem timeZone = ApiSerializer.Read<TimeZoneItem>(reader);
+					ReportTimeZone timeZone = ApiSerializer.Read<ReportTimeZone>(reader);
 					try
 					{
 						session.StatusReportSend(dateRange, recipients, timeZone);
@@ -3499,7 +3497,7 @@ internal static class ApiDispatcher
 				}
 			case "RetentionPoliciesGet":
 				{
-					RetentionPolicyCollection rv;
+					RetentionPolicies rv;
 					try
 					{
 						rv = session.RetentionPoliciesGet();
@@ -3510,12 +3508,12 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<RetentionPolicyCollection>(writer, rv);
+					ApiSerializer.Write<RetentionPolicies>(writer, rv);
 					return;
 				}
 			case "RetentionPoliciesSet":
 				{
-					RetentionPolicyCollection retentionPolicies = ApiSerializer.Read<RetentionPolicyCollection>(reader);
+					RetentionPolicies retentionPolicies = ApiSerializer.Read<RetentionPolicies>(reader);
 					try
 					{
 						session.RetentionPoliciesSet(retentionPolicies);
@@ -3567,7 +3565,7 @@ internal static class ApiDispatcher
 				}
 			case "RetentionPoliciesGetErrors":
 				{
-					RetentionPolicyError rv;
+					RetentionPolicyErrors rv;
 					try
 					{
 						rv = session.RetentionPoliciesGetErrors();
@@ -3578,7 +3576,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<RetentionPolicyError>(writer, rv);
+					ApiSerializer.Write<RetentionPolicyErrors>(writer, rv);
 					return;
 				}
 			case "CredentialsGet":
@@ -3650,7 +3648,7 @@ internal static class ApiDispatcher
 			case "CredentialChangeSettings":
 				{
 					long credentialID = ApiSerializer.Read<long>(reader);
-					CredentialSettings setting = ApiSerializer.Read<CredentialSettings>(reader);
+					CredentialSetting setting = ApiSerializer.Read<CredentialSetting>(reader);
 					try
 					{
 						session.CredentialChangeSettings(credentialID, setting);
@@ -3681,7 +3679,7 @@ internal static class ApiDispatcher
 			case "AuthenticationSessionGetState":
 				{
 					MSBinaryString sessionId = ApiSerializer.Read<MSBinaryString>(reader);
-					AuthenticationSessionState rv;
+					AuthenticationSessionState3 rv;
 					try
 					{
 						rv = session.AuthenticationSessionGetState(sessionId);
@@ -3692,7 +3690,7 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<AuthenticationSessionState>(writer, rv);
+					ApiSerializer.Write<AuthenticationSessionState3>(writer, rv);
 					return;
 				}
 			default:

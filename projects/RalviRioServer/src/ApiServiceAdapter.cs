@@ -4,14 +4,12 @@
  * response, or throws the error the response carries.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using RalviRio.Common;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
-using RalviRio.Common.Utility;
-using RalviRio.Common.Search;
 using RalviRio.Core;
-using Rebex.Net;
 
 internal sealed class ApiServiceAdapter : SessionContext
 {
@@ -29,7 +27,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		_dispatch = dispatch;
 	}
 
-	SessionInfo[] SessionContext.ActiveSessionList()
+	ActiveSession[] SessionContext.ActiveSessionList()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -39,20 +37,20 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				SessionInfo[] rv = ApiSerializer.Read<SessionInfo[]>(reader);
+				ActiveSession[] rv = ApiSerializer.Read<ActiveSession[]>(reader);
 				return rv;
 			}
 		}
 	}
 
-	string SessionContext.ApiInvoke(Guid terminalID, string methodName, PropertyBag args)
+	string SessionContext.ApiInvoke(Guid terminalID, string methodName, RecoveryProperties args)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
 			ApiSerializer.Write<Guid>(writer, terminalID);
 			ApiSerializer.Write<string>(writer, methodName);
-			ApiSerializer.Write<PropertyBag>(writer, args);
+			ApiSerializer.Write<RecoveryProperties>(writer, args);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("ApiInvoke", requestStream))
 			{
@@ -98,7 +96,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	AuditEvent[] SessionContext.AuditLogReadEvents(Guid terminalID, DateTime fromTimestampIncluding, DateTime toTimestampExcluding, string filterEventType, string filterUserName, bool? filterSuccess, int maxResults, out bool resultContainsAllResults)
+	AuditEventRecord[] SessionContext.AuditLogReadEvents(Guid terminalID, DateTime fromTimestampIncluding, DateTime toTimestampExcluding, string filterEventType, string filterUserName, bool? filterSuccess, int maxResults, out bool resultContainsAllResults)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -115,7 +113,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AuditEvent[] rv = ApiSerializer.Read<AuditEvent[]>(reader);
+				AuditEventRecord[] rv = ApiSerializer.Read<AuditEventRecord[]>(reader);
 				resultContainsAllResults = ApiSerializer.Read<bool>(reader);
 				return rv;
 			}
@@ -239,7 +237,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	DirectorySyncResult[] SessionContext.DirectorySync(bool dryRun)
+	DirectoryUser[] SessionContext.DirectorySync(bool dryRun)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -250,7 +248,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				DirectorySyncResult[] rv = ApiSerializer.Read<DirectorySyncResult[]>(reader);
+				DirectoryUser[] rv = ApiSerializer.Read<DirectoryUser[]>(reader);
 				return rv;
 			}
 		}
@@ -274,24 +272,24 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	AuthenticationInitResponse SessionContext.DirectoryInitOpenIDAuthenticationTest(string userName)
+	AuthenticationResult2 SessionContext.DirectoryInitOpenIDAuthenticationTest(string username)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<string>(writer, userName);
+			ApiSerializer.Write<string>(writer, username);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("DirectoryInitOpenIDAuthenticationTest", requestStream))
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AuthenticationInitResponse rv = ApiSerializer.Read<AuthenticationInitResponse>(reader);
+				AuthenticationResult2 rv = ApiSerializer.Read<AuthenticationResult2>(reader);
 				return rv;
 			}
 		}
 	}
 
-	FolderNode SessionContext.DirectoryGetADBaseDNBrowseTree(string serverName, bool ssl, string userName, string password)
+	BrowseTreeNode SessionContext.DirectoryGetADBaseDNBrowseTree(string serverName, bool ssl, string userName, string password)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -305,13 +303,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderNode rv = ApiSerializer.Read<FolderNode>(reader);
+				BrowseTreeNode rv = ApiSerializer.Read<BrowseTreeNode>(reader);
 				return rv;
 			}
 		}
 	}
 
-	FolderNode SessionContext.DirectoryGetLdapBaseDNBrowseTree(string serverName, string protocol, bool ignoreSslPolicyErrors, string userName, string password)
+	BrowseTreeNode SessionContext.DirectoryGetLdapBaseDNBrowseTree(string serverName, string protocol, bool ignoreSslPolicyErrors, string userName, string password)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -326,7 +324,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderNode rv = ApiSerializer.Read<FolderNode>(reader);
+				BrowseTreeNode rv = ApiSerializer.Read<BrowseTreeNode>(reader);
 				return rv;
 			}
 		}
@@ -377,12 +375,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.StoreBackup(Guid terminalID, string targetDirectory, bool excludeIndex)
+	void SessionContext.StoreBackup(System.Guid terminalID, string targetDirectory, bool excludeIndex)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<System.Guid>(writer, terminalID);
 			ApiSerializer.Write<string>(writer, targetDirectory);
 			ApiSerializer.Write<bool>(writer, excludeIndex);
 			writer.Flush();
@@ -640,7 +638,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	FileGroupCollection SessionContext.FileGroupList(bool includeSize)
+	FileGroupList SessionContext.FileGroupList(bool includeSize)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -651,7 +649,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FileGroupCollection rv = ApiSerializer.Read<FileGroupCollection>(reader);
+				FileGroupList rv = ApiSerializer.Read<FileGroupList>(reader);
 				return rv;
 			}
 		}
@@ -869,7 +867,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	ArchiveRenameWarning SessionContext.ArchiveGetRenameWarnings(string sourceArchive, string targetArchive)
+	RenameWarning SessionContext.ArchiveGetRenameWarnings(string sourceArchive, string targetArchive)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -881,7 +879,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ArchiveRenameWarning rv = ApiSerializer.Read<ArchiveRenameWarning>(reader);
+				RenameWarning rv = ApiSerializer.Read<RenameWarning>(reader);
 				return rv;
 			}
 		}
@@ -933,7 +931,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	FolderTreeNode SessionContext.FolderGetChildFolders(string folder, int maxLevels, bool filterIfAdminPreviewBlocked)
+	RalviRio.Common.Types.FolderTreeNode SessionContext.FolderGetChildFolders(string folder, int maxLevels, bool filterIfAdminPreviewBlocked)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -946,13 +944,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderTreeNode rv = ApiSerializer.Read<FolderTreeNode>(reader);
+				RalviRio.Common.Types.FolderTreeNode rv = ApiSerializer.Read<RalviRio.Common.Types.FolderTreeNode>(reader);
 				return rv;
 			}
 		}
 	}
 
-	FolderTreeNode SessionContext.FolderGetChildFoldersGeneral(string folder, int maxLevels, bool filterIfAdminPreviewBlocked, bool dontFilterFirstLevel)
+	RalviRio.Common.Types.FolderTreeNode SessionContext.FolderGetChildFoldersGeneral(string folder, int maxLevels, bool filterIfAdminPreviewBlocked, bool dontFilterFirstLevel)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -966,7 +964,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderTreeNode rv = ApiSerializer.Read<FolderTreeNode>(reader);
+				RalviRio.Common.Types.FolderTreeNode rv = ApiSerializer.Read<RalviRio.Common.Types.FolderTreeNode>(reader);
 				return rv;
 			}
 		}
@@ -1198,7 +1196,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	ArchiveResult[] SessionContext.MessageArchive(MSMemoryStream mimeStream, ArchiveJob[] jobs, DateTime? arcDateUtc)
+	ArchivedMessageResult[] SessionContext.MessageArchive(MSMemoryStream mimeStream, ArchiveJob[] jobs, DateTime? arcDateUtc)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1211,7 +1209,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ArchiveResult[] rv = ApiSerializer.Read<ArchiveResult[]>(reader);
+				ArchivedMessageResult[] rv = ApiSerializer.Read<ArchivedMessageResult[]>(reader);
 				return rv;
 			}
 		}
@@ -1249,7 +1247,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	MessageRequiredAction SessionContext.MessageGetRequiredAction(string folder, string messageID, string headerHash, bool headerHashMapi, DateTime? date, bool sent, bool autoMove, int? gidHint, long? midHint, out DateTime? arcDate, out int? gid, out long? mid)
+	RequiredAction SessionContext.MessageGetRequiredAction(string folder, string messageID, string headerHash, bool headerHashContainsMapiClientSubmitTime, DateTime? date, bool sent, bool autoMove, int? gidHint, long? midHint, out DateTime? arcDate, out int? gid, out long? mid)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1257,7 +1255,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			ApiSerializer.Write<string>(writer, folder);
 			ApiSerializer.Write<string>(writer, messageID);
 			ApiSerializer.Write<string>(writer, headerHash);
-			ApiSerializer.Write<bool>(writer, headerHashMapi);
+			ApiSerializer.Write<bool>(writer, headerHashContainsMapiClientSubmitTime);
 			ApiSerializer.Write<DateTime?>(writer, date);
 			ApiSerializer.Write<bool>(writer, sent);
 			ApiSerializer.Write<bool>(writer, autoMove);
@@ -1268,7 +1266,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageRequiredAction rv = ApiSerializer.Read<MessageRequiredAction>(reader);
+				RequiredAction rv = ApiSerializer.Read<RequiredAction>(reader);
 				arcDate = ApiSerializer.Read<DateTime?>(reader);
 				gid = ApiSerializer.Read<int?>(reader);
 				mid = ApiSerializer.Read<long?>(reader);
@@ -1295,7 +1293,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	MessageKeyList SessionContext.MessageList(string folder, bool complete, bool checkBlockedAdminPreview)
+	MessageInfoList SessionContext.MessageList(string folder, bool complete, bool checkBlockedAdminPreview)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1308,13 +1306,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageKeyList rv = ApiSerializer.Read<MessageKeyList>(reader);
+				MessageInfoList rv = ApiSerializer.Read<MessageInfoList>(reader);
 				return rv;
 			}
 		}
 	}
 
-	ImapMessageList SessionContext.MessageListImap(string folder)
+	MessageList SessionContext.MessageListImap(string folder)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1325,7 +1323,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ImapMessageList rv = ApiSerializer.Read<ImapMessageList>(reader);
+				MessageList rv = ApiSerializer.Read<MessageList>(reader);
 				return rv;
 			}
 		}
@@ -1462,7 +1460,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	MessageSearchResult SessionContext.MessageSearch(Guid terminalID, MessageSearchCriteria criteria, bool idsOnly)
+	SearchResult2 SessionContext.MessageSearch(Guid terminalID, MessageSearchCriteria criteria, bool idsOnly)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1475,7 +1473,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageSearchResult rv = ApiSerializer.Read<MessageSearchResult>(reader);
+				SearchResult2 rv = ApiSerializer.Read<SearchResult2>(reader);
 				return rv;
 			}
 		}
@@ -1536,7 +1534,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	long SessionContext.ProfileAdd(string userName, char type, string connector, ref string name, PropertyBag properties, string serverSideExecution)
+	long SessionContext.ProfileAdd(string userName, char type, string connector, ref string name, RecoveryProperties properties, string serverSideExecution)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1545,7 +1543,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			ApiSerializer.Write<char>(writer, type);
 			ApiSerializer.Write<string>(writer, connector);
 			ApiSerializer.Write<string>(writer, name);
-			ApiSerializer.Write<PropertyBag>(writer, properties);
+			ApiSerializer.Write<RecoveryProperties>(writer, properties);
 			ApiSerializer.Write<string>(writer, serverSideExecution);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("ProfileAdd", requestStream))
@@ -1559,14 +1557,14 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.ProfileConnectorChange(long profileID, string connector, PropertyBag properties)
+	void SessionContext.ProfileConnectorChange(long profileID, string connector, RecoveryProperties properties)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
 			ApiSerializer.Write<long>(writer, profileID);
 			ApiSerializer.Write<string>(writer, connector);
-			ApiSerializer.Write<PropertyBag>(writer, properties);
+			ApiSerializer.Write<RecoveryProperties>(writer, properties);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("ProfileConnectorChange", requestStream))
 			{
@@ -1643,7 +1641,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	ProfileInfo SessionContext.ProfileGetInfo(long profileID)
+	Profile2 SessionContext.ProfileGetInfo(long profileID)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1654,13 +1652,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ProfileInfo rv = ApiSerializer.Read<ProfileInfo>(reader);
+				Profile2 rv = ApiSerializer.Read<Profile2>(reader);
 				return rv;
 			}
 		}
 	}
 
-	ObjectDictionary SessionContext.ProfileDict()
+	ProfileDictionary SessionContext.ProfileDict()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1670,19 +1668,19 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ObjectDictionary rv = ApiSerializer.Read<ObjectDictionary>(reader);
+				ProfileDictionary rv = ApiSerializer.Read<ProfileDictionary>(reader);
 				return rv;
 			}
 		}
 	}
 
-	void SessionContext.ProfileUpdate(long profileID, PropertyBag properties, string serverSideExecution)
+	void SessionContext.ProfileUpdate(long profileID, RecoveryProperties properties, string serverSideExecution)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
 			ApiSerializer.Write<long>(writer, profileID);
-			ApiSerializer.Write<PropertyBag>(writer, properties);
+			ApiSerializer.Write<RecoveryProperties>(writer, properties);
 			ApiSerializer.Write<string>(writer, serverSideExecution);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("ProfileUpdate", requestStream))
@@ -1710,7 +1708,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.ProfileTest(string userName, char type, string connector, PropertyBag properties, bool writeConnectionDebugLog)
+	void SessionContext.ProfileTest(string userName, char type, string connector, RecoveryProperties properties, bool writeConnectionDebugLog)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1718,7 +1716,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			ApiSerializer.Write<string>(writer, userName);
 			ApiSerializer.Write<char>(writer, type);
 			ApiSerializer.Write<string>(writer, connector);
-			ApiSerializer.Write<PropertyBag>(writer, properties);
+			ApiSerializer.Write<RecoveryProperties>(writer, properties);
 			ApiSerializer.Write<bool>(writer, writeConnectionDebugLog);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("ProfileTest", requestStream))
@@ -1729,7 +1727,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	FolderNode SessionContext.ProfileGetFolders(string userName, char type, string connector, PropertyBag properties, bool writeConnectionDebugLog)
+	BrowseTreeNode SessionContext.ProfileGetFolders(string userName, char type, string connector, RecoveryProperties properties, bool writeConnectionDebugLog)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1737,20 +1735,20 @@ internal sealed class ApiServiceAdapter : SessionContext
 			ApiSerializer.Write<string>(writer, userName);
 			ApiSerializer.Write<char>(writer, type);
 			ApiSerializer.Write<string>(writer, connector);
-			ApiSerializer.Write<PropertyBag>(writer, properties);
+			ApiSerializer.Write<RecoveryProperties>(writer, properties);
 			ApiSerializer.Write<bool>(writer, writeConnectionDebugLog);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("ProfileGetFolders", requestStream))
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderNode rv = ApiSerializer.Read<FolderNode>(reader);
+				BrowseTreeNode rv = ApiSerializer.Read<BrowseTreeNode>(reader);
 				return rv;
 			}
 		}
 	}
 
-	ThunderbirdAutoConfig SessionContext.ProfileThunderbirdAutoConfig(string mailAddress)
+	ThunderbirdConfig SessionContext.ProfileThunderbirdAutoConfig(string mailAddress)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1761,13 +1759,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ThunderbirdAutoConfig rv = ApiSerializer.Read<ThunderbirdAutoConfig>(reader);
+				ThunderbirdConfig rv = ApiSerializer.Read<ThunderbirdConfig>(reader);
 				return rv;
 			}
 		}
 	}
 
-	EwsAutoConfig SessionContext.ProfileEWSAutoConfig(string owner, string mailAddress, string userName, string password, bool journalMailbox, bool ignoreSSLPolicyErrors)
+	EwsAutoConfigResult SessionContext.ProfileEWSAutoConfig(string owner, string mailAddress, string userName, string password, bool journalMailbox, bool ignoreSSLPolicyErrors)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -1783,7 +1781,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				EwsAutoConfig rv = ApiSerializer.Read<EwsAutoConfig>(reader);
+				EwsAutoConfigResult rv = ApiSerializer.Read<EwsAutoConfigResult>(reader);
 				return rv;
 			}
 		}
@@ -2225,12 +2223,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.StoreMaintainFileSystemDatabases(Guid terminalID)
+	void SessionContext.StoreMaintainFileSystemDatabases(Guid terminalId)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<Guid>(writer, terminalId);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("StoreMaintainFileSystemDatabases", requestStream))
 			{
@@ -2256,12 +2254,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.StoreRecover(Guid terminalID, int gid, string encryptionKey, bool recoverDeletedMessages)
+	void SessionContext.StoreRecover(System.Guid terminalID, int gid, string encryptionKey, bool recoverDeletedMessages)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<System.Guid>(writer, terminalID);
 			ApiSerializer.Write<int>(writer, gid);
 			ApiSerializer.Write<string>(writer, encryptionKey);
 			ApiSerializer.Write<bool>(writer, recoverDeletedMessages);
@@ -2290,12 +2288,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.StoreRepairDatabase(Guid terminalID, int gid)
+	void SessionContext.StoreRepairDatabase(System.Guid terminalID, int gid)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<System.Guid>(writer, terminalID);
 			ApiSerializer.Write<int>(writer, gid);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("StoreRepairDatabase", requestStream))
@@ -2306,7 +2304,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	AutoCreateConfiguration SessionContext.StoreGetAutoCreateConfiguration()
+	AutoCreateStoreConfiguration SessionContext.StoreGetAutoCreateConfiguration()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2316,18 +2314,18 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AutoCreateConfiguration rv = ApiSerializer.Read<AutoCreateConfiguration>(reader);
+				AutoCreateStoreConfiguration rv = ApiSerializer.Read<AutoCreateStoreConfiguration>(reader);
 				return rv;
 			}
 		}
 	}
 
-	void SessionContext.StoreSetAutoCreateConfiguration(AutoCreateConfig config)
+	void SessionContext.StoreSetAutoCreateConfiguration(AutoCreateConfiguration config)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<AutoCreateConfig>(writer, config);
+			ApiSerializer.Write<AutoCreateConfiguration>(writer, config);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("StoreSetAutoCreateConfiguration", requestStream))
 			{
@@ -2337,12 +2335,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.HomeCompact(Guid terminalID)
+	void SessionContext.HomeCompact(Guid terminalId)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<Guid>(writer, terminalId);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("HomeCompact", requestStream))
 			{
@@ -2352,12 +2350,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.MasterCompact(Guid terminalID)
+	void SessionContext.MasterCompact(System.Guid terminalID)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<System.Guid>(writer, terminalID);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("MasterCompact", requestStream))
 			{
@@ -2386,7 +2384,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	MSBinaryString SessionContext.ServerWorkerRunTemporaryProfile(string name, string connector, char type, PropertyBag properties, bool debugLogEnabled, bool writeConnectionDebugLog)
+	MSBinaryString SessionContext.ServerWorkerRunTemporaryProfile(string name, string connector, char type, RecoveryProperties properties, bool debugLogEnabled, bool writeConnectionDebugLog)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2394,7 +2392,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			ApiSerializer.Write<string>(writer, name);
 			ApiSerializer.Write<string>(writer, connector);
 			ApiSerializer.Write<char>(writer, type);
-			ApiSerializer.Write<PropertyBag>(writer, properties);
+			ApiSerializer.Write<RecoveryProperties>(writer, properties);
 			ApiSerializer.Write<bool>(writer, debugLogEnabled);
 			ApiSerializer.Write<bool>(writer, writeConnectionDebugLog);
 			writer.Flush();
@@ -2474,7 +2472,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	ServerWorker[] SessionContext.ServerWorkerList()
+	WorkerInfo[] SessionContext.ServerWorkerList()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2484,13 +2482,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ServerWorker[] rv = ApiSerializer.Read<ServerWorker[]>(reader);
+				WorkerInfo[] rv = ApiSerializer.Read<WorkerInfo[]>(reader);
 				return rv;
 			}
 		}
 	}
 
-	void SessionContext.WorkerResultAdd(long? profileID, string tempName, char type, int result, DateTime startTime, DateTime completeTime, string machineName, int itemsArchived, WorkerReport report)
+	void SessionContext.WorkerResultAdd(long? profileID, string tempName, char type, int result, DateTime startTime, DateTime completeTime, string machineName, int itemsArchived, WorkerResultReport report)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2503,7 +2501,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			ApiSerializer.Write<DateTime>(writer, completeTime);
 			ApiSerializer.Write<string>(writer, machineName);
 			ApiSerializer.Write<int>(writer, itemsArchived);
-			ApiSerializer.Write<WorkerReport>(writer, report);
+			ApiSerializer.Write<WorkerResultReport>(writer, report);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("WorkerResultAdd", requestStream))
 			{
@@ -2513,12 +2511,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	WorkerResultCollection SessionContext.WorkerResultList(DateRangeSpec dateRangeUtc, long? profileID, string userName)
+	WorkerResultList SessionContext.WorkerResultList(DateRange dateRangeUtc, long? profileID, string userName)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<DateRangeSpec>(writer, dateRangeUtc);
+			ApiSerializer.Write<DateRange>(writer, dateRangeUtc);
 			ApiSerializer.Write<long?>(writer, profileID);
 			ApiSerializer.Write<string>(writer, userName);
 			writer.Flush();
@@ -2526,13 +2524,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				WorkerResultCollection rv = ApiSerializer.Read<WorkerResultCollection>(reader);
+				WorkerResultList rv = ApiSerializer.Read<WorkerResultList>(reader);
 				return rv;
 			}
 		}
 	}
 
-	WorkerReport SessionContext.WorkerResultDownloadReport(long workerResultID)
+	WorkerResultReport SessionContext.WorkerResultDownloadReport(long workerResultID)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2543,18 +2541,18 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				WorkerReport rv = ApiSerializer.Read<WorkerReport>(reader);
+				WorkerResultReport rv = ApiSerializer.Read<WorkerResultReport>(reader);
 				return rv;
 			}
 		}
 	}
 
-	void SessionContext.TerminalCancelAsync(Guid terminalID)
+	void SessionContext.TerminalCancelAsync(Guid terminalId)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<Guid>(writer, terminalId);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("TerminalCancelAsync", requestStream))
 			{
@@ -2564,12 +2562,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.TerminalClose(Guid terminalID)
+	void SessionContext.TerminalClose(Guid terminalId)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<Guid>(writer, terminalId);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("TerminalClose", requestStream))
 			{
@@ -2595,12 +2593,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	TerminalMessage[] SessionContext.TerminalReadMessages(Guid terminalID, int waitMilliseconds, bool clear)
+	TerminalMessage[] SessionContext.TerminalReadMessages(Guid terminalId, int waitMilliseconds, bool clear)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<Guid>(writer, terminalId);
 			ApiSerializer.Write<int>(writer, waitMilliseconds);
 			ApiSerializer.Write<bool>(writer, clear);
 			writer.Flush();
@@ -2614,12 +2612,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.TerminalTest(Guid terminalID)
+	void SessionContext.TerminalTest(Guid terminalId)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<Guid>(writer, terminalID);
+			ApiSerializer.Write<Guid>(writer, terminalId);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("TerminalTest", requestStream))
 			{
@@ -2668,7 +2666,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.UserAdd(string userName, string password, string distinguishedName, string fullName, bool isAdmin, UserRights rights, LoginPrivilege loginPrivileges, AuthenticationMode auth)
+	void SessionContext.UserAdd(string userName, string password, string distinguishedName, string fullName, bool isAdmin, UserRights2 rights, LoginPrivileges loginPrivileges, AuthenticationType auth)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2678,9 +2676,9 @@ internal sealed class ApiServiceAdapter : SessionContext
 			ApiSerializer.Write<string>(writer, distinguishedName);
 			ApiSerializer.Write<string>(writer, fullName);
 			ApiSerializer.Write<bool>(writer, isAdmin);
-			ApiSerializer.Write<UserRights>(writer, rights);
-			ApiSerializer.Write<LoginPrivilege>(writer, loginPrivileges);
-			ApiSerializer.Write<AuthenticationMode>(writer, auth);
+			ApiSerializer.Write<UserRights2>(writer, rights);
+			ApiSerializer.Write<LoginPrivileges>(writer, loginPrivileges);
+			ApiSerializer.Write<AuthenticationType>(writer, auth);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("UserAdd", requestStream))
 			{
@@ -2861,7 +2859,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	UserInfoList SessionContext.UserList(bool includeFolderAccess, bool includeMappings)
+	UserList SessionContext.UserList(bool includeFolderAccess, bool includeMappings)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2873,7 +2871,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				UserInfoList rv = ApiSerializer.Read<UserInfoList>(reader);
+				UserList rv = ApiSerializer.Read<UserList>(reader);
 				return rv;
 			}
 		}
@@ -2960,7 +2958,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.UserUpdate(string userName, string distinguishedName, string fullName, bool isAdmin, UserRights rights, LoginPrivilege loginPrivileges, AuthenticationMode auth)
+	void SessionContext.UserUpdate(string userName, string distinguishedName, string fullName, bool isAdmin, UserRights2 rights, LoginPrivileges loginPrivileges, AuthenticationType auth)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2969,9 +2967,9 @@ internal sealed class ApiServiceAdapter : SessionContext
 			ApiSerializer.Write<string>(writer, distinguishedName);
 			ApiSerializer.Write<string>(writer, fullName);
 			ApiSerializer.Write<bool>(writer, isAdmin);
-			ApiSerializer.Write<UserRights>(writer, rights);
-			ApiSerializer.Write<LoginPrivilege>(writer, loginPrivileges);
-			ApiSerializer.Write<AuthenticationMode>(writer, auth);
+			ApiSerializer.Write<UserRights2>(writer, rights);
+			ApiSerializer.Write<LoginPrivileges>(writer, loginPrivileges);
+			ApiSerializer.Write<AuthenticationType>(writer, auth);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("UserUpdate", requestStream))
 			{
@@ -3011,12 +3009,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.CloudSetArchiveAdminEnabled(bool enabled)
+	void SessionContext.CloudSetArchiveAdminEnabled(bool value)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<bool>(writer, enabled);
+			ApiSerializer.Write<bool>(writer, value);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("CloudSetArchiveAdminEnabled", requestStream))
 			{
@@ -3042,7 +3040,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	CloudProcessStatistics SessionContext.CloudGetProcessLiveStatistics()
+	ProcessStatistics SessionContext.CloudGetProcessLiveStatistics()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -3052,7 +3050,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				CloudProcessStatistics rv = ApiSerializer.Read<CloudProcessStatistics>(reader);
+				ProcessStatistics rv = ApiSerializer.Read<ProcessStatistics>(reader);
 				return rv;
 			}
 		}
@@ -3074,7 +3072,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	TimeZoneCatalog SessionContext.TimeZoneList()
+	TimeZoneList SessionContext.TimeZoneList()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -3084,35 +3082,35 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				TimeZoneCatalog rv = ApiSerializer.Read<TimeZoneCatalog>(reader);
+				TimeZoneList rv = ApiSerializer.Read<TimeZoneList>(reader);
 				return rv;
 			}
 		}
 	}
 
-	ScheduledJob SessionContext.JobGetInfo(long jobID)
+	Job SessionContext.JobGetInfo(Int64 jobID)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<long>(writer, jobID);
+			ApiSerializer.Write<Int64>(writer, jobID);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("JobGetInfo", requestStream))
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ScheduledJob rv = ApiSerializer.Read<ScheduledJob>(reader);
+				Job rv = ApiSerializer.Read<Job>(reader);
 				return rv;
 			}
 		}
 	}
 
-	void SessionContext.JobDelete(long jobID)
+	void SessionContext.JobDelete(Int64 jobID)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<long>(writer, jobID);
+			ApiSerializer.Write<Int64>(writer, jobID);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("JobDelete", requestStream))
 			{
@@ -3122,12 +3120,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.JobRun(long jobID)
+	void SessionContext.JobRun(Int64 jobID)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<long>(writer, jobID);
+			ApiSerializer.Write<Int64>(writer, jobID);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("JobRun", requestStream))
 			{
@@ -3137,29 +3135,29 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	ScheduledJob SessionContext.JobAddOrUpdate(ScheduledJob job)
+	Job SessionContext.JobAddOrUpdate(Job job)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<ScheduledJob>(writer, job);
+			ApiSerializer.Write<Job>(writer, job);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("JobAddOrUpdate", requestStream))
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ScheduledJob rv = ApiSerializer.Read<ScheduledJob>(reader);
+				Job rv = ApiSerializer.Read<Job>(reader);
 				return rv;
 			}
 		}
 	}
 
-	void SessionContext.JobCancelAsync(long jobID)
+	void SessionContext.JobCancelAsync(Int64 jobID)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<long>(writer, jobID);
+			ApiSerializer.Write<Int64>(writer, jobID);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("JobCancelAsync", requestStream))
 			{
@@ -3169,19 +3167,19 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	JobResultCollection SessionContext.JobResultList(DateRangeSpec dateRangeUtc, long? jobID)
+	JobResultList SessionContext.JobResultList(DateRange dateRangeUtc, Int64? jobID)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<DateRangeSpec>(writer, dateRangeUtc);
-			ApiSerializer.Write<long?>(writer, jobID);
+			ApiSerializer.Write<DateRange>(writer, dateRangeUtc);
+			ApiSerializer.Write<Int64?>(writer, jobID);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("JobResultList", requestStream))
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				JobResultCollection rv = ApiSerializer.Read<JobResultCollection>(reader);
+				JobResultList rv = ApiSerializer.Read<JobResultList>(reader);
 				return rv;
 			}
 		}
@@ -3272,7 +3270,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	MessageSearchResult SessionContext.MessageSearchAsyncResultGetItems(string cacheID, int? messageIndexStart, int? messageCount, string sortCriteria)
+	SearchResult2 SessionContext.MessageSearchAsyncResultGetItems(string cacheID, int? messageIndexStart, int? messageCount, string sortCriteria)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -3286,13 +3284,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageSearchResult rv = ApiSerializer.Read<MessageSearchResult>(reader);
+				SearchResult2 rv = ApiSerializer.Read<SearchResult2>(reader);
 				return rv;
 			}
 		}
 	}
 
-	MessageSearchResult SessionContext.MessageSearchAsyncResultFindItem(string cacheID, int gid, long mid, string sortCriteria)
+	SearchResult2 SessionContext.MessageSearchAsyncResultFindItem(string cacheID, int gid, long mid, string sortCriteria)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -3306,7 +3304,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageSearchResult rv = ApiSerializer.Read<MessageSearchResult>(reader);
+				SearchResult2 rv = ApiSerializer.Read<SearchResult2>(reader);
 				return rv;
 			}
 		}
@@ -3473,14 +3471,14 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.StatusReportSend(DateRangeType? dateRange, string[] recipients, TimeZoneItem timeZone)
+	void SessionContext.StatusReportSend(DateRangeType? dateRange, string[] recipients, ReportTimeZone timeZone)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
 			ApiSerializer.Write<DateRangeType?>(writer, dateRange);
 			ApiSerializer.Write<string[]>(writer, recipients);
-			ApiSerializer.Write<TimeZoneItem>(writer, timeZone);
+			ApiSerializer.Write<ReportTimeZone>(writer, timeZone);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("StatusReportSend", requestStream))
 			{
@@ -3490,7 +3488,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	RetentionPolicyCollection SessionContext.RetentionPoliciesGet()
+	RetentionPolicies SessionContext.RetentionPoliciesGet()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -3500,18 +3498,18 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RetentionPolicyCollection rv = ApiSerializer.Read<RetentionPolicyCollection>(reader);
+				RetentionPolicies rv = ApiSerializer.Read<RetentionPolicies>(reader);
 				return rv;
 			}
 		}
 	}
 
-	void SessionContext.RetentionPoliciesSet(RetentionPolicyCollection retentionPolicies)
+	void SessionContext.RetentionPoliciesSet(RetentionPolicies retentionPolicies)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<RetentionPolicyCollection>(writer, retentionPolicies);
+			ApiSerializer.Write<RetentionPolicies>(writer, retentionPolicies);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("RetentionPoliciesSet", requestStream))
 			{
@@ -3555,7 +3553,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	RetentionPolicyError SessionContext.RetentionPoliciesGetErrors()
+	RetentionPolicyErrors SessionContext.RetentionPoliciesGetErrors()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -3565,7 +3563,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RetentionPolicyError rv = ApiSerializer.Read<RetentionPolicyError>(reader);
+				RetentionPolicyErrors rv = ApiSerializer.Read<RetentionPolicyErrors>(reader);
 				return rv;
 			}
 		}
@@ -3637,13 +3635,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.CredentialChangeSettings(long credentialID, CredentialSettings setting)
+	void SessionContext.CredentialChangeSettings(long credentialID, CredentialSetting setting)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
 			ApiSerializer.Write<long>(writer, credentialID);
-			ApiSerializer.Write<CredentialSettings>(writer, setting);
+			ApiSerializer.Write<CredentialSetting>(writer, setting);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("CredentialChangeSettings", requestStream))
 			{
@@ -3668,7 +3666,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	AuthenticationSessionState SessionContext.AuthenticationSessionGetState(MSBinaryString sessionId)
+	AuthenticationSessionState3 SessionContext.AuthenticationSessionGetState(MSBinaryString sessionId)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -3679,7 +3677,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AuthenticationSessionState rv = ApiSerializer.Read<AuthenticationSessionState>(reader);
+				AuthenticationSessionState3 rv = ApiSerializer.Read<AuthenticationSessionState3>(reader);
 				return rv;
 			}
 		}

@@ -3,14 +3,12 @@
  * ISessionHost<TContext> operation with the context.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using RalviRio.Common;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
-using RalviRio.Common.Utility;
-using RalviRio.Common.Search;
 using RalviRio.Core;
-using Rebex.Net;
 
 internal sealed class SessionContextWrapper<TContext> : SessionContext
 {
@@ -28,12 +26,12 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_context = context;
 	}
 
-	SessionInfo[] SessionContext.ActiveSessionList()
+	ActiveSession[] SessionContext.ActiveSessionList()
 	{
 		return _host.ActiveSessionList(_context);
 	}
 
-	string SessionContext.ApiInvoke(Guid terminalID, string methodName, PropertyBag args)
+	string SessionContext.ApiInvoke(Guid terminalID, string methodName, RecoveryProperties args)
 	{
 		return _host.ApiInvoke(_context, terminalID, methodName, args);
 	}
@@ -48,7 +46,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.AuditProfileRun(_context, success, type, props, values);
 	}
 
-	AuditEvent[] SessionContext.AuditLogReadEvents(Guid terminalID, DateTime fromTimestampIncluding, DateTime toTimestampExcluding, string filterEventType, string filterUserName, bool? filterSuccess, int maxResults, out bool resultContainsAllResults)
+	AuditEventRecord[] SessionContext.AuditLogReadEvents(Guid terminalID, DateTime fromTimestampIncluding, DateTime toTimestampExcluding, string filterEventType, string filterUserName, bool? filterSuccess, int maxResults, out bool resultContainsAllResults)
 	{
 		return _host.AuditLogReadEvents(_context, terminalID, fromTimestampIncluding, toTimestampExcluding, filterEventType, filterUserName, filterSuccess, maxResults, out resultContainsAllResults);
 	}
@@ -88,7 +86,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.DirectoryGetGroups(_context);
 	}
 
-	DirectorySyncResult[] SessionContext.DirectorySync(bool dryRun)
+	DirectoryUser[] SessionContext.DirectorySync(bool dryRun)
 	{
 		return _host.DirectorySync(_context, dryRun);
 	}
@@ -98,17 +96,17 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.DirectoryTestAuthentication(_context, userName, password);
 	}
 
-	AuthenticationInitResponse SessionContext.DirectoryInitOpenIDAuthenticationTest(string userName)
+	AuthenticationResult2 SessionContext.DirectoryInitOpenIDAuthenticationTest(string username)
 	{
-		return _host.DirectoryInitOpenIDAuthenticationTest(_context, userName);
+		return _host.DirectoryInitOpenIDAuthenticationTest(_context, username);
 	}
 
-	FolderNode SessionContext.DirectoryGetADBaseDNBrowseTree(string serverName, bool ssl, string userName, string password)
+	BrowseTreeNode SessionContext.DirectoryGetADBaseDNBrowseTree(string serverName, bool ssl, string userName, string password)
 	{
 		return _host.DirectoryGetADBaseDNBrowseTree(_context, serverName, ssl, userName, password);
 	}
 
-	FolderNode SessionContext.DirectoryGetLdapBaseDNBrowseTree(string serverName, string protocol, bool ignoreSslPolicyErrors, string userName, string password)
+	BrowseTreeNode SessionContext.DirectoryGetLdapBaseDNBrowseTree(string serverName, string protocol, bool ignoreSslPolicyErrors, string userName, string password)
 	{
 		return _host.DirectoryGetLdapBaseDNBrowseTree(_context, serverName, protocol, ignoreSslPolicyErrors, userName, password);
 	}
@@ -128,7 +126,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.StoreThaw(_context);
 	}
 
-	void SessionContext.StoreBackup(Guid terminalID, string targetDirectory, bool excludeIndex)
+	void SessionContext.StoreBackup(System.Guid terminalID, string targetDirectory, bool excludeIndex)
 	{
 		_host.StoreBackup(_context, terminalID, targetDirectory, excludeIndex);
 	}
@@ -208,7 +206,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.FileGroupListOfKnownDatabases(_context, properties);
 	}
 
-	FileGroupCollection SessionContext.FileGroupList(bool includeSize)
+	FileGroupList SessionContext.FileGroupList(bool includeSize)
 	{
 		return _host.FileGroupList(_context, includeSize);
 	}
@@ -278,7 +276,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.FileSystemDirectoryIsEmpty(_context, directory, missingAllowed);
 	}
 
-	ArchiveRenameWarning SessionContext.ArchiveGetRenameWarnings(string sourceArchive, string targetArchive)
+	RenameWarning SessionContext.ArchiveGetRenameWarnings(string sourceArchive, string targetArchive)
 	{
 		return _host.ArchiveGetRenameWarnings(_context, sourceArchive, targetArchive);
 	}
@@ -298,12 +296,12 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.FolderDeleteEmpty(_context, folder);
 	}
 
-	FolderTreeNode SessionContext.FolderGetChildFolders(string folder, int maxLevels, bool filterIfAdminPreviewBlocked)
+	RalviRio.Common.Types.FolderTreeNode SessionContext.FolderGetChildFolders(string folder, int maxLevels, bool filterIfAdminPreviewBlocked)
 	{
 		return _host.FolderGetChildFolders(_context, folder, maxLevels, filterIfAdminPreviewBlocked);
 	}
 
-	FolderTreeNode SessionContext.FolderGetChildFoldersGeneral(string folder, int maxLevels, bool filterIfAdminPreviewBlocked, bool dontFilterFirstLevel)
+	RalviRio.Common.Types.FolderTreeNode SessionContext.FolderGetChildFoldersGeneral(string folder, int maxLevels, bool filterIfAdminPreviewBlocked, bool dontFilterFirstLevel)
 	{
 		return _host.FolderGetChildFoldersGeneral(_context, folder, maxLevels, filterIfAdminPreviewBlocked, dontFilterFirstLevel);
 	}
@@ -378,7 +376,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.LicenseSetInfo(_context, info, out valid);
 	}
 
-	ArchiveResult[] SessionContext.MessageArchive(MSMemoryStream mimeStream, ArchiveJob[] jobs, DateTime? arcDateUtc)
+	ArchivedMessageResult[] SessionContext.MessageArchive(MSMemoryStream mimeStream, ArchiveJob[] jobs, DateTime? arcDateUtc)
 	{
 		return _host.MessageArchive(_context, mimeStream, jobs, arcDateUtc);
 	}
@@ -393,9 +391,9 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.MessageDelete(_context, gid, mid, reason);
 	}
 
-	MessageRequiredAction SessionContext.MessageGetRequiredAction(string folder, string messageID, string headerHash, bool headerHashMapi, DateTime? date, bool sent, bool autoMove, int? gidHint, long? midHint, out DateTime? arcDate, out int? gid, out long? mid)
+	RequiredAction SessionContext.MessageGetRequiredAction(string folder, string messageID, string headerHash, bool headerHashContainsMapiClientSubmitTime, DateTime? date, bool sent, bool autoMove, int? gidHint, long? midHint, out DateTime? arcDate, out int? gid, out long? mid)
 	{
-		return _host.MessageGetRequiredAction(_context, folder, messageID, headerHash, headerHashMapi, date, sent, autoMove, gidHint, midHint, out arcDate, out gid, out mid);
+		return _host.MessageGetRequiredAction(_context, folder, messageID, headerHash, headerHashContainsMapiClientSubmitTime, date, sent, autoMove, gidHint, midHint, out arcDate, out gid, out mid);
 	}
 
 	bool SessionContext.MessageIsAdminPreviewBlocked(int gid, long mid)
@@ -403,12 +401,12 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.MessageIsAdminPreviewBlocked(_context, gid, mid);
 	}
 
-	MessageKeyList SessionContext.MessageList(string folder, bool complete, bool checkBlockedAdminPreview)
+	MessageInfoList SessionContext.MessageList(string folder, bool complete, bool checkBlockedAdminPreview)
 	{
 		return _host.MessageList(_context, folder, complete, checkBlockedAdminPreview);
 	}
 
-	ImapMessageList SessionContext.MessageListImap(string folder)
+	MessageList SessionContext.MessageListImap(string folder)
 	{
 		return _host.MessageListImap(_context, folder);
 	}
@@ -448,7 +446,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.MessageRetrieveMimeEntityDataLength(_context, gid, mid, eid);
 	}
 
-	MessageSearchResult SessionContext.MessageSearch(Guid terminalID, MessageSearchCriteria criteria, bool idsOnly)
+	SearchResult2 SessionContext.MessageSearch(Guid terminalID, MessageSearchCriteria criteria, bool idsOnly)
 	{
 		return _host.MessageSearch(_context, terminalID, criteria, idsOnly);
 	}
@@ -468,12 +466,12 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.MessageSetSent(_context, gid, mid, sent);
 	}
 
-	long SessionContext.ProfileAdd(string userName, char type, string connector, ref string name, PropertyBag properties, string serverSideExecution)
+	long SessionContext.ProfileAdd(string userName, char type, string connector, ref string name, RecoveryProperties properties, string serverSideExecution)
 	{
 		return _host.ProfileAdd(_context, userName, type, connector, ref name, properties, serverSideExecution);
 	}
 
-	void SessionContext.ProfileConnectorChange(long profileID, string connector, PropertyBag properties)
+	void SessionContext.ProfileConnectorChange(long profileID, string connector, RecoveryProperties properties)
 	{
 		_host.ProfileConnectorChange(_context, profileID, connector, properties);
 	}
@@ -498,17 +496,17 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.ProfileStatusList(_context, userName, types);
 	}
 
-	ProfileInfo SessionContext.ProfileGetInfo(long profileID)
+	Profile2 SessionContext.ProfileGetInfo(long profileID)
 	{
 		return _host.ProfileGetInfo(_context, profileID);
 	}
 
-	ObjectDictionary SessionContext.ProfileDict()
+	ProfileDictionary SessionContext.ProfileDict()
 	{
 		return _host.ProfileDict(_context);
 	}
 
-	void SessionContext.ProfileUpdate(long profileID, PropertyBag properties, string serverSideExecution)
+	void SessionContext.ProfileUpdate(long profileID, RecoveryProperties properties, string serverSideExecution)
 	{
 		_host.ProfileUpdate(_context, profileID, properties, serverSideExecution);
 	}
@@ -518,22 +516,22 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.ProfileRename(_context, profileID, ref name);
 	}
 
-	void SessionContext.ProfileTest(string userName, char type, string connector, PropertyBag properties, bool writeConnectionDebugLog)
+	void SessionContext.ProfileTest(string userName, char type, string connector, RecoveryProperties properties, bool writeConnectionDebugLog)
 	{
 		_host.ProfileTest(_context, userName, type, connector, properties, writeConnectionDebugLog);
 	}
 
-	FolderNode SessionContext.ProfileGetFolders(string userName, char type, string connector, PropertyBag properties, bool writeConnectionDebugLog)
+	BrowseTreeNode SessionContext.ProfileGetFolders(string userName, char type, string connector, RecoveryProperties properties, bool writeConnectionDebugLog)
 	{
 		return _host.ProfileGetFolders(_context, userName, type, connector, properties, writeConnectionDebugLog);
 	}
 
-	ThunderbirdAutoConfig SessionContext.ProfileThunderbirdAutoConfig(string mailAddress)
+	ThunderbirdConfig SessionContext.ProfileThunderbirdAutoConfig(string mailAddress)
 	{
 		return _host.ProfileThunderbirdAutoConfig(_context, mailAddress);
 	}
 
-	EwsAutoConfig SessionContext.ProfileEWSAutoConfig(string owner, string mailAddress, string userName, string password, bool journalMailbox, bool ignoreSSLPolicyErrors)
+	EwsAutoConfigResult SessionContext.ProfileEWSAutoConfig(string owner, string mailAddress, string userName, string password, bool journalMailbox, bool ignoreSSLPolicyErrors)
 	{
 		return _host.ProfileEWSAutoConfig(_context, owner, mailAddress, userName, password, journalMailbox, ignoreSSLPolicyErrors);
 	}
@@ -673,9 +671,9 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.StoreSetGlobalPropertyWithReason(_context, name, value, reason);
 	}
 
-	void SessionContext.StoreMaintainFileSystemDatabases(Guid terminalID)
+	void SessionContext.StoreMaintainFileSystemDatabases(Guid terminalId)
 	{
-		_host.StoreMaintainFileSystemDatabases(_context, terminalID);
+		_host.StoreMaintainFileSystemDatabases(_context, terminalId);
 	}
 
 	void SessionContext.StoreRecreateRecoveryRecord(Guid terminalID, int gid)
@@ -683,7 +681,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.StoreRecreateRecoveryRecord(_context, terminalID, gid);
 	}
 
-	void SessionContext.StoreRecover(Guid terminalID, int gid, string encryptionKey, bool recoverDeletedMessages)
+	void SessionContext.StoreRecover(System.Guid terminalID, int gid, string encryptionKey, bool recoverDeletedMessages)
 	{
 		_host.StoreRecover(_context, terminalID, gid, encryptionKey, recoverDeletedMessages);
 	}
@@ -693,27 +691,27 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.StoreRecoverHome(_context, terminalID, masterKeyPassword);
 	}
 
-	void SessionContext.StoreRepairDatabase(Guid terminalID, int gid)
+	void SessionContext.StoreRepairDatabase(System.Guid terminalID, int gid)
 	{
 		_host.StoreRepairDatabase(_context, terminalID, gid);
 	}
 
-	AutoCreateConfiguration SessionContext.StoreGetAutoCreateConfiguration()
+	AutoCreateStoreConfiguration SessionContext.StoreGetAutoCreateConfiguration()
 	{
 		return _host.StoreGetAutoCreateConfiguration(_context);
 	}
 
-	void SessionContext.StoreSetAutoCreateConfiguration(AutoCreateConfig config)
+	void SessionContext.StoreSetAutoCreateConfiguration(AutoCreateConfiguration config)
 	{
 		_host.StoreSetAutoCreateConfiguration(_context, config);
 	}
 
-	void SessionContext.HomeCompact(Guid terminalID)
+	void SessionContext.HomeCompact(Guid terminalId)
 	{
-		_host.HomeCompact(_context, terminalID);
+		_host.HomeCompact(_context, terminalId);
 	}
 
-	void SessionContext.MasterCompact(Guid terminalID)
+	void SessionContext.MasterCompact(System.Guid terminalID)
 	{
 		_host.MasterCompact(_context, terminalID);
 	}
@@ -723,7 +721,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.ServerWorkerRunProfile(_context, profileID, debugLogEnabled, writeConnectionDebugLog);
 	}
 
-	MSBinaryString SessionContext.ServerWorkerRunTemporaryProfile(string name, string connector, char type, PropertyBag properties, bool debugLogEnabled, bool writeConnectionDebugLog)
+	MSBinaryString SessionContext.ServerWorkerRunTemporaryProfile(string name, string connector, char type, RecoveryProperties properties, bool debugLogEnabled, bool writeConnectionDebugLog)
 	{
 		return _host.ServerWorkerRunTemporaryProfile(_context, name, connector, type, properties, debugLogEnabled, writeConnectionDebugLog);
 	}
@@ -748,34 +746,34 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.ServerWorkerFree(_context, serverWorkerID);
 	}
 
-	ServerWorker[] SessionContext.ServerWorkerList()
+	WorkerInfo[] SessionContext.ServerWorkerList()
 	{
 		return _host.ServerWorkerList(_context);
 	}
 
-	void SessionContext.WorkerResultAdd(long? profileID, string tempName, char type, int result, DateTime startTime, DateTime completeTime, string machineName, int itemsArchived, WorkerReport report)
+	void SessionContext.WorkerResultAdd(long? profileID, string tempName, char type, int result, DateTime startTime, DateTime completeTime, string machineName, int itemsArchived, WorkerResultReport report)
 	{
 		_host.WorkerResultAdd(_context, profileID, tempName, type, result, startTime, completeTime, machineName, itemsArchived, report);
 	}
 
-	WorkerResultCollection SessionContext.WorkerResultList(DateRangeSpec dateRangeUtc, long? profileID, string userName)
+	WorkerResultList SessionContext.WorkerResultList(DateRange dateRangeUtc, long? profileID, string userName)
 	{
 		return _host.WorkerResultList(_context, dateRangeUtc, profileID, userName);
 	}
 
-	WorkerReport SessionContext.WorkerResultDownloadReport(long workerResultID)
+	WorkerResultReport SessionContext.WorkerResultDownloadReport(long workerResultID)
 	{
 		return _host.WorkerResultDownloadReport(_context, workerResultID);
 	}
 
-	void SessionContext.TerminalCancelAsync(Guid terminalID)
+	void SessionContext.TerminalCancelAsync(Guid terminalId)
 	{
-		_host.TerminalCancelAsync(_context, terminalID);
+		_host.TerminalCancelAsync(_context, terminalId);
 	}
 
-	void SessionContext.TerminalClose(Guid terminalID)
+	void SessionContext.TerminalClose(Guid terminalId)
 	{
-		_host.TerminalClose(_context, terminalID);
+		_host.TerminalClose(_context, terminalId);
 	}
 
 	Guid SessionContext.TerminalCreate()
@@ -783,14 +781,14 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.TerminalCreate(_context);
 	}
 
-	TerminalMessage[] SessionContext.TerminalReadMessages(Guid terminalID, int waitMilliseconds, bool clear)
+	TerminalMessage[] SessionContext.TerminalReadMessages(Guid terminalId, int waitMilliseconds, bool clear)
 	{
-		return _host.TerminalReadMessages(_context, terminalID, waitMilliseconds, clear);
+		return _host.TerminalReadMessages(_context, terminalId, waitMilliseconds, clear);
 	}
 
-	void SessionContext.TerminalTest(Guid terminalID)
+	void SessionContext.TerminalTest(Guid terminalId)
 	{
-		_host.TerminalTest(_context, terminalID);
+		_host.TerminalTest(_context, terminalId);
 	}
 
 	string SessionContext.TestWait(string input, int waitSeconds, int level)
@@ -803,7 +801,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.TestRpc(_context, inputData, inputDataHash, outputCompressableBytes, outputUncompressableBytes, out outputData, out outputDataHash);
 	}
 
-	void SessionContext.UserAdd(string userName, string password, string distinguishedName, string fullName, bool isAdmin, UserRights rights, LoginPrivilege loginPrivileges, AuthenticationMode auth)
+	void SessionContext.UserAdd(string userName, string password, string distinguishedName, string fullName, bool isAdmin, UserRights2 rights, LoginPrivileges loginPrivileges, AuthenticationType auth)
 	{
 		_host.UserAdd(_context, userName, password, distinguishedName, fullName, isAdmin, rights, loginPrivileges, auth);
 	}
@@ -858,7 +856,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.UserGetInfo(_context, userName, includeFolderAccess, includeMappings);
 	}
 
-	UserInfoList SessionContext.UserList(bool includeFolderAccess, bool includeMappings)
+	UserList SessionContext.UserList(bool includeFolderAccess, bool includeMappings)
 	{
 		return _host.UserList(_context, includeFolderAccess, includeMappings);
 	}
@@ -888,7 +886,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.UserSetPassword(_context, userName, password);
 	}
 
-	void SessionContext.UserUpdate(string userName, string distinguishedName, string fullName, bool isAdmin, UserRights rights, LoginPrivilege loginPrivileges, AuthenticationMode auth)
+	void SessionContext.UserUpdate(string userName, string distinguishedName, string fullName, bool isAdmin, UserRights2 rights, LoginPrivileges loginPrivileges, AuthenticationType auth)
 	{
 		_host.UserUpdate(_context, userName, distinguishedName, fullName, isAdmin, rights, loginPrivileges, auth);
 	}
@@ -903,9 +901,9 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.UserDisableMFA(_context, userName);
 	}
 
-	void SessionContext.CloudSetArchiveAdminEnabled(bool enabled)
+	void SessionContext.CloudSetArchiveAdminEnabled(bool value)
 	{
-		_host.CloudSetArchiveAdminEnabled(_context, enabled);
+		_host.CloudSetArchiveAdminEnabled(_context, value);
 	}
 
 	bool SessionContext.CloudGetArchiveAdminEnabled()
@@ -913,7 +911,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.CloudGetArchiveAdminEnabled(_context);
 	}
 
-	CloudProcessStatistics SessionContext.CloudGetProcessLiveStatistics()
+	ProcessStatistics SessionContext.CloudGetProcessLiveStatistics()
 	{
 		return _host.CloudGetProcessLiveStatistics(_context);
 	}
@@ -923,37 +921,37 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.CloudGetUserLicenseCount(_context, out usedLicenseCount, out activeUserCount);
 	}
 
-	TimeZoneCatalog SessionContext.TimeZoneList()
+	TimeZoneList SessionContext.TimeZoneList()
 	{
 		return _host.TimeZoneList(_context);
 	}
 
-	ScheduledJob SessionContext.JobGetInfo(long jobID)
+	Job SessionContext.JobGetInfo(Int64 jobID)
 	{
 		return _host.JobGetInfo(_context, jobID);
 	}
 
-	void SessionContext.JobDelete(long jobID)
+	void SessionContext.JobDelete(Int64 jobID)
 	{
 		_host.JobDelete(_context, jobID);
 	}
 
-	void SessionContext.JobRun(long jobID)
+	void SessionContext.JobRun(Int64 jobID)
 	{
 		_host.JobRun(_context, jobID);
 	}
 
-	ScheduledJob SessionContext.JobAddOrUpdate(ScheduledJob job)
+	Job SessionContext.JobAddOrUpdate(Job job)
 	{
 		return _host.JobAddOrUpdate(_context, job);
 	}
 
-	void SessionContext.JobCancelAsync(long jobID)
+	void SessionContext.JobCancelAsync(Int64 jobID)
 	{
 		_host.JobCancelAsync(_context, jobID);
 	}
 
-	JobResultCollection SessionContext.JobResultList(DateRangeSpec dateRangeUtc, long? jobID)
+	JobResultList SessionContext.JobResultList(DateRange dateRangeUtc, Int64? jobID)
 	{
 		return _host.JobResultList(_context, dateRangeUtc, jobID);
 	}
@@ -983,12 +981,12 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.MessageSearchAsyncCancelAsync(_context, searchID);
 	}
 
-	MessageSearchResult SessionContext.MessageSearchAsyncResultGetItems(string cacheID, int? messageIndexStart, int? messageCount, string sortCriteria)
+	SearchResult2 SessionContext.MessageSearchAsyncResultGetItems(string cacheID, int? messageIndexStart, int? messageCount, string sortCriteria)
 	{
 		return _host.MessageSearchAsyncResultGetItems(_context, cacheID, messageIndexStart, messageCount, sortCriteria);
 	}
 
-	MessageSearchResult SessionContext.MessageSearchAsyncResultFindItem(string cacheID, int gid, long mid, string sortCriteria)
+	SearchResult2 SessionContext.MessageSearchAsyncResultFindItem(string cacheID, int gid, long mid, string sortCriteria)
 	{
 		return _host.MessageSearchAsyncResultFindItem(_context, cacheID, gid, mid, sortCriteria);
 	}
@@ -1043,17 +1041,17 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.LicenseUpdateCheckSetEnabled(_context, value);
 	}
 
-	void SessionContext.StatusReportSend(DateRangeType? dateRange, string[] recipients, TimeZoneItem timeZone)
+	void SessionContext.StatusReportSend(DateRangeType? dateRange, string[] recipients, ReportTimeZone timeZone)
 	{
 		_host.StatusReportSend(_context, dateRange, recipients, timeZone);
 	}
 
-	RetentionPolicyCollection SessionContext.RetentionPoliciesGet()
+	RetentionPolicies SessionContext.RetentionPoliciesGet()
 	{
 		return _host.RetentionPoliciesGet(_context);
 	}
 
-	void SessionContext.RetentionPoliciesSet(RetentionPolicyCollection retentionPolicies)
+	void SessionContext.RetentionPoliciesSet(RetentionPolicies retentionPolicies)
 	{
 		_host.RetentionPoliciesSet(_context, retentionPolicies);
 	}
@@ -1068,7 +1066,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.RetentionPoliciesGetRetentionDetails(_context, gid, mid, out keepPolicy, out maximumKeepPolicy, out deletePolicy);
 	}
 
-	RetentionPolicyError SessionContext.RetentionPoliciesGetErrors()
+	RetentionPolicyErrors SessionContext.RetentionPoliciesGetErrors()
 	{
 		return _host.RetentionPoliciesGetErrors(_context);
 	}
@@ -1093,7 +1091,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.CredentialChangeDescription(_context, credentialID, description);
 	}
 
-	void SessionContext.CredentialChangeSettings(long credentialID, CredentialSettings setting)
+	void SessionContext.CredentialChangeSettings(long credentialID, CredentialSetting setting)
 	{
 		_host.CredentialChangeSettings(_context, credentialID, setting);
 	}
@@ -1103,7 +1101,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.CredentialDelete(_context, credentialID);
 	}
 
-	AuthenticationSessionState SessionContext.AuthenticationSessionGetState(MSBinaryString sessionId)
+	AuthenticationSessionState3 SessionContext.AuthenticationSessionGetState(MSBinaryString sessionId)
 	{
 		return _host.AuthenticationSessionGetState(_context, sessionId);
 	}
