@@ -1,6 +1,7 @@
 /*
  * Writes and reads the arguments, results and errors of the session operations (ApiDispatcher,
- * ApiServiceAdapter). Strings, numbers, enums, dates, Guids and nullable values are written as such;
+ * ApiServiceAdapter). Strings go through SerializationHelper and errors through ServerException, as
+ * the other dispatchers write them; numbers, enums, dates, Guids and nullable values are written as such;
  * arrays as a length and their items; binary strings through BinaryStringWriter; a type with
  * Serialize(BinaryWriter) and a static Deserialize(BinaryReader) through those; any other type as
  * JSON text. Each reference value is preceded by a flag telling whether it is present.
@@ -26,15 +27,12 @@ internal static class ApiSerializer
     }
 
     /// <summary>
-    /// Writes the error flag and the error: the exception's type name, message and error code.
+    /// Writes the error flag and the error.
     /// </summary>
     public static void WriteError(BinaryWriter writer, Exception ex)
     {
         writer.Write(true);
-        ServerException serverException = ex as ServerException;
-        WriteValue(writer, typeof(string), ex.GetType().Name);
-        WriteValue(writer, typeof(string), ex.Message);
-        writer.Write(serverException != null ? serverException.ErrorCode : 0L);
+        ServerException.Serialize(writer, ex);
     }
 
     /// <summary>
@@ -44,19 +42,18 @@ internal static class ApiSerializer
     {
         if (reader.ReadBoolean())
         {
-            string typeName = (string)ReadValue(reader, typeof(string));
-            string message = (string)ReadValue(reader, typeof(string));
-            long errorCode = reader.ReadInt64();
-            if (typeName == nameof(UserErrorException))
-            {
-                throw new UserErrorException(message);
-            }
-            throw new ServerException(message, errorCode);
+            throw ServerException.Deserialize(reader);
         }
     }
 
     private static void WriteValue(BinaryWriter writer, Type type, object value)
     {
+        if (type == typeof(string))
+        {
+            SerializationHelper.WriteString(writer, (string)value);
+            return;
+        }
+
         Type underlying = Nullable.GetUnderlyingType(type);
         if (!type.IsValueType || underlying != null)
         {
@@ -74,10 +71,6 @@ internal static class ApiSerializer
         if (type.IsEnum)
         {
             writer.Write(Convert.ToInt64(value));
-        }
-        else if (type == typeof(string))
-        {
-            writer.Write((string)value);
         }
         else if (type == typeof(bool))
         {
@@ -146,6 +139,11 @@ internal static class ApiSerializer
 
     private static object ReadValue(BinaryReader reader, Type type)
     {
+        if (type == typeof(string))
+        {
+            return SerializationHelper.ReadString(reader);
+        }
+
         Type underlying = Nullable.GetUnderlyingType(type);
         if (!type.IsValueType || underlying != null)
         {
@@ -162,10 +160,6 @@ internal static class ApiSerializer
         if (type.IsEnum)
         {
             return Enum.ToObject(type, reader.ReadInt64());
-        }
-        if (type == typeof(string))
-        {
-            return reader.ReadString();
         }
         if (type == typeof(bool))
         {
