@@ -5,6 +5,7 @@
  */
 using System;
 using RalviRio.Core;
+using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 
 internal interface ServiceClient2
 {

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
+using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 
 internal interface ServiceHost
 {

@@ -28,6 +28,7 @@ using System.Threading;
 using RalviRio.Common.Interfaces;
 using RalviRio.Core;
 using RalviRio.Server;
+using AuthenticationSessionState2 = RalviRio.Common.Communication.AuthenticationSessionState;
 
 internal delegate MSMemoryStream FastRpcInvokeHandler(RemoteClientInfo remoteInfo, MSBinaryString sessionID, string method, MSMemoryStream requestStream);
 
