@@ -1,0 +1,42 @@
+using RalviRio;
+using RalviRio.Common.Interfaces;
+using RalviRio.Core;
+
+using System;
+
+/// <summary>
+/// The archive service as the server's listeners (IMAP, web access, REST API, RPC over HTTP) see it;
+/// ServiceAdapter hands each call to the in-process service.
+/// </summary>
+internal interface ServiceClient2
+{
+    MSBinaryString? SessionLogin(RemoteClientInfo remoteInfo, ref string userName, string password, string clientCulture, string clientUICulture, string userAgent, string machineName, string trustedDeviceToken, out bool mfaCodeRequired, out string mfaSecret);
+
+    void SessionInvoke(RemoteClientInfo remoteInfo, MSBinaryString sessionID, Action<SessionContext> action);
+
+    MSMemoryStream SessionInvokeRaw(RemoteClientInfo remoteInfo, MSBinaryString sessionID, string method, MSMemoryStream requestStream);
+
+    AuthenticationSession2 AuthenticationSessionCreate(RemoteClientInfo remoteInfo, AuthenticationSessionRequest request);
+
+    OpenIdAuthenticationResult AuthenticationSessionAuthenticateOpenID(MSBinaryString sessionId, string code);
+
+    OpenIdAuthenticationResult AuthenticationSessionAuthenticateOpenID(MSBinaryString sessionId, string idToken, string authorizationCode);
+
+    OpenIdAuthenticationResult AuthenticationSessionOpenIDFailed(MSBinaryString sessionId, string error, string errorDescription);
+
+    AuthenticationSessionState3 AuthenticationSessionState(MSBinaryString sessionId, bool keepSession);
+
+    string AuthenticationSessionGetProviderRedirect(OpenIdState openIDState);
+
+    AuthenticationType2 UserGetAuthenticationType(string username);
+
+    bool UnlockSessionWithMfaCode(RemoteClientInfo remoteInfo, MSBinaryString sessionID, string mfaCode, bool requestTrustedDeviceToken, out string trustedDeviceToken);
+
+    bool LicenseIsValid { get; }
+
+    RalviRio.Common.Types.ProductType ProductType { get; }
+
+    string WebVersion { get; }
+
+    WebBranding2 WebBranding { get; }
+}
