@@ -33,7 +33,7 @@ namespace RalviRio.Common.Security
             {
                 get
                 {
-                    if (this.Id == Guid.Empty || this.Timestamp == DateTime.MinValue || this.Key == null || this.Mode == KeyMode.Unknown || !Enum.IsDefined(typeof(KeyMode), this.Mode))
+                    if (this.Id == Guid.Empty || this.Timestamp == DateTime.MinValue || this.Key == null || this.Mode == KeyMode.None || !Enum.IsDefined(typeof(KeyMode), this.Mode))
                     {
                         return false;
                     }

@@ -1,0 +1,113 @@
+namespace RalviRio.Common
+{
+	/// <summary>
+	/// Texts of the shared classes (the resource file is not in the first commit; each text is its key made readable).
+	/// </summary>
+	internal static class SR
+	{
+		internal static string ArchiveFolderBrowserNewPrompt
+		{
+			get { return "Archive folder browser new prompt"; }
+		}
+
+		internal static string EncryptionKeyRecoveryFailed
+		{
+			get { return "Encryption key recovery failed"; }
+		}
+
+		internal static string ExAccessDenied
+		{
+			get { return "Ex access denied"; }
+		}
+
+		internal static string ExTlsTrustFailure
+		{
+			get { return "Ex tls trust failure"; }
+		}
+
+		internal static string KeyManagementRenewMasterKeyPassphraseError
+		{
+			get { return "Key management renew master key passphrase error"; }
+		}
+
+		internal static string KeyManagementWrongPassword
+		{
+			get { return "Key management wrong password"; }
+		}
+
+		internal static string KeyManagementWrongRecoveryKey
+		{
+			get { return "Key management wrong recovery key"; }
+		}
+
+		internal static string LicenseFileDoesNotExists
+		{
+			get { return "License file does not exists"; }
+		}
+
+		internal static string LicenseFileInvalid
+		{
+			get { return "License file invalid"; }
+		}
+
+		internal static string LoginDialogErrorSafeModeActive
+		{
+			get { return "Login dialog error safe mode active"; }
+		}
+
+		internal static string LoginDialogLocalhostAdminAdminHint
+		{
+			get { return "Login dialog localhost admin admin hint"; }
+		}
+
+		internal static string LoginDialogMfaCode
+		{
+			get { return "Login dialog mfa code"; }
+		}
+
+		internal static string LoginDialogMfaCodeInvalid
+		{
+			get { return "Login dialog mfa code invalid"; }
+		}
+
+		internal static string LoginDialogNewPassword
+		{
+			get { return "Login dialog new password"; }
+		}
+
+		internal static string LoginDialogPassword
+		{
+			get { return "Login dialog password"; }
+		}
+
+		internal static string LoginDialogRepeatPassword
+		{
+			get { return "Login dialog repeat password"; }
+		}
+
+		internal static string LoginDialogSessionTimedOut
+		{
+			get { return "Login dialog session timed out"; }
+		}
+
+		internal static string LoginDialogUsername
+		{
+			get { return "Login dialog username"; }
+		}
+
+		internal static string OpenIDProgress
+		{
+			get { return "Open id progress"; }
+		}
+
+		internal static string OutlookAddinUpgradeRequiredMfa
+		{
+			get { return "Outlook addin upgrade required mfa"; }
+		}
+
+		internal static string LoginDialogTitle(object appName)
+		{
+			return "Login dialog title: " + appName;
+		}
+	}
+}
