@@ -2,14 +2,13 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Net.Security;
-using System.Net.Sockets;
 using System.Threading;
+using RalviRio.Common.Database;
 using RalviRio.Core;
 
 /// <summary>
-/// The sign-in to a server and the connection it runs over: host "name[:port]" (port 8462 when none), a TCP
-/// connection with TLS when the server offers it, one request after the other as MsrpcOpCodes frames
-/// (an opcode byte and the values written by ApiSerializer), each answered by the server.
+/// The sign-in to a server (user name and password, Windows, OpenID) and the connection (FastRpcClient) a session
+/// runs over.
 /// </summary>
 internal abstract class Authentication : IDisposable
 {
@@ -23,15 +22,12 @@ internal abstract class Authentication : IDisposable
         ExternalAuth,
     }
 
-    public const int DefaultPort = 8462;
-
-    private readonly object _connectionLock = new object();
-    private TcpClient _tcpClient;
-    private Stream _stream;
+    private readonly FastRpcClient _rpcClient;
 
     protected Authentication(string hostAndPort, AuthenticationMethod usedAuthentication)
     {
-        HostAndPort = hostAndPort ?? throw new ArgumentNullException(nameof(hostAndPort));
+        _rpcClient = new FastRpcClient(hostAndPort);
+        HostAndPort = hostAndPort;
         UsedAuthentication = usedAuthentication;
     }
 
@@ -41,11 +37,6 @@ internal abstract class Authentication : IDisposable
     public string HostAndPort { get; }
 
     public AuthenticationMethod UsedAuthentication { get; }
-
-    /// <summary>
-    /// Whether the connection signs the Windows user in (Negotiate) before the first request.
-    /// </summary>
-    protected bool Negotiate { get; set; }
 
     /// <summary>
     /// Validates the server's TLS certificate.
@@ -60,7 +51,7 @@ internal abstract class Authentication : IDisposable
     public static MSBinaryString PasswordAuthentication(string hostAndPort, ref string userName, string password, bool passwordOnlyLogin,
         string trustedDeviceToken, out bool mfaCodeRequired, out string mfaSecret)
     {
-        using (var login = new LoginConnection(hostAndPort))
+        using (var login = new FastRpcClient(hostAndPort))
         {
             login.RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback();
             BinaryReader reader = login.Request(MsrpcOpCodes.FastRpcLogin, writer =>
@@ -91,7 +82,7 @@ internal abstract class Authentication : IDisposable
     /// </summary>
     public static MSBinaryString WindowsAuthentication(string hostAndPort, ref string userName)
     {
-        using (var login = new LoginConnection(hostAndPort) { Negotiate = true })
+        using (var login = new FastRpcClient(hostAndPort) { Negotiate = true })
         {
             login.RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback();
             BinaryReader reader = login.Request(MsrpcOpCodes.Authenticate, writer => { });
@@ -111,7 +102,7 @@ internal abstract class Authentication : IDisposable
     /// </summary>
     public static AuthenticationPrecheckResult AuthenticationTypePrecheck(string hostAndPort, string userName, bool interactive)
     {
-        using (var login = new LoginConnection(hostAndPort))
+        using (var login = new FastRpcClient(hostAndPort))
         {
             login.RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback();
             BinaryReader reader = login.Request(MsrpcOpCodes.AuthenticationSessionCreate, writer =>
@@ -140,7 +131,7 @@ internal abstract class Authentication : IDisposable
         DateTime until = DateTime.UtcNow.AddMinutes(5);
         while (DateTime.UtcNow < until)
         {
-            using (var login = new LoginConnection(hostAndPort))
+            using (var login = new FastRpcClient(hostAndPort))
             {
                 login.RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback();
                 BinaryReader reader = login.Request(MsrpcOpCodes.AuthenticationSessionRequestState, writer =>
@@ -165,106 +156,21 @@ internal abstract class Authentication : IDisposable
     }
 
     /// <summary>
-    /// Opens the connection (TCP, then TLS when the server answers the TLS request with 1).
-    /// </summary>
-    protected Stream OpenStream()
-    {
-        lock (_connectionLock)
-        {
-            if (_stream != null)
-            {
-                return _stream;
-            }
-
-            HostPortAddress address = HostPortAddress.Parse(HostAndPort, DefaultPort, HostPortAddress.AddressParseMode.Legacy);
-            _tcpClient = new TcpClient();
-            _tcpClient.Connect(address.Host, address.Port);
-            Stream stream = _tcpClient.GetStream();
-            stream.WriteByte(1); // TLS wanted
-            stream.Flush();
-            if (stream.ReadByte() == 1)
-            {
-                var ssl = new SslStream(stream, false, RemoteCertificateValidationCallback ?? CertificateHelper2.GetRemoteCertificateValidationCallback());
-                ssl.AuthenticateAsClient(address.Host);
-                stream = ssl;
-            }
-
-            if (Negotiate)
-            {
-                var negotiate = new NegotiateStream(stream, false);
-                negotiate.AuthenticateAsClient();
-                stream = negotiate;
-            }
-
-            _stream = stream;
-            return _stream;
-        }
-    }
-
-    /// <summary>
-    /// Sends one request and returns the reader of its answer; throws the error the server answered with.
+    /// Sends one request over the connection and returns the reader of its answer.
     /// </summary>
     protected BinaryReader Request(byte opCode, Action<BinaryWriter> writeRequest)
     {
-        lock (_connectionLock)
-        {
-            Stream stream = OpenStream();
-            using (var request = new MemoryStream())
-            {
-                var requestWriter = new BinaryWriter(request);
-                requestWriter.Write(opCode);
-                writeRequest(requestWriter);
-                requestWriter.Flush();
-                var writer = new BinaryWriter(stream);
-                writer.Write((int)request.Length);
-                request.WriteTo(stream);
-                writer.Flush();
-            }
-
-            var reader = new BinaryReader(stream);
-            int length = reader.ReadInt32();
-            byte[] response = reader.ReadBytes(length);
-            if (response.Length != length)
-            {
-                throw new EndOfStreamException();
-            }
-
-            var responseReader = new BinaryReader(new MemoryStream(response, false));
-            ApiSerializer.ThrowIfError(responseReader);
-            return responseReader;
-        }
+        _rpcClient.RemoteCertificateValidationCallback = RemoteCertificateValidationCallback;
+        return _rpcClient.Request(opCode, writeRequest);
     }
 
     protected void CloseConnection()
     {
-        lock (_connectionLock)
-        {
-            DisposeHelper.DisposeAndNull(ref _stream);
-            DisposeHelper.DisposeAndNull(ref _tcpClient);
-        }
+        _rpcClient.Close();
     }
 
     public virtual void Dispose()
     {
         CloseConnection();
-    }
-
-    private sealed class LoginConnection : Authentication
-    {
-        public LoginConnection(string hostAndPort)
-            : base(hostAndPort, AuthenticationMethod.Standard)
-        {
-        }
-
-        public new bool Negotiate
-        {
-            get { return base.Negotiate; }
-            set { base.Negotiate = value; }
-        }
-
-        public new BinaryReader Request(byte opCode, Action<BinaryWriter> writeRequest)
-        {
-            return base.Request(opCode, writeRequest);
-        }
     }
 }
