@@ -55,6 +55,9 @@ namespace Rebex.Mime
 		DoNotParseMimeTree = 4,
 		DoNotCloseStreamAfterLoad = 8,
 		AlwaysWriteMimeVersion = 16,
+		SkipBogusHeaderLines = 32,
+		SkipGarbageAfterEncodedPart = 64,
+		SkipBogusMessageStructure = 128,
 	}
 
 	public enum MimeExceptionStatus
