@@ -13,3 +13,17 @@ public sealed class XmlValueAttribute : Attribute
 
 	public string Value { get; }
 }
+
+/// <summary>
+/// The name some enums of the server give XmlValueAttribute: the value an enum member is written as.
+/// </summary>
+[AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
+public sealed class SerializedNameAttribute : Attribute
+{
+	public SerializedNameAttribute(string value)
+	{
+		Value = value;
+	}
+
+	public string Value { get; }
+}
