@@ -10,7 +10,7 @@ internal sealed class FileGroupRecovery : IDisposable
     #region instances & classes
 
     private readonly FileGroupProperties properties;
-    private readonly FirebirdDatabase db;
+    private readonly FirebirdEmbeddedDatabase db;
     private readonly string identity;
     private readonly string encryptionKey;
     private readonly bool flatStorage;
@@ -32,7 +32,7 @@ internal sealed class FileGroupRecovery : IDisposable
         {
             throw new ArgumentException(nameof(identity));
         }
-        db = new FirebirdDatabase(properties.DatabaseFilePath);
+        db = new FirebirdEmbeddedDatabase(properties.DatabaseFilePath);
         this.properties = properties;
         this.identity = identity;
         this.encryptionKey = encryptionKey;
@@ -73,9 +73,9 @@ internal sealed class FileGroupRecovery : IDisposable
                     Convert.FromBase64String(encryptionKey));
             }
             LogWriter.WriteLine("Creating new empty database file \"" + properties.DatabaseName + "\".");
-            FirebirdDatabase.CreateDatabase(newDbFilePath, FirebirdFileGroup.GetDatabaseScript(), true);
+            FirebirdEmbeddedDatabase.CreateDatabase(newDbFilePath, FirebirdFileGroup.GetDatabaseScript(), true);
 
-            using (var fgdb = new FirebirdDatabase(newDbFilePath))
+            using (var fgdb = new FirebirdEmbeddedDatabase(newDbFilePath))
             {
                 fgdb.SetGlobalProperty("fileGroup.identity", newIdentity);
                 var milestone = DateSerializer.Serialize(DateTime.UtcNow);
