@@ -10,7 +10,7 @@ internal sealed class FileGroupRecovery : IDisposable
     #region instances & classes
 
     private readonly FileGroupProperties properties;
-    private readonly FirebirdEmbeddedDatabase db;
+    private readonly FirebirdDatabase db;
     private readonly string identity;
     private readonly string encryptionKey;
     private readonly bool flatStorage;
@@ -32,7 +32,7 @@ internal sealed class FileGroupRecovery : IDisposable
         {
             throw new ArgumentException(nameof(identity));
         }
-        db = new FirebirdEmbeddedDatabase(properties.DatabaseFilePath);
+        db = new FirebirdDatabase(properties.DatabaseFilePath);
         this.properties = properties;
         this.identity = identity;
         this.encryptionKey = encryptionKey;
@@ -73,9 +73,9 @@ internal sealed class FileGroupRecovery : IDisposable
                     Convert.FromBase64String(encryptionKey));
             }
             LogWriter.WriteLine("Creating new empty database file \"" + properties.DatabaseName + "\".");
-            FirebirdEmbeddedDatabase.CreateDatabase(newDbFilePath, FirebirdFileGroup.GetDatabaseScript(), true);
+            FirebirdDatabase.CreateDatabase(newDbFilePath, FirebirdFileGroup.GetDatabaseScript(), true);
 
-            using (var fgdb = new FirebirdEmbeddedDatabase(newDbFilePath))
+            using (var fgdb = new FirebirdDatabase(newDbFilePath))
             {
                 fgdb.SetGlobalProperty("fileGroup.identity", newIdentity);
                 var milestone = DateSerializer.Serialize(DateTime.UtcNow);
