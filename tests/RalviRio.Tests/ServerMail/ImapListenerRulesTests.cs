@@ -1,0 +1,63 @@
+using System;
+using Xunit;
+
+namespace RalviRio.Tests.ServerMail
+{
+	/// <summary>
+	/// Rules of the server's IMAP listener: folder names travel in modified UTF-7 (RFC 3501 5.1.3), and
+	/// message sets name the messages a command works on (RFC 3501 9, "sequence-set").
+	/// </summary>
+	public class ImapListenerRulesTests
+	{
+		[Theory]
+		[InlineData("~peter/mail/\u53f0\u5317/\u65e5\u672c\u8a9e", "~peter/mail/&U,BTFw-/&ZeVnLIqe-")]
+		[InlineData("Entw\u00fcrfe", "Entw&APw-rfe")]
+		[InlineData("Tom & Jerry", "Tom &- Jerry")]
+		public void FolderNamesConvertToAndFromModifiedUtf7(string name, string encoded)
+		{
+			Assert.Equal(encoded, ImapUtility.ConvertToModUTF7(name));
+			Assert.Equal(name, ImapUtility.ConvertFromModUTF7(encoded));
+		}
+
+		[Fact]
+		public void MalformedModifiedUtf7IsLeftAsItCame()
+		{
+			Assert.Equal("Inbox &APw", ImapUtility.ConvertFromModUTF7("Inbox &APw"));
+		}
+
+		[Fact]
+		public void MessageSetListsItsRangesAndFindsMembers()
+		{
+			MessageSet2 set = new MessageSet2("2,4:6,9:*");
+
+			Assert.Equal("2:2,4:6,9:" + int.MaxValue, set.ToString());
+			Assert.False(set.Contains(1));
+			Assert.True(set.Contains(2));
+			Assert.False(set.Contains(3));
+			Assert.True(set.Contains(5));
+			Assert.False(set.Contains(7));
+			Assert.True(set.Contains(100000));
+			// asking again for a smaller id starts the search over
+			Assert.True(set.Contains(4));
+		}
+
+		[Fact]
+		public void MessageSetFromIdsJoinsConsecutiveIds()
+		{
+			MessageSet2 set = new MessageSet2(new[] { 1, 2, 3, 7, 8, 10 });
+
+			Assert.Equal("1:3,7:8,10:10", set.ToString());
+			Assert.Equal(new[] { 1, 2, 3, 7, 8, 10 }, set.ToArray());
+		}
+
+		[Theory]
+		[InlineData("0")]
+		[InlineData("abc")]
+		[InlineData("3:x")]
+		[InlineData("1,,2")]
+		public void InvalidMessageSetIsRefused(string messageSet)
+		{
+			Assert.Throws<ArgumentException>(() => new MessageSet2(messageSet));
+		}
+	}
+}
