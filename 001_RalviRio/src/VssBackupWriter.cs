@@ -154,7 +154,7 @@ internal sealed class VssBackupWriter : IDisposable
 				FileSpec = pattern.PhysicalNamePattern,
 				AlternatePath = string.Empty,
 				Recursive = pattern.Recursive,
-				BackupType = VssFileSpecBackupType.File,
+				BackupType = VssFileSpecBackupType.VSS_FSBT_FULL_BACKUP_REQUIRED,
 			});
 		}
 	}
@@ -176,7 +176,7 @@ internal sealed class VssBackupWriter : IDisposable
 		catch (Exception ex)
 		{
 			HandleException("OnPrepareBackup", ex);
-			e.Failure = VssWriterFailure.GenericFailure;
+			e.Failure = VssWriterFailure.Retryable;
 			e.Fatal = true;
 		}
 	}
@@ -197,7 +197,7 @@ internal sealed class VssBackupWriter : IDisposable
 		catch (Exception ex)
 		{
 			HandleException("OnPrepareSnapshot", ex);
-			e.Failure = VssWriterFailure.GenericFailure;
+			e.Failure = VssWriterFailure.Retryable;
 			e.Fatal = true;
 		}
 	}
@@ -217,7 +217,7 @@ internal sealed class VssBackupWriter : IDisposable
 		catch (Exception ex)
 		{
 			HandleException("OnFreeze", ex);
-			e.Failure = VssWriterFailure.GenericFailure;
+			e.Failure = VssWriterFailure.Retryable;
 			e.Fatal = true;
 		}
 	}
@@ -238,7 +238,7 @@ internal sealed class VssBackupWriter : IDisposable
 		catch (Exception ex)
 		{
 			HandleException("OnThaw", ex);
-			e.Failure = VssWriterFailure.GenericFailure;
+			e.Failure = VssWriterFailure.Retryable;
 			e.Fatal = true;
 		}
 
@@ -259,7 +259,7 @@ internal sealed class VssBackupWriter : IDisposable
 		catch (Exception ex)
 		{
 			HandleException("OnPostSnapshot", ex);
-			e.Failure = VssWriterFailure.GenericFailure;
+			e.Failure = VssWriterFailure.Retryable;
 			e.Fatal = true;
 		}
 	}
@@ -279,7 +279,7 @@ internal sealed class VssBackupWriter : IDisposable
 		catch (Exception ex)
 		{
 			HandleException("OnBackupComplete", ex);
-			e.Failure = VssWriterFailure.GenericFailure;
+			e.Failure = VssWriterFailure.Retryable;
 			e.Fatal = true;
 		}
 	}
@@ -301,7 +301,7 @@ internal sealed class VssBackupWriter : IDisposable
 		catch (Exception ex)
 		{
 			HandleException("OnBackupShutdown", ex);
-			e.Failure = VssWriterFailure.GenericFailure;
+			e.Failure = VssWriterFailure.Retryable;
 			e.Fatal = true;
 		}
 	}
@@ -330,7 +330,7 @@ internal sealed class VssBackupWriter : IDisposable
 		catch (Exception ex)
 		{
 			HandleException("OnAbort", ex);
-			e.Failure = VssWriterFailure.GenericFailure;
+			e.Failure = VssWriterFailure.Retryable;
 			e.Fatal = true;
 		}
 	}
