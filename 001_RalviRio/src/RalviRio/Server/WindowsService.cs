@@ -23,6 +23,7 @@ using Microsoft.Owin.Hosting;
 using Microsoft.Owin.StaticFiles;
 using Microsoft.Win32;
 using RalviRio.Common;
+using RalviRio.Common.IO;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
@@ -135,7 +136,7 @@ namespace RalviRio.Server {
                 if (ServerConfiguration.Instance.NetworkShares != null)
                 {
                     ServerFeatureTelemetry.NetworkShares = ServerConfiguration.Instance.NetworkShares.Count > 1;
-                    networkShareManager.ConnectNetworkShares(ServerConfiguration.Instance.NetworkShares);
+                    networkShareManager.CreateUserSelectedNetworkShares(ServerConfiguration.Instance.NetworkShares);
                 }
 
                 // Without a data directory nothing below can locate the key file or the database,

@@ -1,6 +1,7 @@
 /*
- * The server's start: runs the service in the console until Ctrl+C is pressed or standard input
- * ends, then stops it. A start that fails prints its error and ends with exit code 1.
+ * The server's start: sets up the store classes and the file-group types, runs the service in the
+ * console until Ctrl+C is pressed or standard input ends, then stops it. A start that fails prints
+ * its error and ends with exit code 1.
  */
 using System;
 using System.Threading;
@@ -9,6 +10,10 @@ using RalviRio.Common;
 namespace RalviRio.Server {
     internal static class Program {
         public static int Main(string[] args) {
+            ComponentInitializer.Initialize();
+            FirebirdFileGroupRegistration.Initialize();
+            SqlServerFileGroupRegistration.Initialize();
+
             WindowsService2 service = new WindowsService();
 
             try {
