@@ -728,7 +728,7 @@ internal static class ApiDispatcher
 			case "FileGroupVerify":
 				{
 					Guid terminalID = ApiSerializer.Read<Guid>(reader);
-					int? gid = ApiSerializer.Read<int?>(reader);
+					Int32? gid = ApiSerializer.Read<Int32?>(reader);
 					bool includeIndexes = ApiSerializer.Read<bool>(reader);
 					try
 					{
@@ -2673,10 +2673,10 @@ internal static class ApiDispatcher
 				}
 			case "UserAdd":
 				{
-					string userName = ApiSerializer.Read<string>(reader);
-					string password = ApiSerializer.Read<string>(reader);
-					string distinguishedName = ApiSerializer.Read<string>(reader);
-					string fullName = ApiSerializer.Read<string>(reader);
+					String userName = ApiSerializer.Read<String>(reader);
+					String password = ApiSerializer.Read<String>(reader);
+					String distinguishedName = ApiSerializer.Read<String>(reader);
+					String fullName = ApiSerializer.Read<String>(reader);
 					bool isAdmin = ApiSerializer.Read<bool>(reader);
 					UserRights2 rights = ApiSerializer.Read<UserRights2>(reader);
 					LoginPrivileges loginPrivileges = ApiSerializer.Read<LoginPrivileges>(reader);
@@ -2800,7 +2800,7 @@ internal static class ApiDispatcher
 				}
 			case "UserDelete":
 				{
-					string userName = ApiSerializer.Read<string>(reader);
+					String userName = ApiSerializer.Read<String>(reader);
 					try
 					{
 						session.UserDelete(userName);
@@ -2831,7 +2831,7 @@ internal static class ApiDispatcher
 				}
 			case "UserDict":
 				{
-					ObjectDictionary rv;
+					ProfileDictionary rv;
 					try
 					{
 						rv = session.UserDict();
@@ -2842,12 +2842,12 @@ internal static class ApiDispatcher
 						return;
 					}
 					writer.Write(false);
-					ApiSerializer.Write<ObjectDictionary>(writer, rv);
+					ApiSerializer.Write<ProfileDictionary>(writer, rv);
 					return;
 				}
 			case "UserGetInfo":
 				{
-					string userName = ApiSerializer.Read<string>(reader);
+					String userName = ApiSerializer.Read<String>(reader);
 					bool includeFolderAccess = ApiSerializer.Read<bool>(reader);
 					bool includeMappings = ApiSerializer.Read<bool>(reader);
 					UserInfo rv;
@@ -2900,8 +2900,8 @@ internal static class ApiDispatcher
 				}
 			case "UserSetFolderAccess":
 				{
-					string userName = ApiSerializer.Read<string>(reader);
-					string folder = ApiSerializer.Read<string>(reader);
+					String userName = ApiSerializer.Read<String>(reader);
+					String folder = ApiSerializer.Read<String>(reader);
 					FolderAccess access = ApiSerializer.Read<FolderAccess>(reader);
 					try
 					{
@@ -2917,7 +2917,7 @@ internal static class ApiDispatcher
 				}
 			case "UserClearFolderAccess":
 				{
-					string userName = ApiSerializer.Read<string>(reader);
+					String userName = ApiSerializer.Read<String>(reader);
 					try
 					{
 						session.UserClearFolderAccess(userName);
@@ -2949,8 +2949,8 @@ internal static class ApiDispatcher
 				}
 			case "UserSetPassword":
 				{
-					string userName = ApiSerializer.Read<string>(reader);
-					string password = ApiSerializer.Read<string>(reader);
+					String userName = ApiSerializer.Read<String>(reader);
+					String password = ApiSerializer.Read<String>(reader);
 					try
 					{
 						session.UserSetPassword(userName, password);

@@ -733,13 +733,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.FileGroupVerify(Guid terminalID, int? gid, bool includeIndexes)
+	void SessionContext.FileGroupVerify(Guid terminalID, Int32? gid, bool includeIndexes)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
 			ApiSerializer.Write<Guid>(writer, terminalID);
-			ApiSerializer.Write<int?>(writer, gid);
+			ApiSerializer.Write<Int32?>(writer, gid);
 			ApiSerializer.Write<bool>(writer, includeIndexes);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("FileGroupVerify", requestStream))
@@ -2666,15 +2666,15 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.UserAdd(string userName, string password, string distinguishedName, string fullName, bool isAdmin, UserRights2 rights, LoginPrivileges loginPrivileges, AuthenticationType auth)
+	void SessionContext.UserAdd(String userName, String password, String distinguishedName, String fullName, bool isAdmin, UserRights2 rights, LoginPrivileges loginPrivileges, AuthenticationType auth)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<string>(writer, userName);
-			ApiSerializer.Write<string>(writer, password);
-			ApiSerializer.Write<string>(writer, distinguishedName);
-			ApiSerializer.Write<string>(writer, fullName);
+			ApiSerializer.Write<String>(writer, userName);
+			ApiSerializer.Write<String>(writer, password);
+			ApiSerializer.Write<String>(writer, distinguishedName);
+			ApiSerializer.Write<String>(writer, fullName);
 			ApiSerializer.Write<bool>(writer, isAdmin);
 			ApiSerializer.Write<UserRights2>(writer, rights);
 			ApiSerializer.Write<LoginPrivileges>(writer, loginPrivileges);
@@ -2793,12 +2793,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.UserDelete(string userName)
+	void SessionContext.UserDelete(String userName)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<string>(writer, userName);
+			ApiSerializer.Write<String>(writer, userName);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("UserDelete", requestStream))
 			{
@@ -2824,7 +2824,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	ObjectDictionary SessionContext.UserDict()
+	ProfileDictionary SessionContext.UserDict()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2834,18 +2834,18 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ObjectDictionary rv = ApiSerializer.Read<ObjectDictionary>(reader);
+				ProfileDictionary rv = ApiSerializer.Read<ProfileDictionary>(reader);
 				return rv;
 			}
 		}
 	}
 
-	UserInfo SessionContext.UserGetInfo(string userName, bool includeFolderAccess, bool includeMappings)
+	UserInfo SessionContext.UserGetInfo(String userName, bool includeFolderAccess, bool includeMappings)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<string>(writer, userName);
+			ApiSerializer.Write<String>(writer, userName);
 			ApiSerializer.Write<bool>(writer, includeFolderAccess);
 			ApiSerializer.Write<bool>(writer, includeMappings);
 			writer.Flush();
@@ -2893,13 +2893,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.UserSetFolderAccess(string userName, string folder, FolderAccess access)
+	void SessionContext.UserSetFolderAccess(String userName, String folder, FolderAccess access)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<string>(writer, userName);
-			ApiSerializer.Write<string>(writer, folder);
+			ApiSerializer.Write<String>(writer, userName);
+			ApiSerializer.Write<String>(writer, folder);
 			ApiSerializer.Write<FolderAccess>(writer, access);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("UserSetFolderAccess", requestStream))
@@ -2910,12 +2910,12 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.UserClearFolderAccess(string userName)
+	void SessionContext.UserClearFolderAccess(String userName)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<string>(writer, userName);
+			ApiSerializer.Write<String>(writer, userName);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("UserClearFolderAccess", requestStream))
 			{
@@ -2942,13 +2942,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.UserSetPassword(string userName, string password)
+	void SessionContext.UserSetPassword(String userName, String password)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
-			ApiSerializer.Write<string>(writer, userName);
-			ApiSerializer.Write<string>(writer, password);
+			ApiSerializer.Write<String>(writer, userName);
+			ApiSerializer.Write<String>(writer, password);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("UserSetPassword", requestStream))
 			{

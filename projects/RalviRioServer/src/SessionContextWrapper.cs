@@ -236,7 +236,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.FileGroupUpgrade(_context, terminalID, gid);
 	}
 
-	void SessionContext.FileGroupVerify(Guid terminalID, int? gid, bool includeIndexes)
+	void SessionContext.FileGroupVerify(Guid terminalID, Int32? gid, bool includeIndexes)
 	{
 		_host.FileGroupVerify(_context, terminalID, gid, includeIndexes);
 	}
@@ -801,7 +801,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.TestRpc(_context, inputData, inputDataHash, outputCompressableBytes, outputUncompressableBytes, out outputData, out outputDataHash);
 	}
 
-	void SessionContext.UserAdd(string userName, string password, string distinguishedName, string fullName, bool isAdmin, UserRights2 rights, LoginPrivileges loginPrivileges, AuthenticationType auth)
+	void SessionContext.UserAdd(String userName, String password, String distinguishedName, String fullName, bool isAdmin, UserRights2 rights, LoginPrivileges loginPrivileges, AuthenticationType auth)
 	{
 		_host.UserAdd(_context, userName, password, distinguishedName, fullName, isAdmin, rights, loginPrivileges, auth);
 	}
@@ -836,7 +836,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.UserDataDeleteAppPassword(_context, userName, name);
 	}
 
-	void SessionContext.UserDelete(string userName)
+	void SessionContext.UserDelete(String userName)
 	{
 		_host.UserDelete(_context, userName);
 	}
@@ -846,12 +846,12 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.UserRename(_context, oldUserName, newUserName);
 	}
 
-	ObjectDictionary SessionContext.UserDict()
+	ProfileDictionary SessionContext.UserDict()
 	{
 		return _host.UserDict(_context);
 	}
 
-	UserInfo SessionContext.UserGetInfo(string userName, bool includeFolderAccess, bool includeMappings)
+	UserInfo SessionContext.UserGetInfo(String userName, bool includeFolderAccess, bool includeMappings)
 	{
 		return _host.UserGetInfo(_context, userName, includeFolderAccess, includeMappings);
 	}
@@ -866,12 +866,12 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		return _host.UserPrimarySmtpMappingDict(_context);
 	}
 
-	void SessionContext.UserSetFolderAccess(string userName, string folder, FolderAccess access)
+	void SessionContext.UserSetFolderAccess(String userName, String folder, FolderAccess access)
 	{
 		_host.UserSetFolderAccess(_context, userName, folder, access);
 	}
 
-	void SessionContext.UserClearFolderAccess(string userName)
+	void SessionContext.UserClearFolderAccess(String userName)
 	{
 		_host.UserClearFolderAccess(_context, userName);
 	}
@@ -881,7 +881,7 @@ internal sealed class SessionContextWrapper<TContext> : SessionContext
 		_host.UserSetMappings(_context, userName, type, objects);
 	}
 
-	void SessionContext.UserSetPassword(string userName, string password)
+	void SessionContext.UserSetPassword(String userName, String password)
 	{
 		_host.UserSetPassword(_context, userName, password);
 	}
