@@ -19,6 +19,11 @@ namespace Rebex.Mime.Headers
 		{
 		}
 
+		/// <summary>A date given as the time in a zone with that offset.</summary>
+		public MailDateTime(DateTime dateTime, TimeSpan timeZoneOffset) : this(new DateTimeOffset(DateTime.SpecifyKind(dateTime, DateTimeKind.Unspecified), timeZoneOffset))
+		{
+		}
+
 		public MailDateTime(DateTimeOffset value)
 		{
 			_value = value;

@@ -58,6 +58,9 @@ namespace Rebex.Mime
 		SkipBogusHeaderLines = 32,
 		SkipGarbageAfterEncodedPart = 64,
 		SkipBogusMessageStructure = 128,
+		ReadOnly = 256,
+		AutoDecodeHeaders = 512,
+		UseBinaryParsers = 1024,
 	}
 
 	public enum MimeExceptionStatus
@@ -465,11 +468,13 @@ namespace Rebex.Mime
 			}
 		}
 
-		/// <summary>The decoded text content of a leaf entity.</summary>
+		/// <summary>The decoded text content of a leaf entity (null for a multipart or an embedded message).</summary>
 		public string ContentString
 		{
 			get
 			{
+				if (Body is MimeKit.Multipart || Body is MimeKit.MessagePart)
+					return null;
 				MimeKit.TextPart text = Body as MimeKit.TextPart;
 				if (text != null)
 					return text.Text;
