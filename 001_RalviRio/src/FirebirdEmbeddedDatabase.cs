@@ -13,7 +13,7 @@ using FirebirdSql.Data.FirebirdClient;
 using FirebirdSql.Data.Isql;
 using FirebirdSql.Data.Services;
 using RalviRio.Core;
-using RalviRio.Storage.FirebirdEmbedded;
+using PathUtils;
 
 internal sealed class FirebirdEmbeddedDatabase : IDisposable
 {
@@ -145,8 +145,8 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 			catch( FbException fbex )
 			{
 				// if we get an on-disk structure error that means this isn't the supported version, move on
-				if( ( fbex.InnerException as IscException )?.ErrorCode == 336920579 ||
-					( fbex.InnerException as IscException )?.ErrorCode == 335544379 ||
+				if( fbex.ErrorCode == 336920579 ||
+					fbex.ErrorCode == 335544379 ||
 					( fbex.InnerException as FbException )?.ErrorCode == 336920579 )
 				{
 					if( version == LegacyFirebirdVersion )
@@ -400,7 +400,7 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 				{
 					foreach( var item in script.Results )
 					{
-						command.CommandText = item.CleanText;
+						command.CommandText = item.Text;
 						command.ExecuteNonQuery();
 					}
 				}

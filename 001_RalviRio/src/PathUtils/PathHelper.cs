@@ -8,6 +8,27 @@ namespace PathUtils
 {
 	public static class PathHelper
 	{
+		/// <summary>
+		/// Shortens a path to at most maxLength characters by cutting the middle of its directory part
+		/// (marked "..."); the file name always stays whole.
+		/// </summary>
+		public static string ShortenPath(string path, int maxLength)
+		{
+			if (path.Length <= maxLength)
+			{
+				return path;
+			}
+			string fileName = Path.GetFileName(path);
+			string directory = path.Substring(0, path.Length - fileName.Length);
+			int keep = maxLength - fileName.Length - 3;
+			if (keep <= 0)
+			{
+				return fileName;
+			}
+			int head = keep / 2;
+			return directory.Substring(0, head) + "..." + directory.Substring(directory.Length - (keep - head)) + fileName;
+		}
+
 		public static string SanitizeFileName(string filename)
 		{
 			char[] invalidChars = Path.GetInvalidFileNameChars();
