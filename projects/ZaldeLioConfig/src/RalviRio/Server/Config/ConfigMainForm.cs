@@ -65,7 +65,7 @@ public class ConfigMainForm : MSForm, IConfigPageHost
 				return service.Status;
 			}
 		}
-		catch ( Exception ex ) when ( ex is InvalidOperationException || ex is PlatformNotSupportedException )
+		catch ( Exception ex ) when ( ex is InvalidOperationException || ex is NotImplementedException )
 		{
 			return null;
 		}
