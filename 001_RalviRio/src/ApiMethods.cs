@@ -2202,7 +2202,7 @@ internal static class ApiMethods
 		return service.JobAddOrUpdate(jobschedule);
 	}
 
-	private static ScheduleKind DetectRecurrenceKind(DateTime? date, int? interval, string time, string dayOfWeek, string dayOfMonth)
+	private static ScheduleType DetectRecurrenceKind(DateTime? date, int? interval, string time, string dayOfWeek, string dayOfMonth)
 	{
 		bool hasDate = date != null;
 		bool hasInterval = interval != null;
@@ -2222,7 +2222,7 @@ internal static class ApiMethods
 						"Invalid Arguments. " +
 						"When specifying date the dayOfWeek and dayOfMonth argument are not allowed.");
 				}
-				return ScheduleKind.Once;
+				return ScheduleType.Once;
 			}
 			if (hasInterval)
 			{
@@ -2232,13 +2232,13 @@ internal static class ApiMethods
 						"Invalid Arguments. " +
 						"When specifying date the dayOfWeek and dayOfMonth argument are not allowed.");
 				}
-				return ScheduleKind.Interval;
+				return ScheduleType.Interval;
 			}
 			if (hasTime)
 			{
-				if (!hasDayOfWeek && !hasDayOfMonth) return ScheduleKind.Daily;
-				if (hasDayOfWeek && !hasDayOfMonth) return ScheduleKind.Weekly;
-				if (hasDayOfMonth) return ScheduleKind.Monthly;
+				if (!hasDayOfWeek && !hasDayOfMonth) return ScheduleType.Daily;
+				if (hasDayOfWeek && !hasDayOfMonth) return ScheduleType.Weekly;
+				if (hasDayOfMonth) return ScheduleType.Monthly;
 			}
 		}
 		else
@@ -2247,7 +2247,7 @@ internal static class ApiMethods
 				"Invalid Arguments. " +
 				"Exactly one of the date, time or interval argument must be specified.");
 		}
-		return ScheduleKind.Unknown;
+		return ScheduleType.Unknown;
 	}
 
 	private static JobSchedule CreateSchedule(DateTime? date, int? interval, string time, string dayOfWeek,
@@ -2262,7 +2262,7 @@ internal static class ApiMethods
 		};
 		switch (recurrenceKind)
 		{
-			case ScheduleKind.Interval:
+			case ScheduleType.Interval:
 
 				ArgumentValidator.PositiveNonZeroInteger(interval.Value, "interval");
 				var validIntervals = JobSchedule.ValidIntervals();
@@ -2274,22 +2274,22 @@ internal static class ApiMethods
 				schedule.Interval = interval;
 				break;
 
-			case ScheduleKind.Once:
+			case ScheduleType.Once:
 				schedule.Date = date;
 				break;
 
-			case ScheduleKind.Daily:
+			case ScheduleType.Daily:
 				ArgumentValidator.String(time, "time");
 				schedule.Time = TimeSpan.ParseExact(time, @"hh\:mm\:ss", CultureInfo.InvariantCulture);
 				break;
 
-			case ScheduleKind.Weekly:
+			case ScheduleType.Weekly:
 				ArgumentValidator.String(time, "time");
 				schedule.DayOfWeek = ParseDayOfWeek(dayOfWeek, "dayOfWeek");
 				schedule.Time = TimeSpan.ParseExact(time, @"hh\:mm\:ss", CultureInfo.InvariantCulture);
 				break;
 
-			case ScheduleKind.Monthly:
+			case ScheduleType.Monthly:
 				ArgumentValidator.String(time, "time");
 				ArgumentValidator.StringOrNull(dayOfWeek, "dayOfWeek");
 				ArgumentValidator.String(dayOfMonth, "dayOfMonth");
@@ -2319,7 +2319,7 @@ internal static class ApiMethods
 				}
 				schedule.Time = TimeSpan.ParseExact(time, @"hh\:mm\:ss", CultureInfo.InvariantCulture);
 				break;
-			case ScheduleKind.Unknown:
+			case ScheduleType.Unknown:
 			default:
 				throw new ArgumentException("Unknown recurrence");
 

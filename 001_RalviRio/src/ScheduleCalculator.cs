@@ -137,15 +137,15 @@ internal sealed class ScheduleCalculator
 		afterUtc = TruncateSeconds(afterUtc).AddSeconds(1.0);
 		switch (_schedule.Kind)
 		{
-			case ScheduleKind.Once:
+			case ScheduleType.Once:
 				return InternalGetOnce(afterUtc);
-			case ScheduleKind.Interval:
+			case ScheduleType.Interval:
 				return InternalGetInterval(afterUtc);
-			case ScheduleKind.Daily:
+			case ScheduleType.Daily:
 				return InternalGetDaily(afterUtc);
-			case ScheduleKind.Weekly:
+			case ScheduleType.Weekly:
 				return InternalGetWeekly(afterUtc);
-			case ScheduleKind.Monthly:
+			case ScheduleType.Monthly:
 				return InternalGetMonthly(afterUtc);
 		}
 		throw new Exception("Unknown Kind. Invalid Schedule!");
