@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace RalviRio.Tests.ServerMail
@@ -58,6 +59,56 @@ namespace RalviRio.Tests.ServerMail
 		public void InvalidMessageSetIsRefused(string messageSet)
 		{
 			Assert.Throws<ArgumentException>(() => new MessageSet2(messageSet));
+		}
+		private static ImapMessageList Messages(params long[] mids)
+		{
+			ImapMessageList list = new ImapMessageList();
+			foreach (long mid in mids)
+			{
+				list.Add(new ImapMessage(7, mid, new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc), 1000 + mid));
+			}
+			return list;
+		}
+
+		[Fact]
+		public void MessagesKeepTheirUidsWhenTheMapIsStoredAndReloaded()
+		{
+			ImapUidMap map = ImapUidMap.CreateNew();
+			ImapMessageList first = Messages(100, 200, 300);
+			map.Map(first);
+
+			Assert.Equal(new[] { 1, 2, 3 }, first.UniqueIdList);
+			Assert.Equal(4, first.NextUniqueId);
+			Assert.True(first.UniqueIdValidity > 0);
+
+			MemoryStream stream = new MemoryStream();
+			map.WriteToStream(stream);
+			stream.Seek(0, SeekOrigin.Begin);
+			ImapUidMap reloaded = ImapUidMap.CreateFromStream(stream);
+
+			// 200 was deleted, 400 arrived; the folder lists them in another order
+			ImapMessageList second = Messages(300, 400, 100);
+			reloaded.Map(second);
+
+			Assert.Equal(new[] { 3, 4, 1 }, second.UniqueIdList);
+			Assert.Equal(5, second.NextUniqueId);
+			Assert.Equal(first.UniqueIdValidity, second.UniqueIdValidity);
+
+			// a UID once given is not given again, even after its message is gone
+			ImapMessageList third = Messages(200);
+			reloaded.Map(third);
+			Assert.Equal(new[] { 5 }, third.UniqueIdList);
+		}
+
+		[Fact]
+		public void EachNewMapGetsANewUidValidity()
+		{
+			ImapMessageList a = Messages(1);
+			ImapMessageList b = Messages(1);
+			ImapUidMap.CreateNew().Map(a);
+			ImapUidMap.CreateNew().Map(b);
+
+			Assert.True(b.UniqueIdValidity > a.UniqueIdValidity);
 		}
 	}
 }
