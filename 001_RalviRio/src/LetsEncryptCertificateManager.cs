@@ -10,7 +10,6 @@ using Microsoft.Win32;
 
 using RalviRio.Core;
 
-using Rebex.Networking;
 using Rebex.Security.Certificates;
 
 internal sealed class LetsEncryptCertificateManager : IDisposable {

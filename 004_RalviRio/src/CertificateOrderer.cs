@@ -84,14 +84,14 @@ internal sealed class CertificateOrderer
         Uri acmeUri = environment.ToUrl();
         if (account.PrivateKeys.TryGetValue(environment, out var accountKeyPem))
         {
-            progress?.Report(SR.ProgressSigningIn(environment == DeploymentEnvironment.Production ? "Production" : "Staging"));
+            progress?.Report(RalviRio.LetsEncrypt.SR.ProgressSigningIn(environment == DeploymentEnvironment.Production ? "Production" : "Staging"));
             Logger.Info($"Let's Encrypt: Connecting with {account.EmailAddress} to {acmeUri.ToString()}");
             acmeContext = new AcmeContext(acmeUri, KeyFactory.FromDer(accountKeyPem));
             await acmeContext.Account();
         }
         else
         {
-            progress?.Report(SR.ProgressCreatingNewAccount(environment == DeploymentEnvironment.Production ? "Production" : "Staging"));
+            progress?.Report(RalviRio.LetsEncrypt.SR.ProgressCreatingNewAccount(environment == DeploymentEnvironment.Production ? "Production" : "Staging"));
             Logger.Info($"Let's Encrypt: Private key not available; creating new account with {account.EmailAddress} for {acmeUri.ToString()}");
             acmeContext = new AcmeContext(acmeUri);
             await acmeContext.NewAccount(account.EmailAddress, true);
@@ -107,7 +107,7 @@ internal sealed class CertificateOrderer
     /// <returns>A task object</returns>
     private async Task<OrderStatus> CreateOrder(IProgress<string> progress)
     {
-        progress?.Report(SR.ProgressInitializeEnrollment(string.Join(", ", domainNames)));
+        progress?.Report(RalviRio.LetsEncrypt.SR.ProgressInitializeEnrollment(string.Join(", ", domainNames)));
         Logger.Info($"Let's Encrypt: Creating a new order for {string.Join(", ", domainNames)}");
         orderContext = await acmeContext.NewOrder(domainNames);
         var order = await orderContext.Resource();
@@ -117,7 +117,7 @@ internal sealed class CertificateOrderer
 
     private async Task CreateChallenges(IProgress<string> progress)
     {
-        progress?.Report(SR.ProgressCreatingChallenges);
+        progress?.Report(RalviRio.LetsEncrypt.SR.ProgressCreatingChallenges);
         Logger.Info($"Let's Encrypt: Requesting authorization contexts for order {orderContext.Location.ToString()}");
         authorizationContextList = await orderContext.Authorizations();
         challengeContextList = new List<IChallengeContext>();
@@ -136,7 +136,7 @@ internal sealed class CertificateOrderer
 
     private IDisposable StartupChallengeResponseServer(IProgress<string> progress)
     {
-        progress?.Report(SR.ProgressStartingValidationServer(httpChallengePort));
+        progress?.Report(RalviRio.LetsEncrypt.SR.ProgressStartingValidationServer(httpChallengePort));
         Logger.Info("Let's Encrypt: Starting validation response server ...");
         var startOptions = new StartOptions();
         foreach (var challengeContext in challengeContextList)
@@ -185,7 +185,7 @@ internal sealed class CertificateOrderer
     /// <returns>a Task object</returns>
     private async Task InitiateValidation(IProgress<string> progress)
     {
-        progress?.Report(SR.ProgressInitiatingValidation);
+        progress?.Report(RalviRio.LetsEncrypt.SR.ProgressInitiatingValidation);
         Logger.Info("Let's Encrypt: Initiating ACME challenge response process ...");
         foreach (var challengeContext in challengeContextList)
         {
@@ -200,7 +200,7 @@ internal sealed class CertificateOrderer
     /// <returns>a Task object</returns>
     private async Task RequestCertificate(IProgress<string> progress)
     {
-        progress?.Report(SR.ProgressRequestingCertificate);
+        progress?.Report(RalviRio.LetsEncrypt.SR.ProgressRequestingCertificate);
         Logger.Info("Let's Encrypt: Downloading certificate for " + string.Join(", ", domainNames));
         certificatePrivateKey = KeyFactory.NewKey(KeyAlgorithm.RS256);
         var csr = new CsrInfo

@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using Xunit;
+
+namespace RalviRio.Tests.LetsEncrypt
+{
+    /// <summary>
+    /// The server's Let's Encrypt ordering (CertificateOrderer) against the ACME stand-in, which validates the
+    /// http-01 challenges at the orderer's challenge response server on this machine.
+    /// </summary>
+    [Collection("LetsEncrypt")]
+    public class CertificateOrdererTests
+    {
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static CertificateOrderer Order(LetsEncryptAccount account, List<byte[]> newAccountKeys)
+        {
+            int port = FreePort();
+            Certes.AcmeStandIn.Http01Port = port;
+            return CertificateOrderer.OrderCertificateAsync(null, DeploymentEnvironment.Staging, account, (environment, key) => newAccountKeys.Add(key), port, "localhost")
+                .GetAwaiter().GetResult();
+        }
+
+        [Fact]
+        public void OrdersACertificateForTheDomainAndCreatesTheAccount()
+        {
+            var account = new LetsEncryptAccount { EmailAddress = "postmaster@localhost" };
+            var newAccountKeys = new List<byte[]>();
+
+            var orderer = Order(account, newAccountKeys);
+            var certificate = new X509Certificate2(orderer.ExportCertificatePfx("RalviRio Server (Let's Encrypt)", "secret"), "secret");
+
+            Assert.Equal("CN=localhost", certificate.Subject);
+            Assert.True(certificate.HasPrivateKey);
+            Assert.True(certificate.NotAfter > DateTime.Now.AddDays(80));
+            var key = Assert.Single(newAccountKeys);
+            Assert.Same(key, account.PrivateKeys[DeploymentEnvironment.Staging]);
+        }
+
+        [Fact]
+        public void AnAccountWithAStoredKeySignsInWithItAndCreatesNoNewAccount()
+        {
+            var account = new LetsEncryptAccount { EmailAddress = "postmaster@localhost" };
+            var storedKey = Certes.KeyFactory.NewKey(Certes.KeyAlgorithm.ES256).ToDer();
+            account.PrivateKeys[DeploymentEnvironment.Staging] = storedKey;
+            var newAccountKeys = new List<byte[]>();
+
+            var orderer = Order(account, newAccountKeys);
+
+            Assert.Empty(newAccountKeys);
+            Assert.Same(storedKey, account.PrivateKeys[DeploymentEnvironment.Staging]);
+            Assert.NotEmpty(orderer.ExportCertificatePfx("RalviRio Server (Let's Encrypt)", "secret"));
+        }
+    }
+}
