@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
@@ -9,25 +8,34 @@ namespace RalviRio.Tests.Client
     /// <summary>Every resource class of the client finds its strings (the .resx is embedded under the name its ResourceManager asks for).</summary>
     public class ResourceTests
     {
+        private const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
         [Fact]
         public void EveryResourceClassFindsItsStrings()
         {
             Assembly client = typeof(RalviRio.ResourceLocalizer).Assembly;
-            var resourceClasses = client.GetTypes()
-                .Select(t => (type: t, manager: t.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
-                .Where(x => x.manager != null && x.manager.PropertyType == typeof(ResourceManager) && x.type.Namespace != "RalviRio.Resources")
-                .ToList();
-            Assert.NotEmpty(resourceClasses);
-            foreach (var (type, manager) in resourceClasses)
+            int checkedKeys = 0;
+            foreach (var type in client.GetTypes().Where(t => t.Namespace != "RalviRio.Resources"))
             {
-                var strings = type.GetProperties(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-                    .Where(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0);
-                foreach (var property in strings)
+                var manager = type.GetFields(Static).Where(f => f.FieldType == typeof(ResourceManager)).Select(f => f.GetValue(null))
+                    .Concat(type.GetProperties(Static).Where(p => p.PropertyType == typeof(ResourceManager)).Select(p => p.GetValue(null)))
+                    .OfType<ResourceManager>().FirstOrDefault();
+                if (manager == null)
                 {
-                    string value = (string)property.GetValue(null);
-                    Assert.False(string.IsNullOrEmpty(value), type.FullName + "." + property.Name);
+                    continue;
+                }
+
+                // the keys: string properties (Designer classes) and key constants (SR.Keys)
+                var keys = type.GetProperties(Static).Where(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0).Select(p => p.Name)
+                    .Concat(type.GetFields(Static).Where(f => f.IsLiteral && f.FieldType == typeof(string)).Select(f => (string)f.GetRawConstantValue()));
+                foreach (string key in keys)
+                {
+                    Assert.False(string.IsNullOrEmpty(manager.GetString(key)), type.FullName + ": " + key);
+                    checkedKeys++;
                 }
             }
+
+            Assert.True(checkedKeys > 100);
         }
     }
 }
