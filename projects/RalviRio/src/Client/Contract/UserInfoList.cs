@@ -1,0 +1,9 @@
+using RalviRio.Common.Types;
+using System.Collections.Generic;
+
+/// <summary>
+/// A list of UserInfo as the server returns it.
+/// </summary>
+public class UserInfoList : List<UserInfo>
+{
+}

@@ -1,0 +1,18 @@
+/// <summary>
+/// The server's global properties, read and written one by one through the session.
+/// </summary>
+internal sealed class GlobalPropertyStore : PropertyBag
+{
+    private readonly SessionContext _service;
+
+    public GlobalPropertyStore(SessionContext service)
+    {
+        _service = service;
+    }
+
+    public override string this[string name]
+    {
+        get { return _service.StoreGetGlobalProperty(name); }
+        set { _service.StoreSetGlobalProperty(name, value); }
+    }
+}
