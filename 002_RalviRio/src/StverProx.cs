@@ -589,7 +589,7 @@ internal sealed class MapiRpcProxy
 					else
 					{
 						List<MapiMsgStore> res = new List<MapiMsgStore>();
-						ISerializationArchive[] archiveList = resp.ReadArchiveArray(0x2715);
+						var archiveList = resp.ReadArchiveArray(0x2715);
 						foreach( ISerializationArchive a in archiveList)
 						{
 							MapiMsgStore x = new MapiMsgStore();
@@ -841,7 +841,7 @@ internal sealed class MapiRpcProxy
 					else
 					{
 						List<MapiFolder> res = new List<MapiFolder>();
-						ISerializationArchive[] archiveList = resp.ReadArchiveArray(0x2715);
+						var archiveList = resp.ReadArchiveArray(0x2715);
 						foreach( ISerializationArchive a in archiveList)
 						{
 							MapiFolder x = new MapiFolder();
@@ -936,7 +936,7 @@ internal sealed class MapiRpcProxy
 					else
 					{
 						List<MapiMessage> res = new List<MapiMessage>();
-						ISerializationArchive[] archiveList = resp.ReadArchiveArray(0x2715);
+						var archiveList = resp.ReadArchiveArray(0x2715);
 						foreach( ISerializationArchive a in archiveList)
 						{
 							MapiMessage x = new MapiMessage();

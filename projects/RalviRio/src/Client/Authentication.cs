@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Security;
 using System.Threading;
 using RalviRio.Common.Database;
+using RalviRio.Common.Interfaces;
 using RalviRio.Core;
 
 /// <summary>
@@ -51,12 +52,13 @@ internal abstract class Authentication : IDisposable
     public static MSBinaryString PasswordAuthentication(string hostAndPort, ref string userName, string password, bool passwordOnlyLogin,
         string trustedDeviceToken, out bool mfaCodeRequired, out string mfaSecret)
     {
+        string requestedUserName = userName;
         using (var login = new FastRpcClient(hostAndPort))
         {
             login.RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback();
             BinaryReader reader = login.Request(MsrpcOpCodes.FastRpcLogin, writer =>
             {
-                ApiSerializer.Write<string>(writer, userName);
+                ApiSerializer.Write<string>(writer, requestedUserName);
                 ApiSerializer.Write<string>(writer, password);
                 ApiSerializer.Write<string>(writer, CultureInfo.CurrentCulture.Name);
                 ApiSerializer.Write<string>(writer, CultureInfo.CurrentUICulture.Name);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using Newtonsoft.Json;
 using RalviRio.Common;
+using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 

@@ -5,6 +5,76 @@ namespace RalviRio.Common
 	/// </summary>
 	internal static class SR
 	{
+		internal static string MWS_Cancelled
+		{
+			get { return "Cancelled"; }
+		}
+
+		internal static string MWS_CompletedWithErrors
+		{
+			get { return "Completed with errors"; }
+		}
+
+		internal static string MWS_CompletedWithWarnings
+		{
+			get { return "Completed with warnings"; }
+		}
+
+		internal static string MWS_Disconnected
+		{
+			get { return "Disconnected"; }
+		}
+
+		internal static string MWS_Failed
+		{
+			get { return "Failed"; }
+		}
+
+		internal static string MWS_Succeeded
+		{
+			get { return "Succeeded"; }
+		}
+
+		internal static string MWS_ThreadAbort
+		{
+			get { return "Thread abort"; }
+		}
+
+		internal static string MWS_Short_Cancelled
+		{
+			get { return "Cancelled"; }
+		}
+
+		internal static string MWS_Short_CompletedWithErrors
+		{
+			get { return "Completed with errors"; }
+		}
+
+		internal static string MWS_Short_CompletedWithWarnings
+		{
+			get { return "Completed with warnings"; }
+		}
+
+		internal static string MWS_Short_Disconnected
+		{
+			get { return "Disconnected"; }
+		}
+
+		internal static string MWS_Short_Failed
+		{
+			get { return "Failed"; }
+		}
+
+		internal static string MWS_Short_Succeeded
+		{
+			get { return "Succeeded"; }
+		}
+
+		internal static string MWS_Short_ThreadAbort
+		{
+			get { return "Thread abort"; }
+		}
+
 		internal static string ArchiveFolderBrowserNewPrompt
 		{
 			get { return "Archive folder browser new prompt"; }

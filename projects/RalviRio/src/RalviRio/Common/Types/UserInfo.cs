@@ -1,8 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace RalviRio.Common.Types {
 
 	/// <summary>
-	/// A user of the archive as the server describes it: name, rights, sign-in.
+	/// A user of the archive as the server describes it: name, rights, sign-in, folder access and mappings
+	/// (e.g. "SMTP" to the user's e-mail addresses).
 	/// </summary>
 	public class UserInfo {
+
+		public string UserName { get; set; }
+
+		public string FullName { get; set; }
+
+		public string DistinguishedName { get; set; }
+
+		public bool IsAdmin { get; set; }
+
+		public bool IsCloudArchiveAdmin { get; set; }
+
+		public global::UserRights Rights { get; set; }
+
+		public global::LoginPrivilege LoginPrivileges { get; set; }
+
+		public global::AuthenticationMode Auth { get; set; }
+
+		public global::ActivationState MFAStatus { get; set; }
+
+		public FolderAccessList FolderAccessList { get; set; }
+
+		public Dictionary<string, string[]> Mappings { get; set; } = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>
+		/// Whether the user is an administrator or has all of the rights.
+		/// </summary>
+		public bool IsAdminOrHasRights(global::UserRights rights) {
+			return IsAdmin || (Rights & rights) == rights;
+		}
+
+		/// <summary>
+		/// The first SMTP address mapped to the user, or null.
+		/// </summary>
+		public string GetPrimaryEmailAddress() {
+			return Mappings != null && Mappings.TryGetValue("SMTP", out string[] addresses) ? addresses?.FirstOrDefault() : null;
+		}
 	}
 }
