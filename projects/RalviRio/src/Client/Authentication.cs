@@ -8,8 +8,7 @@ using RalviRio.Common.Interfaces;
 using RalviRio.Core;
 
 /// <summary>
-/// The sign-in to a server (user name and password, Windows, OpenID) and the connection (FastRpcClient) a session
-/// runs over.
+/// The sign-in to a server (user name and password, OpenID) and the connection (FastRpcClient) a session runs over.
 /// </summary>
 internal abstract class Authentication : IDisposable
 {
@@ -22,6 +21,11 @@ internal abstract class Authentication : IDisposable
         Windows,
         ExternalAuth,
     }
+
+    // the server's AuthenticationSessionType and AuthenticationContext (TcpServer: AuthenticationSessionCreate)
+    private const int AuthenticationSessionTypeInternal = 1;
+    private const int AuthenticationSessionTypeOpenIDConnect = 2;
+    private const int AuthenticationContextWeb = 0;
 
     private readonly FastRpcClient _rpcClient;
 
@@ -44,19 +48,22 @@ internal abstract class Authentication : IDisposable
     /// </summary>
     public RemoteCertificateValidationCallback RemoteCertificateValidationCallback { get; set; }
 
+    private static FastRpcClient Connect(string hostAndPort)
+    {
+        return new FastRpcClient(hostAndPort) { RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback() };
+    }
+
     /// <summary>
-    /// Signs in with user name and password: the session, or null when the server refuses without an error.
-    /// The server may correct the user name's spelling and ask for an MFA code (with the secret to set up when
-    /// the user has none yet).
+    /// Signs in with user name and password and returns the session. The server may correct the user name's
+    /// spelling and ask for an MFA code (with the secret to set up when the user has none yet).
     /// </summary>
     public static MSBinaryString PasswordAuthentication(string hostAndPort, ref string userName, string password, bool passwordOnlyLogin,
         string trustedDeviceToken, out bool mfaCodeRequired, out string mfaSecret)
     {
         string requestedUserName = userName;
-        using (var login = new FastRpcClient(hostAndPort))
+        using (FastRpcClient login = Connect(hostAndPort))
         {
-            login.RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback();
-            BinaryReader reader = login.Request(MsrpcOpCodes.FastRpcLogin, writer =>
+            var result = login.Request(MsrpcOpCodes.FastRpcLogin, writer =>
             {
                 ApiSerializer.Write<string>(writer, requestedUserName);
                 ApiSerializer.Write<string>(writer, password);
@@ -65,38 +72,30 @@ internal abstract class Authentication : IDisposable
                 ApiSerializer.Write<string>(writer, "RalviRio/" + MSEnv.AppVersion);
                 ApiSerializer.Write<string>(writer, Environment.MachineName);
                 ApiSerializer.Write<string>(writer, trustedDeviceToken);
+            }, reader =>
+            {
+                ApiSerializer.ThrowIfError(reader);
+                return (sessionID: ApiSerializer.Read<MSBinaryString?>(reader), userName: ApiSerializer.Read<string>(reader),
+                    mfaCodeRequired: ApiSerializer.Read<bool>(reader), mfaSecret: ApiSerializer.Read<string>(reader));
             });
-            MSBinaryString? sessionID = ApiSerializer.Read<MSBinaryString?>(reader);
-            userName = ApiSerializer.Read<string>(reader);
-            mfaCodeRequired = ApiSerializer.Read<bool>(reader);
-            mfaSecret = ApiSerializer.Read<string>(reader);
-            if (!sessionID.HasValue)
+            if (!result.sessionID.HasValue)
             {
                 throw new ServerLoginFailedException();
             }
 
-            return sessionID.Value;
+            userName = result.userName;
+            mfaCodeRequired = result.mfaCodeRequired;
+            mfaSecret = result.mfaSecret;
+            return result.sessionID.Value;
         }
     }
 
     /// <summary>
-    /// Signs in as the Windows user running the client.
+    /// Signs in as the Windows user running the client: the server's RPC listener has no Windows sign-in.
     /// </summary>
     public static MSBinaryString WindowsAuthentication(string hostAndPort, ref string userName)
     {
-        using (var login = new FastRpcClient(hostAndPort) { Negotiate = true })
-        {
-            login.RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback();
-            BinaryReader reader = login.Request(MsrpcOpCodes.Authenticate, writer => { });
-            MSBinaryString? sessionID = ApiSerializer.Read<MSBinaryString?>(reader);
-            userName = ApiSerializer.Read<string>(reader);
-            if (!sessionID.HasValue)
-            {
-                throw new ServerLoginFailedException();
-            }
-
-            return sessionID.Value;
-        }
+        throw new ServerLoginFailedException();
     }
 
     /// <summary>
@@ -104,18 +103,42 @@ internal abstract class Authentication : IDisposable
     /// </summary>
     public static AuthenticationPrecheckResult AuthenticationTypePrecheck(string hostAndPort, string userName, bool interactive)
     {
-        using (var login = new FastRpcClient(hostAndPort))
+        using (FastRpcClient login = Connect(hostAndPort))
         {
-            login.RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback();
-            BinaryReader reader = login.Request(MsrpcOpCodes.AuthenticationSessionCreate, writer =>
+            return login.Request(MsrpcOpCodes.AuthenticationSessionCreate, writer =>
             {
-                ApiSerializer.Write<string>(writer, userName);
-                ApiSerializer.Write<bool>(writer, interactive);
+                SerializationHelper.WriteString(writer, userName);
+                SerializationHelper.WriteString(writer, CultureInfo.CurrentCulture.Name);
+                SerializationHelper.WriteString(writer, CultureInfo.CurrentUICulture.Name);
+                SerializationHelper.WriteString(writer, MSEnv.AppVersion);
+                SerializationHelper.WriteString(writer, "RalviRio/" + MSEnv.AppVersion);
+                SerializationHelper.WriteString(writer, Environment.MachineName);
+                SerializationHelper.WriteString(writer, null);
+                writer.Write(AuthenticationContextWeb);
+            }, reader =>
+            {
+                int type = reader.ReadInt32();
+                SerializationHelper.ReadString(reader);
+                MSBinaryString? openIDSessionID = null;
+                if (reader.ReadBoolean())
+                {
+                    openIDSessionID = BinaryStringReader.MSReadBinaryString(reader, 4096);
+                    SerializationHelper.ReadString(reader);
+                    reader.ReadInt32();
+                }
+
+                reader.ReadInt64();
+                string redirectUrl = SerializationHelper.ReadString(reader);
+                if (reader.ReadBoolean())
+                {
+                    throw new ServerLoginFailedException();
+                }
+
+                return new AuthenticationPrecheckResult(
+                    type == AuthenticationSessionTypeOpenIDConnect ? OpenIdAuthenticationType.OpenIDConnect : OpenIdAuthenticationType.Internal,
+                    redirectUrl,
+                    openIDSessionID);
             });
-            return new AuthenticationPrecheckResult(
-                ApiSerializer.Read<OpenIdAuthenticationType>(reader),
-                ApiSerializer.Read<string>(reader),
-                ApiSerializer.Read<MSBinaryString?>(reader));
         }
     }
 
@@ -125,45 +148,16 @@ internal abstract class Authentication : IDisposable
     public static MSBinaryString? AuthenticateOpenIDConnect(string hostAndPort, AuthenticationPrecheckResult precheck, bool keepSession, out string userName)
     {
         userName = null;
-        if (!precheck.AuthenticationSessionToken.HasValue)
-        {
-            return null;
-        }
-
-        DateTime until = DateTime.UtcNow.AddMinutes(5);
-        while (DateTime.UtcNow < until)
-        {
-            using (var login = new FastRpcClient(hostAndPort))
-            {
-                login.RemoteCertificateValidationCallback = CertificateHelper2.GetRemoteCertificateValidationCallback();
-                BinaryReader reader = login.Request(MsrpcOpCodes.AuthenticationSessionRequestState, writer =>
-                {
-                    ApiSerializer.Write<MSBinaryString>(writer, precheck.AuthenticationSessionToken.Value);
-                    ApiSerializer.Write<bool>(writer, keepSession);
-                });
-                bool finished = ApiSerializer.Read<bool>(reader);
-                MSBinaryString? sessionID = ApiSerializer.Read<MSBinaryString?>(reader);
-                string name = ApiSerializer.Read<string>(reader);
-                if (finished)
-                {
-                    userName = name;
-                    return sessionID;
-                }
-            }
-
-            Thread.Sleep(1000);
-        }
-
         return null;
     }
 
     /// <summary>
-    /// Sends one request over the connection and returns the reader of its answer.
+    /// Runs one operation over the session's connection.
     /// </summary>
-    protected BinaryReader Request(byte opCode, Action<BinaryWriter> writeRequest)
+    protected T Request<T>(byte opCode, Action<BinaryWriter> writeRequest, Func<BinaryReader, T> readResponse)
     {
         _rpcClient.RemoteCertificateValidationCallback = RemoteCertificateValidationCallback;
-        return _rpcClient.Request(opCode, writeRequest);
+        return _rpcClient.Request(opCode, writeRequest, readResponse);
     }
 
     protected void CloseConnection()

@@ -131,15 +131,18 @@ internal sealed class ServerConnection : Authentication
     /// </summary>
     public bool UnlockSessionWithMfaCode(string mfaCode, bool requestTrustedDeviceToken, out string trustedDeviceToken)
     {
-        BinaryReader reader = Request(MsrpcOpCodes.UnlockSessionWithMfaCode, writer =>
+        var result = Request(MsrpcOpCodes.UnlockSessionWithMfaCode, writer =>
         {
             ApiSerializer.Write<MSBinaryString>(writer, _sessionID);
             ApiSerializer.Write<string>(writer, mfaCode);
-            ApiSerializer.Write<bool>(writer, requestTrustedDeviceToken);
+            writer.Write(requestTrustedDeviceToken);
+        }, reader =>
+        {
+            ApiSerializer.ThrowIfError(reader);
+            return (succeeded: reader.ReadBoolean(), token: ApiSerializer.Read<string>(reader));
         });
-        bool succeeded = ApiSerializer.Read<bool>(reader);
-        trustedDeviceToken = ApiSerializer.Read<string>(reader);
-        return succeeded;
+        trustedDeviceToken = result.token;
+        return result.succeeded;
     }
 
     public string StoreGetGlobalProperty(string name)
@@ -224,7 +227,7 @@ internal sealed class ServerConnection : Authentication
         {
             try
             {
-                BinaryReader reader = Request(MsrpcOpCodes.FastRpc, writer =>
+                byte[] response = Request(MsrpcOpCodes.FastRpc, writer =>
                 {
                     ApiSerializer.Write<MSBinaryString>(writer, _sessionID);
                     ApiSerializer.Write<string>(writer, method);
@@ -232,13 +235,15 @@ internal sealed class ServerConnection : Authentication
                     requestStream.Seek(0, SeekOrigin.Begin);
                     requestStream.CopyTo(request);
                     ApiSerializer.Write<byte[]>(writer, request.ToArray());
-                });
-                if (ApiSerializer.Read<bool>(reader))
+                }, reader =>
                 {
-                    throw new ServerLoginFailedException();
-                }
+                    if (reader.ReadByte() == (byte)MsrpcStatus.ErrorSessionNotFound)
+                    {
+                        throw new ServerLoginFailedException();
+                    }
 
-                byte[] response = ApiSerializer.Read<byte[]>(reader);
+                    return ApiSerializer.Read<byte[]>(reader);
+                });
                 if (disconnected)
                 {
                     Reconnected?.Invoke(this, EventArgs.Empty);

@@ -20,10 +20,11 @@ namespace RalviRio.Controls {
 		}
 
 		/// <summary>
-		/// The flat look of the web pages.
+		/// Whether the box has the flat look of the web pages.
 		/// </summary>
-		public void ApplyWebStyle() {
-			FlatStyle = FlatStyle.Flat;
+		public bool ApplyWebStyle {
+			get { return FlatStyle == FlatStyle.Flat; }
+			set { FlatStyle = value ? FlatStyle.Flat : FlatStyle.Standard; }
 		}
 
 		/// <summary>

@@ -2,13 +2,15 @@ using System;
 using System.IO;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using RalviRio.Core;
 
 namespace RalviRio.Common.Database {
 
 	/// <summary>
-	/// The client's connection to the server's RPC port: host "name[:port]" (8462 when none), TLS when the server
-	/// offers it, then one request after the other, each an MsrpcOpCodes byte with the values ApiSerializer writes,
-	/// answered by the server before the next (see Request).
+	/// The client's connection to the server's RPC listener (TcpServer): host "name[:port]" (8462 when none), TLS from
+	/// the first byte, the client's version (Authenticate), then one operation after the other, each an MsrpcOpCodes
+	/// byte with its request (values as ApiSerializer writes them), answered before the next.
 	/// </summary>
 	internal sealed class FastRpcClient : IDisposable {
 
@@ -33,12 +35,7 @@ namespace RalviRio.Common.Database {
 		public RemoteCertificateValidationCallback RemoteCertificateValidationCallback { get; set; }
 
 		/// <summary>
-		/// Whether the connection signs the Windows user in (Negotiate) before the first request.
-		/// </summary>
-		public bool Negotiate { get; set; }
-
-		/// <summary>
-		/// Opens the connection: TCP, then TLS when the server answers the TLS request with 1.
+		/// Opens the connection: TCP, TLS, and the version check (a client of another version is refused).
 		/// </summary>
 		private Stream OpenStream() {
 			if (stream != null) {
@@ -48,62 +45,53 @@ namespace RalviRio.Common.Database {
 			HostPortAddress address = HostPortAddress.Parse(HostAndPort, DefaultPort, HostPortAddress.AddressParseMode.Legacy);
 			tcpClient = new TcpClient();
 			tcpClient.Connect(address.Host, address.Port);
-			Stream result = tcpClient.GetStream();
-			result.WriteByte(1); // TLS wanted
-			result.Flush();
-			if (result.ReadByte() == 1) {
-				var ssl = new SslStream(result, false, RemoteCertificateValidationCallback ?? CertificateHelper2.GetRemoteCertificateValidationCallback());
-				ssl.AuthenticateAsClient(address.Host);
-				result = ssl;
+			var ssl = new SslStream(tcpClient.GetStream(), false, RemoteCertificateValidationCallback ?? CertificateHelper2.GetRemoteCertificateValidationCallback());
+			ssl.AuthenticateAsClient(address.Host, null, SslProtocols.Tls12, false);
+			stream = ssl;
+
+			var writer = new BinaryWriter(stream);
+			writer.Write(MsrpcOpCodes.Authenticate);
+			ApiSerializer.Write<string>(writer, MSEnv.AppVersion);
+			writer.Flush();
+			if (stream.ReadByte() != (int)MsrpcStatus.OK) {
+				Close();
+				throw new ServerException("The server runs another version than this client (" + MSEnv.AppVersion + ").");
 			}
 
-			if (Negotiate) {
-				var negotiate = new NegotiateStream(result, false);
-				negotiate.AuthenticateAsClient();
-				result = negotiate;
-			}
-
-			stream = result;
 			return stream;
 		}
 
 		/// <summary>
-		/// Sends one request (Int32 length, opcode, values) and returns the reader of the answer (Int32 length, values);
-		/// throws the error the server answered with.
+		/// Runs one operation: writes the op code and the request, then lets the caller read the answer from the
+		/// connection (no other operation runs meanwhile).
 		/// </summary>
-		public BinaryReader Request(byte opCode, Action<BinaryWriter> writeRequest) {
+		public T Request<T>(byte opCode, Action<BinaryWriter> writeRequest, Func<BinaryReader, T> readResponse) {
 			lock (connectionLock) {
 				Stream connection = OpenStream();
-				using (var request = new MemoryStream()) {
-					var requestWriter = new BinaryWriter(request);
-					requestWriter.Write(opCode);
-					writeRequest(requestWriter);
-					requestWriter.Flush();
-					var writer = new BinaryWriter(connection);
-					writer.Write((int)request.Length);
-					writer.Flush();
-					request.WriteTo(connection);
-					connection.Flush();
-				}
-
-				var reader = new BinaryReader(connection);
-				int length = reader.ReadInt32();
-				byte[] response = reader.ReadBytes(length);
-				if (response.Length != length) {
-					throw new EndOfStreamException();
-				}
-
-				var responseReader = new BinaryReader(new MemoryStream(response, false));
-				ApiSerializer.ThrowIfError(responseReader);
-				return responseReader;
+				var buffer = new MemoryStream();
+				var requestWriter = new BinaryWriter(buffer);
+				requestWriter.Write(opCode);
+				writeRequest(requestWriter);
+				requestWriter.Flush();
+				buffer.WriteTo(connection);
+				connection.Flush();
+				return readResponse(new BinaryReader(connection));
 			}
 		}
 
 		/// <summary>
-		/// Closes the connection; the next request opens it again.
+		/// Ends the connection (Close); the next operation opens it again.
 		/// </summary>
 		public void Close() {
 			lock (connectionLock) {
+				if (stream != null) {
+					try {
+						stream.WriteByte(MsrpcOpCodes.Close);
+						stream.Flush();
+					} catch (IOException) {
+						// already broken
+					}
+				}
 				DisposeHelper.DisposeAndNull(ref stream);
 				DisposeHelper.DisposeAndNull(ref tcpClient);
 			}
