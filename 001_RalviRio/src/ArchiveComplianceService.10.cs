@@ -26,6 +26,7 @@ using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Rebex;
 using Rebex.Net;
+using AuthenticationSessionState2 = RalviRio.Common.Communication.AuthenticationSessionState;
 
 #pragma warning disable CA1506
 

@@ -10,6 +10,7 @@ using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 using RalviRio.ServiceFoundation;
+using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost
 {

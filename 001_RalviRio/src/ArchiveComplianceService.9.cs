@@ -4,6 +4,8 @@ using System.Linq;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
+using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
+using AuthenticationSessionState2 = RalviRio.Common.Communication.AuthenticationSessionState;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost
 {

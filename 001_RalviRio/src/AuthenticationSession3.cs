@@ -1,6 +1,8 @@
 using System;
 using Duende.IdentityModel.Client;
 using RalviRio.Core;
+using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
+using AuthenticationSessionState2 = RalviRio.Common.Communication.AuthenticationSessionState;
 
 internal sealed class AuthenticationSession3
 {

@@ -11,6 +11,8 @@ using RalviRio.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
+using RpcCommand = MsrpcCommand;
+using AuthenticationSessionState2 = RalviRio.Common.Communication.AuthenticationSessionState;
 
 
 	
@@ -244,13 +246,13 @@ using Newtonsoft.Json.Serialization;
 			var mfaCodeRequired=true;
 			string mfaCodeAddress=null;
 			Exception ex=null;
-			try{ sessionID=_serviceClient.SessionLogin(remoteInfo, ref instanceName, username, clientCulture, clientUICulture, mfaCode, mfaCodeId, password, out mfaCodeRequired, out mfaCodeAddress); }
+			try{ sessionID=_serviceClient.SessionLogin(remoteInfo, ref username, password, clientCulture, clientUICulture, mfaCode, mfaCodeId, null, out mfaCodeRequired, out mfaCodeAddress); }
 			catch(Exception err){ ex=err; }
 
 			var responseWriter=new BinaryWriter(responseStream);
 			SessionLoginResponse login;
 			if(sessionID!=null && ex==null)
-				login=SessionLoginResponse.Succeeded(sessionID.Value, instanceName, mfaCodeRequired, mfaCodeAddress);
+				login=SessionLoginResponse.Succeeded(sessionID.Value, username, mfaCodeRequired, mfaCodeAddress);
 			else
 				login=SessionLoginResponse.Failed(ex);
 			login.Serialize(responseWriter);

@@ -3,6 +3,7 @@ using RalviRio.Common.Interfaces;
 using RalviRio.Core;
 
 using System;
+using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 
 internal sealed class ServiceAdapter : ServiceClient2
 {
