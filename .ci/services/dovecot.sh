@@ -1,21 +1,25 @@
 #!/usr/bin/env bash
-# IMAP server for the tests: Debian's dovecot-imapd on localhost:143 with one test account
+# IMAP and POP3 server for the tests: Debian's dovecot on localhost:143 (IMAP) and :110 (POP3) with one test account
 # (user "rrtest", password "rrtest"), plaintext login allowed, mail in a maildir under /var/tmp/rr-dovecot.
 # Idempotent: installs only when missing, rewrites its own config, (re)starts dovecot.
 set -euo pipefail
 export DEBIAN_FRONTEND=noninteractive
-if ! dpkg -s dovecot-imapd >/dev/null 2>&1; then
+need=()
+for p in dovecot-imapd dovecot-pop3d; do
+  dpkg -s "$p" >/dev/null 2>&1 || need+=("$p")
+done
+if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
-  apt-get install -y -qq dovecot-imapd >/dev/null
+  apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 base=/var/tmp/rr-dovecot
 mkdir -p "$base/mail"
-user=$(id -un dovecot 2>/dev/null || echo root)
 chown -R "$(id -u dovecot)":"$(id -g dovecot)" "$base" 2>/dev/null || true
 printf 'rrtest:{PLAIN}rrtest:%s:%s::%s/mail/%%u::\n' "$(id -u dovecot)" "$(id -g dovecot)" "$base" > "$base/passwd"
 cat > /etc/dovecot/local.conf <<CONF
 # written by .ci/services/dovecot.sh (test IMAP server)
-protocols = imap
+protocols = imap pop3
+pop3_uidl_format = %08Xu%08Xv
 listen = 127.0.0.1
 ssl = no
 disable_plaintext_auth = no
@@ -39,7 +43,7 @@ else
   dovecot
 fi
 for i in $(seq 1 50); do
-  (exec 3<>/dev/tcp/127.0.0.1/143) 2>/dev/null && exit 0
+  (exec 3<>/dev/tcp/127.0.0.1/143) 2>/dev/null && (exec 3<>/dev/tcp/127.0.0.1/110) 2>/dev/null && exit 0
   sleep 0.2
 done
 echo "dovecot did not start" >&2
