@@ -12,7 +12,7 @@ internal sealed class ExchangeBatchImportProfile : BatchImportProfile, IConnecti
 {
 	private List<String> userList = new List<String>();
 
-	public ExchangeBatchImportProfile(ConnectorHost host) : base(host)
+	public ExchangeBatchImportProfile(IServerContext host) : base(host)
 	{
 		Protocol = "HTTPS";
 		UserListExclude = true;

@@ -35,17 +35,17 @@ internal sealed class ExchangeConnector : ConnectorBase
 		return "Exchange";
 	}
 
-	public override ImportProfile CreateImportProfile(ConnectorHost host)
+	public override ImportProfile CreateImportProfile(IServerContext host)
 	{
 		return new ExchangeImportProfile(host, importProfilePresets);
 	}
 
-	public override BatchImportProfile CreateBatchImportProfile(ConnectorHost host)
+	public override BatchImportProfile CreateBatchImportProfile(IServerContext host)
 	{
 		return new ExchangeBatchImportProfile(host);
 	}
 
-	public override ExportProfile CreateExportProfile(ConnectorHost host)
+	public override ExportProfile CreateExportProfile(IServerContext host)
 	{
 		return new ExchangeExportProfile(host);
 	}

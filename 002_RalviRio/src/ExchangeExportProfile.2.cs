@@ -10,7 +10,7 @@ using SR = RalviRio.Connectors.Exchange.SR;
 
 internal sealed class ExchangeExportProfile : ExportProfile, IConnectionDebugLog, IExchangeMailboxSettings, IEwsSettings, ITimeoutOption, ITestableProfile, ISecureConnectionInfo
 {
-	public ExchangeExportProfile(ConnectorHost host): base (host)
+	public ExchangeExportProfile(IServerContext host): base (host)
 	{
 		Protocol = "HTTPS";
 		if (host.ProductType != ProductType.ServiceProviderEdition) {

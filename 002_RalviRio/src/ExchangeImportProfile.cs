@@ -23,7 +23,7 @@ internal sealed class ExchangeImportProfile :
 	ITestableProfile,
 	ISecureConnectionInfo
 {
-	public static ExchangeImportProfile Create(ConnectorHost profileHost, String owner, HostType hostType, String host, String mailAddress, String userName, String password, bool ignoreSSLPolicyErrors)
+	public static ExchangeImportProfile Create(IServerContext profileHost, String owner, HostType hostType, String host, String mailAddress, String userName, String password, bool ignoreSSLPolicyErrors)
 	{
 		return new ExchangeImportProfile(profileHost) {
 			Owner = owner,
@@ -36,7 +36,7 @@ internal sealed class ExchangeImportProfile :
 		};
 	}
 
-	public ExchangeImportProfile(ConnectorHost host)
+	public ExchangeImportProfile(IServerContext host)
 		: base(host)
 	{
 		Protocol = "HTTPS";
@@ -45,7 +45,7 @@ internal sealed class ExchangeImportProfile :
 		}
 	}
 
-	public ExchangeImportProfile(ConnectorHost host, ImportProfilePresets presets)
+	public ExchangeImportProfile(IServerContext host, ImportProfilePresets presets)
 		: this(host)
 	{
 		if (presets == ImportProfilePresets.PublicFolders) {

@@ -12,7 +12,7 @@ using SR = RalviRio.Connectors.ExportCommon.SR;
 
 public abstract class ExportScope : ScopeBase
 {
-	private ConnectorHost _host;
+	private IServerContext _host;
 
 	private string format;
 
@@ -24,7 +24,7 @@ public abstract class ExportScope : ScopeBase
 
 	public abstract void CopyVirtualFile(VirtualFile source, String destination);
 
-	public ExportScope(ConnectorHost host)
+	public ExportScope(IServerContext host)
 	{
 		if (host == null) {
 			throw new ArgumentNullException("host");
@@ -32,14 +32,14 @@ public abstract class ExportScope : ScopeBase
 		_host = host;
 	}
 
-	protected ConnectorHost Host
+	protected IServerContext Host
 	{
 		get {
 			return _host;
 		}
 	}
 
-	public static ExportScope Deserialize(ConnectorHost host, String str)
+	public static ExportScope Deserialize(IServerContext host, String str)
 	{
 		if (str == "database") {
 			return new DatabaseExportScope(host);
@@ -53,7 +53,7 @@ public abstract class ExportScope : ScopeBase
 		throw new FormatException("The export scope has an incorrect format.");
 	}
 
-	public static SourceFolder CreateBrowseTree(ConnectorHost host)
+	public static SourceFolder CreateBrowseTree(IServerContext host)
 	{
 		SourceFolder c = new SourceFolder();
 		SourceFolder rootFolder = host.Service.FolderGetChildFolders(null, int.MaxValue, true).ToGenericFolder();

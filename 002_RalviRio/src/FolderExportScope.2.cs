@@ -11,12 +11,12 @@ internal sealed class FolderExportScope : VirtualFolderExportScope
 {
 	private string folder;
 
-	public FolderExportScope(ConnectorHost host)
+	public FolderExportScope(IServerContext host)
 		: this(host, String.Empty)
 	{
 	}
 
-	public FolderExportScope(ConnectorHost host, String folder)
+	public FolderExportScope(IServerContext host, String folder)
 		: base(host)
 	{
 		this.folder = folder;

@@ -16,7 +16,7 @@ internal sealed class MultiMailboxConnector : ConnectorBase
 		return SR.DisplayName;
 	}
 
-	public override BatchImportProfile CreateBatchImportProfile(ConnectorHost host)
+	public override BatchImportProfile CreateBatchImportProfile(IServerContext host)
 	{
 		return new MDaemonBatchImportProfile(host);
 	}

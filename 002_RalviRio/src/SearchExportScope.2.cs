@@ -8,12 +8,12 @@ internal sealed class SearchExportScope : VirtualFolderExportScope
 {
 	private string name;
 
-	public SearchExportScope(ConnectorHost host)
+	public SearchExportScope(IServerContext host)
 		: base(host)
 	{
 	}
 
-	public SearchExportScope(ConnectorHost host, String name)
+	public SearchExportScope(IServerContext host, String name)
 		: base(host)
 	{
 		this.name = name;

@@ -7,7 +7,7 @@ internal sealed class SelectionExportScope : VirtualFolderExportScope
 {
 	private MessageList2 selection;
 
-	public SelectionExportScope(ConnectorHost host)
+	public SelectionExportScope(IServerContext host)
 		: base(host)
 	{
 	}

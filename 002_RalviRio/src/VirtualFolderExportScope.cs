@@ -19,7 +19,7 @@ internal abstract class VirtualFolderExportScope : ExportScope
 
 	protected abstract MessageList2 BuildMessageList();
 
-	public VirtualFolderExportScope(ConnectorHost host)
+	public VirtualFolderExportScope(IServerContext host)
 		: base(host)
 	{
 	}

@@ -12,7 +12,7 @@ namespace RalviRio.Connectors.MDaemon
         public override string GetDisplayName()
             => RalviRio.Connectors.MDaemon.SR.DisplayNameMulti;
 
-        public override BatchImportProfile CreateBatchImportProfile(ConnectorHost host)
+        public override BatchImportProfile CreateBatchImportProfile(IServerContext host)
             => new MDaemonBatchImportProfile(host);
 
         public override string GetImageKey()

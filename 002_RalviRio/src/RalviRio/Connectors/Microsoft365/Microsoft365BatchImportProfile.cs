@@ -13,7 +13,7 @@ namespace RalviRio.Connectors.Microsoft365
 
         #region Constructors
 
-        public Microsoft365BatchImportProfile(ConnectorHost host): base(host)
+        public Microsoft365BatchImportProfile(IServerContext host): base(host)
         {
             UserListExclude = true;
         }

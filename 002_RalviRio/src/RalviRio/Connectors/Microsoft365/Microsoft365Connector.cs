@@ -15,13 +15,13 @@ namespace RalviRio.Connectors.Microsoft365
         public override string GetInternalName()
             => "Microsoft365";
 
-        public override BatchImportProfile CreateBatchImportProfile(ConnectorHost host)
+        public override BatchImportProfile CreateBatchImportProfile(IServerContext host)
             => new Microsoft365BatchImportProfile(host);
 
-        public override ExportProfile CreateExportProfile(ConnectorHost host)
+        public override ExportProfile CreateExportProfile(IServerContext host)
             => new Microsoft365ExportProfile(host);
 
-        public override ImportProfile CreateImportProfile(ConnectorHost host)
+        public override ImportProfile CreateImportProfile(IServerContext host)
             => new Microsoft365ImportProfile(host);
 
         #endregion

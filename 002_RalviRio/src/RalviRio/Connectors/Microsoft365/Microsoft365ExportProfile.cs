@@ -6,7 +6,7 @@ namespace RalviRio.Connectors.Microsoft365
     {
         #region ExportProfile Methods
 
-        public Microsoft365ExportProfile(ConnectorHost host)
+        public Microsoft365ExportProfile(IServerContext host)
             : base(host)
         {
         }

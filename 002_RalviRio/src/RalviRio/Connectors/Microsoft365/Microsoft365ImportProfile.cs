@@ -5,12 +5,12 @@ namespace RalviRio.Connectors.Microsoft365
 {
     internal sealed class Microsoft365ImportProfile: ImportProfile, IConnectionDebugLog, IEwsMailboxSettings, IEwsAuthenticationSource, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, IServerConnectionSettings, IMicrosoft365Source, IOutboundConnectionInfo
     {
-        public Microsoft365ImportProfile(ConnectorHost host)
+        public Microsoft365ImportProfile(IServerContext host)
             : base(host)
         {
         }
 
-        public Microsoft365ImportProfile(ConnectorHost host, ImportProfilePresets presets)
+        public Microsoft365ImportProfile(IServerContext host, ImportProfilePresets presets)
             : base(host)
         {
             switch (presets)

@@ -8,7 +8,7 @@ namespace RalviRio.Connectors.MultiMailbox
     {
         #region Constructors
 
-        public MDaemonBatchImportProfile(ConnectorHost host):
+        public MDaemonBatchImportProfile(IServerContext host):
             base(host)
         {
             Protocol = "IMAP-TLS";

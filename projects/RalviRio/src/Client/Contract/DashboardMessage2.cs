@@ -4,7 +4,7 @@ using RalviRio.Common.Types;
 /// A message for the user: its kind, text (HTML when IsHtml) and the tag naming what it is about (e.g.
 /// "DashboardFileGroupIssue"), which the client turns into a link to the page that deals with it.
 /// </summary>
-public class DashboardMessage2
+public class DashboardMessage2 : ReportMessage
 {
     public DashboardMessage2()
     {
@@ -16,10 +16,6 @@ public class DashboardMessage2
         Text = text;
         IsHtml = isHtml;
     }
-
-    public UserMessageType Type { get; set; }
-
-    public string Text { get; set; }
 
     public bool IsHtml { get; set; }
 
