@@ -8,7 +8,7 @@ using RalviRio.Extensions;
 
 using SR = RalviRio.Connectors.Exchange.SR;
 
-internal sealed class ExchangeBatchImportProfile : BatchImportProfile, IConnectionDebugLog, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, ITimeoutOption, IUserListOption, IDirectorySyncOption, IBatchProfileOptions, ISecureConnectionInfo
+internal sealed class ExchangeBatchImportProfile : ImportProfileBase, IConnectionDebugLog, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, ITimeoutOption, IUserListOption, IDirectorySyncOption, IBatchProfileOptions, ISecureConnectionInfo
 {
 	private List<String> userList = new List<String>();
 
@@ -18,7 +18,7 @@ internal sealed class ExchangeBatchImportProfile : BatchImportProfile, IConnecti
 		UserListExclude = true;
 	}
 
-	protected override ConnectorBase CreateConnector()
+	protected override Connector CreateConnector()
 	{
 		return new ExchangeConnector();
 	}

@@ -6,7 +6,7 @@ using RalviRio.Connectors.ExportCommon;
 using SR = RalviRio.Connectors.Exchange.SR;
 using RalviRio.Core;
 
-internal sealed class ExchangeConnector : ConnectorBase
+internal sealed class ExchangeConnector : Connector
 {
 	private ImportProfilePresets importProfilePresets;
 
@@ -35,12 +35,12 @@ internal sealed class ExchangeConnector : ConnectorBase
 		return "Exchange";
 	}
 
-	public override ImportProfile CreateImportProfile(IServerContext host)
+	public override ImportProfile2 CreateImportProfile(IServerContext host)
 	{
 		return new ExchangeImportProfile(host, importProfilePresets);
 	}
 
-	public override BatchImportProfile CreateBatchImportProfile(IServerContext host)
+	public override ImportProfileBase CreateBatchImportProfile(IServerContext host)
 	{
 		return new ExchangeBatchImportProfile(host);
 	}

@@ -49,7 +49,7 @@ internal sealed class ExchangeExportProfile : ExportProfile, IConnectionDebugLog
 		}
 	}
 
-	protected override ConnectorBase CreateConnector()
+	protected override Connector CreateConnector()
 	{
 		return new ExchangeConnector();
 	}

@@ -12,7 +12,7 @@ using SR = RalviRio.Connectors.Exchange.SR;
 <summary>Stores properties of an Exchange Import Profile.</summary>
 **/
 internal sealed class ExchangeImportProfile :
-	ImportProfile,
+	ImportProfile2,
 	IConnectionDebugLog,
 	IExchangeMailboxSettings,
 	IEwsSettings,
@@ -86,7 +86,7 @@ internal sealed class ExchangeImportProfile :
 		}
 	}
 
-	protected override ConnectorBase CreateConnector()
+	protected override Connector CreateConnector()
 	{
 		return new ExchangeConnector();
 	}

@@ -4,7 +4,7 @@ using RalviRio.Common.Types;
 using RalviRio.Connectors.ExportCommon;
 using SR = RalviRio.Connectors.MultiMailbox.SR;
 
-internal sealed class MultiMailboxConnector : ConnectorBase
+internal sealed class MultiMailboxConnector : Connector
 {
 	public override String GetInternalName()
 	{
@@ -16,7 +16,7 @@ internal sealed class MultiMailboxConnector : ConnectorBase
 		return SR.DisplayName;
 	}
 
-	public override BatchImportProfile CreateBatchImportProfile(IServerContext host)
+	public override ImportProfileBase CreateBatchImportProfile(IServerContext host)
 	{
 		return new MDaemonBatchImportProfile(host);
 	}

@@ -2,7 +2,7 @@ using RalviRio.Connectors.MultiMailbox;
 
 namespace RalviRio.Connectors.MDaemon
 {
-    internal sealed class MDaemonConnector: ConnectorBase
+    internal sealed class MDaemonConnector: Connector
     {
         #region ConnectorBase Overrides
 
@@ -12,7 +12,7 @@ namespace RalviRio.Connectors.MDaemon
         public override string GetDisplayName()
             => RalviRio.Connectors.MDaemon.SR.DisplayNameMulti;
 
-        public override BatchImportProfile CreateBatchImportProfile(IServerContext host)
+        public override ImportProfileBase CreateBatchImportProfile(IServerContext host)
             => new MDaemonBatchImportProfile(host);
 
         public override string GetImageKey()

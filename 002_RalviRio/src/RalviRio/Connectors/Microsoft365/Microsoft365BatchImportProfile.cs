@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace RalviRio.Connectors.Microsoft365
 {
-    internal sealed class Microsoft365BatchImportProfile: BatchImportProfile, IConnectionDebugLog, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, IServerConnectionSettings, IUserListSelection, IDirectorySyncOption, IBatchUserSource, IOutboundConnectionInfo
+    internal sealed class Microsoft365BatchImportProfile: ImportProfileBase, IConnectionDebugLog, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, IServerConnectionSettings, IUserListSelection, IDirectorySyncOption, IBatchUserSource, IOutboundConnectionInfo
     {
         #region public Poperties
         public override string AutoExcludedSourceFolders => SR.AutoExcludedSourceFolders;
@@ -38,7 +38,7 @@ namespace RalviRio.Connectors.Microsoft365
 
         #region BatchImportProfile Methods
 
-        public override List<ImportProfile> CreateImportProfiles()
+        public override List<ImportProfile2> CreateImportProfiles()
         {
             var userPrimarySmtpMappingDict = ProfileHost.UserPrimarySmtpMappingDictByUserName();
             if (UserListExclude)
@@ -56,7 +56,7 @@ namespace RalviRio.Connectors.Microsoft365
                         userPrimarySmtpMappingDict.Remove(user);
                 }
             }
-            var result = new List<ImportProfile>();
+            var result = new List<ImportProfile2>();
             foreach (var userPrimarySmtpMapping in userPrimarySmtpMappingDict)
             {
                 var userName = userPrimarySmtpMapping.Key;
@@ -94,7 +94,7 @@ namespace RalviRio.Connectors.Microsoft365
 
         public override WorkerBase CreateWorker() => new Microsoft365BatchImportWorker(this);
         public override string GetDisplayName() => SR.DisplayNameBatch;
-        protected override ConnectorBase CreateConnector() => new Microsoft365Connector();
+        protected override Connector CreateConnector() => new Microsoft365Connector();
 
         protected override void ReadProperties()
         {

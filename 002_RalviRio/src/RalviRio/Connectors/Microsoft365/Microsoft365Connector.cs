@@ -2,7 +2,7 @@ using RalviRio.RemoteApi;
 
 namespace RalviRio.Connectors.Microsoft365
 {
-    internal sealed class Microsoft365Connector: ConnectorBase
+    internal sealed class Microsoft365Connector: Connector
     {
         #region ConnectorBase Overrides
 
@@ -15,13 +15,13 @@ namespace RalviRio.Connectors.Microsoft365
         public override string GetInternalName()
             => "Microsoft365";
 
-        public override BatchImportProfile CreateBatchImportProfile(IServerContext host)
+        public override ImportProfileBase CreateBatchImportProfile(IServerContext host)
             => new Microsoft365BatchImportProfile(host);
 
         public override ExportProfile CreateExportProfile(IServerContext host)
             => new Microsoft365ExportProfile(host);
 
-        public override ImportProfile CreateImportProfile(IServerContext host)
+        public override ImportProfile2 CreateImportProfile(IServerContext host)
             => new Microsoft365ImportProfile(host);
 
         #endregion

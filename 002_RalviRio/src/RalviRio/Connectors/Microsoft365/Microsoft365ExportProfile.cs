@@ -24,7 +24,7 @@ namespace RalviRio.Connectors.Microsoft365
         public override bool RunOnServerSide => true;
 
         public override ExportWorker CreateExportWorker() => new Microsoft365ExportWorker(this);
-        protected override ConnectorBase CreateConnector() => new Microsoft365Connector();
+        protected override Connector CreateConnector() => new Microsoft365Connector();
 
         #endregion
 

@@ -3,7 +3,7 @@ using System;
 
 namespace RalviRio.Connectors.Microsoft365
 {
-    internal sealed class Microsoft365ImportProfile: ImportProfile, IConnectionDebugLog, IEwsMailboxSettings, IEwsAuthenticationSource, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, IServerConnectionSettings, IMicrosoft365Source, IOutboundConnectionInfo
+    internal sealed class Microsoft365ImportProfile: ImportProfile2, IConnectionDebugLog, IEwsMailboxSettings, IEwsAuthenticationSource, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, IServerConnectionSettings, IMicrosoft365Source, IOutboundConnectionInfo
     {
         public Microsoft365ImportProfile(IServerContext host)
             : base(host)
@@ -52,7 +52,7 @@ namespace RalviRio.Connectors.Microsoft365
 
         public override ImportWorker CreateImportWorker() => new EwsImportWorker(this);
 
-        protected override ConnectorBase CreateConnector() => new Microsoft365Connector();
+        protected override Connector CreateConnector() => new Microsoft365Connector();
 
         #endregion
 

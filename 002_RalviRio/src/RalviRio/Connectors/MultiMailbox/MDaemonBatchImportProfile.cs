@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace RalviRio.Connectors.MultiMailbox
 {
-    internal sealed class MDaemonBatchImportProfile: BatchImportProfile, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, IMailServerSettings, IServerConnectionSettings, IUserListSelection, IDirectorySyncOption, IBatchUserSource, IOutboundConnectionInfo
+    internal sealed class MDaemonBatchImportProfile: ImportProfileBase, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, IMailServerSettings, IServerConnectionSettings, IUserListSelection, IDirectorySyncOption, IBatchUserSource, IOutboundConnectionInfo
     {
         #region Constructors
 
@@ -25,7 +25,7 @@ namespace RalviRio.Connectors.MultiMailbox
 
         #region BatchImportProfile Overrides
 
-        protected override ConnectorBase CreateConnector()
+        protected override Connector CreateConnector()
             => new MultiMailboxConnector();
 
         public override WorkerBase CreateWorker()
@@ -136,7 +136,7 @@ namespace RalviRio.Connectors.MultiMailbox
 
         public override bool RunOnServerSide => true;
 
-        public override List<ImportProfile> CreateImportProfiles()
+        public override List<ImportProfile2> CreateImportProfiles()
         {
             var userPrimarySmtpMappingDict = ProfileHost.UserPrimarySmtpMappingDictByUserName();
             if (UserListExclude)
@@ -154,7 +154,7 @@ namespace RalviRio.Connectors.MultiMailbox
                         userPrimarySmtpMappingDict.Remove(user);
                 }
             }
-            var result = new List<ImportProfile>();
+            var result = new List<ImportProfile2>();
             foreach (var userName in userPrimarySmtpMappingDict.Keys)
             {
                 var emailAddress = userPrimarySmtpMappingDict[userName];
