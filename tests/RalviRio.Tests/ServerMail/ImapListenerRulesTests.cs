@@ -60,6 +60,28 @@ namespace RalviRio.Tests.ServerMail
 		{
 			Assert.Throws<ArgumentException>(() => new MessageSet2(messageSet));
 		}
+		[Fact]
+		public void ArchiveFoldersGetImapNamesThatLeadBackToThem()
+		{
+			string path = FolderPath.FromPath(new[] { "Projects/2026", "Q_1", "\u00dcber" });
+
+			string imapName = ImapFolderNames.RalviRioFolderToImapFolder(path);
+
+			// '/' and '_' cannot stand in an IMAP name part: they become '_', their UTF-8 bytes follow in braces
+			Assert.Equal("Projects_2026 {2F}/Q_1 {5F}/\u00dcber", imapName);
+			Assert.Equal(path, ImapFolderNames.ImapFolderToRalviRioFolder(imapName));
+		}
+
+		[Fact]
+		public void AnArchiveNamedInboxIsKeptApartFromTheImapInbox()
+		{
+			string imapName = ImapFolderNames.RalviRioFolderToImapFolder("Inbox/Mail");
+
+			Assert.Equal("Inbox {}/Mail", imapName);
+			Assert.Equal("Inbox/Mail", ImapFolderNames.ImapFolderToRalviRioFolder(imapName));
+			Assert.Null(ImapFolderNames.ImapFolderToRalviRioFolder("Inbox//Mail"));
+		}
+
 		private static ImapMessageList Messages(params long[] mids)
 		{
 			ImapMessageList list = new ImapMessageList();
