@@ -317,7 +317,7 @@ internal sealed class FolderItem : IComparable<FolderItem>
 /// Contains information about a single folder tree.
 /// </summary>
 [JsonObject(MemberSerialization.OptIn)]
-internal sealed class FolderTree
+internal sealed class FolderTreeDto
 {
     /// <summary>
     /// Identifier of the folder tree.

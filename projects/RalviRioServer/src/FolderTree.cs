@@ -1,0 +1,124 @@
+// The connectors and mailboxes build folder trees as FolderTree; the service hands them out (ProfileGetFolders, the
+// directory browse trees) as BrowseTreeNode. One tree, two names.
+global using BrowseTreeNode = global::FolderTree;
+
+using System;
+using System.Collections.Generic;
+
+using Newtonsoft.Json;
+
+/// <summary>
+/// A node of a folder tree: a mailbox's folders or a directory's containers. The root has no name; each node has
+/// its child folders, a key the mailbox finds the folder by, and optionally a purpose (sent items) and a display text
+/// other than its name.
+/// </summary>
+internal sealed class FolderTree
+{
+    public FolderTree()
+    {
+        Folders = new List<FolderTree>();
+    }
+
+    public string Name { get; set; }
+
+    public object Key { get; set; }
+
+    public List<FolderTree> Folders { get; set; }
+
+    [JsonIgnore]
+    public FolderTree Parent { get; set; }
+
+    public FolderPurpose Purpose { get; set; }
+
+    /// <summary>
+    /// Set where the connector leaves the folder out of an import unless it is asked for (spam, trash).
+    /// </summary>
+    public bool IsAutoExcluded { get; set; }
+
+    public string OverrideDisplayText { get; set; }
+
+    [JsonIgnore]
+    public string DisplayText
+    {
+        get { return OverrideDisplayText ?? Name; }
+    }
+
+    /// <summary>
+    /// The folder's path below the root: the names of the folders from the root's child down to this one, each an
+    /// archive folder path part, joined by '/'. Empty for the root.
+    /// </summary>
+    [JsonIgnore]
+    public string Path
+    {
+        get
+        {
+            if (Parent == null)
+            {
+                return Name == null ? string.Empty : FolderPath.EncodePart(Name);
+            }
+            string parentPath = Parent.Path;
+            return parentPath.Length == 0 ? FolderPath.EncodePart(Name) : parentPath + "/" + FolderPath.EncodePart(Name);
+        }
+    }
+
+    /// <summary>
+    /// Adds a child folder of the given name and returns it.
+    /// </summary>
+    public FolderTree CreateFolder(string name)
+    {
+        var folder = new FolderTree { Name = name, Parent = this };
+        Folders.Add(folder);
+        return folder;
+    }
+
+    /// <summary>
+    /// The child folder of the given name (case ignored), or null.
+    /// </summary>
+    public FolderTree FindFolder(string name)
+    {
+        return Folders.Find(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
+    }
+
+    /// <summary>
+    /// All folders below this one, each before its children.
+    /// </summary>
+    public List<FolderTree> GetAllFolders()
+    {
+        var result = new List<FolderTree>();
+        foreach (FolderTree folder in Folders)
+        {
+            result.Add(folder);
+            result.AddRange(folder.GetAllFolders());
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Orders the child folders by display text (case ignored), and with recursive their children too.
+    /// </summary>
+    public void Sort(bool recursive)
+    {
+        Sort((a, b) => string.Compare(a.DisplayText, b.DisplayText, StringComparison.CurrentCultureIgnoreCase), recursive);
+    }
+
+    public void Sort(Comparison<FolderTree> comparison, bool recursive)
+    {
+        Folders.Sort(comparison);
+        if (recursive)
+        {
+            foreach (FolderTree folder in Folders)
+            {
+                folder.Sort(comparison, true);
+            }
+        }
+    }
+}
+
+/// <summary>
+/// What a mailbox folder is for, where the connector knows it.
+/// </summary>
+internal enum FolderPurpose
+{
+    None = 0,
+    SentItems = 1,
+}
