@@ -5,6 +5,8 @@ using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 using RalviRio.ServiceFoundation;
+using UserRights2 = RalviRio.Common.Types.UserRights;
+using LoginPrivileges = LoginPrivilege;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost
 {

@@ -13,6 +13,8 @@ using RalviRio.Common.Types;
 using RalviRio.ServiceFoundation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using UserRights2 = RalviRio.Common.Types.UserRights;
+using LoginPrivileges = LoginPrivilege;
 
 /// <summary>
 /// The strongly typed implementation of the RalviRio API.
