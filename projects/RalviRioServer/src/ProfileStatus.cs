@@ -1,0 +1,16 @@
+/*
+ * The run state of one archiving profile (ProfileStatusList): its last result, and whether a server
+ * worker is running it now and how far it is.
+ */
+using RalviRio.Common.WorkerFramework;
+
+internal sealed class ProfileStatus
+{
+	public long ProfileID { get; set; }
+
+	public ManagedWorkerResultType LastResultType { get; set; }
+
+	public bool IsRunning { get; set; }
+
+	public int ProgressPercentage { get; set; }
+}
