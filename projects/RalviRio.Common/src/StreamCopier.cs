@@ -39,6 +39,14 @@ public static class StreamCopier
 		source.CopyTo(destination);
 	}
 
+	/// <summary>
+	/// Copies length bytes; throws EndOfStreamException where the source ends before.
+	/// </summary>
+	public static void Copy(Stream source, Stream destination, long length)
+	{
+		StreamHelper.Copy(source, destination, length);
+	}
+
 	public static void CopyTo(Stream source, Stream destination)
 	{
 		source.CopyTo(destination);

@@ -17,6 +17,16 @@ namespace RalviRio.Core
 		{
 		}
 
+		/// <summary>
+		/// A stream holding a copy of the bytes, positioned at its start.
+		/// </summary>
+		public MSMemoryStream(byte[] buffer)
+			: base(buffer.Length)
+		{
+			Write(buffer, 0, buffer.Length);
+			Position = 0;
+		}
+
 		public void Serialize(BinaryWriter writer)
 		{
 			writer.Write(Length);
