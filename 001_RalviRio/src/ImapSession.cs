@@ -214,7 +214,7 @@ internal sealed class ImapSession
                                 goto case "XBADARGS";
 
                             if (_connlog != null)
-                                ((ILogWriter)_connlog).Level = LogLevel.Debug;
+                                ((Rebex.ILogWriter)_connlog).Level = LogLevel.Debug;
                             string response;
                             try
                             {
@@ -223,7 +223,7 @@ internal sealed class ImapSession
                             finally
                             {
                                 if (_connlog != null)
-                                    ((ILogWriter)_connlog).Level = LogLevel.Verbose;
+                                    ((Rebex.ILogWriter)_connlog).Level = LogLevel.Verbose;
                             }
 
                             byte[] decoded;
