@@ -46,7 +46,7 @@ namespace RalviRio.Tests.Rebex
 
 					imap.SelectFolder(folder);
 					ImapMessageCollection list = imap.GetMessageList(ImapListFields.Envelope);
-					Assert.Equal(1, list.Count);
+					Assert.Single(list);
 					Assert.Equal("Quarterly report", list[0].Subject);
 					Assert.Equal("alice@example.org", list[0].From[0].Address);
 
@@ -59,6 +59,31 @@ namespace RalviRio.Tests.Rebex
 					imap.SelectFolder("INBOX");
 					imap.DeleteFolder(folder);
 					imap.Disconnect();
+				}
+			}
+		}
+
+		[Fact]
+		public void PurgingTheLastMessageLeavesAnEmptyFolder()
+		{
+			string folder = "RR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			using (Imap imap = Connect())
+			{
+				imap.CreateFolder(folder);
+				try
+				{
+					imap.SelectFolder(folder);
+					string uniqueId = imap.StoreMessage(folder, new MemoryStream(Encoding.ASCII.GetBytes("Subject: gone\r\n\r\nbye\r\n")));
+					imap.DeleteMessage(uniqueId);
+					imap.Purge();
+
+					Assert.Equal(0, imap.CurrentFolder.TotalMessageCount);
+					Assert.Empty(imap.GetMessageList());
+				}
+				finally
+				{
+					imap.SelectFolder("INBOX");
+					imap.DeleteFolder(folder);
 				}
 			}
 		}

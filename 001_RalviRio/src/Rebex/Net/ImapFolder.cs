@@ -307,11 +307,11 @@ namespace Rebex.Net
 					_UIDValidity = ImapTools.ToUInt32(val, 0);
 					break;
 
-				// Each EXPUNGE lowers the count by at most one, and only while the parsed number
-				// is below the current count.
+				// Each EXPUNGE lowers the count by at most one, and only when the parsed number
+				// is a message of the current count.
 				case "EXPUNGE":
 					int expunged = ImapTools.ToInt32(val, int.MaxValue);
-					if (expunged < _countMessage)
+					if (expunged <= _countMessage)
 						_countMessage--;
 					break;
 			}
