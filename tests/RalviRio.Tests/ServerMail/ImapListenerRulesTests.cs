@@ -82,6 +82,36 @@ namespace RalviRio.Tests.ServerMail
 			Assert.Null(ImapFolderNames.ImapFolderToRalviRioFolder("Inbox//Mail"));
 		}
 
+		[Fact]
+		public void CommandArgumentsAreSplitIntoAtomsStringsListsAndLiterals()
+		{
+			var blobs = new System.Collections.Generic.List<byte[]> { System.Text.Encoding.UTF8.GetBytes("p\u00e4ss") };
+			var args = new ImapResponseList(
+				new ResponseParser("LOGIN \"j\\\"o\\\\e\" {0} NIL (FLAGS BODY.PEEK[HEADER.FIELDS (From Subject)])"),
+				blobs, false, System.Text.Encoding.UTF8);
+
+			Assert.Equal(5, args.Count);
+			Assert.Equal("LOGIN", args.GetStringNode(0));
+			Assert.Equal("j\"o\\e", args.GetStringNode(1));
+			Assert.Equal("p\u00e4ss", args.GetStringNode(2));
+			Assert.Null(args.GetNode(3));
+			var items = (ImapResponseList)args.GetNode(4);
+			Assert.Equal(2, items.Count);
+			Assert.Equal("FLAGS", items.GetStringNode(0));
+			// the header field list belongs to the fetch item
+			Assert.Equal("BODY.PEEK[HEADER.FIELDS (From Subject)]", items.GetStringNode(1));
+		}
+
+		[Theory]
+		[InlineData("FETCH 1 (FLAGS")]
+		[InlineData("FETCH 1 FLAGS)")]
+		[InlineData("LOGIN \"unterminated")]
+		public void MalformedCommandArgumentsAreRefused(string command)
+		{
+			Assert.Throws<global::Rebex.Net.ImapException>(() =>
+				new ImapResponseList(new ResponseParser(command), new System.Collections.Generic.List<byte[]>(), false, System.Text.Encoding.UTF8));
+		}
+
 		private static ImapMessageList Messages(params long[] mids)
 		{
 			ImapMessageList list = new ImapMessageList();
