@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # IMAP and POP3 server for the tests: Debian's dovecot on localhost:143 (IMAP) and :110 (POP3) with one test account
-# (user "rrtest", password "rrtest"), plaintext login allowed, mail in a maildir under /var/tmp/rr-dovecot.
+# (user "rrtest", password "rrtest"), plaintext login allowed, STARTTLS/993 with the Debian snakeoil certificate,
+# mail in a maildir under /var/tmp/rr-dovecot.
 # Idempotent: installs only when missing, rewrites its own config, (re)starts dovecot.
 set -euo pipefail
 export DEBIAN_FRONTEND=noninteractive
@@ -21,7 +22,7 @@ cat > /etc/dovecot/local.conf <<CONF
 protocols = imap pop3
 pop3_uidl_format = %08Xu%08Xv
 listen = 127.0.0.1
-ssl = no
+ssl = yes
 disable_plaintext_auth = no
 auth_mechanisms = plain login
 mail_location = maildir:~/Maildir

@@ -229,11 +229,6 @@ namespace Rebex.Net
 				verifier.Verify(host, certificate == null ? null : new X509Certificate2(certificate), chain, errors));
 			try
 			{
-				if (Timeout > 0)
-				{
-					_ssl.ReadTimeout = Timeout;
-					_ssl.WriteTimeout = Timeout;
-				}
 				_ssl.AuthenticateAsClient(host, p.ClientCertificates ?? new X509CertificateCollection(), p.GetSslProtocols(), false);
 			}
 			catch (AuthenticationException ex)

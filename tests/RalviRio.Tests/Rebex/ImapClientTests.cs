@@ -89,6 +89,28 @@ namespace RalviRio.Tests.Rebex
 		}
 
 		[Fact]
+		public void StartTlsSecuresTheSessionOnlyForAnAcceptedCertificate()
+		{
+			// dovecot's certificate is Debian's self-signed snakeoil one
+			using (Imap imap = new Imap())
+			{
+				imap.Timeout = 20000;
+				imap.Settings.SslServerCertificateVerifier = CertificateVerifier.AcceptAll;
+				imap.Connect(Host, Port, SslMode.Explicit);
+				Assert.True(imap.IsSecured);
+				imap.Login("rrtest", "rrtest");
+				Assert.NotEmpty(imap.GetFolderList());
+				imap.Disconnect();
+			}
+			using (Imap imap = new Imap())
+			{
+				imap.Timeout = 20000;
+				Assert.Throws<TlsException>(() => imap.Connect(Host, Port, SslMode.Explicit));
+				Assert.False(imap.IsConnected);
+			}
+		}
+
+		[Fact]
 		public void WrongPasswordIsRefusedByTheServer()
 		{
 			using (Imap imap = new Imap())
