@@ -53,6 +53,14 @@ public static class StreamCopier
 	}
 
 	/// <summary>
+	/// The hash of the whole stream (as StreamHelper.ComputeHash).
+	/// </summary>
+	public static string ComputeHash(Stream stream)
+	{
+		return StreamHelper.ComputeHash(stream);
+	}
+
+	/// <summary>
 	/// The rest of the stream as a byte array.
 	/// </summary>
 	public static byte[] ToByteArray(Stream stream)

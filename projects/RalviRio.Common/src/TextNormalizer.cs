@@ -46,6 +46,38 @@ public static class TextNormalizer
 	}
 
 	/// <summary>
+	/// The pattern with each {name} replaced by replacer(name); "{{" and "}}" stand for the braces themselves.
+	/// </summary>
+	public static string FormatWithNamedPlaceholders(string pattern, Func<string, string> replacer)
+	{
+		if (pattern == null)
+			return null;
+		var sb = new System.Text.StringBuilder(pattern.Length);
+		for (int i = 0; i < pattern.Length; i++)
+		{
+			char c = pattern[i];
+			if ((c == '{' || c == '}') && i + 1 < pattern.Length && pattern[i + 1] == c)
+			{
+				sb.Append(c);
+				i++;
+			}
+			else if (c == '{')
+			{
+				int end = pattern.IndexOf('}', i + 1);
+				if (end < 0)
+					throw new FormatException("Unclosed placeholder in '" + pattern + "'.");
+				sb.Append(replacer(pattern.Substring(i + 1, end - i - 1)));
+				i = end;
+			}
+			else
+			{
+				sb.Append(c);
+			}
+		}
+		return sb.ToString();
+	}
+
+	/// <summary>
 	/// The text as one cell of tab-separated clipboard data: tabs and line breaks become spaces.
 	/// </summary>
 	public static string FormatForClipboard(string s)

@@ -22,4 +22,16 @@ namespace RalviRio.Tests.Common
             Assert.False(FolderPath.FoldersInSameArchive("jdoe/Inbox", "jdoe2/Inbox"));
         }
     }
+
+        [Fact]
+        public void ProfileFolderFilterIncludesAndExcludesSubtrees()
+        {
+            string[] include = { "Inbox" };
+            string[] exclude = { "inbox/Spam" };
+            Assert.True(FolderPathHelper.IsFolderIncluded_IgnoreCase("Inbox/Customers", include, exclude));
+            Assert.False(FolderPathHelper.IsFolderIncluded_IgnoreCase("Inbox/Spam/Old", include, exclude));
+            Assert.False(FolderPathHelper.IsFolderIncluded_IgnoreCase("Drafts", include, exclude));
+            Assert.True(FolderPathHelper.IsFolderIncluded_IgnoreCase("Drafts", new string[0], exclude));
+        }
+    }
 }
