@@ -21,7 +21,6 @@ namespace RalviRio.Tests.Common
             Assert.False(FolderPath.StartsWith("jdoe/Inbox2", "jdoe/Inbox"));
             Assert.False(FolderPath.FoldersInSameArchive("jdoe/Inbox", "jdoe2/Inbox"));
         }
-    }
 
         [Fact]
         public void ProfileFolderFilterIncludesAndExcludesSubtrees()
