@@ -21,5 +21,16 @@ namespace RalviRio.Tests.Common
             Assert.False(FolderPath.StartsWith("jdoe/Inbox2", "jdoe/Inbox"));
             Assert.False(FolderPath.FoldersInSameArchive("jdoe/Inbox", "jdoe2/Inbox"));
         }
+
+        [Fact]
+        public void ProfileFolderFilterIncludesAndExcludesSubtrees()
+        {
+            string[] include = { "Inbox" };
+            string[] exclude = { "inbox/Spam" };
+            Assert.True(FolderPathHelper.IsFolderIncluded_IgnoreCase("Inbox/Customers", include, exclude));
+            Assert.False(FolderPathHelper.IsFolderIncluded_IgnoreCase("Inbox/Spam/Old", include, exclude));
+            Assert.False(FolderPathHelper.IsFolderIncluded_IgnoreCase("Drafts", include, exclude));
+            Assert.True(FolderPathHelper.IsFolderIncluded_IgnoreCase("Drafts", new string[0], exclude));
+        }
     }
 }
