@@ -325,7 +325,8 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 					exec.AppendSqlStatements( s );
 					exec.Execute( true );
 				}
-				if( enableEncryption )
+				// the DbCrypt plugin ships with the program's own Firebird; a system Firebird has none
+				if( enableEncryption && File.Exists( Firebird4ClientLibraryPath ) )
 				{
 					EnableEncryption( fullPath, null );
 				}
