@@ -9,6 +9,7 @@ using Xunit;
 namespace RalviRio.Tests.Storage
 {
     /// <summary>The stores' Firebird databases on the embedded engine (.ci/services/firebird.sh installs it).</summary>
+    [Collection("EmbeddedFirebird")]
     public class FirebirdStoreTests
     {
         static string Schema(string resourceName)
@@ -21,6 +22,7 @@ namespace RalviRio.Tests.Storage
 
         static string CreateDatabase(string resourceName)
         {
+            EmbeddedFirebird.Use();
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".fdb");
             var cs = new FbConnectionStringBuilder
             {
