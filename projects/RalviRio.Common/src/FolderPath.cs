@@ -118,6 +118,11 @@ public static class FolderPath
 		return Build(names.Select(EncodePart).ToArray());
 	}
 
+	public static string FromPath(params string[] names)
+	{
+		return FromPath((IEnumerable<string>)names);
+	}
+
 	public static string Join(IEnumerable<string> names)
 	{
 		return FromPath(names);
@@ -191,6 +196,11 @@ public static class FolderPathHelper
 	{
 		return FolderPath.FromPath(names);
 	}
+
+	public static string FromPath(params string[] names)
+	{
+		return FolderPath.FromPath(names);
+	}
 }
 
 /// <summary>
@@ -214,6 +224,11 @@ public static class FolderFilter
 	}
 
 	public static string FromPath(IEnumerable<string> names)
+	{
+		return FolderPath.FromPath(names);
+	}
+
+	public static string FromPath(params string[] names)
 	{
 		return FolderPath.FromPath(names);
 	}
