@@ -2204,7 +2204,7 @@ internal static class ApiMethods
 		return service.JobAddOrUpdate(jobschedule);
 	}
 
-	private static ScheduleType DetectRecurrenceKind(DateTime? date, int? interval, string time, string dayOfWeek, string dayOfMonth)
+	private static ScheduleKind DetectRecurrenceKind(DateTime? date, int? interval, string time, string dayOfWeek, string dayOfMonth)
 	{
 		bool hasDate = date != null;
 		bool hasInterval = interval != null;
@@ -2224,7 +2224,7 @@ internal static class ApiMethods
 						"Invalid Arguments. " +
 						"When specifying date the dayOfWeek and dayOfMonth argument are not allowed.");
 				}
-				return ScheduleType.Once;
+				return ScheduleKind.Once;
 			}
 			if (hasInterval)
 			{
@@ -2234,13 +2234,13 @@ internal static class ApiMethods
 						"Invalid Arguments. " +
 						"When specifying date the dayOfWeek and dayOfMonth argument are not allowed.");
 				}
-				return ScheduleType.Interval;
+				return ScheduleKind.Interval;
 			}
 			if (hasTime)
 			{
-				if (!hasDayOfWeek && !hasDayOfMonth) return ScheduleType.Daily;
-				if (hasDayOfWeek && !hasDayOfMonth) return ScheduleType.Weekly;
-				if (hasDayOfMonth) return ScheduleType.Monthly;
+				if (!hasDayOfWeek && !hasDayOfMonth) return ScheduleKind.Daily;
+				if (hasDayOfWeek && !hasDayOfMonth) return ScheduleKind.Weekly;
+				if (hasDayOfMonth) return ScheduleKind.Monthly;
 			}
 		}
 		else
@@ -2249,7 +2249,7 @@ internal static class ApiMethods
 				"Invalid Arguments. " +
 				"Exactly one of the date, time or interval argument must be specified.");
 		}
-		return ScheduleType.Unknown;
+		return ScheduleKind.Unknown;
 	}
 
 	private static JobSchedule CreateSchedule(DateTime? date, int? interval, string time, string dayOfWeek,
@@ -2264,7 +2264,7 @@ internal static class ApiMethods
 		};
 		switch (recurrenceKind)
 		{
-			case ScheduleType.Interval:
+			case ScheduleKind.Interval:
 
 				ArgumentValidator.PositiveNonZeroInteger(interval.Value, "interval");
 				var validIntervals = JobSchedule.ValidIntervals();
@@ -2276,22 +2276,22 @@ internal static class ApiMethods
 				schedule.Interval = interval;
 				break;
 
-			case ScheduleType.Once:
+			case ScheduleKind.Once:
 				schedule.Date = date;
 				break;
 
-			case ScheduleType.Daily:
+			case ScheduleKind.Daily:
 				ArgumentValidator.String(time, "time");
 				schedule.Time = TimeSpan.ParseExact(time, @"hh\:mm\:ss", CultureInfo.InvariantCulture);
 				break;
 
-			case ScheduleType.Weekly:
+			case ScheduleKind.Weekly:
 				ArgumentValidator.String(time, "time");
 				schedule.DayOfWeek = ParseDayOfWeek(dayOfWeek, "dayOfWeek");
 				schedule.Time = TimeSpan.ParseExact(time, @"hh\:mm\:ss", CultureInfo.InvariantCulture);
 				break;
 
-			case ScheduleType.Monthly:
+			case ScheduleKind.Monthly:
 				ArgumentValidator.String(time, "time");
 				ArgumentValidator.StringOrNull(dayOfWeek, "dayOfWeek");
 				ArgumentValidator.String(dayOfMonth, "dayOfMonth");
@@ -2321,7 +2321,7 @@ internal static class ApiMethods
 				}
 				schedule.Time = TimeSpan.ParseExact(time, @"hh\:mm\:ss", CultureInfo.InvariantCulture);
 				break;
-			case ScheduleType.Unknown:
+			case ScheduleKind.Unknown:
 			default:
 				throw new ArgumentException("Unknown recurrence");
 

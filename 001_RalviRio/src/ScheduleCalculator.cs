@@ -137,15 +137,15 @@ internal sealed class ScheduleCalculator
 		afterUtc = TruncateSeconds(afterUtc).AddSeconds(1.0);
 		switch (_schedule.Kind)
 		{
-			case ScheduleType.Once:
+			case ScheduleKind.Once:
 				return InternalGetOnce(afterUtc);
-			case ScheduleType.Interval:
+			case ScheduleKind.Interval:
 				return InternalGetInterval(afterUtc);
-			case ScheduleType.Daily:
+			case ScheduleKind.Daily:
 				return InternalGetDaily(afterUtc);
-			case ScheduleType.Weekly:
+			case ScheduleKind.Weekly:
 				return InternalGetWeekly(afterUtc);
-			case ScheduleType.Monthly:
+			case ScheduleKind.Monthly:
 				return InternalGetMonthly(afterUtc);
 		}
 		throw new Exception("Unknown Kind. Invalid Schedule!");

@@ -105,17 +105,17 @@ internal sealed class JobTelemetry : TelemetryProviderBase
 			scheduleResult["timeZoneId"] = job.JobSchedule.TimeZoneID;
 
 
-			if (job.JobSchedule.Kind == ScheduleType.Interval)
+			if (job.JobSchedule.Kind == ScheduleKind.Interval)
 			{
 				scheduleResult["interval"] = job.JobSchedule.Interval!.GetValueOrDefault();
 			}
 
-			if (job.JobSchedule.Kind == ScheduleType.Monthly)
+			if (job.JobSchedule.Kind == ScheduleKind.Monthly)
 			{
 				scheduleResult["dayOfMonth"] = job.JobSchedule.__JsonDayOfMonth;
 			}
 
-			if (job.JobSchedule.Kind == ScheduleType.Weekly)
+			if (job.JobSchedule.Kind == ScheduleKind.Weekly)
 			{
 				scheduleResult["dayOfWeek"] = job.JobSchedule.__JsonDayOfWeek;
 			}

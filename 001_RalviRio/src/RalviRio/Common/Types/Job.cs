@@ -4,7 +4,7 @@
  * read and write fields in the same order. Only members marked with JsonProperty reach JSON, so
  * LastJobResultID and LastResultType travel only in the binary form. The enabled flag is not
  * stored in JSON on its own but read from the attached schedule. The binary form places the
- * schedule last and hands it to ManagedJobSchedule, so a job record and its schedule always move
+ * schedule last and hands it to JobSchedule, so a job record and its schedule always move
  * as one unit.
  */
 namespace RalviRio.Common.Types
@@ -171,7 +171,7 @@ namespace RalviRio.Common.Types
         /// Gets or sets the schedule of this job.
         /// </summary>
         [JsonProperty("schedule")]
-        public ManagedJobSchedule JobSchedule { get; set; }
+        public JobSchedule JobSchedule { get; set; }
 
         /// <summary>
         /// Serializes this object.
@@ -264,7 +264,7 @@ namespace RalviRio.Common.Types
             // The integer is cast without range checks, so an unknown value becomes an undefined
             // enum member rather than an error.
             j.LastResultType = (ManagedWorkerResultType)reader.ReadInt32();
-            j.JobSchedule = ManagedJobSchedule.Deserialize(reader);
+            j.JobSchedule = JobSchedule.Deserialize(reader);
 
             return j;
         }

@@ -23,7 +23,7 @@ namespace RalviRio.Common.Types
         private static readonly int[] Intervals = { 5, 10, 15, 30, 60, 120, 180, 240, 360, 480, 720 };
 
         [JsonProperty("kind")]
-        public ScheduleType Kind { get; set; }
+        public ScheduleKind Kind { get; set; }
 
         [JsonProperty("enabled")]
         public bool Enabled { get; set; }
@@ -70,15 +70,15 @@ namespace RalviRio.Common.Types
 
                 switch (Kind)
                 {
-                    case ScheduleType.Once:
+                    case ScheduleKind.Once:
                         return Date != null;
-                    case ScheduleType.Interval:
+                    case ScheduleKind.Interval:
                         return Interval != null && Intervals.Contains(Interval.Value);
-                    case ScheduleType.Daily:
+                    case ScheduleKind.Daily:
                         return Time != null;
-                    case ScheduleType.Weekly:
+                    case ScheduleKind.Weekly:
                         return Time != null && DayOfWeek != null;
-                    case ScheduleType.Monthly:
+                    case ScheduleKind.Monthly:
                         return Time != null;
                     default:
                         return false;
@@ -121,15 +121,15 @@ namespace RalviRio.Common.Types
             string time = Time != null ? new DateTime(Time.Value.Ticks).ToString("t", CultureInfo.CurrentCulture) : null;
             switch (Kind)
             {
-                case ScheduleType.Once:
+                case ScheduleKind.Once:
                     return Date != null ? "Once on " + Date.Value.ToString("g", CultureInfo.CurrentCulture) : "Once";
-                case ScheduleType.Interval:
+                case ScheduleKind.Interval:
                     return Interval != null ? "Every " + FormatMinutes(Interval.Value) : "Interval";
-                case ScheduleType.Daily:
+                case ScheduleKind.Daily:
                     return "Daily at " + time;
-                case ScheduleType.Weekly:
+                case ScheduleKind.Weekly:
                     return "Weekly on " + DayOfWeek + " at " + time;
-                case ScheduleType.Monthly:
+                case ScheduleKind.Monthly:
                     string day = DayOfMonth != null ? DayOfMonth.Value.ToString(CultureInfo.CurrentCulture) : "last";
                     return "Monthly on the " + day + (DayOfWeek != null ? " " + DayOfWeek : ". day") + " at " + time;
                 default:
@@ -180,7 +180,7 @@ namespace RalviRio.Common.Types
             }
 
             JobSchedule schedule = new JobSchedule();
-            schedule.Kind = (ScheduleType)reader.ReadInt32();
+            schedule.Kind = (ScheduleKind)reader.ReadInt32();
             schedule.Enabled = reader.ReadBoolean();
             schedule.TimeZoneID = SerializationHelper.ReadString(reader);
             schedule.StartDateUtc = DateTime.FromBinary(reader.ReadInt64());
