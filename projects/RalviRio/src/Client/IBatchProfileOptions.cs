@@ -1,0 +1,6 @@
+/// <summary>
+/// A batch profile with options of its own.
+/// </summary>
+internal interface IBatchProfileOptions
+{
+}

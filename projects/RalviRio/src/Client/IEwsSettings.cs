@@ -1,0 +1,6 @@
+/// <summary>
+/// A profile that connects through Exchange Web Services.
+/// </summary>
+internal interface IEwsSettings
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A profile with the settings of a mail server.
+/// </summary>
+internal interface IMailServerSettings
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A profile that connects to a server outside.
+/// </summary>
+internal interface IOutboundConnectionInfo
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A profile whose connection may be secured (TLS).
+/// </summary>
+internal interface ISecureConnectionInfo
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A profile whose settings can be tested before saving.
+/// </summary>
+internal interface ITestableProfile
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A profile with a connection timeout.
+/// </summary>
+internal interface ITimeoutOption
+{
+}
