@@ -225,3 +225,29 @@ public static class BinaryReaderHelper
 		return BinaryStringReader.MSReadDateTimeUtc(reader);
 	}
 }
+
+/// <summary>
+/// The client's name of BinaryStringWriter.
+/// </summary>
+public static class BinaryWriterHelper
+{
+	public static void MSWriteString(BinaryWriter writer, string value)
+	{
+		BinaryStringWriter.MSWriteString(writer, value);
+	}
+
+	public static void MSWriteBinaryString(BinaryWriter writer, RalviRio.Core.MSBinaryString value)
+	{
+		BinaryStringWriter.MSWriteBinaryString(writer, value);
+	}
+
+	public static void MSWriteBytes(BinaryWriter writer, byte[] value)
+	{
+		BinaryStringWriter.MSWriteBytes(writer, value);
+	}
+
+	public static void MSWriteDateTimeUtc(BinaryWriter writer, DateTime value)
+	{
+		BinaryStringWriter.MSWriteDateTimeUtc(writer, value);
+	}
+}
