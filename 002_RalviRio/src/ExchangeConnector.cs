@@ -6,7 +6,7 @@ using RalviRio.Connectors.ExportCommon;
 using SR = RalviRio.Connectors.Exchange.SR;
 using RalviRio.Core;
 
-internal sealed class ExchangeConnector : ConnectorBase
+internal sealed class ExchangeConnector : Connector
 {
 	private ImportProfilePresets importProfilePresets;
 
@@ -35,17 +35,17 @@ internal sealed class ExchangeConnector : ConnectorBase
 		return "Exchange";
 	}
 
-	public override ImportProfile CreateImportProfile(ConnectorHost host)
+	public override ImportProfile2 CreateImportProfile(IServerContext host)
 	{
 		return new ExchangeImportProfile(host, importProfilePresets);
 	}
 
-	public override BatchImportProfile CreateBatchImportProfile(ConnectorHost host)
+	public override ImportProfileBase CreateBatchImportProfile(IServerContext host)
 	{
 		return new ExchangeBatchImportProfile(host);
 	}
 
-	public override ExportProfile CreateExportProfile(ConnectorHost host)
+	public override ExportProfile CreateExportProfile(IServerContext host)
 	{
 		return new ExchangeExportProfile(host);
 	}

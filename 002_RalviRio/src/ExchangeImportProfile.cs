@@ -12,7 +12,7 @@ using SR = RalviRio.Connectors.Exchange.SR;
 <summary>Stores properties of an Exchange Import Profile.</summary>
 **/
 internal sealed class ExchangeImportProfile :
-	ImportProfile,
+	ImportProfile2,
 	IConnectionDebugLog,
 	IExchangeMailboxSettings,
 	IEwsSettings,
@@ -23,7 +23,7 @@ internal sealed class ExchangeImportProfile :
 	ITestableProfile,
 	ISecureConnectionInfo
 {
-	public static ExchangeImportProfile Create(ConnectorHost profileHost, String owner, HostType hostType, String host, String mailAddress, String userName, String password, bool ignoreSSLPolicyErrors)
+	public static ExchangeImportProfile Create(IServerContext profileHost, String owner, HostType hostType, String host, String mailAddress, String userName, String password, bool ignoreSSLPolicyErrors)
 	{
 		return new ExchangeImportProfile(profileHost) {
 			Owner = owner,
@@ -36,7 +36,7 @@ internal sealed class ExchangeImportProfile :
 		};
 	}
 
-	public ExchangeImportProfile(ConnectorHost host)
+	public ExchangeImportProfile(IServerContext host)
 		: base(host)
 	{
 		Protocol = "HTTPS";
@@ -45,7 +45,7 @@ internal sealed class ExchangeImportProfile :
 		}
 	}
 
-	public ExchangeImportProfile(ConnectorHost host, ImportProfilePresets presets)
+	public ExchangeImportProfile(IServerContext host, ImportProfilePresets presets)
 		: this(host)
 	{
 		if (presets == ImportProfilePresets.PublicFolders) {
@@ -86,7 +86,7 @@ internal sealed class ExchangeImportProfile :
 		}
 	}
 
-	protected override ConnectorBase CreateConnector()
+	protected override Connector CreateConnector()
 	{
 		return new ExchangeConnector();
 	}
