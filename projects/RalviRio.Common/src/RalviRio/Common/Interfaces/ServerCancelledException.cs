@@ -18,7 +18,7 @@ namespace RalviRio.Common.Interfaces
 	/// A cancellation that is not reported to the user.
 	/// </summary>
 	[Serializable]
-	public class SilentServerCancelledException : ServerCancelledException
+	public class SilentServerCancelledException : OperationCanceledException
 	{
 	}
 
