@@ -53,7 +53,7 @@ namespace Rebex.Mail
 			else if (message != null)
 			{
 				if (message.Message != null)
-					message.Message.WriteTo(m);
+					message.Message.WriteTo(MimeUtil2.Format, m);
 				FileName = entity.ContentDisposition != null ? entity.ContentDisposition.FileName : null;
 			}
 			_data = m.ToArray();
@@ -266,7 +266,7 @@ namespace Rebex.Mail
 		public void Save(Stream output)
 		{
 			Join();
-			_message.WriteTo(output);
+			_message.WriteTo(MimeUtil2.Format, output);
 		}
 
 		public void Save(string fileName)
@@ -301,7 +301,7 @@ namespace Rebex.Mail
 		{
 			using (MemoryStream m = new MemoryStream())
 			{
-				message.WriteTo(m);
+				message.WriteTo(MimeUtil2.Format, m);
 				m.Position = 0;
 				return MimeKit.MimeMessage.Load(m);
 			}

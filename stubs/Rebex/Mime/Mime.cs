@@ -28,6 +28,19 @@ namespace Rebex
 
 namespace Rebex.Mime
 {
+	internal static class MimeUtil2
+	{
+		/// <summary>MimeKit's writing options with CRLF line ends, as mail is written on the wire and in files.</summary>
+		public static readonly MimeKit.FormatOptions Format = CreateFormat();
+
+		private static MimeKit.FormatOptions CreateFormat()
+		{
+			MimeKit.FormatOptions format = MimeKit.FormatOptions.Default.Clone();
+			format.NewLineFormat = MimeKit.NewLineFormat.Dos;
+			return format;
+		}
+	}
+
 	internal static class MailUtil
 	{
 		/// <summary>The date of the newest Received header (the text after its last ';'), or null.</summary>
@@ -569,7 +582,7 @@ namespace Rebex.Mime
 
 		public virtual void Save(Stream output)
 		{
-			Entity.WriteTo(output);
+			Entity.WriteTo(MimeUtil2.Format, output);
 		}
 
 		public void Load(byte[] data)
@@ -734,7 +747,7 @@ namespace Rebex.Mime
 
 		public override void Save(Stream output)
 		{
-			Message.WriteTo(output);
+			Message.WriteTo(MimeUtil2.Format, output);
 		}
 
 		public MimeMessage Clone()
