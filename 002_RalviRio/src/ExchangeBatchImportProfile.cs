@@ -8,17 +8,17 @@ using RalviRio.Extensions;
 
 using SR = RalviRio.Connectors.Exchange.SR;
 
-internal sealed class ExchangeBatchImportProfile : BatchImportProfile, IConnectionDebugLog, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, ITimeoutOption, IUserListOption, IDirectorySyncOption, IBatchProfileOptions, ISecureConnectionInfo
+internal sealed class ExchangeBatchImportProfile : ImportProfileBase, IConnectionDebugLog, IDeleteConditionSource, IExcludeUnReadOption, ICutOffDateOption, ITimeoutOption, IUserListOption, IDirectorySyncOption, IBatchProfileOptions, ISecureConnectionInfo
 {
 	private List<String> userList = new List<String>();
 
-	public ExchangeBatchImportProfile(ConnectorHost host) : base(host)
+	public ExchangeBatchImportProfile(IServerContext host) : base(host)
 	{
 		Protocol = "HTTPS";
 		UserListExclude = true;
 	}
 
-	protected override ConnectorBase CreateConnector()
+	protected override Connector CreateConnector()
 	{
 		return new ExchangeConnector();
 	}
