@@ -153,6 +153,34 @@ namespace RalviRio.Tests.ServerMail
 		}
 
 		[Fact]
+		public void UidsOfAFolderSurviveInTheServersUidFile()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "rr-uid-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				string file = Path.Combine(dir, "Folder-alice.uidl");
+				ImapMessageList first = Messages(100, 200);
+				UidInfoProvider.ProvideUniqueIdInfo(file, "alice/Inbox", first);
+				ImapMessageList other = Messages(500);
+				UidInfoProvider.ProvideUniqueIdInfo(file, "alice/Sent", other);
+
+				ImapMessageList again = Messages(200, 300);
+				UidInfoProvider.ProvideUniqueIdInfo(file, "alice/Inbox", again);
+
+				Assert.Equal(new[] { 1, 2 }, first.UniqueIdList);
+				Assert.Equal(new[] { 2, 3 }, again.UniqueIdList);
+				Assert.Equal(first.UniqueIdValidity, again.UniqueIdValidity);
+				// each folder keeps its own numbering
+				Assert.Equal(new[] { 1 }, other.UniqueIdList);
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
 		public void EachNewMapGetsANewUidValidity()
 		{
 			ImapMessageList a = Messages(1);
