@@ -367,14 +367,18 @@ namespace Rebex.Net
 					try
 					{
 						int done = 0;
-						while (done < literal.Length)
+						// a literal of a command with a report line (LOGIN's password) stays out of the log
+						using (Logger.HideSensitiveData(reportLine != null))
 						{
-							int n = Math.Min(65536, literal.Length - done);
-							_socket.SendData(literal, done, n);
-							done += n;
-							ResetTimeout();
-							if (literal.Length > 128)
-								RaiseTransferProgress(done, n, literal.Length);
+							while (done < literal.Length)
+							{
+								int n = Math.Min(65536, literal.Length - done);
+								_socket.SendData(literal, done, n);
+								done += n;
+								ResetTimeout();
+								if (literal.Length > 128)
+									RaiseTransferProgress(done, n, literal.Length);
+							}
 						}
 					}
 					finally
