@@ -13,6 +13,8 @@ if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   apt-get install -y -qq "${need[@]}" >/dev/null
 fi
+# TLS uses Debian's self-signed snakeoil certificate (package ssl-cert, which dovecot-core pulls in)
+[ -s /etc/ssl/certs/ssl-cert-snakeoil.pem ] || make-ssl-cert generate-default-snakeoil --force-overwrite
 base=/var/tmp/rr-dovecot
 mkdir -p "$base/mail"
 chown -R "$(id -u dovecot)":"$(id -g dovecot)" "$base" 2>/dev/null || true
@@ -23,6 +25,8 @@ protocols = imap pop3
 pop3_uidl_format = %08Xu%08Xv
 listen = 127.0.0.1
 ssl = yes
+ssl_cert = </etc/ssl/certs/ssl-cert-snakeoil.pem
+ssl_key = </etc/ssl/private/ssl-cert-snakeoil.key
 disable_plaintext_auth = no
 auth_mechanisms = plain login
 mail_location = maildir:~/Maildir
