@@ -16,12 +16,15 @@ internal static class ProductInfo
 
 	public static MSEnv.Environment_ Environment { get; set; } = MSEnv.Environment_.Production;
 
-	public static ClientBranding ClientBranding { get; private set; }
+	/// <summary>
+	/// The loaded client branding; an empty one (all values null) where none was loaded.
+	/// </summary>
+	public static ClientBranding ClientBranding { get; private set; } = new ClientBranding();
 
-	public static bool IsWhitelabel
-	{
-		get { return ClientBranding != null; }
-	}
+	/// <summary>
+	/// True where a client branding was loaded.
+	/// </summary>
+	public static bool IsWhitelabel { get; private set; }
 
 	public static string LicenseID { get; set; }
 
@@ -71,7 +74,7 @@ internal static class ProductInfo
 	/// </summary>
 	public static string GetFullAppName(ProductType productType, bool useBranding)
 	{
-		if (useBranding && ClientBranding?.ClientName != null)
+		if (useBranding && ClientBranding.ClientName != null)
 			return ClientBranding.ClientName;
 		switch (productType)
 		{
@@ -129,5 +132,6 @@ internal static class ProductInfo
 			return;
 		string[] fileNames;
 		ClientBranding = ClientBranding.Load(path, out fileNames);
+		IsWhitelabel = true;
 	}
 }

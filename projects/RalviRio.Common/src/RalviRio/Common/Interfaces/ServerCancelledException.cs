@@ -18,8 +18,12 @@ namespace RalviRio.Common.Interfaces
 	/// A cancellation that is not reported to the user.
 	/// </summary>
 	[Serializable]
-	public class SilentServerCancelledException : ServerCancelledException
+	public class SilentServerCancelledException : OperationCanceledException
 	{
+		public SilentServerCancelledException()
+			: base("The operation was cancelled.")
+		{
+		}
 	}
 
 	/// <summary>
