@@ -20,6 +20,10 @@ namespace RalviRio.Common.Interfaces
 	[Serializable]
 	public class SilentServerCancelledException : OperationCanceledException
 	{
+		public SilentServerCancelledException()
+			: base("The operation was cancelled.")
+		{
+		}
 	}
 
 	/// <summary>
