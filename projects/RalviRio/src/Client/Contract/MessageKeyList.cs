@@ -2,8 +2,8 @@ using RalviRio.Common.Types;
 using System.Collections.Generic;
 
 /// <summary>
-/// A list of MessageIdentifier as the server returns it.
+/// A list of message keys (ItemProviderData) as the server returns it.
 /// </summary>
-public class MessageKeyList : List<MessageIdentifier>
+public class MessageKeyList : List<ItemProviderData>
 {
 }

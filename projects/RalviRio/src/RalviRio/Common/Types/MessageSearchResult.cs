@@ -1,8 +1,10 @@
+using System.Collections.Generic;
+
 namespace RalviRio.Common.Types {
 
 	/// <summary>
-	/// A value of the server's session contract (IRalviRioApi) as the client receives it.
+	/// The messages a search found, as the client receives them (IRalviRioApi.MessageSearch*).
 	/// </summary>
-	public class MessageSearchResult {
+	public class MessageSearchResult : List<SearchResultItem> {
 	}
 }
