@@ -64,6 +64,11 @@ internal sealed class LicenseDetails
         get { return _license?.SupportExpiryDate; }
     }
 
+    public int? MaxNamedUsers
+    {
+        get { return _license?.MaxNamedUsers; }
+    }
+
     public bool IsTrialProductKey
     {
         get { return _license != null && _license.IsServerTrialProductKey; }

@@ -97,4 +97,8 @@ internal static partial class SR
 	public static string RalviRio_RalviRioDoesNotExist(object path) => string.Format("Ralvi rio does not exist: {0}.", path);
 
 	public static string StoreRenewMasterKeyFilegroupFileRenewed(object name) => string.Format("Store renew master key filegroup file renewed: {0}.", name);
+
+	public static string RalviRio_UserAlreadyExists => "User already exists.";
+
+	public static string RalviRio_ConfigErr_NamedUsersLimitReached(object maxNamedUsers) => string.Format("Config err named users limit reached: {0}.", maxNamedUsers);
 }
