@@ -24,15 +24,15 @@ namespace RalviRio.Tests.Config
                 {
                     if (File.Exists("/tmp/.X" + display + "-lock"))
                         continue;
-                    xvfb = Process.Start(new ProcessStartInfo("Xvfb", ":" + display + " -screen 0 1024x768x24 -nolisten tcp") { UseShellExecute = false, RedirectStandardError = true });
-                    xvfb.ErrorDataReceived += (s, e) => { };
-                    xvfb.BeginErrorReadLine();
+                    // Xvfb ends with this process: the shell stops it once this process is gone.
+                    string script = "Xvfb :" + display + " -screen 0 1024x768x24 -nolisten tcp 2>/dev/null & x=$!; "
+                        + "while kill -0 " + Process.GetCurrentProcess().Id + " 2>/dev/null && kill -0 $x 2>/dev/null; do sleep 1; done; kill $x 2>/dev/null";
+                    xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"" + script + "\"") { UseShellExecute = false });
                     for (int i = 0; i < 100 && !File.Exists("/tmp/.X11-unix/X" + display) && !xvfb.HasExited; i++)
                         Thread.Sleep(50);
                     if (xvfb.HasExited)
                         continue;
                     Environment.SetEnvironmentVariable("DISPLAY", ":" + display);
-                    AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { xvfb.Kill(); } catch (InvalidOperationException) { } };
                     return;
                 }
                 throw new InvalidOperationException("No X display and Xvfb could not be started.");
