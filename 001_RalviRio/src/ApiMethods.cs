@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rebex.Security.Certificates;
 using UserRights2 = RalviRio.Common.Types.UserRights;
-using LoginPrivileges = LoginPrivilege;
 
 internal static class ApiMethods
 {

@@ -6,9 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using RenameWarning = ArchiveRenameWarning;
-using RetentionPolicyErrors = RetentionPolicyError;
-using RequiredAction = MessageRequiredAction;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost {
     #region Cloud / Dashboard

@@ -19,7 +19,6 @@ using RalviRio.Security;
 using RalviRio.Compliance;
 using RalviRio.LogCollection;
 using UserRights2 = RalviRio.Common.Types.UserRights;
-using LoginPrivileges = LoginPrivilege;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost
 {

@@ -6,7 +6,6 @@ using RalviRio.Common.Types;
 using RalviRio.Core;
 using RalviRio.ServiceFoundation;
 using UserRights2 = RalviRio.Common.Types.UserRights;
-using LoginPrivileges = LoginPrivilege;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost
 {

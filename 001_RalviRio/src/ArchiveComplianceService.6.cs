@@ -11,7 +11,6 @@ using RalviRio.Common.Types;
 using RalviRio.Core;
 using RalviRio.ServiceFoundation;
 using UserRights2 = RalviRio.Common.Types.UserRights;
-using LoginPrivileges = LoginPrivilege;
 using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost

@@ -10,7 +10,6 @@ using RalviRio.Common.WorkerFramework;
 using RalviRio.Core;
 using RalviRio.Core.Types;
 using RalviRio.ServiceFoundation;
-using RetentionPolicyErrors = RetentionPolicyError;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost {
 

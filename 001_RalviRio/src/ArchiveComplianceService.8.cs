@@ -14,7 +14,6 @@ using RalviRio.ServiceFoundation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UserRights2 = RalviRio.Common.Types.UserRights;
-using LoginPrivileges = LoginPrivilege;
 
 /// <summary>
 /// The strongly typed implementation of the RalviRio API.

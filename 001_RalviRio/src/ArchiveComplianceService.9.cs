@@ -4,7 +4,6 @@ using System.Linq;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
-using RetentionPolicyErrors = RetentionPolicyError;
 using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 using AuthenticationSessionState2 = RalviRio.Common.Communication.AuthenticationSessionState;
 

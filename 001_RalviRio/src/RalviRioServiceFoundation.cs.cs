@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using UserRights2 = RalviRio.Common.Types.UserRights;
-using LoginPrivileges = LoginPrivilege;
 
 /// <summary>
 /// Implements the ISessionHost interface to provide methods for administering the archive store

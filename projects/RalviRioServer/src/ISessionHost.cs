@@ -12,10 +12,6 @@ using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 using UserRights2 = RalviRio.Common.Types.UserRights;
-using LoginPrivileges = LoginPrivilege;
-using RenameWarning = ArchiveRenameWarning;
-using RetentionPolicyErrors = RetentionPolicyError;
-using RequiredAction = MessageRequiredAction;
 
 internal interface ISessionHost<TContext>
 {

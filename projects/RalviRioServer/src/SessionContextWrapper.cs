@@ -9,10 +9,6 @@ using RalviRio.Common;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
-using LoginPrivileges = LoginPrivilege;
-using RenameWarning = ArchiveRenameWarning;
-using RequiredAction = MessageRequiredAction;
-using RetentionPolicyErrors = RetentionPolicyError;
 using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal sealed class SessionContextWrapper<TContext> : SessionContext

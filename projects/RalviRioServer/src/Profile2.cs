@@ -1,0 +1,39 @@
+/*
+ * A stored profile as the service hands it out (ProfileList, ProfileGetInfo): its ID and version,
+ * owner, type ('I' import, 'E' export, 'B' both …), connector, name, settings and the server-side
+ * execution settings (ProfileExecutionSettings in serialized form; null: runs on the client only).
+ * The client calls it ProfileInfo.
+ */
+using Newtonsoft.Json;
+
+[JsonObject(MemberSerialization.OptIn)]
+public sealed class Profile2
+{
+	[JsonProperty("id")]
+	public long? ProfileID { get; set; }
+
+	[JsonProperty("version")]
+	public long? Version { get; set; }
+
+	[JsonProperty("owner")]
+	public string Owner { get; set; }
+
+	public char Type { get; set; }
+
+	[JsonProperty("type")]
+	private string JsonType { get { return Type.ToString(); } set { Type = value[0]; } }
+
+	[JsonProperty("connector")]
+	public string Connector { get; set; }
+
+	[JsonProperty("name")]
+	public string Name { get; set; }
+
+	public RecoveryProperties Properties { get; set; }
+
+	[JsonProperty("details")]
+	private string JsonProperties { get { return Properties?.Serialize(); } set { Properties = value == null ? null : RecoveryProperties.Deserialize(value); } }
+
+	[JsonProperty("serverSideExecution")]
+	public string ServerSideExecution { get; set; }
+}
