@@ -1,0 +1,7 @@
+// Contract data types the server shares with the client live in RalviRio.Common.Types (Common); the server's global-namespace files name them unqualified.
+global using ArchiveJob = RalviRio.Common.Types.ArchiveJob;
+global using ArchivedMessageResult = RalviRio.Common.Types.ArchivedMessageResult;
+global using FolderStatistics = RalviRio.Common.Types.FolderStatistics;
+global using FolderStatItem = RalviRio.Common.Types.FolderStatItem;
+global using MessageArchiveInfo = RalviRio.Common.Types.MessageArchiveInfo;
+global using MessageIdentifier = RalviRio.Common.Types.MessageIdentifier;
