@@ -1,0 +1,38 @@
+/*
+ * A stored credential (CredentialsGet, CredentialGet, CredentialAdd): its ID, kind, description and
+ * its settings (for Microsoft 365 the app's tenant, ID and certificate; for signed envelopes the
+ * signing certificate). The settings are stored in their own serialized form.
+ */
+using System.Collections.Generic;
+using RalviRio.Common.Types;
+
+internal sealed class Credential
+{
+	public long CredentialId { get; set; }
+
+	public CredentialType Type { get; set; }
+
+	public string Description { get; set; }
+
+	public CredentialSetting Setting { get; set; }
+
+	/// <summary>
+	/// The settings as the kind the caller expects; null if they are of another kind.
+	/// </summary>
+	public T SettingAs<T>() where T : CredentialSetting
+	{
+		return Setting as T;
+	}
+}
+
+internal sealed class CredentialList : List<Credential>
+{
+}
+
+/// <summary>
+/// The settings of one kind of credential; each kind reads its own form back with its static Deserialize(string).
+/// </summary>
+internal abstract class CredentialSetting
+{
+	public abstract string Serialize();
+}
