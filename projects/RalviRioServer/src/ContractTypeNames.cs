@@ -5,3 +5,4 @@ global using FolderStatistics = RalviRio.Common.Types.FolderStatistics;
 global using FolderStatItem = RalviRio.Common.Types.FolderStatItem;
 global using MessageArchiveInfo = RalviRio.Common.Types.MessageArchiveInfo;
 global using MessageIdentifier = RalviRio.Common.Types.MessageIdentifier;
+global using DirectoryGroup = RalviRio.Common.Types.DirectoryGroupInfo;
