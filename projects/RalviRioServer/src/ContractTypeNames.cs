@@ -6,3 +6,4 @@ global using FolderStatItem = RalviRio.Common.Types.FolderStatItem;
 global using MessageArchiveInfo = RalviRio.Common.Types.MessageArchiveInfo;
 global using MessageIdentifier = RalviRio.Common.Types.MessageIdentifier;
 global using DirectoryGroup = RalviRio.Common.Types.DirectoryGroupInfo;
+global using PassphraseDescription = RalviRio.Common.Types.PassphraseDescription;
