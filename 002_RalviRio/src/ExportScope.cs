@@ -39,9 +39,9 @@ public abstract class ExportScope : ExportBase
         throw new FormatException("The export scope has an incorrect format.");
     }
 
-    public abstract VirtualFolder CreateVirtualFolder();
+    public abstract override VirtualFolder CreateVirtualFolder();
 
-    public abstract void CopyVirtualFile(VirtualFile source, string destination);
+    public abstract override void CopyVirtualFile(VirtualFile source, string destination);
 
     public static FolderNode CreateBrowseTree(IServerContext host)
     {

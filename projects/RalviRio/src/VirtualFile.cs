@@ -4,7 +4,7 @@ using System;
 /// A file of an export scope's folder tree: a message to export (ProviderData, the scope's key of it)
 /// or a file on disk (PhysicalPath, with its time and length).
 /// </summary>
-internal sealed class VirtualFile
+public sealed class VirtualFile
 {
 	public string Name { get; set; }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// A folder of the tree an export scope builds (ExportScope.CreateVirtualFolder): its subfolders and the files to export.
 /// </summary>
-internal sealed class VirtualFolder
+public sealed class VirtualFolder
 {
 	private readonly List<VirtualFolder> _folders = new List<VirtualFolder>();
 	private readonly List<VirtualFile> _files = new List<VirtualFile>();
