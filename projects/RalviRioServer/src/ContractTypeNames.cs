@@ -7,3 +7,5 @@ global using MessageArchiveInfo = RalviRio.Common.Types.MessageArchiveInfo;
 global using MessageIdentifier = RalviRio.Common.Types.MessageIdentifier;
 global using DirectoryGroup = RalviRio.Common.Types.DirectoryGroupInfo;
 global using PassphraseDescription = RalviRio.Common.Types.PassphraseDescription;
+global using AuditEventRecord = RalviRio.Common.Types.AuditEvent;
+global using RecoveryKey = RalviRio.Common.Security.RecoveryKey;

@@ -1,7 +1,7 @@
 /*
  * The reads and writes the binary records of RalviRio.Common.Types (Job, JobStatus, FileGroupInfo,
- * DirectoryGroupInfo, MSTimeZoneInfo) share: a leading format version byte, strings that may be
- * null (a presence flag, then the string) and DateTime values (their 64-bit binary form, kind
+ * DirectoryGroupInfo, AuditEvent) share: a leading format version byte or type tag, strings that
+ * may be null (a presence flag, then the string) and DateTime values (their 64-bit binary form, kind
  * included).
  */
 using System;
@@ -45,6 +45,37 @@ namespace RalviRio.Common
         public static DateTime ReadDateTime(this BinaryReader reader)
         {
             return DateTime.FromBinary(reader.ReadInt64());
+        }
+
+        public static void WriteDateTime(this BinaryWriter writer, DateTime value)
+        {
+            writer.Write(value);
+        }
+
+        public static void WriteNullableString(this BinaryWriter writer, string value)
+        {
+            writer.WriteNullString(value);
+        }
+
+        public static string ReadNullableString(this BinaryReader reader)
+        {
+            return reader.ReadNullString();
+        }
+    }
+
+    /// <summary>
+    /// The name of a record's type written before its fields (SerializationHelper's signature), checked when read.
+    /// </summary>
+    internal static class BinaryTypeTag
+    {
+        public static void Write(BinaryWriter writer, string tag)
+        {
+            SerializationHelper.WriteSignature(writer, tag);
+        }
+
+        public static void Verify(BinaryReader reader, string tag)
+        {
+            SerializationHelper.RequireSignature(reader, tag);
         }
     }
 }
