@@ -9,3 +9,4 @@ global using DirectoryGroup = RalviRio.Common.Types.DirectoryGroupInfo;
 global using PassphraseDescription = RalviRio.Common.Types.PassphraseDescription;
 global using AuditEventRecord = RalviRio.Common.Types.AuditEvent;
 global using RecoveryKey = RalviRio.Common.Security.RecoveryKey;
+global using FolderTreeNode = RalviRio.Common.Types.FolderTreeNode;

@@ -1,0 +1,48 @@
+/*
+ * One folder of the archive's folder tree (FolderGetChildFolders, GetFirstLevelFolders): its name,
+ * its parent (null for the root, which has no name) and whether it has subfolders; the subfolders
+ * themselves are there only when they were read (ChildFoldersAvailable). FullName is the folder's
+ * path from the root, each name encoded as FolderPath does.
+ */
+namespace RalviRio.Common.Types
+{
+    public sealed class FolderTreeNode
+    {
+        public FolderTreeNode(FolderTreeNode parentFolder, string name, bool hasChildFolders)
+        {
+            ParentFolder = parentFolder;
+            Name = name;
+            HasChildFolders = hasChildFolders;
+        }
+
+        public FolderTreeNode ParentFolder { get; }
+
+        public string Name { get; }
+
+        public bool HasChildFolders { get; private set; }
+
+        public bool ChildFoldersAvailable { get; private set; }
+
+        public FolderTreeNode[] ChildFolders { get; private set; }
+
+        public string FullName
+        {
+            get
+            {
+                if (Name == null)
+                {
+                    return null;
+                }
+                string parentFullName = ParentFolder?.FullName;
+                return parentFullName == null ? FolderPath.EncodePart(Name) : FolderPath.Build(parentFullName, FolderPath.EncodePart(Name));
+            }
+        }
+
+        public void SetChildFolders(FolderTreeNode[] childFolders)
+        {
+            ChildFolders = childFolders;
+            ChildFoldersAvailable = true;
+            HasChildFolders = childFolders.Length != 0;
+        }
+    }
+}
