@@ -4,8 +4,6 @@
  */
 using System.Drawing;
 using System.Windows.Forms;
-using RalviRio.Common.UI;
-using RalviRio.Common.UI.Theming;
 using RalviRio.Controls;
 
 internal static class LayoutHelper

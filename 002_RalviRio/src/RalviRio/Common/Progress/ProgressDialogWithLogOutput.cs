@@ -12,7 +12,6 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using RalviRio.Common.UI;
 using RalviRio.Controls;
 using RalviRio.Resources;
 
