@@ -4,7 +4,6 @@ global using ArchivedMessageResult = RalviRio.Common.Types.ArchivedMessageResult
 global using FolderStatistics = RalviRio.Common.Types.FolderStatistics;
 global using FolderStatItem = RalviRio.Common.Types.FolderStatItem;
 global using MessageArchiveInfo = RalviRio.Common.Types.MessageArchiveInfo;
-global using MessageIdentifier = RalviRio.Common.Types.MessageIdentifier;
 global using DirectoryGroup = RalviRio.Common.Types.DirectoryGroupInfo;
 global using PassphraseDescription = RalviRio.Common.Types.PassphraseDescription;
 global using AuditEventRecord = RalviRio.Common.Types.AuditEvent;

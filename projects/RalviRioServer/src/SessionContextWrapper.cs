@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using RalviRio.Common;
 using RalviRio.Common.Interfaces;
+using RalviRio.Common.Search;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 using UserRights2 = RalviRio.Common.Types.UserRights;

@@ -6,54 +6,56 @@
  */
 using System;
 using System.Collections.Generic;
-using RalviRio.Common.Types;
 
-internal sealed class UserInfo
+namespace RalviRio.Common.Types
 {
-	public string UserName { get; set; }
-
-	public string FullName { get; set; }
-
-	public string DistinguishedName { get; set; }
-
-	public AuthenticationType Auth { get; set; }
-
-	public bool IsAdmin { get; set; }
-
-	public UserRights Rights { get; set; }
-
-	public LoginPrivileges LoginPrivileges { get; set; }
-
-	public MFAStatus MFAStatus { get; set; }
-
-	public FolderAccessList FolderAccessList { get; set; }
-
-	public Dictionary<string, string[]> Mappings { get; set; } = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
-
-	/// <summary>
-	/// Whether the user is the cloud instance's own administrator account.
-	/// </summary>
-	public bool IsCloudArchiveAdmin
+	internal sealed class UserInfo
 	{
-		get { return GetIsCloudArchiveAdmin(IsAdmin, UserName, ProductInfo.ProductType); }
+		public string UserName { get; set; }
+
+		public string FullName { get; set; }
+
+		public string DistinguishedName { get; set; }
+
+		public AuthenticationType Auth { get; set; }
+
+		public bool IsAdmin { get; set; }
+
+		public UserRights Rights { get; set; }
+
+		public LoginPrivileges LoginPrivileges { get; set; }
+
+		public MFAStatus MFAStatus { get; set; }
+
+		public FolderAccessList FolderAccessList { get; set; }
+
+		public Dictionary<string, string[]> Mappings { get; set; } = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>
+		/// Whether the user is the cloud instance's own administrator account.
+		/// </summary>
+		public bool IsCloudArchiveAdmin
+		{
+			get { return GetIsCloudArchiveAdmin(IsAdmin, UserName, ProductInfo.ProductType); }
+		}
+
+		/// <summary>
+		/// An administrator is the cloud archive administrator when the edition reserves the name for its own accounts.
+		/// </summary>
+		public static bool GetIsCloudArchiveAdmin(bool isAdmin, string userName, ProductType productType)
+		{
+			return isAdmin && PasswordHasher.IsCloudSpecialUser(productType, userName);
+		}
 	}
 
-	/// <summary>
-	/// An administrator is the cloud archive administrator when the edition reserves the name for its own accounts.
-	/// </summary>
-	public static bool GetIsCloudArchiveAdmin(bool isAdmin, string userName, ProductType productType)
+	internal sealed class UserList : List<UserInfo>
 	{
-		return isAdmin && PasswordHasher.IsCloudSpecialUser(productType, userName);
-	}
-}
-
-internal sealed class UserList : List<UserInfo>
-{
-	/// <summary>
-	/// The user of that name (ignoring case), or null.
-	/// </summary>
-	public UserInfo FindByUserName(string userName)
-	{
-		return Find(u => string.Equals(u.UserName, userName, StringComparison.OrdinalIgnoreCase));
+		/// <summary>
+		/// The user of that name (ignoring case), or null.
+		/// </summary>
+		public UserInfo FindByUserName(string userName)
+		{
+			return Find(u => string.Equals(u.UserName, userName, StringComparison.OrdinalIgnoreCase));
+		}
 	}
 }

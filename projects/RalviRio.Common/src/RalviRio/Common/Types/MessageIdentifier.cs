@@ -6,6 +6,16 @@ namespace RalviRio.Common.Types
 {
     public sealed class MessageIdentifier
     {
+        public MessageIdentifier()
+        {
+        }
+
+        public MessageIdentifier(int fileGroupID, long storageID)
+        {
+            FileGroupID = fileGroupID;
+            StorageID = storageID;
+        }
+
         public int FileGroupID { get; set; }
 
         public long StorageID { get; set; }
