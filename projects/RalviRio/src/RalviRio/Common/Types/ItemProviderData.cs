@@ -1,6 +1,3 @@
-// The contract (IRalviRioApi) calls the same message key MessageIdentifier.
-global using MessageIdentifier = RalviRio.Common.Types.ItemProviderData;
-
 using System;
 
 namespace RalviRio.Common.Types {
