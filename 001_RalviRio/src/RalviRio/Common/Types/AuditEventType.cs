@@ -1,6 +1,6 @@
 namespace RalviRio.Common.Types
 {
-	internal enum AuditEventType
+	public enum AuditEventType
 	{
 		[AuditEventInfo(AuditUsage.All, "RetentionPoliciesUpdate", IsEnabledLocked = true)]
 		RetentionPoliciesUpdate,

@@ -1,6 +1,6 @@
 namespace RalviRio.Common.Types
 {
-	internal enum AuditLogType
+	public enum AuditLogType
 	{
 		None,
 
