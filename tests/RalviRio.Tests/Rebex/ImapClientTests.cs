@@ -11,6 +11,7 @@ namespace RalviRio.Tests.Rebex
 	/// The in-tree IMAP client against the dovecot that .ci/services/dovecot.sh starts on localhost
 	/// (account rrtest/rrtest; RR_IMAP_HOST and RR_IMAP_PORT point elsewhere).
 	/// </summary>
+	[Collection("Dovecot")]
 	public class ImapClientTests
 	{
 		private static string Host { get { return Environment.GetEnvironmentVariable("RR_IMAP_HOST") ?? "localhost"; } }

@@ -10,6 +10,7 @@ namespace RalviRio.Tests.Rebex
 	/// The POP3 client (over the in-tree POP3 helpers) against the dovecot that .ci/services/dovecot.sh starts on
 	/// localhost (account rrtest/rrtest; RR_POP3_PORT points elsewhere). The message is put there by IMAP APPEND.
 	/// </summary>
+	[Collection("Dovecot")]
 	public class Pop3ClientTests
 	{
 		private static string Host { get { return Environment.GetEnvironmentVariable("RR_IMAP_HOST") ?? "localhost"; } }
