@@ -8,7 +8,6 @@ using RalviRio.Common.Database;
 using RalviRio.Common.Search;
 using RalviRio.Common.Types;
 using RalviRio.Common;
-using RalviRio.Common.Crypto;
 
 public interface IServerContext
 {

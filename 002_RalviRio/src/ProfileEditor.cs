@@ -6,7 +6,6 @@ using RalviRio.Common.Utility;
 using System.Management;
 using RalviRio.Common.Types;
 using System.Security.Cryptography.X509Certificates;
-using RalviRio.Common.Crypto;
 using Microsoft.Exchange.WebServices.Data;
 using Rebex.Imap;
 using RalviRio.Common.Database;

@@ -17,7 +17,7 @@ using RalviRio.Common.Mime;
 /// content store keeps it), its content (as stored, decoded or still transfer-encoded), its child entities, and what
 /// the header says (subject, addresses, date, content type, file name).
 /// </summary>
-internal sealed class EmailValidator : IDisposable
+public sealed class EmailValidator : IDisposable
 {
     private static readonly Regex EmailAddressRegex = new Regex(
         @"^[^@\s""<>(),;:\\\[\]]+@[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?(?:\.[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?)*$",

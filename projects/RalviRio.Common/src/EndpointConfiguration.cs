@@ -6,7 +6,7 @@ using System.Net;
 using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
-internal sealed class EndpointConfiguration
+public sealed class EndpointConfiguration
 {
     private readonly int _defaultPort;
 

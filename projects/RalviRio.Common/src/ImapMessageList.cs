@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// One archived message as the server's IMAP listener lists a folder: where it is stored (file group and
 /// message ID), its date and size, and the IMAP UID the listener gave it.
 /// </summary>
-internal struct ImapMessage
+public struct ImapMessage
 {
     public int Gid;
     public long Mid;
@@ -27,7 +27,7 @@ internal struct ImapMessage
 /// The messages of an archive folder as the IMAP listener sees them, with the folder's UID validity, the UIDs
 /// of the messages (in list order) and the next UID to hand out.
 /// </summary>
-internal sealed class ImapMessageList : List<ImapMessage>
+public sealed class ImapMessageList : List<ImapMessage>
 {
     public int UniqueIdValidity { get; set; }
 

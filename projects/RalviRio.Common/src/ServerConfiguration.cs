@@ -12,7 +12,7 @@ using RalviRio.Common.Types;
 using RalviRio.Core;
 
 [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
-internal sealed class ServerConfiguration
+public sealed class ServerConfiguration
 {
     private static readonly object InstanceLock = new object();
     private static ServerConfiguration instance;

@@ -1,7 +1,7 @@
 /// <summary>
 /// The server's global properties, read and written one by one through the session.
 /// </summary>
-internal sealed class GlobalPropertyStore : PropertyBag
+public sealed class GlobalPropertyStore : PropertyBag
 {
     private readonly SessionContext _service;
 

@@ -12,7 +12,7 @@ using RalviRio.Common.Types;
 using RalviRio.Common.Utility;
 using RalviRio.Core;
 
-internal interface SessionContext
+public interface SessionContext
 {
 	SessionInfo[] ActiveSessionList();
 	string ApiInvoke(Guid terminalID, string methodName, PropertyBag args);
