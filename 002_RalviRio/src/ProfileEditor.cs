@@ -7,7 +7,6 @@ using System.Management;
 using RalviRio.Common.Types;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Exchange.WebServices.Data;
-using Rebex.Imap;
 using RalviRio.Common.Database;
 using Microsoft.Identity.Client;
 using RalviRio.Common;

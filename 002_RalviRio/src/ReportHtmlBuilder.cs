@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using RalviRio.Common.Dialogs;
-using RalviRio.Common.Services;
 
 internal static class ReportHtmlBuilder
 {

@@ -8,7 +8,6 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using RalviRio.Common.Resources;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Modules;
 using RalviRio.Common.Types;

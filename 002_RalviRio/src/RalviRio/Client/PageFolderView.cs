@@ -14,7 +14,6 @@ using System.Windows.Forms;
 using RalviRio.Common.Modules;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
-using RalviRio.Common.Resources;
 using RalviRio.Common;
 
 namespace RalviRio.Client

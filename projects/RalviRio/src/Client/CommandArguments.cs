@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// The named arguments of a command line: --name=value, -name=value, /name=value, /name:value, or a name
 /// followed by its value (--name value); a name without a value is present with the empty value.
 /// </summary>
-internal sealed class CommandArguments
+public sealed class CommandArguments
 {
     /// <summary>
     /// The argument naming a Windows credential store entry (user@store) to take user name and password from.

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using RalviRio.Common.Dialogs;
 using RalviRio.Common.Interfaces;
-using RalviRio.Common.Logging;
 using RalviRio.Common.Progress;
-using RalviRio.Communication;
 using RalviRio.Resources;
 
 namespace RalviRio.Client.AdminTools

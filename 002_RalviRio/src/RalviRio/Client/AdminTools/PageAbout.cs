@@ -2,8 +2,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using RalviRio.Common.Progress;
 using RalviRio.Controls;
-using RalviRio.CrossCutting;
-using RalviRio.Interop;
 using RalviRio.Resources;
 
 namespace RalviRio.Client.AdminTools

@@ -7,12 +7,10 @@ using System.Windows.Forms;
 
 using RalviRio.Common.Progress;
 using RalviRio.Controls;
-using RalviRio.CrossCutting;
 using RalviRio.Resources;
 
 using RalviRio.Client;
 using RalviRio.Common.Interfaces;
-using RalviRio.Interop;
 
 
 namespace RalviRio.Client.AdminTools

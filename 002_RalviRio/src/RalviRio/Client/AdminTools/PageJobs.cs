@@ -10,11 +10,8 @@ using System.Windows.Forms;
 using RalviRio.Client.MasterTree;
 using RalviRio.Common.Dialogs;
 using RalviRio.Common.Progress;
-using RalviRio.Common.Serialization;
 using RalviRio.Common.Types;
 using RalviRio.Controls;
-using RalviRio.Native;
-using RalviRio.Native.Types;
 using RalviRio.Resources;
 
 namespace RalviRio.Client.AdminTools

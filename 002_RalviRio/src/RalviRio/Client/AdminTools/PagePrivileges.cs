@@ -13,7 +13,6 @@ using System.Windows.Forms;
 
 using RalviRio.Common.Types;
 using RalviRio.Controls;
-using RalviRio.SDK;
 
 namespace RalviRio.Client.AdminTools
 {
@@ -167,7 +166,7 @@ namespace RalviRio.Client.AdminTools
 
 		private RalviRio.Controls.SimpleDataGrid grid;
 		private RalviRio.Controls.MSButton btnRefresh;
-		private RalviRio.Client.AdminTools.FormLocalizer m_localizer;
+		private RalviRio.FormLocalizer m_localizer;
 		private RalviRio.Controls.MSButton btnCopyToClipboard;
 		private RalviRio.Controls.MSLabel lblHelpText;
 		private PictureBox pictureBox;
@@ -197,7 +196,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			this.components = new System.ComponentModel.Container();
 			this.grid = new RalviRio.Controls.SimpleDataGrid();
-			this.m_localizer = new RalviRio.Client.AdminTools.FormLocalizer( this.components );
+			this.m_localizer = new RalviRio.FormLocalizer( this.components );
 			this.lblHelpText = new RalviRio.Controls.MSLabel();
 			this.lblArchivesPrivileges = new RalviRio.Controls.GroupLabel();
 			this.btnCopyToClipboard = new RalviRio.Controls.MSButton();

@@ -33,7 +33,6 @@ using RalviRio.Common.Progress;
 using RalviRio.Client.ProfileWizards;
 using RalviRio.Client.Profiles;
 using RalviRio.Client.Home;
-using RalviRio.Client.ProfileConversion;
 
 #pragma warning disable CS0169 // field not used
 #pragma warning disable CS0414 // field assigned but never used
@@ -44,7 +43,7 @@ namespace RalviRio.Client.AdminTools
     /// Every profile command sends its change to the server through ClientContext.Current.Intf
     /// and then reloads the whole grid with DoRefresh, so the grid never holds edits of its own.
     /// </summary>
-    public class PageProfiles : MSUserControl, IPage, IPage2, IPageNotify, IHelpTopicProvider
+    public partial class PageProfiles : MSUserControl, IPage, IPage2, IPageNotify, IHelpTopicProvider
     {
         private IPageHost _host;
         private bool _initializing;

@@ -123,7 +123,7 @@ namespace RalviRio.Client.AdminTools
 			this.cmbConnectionType.Items.Add(new ComboItem<string>("Microsoft 365 (21Vianet)", "microsoft365china"));
 		}
 
-		void RalviRio.Client.AdminTools.IPage.Initialize()
+		void RalviRio.Client.IPage.Initialize()
 		{
 			throw new InvalidOperationException();
 		}
@@ -356,7 +356,7 @@ namespace RalviRio.Client.AdminTools
 			return flag;
 		}
 
-		PageOptions RalviRio.Client.AdminTools.IPage2.Options
+		PageOptions RalviRio.Client.IPage2.Options
 		{
 			get
 			{

@@ -8,10 +8,8 @@ using System.Threading;
 using System.Reflection;
 
 using RalviRio.Common;
-using RalviRio.Protocol.Unofficial;
 using RalviRio.Common.Progress;
 using RalviRio.Common.Types;
-using RalviRio.Common.Extensions;
 using RalviRio.Client.CreateAttachFilegroup;
 using RalviRio.Common.Dialogs;
 using RalviRio.Common.Interfaces;

@@ -9,10 +9,8 @@ using System.Windows.Forms;
 using RalviRio.Common.Dialogs;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Progress;
-using RalviRio.Common.Styling;
 using RalviRio.Common.Types;
 using RalviRio.Controls;
-using RalviRio.Interface;
 
 #endregion
 

@@ -7,7 +7,6 @@ using RalviRio.Common.Types;
 using RalviRio.Common.WorkerFramework;
 using RalviRio.Controls;
 using RalviRio.Resources;
-using RalviRio.Services.Admin;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

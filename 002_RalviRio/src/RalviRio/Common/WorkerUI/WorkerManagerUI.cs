@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using RalviRio.Common.ProductSubscriptions;
 using RalviRio.Controls;
 using RalviRio.Core;
 
