@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using RalviRio.Common.Interfaces;
 
 /// <summary>
 /// Error reported by the remote service; can be written to and read from an archive
@@ -39,6 +41,63 @@ internal sealed class ServerException : Exception, IArchiveSerializable
     {
         this._message = string.Format(@"(Errorcode {0})", errorcode);
         this._errorCode = errorcode;
+    }
+    public ServerException(string msg, ApiErrorCode errorcode)
+        : this(msg, (long)errorcode)
+    {
+    }
+    public ServerException(string msg, Exception innerException)
+        : base(msg, innerException)
+    {
+        this._message = msg;
+    }
+
+    /// <summary>
+    /// Writes an error for the remote side: the exception's type name, its message and a number (the error
+    /// code, or the seconds of a LoginDelayedException).
+    /// </summary>
+    public static void Serialize(BinaryWriter writer, Exception ex)
+    {
+        long number = 0;
+        if (ex is ServerException)
+        {
+            number = ((ServerException)ex).ErrorCode;
+        }
+        else if (ex is UserErrorException)
+        {
+            number = (long)((UserErrorException)ex).ErrorCode;
+        }
+        else if (ex is LoginDelayedException)
+        {
+            number = ((LoginDelayedException)ex).DelayedBySeconds;
+        }
+        SerializationHelper.WriteString(writer, ex.GetType().Name);
+        SerializationHelper.WriteString(writer, ex.Message);
+        writer.Write(number);
+    }
+
+    /// <summary>
+    /// Reads an error written by Serialize: the login errors and the cancellation as themselves, any other
+    /// as ServerException.
+    /// </summary>
+    public static Exception Deserialize(BinaryReader reader)
+    {
+        string typeName = SerializationHelper.ReadString(reader);
+        string message = SerializationHelper.ReadString(reader);
+        long number = reader.ReadInt64();
+        switch (typeName)
+        {
+            case nameof(ServerLoginFailedException):
+                return new ServerLoginFailedException(message);
+            case nameof(LoginDelayedException):
+                return new LoginDelayedException(message, (int)number);
+            case nameof(LoginDisabledBySafeModeException):
+                return new LoginDisabledBySafeModeException(message);
+            case nameof(ServerCancelledException):
+                return new ServerCancelledException();
+            default:
+                return new ServerException(message, number);
+        }
     }
 
     public void Serialize(ISerializationArchive dest)
