@@ -1,6 +1,6 @@
 /*
- * Writes and reads the arguments, results and errors of the session operations (ApiDispatcher,
- * ApiServiceAdapter). Strings go through SerializationHelper and errors through ServerException, as
+ * Writes and reads the arguments, results and errors of the session operations on both ends (the server's
+ * ApiDispatcher and ApiServiceAdapter, the client's SessionContext). Strings go through SerializationHelper and errors through ServerException, as
  * the other dispatchers write them; numbers, enums, dates, Guids and nullable values are written as such;
  * arrays as a length and their items; binary strings through BinaryStringWriter; a type with
  * Serialize(BinaryWriter) and a static Deserialize(BinaryReader) through those; any other type as
