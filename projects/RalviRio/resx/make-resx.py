@@ -1,12 +1,15 @@
 #!/usr/bin/env python3
-"""Writes the client's string resources (resx/<base name>.resx) from the first commit's sources:
+"""Writes a program's string resources (<out dir>/<base name>.resx; the client's resx/ folder unless --out DIR) from the first commit's sources:
 the keys the resource classes read (ResourceManager("base"), GetString("key"), Keys constants) and the
 keys the localizers read (ResourceSource, ResourcePrefix + SetResourceName). Each value is the key made readable.
-Usage: make-resx.py FILE... (repo-relative .cs paths; run from the repository root)"""
+Usage: make-resx.py [--out DIR] FILE... (repo-relative .cs paths; run from the repository root)"""
 import os, re, sys
 from xml.sax.saxutils import escape
 
 here = os.path.dirname(os.path.abspath(__file__))
+args = sys.argv[1:]
+if args[:1] == ["--out"]:
+    here, args = args[1], args[2:]
 res = {}
 
 def readable(key, nargs=0):
@@ -20,7 +23,7 @@ def add(base, key, nargs=0, name=None):
     if d.get(key, (None, -1))[1] < nargs:
         d[key] = (readable(name or key, nargs), nargs)
 
-for path in sys.argv[1:]:
+for path in args:
     src = open(path, encoding="utf-8-sig", errors="replace").read()
     bases = re.findall(r'ResourceManager\(\s*"([^"]+)"', src)
     if bases:
