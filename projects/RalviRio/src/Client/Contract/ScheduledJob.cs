@@ -1,7 +1,2 @@
-using RalviRio.Common.Types;
-/// <summary>
-/// A value of the server's session contract (IRalviRioApi) as the client receives it.
-/// </summary>
-public class ScheduledJob
-{
-}
+// 002's contract calls the server's job (001 RalviRio.Common.Types.Job, in Common) ScheduledJob: one type, two names.
+global using ScheduledJob = RalviRio.Common.Types.Job;

@@ -1,0 +1,3 @@
+// Contract types of 002's IRalviRioApi that stand in Common under their own namespaces (001's files).
+global using AuthenticationSessionState = RalviRio.Common.Communication.AuthenticationSessionState;
+global using RecoveryKey = RalviRio.Common.Security.RecoveryKey;
