@@ -2,7 +2,6 @@ using System;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal sealed class AccessContext : IAccessControl
 {

@@ -10,7 +10,6 @@ using RalviRio.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rebex.Security.Certificates;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal static class ApiMethods
 {

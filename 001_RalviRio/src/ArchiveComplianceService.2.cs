@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal sealed partial class ArchiveComplianceService : System.IDisposable, ISessionHost<AccessContext>, ServiceHost
 {

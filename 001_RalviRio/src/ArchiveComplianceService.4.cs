@@ -18,7 +18,6 @@ using System.Collections.Generic;
 using RalviRio.Security;
 using RalviRio.Compliance;
 using RalviRio.LogCollection;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost
 {

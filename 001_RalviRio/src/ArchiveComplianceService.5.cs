@@ -5,7 +5,6 @@ using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 using RalviRio.ServiceFoundation;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost
 {

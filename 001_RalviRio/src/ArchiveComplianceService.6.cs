@@ -10,7 +10,6 @@ using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 using RalviRio.ServiceFoundation;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost

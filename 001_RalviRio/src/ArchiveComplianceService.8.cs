@@ -13,7 +13,6 @@ using RalviRio.Common.Types;
 using RalviRio.ServiceFoundation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 /// <summary>
 /// The strongly typed implementation of the RalviRio API.

@@ -16,7 +16,6 @@ using RalviRio.Server;
 using RalviRio.Server.Mailings;
 using Newtonsoft.Json;
 using Rebex.Mime;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 #region Audit configuration...
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 /// <summary>
 /// Implements the ISessionHost interface to provide methods for administering the archive store

@@ -2,7 +2,6 @@ using RalviRio.Common.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 sealed class UserStatisticsTelemetry : TelemetryProviderBase
 {

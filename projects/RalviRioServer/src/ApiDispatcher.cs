@@ -12,7 +12,6 @@ using RalviRio.Common.Interfaces;
 using RalviRio.Common.Search;
 using RalviRio.Common.Types;
 using RalviRio.Core;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal static class ApiDispatcher
 {

@@ -11,7 +11,6 @@ using RalviRio.Common.Interfaces;
 using RalviRio.Common.Search;
 using RalviRio.Common.Types;
 using RalviRio.Core;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal sealed class ApiServiceAdapter : SessionContext
 {

@@ -9,3 +9,4 @@ global using PassphraseDescription = RalviRio.Common.Types.PassphraseDescription
 global using AuditEventRecord = RalviRio.Common.Types.AuditEvent;
 global using RecoveryKey = RalviRio.Common.Security.RecoveryKey;
 global using FolderTreeNode = RalviRio.Common.Types.FolderTreeNode;
+global using UserRights2 = RalviRio.Common.Types.UserRights;
