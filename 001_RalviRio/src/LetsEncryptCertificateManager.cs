@@ -65,12 +65,12 @@ internal sealed class LetsEncryptCertificateManager : IDisposable {
 
                 foreach (var certificate in managedCertificates.Select (x => new { Thumbprint = x.Key, DomainNames = x.Value }).ToArray ()) {
                     Logger.Info ($"Let's Encrypt: Checking expiry date for certificate {certificate.Thumbprint}");
-                    if (CertificateDaysLeft (certificate.Thumbprint) > CertificateExpirationThreshold) {
-                        Logger.Info ($"Let's Encrypt: Certificate {certificate.Thumbprint} is not due for renewal. Skipping.");
-                        continue;
-                    }
-
                     try {
+                        if (CertificateDaysLeft (certificate.Thumbprint) > CertificateExpirationThreshold) {
+                            Logger.Info ($"Let's Encrypt: Certificate {certificate.Thumbprint} is not due for renewal. Skipping.");
+                            continue;
+                        }
+
                         Logger.Info ($"Let's Encrypt: Certificate {certificate.Thumbprint} is due for renewal.");
                         Logger.Info ($"Let's Encrypt: Request certificate from Let's Encrypt {(useLetsEncryptStagingEnvironment ? "Staging" : "Production")} environment.");
                         var cert = await CertificateOrderer.OrderCertificateAsync (null, useLetsEncryptStagingEnvironment ? DeploymentEnvironment.Staging : DeploymentEnvironment.Production, account, NewAccountCreatedDelegate, httpChallengePport, certificate.DomainNames.ToArray ());

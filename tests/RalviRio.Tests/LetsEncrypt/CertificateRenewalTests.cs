@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using Xunit;
+
+namespace RalviRio.Tests.LetsEncrypt
+{
+    /// <summary>
+    /// The server's Let's Encrypt renewal as WindowsService.Start sets it up (account, callback for the new thumbprint,
+    /// account key handler, challenge port, the configured certificate and host name): the heartbeat finds the certificate
+    /// due, orders a new one from the ACME stand-in and installs it in the machine store in place of the old one.
+    /// </summary>
+    [Collection("LetsEncrypt")]
+    public class CertificateRenewalTests
+    {
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>A self-signed certificate for the domain with its private key, valid for the given days.</summary>
+        static X509Certificate2 Certificate(string domain, int days, out Org.BouncyCastle.X509.X509Certificate certificate)
+        {
+            var generator = new RsaKeyPairGenerator();
+            generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            AsymmetricCipherKeyPair keyPair = generator.GenerateKeyPair();
+            var name = new X509Name("CN=" + domain);
+            var certificateGenerator = new X509V3CertificateGenerator();
+            certificateGenerator.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
+            certificateGenerator.SetIssuerDN(name);
+            certificateGenerator.SetSubjectDN(name);
+            certificateGenerator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            certificateGenerator.SetNotAfter(DateTime.UtcNow.AddDays(days));
+            certificateGenerator.SetPublicKey(keyPair.Public);
+            certificate = certificateGenerator.Generate(new Asn1SignatureFactory("SHA256WithRSA", keyPair.Private));
+            var pfx = new Pkcs12StoreBuilder().Build();
+            pfx.SetKeyEntry("old", new AsymmetricKeyEntry(keyPair.Private), new[] { new X509CertificateEntry(certificate) });
+            using (var stream = new MemoryStream())
+            {
+                pfx.Save(stream, "secret".ToCharArray(), new SecureRandom());
+                return new X509Certificate2(stream.ToArray(), "secret", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
+            }
+        }
+
+        /// <summary>
+        /// Mono's machine store keeps only the certificate; it gives it back with its private key when the key is in the
+        /// machine key container named by the hash of the certificate's signed part.
+        /// </summary>
+        static RSACryptoServiceProvider KeepPrivateKeyForMonoStore(X509Certificate2 certificate, Org.BouncyCastle.X509.X509Certificate bcCertificate)
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+                return null;
+            string container = BitConverter.ToString(SHA256.Create().ComputeHash(bcCertificate.GetTbsCertificate())).Replace("-", "");
+            var key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container, Flags = CspProviderFlags.UseMachineKeyStore });
+            key.ImportParameters(((RSA)certificate.PrivateKey).ExportParameters(true));
+            key.PersistKeyInCsp = true;
+            return key;
+        }
+
+        static bool InStore(string thumbprint)
+        {
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadOnly);
+            try
+            {
+                return store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false).Count > 0;
+            }
+            finally
+            {
+                store.Close();
+            }
+        }
+
+        [Fact]
+        public void ACertificateDueForRenewalIsReplacedByOneFromTheAcmeServerEvenBesideAMissingOne()
+        {
+            var old = Certificate("localhost", 10, out var bcOld);
+            var oldKey = KeepPrivateKeyForMonoStore(old, bcOld);
+            CertificateStore.InstallCertificate(old);
+            string renewedThumbprint = null;
+            var renewed = new ManualResetEventSlim();
+            try
+            {
+                int port = FreePort();
+                Certes.AcmeStandIn.Http01Port = port;
+                var account = new LetsEncryptAccount { EmailAddress = "postmaster@localhost" };
+                using (new LetsEncryptCertificateManager(
+                        account,
+                        thumbprint => { renewedThumbprint = thumbprint; renewed.Set(); },
+                        new EnvironmentKeyHandler((environment, key) => { }),
+                        port)
+                    .AddManagedCertificate("0000000000000000000000000000000000000000", "missing.localhost")
+                    .AddManagedCertificate(old.Thumbprint, "localhost"))
+                {
+                    Assert.True(renewed.Wait(TimeSpan.FromSeconds(60)));
+                    for (int i = 0; i < 50 && InStore(old.Thumbprint); i++)
+                        Thread.Sleep(100);
+                }
+
+                Assert.NotEqual(old.Thumbprint, renewedThumbprint);
+                Assert.True(InStore(renewedThumbprint));
+                Assert.False(InStore(old.Thumbprint));
+                Assert.True(account.PrivateKeys.ContainsKey(DeploymentEnvironment.Production));
+            }
+            finally
+            {
+                CertificateStore.UninstallCertificate(old.Thumbprint);
+                if (renewedThumbprint != null)
+                    CertificateStore.UninstallCertificate(renewedThumbprint);
+                if (oldKey != null)
+                {
+                    oldKey.PersistKeyInCsp = false;
+                    oldKey.Clear();
+                }
+            }
+        }
+    }
+}
