@@ -138,6 +138,11 @@ namespace RalviRio.Client
             }
         }
 
+        void IPage.Initialize()
+        {
+            throw new InvalidOperationException();
+        }
+
         public void Initialize(object[] args)
         {
             if (ProductInfo.ClientBranding.ClientName == null)
