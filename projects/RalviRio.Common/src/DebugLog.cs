@@ -25,4 +25,12 @@ public static class DebugLog
 	{
 		get { return _enabled ? LogLevel.Debug : LogLevel.Info; }
 	}
+
+	/// <summary>
+	/// Writes an error with its exception to the program's log.
+	/// </summary>
+	public static void WriteError(string message, System.Exception ex)
+	{
+		Logger.Exception(message, ex);
+	}
 }

@@ -149,7 +149,7 @@ internal sealed class EmailValidator : IDisposable
             {
                 return date.UtcDateTime;
             }
-            foreach (Header received in headers.Where(h => h.Id == HeaderId.Received))
+            foreach (MimeKit.Header received in headers.Where(h => h.Id == HeaderId.Received))
             {
                 string value = Encoding.ASCII.GetString(received.RawValue);
                 int semicolon = value.LastIndexOf(';');
@@ -303,7 +303,7 @@ internal sealed class EmailValidator : IDisposable
     private List<IMailAddress> GetAddresses(string name)
     {
         var result = new List<IMailAddress>();
-        foreach (Header header in GetHeaders().Where(h => string.Equals(h.Field, name, StringComparison.OrdinalIgnoreCase)))
+        foreach (MimeKit.Header header in GetHeaders().Where(h => string.Equals(h.Field, name, StringComparison.OrdinalIgnoreCase)))
         {
             if (InternetAddressList.TryParse(header.RawValue, out InternetAddressList list))
             {

@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using RalviRio.Core;
+using MailMessageFlags = MessageFlags;
 
 
 namespace RalviRio.Common.Mime
@@ -437,6 +438,15 @@ namespace RalviRio.Common.Mime
 			{
 				// Null when the field is absent; otherwise trimmed and lowercased.
 				return this[GatewayHeaderName + "Pop3-Recipient"]?.Trim().ToLowerInvariant();
+			}
+		}
+
+		public string XRalviRioGatewayReport
+		{
+			get
+			{
+				// The version of the gateway report the message carries; null when the field is absent.
+				return this[GatewayHeaderName + "Report"]?.Trim();
 			}
 		}
 
