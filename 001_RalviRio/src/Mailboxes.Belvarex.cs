@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 using Rebex.Mail;
 using Rebex.Net;
 
-using SR = RalviRio.Connectors.Mailboxes.SR;
+using MailboxesSR = RalviRio.Connectors.Mailboxes.SR;
 
 internal sealed class BelvarexMailbox : IMailbox, IDisposable
 {
@@ -304,7 +304,7 @@ internal sealed class BelvarexMailbox : IMailbox, IDisposable
 
         if (smtpex.Status == SmtpExceptionStatus.ProtocolError)
         {
-            text = SR.GenericServerError("SMTP", smtpex.Message);
+            text = MailboxesSR.GenericServerError("SMTP", smtpex.Message);
         }
         else
         {

@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 using System.Xml;
-using SR = RalviRio.Connectors.Mailboxes.SR;
+using MailboxesSR = RalviRio.Connectors.Mailboxes.SR;
 
 internal class EwsException : Exception
 {
@@ -54,17 +54,17 @@ internal sealed class EwsHttpException : EwsException
                 status = (int)response.StatusCode;
         }
         if (status == 401)
-            return SR.EwsHttpBasicAuthUnauthorizedException;
+            return MailboxesSR.EwsHttpBasicAuthUnauthorizedException;
         if (status == 0)
-            return SR.EwsHttpConnectionFailed(ExceptionHelper.Format(ex));
-        return SR.EwsHttpUnknownException(status);
+            return MailboxesSR.EwsHttpConnectionFailed(ExceptionHelper.Format(ex));
+        return MailboxesSR.EwsHttpUnknownException(status);
     }
 }
 
 internal sealed class EwsUnexpectedFormatException : EwsException
 {
     public EwsUnexpectedFormatException()
-        : base(SR.EwsUnexpectedFormatException)
+        : base(MailboxesSR.EwsUnexpectedFormatException)
     {
     }
 }
@@ -72,7 +72,7 @@ internal sealed class EwsUnexpectedFormatException : EwsException
 internal sealed class EwsVersionTooOldException : EwsException
 {
     public EwsVersionTooOldException()
-        : base(SR.EwsVersionTooOldException)
+        : base(MailboxesSR.EwsVersionTooOldException)
     {
     }
 }
@@ -80,7 +80,7 @@ internal sealed class EwsVersionTooOldException : EwsException
 internal sealed class EwsVersionTooNewException : EwsException
 {
     public EwsVersionTooNewException(string version)
-        : base(SR.EwsVersionTooNewException(version))
+        : base(MailboxesSR.EwsVersionTooNewException(version))
     {
     }
 }
@@ -93,7 +93,7 @@ internal sealed class EwsResponseException : EwsException
 
     public EwsResponseException(string responseClass, string responseCode, string responseMessageText)
         :
-        base(SR.EwsResponseException(responseClass, responseCode, responseMessageText))
+        base(MailboxesSR.EwsResponseException(responseClass, responseCode, responseMessageText))
     {
         if (responseClass == null)
             throw new ArgumentNullException("responseClass");

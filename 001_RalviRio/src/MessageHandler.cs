@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Mail;
-using SR = RalviRio.Web.SR;
+using WebSR = RalviRio.Web.SR;
 using HtmlSanitization = RalviRio.HtmlSanitization;
 
 internal sealed class MessageHandler : HandlerBase
@@ -42,7 +42,7 @@ internal sealed class MessageHandler : HandlerBase
 			// page cannot be displayed and we cannot redirect back to view because an
 			// iframe will be needed for displaying the message itself
 			string html = GetTemplate("MessageBox2.html");
-			html = html.Replace("{message}", HtmlEncoder.Encode(SR.MsgAdminPreviewBlocked));
+			html = html.Replace("{message}", HtmlEncoder.Encode(WebSR.MsgAdminPreviewBlocked));
 			context.WriteResponse(200, "text/html", html);
 			return;
 		}
@@ -58,7 +58,7 @@ internal sealed class MessageHandler : HandlerBase
 				cutoffDateUtc = cutoffDateUtc.AddDays(-30);
 				if (arcDateUtc < cutoffDateUtc)
 				{
-					throw new UserErrorException(SR.MsgArchivedOutsideTrial);
+					throw new UserErrorException(WebSR.MsgArchivedOutsideTrial);
 				}
 			}
 
@@ -96,20 +96,20 @@ internal sealed class MessageHandler : HandlerBase
 		if (!isOutlookExtension)
 		{
 			// render internet header table
-			ReplacePlaceholder(ref html, "buttonDownloadMSG", HtmlEncoder.Encode(SR.MsgButtonDownloadMSG));
-			ReplacePlaceholder(ref html, "buttonDownloadEML", HtmlEncoder.Encode(SR.MsgButtonDownloadEML));
-			ReplacePlaceholder(ref html, "buttonPrint", HtmlEncoder.Encode(SR.MsgButtonPrint));
-			ReplacePlaceholder(ref html, "buttonSend", HtmlEncoder.Encode(SR.MsgButtonSend));
-			ReplacePlaceholder(ref html, "buttonInternetHeaders", HtmlEncoder.Encode(SR.MsgButtonInternetHeaders));
-			ReplacePlaceholder(ref html, "sendBusy", HtmlEncoder.Encode(SR.MsgSendBusy));
-			ReplacePlaceholder(ref html, "sendSuccessful", FileNameHelper2.JsonEncode(SR.MsgSendSuccessful));
-			ReplacePlaceholder(ref html, "sendTitle", HtmlEncoder.Encode(SR.MsgSendTitle));
-			ReplacePlaceholder(ref html, "sendRecipient", HtmlEncoder.Encode(SR.MsgSendRecipient));
-			ReplacePlaceholder(ref html, "sendOK", HtmlEncoder.Encode(SR.MsgSendOK));
-			ReplacePlaceholder(ref html, "sendCancel", HtmlEncoder.Encode(SR.MsgSendCancel));
+			ReplacePlaceholder(ref html, "buttonDownloadMSG", HtmlEncoder.Encode(WebSR.MsgButtonDownloadMSG));
+			ReplacePlaceholder(ref html, "buttonDownloadEML", HtmlEncoder.Encode(WebSR.MsgButtonDownloadEML));
+			ReplacePlaceholder(ref html, "buttonPrint", HtmlEncoder.Encode(WebSR.MsgButtonPrint));
+			ReplacePlaceholder(ref html, "buttonSend", HtmlEncoder.Encode(WebSR.MsgButtonSend));
+			ReplacePlaceholder(ref html, "buttonInternetHeaders", HtmlEncoder.Encode(WebSR.MsgButtonInternetHeaders));
+			ReplacePlaceholder(ref html, "sendBusy", HtmlEncoder.Encode(WebSR.MsgSendBusy));
+			ReplacePlaceholder(ref html, "sendSuccessful", FileNameHelper2.JsonEncode(WebSR.MsgSendSuccessful));
+			ReplacePlaceholder(ref html, "sendTitle", HtmlEncoder.Encode(WebSR.MsgSendTitle));
+			ReplacePlaceholder(ref html, "sendRecipient", HtmlEncoder.Encode(WebSR.MsgSendRecipient));
+			ReplacePlaceholder(ref html, "sendOK", HtmlEncoder.Encode(WebSR.MsgSendOK));
+			ReplacePlaceholder(ref html, "sendCancel", HtmlEncoder.Encode(WebSR.MsgSendCancel));
 			ReplacePlaceholder(ref html, "sendDefaultRecipient", HtmlEncoder.Encode(GetSendDefaultRecipient()));
-			ReplacePlaceholder(ref html, "internetHeadersTitle", HtmlEncoder.Encode(SR.MsgInternetHeadersTitle));
-			ReplacePlaceholder(ref html, "internetHeadersClose", HtmlEncoder.Encode(SR.MsgInternetHeadersClose));
+			ReplacePlaceholder(ref html, "internetHeadersTitle", HtmlEncoder.Encode(WebSR.MsgInternetHeadersTitle));
+			ReplacePlaceholder(ref html, "internetHeadersClose", HtmlEncoder.Encode(WebSR.MsgInternetHeadersClose));
 			ReplacePlaceholder(ref html, "internetheaders", RenderBody(msg, msg.Dump(timeZoneInfo), false));
 		}
 
@@ -186,14 +186,14 @@ internal sealed class MessageHandler : HandlerBase
 			bool showContent = true;
 			if (msg.HasErrors)
 			{
-				headerFields.AppendLine(string.Format("<div class=\"message-note message-note-error\">{0}</div>", HtmlEncoder.Encode(SR.MsgErrors)));
+				headerFields.AppendLine(string.Format("<div class=\"message-note message-note-error\">{0}</div>", HtmlEncoder.Encode(WebSR.MsgErrors)));
 				showContent = false;
 			}
 
 			// caution: "message-images-blocked" is used by JS to show divs for message note rendering
-			headerFields.AppendLine(string.Format("<div id=\"message-images-blocked\" class=\"message-note message-note-information\" style=\"display: none;\">{0}</div>", HtmlEncoder.Encode(SR.MsgImagesBlocked)));
+			headerFields.AppendLine(string.Format("<div id=\"message-images-blocked\" class=\"message-note message-note-information\" style=\"display: none;\">{0}</div>", HtmlEncoder.Encode(WebSR.MsgImagesBlocked)));
 
-			headerFields.AppendLine(string.Format("<div id=\"message-css-warning\" class=\"message-note message-note-information\" style=\"display: none; cursor: default;\">{0}</div>", HtmlEncoder.Encode(SR.InvalidCssWarningMessage)));
+			headerFields.AppendLine(string.Format("<div id=\"message-css-warning\" class=\"message-note message-note-information\" style=\"display: none; cursor: default;\">{0}</div>", HtmlEncoder.Encode(WebSR.InvalidCssWarningMessage)));
 
 			// show content
 			if (showContent)
@@ -304,7 +304,7 @@ internal sealed class MessageHandler : HandlerBase
 
 						return GetTemplate("MessageBox.html")
 							.Replace("{type}", "error")
-							.Replace("{message}", SR.UnableToDisplayMessage);
+							.Replace("{message}", WebSR.UnableToDisplayMessage);
 					}
 				}
 				return "<html><body></body></html>";
@@ -549,10 +549,10 @@ internal sealed class MessageHandler : HandlerBase
 				string subject = StringNormalizer.Normalize(MimeParser2.FromStream(stream).FastDispSubject) ?? "untitled";
 
 				// make final subject
-				string sendSvrMsgSubj = SR.MsgSendMsgSubjPrefix + " " + subject;
+				string sendSvrMsgSubj = WebSR.MsgSendMsgSubjPrefix + " " + subject;
 
 				// make body
-				string sendSvrMsgBodyText = SR.MsgSendMsgBodyText(Service.SessionGetUserName(), ServiceClient.WebBranding.WebName);
+				string sendSvrMsgBodyText = WebSR.MsgSendMsgBodyText(Service.SessionGetUserName(), ServiceClient.WebBranding.WebName);
 
 				string filename = FileNameHelper.CreateSafeFileName(subject);
 				if (filename.Length > 28)
