@@ -1,0 +1,13 @@
+/// <summary>
+/// The readable server line's messages (mail-sending part). Each text is its key made readable.
+/// </summary>
+internal static partial class SR
+{
+	public static string RalviRio_MsgSendIncomplete => "The SMTP settings are incomplete.";
+
+	public static string RalviRio_MsgSendMissingToAddress => "No recipient address given.";
+
+	public static string RalviRio_MsgSendToNotAValidAddress(object address) => string.Format("Not a valid email address: {0}", address);
+
+	public static string RalviRio_ErrorWhileSendingAlert(object error) => string.Format("Error while sending the message: {0}", error);
+}
