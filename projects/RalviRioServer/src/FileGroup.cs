@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using RalviRio.Common.Types;
+
+/// <summary>
+/// An archive store (file group) as the master database lists it, with what is known of it while it is open:
+/// its state, properties, error, whether it needs an upgrade, its message count and size.
+/// </summary>
+internal sealed class FileGroup
+{
+	public int FileGroupID { get; set; }
+
+	public string Name { get; set; }
+
+	public FileGroupState RequestedState { get; set; }
+
+	public FileGroupProperties Properties { get; set; }
+
+	public string Error { get; set; }
+
+	public FileGroupErrorKind ErrorKind { get; set; }
+
+	public bool NeedsUpgrade { get; set; }
+
+	public long StatCount { get; set; }
+
+	public long StatSize { get; set; }
+
+	public string Identity { get; set; }
+}
+
+/// <summary>
+/// The archive stores of the master database.
+/// </summary>
+internal sealed class FileGroupList : List<FileGroup>
+{
+	public FileGroup FindByID(int fileGroupID)
+	{
+		return Find(fg => fg.FileGroupID == fileGroupID);
+	}
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// A search index of an archive store (one for each top-level folder): which store and folder it covers and
+/// whether it should be rebuilt.
+/// </summary>
+internal sealed class IndexInfo
+{
+	public int FileGroupID { get; set; }
+
+	public int SearchIndexID { get; set; }
+
+	public string FolderFullName { get; set; }
+
+	public bool RebuildRecommended { get; set; }
+}
+
+/// <summary>
+/// The search indexes of the archive stores.
+/// </summary>
+internal sealed class IndexInfoList : List<IndexInfo>
+{
+}
