@@ -17,7 +17,7 @@ using RalviRio.Common.Mime;
 /// content store keeps it), its content (as stored, decoded or still transfer-encoded), its child entities, and what
 /// the header says (subject, addresses, date, content type, file name).
 /// </summary>
-internal sealed class EmailValidator : IDisposable
+public sealed class EmailValidator : IDisposable
 {
     private static readonly Regex EmailAddressRegex = new Regex(
         @"^[^@\s""<>(),;:\\\[\]]+@[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?(?:\.[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?)*$",
@@ -149,7 +149,7 @@ internal sealed class EmailValidator : IDisposable
             {
                 return date.UtcDateTime;
             }
-            foreach (Header received in headers.Where(h => h.Id == HeaderId.Received))
+            foreach (MimeKit.Header received in headers.Where(h => h.Id == HeaderId.Received))
             {
                 string value = Encoding.ASCII.GetString(received.RawValue);
                 int semicolon = value.LastIndexOf(';');
@@ -303,7 +303,7 @@ internal sealed class EmailValidator : IDisposable
     private List<IMailAddress> GetAddresses(string name)
     {
         var result = new List<IMailAddress>();
-        foreach (Header header in GetHeaders().Where(h => string.Equals(h.Field, name, StringComparison.OrdinalIgnoreCase)))
+        foreach (MimeKit.Header header in GetHeaders().Where(h => string.Equals(h.Field, name, StringComparison.OrdinalIgnoreCase)))
         {
             if (InternetAddressList.TryParse(header.RawValue, out InternetAddressList list))
             {
