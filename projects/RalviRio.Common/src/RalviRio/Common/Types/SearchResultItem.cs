@@ -7,7 +7,7 @@ using System;
 
 namespace RalviRio.Common.Types
 {
-    internal sealed class SearchResultItem
+    public sealed class SearchResultItem
     {
         public int Gid { get; set; }
 
