@@ -38,6 +38,14 @@ public sealed class DebugLog : ILogWriter, IDisposable
 		get { return _enabled ? LogLevel.Debug : LogLevel.Info; }
 	}
 
+	/// <summary>
+	/// Writes an error with its exception to the program's log.
+	/// </summary>
+	public static void WriteError(string message, System.Exception ex)
+	{
+		Logger.Exception(message, ex);
+	}
+
 	public DebugLog()
 	{
 		Level = DefaultLogLevel;
