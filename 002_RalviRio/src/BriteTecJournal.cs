@@ -524,14 +524,6 @@ public enum RetentionPeriod
 	Monthly
 }
 
-public enum DeletionTiming
-{
-	None,
-	ImmediatelyAfterImport,
-	AtLeastAfterImport,
-	IfOlderThan,
-}
-
 [Flags]
 public enum FolderAccess
 {
