@@ -136,7 +136,7 @@ internal sealed class CloudExportMailbox : IMessageStore, IDisposable
         string contentHash = Convert.ToBase64String(this.GetHasher().ComputeHash(stream));
         stream.Seek(0, SeekOrigin.Begin);
 
-        MessageHeader headers = MessageHeader.FromStream(stream);
+        MessageHeader headers = MessageHeader.ParseFromStream(stream);
         if (!headers.XRalviRioArcDate.HasValue)
         {
             throw new InvalidOperationException("Message must be retrieved with the X-RalviRio-ArcDate header.");

@@ -329,7 +329,7 @@ internal sealed class EwsMailbox : IMessageStore, IDisposable
         stream.Seek(0L, SeekOrigin.Begin);
         using (EmailValidator document = new MimeParser().Parse(stream, false)) {
           MailMessage2 ud = new MimeMessageAdapter(document);
-          headers = MessageHeader.FromString(ud.InternetMessageHeaders);
+          headers = MessageHeader.Parse(ud.InternetMessageHeaders);
           plainTextBody = ud.GetPlainTextBody();
         } // document
 
@@ -714,7 +714,7 @@ internal sealed class EwsMailbox : IMessageStore, IDisposable
     string normalizedHeaderHash = null;
     bool hashHasClientSubmitTime = false;
     if (raw.TransportMessageHeaders != null) {
-      normalizedHeaderHash = MessageHeader.FromString(raw.TransportMessageHeaders).NormalizedHeaderHash;
+      normalizedHeaderHash = MessageHeader.Parse(raw.TransportMessageHeaders).NormalizedHeaderHash;
     } else {
       normalizedHeaderHash = "0000000000000000000000000000000000000000";
     }

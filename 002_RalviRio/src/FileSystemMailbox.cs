@@ -219,7 +219,7 @@ internal sealed class FileSystemMailbox : IMessageStore, IDisposable, ISignature
 					{
 						MailboxMessageInfo outMailInfo = new MailboxMessageInfo();
 						stream.Seek(0, SeekOrigin.Begin);
-						MessageHeader header = MessageHeader.FromStream(stream);
+						MessageHeader header = MessageHeader.ParseFromStream(stream);
 						outMailInfo.NormalizedMessageID = header.NormalizedMessageID;
 						outMailInfo.NormalizedHeaderHash = header.NormalizedHeaderHash;
 						outMailInfo.IsFlaggedOrFollowUpRequired = false;

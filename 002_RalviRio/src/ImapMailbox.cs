@@ -519,7 +519,7 @@ internal sealed class ImapMailbox : IMessageStore, IDisposable
 						continue;
 					}
 
-					var header = MessageHeader.FromStream(new MemoryStream(rawHeaders));
+					var header = MessageHeader.ParseFromStream(new MemoryStream(rawHeaders));
 					DateTime cacheDateUtc;
 					if (msgInfo.ReceivedDate != null)
 					{

@@ -576,7 +576,7 @@ internal sealed class MailboxImportWorker : ImportWorker {
 
         if (!msg.DeliveryInfoAvailable) {
           mimeStream.Seek(0, SeekOrigin.Begin);
-          MessageHeader gatewayReportHeader = MessageHeader.FromStream(mimeStream);
+          MessageHeader gatewayReportHeader = MessageHeader.ParseFromStream(mimeStream);
 
           switch (gatewayReportHeader.XRalviRioGatewayReport) {
             case null:
@@ -594,7 +594,7 @@ internal sealed class MailboxImportWorker : ImportWorker {
                 gatewayReportPlusEnv.HeaderString = gatewayReportHeader.ToString();
 
                 mimeStream.Seek(0, SeekOrigin.Begin);
-                gatewayReportHeader = MessageHeader.FromStream(mimeStream);
+                gatewayReportHeader = MessageHeader.ParseFromStream(mimeStream);
                 msg.NormalizedMessageID = gatewayReportHeader.NormalizedMessageID;
                 msg.NormalizedHeaderHash = gatewayReportHeader.NormalizedHeaderHash;
                 msg.HeaderHashMapi = false;
@@ -626,7 +626,7 @@ internal sealed class MailboxImportWorker : ImportWorker {
                 embeddedMessage.Data.Position = 0;
                 embeddedMessage.Data.CopyTo(mimeStream);
                 mimeStream.Seek(0, SeekOrigin.Begin);
-                gatewayReportHeader = MessageHeader.FromStream(mimeStream);
+                gatewayReportHeader = MessageHeader.ParseFromStream(mimeStream);
                 Logger.Info("Journal report extracted from NDR.");
               }
             }
@@ -653,7 +653,7 @@ internal sealed class MailboxImportWorker : ImportWorker {
               mimeStream = new MSMemoryStream();
               embeddedMessage.GetDecodedData(mimeStream);
               mimeStream.Seek(0, SeekOrigin.Begin);
-              embeddedMessageHeaders = MessageHeader.FromStream(mimeStream);
+              embeddedMessageHeaders = MessageHeader.ParseFromStream(mimeStream);
             }
 
             msg.NormalizedMessageID = TextNormalizer.Normalize(MessageIdNormalizer.NormalizeMessageID(reportStructure.MessageID)) ?? embeddedMessageHeaders.NormalizedMessageID;

@@ -500,15 +500,15 @@ internal static class MimePostProcessor
         {
             if (originalHeaderString != null && PragmaIsOriginalHeaderUsable(originalHeaderString))
             {
-                MessageHeader rightHeader = MessageHeader.FromString(originalHeaderString);
-                MessageHeader wrongHeader = MessageHeader.FromString(entity.HeaderString);
+                MessageHeader rightHeader = MessageHeader.Parse(originalHeaderString);
+                MessageHeader wrongHeader = MessageHeader.Parse(entity.HeaderString);
                 CorrectOriginalHeader(rightHeader, wrongHeader);
                 rightHeader["X-RalviRioMapiMimePostProcessor"] = MSEnv.AppVersion;
                 entity.HeaderString = rightHeader.ToString();
             }
             else
             {
-                MessageHeader header = MessageHeader.FromString(entity.HeaderString);
+                MessageHeader header = MessageHeader.Parse(entity.HeaderString);
                 header["X-RalviRioMapiMimePostProcessor"] = MSEnv.AppVersion;
                 entity.HeaderString = header.ToString();
             }
@@ -581,7 +581,7 @@ internal static class MimePostProcessor
     {
         // For some weird reason Outlook sometimes renders the plain text THIS TIME this way:
         // Content-Type: text/html; charset="iso-8859-1"  ??!?
-        MessageHeader header = MessageHeader.FromString(mimeEntity.HeaderString);
+        MessageHeader header = MessageHeader.Parse(mimeEntity.HeaderString);
         bool shouldRemove = (SafeStartsWith(header["Content-Type"], "text/html") && (header["Content-Type"] ?? "").ToLowerInvariant().Contains("name") == false && header["Content-Disposition"] == null && header["Content-Description"] == null);
         if (messageIsPlainText && shouldRemove)
             return true;

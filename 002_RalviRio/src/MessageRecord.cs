@@ -58,7 +58,7 @@ internal sealed class MessageRecord
 		}
 		if (this.MessageHeaderString != null)
 		{
-			MessageHeader g = MessageHeader.FromString(this.MessageHeaderString);
+			MessageHeader g = MessageHeader.Parse(this.MessageHeaderString);
 			if (messageId == null)
 			{
 				messageId = g.NormalizedMessageID;

@@ -192,7 +192,7 @@ internal sealed class MozillaMailbox : IMessageStore, IDisposable
         }
 
         this.currentMessageKey = currentFolderReader.CurrentUID;
-        var header = MessageHeader.FromString(currentFolderReader.HeaderString);
+        var header = MessageHeader.Parse(currentFolderReader.HeaderString);
 
         return new MailboxMessageInfo 
         { 

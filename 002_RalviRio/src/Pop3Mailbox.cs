@@ -206,7 +206,7 @@ internal sealed class Pop3Mailbox : IMessageStore, IDisposable
             MemoryStream ms = new MemoryStream();
             pop3.GetMessageHeaders(seq, ms);
             ms.Seek(0, SeekOrigin.Begin);
-            var header = MessageHeader.FromStream(ms);
+            var header = MessageHeader.ParseFromStream(ms);
 
             return new MailboxMessageInfo
             {

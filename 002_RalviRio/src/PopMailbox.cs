@@ -246,7 +246,7 @@ internal sealed class PopMailbox : MailboxSession, IDisposable
 		// GetMessageHeaders leaves the stream positioned at its end, so it is rewound for
 		// FromStream to read from the start.
 		memoryStream.Seek(0L, SeekOrigin.Begin);
-		MessageHeader messageHeader = MessageHeader.FromStream(memoryStream);
+		MessageHeader messageHeader = MessageHeader.ParseFromStream(memoryStream);
 		// Key is the boxed sequence number, and GetMessage and DeleteMessage cast it back with
 		// (int), so any other key type throws InvalidCastException. DateUtc falls back to the
 		// current UTC time when no date can be taken from the header.

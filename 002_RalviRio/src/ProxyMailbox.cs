@@ -115,7 +115,7 @@ internal sealed class ProxyMailbox : IMessageStore, IDisposable
 		{
 			MessageHeader hs;
 			using (var s = FileOpener.OpenRead(eml))
-				hs = MessageHeader.FromStream(s);
+				hs = MessageHeader.ParseFromStream(s);
 			EmailValidator props = new EmailValidator();
 			props.HeaderString = hs.ToString();
 			mi.DateUtc = props.SupposedDate.GetValueOrDefault(date.GetValueOrDefault(DateTime.UtcNow));

@@ -254,7 +254,7 @@ namespace RalviRio.Common.Modules {
 			File.SetAttributes(filePath, FileAttributes.ReadOnly);
 			if (attachment.ContentType == "message/rfc822" && muaCurrent != null && muaCurrent.CanOpen) {
 				// Open nested message/rfc822 in MUA if possible
-				MessageHeader temporaryMessage = MessageHeader.FromFile(filePath);
+				MessageHeader temporaryMessage = MessageHeader.ParseFromFile(filePath);
 				EmailValidator header = new EmailValidator();
 				header.HeaderString = temporaryMessage.ToString();
 				muaCurrent.Open(this, filePath, header.SupposedDate);

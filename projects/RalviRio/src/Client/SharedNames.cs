@@ -1,0 +1,5 @@
+// Classes 002 uses under its own names that stand in Common under the names 001 gives them.
+global using MessageHeader = RalviRio.Common.Mime.Header;
+global using ServerSideExecution2 = ProfileExecutionSettings;
+global using MaintenanceTimeWindow = MaintenanceWindows;
+global using ConnectorResources = RalviRio.Connectors.ConnectorResources;
