@@ -3,3 +3,5 @@ global using MessageHeader = RalviRio.Common.Mime.Header;
 global using ServerSideExecution2 = ProfileExecutionSettings;
 global using MaintenanceTimeWindow = MaintenanceWindows;
 global using ConnectorResources = RalviRio.Connectors.ConnectorResources;
+global using SignatureHelper = SerializationHelper;
+global using TerminalCompletionMessage = TerminalEndMessage;
