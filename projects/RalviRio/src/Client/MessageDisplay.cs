@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using RalviRio.Client;
 
 /// <summary>
 /// The client's message boxes, titled with the application's name.
@@ -44,6 +45,14 @@ internal static class MessageDisplay
     public static bool ConfirmYesNo(IWin32Window owner, string text)
     {
         return Show(owner, text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+    }
+
+    /// <summary>
+    /// Tells that the operation the user started has completed.
+    /// </summary>
+    public static void ShowProcessCompleted(IWin32Window owner)
+    {
+        Information(owner, StringResources.ProcessCompleted);
     }
 
     /// <summary>

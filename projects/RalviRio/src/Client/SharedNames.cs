@@ -5,3 +5,5 @@ global using MaintenanceTimeWindow = MaintenanceWindows;
 global using ConnectorResources = RalviRio.Connectors.ConnectorResources;
 global using SignatureHelper = SerializationHelper;
 global using TerminalCompletionMessage = TerminalEndMessage;
+global using MessageReporter = MessageDisplay;
+global using LicenseInfo = RalviRio.Common.MSLicenseV3;

@@ -20,7 +20,7 @@ namespace RalviRio.Client.AdminTools
                 fbd.SelectedPath = lastHomeBackupTarget;
             }
 
-            var sourceFolder = LicenseInfo.ProductType == ProductType.Home && PortableMode.IsPortable ? PortableMode.PortableBaseDirectory : ClientContext.Current.Intf.StoreGetPath();
+            var sourceFolder = ProductInfo.ProductType == ProductType.Home && PortableMode.IsPortable ? PortableMode.PortableBaseDirectory : ClientContext.Current.Intf.StoreGetPath();
 
             while (fbd.ShowDialog(owner) == DialogResult.OK)
             {

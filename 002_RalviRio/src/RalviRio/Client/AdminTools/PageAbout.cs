@@ -27,7 +27,7 @@ namespace RalviRio.Client.AdminTools
 
 		public void Initialize()
 		{
-			webBrowser.SetDocumentHtml(LicenseInfo.GetProductAboutHtml());
+			webBrowser.SetDocumentHtml(ProductInfo.GetProductAboutHtml());
 		}
 
 		#endregion

@@ -23,9 +23,9 @@ namespace RalviRio.Client.AdminTools
            if ( UiSelfTest.__UISelfTestContext )
                return;
 
-           if ( LicenseInfo.ClientBranding.WatermarkImage != null )
+           if ( ProductInfo.ClientBranding.WatermarkImage != null )
            {
-               logo.Image = LicenseInfo.ClientBranding.WatermarkImage;
+               logo.Image = ProductInfo.ClientBranding.WatermarkImage;
            }
 		}
 

@@ -42,7 +42,7 @@ namespace RalviRio.Client.AdminTools
         }
         public void Initialize()
         {
-            bool appSettingsComplete = LicenseInfo.ClientBranding.AppSettingsComplete;
+            bool appSettingsComplete = ProductInfo.ClientBranding.AppSettingsComplete;
             this.msgDisabledDownload.Visible = !appSettingsComplete;
             this.btnDownloadManifest.Enabled = appSettingsComplete;
             if (!appSettingsComplete)
@@ -115,21 +115,21 @@ namespace RalviRio.Client.AdminTools
 
             Guid id = GetId();
             string version = GetUpdatedVersion();
-            string shortAppName = TextNormalizer.WithMaxLength(LicenseInfo.GetFullAppName(false), AppPackaging.AppShortNameMaxLength);
-            string fullAppName = TextNormalizer.WithMaxLength(LicenseInfo.GetFullAppName(false), AppPackaging.AppFullNameMaxLength);
-            string shortAppDescription = TextNormalizer.WithMaxLength(LicenseInfo.GetFullAppName(false), AppPackaging.AppShortDescriptionMaxLength);
+            string shortAppName = TextNormalizer.WithMaxLength(ProductInfo.GetFullAppName(false), AppPackaging.AppShortNameMaxLength);
+            string fullAppName = TextNormalizer.WithMaxLength(ProductInfo.GetFullAppName(false), AppPackaging.AppFullNameMaxLength);
+            string shortAppDescription = TextNormalizer.WithMaxLength(ProductInfo.GetFullAppName(false), AppPackaging.AppShortDescriptionMaxLength);
             string longAppDescription = StringResources.OutlookAppDescription;
-            string appPublisherName = TextNormalizer.WithMaxLength(LicenseInfo.ClientBranding.AppPublisherName, AppPackaging.AppPublisherNameMaxLength);
-            string appPrivacyUrl = LicenseInfo.ClientBranding.AppPrivacyUrl;
-            string appTermsOfUseUrl = LicenseInfo.ClientBranding.AppTermsOfUseUrl;
-            string localAppName = TextNormalizer.WithMaxLength(LicenseInfo.GetFullAppName(false), AppPackaging.TabNameMaxLength);
+            string appPublisherName = TextNormalizer.WithMaxLength(ProductInfo.ClientBranding.AppPublisherName, AppPackaging.AppPublisherNameMaxLength);
+            string appPrivacyUrl = ProductInfo.ClientBranding.AppPrivacyUrl;
+            string appTermsOfUseUrl = ProductInfo.ClientBranding.AppTermsOfUseUrl;
+            string localAppName = TextNormalizer.WithMaxLength(ProductInfo.GetFullAppName(false), AppPackaging.TabNameMaxLength);
             string tabUrl = text;
             string webAccessUrl = text;
-            string helpUrl = LicenseInfo.ClientBranding.HelpUrl;
+            string helpUrl = ProductInfo.ClientBranding.HelpUrl;
 
             // Create version 1.16 manifest.
             string manifest = AppPackaging.CreateV116Content(id, version, shortAppName, fullAppName, shortAppDescription, longAppDescription, appPublisherName, appPrivacyUrl, appTermsOfUseUrl, localAppName, tabUrl, webAccessUrl, helpUrl);
-            AppPackaging.CreateZipV116(saveFileDialog.FileName, manifest, LicenseInfo.ClientBranding);
+            AppPackaging.CreateZipV116(saveFileDialog.FileName, manifest, ProductInfo.ClientBranding);
         }
         private static Guid GetId()
         {

@@ -55,7 +55,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void DoRefresh()
 		{
-			if (LicenseInfo.ProductType == ProductType.Home && PortableMode.IsPortable)
+			if (ProductInfo.ProductType == ProductType.Home && PortableMode.IsPortable)
 			{
 				edtMasterPath.Text = PortableMode.PortableBaseDirectory;
 			}

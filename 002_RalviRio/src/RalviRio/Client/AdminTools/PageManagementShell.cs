@@ -44,7 +44,7 @@ namespace RalviRio.Client.AdminTools
 			this.console.WriteLine();
 			this.console.WriteLine("*******************************************************************");
 			this.console.WriteLine();
-			this.console.WriteLine("      " + LicenseInfo.GetFullAppName(false) + " Management Shell");
+			this.console.WriteLine("      " + ProductInfo.GetFullAppName(false) + " Management Shell");
 			this.console.WriteLine();
 			this.console.WriteLine("      Version " + MSEnv.AppVersion);
 			this.console.WriteLine();

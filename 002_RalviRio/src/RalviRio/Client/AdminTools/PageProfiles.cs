@@ -199,7 +199,7 @@ namespace RalviRio.Client.AdminTools
                 ProfileWizardManager.Initialize();
 
                 Control profileWizardContainer;
-                if(LicenseInfo.ProductType == ProductType.Home )
+                if(ProductInfo.ProductType == ProductType.Home )
                     profileWizardContainer = CreateProfileControlHome();
                 else
                     profileWizardContainer = CreateProfileControlClientServer();
@@ -250,7 +250,7 @@ namespace RalviRio.Client.AdminTools
 
                 // The all-users checkbox is offered only to administrators and never in the Home
                 // product.
-                chkAllUsers.Visible = isAdmin && (LicenseInfo.ProductType != ProductType.Home);
+                chkAllUsers.Visible = isAdmin && (ProductInfo.ProductType != ProductType.Home);
                 // This first refresh runs while _initializing is set, so no second refresh comes
                 // from the checkbox handler.
                 DoRefresh();
@@ -502,7 +502,7 @@ namespace RalviRio.Client.AdminTools
 
             // In the Home product RunRequested is not acted on here; only a confirmation message
             // is shown.
-            if (LicenseInfo.ProductType == ProductType.Home)
+            if (ProductInfo.ProductType == ProductType.Home)
                 MessageReporter.Information(this, StringResources.ProfMgrProfileCreated(profile.Name));
             else
             {
@@ -770,7 +770,7 @@ namespace RalviRio.Client.AdminTools
             if (this.type == ProfileManagerType.Archive && ClientContext.Current.ValidLicense == null)
                 throw new UserErrorException(RalviRio.Client.StringResources.LicenseExpired);
 
-            if (LicenseInfo.ProductType == ProductType.Home)
+            if (ProductInfo.ProductType == ProductType.Home)
             {
                 // The Home limit check only happens when an 'I' profile is among those run. The
                 // current user's 'I' profiles are fetched once and counted per connector.
@@ -1290,7 +1290,7 @@ namespace RalviRio.Client.AdminTools
             bool isAdmin = ClientContext.Current.UserInfo.IsAdmin;
             UserRights rights = ClientContext.Current.UserEffectiveRights;
 
-            bool isHome = (LicenseInfo.ProductType == ProductType.Home);
+            bool isHome = (ProductInfo.ProductType == ProductType.Home);
 
             Profile2[] selected = GetSelectedProfiles();
             int selCount = selected.Length;
@@ -1466,7 +1466,7 @@ namespace RalviRio.Client.AdminTools
                 }
 
                 // The target folder row is never shown in the Home product.
-                if (summary.TargetFolder != null && LicenseInfo.ProductType != ProductType.Home)
+                if (summary.TargetFolder != null && ProductInfo.ProductType != ProductType.Home)
                 {
                     InternalCreateProfileSummaryItem(ref top, Icons.User16, summary.TargetFolder);
                     top += space;

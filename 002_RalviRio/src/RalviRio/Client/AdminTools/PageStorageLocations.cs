@@ -884,7 +884,7 @@ namespace RalviRio.Client.AdminTools
             }
 
             // if we have warning messages and user decides to go back, reset state and return
-            if (sbWarnMessage.Length > 0 && MessageBox.Show(this, StringResources.SLocFGWarning(sbWarnMessage.ToString(), StringResources.Proceed), LicenseInfo.GetFullAppName(false), MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
+            if (sbWarnMessage.Length > 0 && MessageBox.Show(this, StringResources.SLocFGWarning(sbWarnMessage.ToString(), StringResources.Proceed), ProductInfo.GetFullAppName(false), MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
             {
                 cmbFGRequestedState.SelectValue(fileGroup.RequestedState, -1);
                 return;
@@ -1110,12 +1110,12 @@ namespace RalviRio.Client.AdminTools
 
         private void btnMasterChange_Click(object sender, EventArgs e)
         {
-            if (!ClientContext.Current.IsLocal || LicenseInfo.ServerConfigExecutablePath == null)
+            if (!ClientContext.Current.IsLocal || ProductInfo.ServerConfigExecutablePath == null)
                 throw new UserErrorException(StringResources.SLocChangeMasterLocalReqd);
 
             if (MessageReporter.Confirm(this, StringResources.SLocChangeMasterDirectory))
             {
-                Host.Restart(LicenseInfo.ServerConfigExecutablePath, null);
+                Host.Restart(ProductInfo.ServerConfigExecutablePath, null);
             }
         }
 

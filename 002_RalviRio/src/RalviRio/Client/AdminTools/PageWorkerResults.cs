@@ -292,7 +292,7 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 
-			if (LicenseInfo.ProductType != ProductType.Home)
+			if (ProductInfo.ProductType != ProductType.Home)
 			{
 				this.grid.Text = this.grid.Text + "|" + StringResources.WorkerResultsColUserName;
 			}
@@ -363,7 +363,7 @@ namespace RalviRio.Client.AdminTools
 			if (this._restrictToType == ResultType.Job)
 			{
 				this.lblHelpText.Text = StringResources.WorkerResult_HelpText_Jobs;
-				if (LicenseInfo.ProductType != ProductType.Home)
+				if (ProductInfo.ProductType != ProductType.Home)
 				{
 					this.grid.Text = StringResources.WorkerResult_GridColumns_Jobs + "|" + StringResources.WorkerResultsColUserName;
 				}
@@ -384,7 +384,7 @@ namespace RalviRio.Client.AdminTools
 			else
 			{
 				this.lblHelpText.Text = StringResources.WorkerResult_HelpText_Profiles;
-				if (LicenseInfo.ProductType != ProductType.Home)
+				if (ProductInfo.ProductType != ProductType.Home)
 				{
 					this.grid.Text = StringResources.WorkerResult_GridColumns_Profiles + "|" + StringResources.WorkerResultsColUserName;
 				}
