@@ -10,4 +10,8 @@ internal static partial class SR
 	public static string RalviRio_MsgSendToNotAValidAddress(object address) => string.Format("Not a valid email address: {0}", address);
 
 	public static string RalviRio_ErrorWhileSendingAlert(object error) => string.Format("Error while sending the message: {0}", error);
+
+	public static string SmtpSettingsToolTestSubject => "SMTP settings test.";
+
+	public static string SmtpSettingsToolTestBodyText => "This is a test message sent to check the SMTP settings.";
 }
