@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using RalviRio.Common.Interfaces;
+using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 
 internal sealed class StoreService : IImapLoginClient, IDisposable
 {

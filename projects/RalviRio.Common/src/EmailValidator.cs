@@ -106,14 +106,25 @@ public sealed class EmailValidator : IDisposable
     }
 
     /// <summary>
-    /// The Content-Transfer-Encoding (lower case), or null where the header names none.
+    /// The Content-Transfer-Encoding; Unknown where the header names none or another one.
     /// </summary>
-    public string ContentTransferEncoding
+    public System.Net.Mime.TransferEncoding ContentTransferEncoding
     {
         get
         {
-            string value = GetRawFieldValue("Content-Transfer-Encoding");
-            return string.IsNullOrWhiteSpace(value) ? null : value.Trim().ToLowerInvariant();
+            switch ((GetRawFieldValue("Content-Transfer-Encoding") ?? string.Empty).Trim().ToLowerInvariant())
+            {
+                case "base64":
+                    return System.Net.Mime.TransferEncoding.Base64;
+                case "quoted-printable":
+                    return System.Net.Mime.TransferEncoding.QuotedPrintable;
+                case "7bit":
+                    return System.Net.Mime.TransferEncoding.SevenBit;
+                case "8bit":
+                    return System.Net.Mime.TransferEncoding.EightBit;
+                default:
+                    return System.Net.Mime.TransferEncoding.Unknown;
+            }
         }
     }
 
@@ -187,15 +198,15 @@ public sealed class EmailValidator : IDisposable
             throw new InvalidOperationException("Data not available.");
         }
         Data.Seek(0, SeekOrigin.Begin);
-        string encoding = ContentTransferEncoding;
-        if (ContentIsDecoded || (encoding != "base64" && encoding != "quoted-printable"))
+        System.Net.Mime.TransferEncoding encoding = ContentTransferEncoding;
+        if (ContentIsDecoded || (encoding != System.Net.Mime.TransferEncoding.Base64 && encoding != System.Net.Mime.TransferEncoding.QuotedPrintable))
         {
             Data.CopyTo(output);
             return;
         }
         using (var filtered = new MimeKit.IO.FilteredStream(output))
         {
-            IMimeDecoder decoder = encoding == "base64" ? (IMimeDecoder)new Base64Decoder() : new QuotedPrintableDecoder();
+            IMimeDecoder decoder = encoding == System.Net.Mime.TransferEncoding.Base64 ? (IMimeDecoder)new Base64Decoder() : new QuotedPrintableDecoder();
             filtered.Add(new MimeKit.IO.Filters.DecoderFilter(decoder));
             Data.CopyTo(filtered);
             filtered.Flush();

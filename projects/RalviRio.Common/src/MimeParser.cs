@@ -131,12 +131,12 @@ internal sealed class MimeBuilder
         else if (entity.Data != null)
         {
             entity.Data.Seek(0, SeekOrigin.Begin);
-            string encoding = entity.ContentTransferEncoding;
-            if (entity.ContentIsDecoded && (encoding == "base64" || encoding == "quoted-printable"))
+            System.Net.Mime.TransferEncoding encoding = entity.ContentTransferEncoding;
+            if (entity.ContentIsDecoded && (encoding == System.Net.Mime.TransferEncoding.Base64 || encoding == System.Net.Mime.TransferEncoding.QuotedPrintable))
             {
                 using (var filtered = new FilteredStream(output))
                 {
-                    IMimeEncoder encoder = encoding == "base64" ? (IMimeEncoder)new Base64Encoder() : new QuotedPrintableEncoder();
+                    IMimeEncoder encoder = encoding == System.Net.Mime.TransferEncoding.Base64 ? (IMimeEncoder)new Base64Encoder() : new QuotedPrintableEncoder();
                     filtered.Add(new EncoderFilter(encoder));
                     entity.Data.CopyTo(filtered);
                     filtered.Flush();

@@ -38,6 +38,14 @@ internal sealed class ConnectionLog : Rebex.ILogWriter, IDisposable
         }
     }
 
+    /// <summary>
+    /// Raw protocol data the session reads or writes (literals), as text.
+    /// </summary>
+    public void Write(byte[] buffer, int offset, int count)
+    {
+        WriteLine(Encoding.UTF8.GetString(buffer, offset, count));
+    }
+
     void Rebex.ILogWriter.Write(Rebex.LogLevel level, Type objectType, int objectId, string area, string message)
     {
         if (level >= ((Rebex.ILogWriter)this).Level)

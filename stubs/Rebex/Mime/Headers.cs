@@ -124,6 +124,15 @@ namespace Rebex.Mime.Headers
 			Add(addresses);
 		}
 
+		/// <summary>A single address as a collection of one (a header whose value is one address).</summary>
+		public static implicit operator MailAddressCollection(MailAddress address)
+		{
+			MailAddressCollection result = new MailAddressCollection();
+			if (address != null)
+				result.Add(address);
+			return result;
+		}
+
 		public int Count { get { return _list.Count; } }
 
 		public MailAddress this[int index] { get { return _list[index]; } }
@@ -274,6 +283,18 @@ namespace Rebex.Mime.Headers
 		}
 
 		public int Count { get { return _list.Count; } }
+
+		/// <summary>The names of the parameters, in order.</summary>
+		public string[] Names
+		{
+			get
+			{
+				string[] names = new string[_list.Count];
+				for (int i = 0; i < names.Length; i++)
+					names[i] = _list[i].Name;
+				return names;
+			}
+		}
 
 		public void Add(string name, string value)
 		{
@@ -464,5 +485,10 @@ namespace Rebex.Mime.Headers
 				default: return "binary";
 			}
 		}
+	}
+
+	/// <summary>A list of phrases (the value of a Keywords header).</summary>
+	public class PhraseCollection : List<string>
+	{
 	}
 }

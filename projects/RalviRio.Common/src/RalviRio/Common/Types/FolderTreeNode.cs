@@ -38,6 +38,28 @@ namespace RalviRio.Common.Types
             }
         }
 
+        /// <summary>
+        /// This folder and all subfolders that were read, parents before their children.
+        /// </summary>
+        public System.Collections.Generic.List<FolderTreeNode> GetAllFolders()
+        {
+            var result = new System.Collections.Generic.List<FolderTreeNode>();
+            AddAllFolders(result);
+            return result;
+        }
+
+        private void AddAllFolders(System.Collections.Generic.List<FolderTreeNode> result)
+        {
+            result.Add(this);
+            if (ChildFolders != null)
+            {
+                foreach (FolderTreeNode child in ChildFolders)
+                {
+                    child.AddAllFolders(result);
+                }
+            }
+        }
+
         public void SetChildFolders(FolderTreeNode[] childFolders)
         {
             ChildFolders = childFolders;
