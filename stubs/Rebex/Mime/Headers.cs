@@ -257,6 +257,31 @@ namespace Rebex.Mime.Headers
 		}
 	}
 
+	/// <summary>The phrases of a Keywords header (comma-separated, encoded words decoded).</summary>
+	public class PhraseCollection : List<string>
+	{
+		public PhraseCollection()
+		{
+		}
+
+		public PhraseCollection(string phrases)
+		{
+			if (phrases == null)
+				return;
+			foreach (string phrase in phrases.Split(','))
+			{
+				string p = MimeHeader.DecodeMimeHeader(phrase).Trim();
+				if (p.Length > 0)
+					Add(p);
+			}
+		}
+
+		public override string ToString()
+		{
+			return string.Join(", ", ToArray());
+		}
+	}
+
 	/// <summary>The parameters of a Content-Type or Content-Disposition header.</summary>
 	public class MimeParameterList
 	{

@@ -224,6 +224,8 @@ namespace Rebex.Mime
 					return new ContentDisposition(raw);
 				case "content-transfer-encoding":
 					return new ContentTransferEncoding(raw);
+				case "keywords":
+					return new PhraseCollection(raw);
 				default:
 					return DecodeMimeHeader(raw);
 			}
