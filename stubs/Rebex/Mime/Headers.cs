@@ -511,9 +511,4 @@ namespace Rebex.Mime.Headers
 			}
 		}
 	}
-
-	/// <summary>A list of phrases (the value of a Keywords header).</summary>
-	public class PhraseCollection : List<string>
-	{
-	}
 }
