@@ -3,65 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 /// <summary>
-/// An item of a folder that failed: its text and the error.
-/// </summary>
-public sealed class ItemErrorEntry
-{
-    public ItemErrorEntry(string displayText, Exception error)
-    {
-        DisplayText = displayText;
-        ErrorMessage = error == null ? null : ExceptionHelper.Format(error);
-        ErrorDetails = error?.ToString();
-    }
-
-    public string DisplayText { get; }
-
-    public string ErrorMessage { get; }
-
-    public string ErrorDetails { get; }
-}
-
-/// <summary>
-/// A folder a worker processed, with the error of the folder itself and the items that failed.
-/// </summary>
-public sealed class FolderReference
-{
-    private readonly List<ItemErrorEntry> _itemsWithErrors = new List<ItemErrorEntry>();
-
-    public FolderReference(string displayText)
-    {
-        DisplayText = displayText;
-    }
-
-    public string DisplayText { get; }
-
-    public string ErrorMessage { get; private set; }
-
-    public string ErrorDetails { get; private set; }
-
-    internal bool HasErrors
-    {
-        get { return ErrorMessage != null || _itemsWithErrors.Count > 0; }
-    }
-
-    internal void SetError(Exception error)
-    {
-        ErrorMessage = ExceptionHelper.Format(error);
-        ErrorDetails = error.ToString();
-    }
-
-    internal void AddItemError(string displayText, Exception error)
-    {
-        _itemsWithErrors.Add(new ItemErrorEntry(displayText, error));
-    }
-
-    public IEnumerable<ItemErrorEntry> GetItemsWithErrors()
-    {
-        return _itemsWithErrors;
-    }
-}
-
-/// <summary>
 /// Follows a worker's run folder by folder: counts what became of the items (statistics) and keeps the folders and
 /// items that failed.
 /// </summary>
