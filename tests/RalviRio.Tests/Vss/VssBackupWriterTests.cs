@@ -15,10 +15,16 @@ namespace RalviRio.Tests.Vss
     [Collection("Vss")]
     public class VssBackupWriterTests
     {
-        /// <summary>The archive service as the writer reaches it: records the store calls and lists the store's files.</summary>
+        /// <summary>
+        /// The archive service as the writer reaches it (ServiceHost): a store that is frozen and thawed, whose file list
+        /// names two sets of files, or fails when asked to; the calls are recorded.
+        /// </summary>
         sealed class Store : RealProxy
         {
             public readonly List<string> Calls = new List<string>();
+            public bool Frozen;
+            public bool FrozenDuringSnapshot;
+            public Exception FileListFailure;
 
             public Store() : base(typeof(ServiceHost)) { }
 
@@ -29,14 +35,34 @@ namespace RalviRio.Tests.Vss
                 var call = (IMethodCallMessage)msg;
                 Calls.Add(call.MethodName);
                 object result = null;
-                if (call.MethodName == nameof(ServiceHost.StoreGetFileListUnchecked))
-                    result = new[]
-                    {
-                        new AuditLogFile { LogicalPath = "/Archive/Master", PhysicalPath = "/var/lib/ralvirio", PhysicalNamePattern = "*.fdb", Recursive = false },
-                        new AuditLogFile { LogicalPath = "/Archive/Master", PhysicalPath = "/var/lib/ralvirio/keys", PhysicalNamePattern = "*.key", Recursive = true },
-                    };
+                switch (call.MethodName)
+                {
+                    case nameof(ServiceHost.StoreGetFileListUnchecked):
+                        if (FileListFailure != null)
+                            return new ReturnMessage(FileListFailure, call);
+                        result = new[]
+                        {
+                            new AuditLogFile { LogicalPath = "/Archive/Master", PhysicalPath = "/var/lib/ralvirio", PhysicalNamePattern = "*.fdb", Recursive = false },
+                            new AuditLogFile { LogicalPath = "/Archive/Master", PhysicalPath = "/var/lib/ralvirio/keys", PhysicalNamePattern = "*.key", Recursive = true },
+                        };
+                        break;
+                    case nameof(ServiceHost.StoreFreezeUnchecked):
+                        Frozen = FrozenDuringSnapshot = true;
+                        break;
+                    case nameof(ServiceHost.StoreThawUnchecked):
+                        Frozen = false;
+                        break;
+                }
                 return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }
+        }
+
+        /// <summary>The program's log lines written on this thread.</summary>
+        sealed class LogLines : DebugLogWriter
+        {
+            public readonly List<string> Lines = new List<string>();
+
+            public override void WriteLine(string line) => Lines.Add(line);
         }
 
         [Fact]
@@ -56,7 +82,10 @@ namespace RalviRio.Tests.Vss
                     Assert.Equal(new[] { "/var/lib/ralvirio", "/var/lib/ralvirio/keys" }, component.FileGroupFiles.ConvertAll(x => x.Path));
 
                     Assert.True(requester.PrepareForBackup());
+                    Assert.False(store.Frozen);
                     Assert.True(requester.DoSnapshotSet());
+                    Assert.True(store.FrozenDuringSnapshot);
+                    Assert.False(store.Frozen);
                     Assert.True(requester.BackupComplete());
                     Assert.Empty(requester.Failures);
                 }
@@ -79,6 +108,29 @@ namespace RalviRio.Tests.Vss
                 }
             }
             Assert.DoesNotContain("StoreFreezeUnchecked", store.Calls);
+            Assert.False(store.Frozen);
+        }
+
+        [Fact]
+        public void AFailureInACallbackReachesExceptionOccurred()
+        {
+            var store = new Store { FileListFailure = new IOException("The store's files can't be listed.") };
+            var log = new LogLines();
+            Logger.SetCurrentThreadOutput(log);
+            try
+            {
+                using (var writer = new VssBackupWriter(store.Host, Guid.NewGuid(), "RalviRio Server", 60000, false))
+                {
+                    writer.Start();
+                    using (var requester = new VssBackupRequester())
+                        Assert.False(requester.GatherWriterMetadata());
+                }
+            }
+            finally
+            {
+                Logger.RemoveCurrentThreadOutput();
+            }
+            Assert.Contains(log.Lines, line => line.Contains("An unexpected error occurred in the OnIdentify event") && line.Contains("The store's files can't be listed."));
         }
     }
 }
