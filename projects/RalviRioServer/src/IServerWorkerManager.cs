@@ -1,0 +1,6 @@
+/// <summary>
+/// The host a server-side worker belongs to (ServerWorkerManager); ServerWorker keeps it.
+/// </summary>
+internal interface IServerWorkerManager
+{
+}
