@@ -10,3 +10,5 @@ global using AuditEventRecord = RalviRio.Common.Types.AuditEvent;
 global using RecoveryKey = RalviRio.Common.Security.RecoveryKey;
 global using FolderTreeNode = RalviRio.Common.Types.FolderTreeNode;
 global using UserRights2 = RalviRio.Common.Types.UserRights;
+// The licence as the management API and the status report read it (LicenseInfo) is MSLicenseV3 (Common).
+global using LicenseInfo = RalviRio.Common.MSLicenseV3;

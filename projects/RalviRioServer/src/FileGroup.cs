@@ -19,11 +19,11 @@ internal sealed class FileGroup
 
 	public FileGroupErrorKind ErrorKind { get; set; }
 
-	public bool NeedsUpgrade { get; set; }
+	public bool? NeedsUpgrade { get; set; }
 
-	public long StatCount { get; set; }
+	public long? StatCount { get; set; }
 
-	public long StatSize { get; set; }
+	public long? StatSize { get; set; }
 
 	public string Identity { get; set; }
 }

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// A search index of an archive store (one for each top-level folder): which store and folder it covers and
-/// whether it should be rebuilt.
+/// A search index of an archive store (one for each top-level folder): which store and folder it covers, its
+/// version and file, and whether it must or should be rebuilt.
 /// </summary>
 internal sealed class IndexInfo
 {
@@ -11,6 +11,16 @@ internal sealed class IndexInfo
 	public int SearchIndexID { get; set; }
 
 	public string FolderFullName { get; set; }
+
+	public int Version { get; set; }
+
+	public string FileName { get; set; }
+
+	public bool FileExists { get; set; }
+
+	public long FileSize { get; set; }
+
+	public bool RebuildRequired { get; set; }
 
 	public bool RebuildRecommended { get; set; }
 }
