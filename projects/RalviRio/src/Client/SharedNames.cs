@@ -7,3 +7,4 @@ global using SignatureHelper = SerializationHelper;
 global using TerminalCompletionMessage = TerminalEndMessage;
 global using MessageReporter = MessageDisplay;
 global using LicenseInfo = RalviRio.Common.MSLicenseV3;
+global using FolderNode = global::FolderTree;

@@ -1,7 +1,5 @@
-// The connectors and mailboxes build folder trees as FolderTree; the service hands them out (ProfileGetFolders, the
-// directory browse trees) as BrowseTreeNode. One tree, two names.
-global using BrowseTreeNode = global::FolderTree;
-
+// The connectors and mailboxes build folder trees as FolderTree; the server's service hands them out (ProfileGetFolders,
+// the directory browse trees) as BrowseTreeNode, the client calls it FolderNode. One tree, three names.
 using System;
 using System.Collections.Generic;
 
@@ -12,7 +10,7 @@ using Newtonsoft.Json;
 /// its child folders, a key the mailbox finds the folder by, and optionally a purpose (sent items) and a display text
 /// other than its name.
 /// </summary>
-internal sealed class FolderTree
+public sealed class FolderTree
 {
     public FolderTree()
     {
@@ -117,7 +115,7 @@ internal sealed class FolderTree
 /// <summary>
 /// What a mailbox folder is for, where the connector knows it.
 /// </summary>
-internal enum FolderPurpose
+public enum FolderPurpose
 {
     None = 0,
     SentItems = 1,
