@@ -388,20 +388,6 @@ public enum ScheduleType
 	Monthly
 }
 
-/// <summary>
-/// The archive import options.
-/// </summary>
-public enum SentItemsMode
-{
-	/// <summary>
-	/// None.
-	/// </summary>
-	None,
-	/// <summary>
-	/// The sent items.
-	/// </summary>
-	SentItems
-}
 
 /// <summary>
 /// RalviRio.API tokens for the dashboard error/warning messages.

@@ -17,6 +17,28 @@ public sealed class FolderTree
         Folders = new List<FolderTree>();
     }
 
+    public FolderTree(string name) : this()
+    {
+        Name = name;
+    }
+
+    public FolderTree(string name, object key) : this(name)
+    {
+        Key = key;
+    }
+
+    /// <summary>
+    /// A folder added to the parent's child folders (none without a parent).
+    /// </summary>
+    public FolderTree(string name, object key, FolderTree parent) : this(name, key)
+    {
+        if (parent != null)
+        {
+            Parent = parent;
+            parent.Folders.Add(this);
+        }
+    }
+
     public string Name { get; set; }
 
     public object Key { get; set; }
@@ -34,6 +56,12 @@ public sealed class FolderTree
     public bool IsAutoExcluded { get; set; }
 
     public string OverrideDisplayText { get; set; }
+
+    /// <summary>
+    /// Set by the mailboxes on the folder that receives new mail (the client imports from it and its subfolders only
+    /// when asked).
+    /// </summary>
+    public bool IsInboxFolder { get; set; }
 
     [JsonIgnore]
     public string DisplayText
@@ -75,6 +103,63 @@ public sealed class FolderTree
     public FolderTree FindFolder(string name)
     {
         return Folders.Find(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
+    }
+
+    /// <summary>
+    /// The folder at the path below this one (encoded parts separated by '/'): with create, the folders missing on the
+    /// way are added; else null when one is missing.
+    /// </summary>
+    public FolderTree Open(string path, bool create)
+    {
+        FolderTree folder = this;
+        foreach (string name in FolderPath.ToPath(path))
+        {
+            FolderTree child = folder.FindFolder(name);
+            if (child == null)
+            {
+                if (!create)
+                {
+                    return null;
+                }
+                child = folder.CreateFolder(name);
+            }
+            folder = child;
+        }
+        return folder;
+    }
+
+    /// <summary>
+    /// The folder at the end of the names below this one, adding the folders missing on the way.
+    /// </summary>
+    public FolderTree CreateFolders(string[] names)
+    {
+        FolderTree folder = this;
+        foreach (string name in names)
+        {
+            folder = folder.FindFolder(name) ?? folder.CreateFolder(name);
+        }
+        return folder;
+    }
+
+    /// <summary>
+    /// A copy of this folder and all folders below it (the copy has no parent).
+    /// </summary>
+    public FolderTree Clone()
+    {
+        var copy = new FolderTree(Name, Key)
+        {
+            Purpose = Purpose,
+            IsAutoExcluded = IsAutoExcluded,
+            OverrideDisplayText = OverrideDisplayText,
+            IsInboxFolder = IsInboxFolder,
+        };
+        foreach (FolderTree folder in Folders)
+        {
+            FolderTree child = folder.Clone();
+            child.Parent = copy;
+            copy.Folders.Add(child);
+        }
+        return copy;
     }
 
     /// <summary>

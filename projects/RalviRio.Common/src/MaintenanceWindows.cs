@@ -5,7 +5,7 @@ using System.Globalization;
 /// The daily time window ("hh:mm-hh:mm", local time of the server) in which a server-side profile runs automatically;
 /// a window whose end lies before its start spans midnight. The client calls it MaintenanceTimeWindow.
 /// </summary>
-internal sealed class MaintenanceWindows
+public sealed class MaintenanceWindows
 {
 	public MaintenanceWindows(TimeSpan fromIncluding, TimeSpan toExcluding)
 	{

@@ -5,7 +5,7 @@ using System;
 /// automatically again and again with a pause (seconds) between runs, optionally only inside a daily maintenance
 /// window. The client calls it ServerSideExecution2.
 /// </summary>
-internal sealed class ProfileExecutionSettings
+public sealed class ProfileExecutionSettings
 {
 	private const string KeyAutomatic = "automatic";
 	private const string KeyAutomaticPauseBetweenExecutions = "automaticPauseBetweenExecutions";

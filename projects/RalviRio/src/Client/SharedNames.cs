@@ -8,3 +8,4 @@ global using TerminalCompletionMessage = TerminalEndMessage;
 global using MessageReporter = MessageDisplay;
 global using LicenseInfo = RalviRio.Common.MSLicenseV3;
 global using FolderNode = global::FolderTree;
+global using SentItemsMode = FolderPurpose;
