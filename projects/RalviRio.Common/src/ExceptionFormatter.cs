@@ -130,4 +130,47 @@ public static class ExceptionFormatter
 		if (preserve != null)
 			preserve.Invoke(ex, null);
 	}
+
+	/// <summary>
+	/// The client's form of an exception handler (same as ExceptionHandler2).
+	/// </summary>
+	public delegate bool AnalyzerDelegate(Exception ex, ref string text, ref bool critical);
+
+	public static void Register(AnalyzerDelegate analyzer)
+	{
+		Register(new ExceptionHandler2(analyzer));
+	}
+
+	public static string GetMessage(Exception ex)
+	{
+		return Format(ex);
+	}
+
+	/// <summary>
+	/// The messages of the exception and all its inner exceptions.
+	/// </summary>
+	public static string GetFullMessage(Exception ex)
+	{
+		var sb = new StringBuilder();
+		for (Exception e = ex; e != null; e = e.InnerException)
+		{
+			if (sb.Length > 0)
+				sb.Append(" ---> ");
+			sb.Append(e.Message);
+		}
+		return sb.ToString();
+	}
+
+	public static void GetExceptionInformation(Exception ex, out string message, out bool isExpected)
+	{
+		Analyze(ex, out message, out isExpected);
+	}
+
+	/// <summary>
+	/// Writes the exception with its details to the log.
+	/// </summary>
+	public static void Report(Exception ex)
+	{
+		Logger.Exception(ex);
+	}
 }

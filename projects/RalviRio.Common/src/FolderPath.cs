@@ -158,13 +158,7 @@ public static class FolderPath
 		string[] path2 = ToPath(folder2);
 		return path1.Length > 0 && path2.Length > 0 && string.Equals(path1[0], path2[0], StringComparison.OrdinalIgnoreCase);
 	}
-}
 
-/// <summary>
-/// The client's name of FolderPath, with the include/exclude rule of the profiles' folder filters.
-/// </summary>
-public static class FolderPathHelper
-{
 	/// <summary>
 	/// True where the folder is one of the included folders or below one (every folder where none is included),
 	/// and neither an excluded folder nor below one; names compare ignoring case.
@@ -172,64 +166,8 @@ public static class FolderPathHelper
 	public static bool IsFolderIncluded_IgnoreCase(string folder, IEnumerable<string> includeFolders, IEnumerable<string> excludeFolders)
 	{
 		var include = includeFolders?.Where(f => !string.IsNullOrEmpty(f)).ToArray() ?? new string[0];
-		if (include.Length != 0 && !include.Any(f => FolderPath.StartsWith(folder, f)))
+		if (include.Length != 0 && !include.Any(f => StartsWith(folder, f)))
 			return false;
-		return excludeFolders == null || !excludeFolders.Where(f => !string.IsNullOrEmpty(f)).Any(f => FolderPath.StartsWith(folder, f));
-	}
-
-	public static string EncodePart(string name)
-	{
-		return FolderPath.EncodePart(name);
-	}
-
-	public static string DecodePart(string part)
-	{
-		return FolderPath.DecodePart(part);
-	}
-
-	public static string[] ToPath(string path)
-	{
-		return FolderPath.ToPath(path);
-	}
-
-	public static string FromPath(IEnumerable<string> names)
-	{
-		return FolderPath.FromPath(names);
-	}
-
-	public static string FromPath(params string[] names)
-	{
-		return FolderPath.FromPath(names);
-	}
-}
-
-/// <summary>
-/// The server connectors' name of FolderPathHelper.
-/// </summary>
-public static class FolderFilter
-{
-	public static bool IsFolderIncluded_IgnoreCase(string folder, IEnumerable<string> includeFolders, IEnumerable<string> excludeFolders)
-	{
-		return FolderPathHelper.IsFolderIncluded_IgnoreCase(folder, includeFolders, excludeFolders);
-	}
-
-	public static string EncodePart(string name)
-	{
-		return FolderPath.EncodePart(name);
-	}
-
-	public static string[] ToPath(string path)
-	{
-		return FolderPath.ToPath(path);
-	}
-
-	public static string FromPath(IEnumerable<string> names)
-	{
-		return FolderPath.FromPath(names);
-	}
-
-	public static string FromPath(params string[] names)
-	{
-		return FolderPath.FromPath(names);
+		return excludeFolders == null || !excludeFolders.Where(f => !string.IsNullOrEmpty(f)).Any(f => StartsWith(folder, f));
 	}
 }

@@ -201,32 +201,6 @@ public static class PasswordHasher
 }
 
 /// <summary>
-/// The client's name of PasswordHasher.
-/// </summary>
-public static class MessageIdNormalizer
-{
-	public static string NormalizeMessageID(string messageID) => PasswordHasher.NormalizeMessageID(messageID);
-	public static void RequireMessageIDNormalized(string messageID) => PasswordHasher.RequireMessageIDNormalized(messageID);
-	public static void RequireHeaderHashNormalized(string headerHash) => PasswordHasher.RequireHeaderHashNormalized(headerHash);
-	public static bool IsSecureProtocol(string protocol) => PasswordHasher.IsSecureProtocol(protocol);
-	public static SslMode GetSslModeFromProtocol(string protocol) => PasswordHasher.GetSslModeFromProtocol(protocol);
-	public static int GetDefaultPortFromProtocol(string protocol) => PasswordHasher.GetDefaultPortFromProtocol(protocol);
-	public static bool IsCloudSpecialUser(ProductType productType, string userName) => PasswordHasher.IsCloudSpecialUser(productType, userName);
-	public static byte[] FromBase64Block(string name, string text) => PasswordHasher.FromBase64Block(name, text);
-}
-
-/// <summary>
-/// Another name some server files give PasswordHasher.
-/// </summary>
-public static class HashHelper
-{
-	public static string GetSHA1HashHex(byte[] data) => PasswordHasher.GetSHA1HashHex(data);
-	public static string NormalizeMessageID(string messageID) => PasswordHasher.NormalizeMessageID(messageID);
-	public static bool IsSecureProtocol(string protocol) => PasswordHasher.IsSecureProtocol(protocol);
-	public static SslMode GetSslModeFromProtocol(string protocol) => PasswordHasher.GetSslModeFromProtocol(protocol);
-}
-
-/// <summary>
 /// Random bytes for keys, salts and tokens.
 /// </summary>
 public static class CryptoSettings

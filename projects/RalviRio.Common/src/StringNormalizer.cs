@@ -65,7 +65,7 @@ public static class StringNormalizer
 	/// <summary>
 	/// Joins the non-blank items with the separator; inBrackets puts each item in square brackets.
 	/// </summary>
-	public static string SafeJoin(string[] items, char separator, bool inBrackets)
+	public static string SafeJoin(string[] items, char separator, bool inBrackets = false)
 	{
 		if (items == null)
 			return string.Empty;
@@ -122,5 +122,65 @@ public static class StringNormalizer
 			}
 		}
 		return lines.ToArray();
+	}
+
+	/// <summary>
+	/// The text cut to at most maxLength characters.
+	/// </summary>
+	public static string WithMaxLength(string s, int maxLength)
+	{
+		if (s == null || s.Length <= maxLength)
+			return s;
+		return s.Substring(0, maxLength);
+	}
+
+	/// <summary>
+	/// The pattern with each {name} replaced by replacer(name); "{{" and "}}" stand for the braces themselves.
+	/// </summary>
+	public static string FormatWithNamedPlaceholders(string pattern, Func<string, string> replacer)
+	{
+		if (pattern == null)
+			return null;
+		var sb = new System.Text.StringBuilder(pattern.Length);
+		for (int i = 0; i < pattern.Length; i++)
+		{
+			char c = pattern[i];
+			if ((c == '{' || c == '}') && i + 1 < pattern.Length && pattern[i + 1] == c)
+			{
+				sb.Append(c);
+				i++;
+			}
+			else if (c == '{')
+			{
+				int end = pattern.IndexOf('}', i + 1);
+				if (end < 0)
+					throw new FormatException("Unclosed placeholder in '" + pattern + "'.");
+				sb.Append(replacer(pattern.Substring(i + 1, end - i - 1)));
+				i = end;
+			}
+			else
+			{
+				sb.Append(c);
+			}
+		}
+		return sb.ToString();
+	}
+
+	/// <summary>
+	/// The text as one cell of tab-separated clipboard data: tabs and line breaks become spaces.
+	/// </summary>
+	public static string FormatForClipboard(string s)
+	{
+		if (s == null)
+			return string.Empty;
+		return s.Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ').Replace('\t', ' ');
+	}
+
+	/// <summary>
+	/// The text with %NAME% replaced by the environment variables' values; null stays null.
+	/// </summary>
+	public static string ExpandEnvironmentVariables(string s)
+	{
+		return s == null ? null : Environment.ExpandEnvironmentVariables(s);
 	}
 }

@@ -40,7 +40,7 @@ public sealed class ItemErrorEntry
     public ItemErrorEntry(string displayText, Exception error)
     {
         DisplayText = displayText;
-        ErrorMessage = error == null ? null : ExceptionHelper.Format(error);
+        ErrorMessage = error == null ? null : ExceptionFormatter.Format(error);
         ErrorDetails = error?.ToString();
     }
 
@@ -76,7 +76,7 @@ public sealed class FolderReference
 
     internal void SetError(Exception error)
     {
-        ErrorMessage = ExceptionHelper.Format(error);
+        ErrorMessage = ExceptionFormatter.Format(error);
         ErrorDetails = error.ToString();
     }
 

@@ -27,10 +27,10 @@ namespace RalviRio.Tests.Common
         {
             string[] include = { "Inbox" };
             string[] exclude = { "inbox/Spam" };
-            Assert.True(FolderPathHelper.IsFolderIncluded_IgnoreCase("Inbox/Customers", include, exclude));
-            Assert.False(FolderPathHelper.IsFolderIncluded_IgnoreCase("Inbox/Spam/Old", include, exclude));
-            Assert.False(FolderPathHelper.IsFolderIncluded_IgnoreCase("Drafts", include, exclude));
-            Assert.True(FolderPathHelper.IsFolderIncluded_IgnoreCase("Drafts", new string[0], exclude));
+            Assert.True(FolderPath.IsFolderIncluded_IgnoreCase("Inbox/Customers", include, exclude));
+            Assert.False(FolderPath.IsFolderIncluded_IgnoreCase("Inbox/Spam/Old", include, exclude));
+            Assert.False(FolderPath.IsFolderIncluded_IgnoreCase("Drafts", include, exclude));
+            Assert.True(FolderPath.IsFolderIncluded_IgnoreCase("Drafts", new string[0], exclude));
         }
     }
 }

@@ -1,0 +1,2 @@
+// Other names the first commit gives the common helpers (one class each; these names point at it).
+global using TextNormalizer = global::StringNormalizer;

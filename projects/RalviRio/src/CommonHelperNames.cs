@@ -1,0 +1,12 @@
+// Other names the client's files give the common helpers (one class each in the common library).
+global using TextNormalizer = global::StringNormalizer;
+global using StringHelper = global::StringNormalizer;
+global using ExceptionHelper = global::ExceptionFormatter;
+global using DateSerializer = global::DateTimeSerializer;
+global using FolderPathHelper = global::FolderPath;
+global using MessageIdNormalizer = global::PasswordHasher;
+global using BinaryReaderHelper = global::BinaryStringReader;
+global using BinaryWriterHelper = global::BinaryStringWriter;
+global using JsonSerializer2 = global::JsonHelper;
+global using HomePageLinks = global::HomePageLinkBuilder;
+global using TlsDefaults = global::TlsSettings;

@@ -1,0 +1,9 @@
+// Other names the server's files give the common helpers (one class each in the common library).
+global using StringHelper = global::StringNormalizer;
+global using ExceptionHelper = global::ExceptionFormatter;
+global using FolderFilter = global::FolderPath;
+global using HashHelper = global::PasswordHasher;
+global using StreamUtil = global::StreamHelper;
+global using JsonSerializer2 = global::JsonHelper;
+global using HelpUrlBuilder = global::HomePageLinkBuilder;
+global using UrlBuilder = global::HomePageLinkBuilder;
