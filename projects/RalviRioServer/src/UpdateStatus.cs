@@ -1,17 +1,6 @@
 using System;
 
 /// <summary>
-/// Whether a newer version is available (the dashboard's update notice).
-/// </summary>
-internal enum UpdateAvailability
-{
-	No = 0,
-	NoUpdate = No,
-	Yes = 1,
-	ContractExtensionRequired = 2
-}
-
-/// <summary>
 /// The outcome of the last online update check (the update server's answer) and when the next check is due.
 /// </summary>
 internal sealed class UpdateStatus

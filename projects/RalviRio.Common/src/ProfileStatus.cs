@@ -4,7 +4,7 @@
  */
 using RalviRio.Common.WorkerFramework;
 
-internal sealed class ProfileStatus
+public sealed class ProfileStatus
 {
 	public long ProfileID { get; set; }
 

@@ -9,7 +9,7 @@ using RalviRio.Common.Types;
 /// optional search criteria, are kept (or deleted when Delete is set), applied in Order. Kept as JSON.
 /// </summary>
 [JsonObject(MemberSerialization.OptIn)]
-internal sealed class RetentionPolicy
+public sealed class RetentionPolicy
 {
 	public const int MaximumRetentionPolicyCount = 9999;
 
@@ -43,7 +43,7 @@ internal sealed class RetentionPolicy
 /// <summary>
 /// Which date of a message a retention policy measures its age from.
 /// </summary>
-internal enum ReferenceDateType
+public enum ReferenceDateType
 {
 	MessageDate,
 	ArchiveDate
@@ -54,7 +54,7 @@ internal enum ReferenceDateType
 /// excluding some.
 /// </summary>
 [JsonObject(MemberSerialization.OptIn)]
-internal sealed class RetentionSearchCriteria : MessageSearchCriteria
+public sealed class RetentionSearchCriteria : MessageSearchCriteria
 {
 	[JsonProperty("includedArchives")]
 	public string[] IncludedArchives { get; set; }
@@ -71,7 +71,7 @@ internal sealed class RetentionSearchCriteria : MessageSearchCriteria
 /// <summary>
 /// The retention policies of the archive, in the order they are applied.
 /// </summary>
-internal sealed class RetentionPolicies : List<RetentionPolicy>
+public sealed class RetentionPolicies : List<RetentionPolicy>
 {
 	public RetentionPolicies DeepCopy()
 	{

@@ -5,7 +5,7 @@ using RalviRio.Common.Types;
 /// An archive store (file group) as the master database lists it, with what is known of it while it is open:
 /// its state, properties, error, whether it needs an upgrade, its message count and size.
 /// </summary>
-internal sealed class FileGroup
+public sealed class FileGroup
 {
 	public int FileGroupID { get; set; }
 
@@ -31,7 +31,7 @@ internal sealed class FileGroup
 /// <summary>
 /// The archive stores of the master database.
 /// </summary>
-internal sealed class FileGroupList : List<FileGroup>
+public sealed class FileGroupList : List<FileGroup>
 {
 	public FileGroup FindByID(int fileGroupID)
 	{

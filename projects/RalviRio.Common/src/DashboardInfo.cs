@@ -4,7 +4,7 @@ using System;
 /// What the administrator's dashboard shows (ISessionHost.DashboardGetInfo, the status report): messages, the
 /// server and the service, the archive, compliance settings, users and activity, available updates.
 /// </summary>
-internal sealed class DashboardInfo
+public sealed class DashboardInfo
 {
 	public MessageList2 Messages { get; set; }
 
@@ -52,7 +52,7 @@ internal sealed class DashboardInfo
 /// <summary>
 /// A drive of the server on the dashboard: its name, drive letter, free space and size in bytes.
 /// </summary>
-internal sealed class DashboardDriveInfo
+public sealed class DashboardDriveInfo
 {
 	public string Name { get; set; }
 	public string DriveLetter { get; set; }

@@ -5,7 +5,7 @@
  */
 namespace RalviRio.Common.Types
 {
-    internal sealed class EnvironmentInfo
+    public sealed class EnvironmentInfo
     {
         public ProductType ProductType { get; set; }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// A search index of an archive store (one for each top-level folder): which store and folder it covers, its
 /// version and file, and whether it must or should be rebuilt.
 /// </summary>
-internal sealed class IndexInfo
+public sealed class IndexInfo
 {
 	public int FileGroupID { get; set; }
 
@@ -28,6 +28,6 @@ internal sealed class IndexInfo
 /// <summary>
 /// The search indexes of the archive stores.
 /// </summary>
-internal sealed class IndexInfoList : List<IndexInfo>
+public sealed class IndexInfoList : List<IndexInfo>
 {
 }

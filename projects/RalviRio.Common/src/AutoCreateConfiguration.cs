@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 /// content and index, and the size (GB) of the current store at which a new one is created.
 /// </summary>
 [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
-internal class AutoCreateConfiguration
+public class AutoCreateConfiguration
 {
 	[JsonProperty("databaseBaseDirectory")]
 	public string DatabaseBaseDirectory { get; set; }
@@ -34,7 +34,7 @@ internal class AutoCreateConfiguration
 /// older (legacy) form when the store still runs by them.
 /// </summary>
 [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
-internal sealed class AutoCreateStoreConfiguration : AutoCreateConfiguration
+public sealed class AutoCreateStoreConfiguration : AutoCreateConfiguration
 {
 	[JsonProperty("isLegacyConfiguration")]
 	public bool IsLegacyConfiguration { get; set; }
@@ -52,7 +52,7 @@ internal sealed class AutoCreateStoreConfiguration : AutoCreateConfiguration
 /// <summary>
 /// How often the legacy automatic store creation starts a new store.
 /// </summary>
-internal enum AutoCreateInterval
+public enum AutoCreateInterval
 {
 	Disabled = 0,
 	Yearly = 1
