@@ -5,6 +5,7 @@
  * Stored as UTF-8 JSON. The client calls it WorkerReport.
  */
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 using RalviRio.Common.WorkerFramework;
@@ -12,6 +13,21 @@ using RalviRio.Common.WorkerFramework;
 [JsonObject(MemberSerialization.OptIn)]
 public sealed class WorkerResultReport
 {
+	public WorkerResultReport()
+	{
+	}
+
+	/// <summary>
+	/// The report of a finished worker: its profile, result and messages (each as its text).
+	/// </summary>
+	public WorkerResultReport(IWorkerReport report)
+	{
+		ProfileName = report.ProfileName;
+		ResultType = report.ResultType;
+		ResultMessage = report.ResultMessage;
+		Messages = report.GetMessages().Select(m => m.Text).ToList();
+	}
+
 	[JsonProperty("profileName")]
 	public string ProfileName { get; set; }
 
