@@ -140,65 +140,68 @@ namespace Rebex.Mail
 
 		public MimeOptions Options { get; set; }
 
-		public MimeHeaderCollection Headers { get { return new MimeHeaderCollection(_message.Headers, _message.Body == null ? null : _message.Body.Headers); } }
+		/// <summary>The headers as the MIME message view of the same MimeKit message shows them.</summary>
+		private MimeMessage Mime { get { return new MimeMessage(_message); } }
+
+		public MimeHeaderCollection Headers { get { return Mime.Headers; } }
 
 		public string Subject
 		{
-			get { return _message.Subject; }
-			set { _message.Subject = value; }
+			get { return Mime.Subject; }
+			set { Mime.Subject = value; }
 		}
 
 		public MailAddressCollection From
 		{
-			get { return MailAddressCollection.FromMimeKit(_message.From); }
-			set { SetAddresses(_message.From, value); }
+			get { return Mime.From; }
+			set { Mime.From = value; }
 		}
 
 		public MailAddressCollection To
 		{
-			get { return MailAddressCollection.FromMimeKit(_message.To); }
-			set { SetAddresses(_message.To, value); }
+			get { return Mime.To; }
+			set { Mime.To = value; }
 		}
 
 		public MailAddressCollection CC
 		{
-			get { return MailAddressCollection.FromMimeKit(_message.Cc); }
-			set { SetAddresses(_message.Cc, value); }
+			get { return Mime.CC; }
+			set { Mime.CC = value; }
 		}
 
 		public MailAddressCollection Bcc
 		{
-			get { return MailAddressCollection.FromMimeKit(_message.Bcc); }
-			set { SetAddresses(_message.Bcc, value); }
+			get { return Mime.Bcc; }
+			set { Mime.Bcc = value; }
 		}
 
 		public MailAddressCollection ReplyTo
 		{
-			get { return MailAddressCollection.FromMimeKit(_message.ReplyTo); }
-			set { SetAddresses(_message.ReplyTo, value); }
+			get { return Mime.ReplyTo; }
+			set { Mime.ReplyTo = value; }
 		}
 
 		public MailAddress Sender
 		{
-			get { return _message.Sender == null ? null : new MailAddress(_message.Sender.Address, _message.Sender.Name); }
-			set { _message.Sender = value == null ? null : new MimeKit.MailboxAddress(value.DisplayName, value.Address); }
+			get { return Mime.Sender; }
+			set { Mime.Sender = value; }
 		}
 
 		public MailDateTime Date
 		{
-			get { return _message.Headers.Contains(MimeKit.HeaderId.Date) ? new MailDateTime(_message.Date) : null; }
-			set { if (value == null) _message.Headers.Remove(MimeKit.HeaderId.Date); else _message.Date = value.DateTimeOffset; }
+			get { return Mime.Date; }
+			set { Mime.Date = value; }
 		}
 
 		public MessageId MessageId
 		{
-			get { return string.IsNullOrEmpty(_message.MessageId) ? null : new MessageId(_message.MessageId); }
-			set { if (value == null) _message.Headers.Remove(MimeKit.HeaderId.MessageId); else _message.MessageId = value.Id; }
+			get { return Mime.MessageId; }
+			set { Mime.MessageId = value; }
 		}
 
 		public MessageIdCollection InReplyTo
 		{
-			get { return new MessageIdCollection(_message.Headers[MimeKit.HeaderId.InReplyTo]); }
+			get { return Mime.InReplyTo; }
 		}
 
 		public MailPriority Priority
@@ -240,14 +243,9 @@ namespace Rebex.Mail
 
 		public void Load(Stream input)
 		{
-			try
-			{
-				_message = MimeKit.MimeMessage.Load(input);
-			}
-			catch (FormatException ex)
-			{
-				throw new MimeException(ex.Message, MimeExceptionStatus.MessageParserError, ex);
-			}
+			MimeMessage mime = new MimeMessage();
+			mime.Load(input);
+			_message = mime.Message;
 			Split();
 		}
 
@@ -288,13 +286,6 @@ namespace Rebex.Mail
 		{
 			Join();
 			return new MimeMessage(Copy(_message));
-		}
-
-		private static void SetAddresses(MimeKit.InternetAddressList target, MailAddressCollection value)
-		{
-			target.Clear();
-			if (value != null)
-				target.AddRange(value.ToMimeKit());
 		}
 
 		private static MimeKit.MimeMessage Copy(MimeKit.MimeMessage message)
