@@ -1,0 +1,25 @@
+
+class ArchiveFileGroupManager {}
+class FirebirdMailboxCache {}
+class JobController {}
+class SearchManager {}
+class ServerWorker {}
+class AccessTokenHttpClientHandler {}
+class ApiInvokeState {}
+class ApiMethods {}
+class AuthenticationFailedAuditingReason {}
+class DirectoryServicesConfiguration {}
+class ExchangeProxyConnector {}
+class IOutboundConnection {}
+class NativeErrorMode {}
+class Office365AccessTokenHelper {}
+class Office365GenericProfile {}
+class Office365MultiMailboxProfile {}
+class Office365SingleMailboxProfile {}
+class OutlookComConnector {}
+class ProfileRunner {}
+class RecoveryRecordStore {}
+class ServerAccessDeniedException {}
+class ServerUnavailableException {}
+class SourceFolderProfile {}
+class StatusReportBuilder {}
