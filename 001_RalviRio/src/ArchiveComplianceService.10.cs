@@ -158,7 +158,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
             if (authSession.TestSession)
             {
-                authSession.SetOpenIDAuthenticated(username);
+                authSession.SetOpenIDAuthenticated(username, null);
                 return OpenIdAuthenticationResult.Successful();
             }
 

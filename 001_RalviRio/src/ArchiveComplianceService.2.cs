@@ -24,14 +24,14 @@ internal sealed partial class ArchiveComplianceService : System.IDisposable, ISe
 				var fileGroup = api.Instance.FileGroupList(false).FindByID(gid);
 				if (fileGroup == null)
 				{
-					throw new RalviRio.Common.Interfaces.ServerException(RalviRio.Storage.SR.FileGroupNotFound(gid), RalviRio.Common.Interfaces.ApiErrorCode.ResourceNotFound);
+					throw new ServerException(RalviRio.Storage.SR.FileGroupNotFound(gid), RalviRio.Common.Interfaces.ApiErrorCode.ResourceNotFound);
 				}
 				if (fileGroup.Properties.IsExternalFileGroup)
 				{
 					ProgressReporter.WriteLine("RecoverStore is not supported for external archive stores.");
 					return;
 				}
-				if (!EnumFlags.In(fileGroup.RequestedState, RalviRio.Common.Types.FileGroupState.Disabled) && fileGroup.ErrorKind == RalviRio.Common.Types.StoreErrorKind.None)
+				if (!EnumFlags.In(fileGroup.RequestedState, RalviRio.Common.Types.FileGroupState.Disabled) && fileGroup.ErrorKind == RalviRio.Common.Types.FileGroupErrorKind.None)
 				{
 					ProgressReporter.WriteLine("Archive store must be disabled or in an error state to recover its database.");
 					return;
@@ -249,7 +249,7 @@ internal sealed partial class ArchiveComplianceService : System.IDisposable, ISe
 				api.Instance.FileGroupEnsureKeyFileIsCurrent(gid, passphrase, false);
 				return true;
 			}
-			catch (KeyManager.KeyFileException)
+			catch (KeyManager.KeyManagementException)
 			{
 				return false;
 			}
@@ -488,7 +488,7 @@ internal sealed partial class ArchiveComplianceService : System.IDisposable, ISe
 							System.IO.File.SetLastWriteTimeUtc(targetFile, sourceFile.LastWriteTimeUtc);
 							continue;
 						}
-						catch (RalviRio.Common.Interfaces.ServerAbortException)
+						catch (RalviRio.Common.Interfaces.ServerCancelledException)
 						{
 							throw;
 						}
@@ -512,7 +512,7 @@ internal sealed partial class ArchiveComplianceService : System.IDisposable, ISe
 			}
 			ProgressReporter.SetPercentProgress(progressContext.GetProgressPercentage(items.Count, items.Count));
 		}
-		catch (RalviRio.Common.Interfaces.ServerAbortException)
+		catch (RalviRio.Common.Interfaces.ServerCancelledException)
 		{
 			throw;
 		}

@@ -574,7 +574,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
                 mid = null;
             }
 
-            ProcessStatistics2.IncrementMessagesChecked();
+            ProcessStatistics2.IncrementMessagesChecked(1);
 
             return (ret);
         }

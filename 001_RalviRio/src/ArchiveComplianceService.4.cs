@@ -70,7 +70,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
                 if (criteria.Folder != null)
                 {
-                    context.Require(p => p.MayReadFolder(criteria.Folder));
+                    context.Require(p => p.HasFolderAccess(handle, criteria.Folder, FolderAccess.Read, true));
                 }
 
                 // determine the folders to search
@@ -216,7 +216,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
         try
         {
-            context.Require(p => p.MayReadFolder(folder));
+            context.Require(p => p.HasFolderAccess(handle, folder, FolderAccess.Read, true));
 
             messages = handle.Instance.MessageListImap(folder);
         }
@@ -244,7 +244,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
         using (InstanceLease handle = GetStoreHandle("MessageList"))
         {
-            context.Require(p => checkBlockedAdminPreview ? p.MayReadFolderNoAdminBlockCheck(folder) : p.MayReadFolder(folder));
+            context.Require(p => checkBlockedAdminPreview ? p.HasFolderAccess(handle, folder, FolderAccess.Read, false) : p.HasFolderAccess(handle, folder, FolderAccess.Read, true));
             return handle.Instance.MessageList(null, folder, complete);
         }
     }
@@ -255,7 +255,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
         using (InstanceLease handle = GetStoreHandle("MessageRetrieve"))
         {
-            context.Require(p => p.MayReadMessage(gid, mid));
+            context.Require(p => p.HasMessageAccess(handle, gid, mid, FolderAccess.Read, true));
             handle.Instance.MessageRetrieve(gid, mid, includeMimeEntity, includeMimeEntityBodyData, out archiveInfo, out mimeEntity);
         }
 
@@ -276,7 +276,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
         using (InstanceLease handle = GetStoreHandle("MessageRetrieveMimeEntityData"))
         {
-            context.Require(p => p.MayReadMessage(gid, mid));
+            context.Require(p => p.HasMessageAccess(handle, gid, mid, FolderAccess.Read, true));
             return handle.Instance.MessageRetrieveMimeEntityData(gid, mid, eid);
         }
     }
@@ -287,7 +287,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
         using (InstanceLease handle = GetStoreHandle("MessageRetrieveMimeEntityDataLength"))
         {
-            context.Require(p => p.MayReadMessage(gid, mid));
+            context.Require(p => p.HasMessageAccess(handle, gid, mid, FolderAccess.Read, true));
             return handle.Instance.MessageRetrieveMimeEntityDataLength(gid, mid, eid);
         }
     }
@@ -299,7 +299,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
         MSMemoryStream result;
         using (InstanceLease handle = GetStoreHandle("MessageRetrieveAttachment"))
         {
-            context.Require(p => p.MayReadMessage(gid, mid));
+            context.Require(p => p.HasMessageAccess(handle, gid, mid, FolderAccess.Read, true));
             result = handle.Instance.MessageRetrieveAttachment(gid, mid, eid);
         }
 
@@ -318,7 +318,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
         MSMemoryStream result;
         using (InstanceLease handle = GetStoreHandle("MessageRetrieveMimeStream"))
         {
-            context.Require(p => p.MayReadMessage(gid, mid));
+            context.Require(p => p.HasMessageAccess(handle, gid, mid, FolderAccess.Read, true));
             result = handle.Instance.MessageRetrieveMimeStream(gid, mid, xralvirio, !context.Session.UserIsAdmin);
         }
 
@@ -337,7 +337,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
         string headerString;
         using (InstanceLease handle = GetStoreHandle("MessageRetrieveHeaders"))
         {
-            context.Require(p => p.MayReadMessage(gid, mid));
+            context.Require(p => p.HasMessageAccess(handle, gid, mid, FolderAccess.Read, true));
             headerString = handle.Instance.MessageRetrieveHeaders(gid, mid, out var flags);
             headerString = HeaderFilter.FilterHeaderString(headerString, context.Session.UserIsAdmin, flags);
         }
@@ -420,7 +420,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
         {
             foreach (var message in messageIdentifiers)
             {
-                context.Require(p => p.MayReadMessage(message.FileGroupID, message.StorageID));
+                context.Require(p => p.HasMessageAccess(handle, message.FileGroupID, message.StorageID, FolderAccess.Read, true));
             }
 
             //Send messages

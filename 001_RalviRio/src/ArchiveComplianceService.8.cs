@@ -398,7 +398,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 				IEnumerable<JobStatus> jobsCurrentlyRunning = jobsStatusList.Where(x => x.IsRunning);
 				foreach (JobStatus status in jobsCurrentlyRunning)
 				{
-					JobResult result = jobs.FirstOrDefault(x => (x != null && status.Job != null && status.Job.ID == x.JobID) && (x.StartDateTimeUtc == status.StartDateTimeUtc || x.CompleteDateTimeUtc >= status.StartDateTimeUtc));
+					JobResult result = jobs.FirstOrDefault(x => (x != null && status.Job != null && status.Job.ID == x.JobID) && (x.StartDateTime == status.StartDateTimeUtc || x.CompleteDateTime >= status.StartDateTimeUtc));
 					if (result != null)
 					{
 						result.IsRunning = true;

@@ -566,7 +566,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
                 if (!AppEnvironment.IsPortable)
                     targetDirectory = Path.Combine(targetDirectory, "Data");
 
-                InternalStoreBackup(sourceDirectory: sourceDirectory, targetDirectory: targetDirectory, safeTargetPath: safeTargetPath, excludeIndex: true, isErrorRef: ref isErrorRef, pattern: "*", percentProgress: new ProgressContext());
+                InternalStoreBackup(sourceDirectory, targetDirectory, safeTargetPath, true, ref isErrorRef, "*", new ProgressContext());
             }
             finally
             {

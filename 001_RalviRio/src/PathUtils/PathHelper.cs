@@ -99,5 +99,108 @@ namespace PathUtils
 				return Int64.MaxValue;
 			}
 		}
+	
+
+		/// <summary>
+		/// The paths a store keeps below its own directory are written "~\relative path", so the store can move as
+		/// a whole: resolves such a path (or a relative one) against the store's directory basePath.
+		/// </summary>
+		public static string GetAbsolutePathMS(string basePath, string path)
+		{
+			if (path == "~")
+			{
+				return Path.GetFullPath(basePath);
+			}
+			if (path.StartsWith("~\\") || path.StartsWith("~/"))
+			{
+				path = path.Substring(2);
+			}
+			path = path.Replace('\\', Path.DirectorySeparatorChar);
+			return Path.GetFullPath(Path.IsPathRooted(path) ? path : Path.Combine(basePath, path));
+		}
+
+		/// <summary>
+		/// A path below basePath written "~\relative path"; any other path as it is (or an error when
+		/// throwIfNotRelative is set).
+		/// </summary>
+		public static string GetRelativePathMS(string basePath, string path, bool throwIfNotRelative)
+		{
+			string relative = GetRelativePathOrNullMS(basePath, path);
+			if (relative == null)
+			{
+				if (throwIfNotRelative)
+				{
+					throw new ArgumentException("The path is not below " + basePath + ".", "path");
+				}
+				return path;
+			}
+			return relative;
+		}
+
+		/// <summary>
+		/// A path below basePath written "~\relative path"; null for any other path.
+		/// </summary>
+		public static string GetRelativePathOrNullMS(string basePath, string path)
+		{
+			if (string.IsNullOrEmpty(path))
+			{
+				return null;
+			}
+			string full = GetAbsolutePathMS(basePath, path).TrimEnd(Path.DirectorySeparatorChar);
+			string root = Path.GetFullPath(basePath).TrimEnd(Path.DirectorySeparatorChar);
+			if (string.Equals(full, root, StringComparison.OrdinalIgnoreCase))
+			{
+				return "~";
+			}
+			if (full.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+			{
+				return "~\\" + full.Substring(root.Length + 1).Replace(Path.DirectorySeparatorChar, '\\');
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Whether a path typed in is usable: rooted, or (when allowed) "~\relative path", without invalid characters.
+		/// </summary>
+		public static bool IsValidPathInput(string path, bool allowStoreRelative)
+		{
+			if (string.IsNullOrWhiteSpace(path) || path.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
+			{
+				return false;
+			}
+			return Path.IsPathRooted(path) || (allowStoreRelative && (path == "~" || path.StartsWith("~\\") || path.StartsWith("~/")));
+		}
+
+		/// <summary>
+		/// Whether a directory does not exist yet or holds nothing.
+		/// </summary>
+		public static bool IsDirectoryNewOrEmpty(string path)
+		{
+			return !Directory.Exists(path) || Directory.GetFileSystemEntries(path).Length == 0;
+		}
+
+		public static string SafeGetFileName(string path)
+		{
+			try
+			{
+				return Path.GetFileName(path);
+			}
+			catch (ArgumentException)
+			{
+				return path;
+			}
+		}
+
+		public static string SafeGetExtension(string path)
+		{
+			try
+			{
+				return Path.GetExtension(path);
+			}
+			catch (ArgumentException)
+			{
+				return string.Empty;
+			}
+		}
 	}
 }

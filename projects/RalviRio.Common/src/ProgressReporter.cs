@@ -141,9 +141,12 @@ internal static class ProgressReporter
         Add(new TextTerminalMessage(new string(' ', 2 * _indent) + line));
     }
 
-    public static void SetPercentProgress(int percent)
+    public static void SetPercentProgress(int? percent)
     {
-        Add(new ProgressTerminalMessage(percent));
+        if (percent.HasValue)
+        {
+            Add(new ProgressTerminalMessage(percent.Value));
+        }
     }
 
     public static void ReportProgress(int percent)

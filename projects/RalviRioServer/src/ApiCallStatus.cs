@@ -14,7 +14,7 @@ internal sealed class ApiCallStatus
 	public string Token { get; set; }
 
 	[JsonProperty("statusVersion")]
-	public int StatusVersion { get; set; }
+	public int? StatusVersion { get; set; }
 
 	[JsonProperty("statusCode")]
 	[JsonConverter(typeof(StringEnumConverter))]

@@ -1,6 +1,6 @@
 /*
  * How past runs of scheduled jobs ended (JobResultList): per run the job (ID, action, name, owner),
- * the result, the start and completion time and the machine. The client calls the list
+ * the result, the start and completion time, the machine, and whether the job is running now. The client calls the list
  * JobResultCollection.
  */
 using System;
@@ -26,6 +26,8 @@ internal sealed class JobResult
 	public DateTime? CompleteDateTime { get; set; }
 
 	public string MachineName { get; set; }
+
+	public bool IsRunning { get; set; }
 }
 
 internal sealed class JobResultList : List<JobResult>

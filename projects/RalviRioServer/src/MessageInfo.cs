@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// An archived message as the store lists it: where it is (file group and message ID), its folder, message ID,
-/// header hash, dates, flags and the message it is a copy of.
+/// header hash, dates and flags.
 /// </summary>
 internal sealed class MessageInfo
 {
@@ -23,7 +23,13 @@ internal sealed class MessageInfo
 
 	public MessageFlags Flags { get; set; }
 
-	public long SameAs { get; set; }
+	/// <summary>
+	/// Whether other is the same message in the same folder (another store's copy of it).
+	/// </summary>
+	public bool SameAs(MessageInfo other)
+	{
+		return other != null && Folder == other.Folder && MessageID == other.MessageID && HeaderHash == other.HeaderHash;
+	}
 }
 
 /// <summary>

@@ -10,4 +10,9 @@ public sealed class RecoveryProperties : PropertyBag
 		result.Load(serialized);
 		return result;
 	}
+
+	public new RecoveryProperties Clone()
+	{
+		return Deserialize(Serialize());
+	}
 }

@@ -16,3 +16,11 @@ public enum RetentionPolicyErrors
 	IndexNeedsRebuild = 32,
 	InvalidSearchCriteria = 64,
 }
+
+internal static class RetentionPolicyErrorsExtensions
+{
+	public static bool IsSet(this RetentionPolicyErrors errors, RetentionPolicyErrors flag)
+	{
+		return (errors & flag) == flag;
+	}
+}
