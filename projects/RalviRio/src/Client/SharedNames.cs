@@ -9,3 +9,6 @@ global using MessageReporter = MessageDisplay;
 global using LicenseInfo = RalviRio.Common.MSLicenseV3;
 global using FolderNode = global::FolderTree;
 global using SentItemsMode = FolderPurpose;
+global using FileOpener = FileOperations;
+global using HelpRequester = HelpService;
+global using StoragePathBuilder = FileGroupPaths;

@@ -5,6 +5,21 @@ namespace RalviRio.Common
 	/// </summary>
 	internal static class SR
 	{
+		internal static string FileGroupTypeFileSystemInternal
+		{
+			get { return "File group type file system internal"; }
+		}
+
+		internal static string FileGroupTypePostgreSQL
+		{
+			get { return "File group type PostgreSQL"; }
+		}
+
+		internal static string FileGroupTypeSQLServer
+		{
+			get { return "File group type SQL Server"; }
+		}
+
 		internal static string DeleteConditionNone
 		{
 			get { return "Delete condition none"; }
