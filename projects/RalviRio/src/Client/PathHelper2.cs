@@ -21,7 +21,7 @@ internal static class PathHelper2
 	/// </summary>
 	public static bool IsValidPathInput(string text, bool acceptMSRelative)
 	{
-		if (string.IsNullOrWhiteSpace(text) || text.Any(c => !IsValidFolderChar(c)) || text.IndexOf(':', 2) >= 0)
+		if (string.IsNullOrWhiteSpace(text) || text.Any(c => !IsValidFolderChar(c)) || (text.Length > 2 && text.IndexOf(':', 2) >= 0))
 		{
 			return false;
 		}
