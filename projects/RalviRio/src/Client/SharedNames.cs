@@ -12,3 +12,4 @@ global using SentItemsMode = FolderPurpose;
 global using FileOpener = FileOperations;
 global using HelpRequester = HelpService;
 global using StoragePathBuilder = FileGroupPaths;
+global using DateIntervalFormatter = DateCalculator;

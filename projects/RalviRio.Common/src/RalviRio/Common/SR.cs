@@ -5,6 +5,16 @@ namespace RalviRio.Common
 	/// </summary>
 	internal static class SR
 	{
+		internal static string DateIntervalName(RalviRio.Common.Types.DateInterval interval)
+		{
+			return "Date interval " + interval.ToString().ToLowerInvariant();
+		}
+
+		internal static string DateIntervalPeriod(int number, RalviRio.Common.Types.DateInterval interval)
+		{
+			return "Date interval period: " + number + " " + interval.ToString().ToLowerInvariant();
+		}
+
 		internal static string FileGroupTypeFileSystemInternal
 		{
 			get { return "File group type file system internal"; }
