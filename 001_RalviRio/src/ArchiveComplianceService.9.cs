@@ -253,7 +253,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 			errors |= RetentionPolicyErrors.ArchiveStoreNeedsUpgrade;
 		}
 
-		if (fileGroupList.Any(x => x.ErrorKind != MSOrbStatus.Success))
+		if (fileGroupList.Any(x => x.ErrorKind != FileGroupErrorKind.None))
 		{
 			WriteAbortOnce("Aborting. At least one archive store is in an error state.");
 			errors |= RetentionPolicyErrors.ArchiveStoreError;

@@ -209,7 +209,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
                 if (_createStoreInstanceFailedCount == CreateStoreInstanceFailedLogLimit)
                 {
-                    message += Environment.NewLine + Environment.NewLine + SR.WindowsEventLogSuppressedMessage(_createStoreInstanceFailedCount, EditionNames.FromProductType(_host.ProductType, false));
+                    message += Environment.NewLine + Environment.NewLine + SR.WindowsEventLogSuppressedMessage(_createStoreInstanceFailedCount, ProductInfo.GetFullAppName(_host.ProductType, false));
                 }
 
                 EventLogWriter.Error(message);

@@ -403,7 +403,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
                 targetStoreInfo = storeInfos.FindByID(targetGid.Value)
                     ?? throw new Exception(string.Format("Target store with ID {0} not found.", targetGid.Value));
 
-                if (targetStoreInfo.ErrorKind != ErrorKind.None)
+                if (targetStoreInfo.ErrorKind != FileGroupErrorKind.None)
                 {
                     throw new Exception(string.Format("Target store with ID {0} is not usable (Error: {1}).", targetGid.Value, targetStoreInfo.ErrorKind));
                 }
@@ -420,12 +420,12 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
             else
             {
                 // Just verify that there's *some* usable store to which the files could be transferred
-                if (false == storeInfos.Where(info => info.RequestedState == FileGroupState.Current && info.ErrorKind == ErrorKind.None).Any())
+                if (false == storeInfos.Where(info => info.RequestedState == FileGroupState.Current && info.ErrorKind == FileGroupErrorKind.None).Any())
                 {
                     throw new Exception("No usable target store available.");
                 }
 
-                ProgressReporter.WriteLine($"Current store {storeInfos.Where(info => info.RequestedState == FileGroupState.Current && info.ErrorKind == ErrorKind.None).First().FileGroupID} will be used as target store.");
+                ProgressReporter.WriteLine($"Current store {storeInfos.Where(info => info.RequestedState == FileGroupState.Current && info.ErrorKind == FileGroupErrorKind.None).First().FileGroupID} will be used as target store.");
             }
 
             bool allowPartialTransfer = false;
@@ -464,7 +464,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
                 }
 
                 // This condition here is probably superfluous (because of the above condition "RequestedState != FileGroupState.WriteProtected"
-                if (sourceStoreInfo.ErrorKind != ErrorKind.None)
+                if (sourceStoreInfo.ErrorKind != FileGroupErrorKind.None)
                 {
                     throw new Exception(string.Format("Source store with ID {0} is in error state {1}.", sourceGids[i], sourceStoreInfo.ErrorKind));
                 }
