@@ -201,10 +201,15 @@ public static class PasswordHasher
 }
 
 /// <summary>
-/// Random bytes for keys, salts and tokens.
+/// Random bytes for keys, salts and tokens, and the settings of the encrypted file streams.
 /// </summary>
 public static class CryptoSettings
 {
+	/// <summary>
+	/// The layout of the encrypted files written through XtsStream (4 KiB sectors).
+	/// </summary>
+	public static readonly XtsStreamSettings XtsStreamDefaultSettings = new XtsStreamSettings(4096);
+
 	public static byte[] GetRandomBytes(int length)
 	{
 		return RalviRio.Common.Util.CryptoUtil.GetRandomBytes(length);
