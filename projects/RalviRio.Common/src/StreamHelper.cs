@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 /// <summary>
-/// Stream copying (plain and compressed), hashing and conversions. Hashes are the SHA-1 of the data as lowercase hexadecimal.
+/// Stream copying (plain and compressed), reading, hashing and conversions (002 calls it StreamCopier). Hashes are the SHA-1 of the data as lowercase hexadecimal.
 /// </summary>
 public static class StreamHelper
 {
@@ -59,14 +59,46 @@ public static class StreamHelper
 		}
 	}
 
+	/// <summary>
+	/// Reads until count bytes are read or the stream ends; returns the number of bytes read.
+	/// </summary>
 	public static int ReadAsMuchAsPossible(Stream stream, byte[] buffer, int offset, int count)
 	{
-		return StreamCopier.ReadAsMuchAsPossible(stream, buffer, offset, count);
+		int total = 0;
+		while (total < count)
+		{
+			int read = stream.Read(buffer, offset + total, count - total);
+			if (read <= 0)
+				break;
+			total += read;
+		}
+		return total;
 	}
 
+	/// <summary>
+	/// Reads exactly count bytes; throws EndOfStreamException where the stream ends before.
+	/// </summary>
+	public static void ReadExact(Stream stream, byte[] buffer, int offset, int count)
+	{
+		if (ReadAsMuchAsPossible(stream, buffer, offset, count) != count)
+			throw new EndOfStreamException();
+	}
+
+	public static void CopyTo(Stream source, Stream destination)
+	{
+		source.CopyTo(destination, BufferSize);
+	}
+
+	/// <summary>
+	/// The rest of the stream as a byte array.
+	/// </summary>
 	public static byte[] ToByteArray(Stream stream)
 	{
-		return StreamCopier.ToByteArray(stream);
+		using (var ms = new MemoryStream())
+		{
+			stream.CopyTo(ms, BufferSize);
+			return ms.ToArray();
+		}
 	}
 
 	public static Stream GetAsStream(string text)

@@ -10,3 +10,4 @@ global using BinaryWriterHelper = global::BinaryStringWriter;
 global using JsonSerializer2 = global::JsonHelper;
 global using HomePageLinks = global::HomePageLinkBuilder;
 global using TlsDefaults = global::TlsSettings;
+global using StreamCopier = global::StreamHelper;

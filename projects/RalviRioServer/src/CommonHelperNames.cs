@@ -7,3 +7,4 @@ global using StreamUtil = global::StreamHelper;
 global using JsonSerializer2 = global::JsonHelper;
 global using HelpUrlBuilder = global::HomePageLinkBuilder;
 global using UrlBuilder = global::HomePageLinkBuilder;
+global using StreamCopier = global::StreamHelper;
