@@ -95,6 +95,10 @@ internal sealed class ServerException : Exception, IArchiveSerializable
                 return new LoginDisabledBySafeModeException(message);
             case nameof(ServerCancelledException):
                 return new ServerCancelledException();
+            case nameof(ServerAccessDeniedException):
+                return new ServerAccessDeniedException(message);
+            case nameof(ServerAbortException):
+                return new ServerAbortException(message);
             default:
                 return new ServerException(message, number);
         }

@@ -17,7 +17,7 @@ namespace RalviRio.Client
       _args = null;
     }
 
-    public PageInfo(Type type, object[] args)
+    public PageInfo(Type type, params object[] args)
     {
       _type = type;
       _args = args;

@@ -118,7 +118,7 @@ namespace RalviRio.Common.Dialogs
 				{
 					if (limitArchivesToFirstLevel)
 					{
-						folder.SetChildFolders(new List<FolderTreeNode>());
+						folder.SetChildFolders(new FolderTreeNode[0]);
 					}
 
 					var node = new FolderNode2(ClientContext.Current.Intf, folder, null);

@@ -28,10 +28,31 @@ namespace RalviRio.Controls {
 		}
 
 		/// <summary>
-		/// The value (ValueMember) of the selected item.
+		/// The value of the selected item: a ComboItem's value, else the ValueMember's or the item itself.
 		/// </summary>
 		public T GetSelectedListItemValue<T>() {
+			if (SelectedItem is ComboItem<T> item) {
+				return item.Value;
+			}
 			return (T)(SelectedValue ?? SelectedItem);
+		}
+
+		/// <summary>
+		/// Selects the item with the value (a ComboItem's value, the ValueMember's, or the item itself), else the item
+		/// at defaultIndex (-1: none).
+		/// </summary>
+		public void SelectValue(object value, int defaultIndex) {
+			for (int i = 0; i < Items.Count; i++) {
+				object item = Items[i];
+				var itemValue = item?.GetType().IsGenericType == true && item.GetType().GetGenericTypeDefinition() == typeof(ComboItem<>)
+					? item.GetType().GetProperty("Value").GetValue(item)
+					: !string.IsNullOrEmpty(ValueMember) ? FilterItemOnProperty(item, ValueMember) : item;
+				if (Equals(itemValue, value)) {
+					SelectedIndex = i;
+					return;
+				}
+			}
+			SelectedIndex = defaultIndex < Items.Count ? defaultIndex : -1;
 		}
 
 		/// <summary>
