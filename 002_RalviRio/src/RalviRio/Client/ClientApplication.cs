@@ -383,7 +383,7 @@ public static class ClientApplication
                 {
                     if (mfaCodeRequired)
                     {
-                        initialLoginDialogStep = mfaSecret == null ? LoginDialog.Step.SendByEmail : LoginDialog.Step.LocalPasscode;
+                        initialLoginDialogStep = mfaSecret == null ? LoginDialog.Step.MfaCode : LoginDialog.Step.FinalizeMfa;
                     }
                     else
                     {

@@ -982,12 +982,12 @@ namespace RalviRio.Client
                     var deleteStatus = _messageOperations.DeleteFolders(new string[] { ftn.FullName });
                     switch (deleteStatus)
                     {
-                        case MessageActions.DeleteResult.CancelledConfirmation:
+                        case MessageActions.DeleteResult.CancelledBeforeOperation:
                             // Nothing to do
                             break;
 
-                        case MessageActions.DeleteResult.PartialSuccess:
-                        case MessageActions.DeleteResult.Success:
+                        case MessageActions.DeleteResult.CancelledDuringOperation:
+                        case MessageActions.DeleteResult.Completed:
                             this.RefreshMasterTree();
                             this.ResynchronizeMasterTreeSelectionOrClosePage();
                             break;

@@ -41,6 +41,14 @@ internal abstract class Authentication : IDisposable
     /// </summary>
     public string HostAndPort { get; }
 
+    /// <summary>
+    /// The server's name (HostAndPort without the port).
+    /// </summary>
+    public string Host
+    {
+        get { return HostPortAddress.Parse(HostAndPort, 0, HostPortAddress.AddressParseMode.Legacy).Host; }
+    }
+
     public AuthenticationMethod UsedAuthentication { get; }
 
     /// <summary>

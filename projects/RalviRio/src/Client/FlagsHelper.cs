@@ -18,7 +18,7 @@ internal static class FlagsHelper
     /// <summary>
     /// Whether the value is one of the values listed.
     /// </summary>
-    public static bool In<T>(T value, params T[] values)
+    public static bool In<T>(this T value, params T[] values)
     {
         return values.Contains(value);
     }

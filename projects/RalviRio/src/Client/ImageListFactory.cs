@@ -28,6 +28,11 @@ internal static class ImageListFactory
 	/// <summary>
 	/// An image list of square images of the given size (scaled to the screen), each image drawn inside the padding.
 	/// </summary>
+	public static ImageList CreateImageList(int size, Padding padding, params Image[] images)
+	{
+		return CreateImageList(size, padding, (IEnumerable<Image>)images);
+	}
+
 	public static ImageList CreateImageList(int size, Padding padding, IEnumerable<Image> images)
 	{
 		int scaled = DpiScaler.Apply(size);

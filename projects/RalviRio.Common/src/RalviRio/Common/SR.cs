@@ -5,6 +5,11 @@ namespace RalviRio.Common
 	/// </summary>
 	internal static class SR
 	{
+		internal static string ServerDoesNotSupportWindowsAuthentication
+		{
+			get { return "Server does not support Windows authentication"; }
+		}
+
 		internal static string DateIntervalName(RalviRio.Common.Types.DateInterval interval)
 		{
 			return "Date interval " + interval.ToString().ToLowerInvariant();

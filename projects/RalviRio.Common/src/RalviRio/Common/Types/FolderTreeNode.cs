@@ -25,6 +25,14 @@ namespace RalviRio.Common.Types
 
         public FolderTreeNode[] ChildFolders { get; private set; }
 
+        /// <summary>
+        /// The depth in the archive tree: 0 for the (unnamed) root, 1 for an archive, 2 for its folders, and so on.
+        /// </summary>
+        public int Level
+        {
+            get { return ParentFolder == null ? (Name == null ? 0 : 1) : ParentFolder.Level + 1; }
+        }
+
         public string FullName
         {
             get
