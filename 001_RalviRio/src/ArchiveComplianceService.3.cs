@@ -530,7 +530,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
         storeHandle.Instance.MessageDelete(gid, mid);
 
-        var ev = deleteByRetentionPoliciesProcessing ? AuditEventType.MessageInactiveByRetentionPolicyDelete : AuditEventType.MessageDelete;
+        var ev = deleteByRetentionPoliciesProcessing ? AuditEventType.RetentionPoliciesMessageDelete : AuditEventType.MessageDelete;
         if (AuditEnabled(context, ev)) {
             AuditSuccess(context, ev, storeHandle,
                 "FileGroupID", gid, "MessageID", mid, "Folder", folder, "InternetMessageID", internetMessageID, "MessageDate", messageDate, "MessageArchiveDate", messageArcDate, "MessageSubject", messageSubject, "Reason", reason, "RetentionPolicy", retentionPolicy != null ? retentionPolicy.Name : "none");

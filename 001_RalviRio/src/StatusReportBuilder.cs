@@ -78,7 +78,7 @@ internal sealed class StatusReportBuilder
     {
         get
         {
-            if (ProductInfo.ProductType != ProductType.ZaldeLio)
+            if (ProductInfo.ProductType != ProductType.Server)
             {
                 return SR.StatusReportCaptionCloud;
             }
@@ -277,7 +277,7 @@ internal sealed class StatusReportBuilder
     private static ReportSection CollectLicenseInfo(DashboardInfo dashboardInfo, LicenseInfo licenseInfo, int? cloudUserLicenseCount)
     {
         ReportSection reportItem = new ReportSection(SR.StatusReportItemCaptionLicense);
-        if (ProductInfo.ProductType == ProductType.ZaldeLio)
+        if (ProductInfo.ProductType == ProductType.Server)
         {
             if (licenseInfo != null)
             {
@@ -441,7 +441,7 @@ internal sealed class StatusReportBuilder
             return;
         }
         int attachmentCount = usedIcons.Keys.Count;
-        if (ProductInfo.ProductType == ProductType.ZaldeLio)
+        if (ProductInfo.ProductType == ProductType.Server)
         {
             attachmentCount++;
         }
@@ -458,7 +458,7 @@ internal sealed class StatusReportBuilder
                     attachedCount++;
                 }
             }
-            if (ProductInfo.ProductType == ProductType.ZaldeLio)
+            if (ProductInfo.ProductType == ProductType.Server)
             {
                 using (MemoryStream memoryStream2 = new MemoryStream())
                 {
@@ -467,7 +467,7 @@ internal sealed class StatusReportBuilder
                     attachedCount++;
                 }
             }
-            string subject = callForActionPrefix + ((ProductInfo.ProductType == ProductType.ZaldeLio) ? Caption : (Caption + " (" + ProductInfo.SPEInstanceID + ")"));
+            string subject = callForActionPrefix + ((ProductInfo.ProductType == ProductType.Server) ? Caption : (Caption + " (" + ProductInfo.SPEInstanceID + ")"));
             handle.Instance.MessageSend(recipient, subject, string.Empty, reportHtml, null, attachments);
         }
         finally
@@ -622,7 +622,7 @@ internal sealed class StatusReportBuilder
 
     private string RenderHeader()
     {
-        if (ProductInfo.ProductType != ProductType.ZaldeLio)
+        if (ProductInfo.ProductType != ProductType.Server)
         {
             return RenderHeaderCloud();
         }
@@ -641,7 +641,7 @@ internal sealed class StatusReportBuilder
 
     private static string RenderFooter()
     {
-        if (ProductInfo.ProductType != ProductType.ZaldeLio)
+        if (ProductInfo.ProductType != ProductType.Server)
         {
             return RenderFooterCloud();
         }
