@@ -167,4 +167,136 @@ internal static partial class SR
 	public static string UserUpdateAdminsMustNotRevokeTheirOwnAdminprivilege => "User update admins must not revoke their own adminprivilege.";
 
 	public static string WindowsEventLogSuppressedMessage(object arg0, object arg1) => string.Format("Windows event log suppressed message: {0} {1}.", arg0, arg1);
+
+	public static string ArchiveCurrentFileGroupDesc => "Archive current file group desc.";
+
+	public static string ArchiveCurrentFileGroupNone => "Archive current file group none.";
+
+	public static string ArchiveFileGroupCountDesc => "Archive file group count desc.";
+
+	public static string ArchiveNewlyArchived => "Archive newly archived.";
+
+	public static string ArchiveTotalSize(object arg0) => string.Format("Archive total size: {0}.", arg0);
+
+	public static string ArchiveTotalSizeDesc => "Archive total size desc.";
+
+	public static string ComplianceAdminPreviewEnabledDesc => "Compliance admin preview enabled desc.";
+
+	public static string ComplianceArchiveAdminAccessEnabledDesc => "Compliance archive admin access enabled desc.";
+
+	public static string ComplianceAuditing => "Compliance auditing: {0} of {1}.";
+
+	public static string ComplianceAuditingDesc => "Compliance auditing desc.";
+
+	public static string ComplianceLegalHoldDesc => "Compliance legal hold desc.";
+
+	public static string ComplianceRetentionPoliciesDesc => "Compliance retention policies desc.";
+
+	public static string ComplianceRetentionPoliciesStatistics(object arg0, object arg1, object arg2) => string.Format("Compliance retention policies statistics: {0} {1} {2}.", arg0, arg1, arg2);
+
+	public static string Disabled => "Disabled.";
+
+	public static string Enabled => "Enabled.";
+
+	public static string GeneralUpdateAvailableContractExtensionRequired => "General update available contract extension required.";
+
+	public static string GeneralUpdateAvailableDesc => "General update available desc.";
+
+	public static string GeneralWebClientUpdateAvailableDesc => "General web client update available desc.";
+
+	public static string InstanceNameDesc => "Instance name desc.";
+
+	public static string InstanceURLAliasDesc => "Instance URL alias desc.";
+
+	public static string LicenseArchivesDesc => "License archives desc.";
+
+	public static string LicenseArchivesUsed(object arg0) => string.Format("License archives used: {0}.", arg0);
+
+	public static string LicenseInvalidOrExpired => "License invalid or expired.";
+
+	public static string LicenseInvalidOrExpiredDesc => "License invalid or expired desc.";
+
+	public static string LicenseLicenseExpiryDate => "License license expiry date.";
+
+	public static string LicenseLicenseExpiryDateDesc => "License license expiry date desc.";
+
+	public static string LicenseLicensedToDesc => "License licensed to desc.";
+
+	public static string LicenseLicensedToTrial => "License licensed to trial.";
+
+	public static string LicenseSupportExpiryDateDesc => "License support expiry date desc.";
+
+	public static string LicenseSupportExpiryDateFuture => "License support expiry date future.";
+
+	public static string LicenseSupportExpiryDatePast => "License support expiry date past.";
+
+	public static string LicenseUsersDesc => "License users desc.";
+
+	public static string LicenseUsersUnused => "License users unused.";
+
+	public static string LicenseUsersUsed => "License users used.";
+
+	public static string NodeAdminToolsFolder => "Node admin tools folder.";
+
+	public static string NodeJobResults => "Node job results.";
+
+	public static string NodeManagementShellFolder => "Node management shell folder.";
+
+	public static string ServerNameDesc => "Server name desc.";
+
+	public static string ServerOperatingSystemDesc => "Server operating system desc.";
+
+	public static string ServerServiceVersion => "Server service version.";
+
+	public static string ServerServiceVersionDesc => "Server service version desc.";
+
+	public static string StatusReportActionPrefix => "Status report action prefix.";
+
+	public static string StatusReportCaption => "Status report caption.";
+
+	public static string StatusReportCaptionCloud => "Status report caption cloud.";
+
+	public static string StatusReportItemCaptionArchive => "Status report item caption archive.";
+
+	public static string StatusReportItemCaptionArchivingStatistics => "Status report item caption archiving statistics.";
+
+	public static string StatusReportItemCaptionCompliance => "Status report item caption compliance.";
+
+	public static string StatusReportItemCaptionExportStatistics => "Status report item caption export statistics.";
+
+	public static string StatusReportItemCaptionInstance => "Status report item caption instance.";
+
+	public static string StatusReportItemCaptionJobs => "Status report item caption jobs.";
+
+	public static string StatusReportItemCaptionLicense => "Status report item caption license.";
+
+	public static string StatusReportItemCaptionMessages => "Status report item caption messages.";
+
+	public static string StatusReportItemCaptionServer => "Status report item caption server.";
+
+	public static string StatusReportJobsNoticeHeader => "Status report jobs notice header.";
+
+	public static string StatusReportJobsNoticeMessage(object arg0) => string.Format("Status report jobs notice message: {0}.", arg0);
+
+	public static string StatusReportResultCancelled => "Status report result cancelled.";
+
+	public static string StatusReportResultFailed => "Status report result failed.";
+
+	public static string StatusReportResultSucceeded => "Status report result succeeded.";
+
+	public static string StatusReportResultWarning => "Status report result warning.";
+
+	public static string StatusReportTableFailed => "Status report table failed.";
+
+	public static string StatusReportTableLastExecution => "Status report table last execution.";
+
+	public static string StatusReportTableLastResult => "Status report table last result.";
+
+	public static string StatusReportTableName => "Status report table name.";
+
+	public static string StatusReportTableSuccessful => "Status report table successful.";
+
+	public static string StatusReportTableWarning => "Status report table warning.";
+
+	public static string WebClientVersion => "Web client version.";
 }
