@@ -271,13 +271,6 @@ internal interface IRalviRioApi<TContext>
 	AuthenticationSessionState AuthenticationSessionGetState(TContext context, MSBinaryString sessionId);
 }
 
-static class PortableMode
-{
-	public static bool IsPortable;
-	public static string PortableBaseDirectory;
-	public static string PortableDataDirectory;
-}
-
 public enum SignatureMode
 {
 	None,

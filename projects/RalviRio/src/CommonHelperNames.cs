@@ -11,3 +11,4 @@ global using JsonSerializer2 = global::JsonHelper;
 global using HomePageLinks = global::HomePageLinkBuilder;
 global using TlsDefaults = global::TlsSettings;
 global using StreamCopier = global::StreamHelper;
+global using AppEnvironment = global::PortableMode;

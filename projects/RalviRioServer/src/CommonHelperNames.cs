@@ -8,3 +8,4 @@ global using JsonSerializer2 = global::JsonHelper;
 global using HelpUrlBuilder = global::HomePageLinkBuilder;
 global using UrlBuilder = global::HomePageLinkBuilder;
 global using StreamCopier = global::StreamHelper;
+global using AppEnvironment = global::PortableMode;
