@@ -83,7 +83,7 @@ internal sealed class CommandReader
 			
 			if (_session._connlog != null)
 			{
-				if (((ILogWriter)_session._connlog).Level > LogLevel.Debug)
+				if (((Rebex.ILogWriter)_session._connlog).Level > LogLevel.Debug)
 				{
 					_session._connlog.WriteLine("*** hidden ***");
 				}
