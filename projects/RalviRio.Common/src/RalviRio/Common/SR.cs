@@ -5,6 +5,31 @@ namespace RalviRio.Common
 	/// </summary>
 	internal static class SR
 	{
+		internal static string DateIntervalName(RalviRio.Common.Types.DateInterval interval)
+		{
+			return "Date interval " + interval.ToString().ToLowerInvariant();
+		}
+
+		internal static string DateIntervalPeriod(int number, RalviRio.Common.Types.DateInterval interval)
+		{
+			return "Date interval period: " + number + " " + interval.ToString().ToLowerInvariant();
+		}
+
+		internal static string FileGroupTypeFileSystemInternal
+		{
+			get { return "File group type file system internal"; }
+		}
+
+		internal static string FileGroupTypePostgreSQL
+		{
+			get { return "File group type PostgreSQL"; }
+		}
+
+		internal static string FileGroupTypeSQLServer
+		{
+			get { return "File group type SQL Server"; }
+		}
+
 		internal static string DeleteConditionNone
 		{
 			get { return "Delete condition none"; }
