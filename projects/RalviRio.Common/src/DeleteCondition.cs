@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using RalviRio.Common;
 using RalviRio.Common.Types;
 
 // (moved here from 002_RalviRio/src/BriteTecJournal.cs: DeleteCondition, shared by client and server, rests on it)
@@ -86,7 +85,7 @@ public sealed class DeleteCondition
 	/// </summary>
 	public string Format(string mailboxDisplayName)
 	{
-		return SR.DeleteConditionFormat(FormatShort(), mailboxDisplayName);
+		return DeleteConditionSR.DeleteConditionFormat(FormatShort(), mailboxDisplayName);
 	}
 
 	/// <summary>
@@ -97,13 +96,13 @@ public sealed class DeleteCondition
 		switch (Type)
 		{
 			case DeletionTiming.ImmediatelyAfterImport:
-				return SR.DeleteConditionImmediatelyAfterImport;
+				return DeleteConditionSR.DeleteConditionImmediatelyAfterImport;
 			case DeletionTiming.AtLeastAfterImport:
-				return SR.DeleteConditionAtLeastAfterImport(Number, Interval);
+				return DeleteConditionSR.DeleteConditionAtLeastAfterImport(Number, Interval);
 			case DeletionTiming.IfOlderThan:
-				return SR.DeleteConditionIfOlderThan(Number, Interval);
+				return DeleteConditionSR.DeleteConditionIfOlderThan(Number, Interval);
 			default:
-				return SR.DeleteConditionNone;
+				return DeleteConditionSR.DeleteConditionNone;
 		}
 	}
 }

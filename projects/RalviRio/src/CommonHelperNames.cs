@@ -12,3 +12,4 @@ global using HomePageLinks = global::HomePageLinkBuilder;
 global using TlsDefaults = global::TlsSettings;
 global using StreamCopier = global::StreamHelper;
 global using AppEnvironment = global::PortableMode;
+global using ServerSideExecutionFactory = global::ProfileExecutionSettings;

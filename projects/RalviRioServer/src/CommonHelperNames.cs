@@ -9,3 +9,4 @@ global using HelpUrlBuilder = global::HomePageLinkBuilder;
 global using UrlBuilder = global::HomePageLinkBuilder;
 global using StreamCopier = global::StreamHelper;
 global using AppEnvironment = global::PortableMode;
+global using ServerSideExecutionFactory = global::ProfileExecutionSettings;

@@ -30,31 +30,6 @@ namespace RalviRio.Common
 			get { return "File group type SQL Server"; }
 		}
 
-		internal static string DeleteConditionNone
-		{
-			get { return "Delete condition none"; }
-		}
-
-		internal static string DeleteConditionImmediatelyAfterImport
-		{
-			get { return "Delete condition immediately after import"; }
-		}
-
-		internal static string DeleteConditionAtLeastAfterImport(int number, RalviRio.Common.Types.DateInterval interval)
-		{
-			return "Delete condition at least after import: " + number + " " + interval;
-		}
-
-		internal static string DeleteConditionIfOlderThan(int number, RalviRio.Common.Types.DateInterval interval)
-		{
-			return "Delete condition if older than: " + number + " " + interval;
-		}
-
-		internal static string DeleteConditionFormat(string condition, string mailboxDisplayName)
-		{
-			return "Delete condition format: " + condition + " (" + mailboxDisplayName + ")";
-		}
-
 		internal static string MWS_Cancelled
 		{
 			get { return "Cancelled"; }
