@@ -11,3 +11,5 @@ global using JsonSerializer2 = global::JsonHelper;
 global using HomePageLinks = global::HomePageLinkBuilder;
 global using TlsDefaults = global::TlsSettings;
 global using StreamCopier = global::StreamHelper;
+global using AppEnvironment = global::PortableMode;
+global using ServerSideExecutionFactory = global::ProfileExecutionSettings;
