@@ -5,7 +5,7 @@ using RalviRio.Common.Interfaces;
 /// <summary>
 /// Error reported by the remote service; can be written to and read from an archive
 /// </summary>
-internal sealed class ServerException : Exception, IArchiveSerializable
+internal class ServerException : Exception, IArchiveSerializable
 {
     #region External interface
     private long _errorCode = 0;
@@ -77,8 +77,8 @@ internal sealed class ServerException : Exception, IArchiveSerializable
     }
 
     /// <summary>
-    /// Reads an error written by Serialize: the login errors and the cancellation as themselves, any other
-    /// as ServerException.
+    /// Reads an error written by Serialize: the login, access, licence and availability errors and the
+    /// cancellation as themselves, any other as ServerException.
     /// </summary>
     public static Exception Deserialize(BinaryReader reader)
     {
@@ -95,6 +95,12 @@ internal sealed class ServerException : Exception, IArchiveSerializable
                 return new LoginDisabledBySafeModeException(message);
             case nameof(ServerCancelledException):
                 return new ServerCancelledException();
+            case nameof(ServerAccessDeniedException):
+                return new ServerAccessDeniedException(message);
+            case nameof(ServerLicenseException):
+                return new ServerLicenseException(message);
+            case nameof(ServerUnavailableException):
+                return new ServerUnavailableException(message);
             default:
                 return new ServerException(message, number);
         }

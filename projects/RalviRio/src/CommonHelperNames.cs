@@ -13,3 +13,4 @@ global using TlsDefaults = global::TlsSettings;
 global using StreamCopier = global::StreamHelper;
 global using AppEnvironment = global::PortableMode;
 global using ServerSideExecutionFactory = global::ProfileExecutionSettings;
+global using FolderDisplayHelper = global::FolderNameFormatter;

@@ -21,6 +21,7 @@ namespace RalviRio.Tests.Common
         {
             Assert.Equal("wrong password", Assert.IsType<ServerLoginFailedException>(RoundTrip(new ServerLoginFailedException("wrong password"))).Message);
             Assert.Equal(30, Assert.IsType<LoginDelayedException>(RoundTrip(new LoginDelayedException("wait", 30))).DelayedBySeconds);
+            Assert.Equal((long)ApiErrorCode.AccessDenied, Assert.IsType<ServerAccessDeniedException>(RoundTrip(new ServerAccessDeniedException())).ErrorCode);
 
             var notFound = Assert.IsType<ServerException>(RoundTrip(new ServerException("User not found.", ApiErrorCode.ResourceNotFound)));
             Assert.Equal("User not found.", notFound.Message);
