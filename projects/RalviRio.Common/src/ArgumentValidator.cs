@@ -41,22 +41,22 @@ public static class ArgumentValidator
 			throw new ArgumentNullException(paramName);
 	}
 
-	public static void String(string str, string paramName)
+	public static void String(this string str, string paramName)
 	{
 		Required(str, paramName);
 	}
 
-	public static void StringOrNull(string str, string paramName)
+	public static void StringOrNull(this string str, string paramName)
 	{
 	}
 
-	public static void FormattedString(string str, string paramName)
+	public static void FormattedString(this string str, string paramName)
 	{
 		Required(str, paramName);
 		Form(!str.Any(c => char.IsControl(c) && c != '\r' && c != '\n' && c != '\t'), "text", paramName);
 	}
 
-	public static void Folder(string folder, string paramName)
+	public static void Folder(this string folder, string paramName)
 	{
 		Required(folder, paramName);
 		Form(!HasControlChars(folder), "folder", paramName);
@@ -74,19 +74,19 @@ public static class ArgumentValidator
 		Form(!HasControlChars(userName) && userName.IndexOf(':') < 0 && userName.Trim() == userName, "user name", paramName);
 	}
 
-	public static void UserNameOrNull(string userName, string paramName)
+	public static void UserNameOrNull(this string userName, string paramName)
 	{
 		if (!string.IsNullOrEmpty(userName))
 			UserName(userName, paramName);
 	}
 
-	public static void Password(string password, string paramName)
+	public static void Password(this string password, string paramName)
 	{
 		if (password == null)
 			throw new ArgumentNullException(paramName);
 	}
 
-	public static void PasswordOrNull(string password, string paramName)
+	public static void PasswordOrNull(this string password, string paramName)
 	{
 	}
 

@@ -92,7 +92,7 @@ public static class FolderPath
 	/// <summary>
 	/// The folder names of a path, each trimmed; empty parts are left out.
 	/// </summary>
-	public static string[] ToPath(string path)
+	public static string[] ToPath(this string path)
 	{
 		return Split(path).Select(p => DecodePart(p).Trim()).Where(p => p.Length != 0).ToArray();
 	}
