@@ -14,3 +14,4 @@ global using StreamCopier = global::StreamHelper;
 global using AppEnvironment = global::PortableMode;
 global using ServerSideExecutionFactory = global::ProfileExecutionSettings;
 global using FolderDisplayHelper = global::FolderNameFormatter;
+global using MessageSearchResult = global::SearchResult2;

@@ -6,7 +6,7 @@
 using System.Collections.Generic;
 using RalviRio.Common.Types;
 
-internal sealed class SearchResult2 : List<SearchResultItem>
+public sealed class SearchResult2 : List<SearchResultItem>
 {
 	public string CacheID { get; set; }
 
