@@ -352,13 +352,6 @@ enum ProductFlags
 	All = ZaldeLio | RalviRioCloudEdition,
 }
 
-public enum LogDestination
-{
-	None,
-	EventLog,
-	FileSystem,
-}
-
 enum ServiceMode
 {
 	Standard = 1,

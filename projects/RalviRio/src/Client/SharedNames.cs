@@ -13,3 +13,4 @@ global using FileOpener = FileOperations;
 global using HelpRequester = HelpService;
 global using StoragePathBuilder = FileGroupPaths;
 global using DateIntervalFormatter = DateCalculator;
+global using LogDestination = RalviRio.Common.Types.AuditLogType;
