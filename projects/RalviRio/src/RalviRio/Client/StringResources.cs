@@ -145,6 +145,12 @@ internal static class StringResources
 
 	public static string ImportTitle(object arg0) => string.Format(resourceManager.GetString("ImportTitle", Culture), new object[] { arg0 });
 
+	public static string InstallLicenseLoadFromFile => resourceManager.GetString("InstallLicenseLoadFromFile", Culture);
+
+	public static string InstallLicensePrompt => resourceManager.GetString("InstallLicensePrompt", Culture);
+
+	public static string InstallLicenseTitle => resourceManager.GetString("InstallLicenseTitle", Culture);
+
 	public static string InvalidPassword => resourceManager.GetString("InvalidPassword", Culture);
 
 	public static string InvalidRecoveryKey => resourceManager.GetString("InvalidRecoveryKey", Culture);
@@ -236,6 +242,18 @@ internal static class StringResources
 	public static string RecoveryKeyNotExported => resourceManager.GetString("RecoveryKeyNotExported", Culture);
 
 	public static string RemoveProtectionQuery => resourceManager.GetString("RemoveProtectionQuery", Culture);
+
+	public static string RenameWarningContinue => resourceManager.GetString("RenameWarningContinue", Culture);
+
+	public static string RenameWarningSourceArchiveUsedInFolderPermission(object arg0) => string.Format(resourceManager.GetString("RenameWarningSourceArchiveUsedInFolderPermission", Culture), new object[] { arg0 });
+
+	public static string RenameWarningSourceArchiveUsedInRetentionPolicy(object arg0) => string.Format(resourceManager.GetString("RenameWarningSourceArchiveUsedInRetentionPolicy", Culture), new object[] { arg0 });
+
+	public static string RenameWarningTargetArchiveExists(object arg0) => string.Format(resourceManager.GetString("RenameWarningTargetArchiveExists", Culture), new object[] { arg0 });
+
+	public static string RenameWarningTargetArchiveUsedInFolderPermission(object arg0) => string.Format(resourceManager.GetString("RenameWarningTargetArchiveUsedInFolderPermission", Culture), new object[] { arg0 });
+
+	public static string RenameWarningTargetArchiveUsedInRetentionPolicy(object arg0) => string.Format(resourceManager.GetString("RenameWarningTargetArchiveUsedInRetentionPolicy", Culture), new object[] { arg0 });
 
 	public static string RestartAfterBackup => resourceManager.GetString("RestartAfterBackup", Culture);
 
