@@ -488,7 +488,7 @@ internal sealed partial class ArchiveComplianceService : System.IDisposable, ISe
 							System.IO.File.SetLastWriteTimeUtc(targetFile, sourceFile.LastWriteTimeUtc);
 							continue;
 						}
-						catch (RalviRio.Common.Interfaces.ServerCancelledException)
+						catch (RalviRio.Common.Interfaces.ServerAbortException)
 						{
 							throw;
 						}
@@ -512,7 +512,7 @@ internal sealed partial class ArchiveComplianceService : System.IDisposable, ISe
 			}
 			ProgressReporter.SetPercentProgress(progressContext.GetProgressPercentage(items.Count, items.Count));
 		}
-		catch (RalviRio.Common.Interfaces.ServerCancelledException)
+		catch (RalviRio.Common.Interfaces.ServerAbortException)
 		{
 			throw;
 		}
