@@ -97,6 +97,8 @@ internal class ServerException : Exception, IArchiveSerializable
                 return new ServerCancelledException();
             case nameof(ServerAccessDeniedException):
                 return new ServerAccessDeniedException(message);
+            case nameof(ServerAbortException):
+                return new ServerAbortException(message);
             case nameof(ServerLicenseException):
                 return new ServerLicenseException(message);
             case nameof(ServerUnavailableException):
