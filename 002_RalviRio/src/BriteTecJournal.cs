@@ -523,15 +523,6 @@ enum LoginNameFormat
 	DomainUserNameMailbox,
 }
 
-[Flags]
-public enum MessageFlags
-{
-	None = 0,
-	Outgoing = 1,
-	HasAttachments = 2,
-	HeaderHashMapi = 4,
-}
-
 public enum MessageRequiredAction
 {
 	None,
