@@ -1,5 +1,6 @@
 /// <summary>
-/// The readable server line's messages (mail-sending part). Each text is its key made readable.
+/// The readable server line's messages (server-mail's part: mail sending, the management API, the REST API). Each text
+/// is its key made readable.
 /// </summary>
 internal static partial class SR
 {
@@ -14,4 +15,8 @@ internal static partial class SR
 	public static string SmtpSettingsToolTestSubject => "SMTP settings test.";
 
 	public static string SmtpSettingsToolTestBodyText => "This is a test message sent to check the SMTP settings.";
+
+	public static string ValidationFieldRequired(object field) => string.Format("The field '{0}' is required.", field);
+
+	public static string ValidationRange(object field) => string.Format("The value of '{0}' is out of range.", field);
 }
