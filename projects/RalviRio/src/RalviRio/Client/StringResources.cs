@@ -75,6 +75,10 @@ internal static class StringResources
 
 	public static string ExportTitle(object arg0) => string.Format(resourceManager.GetString("ExportTitle", Culture), new object[] { arg0 });
 
+	public static string FileGroupCurrentLabel => resourceManager.GetString("FileGroupCurrentLabel", Culture);
+
+	public static string FileGroupNameLabel => resourceManager.GetString("FileGroupNameLabel", Culture);
+
 	public static string FilePathHasToEndWith(object arg0) => string.Format(resourceManager.GetString("FilePathHasToEndWith", Culture), new object[] { arg0 });
 
 	public static string FinishButtonText => resourceManager.GetString("FinishButtonText", Culture);
