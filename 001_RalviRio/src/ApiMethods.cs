@@ -3044,11 +3044,11 @@ internal static class ApiMethods
 
 		var config = new ComplianceConfiguration();
 		config.ReadProperties(productType, backend);
-		if (productType != ProductType.ManagedEdition)
+		if (productType != ProductType.ServiceProviderEdition)
 		{
 			config.AdminEmailPreviewEnabled = null;
 		}
-		if (productType != ProductType.ManagedEdition)
+		if (productType != ProductType.ServiceProviderEdition)
 		{
 			config.PasswordPolicyEnabled = null;
 		}
@@ -3071,7 +3071,7 @@ internal static class ApiMethods
 		StoreProperties backend = new GlobalPropertyStore(service);
 		var config = JsonHelper.FromString<ComplianceConfiguration>(configStr);
 
-		if (productType == ProductType.ManagedEdition)
+		if (productType == ProductType.ServiceProviderEdition)
 		{
 			if (!config.AdminEmailPreviewEnabled.HasValue)
 			{
@@ -3079,7 +3079,7 @@ internal static class ApiMethods
 			}
 		}
 
-		if (productType != ProductType.ManagedEdition)
+		if (productType != ProductType.ServiceProviderEdition)
 		{
 			if (config.AdminEmailPreviewEnabled.HasValue)
 			{
@@ -3087,7 +3087,7 @@ internal static class ApiMethods
 			}
 		}
 
-		if (productType == ProductType.ManagedEdition)
+		if (productType == ProductType.ServiceProviderEdition)
 		{
 			if (!config.PasswordPolicyEnabled.HasValue)
 			{
@@ -3095,7 +3095,7 @@ internal static class ApiMethods
 			}
 		}
 
-		if (productType != ProductType.ManagedEdition)
+		if (productType != ProductType.ServiceProviderEdition)
 		{
 			if (config.PasswordPolicyEnabled.HasValue)
 			{
