@@ -48,7 +48,7 @@ public class PageHostDialog : MSForm, IPageHost
     /// <param name="title">The title of the page host dialog.</param>
     /// <param name="size">The size of the page host dialog in pixels.</param>
     /// <param name="args">Arguments to pass to <see cref="IPage"/> and <see cref="IPage2"/>.</param>
-    public static void ShowDialog(IWin32Window? owner, IPageHost? originalPageHost, Type pageType, string title, Size? size, params object?[] args)
+    public static void ShowDialog(IWin32Window? owner, IPageHost? originalPageHost, Type pageType, string title, Size? size = null, params object?[] args)
     {
         using (var form = new PageHostDialog())
         {

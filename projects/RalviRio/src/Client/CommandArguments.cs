@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +15,14 @@ public sealed class CommandArguments
 
     private readonly Dictionary<string, string> _arguments = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     private readonly List<string> _names = new List<string>();
+
+    /// <summary>
+    /// The arguments of a command line (split as Windows programs split theirs).
+    /// </summary>
+    public CommandArguments(string commandLine)
+        : this(CommandLineParser.Split(commandLine).ToArray())
+    {
+    }
 
     public CommandArguments(string[] args)
     {

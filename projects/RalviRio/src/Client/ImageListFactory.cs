@@ -70,9 +70,17 @@ internal static class ImageListFactory
 		return condition;
 	}
 
-	public static bool ValidateNotEmpty(Control control)
+	/// <summary>
+	/// Marks each control whose text is empty as invalid; returns whether none is empty.
+	/// </summary>
+	public static bool ValidateNotEmpty(params Control[] controls)
 	{
-		return Validate(!string.IsNullOrWhiteSpace(control.Text), control);
+		bool valid = true;
+		foreach (var control in controls)
+		{
+			valid &= Validate(!string.IsNullOrWhiteSpace(control.Text), control);
+		}
+		return valid;
 	}
 
 	public static void ShowValidationFailed(IWin32Window owner)

@@ -14,3 +14,5 @@ global using HelpRequester = HelpService;
 global using StoragePathBuilder = FileGroupPaths;
 global using DateIntervalFormatter = DateCalculator;
 global using LogDestination = RalviRio.Common.Types.AuditLogType;
+global using PathHelper = FileNameHelper;
+global using TerminalProgressMessage = ProgressTerminalMessage;

@@ -6,5 +6,9 @@ namespace RalviRio.Controls {
 	/// A view of HTML content.
 	/// </summary>
 	public class MSHtmlViewer : WebBrowser {
+
+		public void SetDocumentHtml(string html) {
+			DocumentText = html ?? string.Empty;
+		}
 	}
 }

@@ -47,6 +47,29 @@ namespace RalviRio.Common.Types
         }
 
         /// <summary>
+        /// The folder at the path (folder names) below this one, looking at most maxLevels levels down; null when a
+        /// folder on the way is missing or was not read.
+        /// </summary>
+        public FolderTreeNode FindFolder(string[] path, int maxLevels, bool ignoreCase)
+        {
+            FolderTreeNode folder = this;
+            for (int i = 0; i < path.Length; i++)
+            {
+                if (i >= maxLevels || folder.ChildFolders == null)
+                {
+                    return null;
+                }
+                string name = path[i];
+                folder = System.Array.Find(folder.ChildFolders, f => string.Equals(f.Name, name, ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal));
+                if (folder == null)
+                {
+                    return null;
+                }
+            }
+            return folder;
+        }
+
+        /// <summary>
         /// This folder and all subfolders that were read, parents before their children.
         /// </summary>
         public System.Collections.Generic.List<FolderTreeNode> GetAllFolders()
