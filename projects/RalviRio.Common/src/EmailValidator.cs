@@ -88,6 +88,93 @@ public sealed class EmailValidator : IDisposable
         get { return GetAddresses("To"); }
     }
 
+    public List<IMailAddress> Cc
+    {
+        get { return GetAddresses("Cc"); }
+    }
+
+    public List<IMailAddress> Bcc
+    {
+        get { return GetAddresses("Bcc"); }
+    }
+
+    /// <summary>
+    /// 1 (highest) to 5 (lowest) from X-Priority, else from Importance (high 1, low 5); 3 where neither says.
+    /// </summary>
+    public int Priority
+    {
+        get
+        {
+            string xPriority = GetRawFieldValue("X-Priority");
+            if (xPriority != null)
+            {
+                Match match = Regex.Match(xPriority, @"^[1-5]");
+                if (match.Success)
+                {
+                    return match.Value[0] - '0';
+                }
+            }
+            switch ((GetRawFieldValue("Importance") ?? string.Empty).ToLowerInvariant())
+            {
+                case "high":
+                    return 1;
+                case "low":
+                    return 5;
+                default:
+                    return 3;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The Content-ID without its angle brackets, or null.
+    /// </summary>
+    public string ContentID
+    {
+        get
+        {
+            string value = GetRawFieldValue("Content-ID");
+            return string.IsNullOrEmpty(value) ? null : value.Trim('<', '>', ' ');
+        }
+    }
+
+    public bool ContentDispositionIsAttachment
+    {
+        get
+        {
+            string disposition = GetRawFieldValue("Content-Disposition");
+            return disposition != null && disposition.StartsWith("attachment", StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    public bool ContentTypeIsNotSpecified
+    {
+        get { return GetContentType() == null; }
+    }
+
+    /// <summary>
+    /// The encoding the Content-Type's charset names; null where it names none or one unknown here.
+    /// </summary>
+    public Encoding ContentTypeCharSetAsEncoding
+    {
+        get
+        {
+            MimeKit.ContentType contentType = GetContentType();
+            if (contentType == null || string.IsNullOrEmpty(contentType.Charset))
+            {
+                return null;
+            }
+            try
+            {
+                return Encoding.GetEncoding(contentType.Charset);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+    }
+
     /// <summary>
     /// The media type ("type/subtype", lower case); text/plain where the header names none (RFC 2045 5.2).
     /// </summary>

@@ -15,3 +15,9 @@ global using AppEnvironment = global::PortableMode;
 global using ServerSideExecutionFactory = global::ProfileExecutionSettings;
 global using FolderDisplayHelper = global::FolderNameFormatter;
 global using MessageSearchResult = global::SearchResult2;
+// the common mail model under the client's names
+global using MailMessage2 = RalviRio.Common.Mail.IMailMessage;
+global using MessageAttachment = RalviRio.Common.Mail.IMailAttachment;
+global using MimeMessageAdapter = RalviRio.Common.Mail.MailMessageOnMimeEntity;
+global using HtmlDocument = global::BinaryContent;
+global using AttachmentLocator = global::AttachmentHelper;

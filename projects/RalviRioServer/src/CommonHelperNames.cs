@@ -10,3 +10,8 @@ global using UrlBuilder = global::HomePageLinkBuilder;
 global using StreamCopier = global::StreamHelper;
 global using AppEnvironment = global::PortableMode;
 global using ServerSideExecutionFactory = global::ProfileExecutionSettings;
+// the common mail model under the server's names
+global using MailMessage2 = RalviRio.Common.Mail.IMailMessage;
+global using MailAttachment3 = RalviRio.Common.Mail.IMailAttachment;
+global using AttachmentReference = RalviRio.Common.Mail.MailAttachmentRef;
+global using MessageReferenceImpl = RalviRio.Common.Mail.MailMessageOnMimeEntity;

@@ -18,7 +18,7 @@ namespace RalviRio.Common.Mail
     int Priority { get; }
     MailBodyFormat BodyFormat { get; }
 
-    MailBody GetTextBody();
+    MailBody GetPlainTextBody();
     MailBody GetHtmlBody();
 
     IMailAttachment[] Attachments { get; }

@@ -27,13 +27,13 @@ namespace RalviRio.Common.Mail
 		/// </summary>
 		private static readonly Regex s_GarbageFileNameRegex = new Regex(@"\A(unbenannt|unnamed|noname|file|image|anlage|bild|attachment|zzz)(\d|\..{0,7})?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
-		private readonly MimeEntity m_MimeEntity;
+		private readonly EmailValidator m_MimeEntity;
 
 		/// <summary>
 		/// gid and mid only go into attachment references; the shorter constructor passes -1 for
 		/// both.
 		/// </summary>
-		public MailMessageOnMimeEntity(int gid, long mid, MimeEntity mimeEntity)
+		public MailMessageOnMimeEntity(int gid, long mid, EmailValidator mimeEntity)
 		{
 			if (mimeEntity == null)
 			{
@@ -72,7 +72,7 @@ namespace RalviRio.Common.Mail
 			IMailAttachment containerAttachment = attachments.Find(x => x.ContentType == "message/rfc822");
 			if (containerAttachment?.References != null)
 			{
-				MimeEntityMailAttachmentRef mimeEntityRef = Array.Find(containerAttachment.References, y => y is MimeEntityMailAttachmentRef) as MimeEntityMailAttachmentRef;
+				MimeEntityReference mimeEntityRef = Array.Find(containerAttachment.References, y => y is MimeEntityReference) as MimeEntityReference;
 				if (mimeEntityRef?.MimeEntity != null && mimeEntityRef.MimeEntity.Data != null)
 				{
 					try
@@ -90,7 +90,7 @@ namespace RalviRio.Common.Mail
 							// container, so the first entry is "ec:0".
 							MailAttachmentRef[] embeddedRefs = new MailAttachmentRef[]
 							{
-								new EmbeddedFileContainerMailAttachmentRef(gid, mid, "ec:" + i, entry.Content),
+								new NameReference(gid, mid, "ec:" + i, entry.Content),
 							};
 							attachments.Add(new SimpleMailAttachment(entry.FileName, null, null, embeddedRefs));
 						}
@@ -111,7 +111,7 @@ namespace RalviRio.Common.Mail
 			}
 		}
 
-		public MailMessageOnMimeEntity(MimeEntity mimeEntity) : this(-1, -1, mimeEntity)
+		public MailMessageOnMimeEntity(EmailValidator mimeEntity) : this(-1, -1, mimeEntity)
 		{
 		}
 
@@ -120,7 +120,7 @@ namespace RalviRio.Common.Mail
 		/// <summary>
 		/// Gives null for a missing or empty address list, never an empty array.
 		/// </summary>
-		private static IMailAddress[] GetArray(MimeEntityMailAddress entity)
+		private static IMailAddress[] GetArray(List<IMailAddress> entity)
 		{
 			if (entity == null || entity.Count == 0)
 			{
@@ -140,16 +140,16 @@ namespace RalviRio.Common.Mail
 		/// type equals the given text exactly and that is neither marked as an attachment nor
 		/// named.
 		/// </summary>
-		private static MimeEntity FindMimeEntity(MimeEntity entity, string contentType)
+		private static EmailValidator FindMimeEntity(EmailValidator entity, string contentType)
 		{
 			if (entity.ContentType == contentType && entity.ContentDispositionIsAttachment == false && entity.FileName == null)
 			{
 				return entity;
 			}
 
-			foreach (MimeEntity subEntity in entity.ChildEntities)
+			foreach (EmailValidator subEntity in entity.ChildEntities)
 			{
-				MimeEntity searchedEntity = FindMimeEntity(subEntity, contentType);
+				EmailValidator searchedEntity = FindMimeEntity(subEntity, contentType);
 				if (searchedEntity != null)
 				{
 					return searchedEntity;
@@ -161,10 +161,10 @@ namespace RalviRio.Common.Mail
 
 		/// <summary>
 		/// lastMimeEntityId is increased for every part visited, whether stored or not, so each
-		/// ImportedAttachmentMailAttachmentRef carries the part's position in depth-first order,
+		/// IndexReference carries the part's position in depth-first order,
 		/// with the root first.
 		/// </summary>
-		private static void StoreMimeEntity(int gid, long mid, MimeEntity e, List<IMailAttachment> attachments, ref int lastAttachmentIndex, ref int lastMimeEntityId)
+		private static void StoreMimeEntity(int gid, long mid, EmailValidator e, List<IMailAttachment> attachments, ref int lastAttachmentIndex, ref int lastMimeEntityId)
 		{
 			lastMimeEntityId++;
 
@@ -232,12 +232,12 @@ namespace RalviRio.Common.Mail
 				List<MailAttachmentRef> references = new List<MailAttachmentRef>();
 				// Refers to the in-memory part, then to its archive ID when it has one, and always
 				// to its position in the walk.
-				references.Add(new MimeEntityMailAttachmentRef(e));
+				references.Add(new MimeEntityReference(e));
 				if (e.MimeEntityID != null)
 				{
-					references.Add(new MimeEntityArchiveMailAttachmentRef(gid, mid, e.MimeEntityID.Value));
+					references.Add(new EidReference(gid, mid, e.MimeEntityID.Value));
 				}
-				references.Add(new ImportedAttachmentMailAttachmentRef(gid, mid, lastMimeEntityId));
+				references.Add(new IndexReference(gid, mid, lastMimeEntityId));
 
 				MailAttachmentRef[] refs = null;
 				if (references.Count > 0)
@@ -248,7 +248,7 @@ namespace RalviRio.Common.Mail
 				attachments.Add(new SimpleMailAttachment(fileName, contentId, contentType, refs));
 			}
 
-			foreach (MimeEntity childEntity in e.ChildEntities)
+			foreach (EmailValidator childEntity in e.ChildEntities)
 			{
 				StoreMimeEntity(gid, mid, childEntity, attachments, ref lastAttachmentIndex, ref lastMimeEntityId);
 			}
@@ -259,7 +259,7 @@ namespace RalviRio.Common.Mail
 		/// count; multipart containers, a missing type and types without a known extension never
 		/// do; any other type counts.
 		/// </summary>
-		private static bool ShouldImportAsAttachment(MimeEntity e, string contentType)
+		private static bool ShouldImportAsAttachment(EmailValidator e, string contentType)
 		{
 			if (e.ContentDispositionIsAttachment == true)
 			{
@@ -369,7 +369,7 @@ namespace RalviRio.Common.Mail
 				}
 
 				using (TextReader innerReader = src.GetTextReader())
-				using (CoreStream inner = HtmlHelper.ConvertPlainTextToHtml(innerReader))
+				using (CoreStream inner = new CoreStream(JsonHelper.ConvertPlainTextToHtml(innerReader.ReadToEnd())))
 				{
 					if (inner == null)
 					{
@@ -423,7 +423,7 @@ namespace RalviRio.Common.Mail
 
 			if (stream == null)
 			{
-				MimeEntity textEntity = FindMimeEntity(m_MimeEntity, "text/html");
+				EmailValidator textEntity = FindMimeEntity(m_MimeEntity, "text/html");
 				if (textEntity != null)
 				{
 					stream = GetCoreStream(textEntity);
@@ -435,14 +435,14 @@ namespace RalviRio.Common.Mail
 			if (stream != null && !stream.SupportsTextReader())
 			{
 				CoreStream newStream = stream.CreateUtf8TextCoreStream();
-				DisposableHelper.DisposeAndClear(ref stream);
+				DisposeHelper.DisposeAndNull(ref stream);
 				stream = newStream;
 			}
 
 			// An empty body is disposed and reported as null.
 			if (stream != null && stream.Length == 0)
 			{
-				DisposableHelper.DisposeAndClear(ref stream);
+				DisposeHelper.DisposeAndNull(ref stream);
 			}
 
 			return stream;
@@ -453,7 +453,7 @@ namespace RalviRio.Common.Mail
 		/// unknown; otherwise decodes into a new stream sized like the encoded data. Callers
 		/// compare the result with Data to know which stream they own.
 		/// </summary>
-		private static MSMemoryStream GetDecodedDataStream(MimeEntity mimeEntity)
+		private static Stream GetDecodedDataStream(EmailValidator mimeEntity)
 		{
 			if (mimeEntity.ContentIsDecoded || mimeEntity.ContentTransferEncoding == TransferEncoding.Unknown)
 			{
@@ -461,11 +461,11 @@ namespace RalviRio.Common.Mail
 			}
 
 			MSMemoryStream decoded = new MSMemoryStream(mimeEntity.Data.Length);
-			mimeEntity.DecodeDataTo(decoded);
+			mimeEntity.GetDecodedData(decoded);
 			return decoded;
 		}
 
-		private static CoreStream GetCoreStream(MimeEntity mimeEntity)
+		private static CoreStream GetCoreStream(EmailValidator mimeEntity)
 		{
 			// A null part throws before the try, so the catch below does not turn it into null.
 			if (mimeEntity == null)
@@ -480,7 +480,7 @@ namespace RalviRio.Common.Mail
 
 			try
 			{
-				MSMemoryStream input = GetDecodedDataStream(mimeEntity);
+				Stream input = GetDecodedDataStream(mimeEntity);
 				try
 				{
 					// A missing charset or an ASCII one is read as UTF-8 without BOM, which covers
@@ -531,13 +531,13 @@ namespace RalviRio.Common.Mail
 					return null;
 				}
 
-				MimeEntity e = FindMimeEntity(m_MimeEntity, "text/plain");
+				EmailValidator e = FindMimeEntity(m_MimeEntity, "text/plain");
 				if (e == null || e.Data == null)
 				{
 					return null;
 				}
 
-				MSMemoryStream input = GetDecodedDataStream(e);
+				Stream input = GetDecodedDataStream(e);
 				try
 				{
 					// Same charset rule as GetCoreStream: a missing or ASCII charset means UTF-8
