@@ -211,9 +211,9 @@ namespace RalviRio.Common.Mail
 				}
 				else
 				{
-					// A name matching s_GarbageFileNameRegex is kept as it is; any other name gets
-					// the content type's extension appended when one is known.
-					if (s_GarbageFileNameRegex.IsMatch(fileName) == false)
+					// A generic name matching s_GarbageFileNameRegex gets the content type's
+					// extension appended when one is known; any other name is kept as it is.
+					if (s_GarbageFileNameRegex.IsMatch(fileName) == true)
 					{
 						string extension = MimeContentTypes.GetExtensionFromContentType(e.ContentType);
 						if (extension != null)
