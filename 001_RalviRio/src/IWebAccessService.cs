@@ -1,5 +1,6 @@
 using System;
 using RalviRio.Core;
+using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 
 internal interface IWebAccessService
 {
