@@ -7,7 +7,7 @@
  */
 global using ThunderbirdConfig = global::ThunderbirdServer;
 global using EwsAutoConfigResult = global::AutoConfigResult;
-global using ProfileInfo = global::Profile2;
+
 
 using Newtonsoft.Json;
 

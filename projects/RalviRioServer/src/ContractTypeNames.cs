@@ -12,3 +12,5 @@ global using FolderTreeNode = RalviRio.Common.Types.FolderTreeNode;
 global using UserRights2 = RalviRio.Common.Types.UserRights;
 // The licence as the management API and the status report read it (LicenseInfo) is MSLicenseV3 (Common).
 global using LicenseInfo = RalviRio.Common.MSLicenseV3;
+// The stored profile record is ProfileInfo (Common, the client's name); the server's files call it Profile2.
+global using Profile2 = global::ProfileInfo;

@@ -2,12 +2,12 @@
  * A stored profile as the service hands it out (ProfileList, ProfileGetInfo): its ID and version,
  * owner, type ('I' import, 'E' export, 'B' both …), connector, name, settings and the server-side
  * execution settings (ProfileExecutionSettings in serialized form; null: runs on the client only).
- * The client calls it ProfileInfo.
+ * The server's files call it Profile2.
  */
 using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
-public sealed class Profile2
+public sealed class ProfileInfo
 {
 	[JsonProperty("id")]
 	public long? ProfileID { get; set; }

@@ -1,7 +1,7 @@
 /*
  * Whether a server worker (ServerWorker) still runs its profile or has completed it.
  */
-internal enum WorkerStatusType
+public enum WorkerStatusType
 {
 	Running,
 	Completed,

@@ -5,7 +5,7 @@
  */
 using System;
 
-internal sealed class WorkerStatus
+public sealed class WorkerStatus
 {
 	public long StatusVersion { get; set; }
 

@@ -32,7 +32,7 @@ public sealed class WorkerResultReport
 	public string ProfileName { get; set; }
 
 	[JsonProperty("resultType")]
-	internal ManagedWorkerResultType ResultType { get; set; }
+	public ManagedWorkerResultType ResultType { get; set; }
 
 	[JsonProperty("resultMessage")]
 	public string ResultMessage { get; set; }
