@@ -4,6 +4,7 @@
  * and disposes.
  */
 using System;
+using System.Text;
 using RalviRio.Common.Mail;
 using RalviRio.Common.Types;
 
@@ -21,6 +22,30 @@ public sealed class ArchivedMessage : IDisposable
     public MessageArchiveInfo ArchiveInfo { get; }
 
     public IMailMessage Mail { get; }
+
+    /// <summary>
+    /// Whether a part of the message could not be read back from the archive (header or content missing).
+    /// </summary>
+    public bool HasErrors
+    {
+        get { return _messageData != null && _messageData.RecursiveHasErrors(); }
+    }
+
+    /// <summary>
+    /// The message's internet headers as text, after the archive's dates of it in the given time zone.
+    /// </summary>
+    public string Dump(TimeZoneInfo timeZoneInfo)
+    {
+        var text = new StringBuilder();
+        if (ArchiveInfo != null)
+        {
+            text.Append("Sent: ").Append(TimeZoneInfo.ConvertTimeFromUtc(ArchiveInfo.DateUtc, timeZoneInfo)).Append("\r\n");
+            text.Append("Archived: ").Append(TimeZoneInfo.ConvertTimeFromUtc(ArchiveInfo.ArcDateUtc, timeZoneInfo)).Append("\r\n");
+            text.Append("\r\n");
+        }
+        text.Append(Mail != null ? Mail.InternetMessageHeaders : null);
+        return text.ToString();
+    }
 
     public void Dispose()
     {
