@@ -3,6 +3,12 @@
 /// </summary>
 public sealed class GlobalPropertyStore : PropertyBag
 {
+    /// <summary>
+    /// How a true or false value is stored (PropertyBag.Write(name, bool?)).
+    /// </summary>
+    public const string TrueValue = "1";
+    public const string FalseValue = "0";
+
     private readonly SessionContext _service;
 
     public GlobalPropertyStore(SessionContext service)

@@ -155,6 +155,21 @@ internal sealed class ServerConnection : Authentication
         Intf.StoreSetGlobalProperty(name, value);
     }
 
+    /// <summary>
+    /// Sets a global property, with the reason for the audit log when one is given.
+    /// </summary>
+    public void StoreSetGlobalProperty(string name, string value, string reason)
+    {
+        if (reason == null)
+        {
+            Intf.StoreSetGlobalProperty(name, value);
+        }
+        else
+        {
+            Intf.StoreSetGlobalPropertyWithReason(name, value, reason);
+        }
+    }
+
     public bool? StoreGetGlobalPropertyBool(string name)
     {
         switch (TextNormalizer.Normalize(StoreGetGlobalProperty(name)))
