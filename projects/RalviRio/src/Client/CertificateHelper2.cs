@@ -68,4 +68,13 @@ internal static class CertificateHelper2
     {
         return (sender, certificate, chain, sslPolicyErrors) => ignoreSslPolicyErrors || sslPolicyErrors == SslPolicyErrors.None;
     }
+
+    /// <summary>
+    /// The same decision for the mail library's connections (IMAP, POP3, SMTP): valid certificates, or all when policy
+    /// errors are ignored.
+    /// </summary>
+    public static Rebex.Net.ICertificateVerifier GetCertificateVerifier(bool ignoreSslPolicyErrors)
+    {
+        return ignoreSslPolicyErrors ? Rebex.Net.CertificateVerifier.AcceptAll : Rebex.Net.CertificateVerifier.Default;
+    }
 }
