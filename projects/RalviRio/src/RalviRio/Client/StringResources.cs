@@ -79,6 +79,14 @@ internal static class StringResources
 
 	public static string FileGroupNameLabel => resourceManager.GetString("FileGroupNameLabel", Culture);
 
+	public static string FileGroupStateCurrent => resourceManager.GetString("FileGroupStateCurrent", Culture);
+
+	public static string FileGroupStateDisabled => resourceManager.GetString("FileGroupStateDisabled", Culture);
+
+	public static string FileGroupStateNormal => resourceManager.GetString("FileGroupStateNormal", Culture);
+
+	public static string FileGroupStateWriteProtected => resourceManager.GetString("FileGroupStateWriteProtected", Culture);
+
 	public static string FilePathHasToEndWith(object arg0) => string.Format(resourceManager.GetString("FilePathHasToEndWith", Culture), new object[] { arg0 });
 
 	public static string FinishButtonText => resourceManager.GetString("FinishButtonText", Culture);
@@ -88,6 +96,14 @@ internal static class StringResources
 	public static string FinishMessageNewPassword => resourceManager.GetString("FinishMessageNewPassword", Culture);
 
 	public static string FinishMessageRemovePassword => resourceManager.GetString("FinishMessageRemovePassword", Culture);
+
+	public static string FolderAccessDelete => resourceManager.GetString("FolderAccessDelete", Culture);
+
+	public static string FolderAccessFull => resourceManager.GetString("FolderAccessFull", Culture);
+
+	public static string FolderAccessRead => resourceManager.GetString("FolderAccessRead", Culture);
+
+	public static string FolderAccessWrite => resourceManager.GetString("FolderAccessWrite", Culture);
 
 	public static string FolderInExAutoExclude(object arg0) => string.Format(resourceManager.GetString("FolderInExAutoExclude", Culture), new object[] { arg0 });
 
