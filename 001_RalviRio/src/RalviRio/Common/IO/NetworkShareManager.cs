@@ -145,7 +145,7 @@ namespace RalviRio.Common.IO
                     return false;
                 }
 
-                DebugLog.Info("creating network share: {0}", userInput.SharePath);
+                Logger.Info("creating network share: $", userInput.SharePath);
 
                 // Connects the remote name as a disk share without a local drive letter, since
                 // lpLocalName stays null, and flags 0 asks for a connection that is not remembered
@@ -171,7 +171,7 @@ namespace RalviRio.Common.IO
             }
             catch (Exception ex)
             {
-                DebugLog.Error(Localization.Get("IDMSG_CREATING_NETWORKSHARE_FAILED"), ex);
+                DebugLog.WriteError(Localization.Get("IDMSG_CREATING_NETWORKSHARE_FAILED"), ex);
                 // A CryptographicException is replaced by the localized text saying the stored
                 // value could not be decrypted; any other exception, including the Win32Exception
                 // above, keeps its own message.
@@ -210,7 +210,7 @@ namespace RalviRio.Common.IO
             }
             catch (Exception ex)
             {
-                DebugLog.Error(Localization.Get("IDMSG_CREATING_NETWORKSHARE_FAILED"), ex);
+                DebugLog.WriteError(Localization.Get("IDMSG_CREATING_NETWORKSHARE_FAILED"), ex);
 
                 // The localized template receives the share path, the system message and a
                 // localized hint text, in that order.
