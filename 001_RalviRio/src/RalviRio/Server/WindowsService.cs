@@ -706,8 +706,8 @@ namespace RalviRio.Server {
                         ServerConfiguration.Instance.EndpointImap.GetHostAsIPAddress(), 
                         ServerConfiguration.Instance.EndpointImap.GetEffectivePort(),
                         CertificateStore.GetEffectiveCertificateFromStore(throwIfUnable: true, thumbprintStr: ServerConfiguration.Instance.TlsCertificateThumbprint),
-                        listenForImplicitTlsConnections: false,
-                        serverConnectionDebugLogEnabled: ServerConfiguration.Instance.ImapServerConnectionDebugLogEnabled);
+                        implicitSsl: false,
+                        connectionDebugLogEnabled: ServerConfiguration.Instance.ImapServerConnectionDebugLogEnabled);
 
                     imapServerWithExplicitTls.Start();
                 }
@@ -729,8 +729,8 @@ namespace RalviRio.Server {
                         ServerConfiguration.Instance.EndpointImaps.GetHostAsIPAddress(), 
                         ServerConfiguration.Instance.EndpointImaps.GetEffectivePort(),
                         CertificateStore.GetEffectiveCertificateFromStore(throwIfUnable: true, thumbprintStr: ServerConfiguration.Instance.TlsCertificateThumbprint),
-                        listenForImplicitTlsConnections: true,
-                        serverConnectionDebugLogEnabled: ServerConfiguration.Instance.ImapServerConnectionDebugLogEnabled);
+                        implicitSsl: true,
+                        connectionDebugLogEnabled: ServerConfiguration.Instance.ImapServerConnectionDebugLogEnabled);
 
                     imapServerWithImplicitTls.Start();
                 }
