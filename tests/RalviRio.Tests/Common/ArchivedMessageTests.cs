@@ -75,5 +75,23 @@ namespace RalviRio.Tests.Common
                 Assert.Equal(2, ((IndexReference)System.Array.Find(attachments[0].References, r => r is IndexReference)).Index);
             }
         }
+
+        [Fact]
+        public void AnHtmlOnlyMessageOffersNoPlainText()
+        {
+            const string html = "From: a@example.com\r\nSubject: html\r\nContent-Type: text/html; charset=iso-8859-1\r\n" +
+                "Content-Transfer-Encoding: quoted-printable\r\n\r\n<p>Gr=FC=DFe</p>\r\n";
+            EmailValidator entity = new MimeParser().Parse(new MemoryStream(Encoding.ASCII.GetBytes(html)), false);
+            using (var msg = new ArchivedMessage(new MessageArchiveInfo(), new MailMessageOnMimeEntity(entity), entity))
+            {
+                Assert.Equal(BodyFormat.Html, msg.Mail.BodyFormat);
+                Assert.Null(msg.Mail.GetPlainTextBody());
+                using (BinaryContent body = msg.Mail.GetHtmlBody())
+                {
+                    Assert.Equal("<p>Grüße</p>", body.ToString().Trim());
+                }
+                Assert.Empty(AttachmentHelper.GetAttachmentsWithFileName(msg.Mail));
+            }
+        }
     }
 }
