@@ -3,11 +3,10 @@
  * ProfileEWSAutoConfig, over 001/src/AutoConfig.cs): the contract calls the best incoming server of a Thunderbird
  * autoconfig file ThunderbirdConfig (AutoConfig.cs: ThunderbirdServer) and the tested profile EwsAutoConfigResult
  * (AutoConfig.cs: AutoConfigResult); the autoconfigurators are AutoConfig.cs's ThunderbirdAutoConfig and
- * EwsProfileFactory (joined in AutoConfigNames.cs). The 001 files call the stored profile record ProfileInfo (Profile2). One thing, two names.
+ * EwsProfileFactory (joined in AutoConfigNames.cs). One thing, two names.
  */
 global using ThunderbirdConfig = global::ThunderbirdServer;
 global using EwsAutoConfigResult = global::AutoConfigResult;
-
 
 using Newtonsoft.Json;
 
