@@ -19,4 +19,6 @@ internal static partial class SR
 	public static string ValidationFieldRequired(object field) => string.Format("The field '{0}' is required.", field);
 
 	public static string ValidationRange(object field) => string.Format("The value of '{0}' is out of range.", field);
+
+	public static string InvalidUserAgent => "Invalid user agent.";
 }
