@@ -41,20 +41,20 @@ internal sealed class MessageHeaderWriter
 					col(writer, 1, "", null);
 				});
 				Subject(writer);
-				AddressInfoList(writer, SR.MsgFieldFrom, _msg.Mail.From);
+				AddressInfoList(writer, RalviRio.HtmlSanitization.SR.MsgFieldFrom, _msg.Mail.From);
 
 				var dateToUtc = TimeZoneInfo.ConvertTimeFromUtc(_msg.ArchiveInfo.DateUtc, _timeZoneInfo);
-				TableRow(writer, SR.MsgFieldSent, dateToUtc.ToShortDateString() + " " + dateToUtc.ToShortTimeString());
-				AddressInfoList(writer, SR.MsgFieldTo, _msg.Mail.To);
-				AddressInfoList(writer, SR.MsgFieldCc, _msg.Mail.Cc);
-				AddressInfoList(writer, SR.MsgFieldBcc, _msg.Mail.Bcc);
+				TableRow(writer, RalviRio.HtmlSanitization.SR.MsgFieldSent, dateToUtc.ToShortDateString() + " " + dateToUtc.ToShortTimeString());
+				AddressInfoList(writer, RalviRio.HtmlSanitization.SR.MsgFieldTo, _msg.Mail.To);
+				AddressInfoList(writer, RalviRio.HtmlSanitization.SR.MsgFieldCc, _msg.Mail.Cc);
+				AddressInfoList(writer, RalviRio.HtmlSanitization.SR.MsgFieldBcc, _msg.Mail.Bcc);
 				var arcDateToUtc = TimeZoneInfo.ConvertTimeFromUtc(_msg.ArchiveInfo.ArcDateUtc, _timeZoneInfo);
-				TableRow(writer, SR.MsgFieldArchived, arcDateToUtc.ToShortDateString() + " " + arcDateToUtc.ToShortTimeString());
-				TableRow(writer, SR.MsgFieldFolder, ProductInfo.ProductType == ProductType.Home ? FolderNameFormatter.ToDisplayFolder(_msg.ArchiveInfo.Folder, false) : _msg.ArchiveInfo.Folder);
+				TableRow(writer, RalviRio.HtmlSanitization.SR.MsgFieldArchived, arcDateToUtc.ToShortDateString() + " " + arcDateToUtc.ToShortTimeString());
+				TableRow(writer, RalviRio.HtmlSanitization.SR.MsgFieldFolder, ProductInfo.ProductType == ProductType.Home ? FolderNameFormatter.ToDisplayFolder(_msg.ArchiveInfo.Folder, false) : _msg.ArchiveInfo.Folder);
 				var attachments = AttachmentHelper.GetAttachmentsWithFileName(_msg.Mail);
 				if (attachments != null && attachments.Length > 0)
 				{
-					TableRow(writer, SR.MsgFieldAttachments, string.Join("; ", attachments.Select(a => a.FileName).ToArray()));
+					TableRow(writer, RalviRio.HtmlSanitization.SR.MsgFieldAttachments, string.Join("; ", attachments.Select(a => a.FileName).ToArray()));
 				}
 			});
 		});
