@@ -13,6 +13,7 @@ namespace RalviRio.Server {
             ComponentInitializer.Initialize();
             FirebirdFileGroupRegistration.Initialize();
             SqlServerFileGroupRegistration.Initialize();
+            PostgreSqlFileGroupRegistration.Initialize();
 
             WindowsService2 service = new WindowsService();
 
