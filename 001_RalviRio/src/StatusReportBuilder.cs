@@ -9,6 +9,8 @@ using System.Web;
 using RalviRio.Common.Types;
 using RalviRio.Common.WorkerFramework;
 using RalviRio.ServiceFoundation;
+using ServerMessage = DashboardMessage;
+using MessageType = RalviRio.Common.Types.UserMessageType;
 
 internal sealed class StatusReportBuilder
 {

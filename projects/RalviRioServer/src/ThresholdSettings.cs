@@ -1,0 +1,8 @@
+/// <summary>
+/// How many days before the licence or the support contract ends the status report warns of it.
+/// </summary>
+internal static class ThresholdSettings
+{
+	public const int SoonExpiringDaysLicense = 30;
+	public const int SoonExpiringDaysSupport = 30;
+}
