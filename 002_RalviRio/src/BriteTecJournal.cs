@@ -160,7 +160,7 @@ internal interface IRalviRioApi<TContext>
 		bool recoverDeletedMessages);
 	void StoreRecoverHome(TContext context, Guid terminalID, byte[] masterKeyPassword);
 	void StoreRepairDatabase(TContext context, Guid terminalID, int gid);
-	AutoCreateConfiguration StoreGetAutoCreateConfiguration(TContext context);
+	AutoCreateStoreConfiguration StoreGetAutoCreateConfiguration(TContext context);
 	void StoreSetAutoCreateConfiguration(TContext context, AutoCreateConfig config);
 	void HomeCompact(TContext context, Guid terminalID);
 	void MasterCompact(TContext context, Guid terminalID);

@@ -37,7 +37,7 @@ public class AutoCreateConfiguration
 public sealed class AutoCreateStoreConfiguration : AutoCreateConfiguration
 {
 	[JsonProperty("isLegacyConfiguration")]
-	public bool IsLegacyConfiguration { get; set; }
+	public bool? IsLegacyConfiguration { get; set; }
 
 	[JsonProperty("enabled")]
 	public bool Enabled { get; set; }

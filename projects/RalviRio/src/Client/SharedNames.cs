@@ -16,3 +16,4 @@ global using DateIntervalFormatter = DateCalculator;
 global using LogDestination = RalviRio.Common.Types.AuditLogType;
 global using PathHelper = FileNameHelper;
 global using TerminalProgressMessage = ProgressTerminalMessage;
+global using AutoCreateConfig = global::AutoCreateConfiguration;

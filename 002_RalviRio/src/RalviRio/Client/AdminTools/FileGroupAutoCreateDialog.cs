@@ -27,7 +27,7 @@ namespace RalviRio.Client.AdminTools
 			using ( FileGroupAutoCreateDialog dialog = new FileGroupAutoCreateDialog() )
 			{
 				String storePath = ClientContext.Current.Intf.StoreGetPath();
-				AutoCreateConfiguration config = ClientContext.Current.Intf.StoreGetAutoCreateConfiguration();
+				AutoCreateStoreConfiguration config = ClientContext.Current.Intf.StoreGetAutoCreateConfiguration();
 
 				dialog.edtSizeThreshold.Text = config.SizeThreshold?.ToString();
 				dialog.chkSizeThreshold.Checked = config.SizeThreshold != null;

@@ -2305,7 +2305,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	AutoCreateConfiguration SessionContext.StoreGetAutoCreateConfiguration()
+	AutoCreateStoreConfiguration SessionContext.StoreGetAutoCreateConfiguration()
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
@@ -2315,7 +2315,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AutoCreateConfiguration rv = ApiSerializer.Read<AutoCreateConfiguration>(reader);
+				AutoCreateStoreConfiguration rv = ApiSerializer.Read<AutoCreateStoreConfiguration>(reader);
 				return rv;
 			}
 		}

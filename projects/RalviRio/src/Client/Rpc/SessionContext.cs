@@ -148,7 +148,7 @@ public interface SessionContext
 	void StoreRecover(Guid terminalID, int gid, string encryptionKey, bool recoverDeletedMessages);
 	void StoreRecoverHome(Guid terminalID, byte[] masterKeyPassword);
 	void StoreRepairDatabase(Guid terminalID, int gid);
-	AutoCreateConfiguration StoreGetAutoCreateConfiguration();
+	AutoCreateStoreConfiguration StoreGetAutoCreateConfiguration();
 	void StoreSetAutoCreateConfiguration(AutoCreateConfig config);
 	void HomeCompact(Guid terminalID);
 	void MasterCompact(Guid terminalID);
