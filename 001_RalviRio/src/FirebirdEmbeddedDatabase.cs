@@ -52,10 +52,14 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 		if( !File.Exists( Firebird4ClientLibraryPath ) )
 		{
 			Firebird4ClientLibraryPath = "fbclient";
+			// without the program's own Firebird the Firebird server of this machine opens the database files
+			// (the system's embedded engine hangs in isc_detach_database inside a Mono process)
+			FirebirdServer = Environment.GetEnvironmentVariable( "FIREBIRD_SERVER" ) ?? "localhost";
 		}
 	}
 	private static string Firebird4BasePath;
 	private static string Firebird4ClientLibraryPath;
+	private static string FirebirdServer;
 
 	public FirebirdEmbeddedDatabase( string fullPath )
 	{
@@ -250,6 +254,11 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 			Pooling = pooling,
 			ClientLibrary = GetFirebirdClientLibraryPath( version ),
 		};
+		if( FirebirdServer != null )
+		{
+			builder.ServerType = FbServerType.Default;
+			builder.DataSource = FirebirdServer;
+		}
 		return builder.ToString();
 	}
 

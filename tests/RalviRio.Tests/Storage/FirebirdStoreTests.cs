@@ -8,7 +8,7 @@ using Xunit;
 
 namespace RalviRio.Tests.Storage
 {
-    /// <summary>The stores' Firebird databases on the embedded engine (.ci/services/firebird.sh installs it).</summary>
+    /// <summary>The stores' Firebird databases on this machine's Firebird server (.ci/services/firebird.sh; the embedded engine hangs inside Mono).</summary>
     [Collection("EmbeddedFirebird")]
     public class FirebirdStoreTests
     {
@@ -26,8 +26,8 @@ namespace RalviRio.Tests.Storage
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".fdb");
             var cs = new FbConnectionStringBuilder
             {
-                ServerType = FbServerType.Embedded, Charset = "UTF8", Database = path,
-                UserID = "SYSDBA", Password = "masterkey", ClientLibrary = "fbclient", Pooling = false,
+                ServerType = FbServerType.Default, DataSource = "localhost", Charset = "UTF8", Database = path,
+                UserID = "SYSDBA", Password = "masterkey", Pooling = false,
             }.ToString();
             FbConnection.CreateDatabase(cs, 4096, true, false);
             var script = new FbScript(Schema(resourceName));
