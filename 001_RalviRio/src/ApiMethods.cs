@@ -10,7 +10,6 @@ using RalviRio.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rebex.Security.Certificates;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal static class ApiMethods
 {
@@ -3045,11 +3044,11 @@ internal static class ApiMethods
 
 		var config = new ComplianceConfiguration();
 		config.ReadProperties(productType, backend);
-		if (productType != ProductType.ManagedEdition)
+		if (productType != ProductType.ServiceProviderEdition)
 		{
 			config.AdminEmailPreviewEnabled = null;
 		}
-		if (productType != ProductType.ManagedEdition)
+		if (productType != ProductType.ServiceProviderEdition)
 		{
 			config.PasswordPolicyEnabled = null;
 		}
@@ -3072,7 +3071,7 @@ internal static class ApiMethods
 		StoreProperties backend = new GlobalPropertyStore(service);
 		var config = JsonHelper.FromString<ComplianceConfiguration>(configStr);
 
-		if (productType == ProductType.ManagedEdition)
+		if (productType == ProductType.ServiceProviderEdition)
 		{
 			if (!config.AdminEmailPreviewEnabled.HasValue)
 			{
@@ -3080,7 +3079,7 @@ internal static class ApiMethods
 			}
 		}
 
-		if (productType != ProductType.ManagedEdition)
+		if (productType != ProductType.ServiceProviderEdition)
 		{
 			if (config.AdminEmailPreviewEnabled.HasValue)
 			{
@@ -3088,7 +3087,7 @@ internal static class ApiMethods
 			}
 		}
 
-		if (productType == ProductType.ManagedEdition)
+		if (productType == ProductType.ServiceProviderEdition)
 		{
 			if (!config.PasswordPolicyEnabled.HasValue)
 			{
@@ -3096,7 +3095,7 @@ internal static class ApiMethods
 			}
 		}
 
-		if (productType != ProductType.ManagedEdition)
+		if (productType != ProductType.ServiceProviderEdition)
 		{
 			if (config.PasswordPolicyEnabled.HasValue)
 			{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal sealed partial class ArchiveComplianceService : System.IDisposable, ISessionHost<AccessContext>, ServiceHost
 {
@@ -25,14 +24,14 @@ internal sealed partial class ArchiveComplianceService : System.IDisposable, ISe
 				var fileGroup = api.Instance.FileGroupList(false).FindByID(gid);
 				if (fileGroup == null)
 				{
-					throw new RalviRio.Common.Interfaces.ServerException(RalviRio.Storage.SR.FileGroupNotFound(gid), RalviRio.Common.Interfaces.ApiErrorCode.ResourceNotFound);
+					throw new ServerException(RalviRio.Storage.SR.FileGroupNotFound(gid), RalviRio.Common.Interfaces.ApiErrorCode.ResourceNotFound);
 				}
 				if (fileGroup.Properties.IsExternalFileGroup)
 				{
 					ProgressReporter.WriteLine("RecoverStore is not supported for external archive stores.");
 					return;
 				}
-				if (!EnumFlags.In(fileGroup.RequestedState, RalviRio.Common.Types.FileGroupState.Disabled) && fileGroup.ErrorKind == RalviRio.Common.Types.StoreErrorKind.None)
+				if (!EnumFlags.In(fileGroup.RequestedState, RalviRio.Common.Types.FileGroupState.Disabled) && fileGroup.ErrorKind == RalviRio.Common.Types.FileGroupErrorKind.None)
 				{
 					ProgressReporter.WriteLine("Archive store must be disabled or in an error state to recover its database.");
 					return;
@@ -250,7 +249,7 @@ internal sealed partial class ArchiveComplianceService : System.IDisposable, ISe
 				api.Instance.FileGroupEnsureKeyFileIsCurrent(gid, passphrase, false);
 				return true;
 			}
-			catch (KeyManager.KeyFileException)
+			catch (KeyManager.KeyManagementException)
 			{
 				return false;
 			}

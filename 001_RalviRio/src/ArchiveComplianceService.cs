@@ -9,7 +9,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Threading;
-using UserRights2 = RalviRio.Common.Types.UserRights;
 
 internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHost<AccessContext>, ServiceHost
 {
@@ -210,7 +209,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
                 if (_createStoreInstanceFailedCount == CreateStoreInstanceFailedLogLimit)
                 {
-                    message += Environment.NewLine + Environment.NewLine + SR.WindowsEventLogSuppressedMessage(_createStoreInstanceFailedCount, EditionNames.FromProductType(_host.ProductType, false));
+                    message += Environment.NewLine + Environment.NewLine + SR.WindowsEventLogSuppressedMessage(_createStoreInstanceFailedCount, ProductInfo.GetFullAppName(_host.ProductType, false));
                 }
 
                 EventLogWriter.Error(message);
@@ -567,7 +566,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
                 if (!AppEnvironment.IsPortable)
                     targetDirectory = Path.Combine(targetDirectory, "Data");
 
-                InternalStoreBackup(sourceDirectory: sourceDirectory, targetDirectory: targetDirectory, safeTargetPath: safeTargetPath, excludeIndex: true, isErrorRef: ref isErrorRef, pattern: "*", percentProgress: new ProgressContext());
+                InternalStoreBackup(sourceDirectory, targetDirectory, safeTargetPath, true, ref isErrorRef, "*", new ProgressContext());
             }
             finally
             {

@@ -271,13 +271,6 @@ internal interface IRalviRioApi<TContext>
 	AuthenticationSessionState AuthenticationSessionGetState(TContext context, MSBinaryString sessionId);
 }
 
-static class PortableMode
-{
-	public static bool IsPortable;
-	public static string PortableBaseDirectory;
-	public static string PortableDataDirectory;
-}
-
 public enum SignatureMode
 {
 	None,
@@ -359,13 +352,6 @@ enum ProductFlags
 	All = ZaldeLio | RalviRioCloudEdition,
 }
 
-public enum LogDestination
-{
-	None,
-	EventLog,
-	FileSystem,
-}
-
 enum ServiceMode
 {
 	Standard = 1,
@@ -388,20 +374,6 @@ public enum ScheduleType
 	Monthly
 }
 
-/// <summary>
-/// The archive import options.
-/// </summary>
-public enum SentItemsMode
-{
-	/// <summary>
-	/// None.
-	/// </summary>
-	None,
-	/// <summary>
-	/// The sent items.
-	/// </summary>
-	SentItems
-}
 
 /// <summary>
 /// RalviRio.API tokens for the dashboard error/warning messages.
@@ -524,14 +496,6 @@ public enum RetentionPeriod
 	Monthly
 }
 
-public enum DeletionTiming
-{
-	None,
-	ImmediatelyAfterImport,
-	AtLeastAfterImport,
-	IfOlderThan,
-}
-
 [Flags]
 public enum FolderAccess
 {
@@ -550,15 +514,6 @@ enum LoginNameFormat
 	UserPrincipalName,
 	DomainUserName,
 	DomainUserNameMailbox,
-}
-
-[Flags]
-public enum MessageFlags
-{
-	None = 0,
-	Outgoing = 1,
-	HasAttachments = 2,
-	HeaderHashMapi = 4,
 }
 
 public enum MessageRequiredAction
@@ -763,33 +718,4 @@ static class MsrpcRequestHeaders
 	const string Prefix = "X-MSRPC-";
 	public const string Version = Prefix + "Version";
 	public const string SessionID = Prefix + "SessionID";
-}
-
-enum MsrpcCommand : byte
-{
-	Login = 0,
-	Invoke = 1,
-	AuthenticationSessionCreate = 2,
-	AuthenticationSessionRequestState = 3,
-	UnlockSessionWithMfaCode = 4,
-}
-
-enum MsrpcStatus : byte
-{
-	OK = 0,
-	ErrorSessionNotFound = 1,
-	ErrorVersionIncompatible = 2,
-}
-
-static class MsrpcOpCodes
-{
-	public const byte Close = 0;
-	public const byte Authenticate = 1;
-	public const byte FastRpcLogin = 3;
-	public const byte FastRpc = 4;
-	public const byte ClientLauncherConnect = 5;
-	public const byte ClientLauncherDownload = 6;
-	public const byte AuthenticationSessionCreate = 7;
-	public const byte AuthenticationSessionRequestState = 8;
-	public const byte UnlockSessionWithMfaCode = 9;
 }

@@ -17,7 +17,7 @@ using RalviRio.Common.Mime;
 /// content store keeps it), its content (as stored, decoded or still transfer-encoded), its child entities, and what
 /// the header says (subject, addresses, date, content type, file name).
 /// </summary>
-internal sealed class EmailValidator : IDisposable
+public sealed class EmailValidator : IDisposable
 {
     private static readonly Regex EmailAddressRegex = new Regex(
         @"^[^@\s""<>(),;:\\\[\]]+@[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?(?:\.[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?)*$",
@@ -88,6 +88,93 @@ internal sealed class EmailValidator : IDisposable
         get { return GetAddresses("To"); }
     }
 
+    public List<IMailAddress> Cc
+    {
+        get { return GetAddresses("Cc"); }
+    }
+
+    public List<IMailAddress> Bcc
+    {
+        get { return GetAddresses("Bcc"); }
+    }
+
+    /// <summary>
+    /// 1 (highest) to 5 (lowest) from X-Priority, else from Importance (high 1, low 5); 3 where neither says.
+    /// </summary>
+    public int Priority
+    {
+        get
+        {
+            string xPriority = GetRawFieldValue("X-Priority");
+            if (xPriority != null)
+            {
+                Match match = Regex.Match(xPriority, @"^[1-5]");
+                if (match.Success)
+                {
+                    return match.Value[0] - '0';
+                }
+            }
+            switch ((GetRawFieldValue("Importance") ?? string.Empty).ToLowerInvariant())
+            {
+                case "high":
+                    return 1;
+                case "low":
+                    return 5;
+                default:
+                    return 3;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The Content-ID without its angle brackets, or null.
+    /// </summary>
+    public string ContentID
+    {
+        get
+        {
+            string value = GetRawFieldValue("Content-ID");
+            return string.IsNullOrEmpty(value) ? null : value.Trim('<', '>', ' ');
+        }
+    }
+
+    public bool ContentDispositionIsAttachment
+    {
+        get
+        {
+            string disposition = GetRawFieldValue("Content-Disposition");
+            return disposition != null && disposition.StartsWith("attachment", StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    public bool ContentTypeIsNotSpecified
+    {
+        get { return GetContentType() == null; }
+    }
+
+    /// <summary>
+    /// The encoding the Content-Type's charset names; null where it names none or one unknown here.
+    /// </summary>
+    public Encoding ContentTypeCharSetAsEncoding
+    {
+        get
+        {
+            MimeKit.ContentType contentType = GetContentType();
+            if (contentType == null || string.IsNullOrEmpty(contentType.Charset))
+            {
+                return null;
+            }
+            try
+            {
+                return Encoding.GetEncoding(contentType.Charset);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+    }
+
     /// <summary>
     /// The media type ("type/subtype", lower case); text/plain where the header names none (RFC 2045 5.2).
     /// </summary>
@@ -106,14 +193,25 @@ internal sealed class EmailValidator : IDisposable
     }
 
     /// <summary>
-    /// The Content-Transfer-Encoding (lower case), or null where the header names none.
+    /// The Content-Transfer-Encoding; Unknown where the header names none or another one.
     /// </summary>
-    public string ContentTransferEncoding
+    public System.Net.Mime.TransferEncoding ContentTransferEncoding
     {
         get
         {
-            string value = GetRawFieldValue("Content-Transfer-Encoding");
-            return string.IsNullOrWhiteSpace(value) ? null : value.Trim().ToLowerInvariant();
+            switch ((GetRawFieldValue("Content-Transfer-Encoding") ?? string.Empty).Trim().ToLowerInvariant())
+            {
+                case "base64":
+                    return System.Net.Mime.TransferEncoding.Base64;
+                case "quoted-printable":
+                    return System.Net.Mime.TransferEncoding.QuotedPrintable;
+                case "7bit":
+                    return System.Net.Mime.TransferEncoding.SevenBit;
+                case "8bit":
+                    return System.Net.Mime.TransferEncoding.EightBit;
+                default:
+                    return System.Net.Mime.TransferEncoding.Unknown;
+            }
         }
     }
 
@@ -149,7 +247,7 @@ internal sealed class EmailValidator : IDisposable
             {
                 return date.UtcDateTime;
             }
-            foreach (Header received in headers.Where(h => h.Id == HeaderId.Received))
+            foreach (MimeKit.Header received in headers.Where(h => h.Id == HeaderId.Received))
             {
                 string value = Encoding.ASCII.GetString(received.RawValue);
                 int semicolon = value.LastIndexOf(';');
@@ -187,15 +285,15 @@ internal sealed class EmailValidator : IDisposable
             throw new InvalidOperationException("Data not available.");
         }
         Data.Seek(0, SeekOrigin.Begin);
-        string encoding = ContentTransferEncoding;
-        if (ContentIsDecoded || (encoding != "base64" && encoding != "quoted-printable"))
+        System.Net.Mime.TransferEncoding encoding = ContentTransferEncoding;
+        if (ContentIsDecoded || (encoding != System.Net.Mime.TransferEncoding.Base64 && encoding != System.Net.Mime.TransferEncoding.QuotedPrintable))
         {
             Data.CopyTo(output);
             return;
         }
         using (var filtered = new MimeKit.IO.FilteredStream(output))
         {
-            IMimeDecoder decoder = encoding == "base64" ? (IMimeDecoder)new Base64Decoder() : new QuotedPrintableDecoder();
+            IMimeDecoder decoder = encoding == System.Net.Mime.TransferEncoding.Base64 ? (IMimeDecoder)new Base64Decoder() : new QuotedPrintableDecoder();
             filtered.Add(new MimeKit.IO.Filters.DecoderFilter(decoder));
             Data.CopyTo(filtered);
             filtered.Flush();
@@ -303,7 +401,7 @@ internal sealed class EmailValidator : IDisposable
     private List<IMailAddress> GetAddresses(string name)
     {
         var result = new List<IMailAddress>();
-        foreach (Header header in GetHeaders().Where(h => string.Equals(h.Field, name, StringComparison.OrdinalIgnoreCase)))
+        foreach (MimeKit.Header header in GetHeaders().Where(h => string.Equals(h.Field, name, StringComparison.OrdinalIgnoreCase)))
         {
             if (InternetAddressList.TryParse(header.RawValue, out InternetAddressList list))
             {

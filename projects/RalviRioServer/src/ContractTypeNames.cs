@@ -9,3 +9,8 @@ global using PassphraseDescription = RalviRio.Common.Types.PassphraseDescription
 global using AuditEventRecord = RalviRio.Common.Types.AuditEvent;
 global using RecoveryKey = RalviRio.Common.Security.RecoveryKey;
 global using FolderTreeNode = RalviRio.Common.Types.FolderTreeNode;
+global using UserRights2 = RalviRio.Common.Types.UserRights;
+// The licence as the management API and the status report read it (LicenseInfo) is MSLicenseV3 (Common).
+global using LicenseInfo = RalviRio.Common.MSLicenseV3;
+// The stored profile record is ProfileInfo (Common, the client's name); the server's files call it Profile2.
+global using Profile2 = global::ProfileInfo;

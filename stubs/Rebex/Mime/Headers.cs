@@ -124,6 +124,15 @@ namespace Rebex.Mime.Headers
 			Add(addresses);
 		}
 
+		/// <summary>A single address as a collection of one (a header whose value is one address).</summary>
+		public static implicit operator MailAddressCollection(MailAddress address)
+		{
+			MailAddressCollection result = new MailAddressCollection();
+			if (address != null)
+				result.Add(address);
+			return result;
+		}
+
 		public int Count { get { return _list.Count; } }
 
 		public MailAddress this[int index] { get { return _list[index]; } }
@@ -257,6 +266,31 @@ namespace Rebex.Mime.Headers
 		}
 	}
 
+	/// <summary>The phrases of a Keywords header (comma-separated, encoded words decoded).</summary>
+	public class PhraseCollection : List<string>
+	{
+		public PhraseCollection()
+		{
+		}
+
+		public PhraseCollection(string phrases)
+		{
+			if (phrases == null)
+				return;
+			foreach (string phrase in phrases.Split(','))
+			{
+				string p = MimeHeader.DecodeMimeHeader(phrase).Trim();
+				if (p.Length > 0)
+					Add(p);
+			}
+		}
+
+		public override string ToString()
+		{
+			return string.Join(", ", ToArray());
+		}
+	}
+
 	/// <summary>The parameters of a Content-Type or Content-Disposition header.</summary>
 	public class MimeParameterList
 	{
@@ -274,6 +308,18 @@ namespace Rebex.Mime.Headers
 		}
 
 		public int Count { get { return _list.Count; } }
+
+		/// <summary>The names of the parameters, in order.</summary>
+		public string[] Names
+		{
+			get
+			{
+				string[] names = new string[_list.Count];
+				for (int i = 0; i < names.Length; i++)
+					names[i] = _list[i].Name;
+				return names;
+			}
+		}
 
 		public void Add(string name, string value)
 		{

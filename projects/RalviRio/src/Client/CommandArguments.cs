@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 
@@ -5,7 +6,7 @@ using System.Collections.Generic;
 /// The named arguments of a command line: --name=value, -name=value, /name=value, /name:value, or a name
 /// followed by its value (--name value); a name without a value is present with the empty value.
 /// </summary>
-internal sealed class CommandArguments
+public sealed class CommandArguments
 {
     /// <summary>
     /// The argument naming a Windows credential store entry (user@store) to take user name and password from.
@@ -14,6 +15,14 @@ internal sealed class CommandArguments
 
     private readonly Dictionary<string, string> _arguments = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     private readonly List<string> _names = new List<string>();
+
+    /// <summary>
+    /// The arguments of a command line (split as Windows programs split theirs).
+    /// </summary>
+    public CommandArguments(string commandLine)
+        : this(CommandLineParser.Split(commandLine).ToArray())
+    {
+    }
 
     public CommandArguments(string[] args)
     {

@@ -1,8 +1,14 @@
 /// <summary>
 /// The server's global properties, read and written one by one through the session.
 /// </summary>
-internal sealed class GlobalPropertyStore : PropertyBag
+public sealed class GlobalPropertyStore : PropertyBag
 {
+    /// <summary>
+    /// How a true or false value is stored (PropertyBag.Write(name, bool?)).
+    /// </summary>
+    public const string TrueValue = "1";
+    public const string FalseValue = "0";
+
     private readonly SessionContext _service;
 
     public GlobalPropertyStore(SessionContext service)

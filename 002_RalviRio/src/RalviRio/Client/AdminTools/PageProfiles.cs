@@ -33,7 +33,6 @@ using RalviRio.Common.Progress;
 using RalviRio.Client.ProfileWizards;
 using RalviRio.Client.Profiles;
 using RalviRio.Client.Home;
-using RalviRio.Client.ProfileConversion;
 
 #pragma warning disable CS0169 // field not used
 #pragma warning disable CS0414 // field assigned but never used
@@ -44,7 +43,7 @@ namespace RalviRio.Client.AdminTools
     /// Every profile command sends its change to the server through ClientContext.Current.Intf
     /// and then reloads the whole grid with DoRefresh, so the grid never holds edits of its own.
     /// </summary>
-    public class PageProfiles : MSUserControl, IPage, IPage2, IPageNotify, IHelpTopicProvider
+    public partial class PageProfiles : MSUserControl, IPage, IPage2, IPageNotify, IHelpTopicProvider
     {
         private IPageHost _host;
         private bool _initializing;
@@ -200,7 +199,7 @@ namespace RalviRio.Client.AdminTools
                 ProfileWizardManager.Initialize();
 
                 Control profileWizardContainer;
-                if(LicenseInfo.ProductType == ProductType.Home )
+                if(ProductInfo.ProductType == ProductType.Home )
                     profileWizardContainer = CreateProfileControlHome();
                 else
                     profileWizardContainer = CreateProfileControlClientServer();
@@ -251,7 +250,7 @@ namespace RalviRio.Client.AdminTools
 
                 // The all-users checkbox is offered only to administrators and never in the Home
                 // product.
-                chkAllUsers.Visible = isAdmin && (LicenseInfo.ProductType != ProductType.Home);
+                chkAllUsers.Visible = isAdmin && (ProductInfo.ProductType != ProductType.Home);
                 // This first refresh runs while _initializing is set, so no second refresh comes
                 // from the checkbox handler.
                 DoRefresh();
@@ -503,7 +502,7 @@ namespace RalviRio.Client.AdminTools
 
             // In the Home product RunRequested is not acted on here; only a confirmation message
             // is shown.
-            if (LicenseInfo.ProductType == ProductType.Home)
+            if (ProductInfo.ProductType == ProductType.Home)
                 MessageReporter.Information(this, StringResources.ProfMgrProfileCreated(profile.Name));
             else
             {
@@ -771,7 +770,7 @@ namespace RalviRio.Client.AdminTools
             if (this.type == ProfileManagerType.Archive && ClientContext.Current.ValidLicense == null)
                 throw new UserErrorException(RalviRio.Client.StringResources.LicenseExpired);
 
-            if (LicenseInfo.ProductType == ProductType.Home)
+            if (ProductInfo.ProductType == ProductType.Home)
             {
                 // The Home limit check only happens when an 'I' profile is among those run. The
                 // current user's 'I' profiles are fetched once and counted per connector.
@@ -1291,7 +1290,7 @@ namespace RalviRio.Client.AdminTools
             bool isAdmin = ClientContext.Current.UserInfo.IsAdmin;
             UserRights rights = ClientContext.Current.UserEffectiveRights;
 
-            bool isHome = (LicenseInfo.ProductType == ProductType.Home);
+            bool isHome = (ProductInfo.ProductType == ProductType.Home);
 
             Profile2[] selected = GetSelectedProfiles();
             int selCount = selected.Length;
@@ -1467,7 +1466,7 @@ namespace RalviRio.Client.AdminTools
                 }
 
                 // The target folder row is never shown in the Home product.
-                if (summary.TargetFolder != null && LicenseInfo.ProductType != ProductType.Home)
+                if (summary.TargetFolder != null && ProductInfo.ProductType != ProductType.Home)
                 {
                     InternalCreateProfileSummaryItem(ref top, Icons.User16, summary.TargetFolder);
                     top += space;

@@ -7,7 +7,6 @@ using RalviRio.Common.Types;
 using RalviRio.Common.WorkerFramework;
 using RalviRio.Controls;
 using RalviRio.Resources;
-using RalviRio.Services.Admin;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -293,7 +292,7 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 
-			if (LicenseInfo.ProductType != ProductType.Home)
+			if (ProductInfo.ProductType != ProductType.Home)
 			{
 				this.grid.Text = this.grid.Text + "|" + StringResources.WorkerResultsColUserName;
 			}
@@ -364,7 +363,7 @@ namespace RalviRio.Client.AdminTools
 			if (this._restrictToType == ResultType.Job)
 			{
 				this.lblHelpText.Text = StringResources.WorkerResult_HelpText_Jobs;
-				if (LicenseInfo.ProductType != ProductType.Home)
+				if (ProductInfo.ProductType != ProductType.Home)
 				{
 					this.grid.Text = StringResources.WorkerResult_GridColumns_Jobs + "|" + StringResources.WorkerResultsColUserName;
 				}
@@ -385,7 +384,7 @@ namespace RalviRio.Client.AdminTools
 			else
 			{
 				this.lblHelpText.Text = StringResources.WorkerResult_HelpText_Profiles;
-				if (LicenseInfo.ProductType != ProductType.Home)
+				if (ProductInfo.ProductType != ProductType.Home)
 				{
 					this.grid.Text = StringResources.WorkerResult_GridColumns_Profiles + "|" + StringResources.WorkerResultsColUserName;
 				}

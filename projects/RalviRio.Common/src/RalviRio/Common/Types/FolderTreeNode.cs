@@ -25,6 +25,14 @@ namespace RalviRio.Common.Types
 
         public FolderTreeNode[] ChildFolders { get; private set; }
 
+        /// <summary>
+        /// The depth in the archive tree: 0 for the (unnamed) root, 1 for an archive, 2 for its folders, and so on.
+        /// </summary>
+        public int Level
+        {
+            get { return ParentFolder == null ? (Name == null ? 0 : 1) : ParentFolder.Level + 1; }
+        }
+
         public string FullName
         {
             get
@@ -35,6 +43,51 @@ namespace RalviRio.Common.Types
                 }
                 string parentFullName = ParentFolder?.FullName;
                 return parentFullName == null ? FolderPath.EncodePart(Name) : FolderPath.Build(parentFullName, FolderPath.EncodePart(Name));
+            }
+        }
+
+        /// <summary>
+        /// The folder at the path (folder names) below this one, looking at most maxLevels levels down; null when a
+        /// folder on the way is missing or was not read.
+        /// </summary>
+        public FolderTreeNode FindFolder(string[] path, int maxLevels, bool ignoreCase)
+        {
+            FolderTreeNode folder = this;
+            for (int i = 0; i < path.Length; i++)
+            {
+                if (i >= maxLevels || folder.ChildFolders == null)
+                {
+                    return null;
+                }
+                string name = path[i];
+                folder = System.Array.Find(folder.ChildFolders, f => string.Equals(f.Name, name, ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal));
+                if (folder == null)
+                {
+                    return null;
+                }
+            }
+            return folder;
+        }
+
+        /// <summary>
+        /// This folder and all subfolders that were read, parents before their children.
+        /// </summary>
+        public System.Collections.Generic.List<FolderTreeNode> GetAllFolders()
+        {
+            var result = new System.Collections.Generic.List<FolderTreeNode>();
+            AddAllFolders(result);
+            return result;
+        }
+
+        private void AddAllFolders(System.Collections.Generic.List<FolderTreeNode> result)
+        {
+            result.Add(this);
+            if (ChildFolders != null)
+            {
+                foreach (FolderTreeNode child in ChildFolders)
+                {
+                    child.AddAllFolders(result);
+                }
             }
         }
 

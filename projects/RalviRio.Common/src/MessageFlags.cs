@@ -1,0 +1,15 @@
+/*
+ * What an archived message's flags say (MessageArchiveInfo.Flags, search results): sent by the user,
+ * has attachments, header hash taken from MAPI properties. One enum for server and client (001's Mime.Header
+ * calls it MailMessageFlags). Moved here from 002_RalviRio/src/BriteTecJournal.cs.
+ */
+using System;
+
+[Flags]
+public enum MessageFlags
+{
+	None = 0,
+	Outgoing = 1,
+	HasAttachments = 2,
+	HeaderHashMapi = 4,
+}

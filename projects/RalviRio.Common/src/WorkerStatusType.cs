@@ -1,0 +1,8 @@
+/*
+ * Whether a server worker (ServerWorker) still runs its profile or has completed it.
+ */
+public enum WorkerStatusType
+{
+	Running,
+	Completed,
+}

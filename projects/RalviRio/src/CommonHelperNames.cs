@@ -1,0 +1,23 @@
+// Other names the client's files give the common helpers (one class each in the common library).
+global using TextNormalizer = global::StringNormalizer;
+global using StringHelper = global::StringNormalizer;
+global using ExceptionHelper = global::ExceptionFormatter;
+global using DateSerializer = global::DateTimeSerializer;
+global using FolderPathHelper = global::FolderPath;
+global using MessageIdNormalizer = global::PasswordHasher;
+global using BinaryReaderHelper = global::BinaryStringReader;
+global using BinaryWriterHelper = global::BinaryStringWriter;
+global using JsonSerializer2 = global::JsonHelper;
+global using HomePageLinks = global::HomePageLinkBuilder;
+global using TlsDefaults = global::TlsSettings;
+global using StreamCopier = global::StreamHelper;
+global using AppEnvironment = global::PortableMode;
+global using ServerSideExecutionFactory = global::ProfileExecutionSettings;
+global using FolderDisplayHelper = global::FolderNameFormatter;
+global using MessageSearchResult = global::SearchResult2;
+// the common mail model under the client's names
+global using MailMessage2 = RalviRio.Common.Mail.IMailMessage;
+global using MessageAttachment = RalviRio.Common.Mail.IMailAttachment;
+global using MimeMessageAdapter = RalviRio.Common.Mail.MailMessageOnMimeEntity;
+global using HtmlDocument = global::BinaryContent;
+global using AttachmentLocator = global::AttachmentHelper;
