@@ -2,6 +2,7 @@ using System;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.WorkerFramework;
 using Xunit;
+using UserMessageList = global::MessageList2;
 
 namespace RalviRio.Tests.Client
 {

@@ -17,3 +17,5 @@ global using LogDestination = RalviRio.Common.Types.AuditLogType;
 global using PathHelper = FileNameHelper;
 global using TerminalProgressMessage = ProgressTerminalMessage;
 global using AutoCreateConfig = global::AutoCreateConfiguration;
+global using UserMessageList = global::MessageList2;
+global using DashboardMessage2 = global::DashboardMessage;
