@@ -32,10 +32,10 @@ internal static class FirebirdErrorMapper
 		// Stays 0 when there is no inner IscException, so the generic text then reports code 0.
 		int errorCode = 0;
 
-		var fbInnerEx = fbEx.InnerException as IscException;
-		if (fbInnerEx != null)
+		// FirebirdClient 10 keeps IscException internal; FbException.ErrorCode is the inner IscException's code.
+		if (fbEx.InnerException != null)
 		{
-			errorCode = fbInnerEx.ErrorCode;
+			errorCode = fbEx.ErrorCode;
 		}
 
 		if (errorCode == isc_no_priv)

@@ -37,7 +37,7 @@ sealed class SearchIndexException : Exception
         bool needsRebuild = false;
         bool searchTooComplex = false;
 
-        if (innerException is BooleanQuery.TooManyClauses)
+        if (innerException is BooleanQuery.TooManyClausesException)
         {
             message = message + " " + SR.SearchIndexPubReadTooManyClausesError;
             searchTooComplex = true;

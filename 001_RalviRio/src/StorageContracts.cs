@@ -16,12 +16,6 @@ internal static class FileGroupSettingKeys
 	public const string FileGroupIdentity = "fileGroup.identity";
 }
 
-internal enum SortDateSource
-{
-	Message = 0,
-	ArchiveDate = 1,
-}
-
 internal interface IContainerStore : IDisposable
 {
 	void ReadEntry(long container, int entry, Stream toStream);

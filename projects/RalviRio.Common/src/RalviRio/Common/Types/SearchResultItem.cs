@@ -17,6 +17,8 @@ namespace RalviRio.Common.Types
 
         public DateTime Date { get; set; }
 
+        public DateTime? ArcDate { get; set; }
+
         public string FromOrTo { get; set; }
 
         public string Subject { get; set; }
