@@ -14,6 +14,18 @@ internal sealed class MimeEntityRecord : IEquatable<MimeEntityRecord>
 	{
 	}
 
+	public MimeEntityRecord(long headerContainer, int headerEntry, byte[] headerHash, long? contentContainer, int? contentEntry, byte[] contentHash, bool? contentIsDecoded, MimeEntityRecord[] childEntities)
+	{
+		HeaderContainer = headerContainer;
+		HeaderEntry = headerEntry;
+		HeaderHash = headerHash;
+		ContentContainer = contentContainer;
+		ContentEntry = contentEntry;
+		ContentHash = contentHash;
+		ContentIsDecoded = contentIsDecoded;
+		ChildEntities = childEntities;
+	}
+
 	public MimeEntityRecord(EmailValidator mimeEntity)
 	{
 		if (!mimeEntity.HeaderContainer.HasValue)

@@ -1,0 +1,3 @@
+// One thing, two names (server-storage): the file groups' recovery code calls MimeEntityRecord (where a MIME entity's
+// header and content are stored) MimeEntityInfo.
+global using MimeEntityInfo = global::MimeEntityRecord;
