@@ -802,7 +802,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
         Logger.Info("Retrieving message $:$...", gid, mid);
         using (var cpl = _xlock.Acquire(false, DefaultTimeout, false, false, nameof(MessageRetrieve)))
         {
-            GetFileGroupForRead(gid).MessageRetrieve(mid, includeMimeEntity, includeMimeEntityBodyData ? FileGroup2.MimeDetailLevel.All : FileGroup2.MimeDetailLevel.DeserializeMimeEntity, out archiveInfo, out mimeEntity);
+            GetFileGroupForRead(gid).MessageRetrieve(mid, includeMimeEntity, includeMimeEntityBodyData ? FileGroup2.MimeDetailLevel.All : FileGroup2.MimeDetailLevel.Body, out archiveInfo, out mimeEntity);
         }
     }
 

@@ -219,7 +219,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 		var nextRun = props["system.storeAutoCreate.nextRunTime"];
 		if (nextRun != null)
 		{
-			nextRunTime = DateTimeSerializer.DeserializeDateISO(nextRun);
+			nextRunTime = DateTimeSerializer.DeserializeDateISO(nextRun) ?? nextRunTime;
 		}
 
 		if (DateTime.Now.Date >= nextRunTime)

@@ -81,19 +81,12 @@ public class PropertyBag
 		this[name] = value;
 	}
 
-	public void Write(string name, bool? value)
+	/// <summary>
+	/// Writes a number or a flag ("1"/"0"); null removes the name (the literal null goes to the string overload).
+	/// </summary>
+	public void Write(string name, object value)
 	{
-		this[name] = value.HasValue ? (value.Value ? "1" : "0") : null;
-	}
-
-	public void Write(string name, int? value)
-	{
-		this[name] = value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : null;
-	}
-
-	public void Write(string name, long? value)
-	{
-		this[name] = value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : null;
+		this[name] = value == null ? null : value is bool ? ((bool)value ? "1" : "0") : Convert.ToString(value, CultureInfo.InvariantCulture);
 	}
 
 	/// <summary>

@@ -25,6 +25,11 @@ namespace RalviRio.Common.Interfaces
 			: base(message, ApiErrorCode.LicenseError)
 		{
 		}
+
+		public ServerLicenseException(string message, ApiErrorCode errorCode)
+			: base(message, errorCode)
+		{
+		}
 	}
 
 	/// <summary>
