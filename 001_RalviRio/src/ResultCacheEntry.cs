@@ -119,7 +119,7 @@ sealed class ResultCacheEntry : IDisposable
 		MessageIdentifier[] array = messageList;
 		foreach (MessageIdentifier messageIdentifier in array)
 		{
-			if (obj.RemoveMessage(messageIdentifier.Gid, messageIdentifier.Mid))
+			if (obj.RemoveMessage(messageIdentifier.FileGroupID, messageIdentifier.StorageID))
 			{
 				flag = true;
 			}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RalviRio.Common.Types;
 using RalviRio.Core;
+using CacheKey = RalviRio.Storage.SearchResultCache.SearchResultCacheKey;
 
 sealed class SearchResultCache : IDisposable
 {
