@@ -295,7 +295,7 @@ internal sealed class SearchManagedWorker : ManagedWorkerBase
             Logger.Exception("SearchManagedWorker:ExecuteSearch", ex);
             this.ErrorCode = AsyncSearchErrorCode.AccessDenied;
             this.ErrorMessage = ExceptionFormatter.Format(ex);
-            this.InnerErrorCode = ex.ErrorCode;
+            this.InnerErrorCode = (ApiErrorCode)ex.ErrorCode;
             throw;
         }
         catch (Exception ex)
@@ -305,7 +305,7 @@ internal sealed class SearchManagedWorker : ManagedWorkerBase
             this.ErrorMessage = ExceptionFormatter.Format(ex);
             var ex2 = ex as ServerException;
             if (ex2 != null)
-                this.InnerErrorCode = ex2.ErrorCode;
+                this.InnerErrorCode = (ApiErrorCode)ex2.ErrorCode;
             throw;
         }
     }
