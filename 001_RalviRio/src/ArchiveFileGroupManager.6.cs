@@ -66,7 +66,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
         for (int i = 0; i < fileGroups.Count; i++)
         {
             FileGroup fileGroup = fileGroups[i];
-            if (fileGroup.RequestedState != default && (fileGroup.Error == null || fileGroup.ErrorKind != ErrorKind.Foreign) && fileGroup.Properties.IsInternalFileGroup)
+            if (fileGroup.RequestedState != default && (fileGroup.Error == null || fileGroup.ErrorKind != FileGroupErrorKind.Foreign) && fileGroup.Properties.IsInternalFileGroup)
             {
                 try
                 {
