@@ -19,3 +19,4 @@ global using TerminalProgressMessage = ProgressTerminalMessage;
 global using AutoCreateConfig = global::AutoCreateConfiguration;
 global using UserMessageList = global::MessageList2;
 global using DashboardMessage2 = global::DashboardMessage;
+global using DateRangeSpec = global::DateRange;

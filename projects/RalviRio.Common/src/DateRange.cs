@@ -2,12 +2,13 @@
  * A range of dates for reports and result lists (StatusReportSend, JobResultList, WorkerResultList):
  * a kind such as today or last month, or custom dates. Eval turns a kind into its dates in a time
  * zone, as UTC times from the first day (included) to the day after the last (excluded).
+ * The client calls it DateRangeSpec and evaluates it in the local time zone.
  */
 using System;
 using System.Globalization;
 using RalviRio.Common.Types;
 
-internal sealed class DateRange
+public sealed class DateRange
 {
 	public DateRange()
 	{
@@ -37,6 +38,31 @@ internal sealed class DateRange
 	public static string GetToText()
 	{
 		return "to";
+	}
+
+	/// <summary>
+	/// The dates of the range in the local time zone, as UTC times (utc) or as local times; custom dates are local.
+	/// A range not specified takes in all dates.
+	/// </summary>
+	public DateRange Eval(bool utc)
+	{
+		if (Type == DateRangeType.NotSpecified)
+		{
+			return new DateRange(DateTime.MinValue, DateTime.MaxValue) { Type = DateRangeType.NotSpecified };
+		}
+
+		if (Type == DateRangeType.Custom)
+		{
+			return utc ? new DateRange(FromIncluding.ToUniversalTime(), ToExcluding.ToUniversalTime()) : new DateRange(FromIncluding, ToExcluding);
+		}
+
+		DateRange result = Eval(TimeZoneInfo.Local);
+		if (!utc)
+		{
+			result.FromIncluding = result.FromIncluding.ToLocalTime();
+			result.ToExcluding = result.ToExcluding.ToLocalTime();
+		}
+		return result;
 	}
 
 	public DateRange Eval(TimeZoneInfo timeZone)
