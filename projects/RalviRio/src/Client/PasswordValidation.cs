@@ -6,6 +6,19 @@ using System;
 internal static class PasswordValidation
 {
     /// <summary>
+    /// How a new password and its confirmation entered in a NewPasswordControl stand.
+    /// </summary>
+    public enum PasswordValidationResult
+    {
+        Success,
+        Empty,
+        EmptyNoMatch,
+        ConfirmationEmpty,
+        NoMatch,
+        PasswordForbidden,
+    }
+
+    /// <summary>
     /// The new password must be repeated exactly and differ from the old one.
     /// </summary>
     public static bool IsValidRepeatedPassword(string newPassword, string repeatedPassword, string oldPassword, out string errorMessage)
