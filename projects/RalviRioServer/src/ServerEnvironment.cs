@@ -19,6 +19,37 @@ internal sealed class ServerEnvironment
 		string memTotal = ReadProcValue("/proc/meminfo", "MemTotal");
 		if (memTotal != null && long.TryParse(memTotal.Split(' ')[0], out long kiloBytes))
 			TotalPhysicalMemory = kiloBytes * 1024;
+		string cores = ReadProcValue("/proc/cpuinfo", "cpu cores");
+		ProcessorsInformation = new[]
+		{
+			new ProcessorInformation
+			{
+				Name = Processor,
+				NumberOfCores = cores != null && int.TryParse(cores, out int n) ? n : Environment.ProcessorCount,
+				NumberOfLogicalProcessors = Environment.ProcessorCount
+			}
+		};
+	}
+
+	/// <summary>
+	/// The machine's role in its Windows domain (Win32_ComputerSystem.DomainRole); none where no domain role is known.
+	/// </summary>
+	public enum DomainRoleKind
+	{
+		PrimaryDomainController = 5
+	}
+
+	public DomainRoleKind? DomainRole { get; }
+
+	public ProcessorInformation[] ProcessorsInformation { get; }
+
+	public sealed class ProcessorInformation
+	{
+		public string Name { get; set; }
+
+		public int NumberOfCores { get; set; }
+
+		public int NumberOfLogicalProcessors { get; set; }
 	}
 
 	public string OperatingSystem { get; }

@@ -59,6 +59,11 @@ namespace RalviRio.Common.Types
         [JsonProperty("dayOfMonth")]
         public int? DayOfMonth { get; set; }
 
+        /// <summary>
+        /// The display name of TimeZoneID, filled in for the job list.
+        /// </summary>
+        public string TimeZoneDisplayName { get; set; }
+
         public bool IsValid
         {
             get
@@ -169,6 +174,16 @@ namespace RalviRio.Common.Types
             {
                 writer.Write(DayOfMonth.Value);
             }
+        }
+
+        public string Serialize()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+
+        public static JobSchedule Deserialize(string text)
+        {
+            return JsonConvert.DeserializeObject<JobSchedule>(text);
         }
 
         public static JobSchedule Deserialize(BinaryReader reader)
