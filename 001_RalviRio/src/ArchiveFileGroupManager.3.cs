@@ -212,13 +212,13 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
     }
     public string TrustedDeviceTokenSerializeAndEncrypt( TrustedDeviceToken trustedDeviceToken ) {
         var data = trustedDeviceToken.Serialize();
-        return Convert.ToBase64String( KeyManager.AesCrypto.EncryptAES( keyManagement.DecryptedEncryptionKey, data ) );
+        return Convert.ToBase64String( KeyManager.KeyCrypto.EncryptAES( keyManagement.DecryptedEncryptionKey, data ) );
     }
 
     public bool TrustedDeviceTokenValidate( string serializedTrustedDeviceTokenWithCryptoData, int userId, DateTime? mfaInitializationTime ) {
         try {
             byte[] data = Convert.FromBase64String( serializedTrustedDeviceTokenWithCryptoData );
-            return TrustedDeviceToken.Validate( KeyManager.AesCrypto.DecryptAES( keyManagement.DecryptedEncryptionKey, data ), userId, mfaInitializationTime );
+            return TrustedDeviceToken.Validate( KeyManager.KeyCrypto.DecryptAES( keyManagement.DecryptedEncryptionKey, data ), userId, mfaInitializationTime );
         } catch ( Exception exc ) {
             Logger.Exception( exc );
             return false;

@@ -57,6 +57,33 @@ public sealed class KeyManager
     }
   }
 
+  /// <summary>The file group's key file can't be used (ArchiveFileGroupManager: no key file data, master key unknown).</summary>
+  public class KeyFileException : Exception
+  {
+    public KeyFileException()
+    {
+    }
+
+    public KeyFileException(string message) : base(message)
+    {
+    }
+  }
+
+  public class KeyFileException2 : KeyFileException
+  {
+    public KeyFileException2(string message) : base(message)
+    {
+    }
+  }
+
+  /// <summary>The encryption key for the plugin couldn't be refreshed.</summary>
+  public class PluginKeyException : Exception
+  {
+    public PluginKeyException(string message) : base(message)
+    {
+    }
+  }
+
   public class KeyCrypto
   {
     public static byte[] EncryptAES(byte[] key, byte[] data)
