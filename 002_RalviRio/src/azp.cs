@@ -314,14 +314,6 @@ internal enum ButtonState
 
 internal delegate void ButtonEventHandler(object sender, CommandEventArgs e);
 
-internal enum TextRunKind
-{
-    Unspecified,
-    Style,
-    Image,
-    Hyperlink
-}
-
 internal delegate void ConsoleEventHandler(IConsole console, CommandArguments args);
 
 internal interface IConsole

@@ -10,3 +10,9 @@ global using CoreStream = global::BinaryContent;
 global using MailBody = global::BinaryContent;
 global using MailBodyFormat = global::BodyFormat;
 global using MailMessageFormat = global::BodyFormat;
+// HtmlSanitizer's names for the HTML parser's types (HtmlAgilityPack)
+global using ParsedHtmlDocument = HtmlAgilityPack.HtmlDocument;
+global using DomNodeList = HtmlAgilityPack.HtmlNodeCollection;
+global using DomNode = HtmlAgilityPack.HtmlNode;
+global using NodeAttribute = HtmlAgilityPack.HtmlAttribute;
+global using TextContentNode = HtmlAgilityPack.HtmlTextNode;
