@@ -16,3 +16,6 @@ global using DateIntervalFormatter = DateCalculator;
 global using LogDestination = RalviRio.Common.Types.AuditLogType;
 global using PathHelper = FileNameHelper;
 global using TerminalProgressMessage = ProgressTerminalMessage;
+global using AutoCreateConfig = global::AutoCreateConfiguration;
+global using UserMessageList = global::MessageList2;
+global using DashboardMessage2 = global::DashboardMessage;
