@@ -23,9 +23,13 @@ namespace AngleSharp.DOM.Css
 
 	internal static class CssParser
 	{
+		// a context of its own: AngleSharp's default configuration registers the code-pages encoding provider (its
+		// EncodingMetaHandler), which under Mono stalls the process's HTTP listeners and requests; CSS needs only the selector parser
+		static global::AngleSharp.IBrowsingContext NewContext() => global::AngleSharp.BrowsingContext.New(global::AngleSharp.CssConfigurationExtensions.WithCss(new global::AngleSharp.Configuration(new object[] { new System.Func<global::AngleSharp.IBrowsingContext, global::AngleSharp.Css.Parser.ICssSelectorParser>(context => new global::AngleSharp.Css.Parser.CssSelectorParser()) })));
+
 		public static CSSStyleSheet ParseStyleSheet(string text, bool includeUnknownRules)
 		{
-			var parser = new ServedCssParser(new ServedCssParserOptions { IsIncludingUnknownRules = includeUnknownRules, IsIncludingUnknownDeclarations = includeUnknownRules, IsToleratingInvalidSelectors = true });
+			var parser = new ServedCssParser(new ServedCssParserOptions { IsIncludingUnknownRules = includeUnknownRules, IsIncludingUnknownDeclarations = includeUnknownRules, IsToleratingInvalidSelectors = true }, NewContext());
 			var sheet = new CSSStyleSheet();
 			foreach (var rule in parser.ParseStyleSheet(text).Rules)
 			{
@@ -37,7 +41,7 @@ namespace AngleSharp.DOM.Css
 
 		public static CSSStyleDeclaration ParseDeclarations(string text, bool includeUnknownDeclarations)
 		{
-			var parser = new ServedCssParser(new ServedCssParserOptions { IsIncludingUnknownDeclarations = includeUnknownDeclarations });
+			var parser = new ServedCssParser(new ServedCssParserOptions { IsIncludingUnknownDeclarations = includeUnknownDeclarations }, NewContext());
 			return new CSSStyleDeclaration(parser.ParseDeclaration(text));
 		}
 	}
