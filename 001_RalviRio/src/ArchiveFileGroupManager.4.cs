@@ -734,7 +734,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
             LicenseInfo licenseDataDownloaded = new LicenseInfo();
             licenseDataDownloaded.FromString(licenseInfo);
             var validationResult = licenseDataDownloaded.ValidateLicense();
-            if (validationResult == LicenseInfo.LicenseValidationResult.Valid)
+            if (validationResult == LicenseInfo.ValidateLicenseResult.LicenseValid)
             {
                 // The downloaded license must contain a different set of static settings (per ProductKey type).
                 // Doing it this way does not require us checking whether the license is newer/different.

@@ -15,4 +15,25 @@ internal static class Encodings
 	/// ERROR_CONNECTION_INVALID: HttpListener's error when writing to a connection the client has closed.
 	/// </summary>
 	public const int ErrorConnectionNoLongerValid = 1229;
+
+	/// <summary>
+	/// Automatic store creation: once a year a new store is begun if the current one holds at least this many messages.
+	/// </summary>
+	public const int MinimumNumberOfMessagesThreshold = 1000000;
+
+	/// <summary>
+	/// Automatic store creation begins a new store when the current one reaches this many messages; a store transfer
+	/// refuses a target store that would reach it.
+	/// </summary>
+	public const int MaximumNumberOfMessagesThreshold = 10000000;
+
+	/// <summary>
+	/// How long recent worker results are kept when "recentWorkerResults.deleteAfter" is not set (DateCalculator form).
+	/// </summary>
+	public const string DefaultRecentWorkerResultsDeleteAfter = "1:month";
+
+	/// <summary>
+	/// How long job results are kept when "jobResults.deleteAfter" is not set (DateCalculator form).
+	/// </summary>
+	public const string DefaultJobResultsDeleteAfter = "1:month";
 }

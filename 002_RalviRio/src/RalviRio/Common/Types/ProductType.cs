@@ -6,6 +6,8 @@ public enum ProductType : byte
     Server = 0,
     ServiceProviderEdition = 1,
     Home = 2,
-    WebClient = 4
+    WebClient = 4,
+    StandardEdition = Server,
+    RalviRioEssentials = Server
 }
 #nullable restore
