@@ -13,7 +13,7 @@ internal interface IAuditLogStore : System.IDisposable
 		bool? filterSuccess,
 		Func<AuditEventRecord, bool> callback);
 
-	IEnumerable<(string path, Exception exception)> DeleteLogFilesFor(DateTime date);
+	IEnumerable<(string FilePath, Exception FailureException)> DeleteLogFilesFor(DateTime date);
 
 	DateTime GetOldestLogFileDate();
 

@@ -192,7 +192,7 @@ internal sealed class ProfileTelemetry : TelemetryProviderBase
 	protected override object InternalGetTelemetry()
 	{
 		var userList = ralvirio.UserList(false, false);
-		var profiles = ralvirio.ProfileList();
+		var profiles = ralvirio.ProfileList(null, null, null);
 
 		var result = new Dictionary<string, object>[profiles.Count];
 

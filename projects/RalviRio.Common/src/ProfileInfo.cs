@@ -36,4 +36,21 @@ public sealed class ProfileInfo
 
 	[JsonProperty("serverSideExecution")]
 	public string ServerSideExecution { get; set; }
+
+	/// <summary>
+	/// The server-side execution settings as name and value (null: runs on the client only), as the telemetry reports them.
+	/// </summary>
+	public System.Collections.Generic.Dictionary<string, string> __JsonServerSideExecution
+	{
+		get
+		{
+			if (ServerSideExecution == null)
+				return null;
+			PropertyBag properties = PropertyBag.Deserialize(ServerSideExecution);
+			var dic = new System.Collections.Generic.Dictionary<string, string>();
+			foreach (string key in properties.Keys)
+				dic[key] = properties[key];
+			return dic;
+		}
+	}
 }

@@ -46,6 +46,15 @@ namespace RalviRio.Common.Types
 		{
 			return isAdmin && PasswordHasher.IsCloudSpecialUser(productType, userName);
 		}
+
+		/// <summary>
+		/// The service provider edition's system administrator is the administrator "$sysadmin" (the archive service's
+		/// own session user).
+		/// </summary>
+		public static bool GetIsCloudSysAdmin(bool isAdmin, string userName, ProductType productType)
+		{
+			return isAdmin && productType == ProductType.ServiceProviderEdition && userName == "$sysadmin";
+		}
 	}
 
 	internal sealed class UserList : List<UserInfo>

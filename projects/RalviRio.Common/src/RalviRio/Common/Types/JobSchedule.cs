@@ -60,6 +60,22 @@ namespace RalviRio.Common.Types
         public int? DayOfMonth { get; set; }
 
         /// <summary>
+        /// The day of the month as the schedule's JSON writes it (null: the last), for the telemetry.
+        /// </summary>
+        public int? __JsonDayOfMonth
+        {
+            get { return DayOfMonth; }
+        }
+
+        /// <summary>
+        /// The weekday as the schedule's JSON writes it (0 = Sunday … 6 = Saturday), for the telemetry.
+        /// </summary>
+        public int? __JsonDayOfWeek
+        {
+            get { return (int?)DayOfWeek; }
+        }
+
+        /// <summary>
         /// The display name of TimeZoneID, filled in for the job list.
         /// </summary>
         public string TimeZoneDisplayName { get; set; }
