@@ -1922,7 +1922,7 @@ internal abstract class FileGroup2 : IDisposable
 
 			try
 			{
-				memory.PubRead_MessageSearch(criteria, result, idsOnly, allowAbort: false, isAdmin: isAdmin, fileGroupId: _fileGroupID);
+				memory.PubRead_MessageSearch(criteria, result, idsOnly, archiveDateRequired: false, isAdminOrRetententionPolicy: isAdmin, gid: _fileGroupID);
 			}
 			catch (SearchIndexException e)
 			{
@@ -3402,8 +3402,8 @@ internal abstract class FileGroup2 : IDisposable
 			var messageList = new SearchResult2();
 			try
 			{
-				searchIndex.PubRead_MessageSearch(messageSearchCriteria, messageList, idsOnly: false, allowAbort: true, isAdmin: true,
-					fileGroupId: -1, messageIdsToLookup: mid);
+				searchIndex.PubRead_MessageSearch(messageSearchCriteria, messageList, idsOnly: false, archiveDateRequired: true, isAdminOrRetententionPolicy: true,
+					gid: -1, mid: mid);
 			}
 			catch (SearchIndexException e)
 			{
