@@ -6,7 +6,7 @@
 using System.Collections.Generic;
 using RalviRio.Common.Types;
 
-internal sealed class Credential
+public sealed class Credential
 {
 	public long CredentialId { get; set; }
 
@@ -25,14 +25,14 @@ internal sealed class Credential
 	}
 }
 
-internal sealed class CredentialList : List<Credential>
+public sealed class CredentialList : List<Credential>
 {
 }
 
 /// <summary>
 /// The settings of one kind of credential; each kind reads its own form back with its static Deserialize(string).
 /// </summary>
-internal abstract class CredentialSetting
+public abstract class CredentialSetting
 {
 	public abstract string Serialize();
 }

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using RalviRio.Common.Types;
 
-internal sealed class FolderAccessList : Dictionary<string, FolderAccess>
+public sealed class FolderAccessList : Dictionary<string, FolderAccess>
 {
 	public FolderAccessList()
 		: base(StringComparer.OrdinalIgnoreCase)

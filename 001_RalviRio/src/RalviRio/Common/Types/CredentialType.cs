@@ -1,6 +1,6 @@
 namespace RalviRio.Common.Types
 {
-	internal enum CredentialType
+	public enum CredentialType
 	{
 		None,
 
