@@ -3,9 +3,18 @@ using System.Globalization;
 
 /// <summary>
 /// A host with its port, as the user writes it: "name", "name:port", "[ipv6]:port", an IPv6 address, or a URL.
+/// The server's files call it ServerAddress (with AddressFormat), the client's HostPortAddress (with AddressParseMode).
 /// </summary>
-internal sealed class HostPortAddress
+public sealed class HostPortAddress
 {
+    public enum AddressFormat
+    {
+        /// <summary>
+        /// A bare IPv6 address is the host (no port may follow it without brackets).
+        /// </summary>
+        Legacy,
+    }
+
     public enum AddressParseMode
     {
         /// <summary>
@@ -14,7 +23,7 @@ internal sealed class HostPortAddress
         Legacy,
     }
 
-    private HostPortAddress(string host, int port)
+    public HostPortAddress(string host, int port)
     {
         Host = host;
         Port = port;
@@ -23,6 +32,11 @@ internal sealed class HostPortAddress
     public string Host { get; }
 
     public int Port { get; }
+
+    public static HostPortAddress Parse(string address, int defaultPort, AddressFormat format)
+    {
+        return Parse(address, defaultPort, AddressParseMode.Legacy);
+    }
 
     public static HostPortAddress Parse(string address, int defaultPort, AddressParseMode mode)
     {
