@@ -137,7 +137,7 @@ internal static class ClientCommands
 
     private static void InternalProfileList(IConsole console, CommandArguments args, ProfileCommandType profileCommandType)
     {
-        UserRights requiredRights = (profileCommandType == ProfileCommandType.Archive) ? UserRights.CanConfigureImportProfiles : UserRights.CanConfigureExportProfiles;
+        UserRights requiredRights = (profileCommandType == ProfileCommandType.Archive) ? UserRights.ModifyImportProfiles : UserRights.ModifyExportProfiles;
 
         if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(requiredRights))
         {
@@ -182,10 +182,10 @@ internal static class ClientCommands
             }
         }
 
-        UserRights requiredRights = (profileCommandType == ProfileCommandType.Archive) ? UserRights.CanRunImports : UserRights.CanRunExports;
+        UserRights requiredRights = (profileCommandType == ProfileCommandType.Archive) ? UserRights.Import : UserRights.Export;
         if (patchPropertyNames.Count > 0)
         {
-            requiredRights |= ((profileCommandType == ProfileCommandType.Archive) ? UserRights.CanConfigureImportProfiles : UserRights.CanConfigureExportProfiles);
+            requiredRights |= ((profileCommandType == ProfileCommandType.Archive) ? UserRights.ModifyImportProfiles : UserRights.ModifyExportProfiles);
         }
 
         if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(requiredRights))

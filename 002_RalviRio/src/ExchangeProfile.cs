@@ -210,7 +210,7 @@ internal sealed class ExchangeProfile : ImportProfile2, IEwsMailboxSettings, IHt
             context.TargetUseHeaderHash = false;
 
             // MAIL-25160: Prevent usage of delete function without include/exclude configuration.
-            if ((context.DeleteCondition.Type != DeleteConditionType.None) &&
+            if ((context.DeleteCondition.Type != DeletionTiming.None) &&
                 (context.SourceFoldersInclude.Length == 0) && (context.SourceFoldersExclude.Length == 0))
             {
                 UserMessageList.Current.Error(RalviRio.Connectors.Exchange.SR.ImapDeleteDisabledError, false);

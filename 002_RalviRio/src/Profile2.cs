@@ -197,7 +197,7 @@ public abstract class Profile2
 		info.Type = Type;
 		info.Connector = CreateConnector().GetInternalName();
 		info.Name = name;
-		info.Properties = properties.Clone();
+		info.Properties = RecoveryProperties.Deserialize(properties.Serialize());
 
 		//
 		// Server side execution
@@ -416,7 +416,7 @@ public abstract class Profile2
 		{
 			IDeleteFlaggedOptions profile = (IDeleteFlaggedOptions)this;
 			DeleteCondition deleteCond = DeleteCondition.Deserialize(profile.DeleteCondition);
-			if (deleteCond.Type != DeleteConditionType.None)
+			if (deleteCond.Type != DeletionTiming.None)
 			{
 				string delete = deleteCond.Format(GetDeleteDisplayName()) + 
 					(profile.DeleteFlaggedMails ? 

@@ -5,7 +5,7 @@ using RalviRio.Core;
 
 internal sealed class RpcProfileAdapter : IServerContext
 {
-	private Authentication _rpcClient;
+	private ServerConnection _rpcClient;
 
 	ProductType IServerContext.ProductType
 	{
@@ -63,7 +63,7 @@ internal sealed class RpcProfileAdapter : IServerContext
 		}
 	}
 
-	public RpcProfileAdapter(Authentication rpcClient)
+	public RpcProfileAdapter(ServerConnection rpcClient)
 	{
 		if (rpcClient == null)
 		{

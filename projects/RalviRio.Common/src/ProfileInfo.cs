@@ -34,6 +34,27 @@ public sealed class ProfileInfo
 	[JsonProperty("details")]
 	private string JsonProperties { get { return Properties?.Serialize(); } set { Properties = value == null ? null : RecoveryProperties.Deserialize(value); } }
 
+	/// <summary>
+	/// The settings as name and value (a new dictionary on each get; set replaces the settings).
+	/// </summary>
+	public System.Collections.Generic.Dictionary<string, string> __JsonDetails
+	{
+		get
+		{
+			var dic = new System.Collections.Generic.Dictionary<string, string>();
+			if (Properties != null)
+				foreach (string key in Properties.Keys)
+					dic[key] = Properties[key];
+			return dic;
+		}
+		set
+		{
+			Properties = new RecoveryProperties();
+			foreach (var pair in value)
+				Properties[pair.Key] = pair.Value;
+		}
+	}
+
 	[JsonProperty("serverSideExecution")]
 	public string ServerSideExecution { get; set; }
 

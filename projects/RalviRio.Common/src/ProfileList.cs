@@ -20,4 +20,20 @@ public sealed class ProfileList : List<ProfileInfo>
 	{
 		return Find(p => p.Name == name);
 	}
+
+	/// <summary>
+	/// The profile with that ID; if there is none, null or (throwIfNotFound) an exception.
+	/// </summary>
+	public ProfileInfo FindByProfileID(long? profileID, bool throwIfNotFound)
+	{
+		return FindByProfileID(profileID) ?? (throwIfNotFound ? throw new System.ApplicationException("Profile not found.") : (ProfileInfo)null);
+	}
+
+	/// <summary>
+	/// The profile with that name; if there is none, null or (throwIfNotFound) an exception.
+	/// </summary>
+	public ProfileInfo FindByName(string name, bool throwIfNotFound)
+	{
+		return FindByName(name) ?? (throwIfNotFound ? throw new System.ApplicationException("Profile not found.") : (ProfileInfo)null);
+	}
 }

@@ -17,5 +17,5 @@ public sealed class ProfileStatus
 
 	public bool IsRunning { get; set; }
 
-	public int ProgressPercentage { get; set; }
+	public int? ProgressPercentage { get; set; }
 }

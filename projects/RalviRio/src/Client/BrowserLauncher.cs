@@ -73,4 +73,24 @@ internal static class BrowserLauncher
         textBox.AutoCompleteSource = AutoCompleteSource.FileSystemDirectories;
         textBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
     }
+
+    /// <summary>
+    /// Shows the progress on the taskbar button of the window's form.
+    /// </summary>
+    public static void SetWindowTaskbarProgress(Control window, ulong completed, ulong total)
+    {
+        Form form = window.FindForm();
+        if (form != null)
+        {
+            TaskbarList.SetProgressValue(form.Handle, completed, total);
+        }
+    }
+
+    /// <summary>
+    /// Sets how the taskbar button of the window shows progress.
+    /// </summary>
+    public static void SetWindowsTaskbarProgressBarState(IntPtr windowHandle, TaskbarProgressState state)
+    {
+        TaskbarList.SetProgressState(windowHandle, state);
+    }
 }

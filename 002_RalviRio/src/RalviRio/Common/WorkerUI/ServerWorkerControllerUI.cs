@@ -101,7 +101,7 @@ namespace RalviRio.Common.WorkerUI
 			get
 			{
 				WorkerStatus status=_status;
-				return status==null || status.StatusType!=CompletionState.Completed;
+				return status==null || status.StatusType!=WorkerStatusType.Completed;
 			}
 		}
 
@@ -131,7 +131,7 @@ namespace RalviRio.Common.WorkerUI
 			try
 			{
 				WorkerStatus status=null;
-				while(status==null || status.StatusType!=CompletionState.Completed)
+				while(status==null || status.StatusType!=WorkerStatusType.Completed)
 				{
 					try
 					{
@@ -157,7 +157,7 @@ namespace RalviRio.Common.WorkerUI
 		{
 			UpdateUI();
 
-			if(_status!=null && _status.StatusType==CompletionState.Completed && !_workerCompletedNotificationSent)
+			if(_status!=null && _status.StatusType==WorkerStatusType.Completed && !_workerCompletedNotificationSent)
 			{
 				_host.NotifyWorkerCompleted();
 				_workerCompletedNotificationSent=true;
@@ -195,7 +195,7 @@ namespace RalviRio.Common.WorkerUI
 
 			lblTitle.Text=status.Title;
 			progressBar.Value=status.ProgressPercentage;
-			progressBar.Visible=status.StatusType!=CompletionState.Completed;
+			progressBar.Visible=status.StatusType!=WorkerStatusType.Completed;
 
 			if(status.Report!=null)
 			{
@@ -217,7 +217,7 @@ namespace RalviRio.Common.WorkerUI
 			}
 			lblStatistics.Text=statsLine+".";
 
-			if(status.StatusType==CompletionState.Completed)
+			if(status.StatusType==WorkerStatusType.Completed)
 			{
 				lblAction.Text=SRUI.WorkerControllerUIDetails;
 				lblAction.Show();

@@ -6,4 +6,11 @@ using System.Collections.Generic;
 /// </summary>
 public class UserInfoList : List<UserInfo>
 {
+    /// <summary>
+    /// Whether a user of that name is in the list (names compared ignoring case).
+    /// </summary>
+    public bool ContainsUserName(string userName)
+    {
+        return Exists(u => string.Equals(u.UserName, userName, System.StringComparison.OrdinalIgnoreCase));
+    }
 }
