@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using RalviRio.Connectors.M365;
+using RalviRio.Connectors.Microsoft365;
 
 abstract class Microsoft365BatchImportProfileBase2
     : ImportProfileBase, IConnectionSettings, IDeleteFlaggedOptions, ICutOffMailFilter, ISourceFolderFilter, IUserListFilter, IDirectorySyncOption, IThreadLimit, IOutboundSecurity, ITimeoutSettings

@@ -8,7 +8,7 @@ internal sealed class Microsoft365ChinaImportProfile2
 
 public override string GetDisplayName()
     {
-        return global::RalviRio.Connectors.M365.China.SR.DisplayName;
+        return global::RalviRio.Connectors.Microsoft365.China.SR.DisplayName;
     }
 
     protected override Connector CreateConnector()

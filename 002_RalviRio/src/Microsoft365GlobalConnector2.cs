@@ -5,7 +5,7 @@ internal sealed class Microsoft365GlobalConnector2
 {
     public override string GetDisplayName()
     {
-        return global::RalviRio.Connectors.M365.Global.SR.DisplayName;
+        return global::RalviRio.Connectors.Microsoft365.Global.SR.DisplayName;
     }
 
     public override string GetImageKey()
@@ -35,6 +35,6 @@ internal sealed class Microsoft365GlobalConnector2
 
     #region Service Receiving Infos
 
-    public static string SRDisplayNameBatch => global::RalviRio.Connectors.M365.Global.SR.DisplayNameBatch;
+    public static string SRDisplayNameBatch => global::RalviRio.Connectors.Microsoft365.Global.SR.DisplayNameBatch;
     #endregion
 }

@@ -8,7 +8,7 @@ internal sealed class Microsoft365GlobalImportProfile2
 
 public override string GetDisplayName()
     {
-        return global::RalviRio.Connectors.M365.Global.SR.DisplayName;
+        return global::RalviRio.Connectors.Microsoft365.Global.SR.DisplayName;
     }
 
     protected override Connector CreateConnector()

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using RalviRio.Connectors.M365;
+using RalviRio.Connectors.Microsoft365;
 
 abstract class Microsoft365ImportProfileBase2
     : ImportProfile2, IGraphMailboxSettings, IConnectionSettings, IDeleteFlaggedOptions, ICutOffMailFilter, ISourceFolderFilter, ITestable, IOutboundSecurity, ITimeoutSettings

@@ -21,3 +21,7 @@ global using MessageAttachment = RalviRio.Common.Mail.IMailAttachment;
 global using MimeMessageAdapter = RalviRio.Common.Mail.MailMessageOnMimeEntity;
 global using HtmlDocument = global::BinaryContent;
 global using AttachmentLocator = global::AttachmentHelper;
+// The profile editors that name their help topic implement it as IProfileEditor.
+global using IProfileEditor = global::IHelpTopicProvider;
+// The client calls the Microsoft 365 app credential's settings (Common's Office365Credentials) AppCredential.
+global using AppCredential = global::Office365Credentials;

@@ -5,8 +5,6 @@
  * with invalid path characters blocked per keystroke, or picked from a server-side folder browser.
  * CheckValidity tests the name and the path syntax, and finally tries a write on the server.
  */
-using RalviRio.Client.Webserver.JobScheduling;
-using RalviRio.Client.Webserver.ServerSideExecutions;
 using RalviRio.Common.Dialogs;
 using RalviRio.Controls;
 using System;

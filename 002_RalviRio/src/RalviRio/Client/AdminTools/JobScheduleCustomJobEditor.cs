@@ -7,7 +7,7 @@ namespace RalviRio.Client.AdminTools
 {
     public class JobScheduleCustomJobEditor : MSUserControl, IJobSchedulerEditor
     {
-        private global::ScheduledJob _job;
+        private ScheduledJob _job;
         private char? _profileType;
         private IContainer components;
         private FormLocalizer localizer;
@@ -25,7 +25,7 @@ namespace RalviRio.Client.AdminTools
             _ = UiSelfTest.__UISelfTestContext;
         }
 
-        public global::ScheduledJob Job
+        public ScheduledJob Job
         {
             get
             {

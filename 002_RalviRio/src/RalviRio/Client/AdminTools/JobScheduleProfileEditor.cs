@@ -7,7 +7,6 @@
  * follow it. CheckValidity should pass before Job is read, because the getter casts the selected
  * value to long.
  */
-using RalviRio.Client.Webserver.ServerSideExecutions;
 using RalviRio.Common.Dialogs;
 using RalviRio.Controls;
 using System;

@@ -5,7 +5,6 @@
  * same record and returns it, so the setter must run before the getter is read. CheckValidity only
  * requires a non-blank task name.
  */
-using RalviRio.Client.Webserver.ServerSideExecutions;
 using RalviRio.Common.Dialogs;
 using RalviRio.Controls;
 using System;

@@ -1,4 +1,3 @@
-using RalviRio.UI.Common;
 
 namespace RalviRio.Client.Profiles
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using RalviRio.Controls;
-using RalviRio.UI.Common;
 using System.ComponentModel;
 using System.Drawing;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using RalviRio.UI.Common;
 
 namespace RalviRio.Client.Profiles
 {

@@ -1,7 +1,6 @@
 using System;
 
 using RalviRio.Controls;
-using RalviRio.UI.Common;
 using System.ComponentModel;
 
 namespace RalviRio.Client.Profiles

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using Rebex.Mail;
 
-using RalviRio.UI.Common;
 
 namespace RalviRio.Client.Profiles
 {
