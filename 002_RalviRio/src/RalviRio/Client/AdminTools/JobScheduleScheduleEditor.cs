@@ -174,16 +174,16 @@ namespace RalviRio.Client.AdminTools
 
 				switch (value.Kind)
 				{
-					case ScheduleType.Once:
+					case RalviRio.Common.Types.ScheduleKind.Once:
 						SetOnceSchedule(value);
 						break;
-					case ScheduleType.Interval:
+					case RalviRio.Common.Types.ScheduleKind.Interval:
 						SetIntervalSchedule(value);
 						break;
-					case ScheduleType.Weekly:
+					case RalviRio.Common.Types.ScheduleKind.Weekly:
 						SetWeeklySchedule(value);
 						break;
-					case ScheduleType.Monthly:
+					case RalviRio.Common.Types.ScheduleKind.Monthly:
 						SetMonthlySchedule(value);
 						break;
 					default:
@@ -228,7 +228,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			var value = new JobSchedule
 			{
-				Kind = ScheduleType.Once,
+				Kind = RalviRio.Common.Types.ScheduleKind.Once,
 				TimeZoneID = _timeZoneID,
 				Enabled = _job.JobSchedule.Enabled
 			};
@@ -260,7 +260,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			var value = new JobSchedule
 			{
-				Kind = ScheduleType.Interval,
+				Kind = RalviRio.Common.Types.ScheduleKind.Interval,
 				TimeZoneID = _timeZoneID,
 				Enabled = _job.JobSchedule.Enabled
 			};
@@ -283,7 +283,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			return new JobSchedule
 			{
-				Kind = ScheduleType.Daily,
+				Kind = RalviRio.Common.Types.ScheduleKind.Daily,
 				TimeZoneID = _timeZoneID,
 				Enabled = _job.JobSchedule.Enabled,
 				Time = dtpTriggerDailyTime.Value.TimeOfDay
@@ -308,7 +308,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			var value = new JobSchedule
 			{
-				Kind = ScheduleType.Weekly,
+				Kind = RalviRio.Common.Types.ScheduleKind.Weekly,
 				TimeZoneID = _timeZoneID,
 				Enabled = _job.JobSchedule.Enabled
 			};
@@ -352,7 +352,7 @@ namespace RalviRio.Client.AdminTools
 		{
 			var value = new JobSchedule
 			{
-				Kind = ScheduleType.Monthly,
+				Kind = RalviRio.Common.Types.ScheduleKind.Monthly,
 				TimeZoneID = _timeZoneID,
 				Enabled = _job.JobSchedule.Enabled
 			};

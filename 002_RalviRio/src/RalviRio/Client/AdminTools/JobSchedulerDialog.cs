@@ -27,7 +27,7 @@ namespace RalviRio.Client.AdminTools
 				if (job == null)
 				{
 					job = new ScheduledJob();
-					job.JobSchedule = new JobSchedule { Kind = ScheduleType.Daily, Enabled = true, TimeZoneID = TimeZoneInfo.Local.Id };
+					job.JobSchedule = new JobSchedule { Kind = RalviRio.Common.Types.ScheduleKind.Daily, Enabled = true, TimeZoneID = TimeZoneInfo.Local.Id };
 					job.Owner = ClientContext.Current.UserName;
 				}
 

@@ -339,7 +339,7 @@ namespace RalviRio.Client.AdminTools
                             JobSchedule = new JobSchedule
                             {
                                 Enabled = true,
-                                Kind = ScheduleType.Daily,
+                                Kind = ScheduleKind.Daily,
                                 TimeZoneID = TimeZoneInfo.Local.Id,
                                 Time = TimeSpan.FromHours(8)
                             }

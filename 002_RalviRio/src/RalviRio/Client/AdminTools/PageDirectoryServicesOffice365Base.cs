@@ -76,7 +76,7 @@ namespace RalviRio.Client.AdminTools
 				this.credentialList = new CredentialList();
 				this.credentialList.AddRange(
 					from x in ClientContext.Current.Intf.CredentialsGet()
-					where x.Type == SignatureMode.Office365_Modern
+					where x.Type == RalviRio.Common.Types.CredentialType.Office365_Modern
 					select x
 				);
 			}
@@ -132,7 +132,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void btnCredentialManager_Click(object sender, EventArgs e)
 		{
-			long? newCredId = CredentialManagerDialog.ShowDialog(this, this.credId, SignatureMode.Office365_Modern);
+			long? newCredId = CredentialManagerDialog.ShowDialog(this, this.credId, RalviRio.Common.Types.CredentialType.Office365_Modern);
 			if (newCredId != null)
 				this.credId = newCredId;
 

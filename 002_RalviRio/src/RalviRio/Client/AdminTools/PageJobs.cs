@@ -1163,7 +1163,7 @@ namespace RalviRio.Client.AdminTools
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
-					Kind = ScheduleType.Weekly,
+					Kind = ScheduleKind.Weekly,
 					TimeZoneID = TimeZoneInfo.Local.Id,
 					DayOfWeek = DayOfWeek.Sunday,
 					Time = new TimeSpan(22, 0, 0)
@@ -1187,7 +1187,7 @@ namespace RalviRio.Client.AdminTools
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
-					Kind = ScheduleType.Monthly,
+					Kind = ScheduleKind.Monthly,
 					TimeZoneID = TimeZoneInfo.Local.Id,
 					DayOfMonth = 1,
 					DayOfWeek = null,
@@ -1212,7 +1212,7 @@ namespace RalviRio.Client.AdminTools
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
-					Kind = ScheduleType.Daily,
+					Kind = ScheduleKind.Daily,
 					TimeZoneID = TimeZoneInfo.Local.Id,
 					Time = new TimeSpan(21, 0, 0)
 				}
@@ -1235,7 +1235,7 @@ namespace RalviRio.Client.AdminTools
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
-					Kind = ScheduleType.Daily,
+					Kind = ScheduleKind.Daily,
 					TimeZoneID = TimeZoneInfo.Local.Id,
 					Time = new TimeSpan(2, 0, 0)
 				}
@@ -1258,7 +1258,7 @@ namespace RalviRio.Client.AdminTools
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
-					Kind = ScheduleType.Daily,
+					Kind = ScheduleKind.Daily,
 					TimeZoneID = TimeZoneInfo.Local.Id,
 					Time = new TimeSpan(2, 0, 0)
 				}
@@ -1282,7 +1282,7 @@ namespace RalviRio.Client.AdminTools
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
-					Kind = ScheduleType.Daily,
+					Kind = ScheduleKind.Daily,
 					TimeZoneID = TimeZoneInfo.Local.Id,
 					Time = new TimeSpan(2, 0, 0)
 				}
@@ -1306,7 +1306,7 @@ namespace RalviRio.Client.AdminTools
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
-					Kind = ScheduleType.Interval,
+					Kind = ScheduleKind.Interval,
 					TimeZoneID = TimeZoneInfo.Local.Id,
 					Interval = 120
 				}
@@ -1328,7 +1328,7 @@ namespace RalviRio.Client.AdminTools
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
-					Kind = ScheduleType.Daily,
+					Kind = ScheduleKind.Daily,
 					TimeZoneID = TimeZoneInfo.Local.Id,
 					Time = new TimeSpan(0, 0, 0)
 				}
@@ -1418,7 +1418,7 @@ namespace RalviRio.Client.AdminTools
 				JobSchedule = new JobSchedule
 				{
 					Enabled = true,
-					Kind = ScheduleType.Daily,
+					Kind = ScheduleKind.Daily,
 					TimeZoneID = System.TimeZoneInfo.Local.Id,
 					Time = new TimeSpan(3, 30, 0)
 				}

@@ -220,7 +220,7 @@ namespace RalviRio.Client.AdminTools
 				this.credentialList = new CredentialList();
 				this.credentialList.AddRange(
 					from x in ClientContext.Current.Intf.CredentialsGet()
-					where x.Type == SignatureMode.Office365_Modern
+					where x.Type == RalviRio.Common.Types.CredentialType.Office365_Modern
 					select x);
 			}
 			this.cmbCredentials.Items.Clear();
@@ -412,7 +412,7 @@ namespace RalviRio.Client.AdminTools
 
 		private void btnCredentialManager_Click(object sender, EventArgs e)
 		{
-			long? nullable = CredentialManagerDialog.ShowDialog(this, this.credentialId, SignatureMode.Office365_Modern);
+			long? nullable = CredentialManagerDialog.ShowDialog(this, this.credentialId, RalviRio.Common.Types.CredentialType.Office365_Modern);
 			if (nullable.HasValue)
 			{
 				this.credentialId = nullable;

@@ -143,7 +143,7 @@ namespace RalviRio.Client.AdminTools
                 if (info.Error != null)
                 {
                     nImageIndex = ImageIndexFileGroup;
-                    nStateImageIndex = (info.ErrorKind == FileGroupProblem.NoEncryptionKey || info.ErrorKind == FileGroupProblem.Foreign)
+                    nStateImageIndex = (info.ErrorKind == FileGroupErrorKind.NoEncryptionKey || info.ErrorKind == FileGroupErrorKind.Foreign)
                         ? ImageIndexFileGroupLocked
                         : ImageIndexError;
                 }
@@ -179,8 +179,8 @@ namespace RalviRio.Client.AdminTools
                 {
                     switch (info.ErrorKind)
                     {
-                        case FileGroupProblem.NoEncryptionKey:
-                        case FileGroupProblem.Foreign:
+                        case FileGroupErrorKind.NoEncryptionKey:
+                        case FileGroupErrorKind.Foreign:
                             values[ColumnName] += " (" + StringResources.StoreLocked + ")";
                             break;
                         default:
@@ -314,7 +314,7 @@ namespace RalviRio.Client.AdminTools
             miFGSetNormal.Enabled = curInfo != null;
             miFGSetCurrent.Enabled = curInfo != null;
 
-            miFGUnlock.Visible = curInfo != null && (curInfo.ErrorKind == FileGroupProblem.NoEncryptionKey || curInfo.ErrorKind == FileGroupProblem.Foreign);
+            miFGUnlock.Visible = curInfo != null && (curInfo.ErrorKind == FileGroupErrorKind.NoEncryptionKey || curInfo.ErrorKind == FileGroupErrorKind.Foreign);
             miFGSetDisabled.Checked = curInfo != null && (curInfo.Error == null) && (curInfo.RequestedState == FileGroupState.Disabled);
             miFGSetWriteProtected.Checked = curInfo != null && (curInfo.Error == null) && (curInfo.RequestedState == FileGroupState.WriteProtected);
             miFGSetNormal.Checked = curInfo != null && (curInfo.Error == null) && (curInfo.RequestedState == FileGroupState.Normal);
@@ -328,7 +328,7 @@ namespace RalviRio.Client.AdminTools
             {
                 if (curInfo.Error != null)
                 {
-                    if (curInfo.ErrorKind == FileGroupProblem.NoEncryptionKey || curInfo.ErrorKind == FileGroupProblem.Foreign)
+                    if (curInfo.ErrorKind == FileGroupErrorKind.NoEncryptionKey || curInfo.ErrorKind == FileGroupErrorKind.Foreign)
                         image = Resources.Icons.DataForbidden32;
                     else
                         image = Resources.Icons.DataError32;
@@ -416,7 +416,7 @@ namespace RalviRio.Client.AdminTools
             lblFGError.Visible = curInfo != null && curInfo.Error != null;
             if (curInfo != null)
             {
-                lblFGError.Text = curInfo.ErrorKind == FileGroupProblem.NoEncryptionKey || curInfo.ErrorKind == FileGroupProblem.Foreign ? StringResources.StoreLockedErrorMessage : curInfo.Error;
+                lblFGError.Text = curInfo.ErrorKind == FileGroupErrorKind.NoEncryptionKey || curInfo.ErrorKind == FileGroupErrorKind.Foreign ? StringResources.StoreLockedErrorMessage : curInfo.Error;
             }
             else
             {
@@ -1124,7 +1124,7 @@ namespace RalviRio.Client.AdminTools
             FileGroup curInfo = GetSelectedFileGroup();
             if (curInfo == null)
                 return;
-            MessageReporter.Error(this, curInfo.ErrorKind == FileGroupProblem.NoEncryptionKey || curInfo.ErrorKind == FileGroupProblem.Foreign ?
+            MessageReporter.Error(this, curInfo.ErrorKind == FileGroupErrorKind.NoEncryptionKey || curInfo.ErrorKind == FileGroupErrorKind.Foreign ?
                 StringResources.StoreLockedErrorMessage : curInfo.Error);
         }
 
@@ -1143,7 +1143,7 @@ namespace RalviRio.Client.AdminTools
                 {
                     if (curInfo.Error != null)
                     {
-                        if (curInfo.ErrorKind == FileGroupProblem.NoEncryptionKey || curInfo.ErrorKind == FileGroupProblem.Foreign)
+                        if (curInfo.ErrorKind == FileGroupErrorKind.NoEncryptionKey || curInfo.ErrorKind == FileGroupErrorKind.Foreign)
                         {
                             ShowFileGroupPassphraseRecovery(curInfo);
                         }

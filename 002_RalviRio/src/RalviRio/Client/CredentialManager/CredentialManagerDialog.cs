@@ -13,13 +13,13 @@ namespace RalviRio.Client.CredentialManager
 
         private bool currentSortDesc;
 
-        private SignatureMode filteredCredentialType;
+        private RalviRio.Common.Types.CredentialType filteredCredentialType;
 
         private List<Credential> credentialList;
 
         private long? selectedCredentialId;
 
-        public static long? ShowDialog(IWin32Window owner, long? credentialIdToPreselect, SignatureMode filteredCredentialType = SignatureMode.None)
+        public static long? ShowDialog(IWin32Window owner, long? credentialIdToPreselect, RalviRio.Common.Types.CredentialType filteredCredentialType = RalviRio.Common.Types.CredentialType.None)
         {
             using (var dialog = new CredentialManagerDialog())
             {
@@ -44,7 +44,7 @@ namespace RalviRio.Client.CredentialManager
             localizer.Execute(GetType().Assembly);
         }
 
-        private SignatureMode FilteredCredentialType
+        private RalviRio.Common.Types.CredentialType FilteredCredentialType
         {
             get => filteredCredentialType;
             set => filteredCredentialType = value;
@@ -102,17 +102,17 @@ namespace RalviRio.Client.CredentialManager
             }
         }
 
-        private string CredentialTypeToDisplayString(SignatureMode type)
+        private string CredentialTypeToDisplayString(RalviRio.Common.Types.CredentialType type)
         {
             switch (type)
             {
-                case SignatureMode.Office365_Modern:
+                case RalviRio.Common.Types.CredentialType.Office365_Modern:
                     return StringResources.CredentialTypeOffice365Modern;
 
-                case SignatureMode.SignedEnvelope:
+                case RalviRio.Common.Types.CredentialType.SignedEnvelope:
                     return StringResources.CredentialTypeSignedEnvelope;
 
-                case SignatureMode.None:
+                case RalviRio.Common.Types.CredentialType.None:
                 default:
                     return StringResources.CredentialTypeUnknown;
             }
@@ -122,7 +122,7 @@ namespace RalviRio.Client.CredentialManager
         {
             var resultCredential = default(Credential);
             var selectedCredential = default(Credential);
-            var typeForNewCredential = SignatureMode.None;
+            var typeForNewCredential = RalviRio.Common.Types.CredentialType.None;
 
             if (credentialId != null)
             {
@@ -136,15 +136,15 @@ namespace RalviRio.Client.CredentialManager
 
             switch (typeForNewCredential)
             {
-                case SignatureMode.Office365_Modern:
+                case RalviRio.Common.Types.CredentialType.Office365_Modern:
                     resultCredential = Office365ModernCredentialsDialog.ShowDialog(this, selectedCredential);
                     break;
 
-                case SignatureMode.SignedEnvelope:
+                case RalviRio.Common.Types.CredentialType.SignedEnvelope:
                     resultCredential = SignedEnvelopeCredentialsDialog.ShowDialog(this, selectedCredential);
                     break;
 
-                case SignatureMode.None:
+                case RalviRio.Common.Types.CredentialType.None:
                     break;
             }
 
@@ -160,7 +160,7 @@ namespace RalviRio.Client.CredentialManager
         {
             var allCredentials = ClientContext.Current.Intf.CredentialsGet();
 
-            if (FilteredCredentialType == SignatureMode.None)
+            if (FilteredCredentialType == RalviRio.Common.Types.CredentialType.None)
             {
                 return allCredentials;
             }

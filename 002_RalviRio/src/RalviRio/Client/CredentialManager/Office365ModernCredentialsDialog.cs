@@ -78,7 +78,7 @@ namespace RalviRio.Client.CredentialManager
 				{
 					CredentialId = this.credentialID,
 					Description = this.edtName.TextNormalized,
-					Type = SignatureMode.Office365_Modern
+					Type = RalviRio.Common.Types.CredentialType.Office365_Modern
 				};
 				AppCredential setting = new AppCredential()
 				{
@@ -229,7 +229,7 @@ namespace RalviRio.Client.CredentialManager
 
 		public static Credential ShowDialog(IWin32Window owner, Credential credential)
 		{
-			if (credential != null && credential.Type != SignatureMode.Office365_Modern)
+			if (credential != null && credential.Type != RalviRio.Common.Types.CredentialType.Office365_Modern)
 			{
 				throw new ArgumentException(string.Format("credential is of wrong type {0}", credential.Type), "credential");
 			}

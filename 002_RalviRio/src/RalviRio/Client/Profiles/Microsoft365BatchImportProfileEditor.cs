@@ -89,7 +89,7 @@ namespace RalviRio.Client.Profiles
 			if (credentialList == null)
 			{
 				credentialList = new CredentialList();
-				credentialList.AddRange(ClientContext.Current.Intf.CredentialsGet().Where(x => x.Type == SignatureMode.Office365_Modern));
+				credentialList.AddRange(ClientContext.Current.Intf.CredentialsGet().Where(x => x.Type == RalviRio.Common.Types.CredentialType.Office365_Modern));
 			}
 
 			cmbCredentials.Items.Clear();
@@ -150,7 +150,7 @@ namespace RalviRio.Client.Profiles
 
 		private void btnCredentialManager_Click(object sender, EventArgs e)
 		{
-			long? newId = RalviRio.Client.CredentialManager.CredentialManagerDialog.ShowDialog(this, credId, SignatureMode.Office365_Modern);
+			long? newId = RalviRio.Client.CredentialManager.CredentialManagerDialog.ShowDialog(this, credId, RalviRio.Common.Types.CredentialType.Office365_Modern);
 
 			if (newId != null)
 			{

@@ -81,7 +81,7 @@ public class Microsoft365ExportProfileEditor : ProfileEditorBase, IHelpTopicProv
 		if (credentialList == null)
 		{
 			credentialList = new CredentialList();
-			credentialList.AddRange(ClientContext.Current.Intf.CredentialsGet().Where((Credential x) => x.Type == SignatureMode.Office365_Modern));
+			credentialList.AddRange(ClientContext.Current.Intf.CredentialsGet().Where((Credential x) => x.Type == RalviRio.Common.Types.CredentialType.Office365_Modern));
 		}
 		cmbCredentials.Items.Clear();
 		cmbCredentials.Items.AddRange(credentialList.ToArray());
@@ -115,7 +115,7 @@ public class Microsoft365ExportProfileEditor : ProfileEditorBase, IHelpTopicProv
 
 	private void btnCredentialManager_Click(object sender, EventArgs e)
 	{
-		long? num = CredentialManagerDialog.ShowDialog(this, credId, SignatureMode.Office365_Modern);
+		long? num = CredentialManagerDialog.ShowDialog(this, credId, RalviRio.Common.Types.CredentialType.Office365_Modern);
 		if (num.HasValue)
 		{
 			credId = num;

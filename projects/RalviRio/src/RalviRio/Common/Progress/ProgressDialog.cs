@@ -38,17 +38,21 @@ namespace RalviRio.Common.Progress {
 		public bool CancellationRequested { get; internal set; }
 
 		/// <summary>
-		/// Whether the cancel button is shown.
+		/// Shows the cancel button.
 		/// </summary>
-		public bool ShowCancelButton {
-			get { return dialog.CancelButtonVisible; }
-			set { dialog.CancelButtonVisible = value; }
+		public void ShowCancelButton() {
+			dialog.CancelButtonVisible = true;
 		}
 
 		/// <summary>
-		/// Whether cancelling now leaves nothing half done.
+		/// A point where stopping leaves nothing half done: if the user asked to cancel, the work stops here
+		/// (OperationCanceledException, which the dialog passes on).
 		/// </summary>
-		public bool SafeToCancel { get; set; } = true;
+		public void SafeToCancel() {
+			if (CancellationRequested) {
+				throw new OperationCanceledException();
+			}
+		}
 
 		public void SetStatusText(string text) {
 			dialog.StatusText = text;
@@ -87,7 +91,7 @@ namespace RalviRio.Common.Progress {
 				Visible = (flags & ProgressFlags.FakeCancellable) != 0 && (flags & ProgressFlags.NoStop) == 0 };
 			btnCancel.Click += (sender, e) => {
 				context.CancellationRequested = true;
-				if (context.SafeToCancel) {
+				if ((flags & ProgressFlags.FakeCancellable) != 0) {
 					error = new OperationCanceledException();
 					Close();
 				}
