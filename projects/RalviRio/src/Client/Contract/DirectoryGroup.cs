@@ -4,4 +4,9 @@ using RalviRio.Common.Types;
 /// </summary>
 public class DirectoryGroup
 {
+    public string Name { get; set; }
+
+    public string Description { get; set; }
+
+    public int? UserCount { get; set; }
 }

@@ -4,4 +4,13 @@ using RalviRio.Common.Types;
 /// </summary>
 public class DirectorySyncResult
 {
+    public string UserName { get; set; }
+
+    public string FullName { get; set; }
+
+    public string DistinguishedName { get; set; }
+
+    public string[] SmtpAddresses { get; set; }
+
+    public ChangeKind State { get; set; }
 }

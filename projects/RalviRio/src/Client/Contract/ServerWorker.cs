@@ -4,4 +4,15 @@ using RalviRio.Common.Types;
 /// </summary>
 public class ServerWorker
 {
+    public string UserName { get; set; }
+
+    public string MachineName { get; set; }
+
+    public CompletionState StatusType { get; set; }
+
+    public string Title { get; set; }
+
+    public string StatusText { get; set; }
+
+    public int ProgressPercentage { get; set; }
 }
