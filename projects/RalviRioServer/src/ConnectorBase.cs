@@ -53,25 +53,10 @@ internal abstract class ConnectorBase
 /// </summary>
 internal static class ConnectorFactory
 {
+    // the connectors that build so far (the others of 001 wait on the mailbox layer, see server-mail-notes.md)
     public static readonly List<ConnectorBase> List = new List<ConnectorBase>
     {
-        new OutlookConnector(),
-        new ExchangeJournalConnector(),
-        new OutlookComConnector(),
-        new ThunderbirdConnector(),
-        new SeaMonkeyConnector(),
-        new ImapConnector(),
-        new OutlookMsgConnector(),
-        new MultidropConnector(),
-        new FileSystemMultidropConnector(),
-        new GenericEmlConnector(),
-        new GoogleMailConnector(),
-        new Microsoft365Connector(),
-        new Microsoft365ChinaConnector(),
-        new WindowsLiveMailConnector(),
-        new DatevEmaConnector(),
-        new GroupConnector(),
-        new RalviRioCloudConnector(),
+        new ExchangeProxyConnector(),
     };
 
     public static ConnectorBase GetConnector(string internalName, bool throwOnError)

@@ -1,6 +1,8 @@
-// ArchiveComplianceService asks a profile whether it is an ITestableProfile to try its connection; the
-// connectors' profiles say so as IOutboundConnectionSecurity. One interface, two names.
+// ArchiveComplianceService asks a profile whether it is an ITestableProfile to try its connection, and whether as an
+// IOutboundConnection its connection is secure (dashboard); the connectors' profiles say both as
+// IOutboundConnectionSecurity (every profile with Test() declares it). One interface, three names.
 global using ITestableProfile = global::IOutboundConnectionSecurity;
+global using IOutboundConnection = global::IOutboundConnectionSecurity;
 
 /// <summary>
 /// A profile that can leave unread messages in the mailbox.
@@ -34,4 +36,9 @@ internal interface IDeleteConditional
 internal interface IOutboundConnectionSecurity
 {
     void Test();
+
+    /// <summary>
+    /// The connection to the mail server is encrypted and its certificate checked.
+    /// </summary>
+    bool OutboundConnectionSecure { get; }
 }
