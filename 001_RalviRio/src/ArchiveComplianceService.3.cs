@@ -287,7 +287,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
             context.Require(folder == null ? (Predicate<IAccessControl>)(p => p.IsArchiveAdmin) :
                 p => p.HavePermissionForArchivePath(storeHandle.Instance, folder));
 
-            storeHandle.Instance.FolderDelete(folder, ignoreNonEmptyFolders ? FolderDeleteOptions.SkipNonEmptyFolders : FolderDeleteOptions.NoAction);
+            storeHandle.Instance.FolderDelete(folder, ignoreNonEmptyFolders ? FolderDeleteOptions.SkipNonEmptyFolders : FolderDeleteOptions.None);
         }
     }
 
@@ -505,7 +505,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
             RalviRio.Common.Types.MessageArchiveInfo mi;
             EmailValidator xmp;
 
-            storeHandle.Instance.MessageRetrieve(gid, mid, includeMessageContent: true, includeMessageSource: false, archiveInfo: out mi, parser: out xmp);
+            storeHandle.Instance.MessageRetrieve(gid, mid, includeMimeEntity: true, includeMimeEntityBodyData: false, archiveInfo: out mi, mimeEntity: out xmp);
 
             try {
                 folder = mi.Folder;

@@ -197,7 +197,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 			bool exportFailed = false;
 			bool exportCanceled = false;
 			bool exportCompletedWarning = false;
-			ProfileList profiles = store.Instance.ProfileList(null);
+			ProfileList profiles = store.Instance.ProfileList(null, null, null);
 			if (profiles.Select(p => profileHost.ReadProfile(p)).OfType<IOutboundConnection>().Any(p => !p.OutboundConnectionSecure)) {
 				ret.Messages.Warning(SR.DashboardMsgProfilesInsecureOutboundConnection);
 			}
@@ -278,7 +278,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 			            break;
 			        }
 			    }
-			    IEnumerable<ProfileRunner> profilesList = store.Instance.ProfileList(null).Select(p => profileHost.ReadProfile(p));
+			    IEnumerable<ProfileRunner> profilesList = store.Instance.ProfileList(null, null, null).Select(p => profileHost.ReadProfile(p));
 			    if (profilesList.Any(x => {
 			        {
 			            Office365MultiMailboxProfile q = x as Office365MultiMailboxProfile;

@@ -420,7 +420,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
         ProfileInfo profileInfo;
         using (var handle = GetStoreHandle())
         {
-            var archiveProfiles = handle.Instance.ProfileList(profileID);
+            var archiveProfiles = handle.Instance.ProfileList(profileID, null, null);
             if (archiveProfiles.Count != 1)
                 throw new Exception("The profile can't be found, or it is not configured to run on the server side.");
 
@@ -776,7 +776,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
         {
             using (var handle = GetStoreHandle())
             {
-                FileGroup fg = handle.Instance.FileGroupList(passive: false)[0];
+                FileGroup fg = handle.Instance.FileGroupList(includeSize: false)[0];
 
                 if (fg.Properties.Type != "FileSystemFlat")
                 {
@@ -858,7 +858,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
                         ProgressReporter.WriteLine("Verify recovered archive store (with search indexes).");
                         using (ProgressReporter.Indent())
                         {
-                            handle.Instance.FileGroupVerify(fg.FileGroupID, testSearchIndexes: true);
+                            handle.Instance.FileGroupVerify(fg.FileGroupID, includeIndexes: true);
                         }
                         ProgressReporter.WriteFinished();
                     }

@@ -432,7 +432,7 @@ internal sealed class StatusReportBuilder
         return reportItem;
     }
 
-    public void Send(RalviRioHandle handle, string recipient)
+    public void Send(InstanceLease handle, string recipient)
     {
         if (handle == null)
         {

@@ -175,6 +175,19 @@ public class FileGroupProperties : PropertyBag
 	}
 
 	/// <summary>
+	/// A file system store kept in the standard layout (no separate paths) gets its index and content paths set to
+	/// the standard folders beside its database.
+	/// </summary>
+	public void MaybeFixStandardStore()
+	{
+		if ((Type == TypeFileSystemInternal || Type == TypeFileSystemFlat) && !UseSeparatePaths && !string.IsNullOrEmpty(DatabasePath))
+		{
+			IndexPath = FileGroupPaths.IndexPathFromBasePath(Type, DatabasePath);
+			ContentPath = FileGroupPaths.ContentPathFromBasePath(Type, DatabasePath);
+		}
+	}
+
+	/// <summary>
 	/// Throws when the settings the type needs are missing.
 	/// </summary>
 	public void ValidateSettings()

@@ -20,4 +20,12 @@ public sealed class ProfileList : List<ProfileInfo>
 	{
 		return Find(p => p.Name == name);
 	}
+
+	/// <summary>
+	/// Whether the list holds the profile in that version (a profile changed since has another version).
+	/// </summary>
+	public bool Contains(long profileID, long version)
+	{
+		return Exists(p => p.ProfileID == profileID && p.Version == version);
+	}
 }
