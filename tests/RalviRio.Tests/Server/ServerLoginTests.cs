@@ -1,0 +1,129 @@
+extern alias server;
+
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using RalviRio.Common.Types;
+using RalviRio.Core;
+using Xunit;
+
+namespace RalviRio.Tests.Server
+{
+    /// <summary>
+    /// Behind the licence check: what WindowsService.Start builds after it (the archive service over a fresh data
+    /// directory, the RPC listener on localhost, the store opened), then the default administrator logs in through the
+    /// listener and lists the users, as the client does.
+    /// </summary>
+    [Collection("EmbeddedFirebird")]
+    public class ServerLoginTests
+    {
+        [Fact]
+        public void TheDefaultAdministratorLogsInThroughTheRpcListenerAndListsTheUsers()
+        {
+            RalviRio.Tests.Storage.EmbeddedFirebird.Use();
+            // Program.Main's set-up
+            ComponentInitializer.Initialize();
+            FirebirdFileGroupRegistration.Initialize();
+            string directory = Path.Combine(Path.GetTempPath(), "RalviRioServerLogin-" + Guid.NewGuid().ToString("N"));
+            string dataDirectory = Path.Combine(directory, "data");
+            Directory.CreateDirectory(dataDirectory);
+            // A licensed server creates the master database with its product key as the key file's recovery passphrase
+            // (CreateStoreInstance); behind the check the test creates it with a passphrase of its own.
+            ArchiveFileGroupManager.Create(dataDirectory, ProductType.Server, null, "recovery passphrase");
+            var host = new RalviRio.Server.WindowsService();
+            var service = new ArchiveComplianceService(host, dataDirectory, null, null,
+                AuditLogTarget.Create(AuditLogType.FileSystem, dataDirectory), Path.Combine(directory, "Cache"), false);
+            try
+            {
+                // WindowsService.MSTcpServer_FastRpcInvoke's dispatch: the call runs in the session's context.
+                FastRpcInvokeHandler invoke = (remoteInfo, sessionID, method, requestStream) =>
+                {
+                    MSMemoryStream response = null;
+                    ((ServiceHost)service).SessionInvoke(remoteInfo, sessionID, session =>
+                    {
+                        response = new MSMemoryStream();
+                        requestStream.Seek(0, SeekOrigin.Begin);
+                        ApiDispatcher.Invoke(session, method, new BinaryReader(requestStream), new BinaryWriter(response));
+                    });
+                    return response;
+                };
+                using (var server = new TcpServer(IPAddress.Loopback, 0, CreateCertificate(), service, invoke, host))
+                {
+                    server.Start();
+                    ((ServiceHost)service).StoreKickOffUnchecked();
+
+                    using (var client = new TcpClient("127.0.0.1", server.LocalPort))
+                    using (var stream = new SslStream(client.GetStream(), false, (sender, certificate, chain, errors) => true))
+                    {
+                        stream.AuthenticateAsClient("localhost");
+                        var reader = new BinaryReader(stream);
+                        var writer = new BinaryWriter(stream);
+
+                        writer.Write(MsrpcOpCodes.FastRpcLogin);
+                        foreach (string value in new[] { "admin", "admin", "en-US", "en-US", "RalviRio.Tests", Environment.MachineName, null })
+                            ApiSerializer.Write(writer, value);
+                        writer.Flush();
+                        ApiSerializer.ThrowIfError(reader);
+                        MSBinaryString sessionID = ApiSerializer.Read<MSBinaryString?>(reader).Value;
+                        Assert.Equal("admin", ApiSerializer.Read<string>(reader));
+                        Assert.False(ApiSerializer.Read<bool>(reader));
+                        ApiSerializer.Read<string>(reader);
+
+                        server::SessionContext session = new server::ApiServiceAdapter((method, request) =>
+                        {
+                            writer.Write(MsrpcOpCodes.FastRpc);
+                            ApiSerializer.Write(writer, sessionID);
+                            ApiSerializer.Write(writer, method);
+                            ApiSerializer.Write(writer, ((MemoryStream)request).ToArray());
+                            writer.Flush();
+                            Assert.Equal((byte)MsrpcStatus.OK, reader.ReadByte());
+                            return new MemoryStream(ApiSerializer.Read<byte[]>(reader));
+                        });
+                        UserList users = session.UserList(false, false);
+                        Assert.Contains(users, u => u.UserName == "admin");
+                    }
+                }
+            }
+            finally
+            {
+                ((IDisposable)service).Dispose();
+            }
+        }
+
+        /// <summary>A self-signed certificate for localhost with its private key (Mono has no CertificateRequest).</summary>
+        static X509Certificate2 CreateCertificate()
+        {
+            var generator = new RsaKeyPairGenerator();
+            generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            AsymmetricCipherKeyPair keyPair = generator.GenerateKeyPair();
+            var name = new X509Name("CN=localhost");
+            var certificateGenerator = new X509V3CertificateGenerator();
+            certificateGenerator.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
+            certificateGenerator.SetIssuerDN(name);
+            certificateGenerator.SetSubjectDN(name);
+            certificateGenerator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            certificateGenerator.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            certificateGenerator.SetPublicKey(keyPair.Public);
+            var certificate = certificateGenerator.Generate(new Asn1SignatureFactory("SHA256WithRSA", keyPair.Private));
+            var pfx = new Pkcs12StoreBuilder().Build();
+            pfx.SetKeyEntry("server", new AsymmetricKeyEntry(keyPair.Private), new[] { new X509CertificateEntry(certificate) });
+            using (var stream = new MemoryStream())
+            {
+                pfx.Save(stream, "test".ToCharArray(), new SecureRandom());
+                return new X509Certificate2(stream.ToArray(), "test", X509KeyStorageFlags.Exportable);
+            }
+        }
+    }
+}
