@@ -2,6 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using RalviRio.Core;
+// the JSON document the Kerio Admin API's JSON-RPC client (JsonRpcClient) exchanges
+using JsonObject = Newtonsoft.Json.Linq.JObject;
+using JsonArray = Newtonsoft.Json.Linq.JArray;
+using JsonValue = Newtonsoft.Json.Linq.JToken;
+using JsonItem = Newtonsoft.Json.Linq.JToken;
 
 internal sealed class AdminApiClient : IDisposable
 {

@@ -187,7 +187,7 @@ abstract class Office365Directory
     }
     private IEnumerable<Group> GetGroupsWithRetry()
     {
-        return ExecuteRequestWithRetryAsync(async graphClient =>
+        return ExecuteRequestWithRetryAsync<Group>(async graphClient =>
         {
             List<Group> result = new List<Group>();
             var response = await graphClient.Groups.GetAsync();
@@ -207,7 +207,7 @@ abstract class Office365Directory
     }
     private IEnumerable<User> GetUsersInGroup(string groupId)
     {
-        return ExecuteRequestWithRetryAsync(async graphClient =>
+        return ExecuteRequestWithRetryAsync<User>(async graphClient =>
         {
             List<User> users = new List<User>();
             var response = await graphClient.Groups[groupId].TransitiveMembers
@@ -234,7 +234,7 @@ abstract class Office365Directory
     }
     private IEnumerable<User> GetUsers()
     {
-        return ExecuteRequestWithRetryAsync(async graphClient =>
+        return ExecuteRequestWithRetryAsync<User>(async graphClient =>
         {
             List<User> users = new List<User>(); 
             var response = await client.Users
@@ -257,7 +257,7 @@ abstract class Office365Directory
     }
     private IEnumerable<Group> GetMailEnabledMicrosoft365Groups()
     {
-        return ExecuteRequestWithRetryAsync(async client =>
+        return ExecuteRequestWithRetryAsync<Group>(async client =>
         {
             List<Group> groups = new List<Group>(); 
             var response = await client.Groups
@@ -406,7 +406,7 @@ abstract class Office365Directory
             var options = new ClientCertificateCredential(
                 settingAs.TenantId,
                 settingAs.ApplicationId,
-                settingAs.Certificate,
+                (System.Security.Cryptography.X509Certificates.X509Certificate2)settingAs.Certificate,
                 cca);
             Logger.Info("[OAuth] ClientCertificateCredential created, initializing GraphServiceClient...");
             GraphServiceClient graphServiceClient = new GraphServiceClient(options, new [] { GraphApiScope }, GraphApiBaseUrl);

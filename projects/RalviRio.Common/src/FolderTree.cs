@@ -184,10 +184,10 @@ public sealed class FolderTree
         Sort((a, b) => string.Compare(a.DisplayText, b.DisplayText, StringComparison.CurrentCultureIgnoreCase), recursive);
     }
 
-    public void Sort(Comparison<FolderTree> comparison, bool recursive)
+    public void Sort(Comparison<FolderTree> comparison, bool sortFolders)
     {
         Folders.Sort(comparison);
-        if (recursive)
+        if (sortFolders)
         {
             foreach (FolderTree folder in Folders)
             {

@@ -295,7 +295,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
         }
         string distinguishedName;
         try {
-            distinguishedName = ActiveDirectorySupport.FindUserNameByWindowsSecurityId( _props, sid, _productType );
+            distinguishedName = ActiveDirectorySupport.GetUserDistinguishedNameFromSid( _props, sid, _productType );
         } catch ( Exception ex ) {
             Logger.Exception( "UserLookupSid", ex );
             return null;
