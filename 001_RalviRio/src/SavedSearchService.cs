@@ -92,7 +92,7 @@ internal sealed class SavedSearchService : IRestSavedSearchService
             this.ralviRioServiceManager.Server.UserDataLoad(
                 userName, SavedSearchService.UserDataFolderSavedSearch, searchName);
         }
-        catch (RalviRio.Common.Interfaces.ServerException e) when (e.ErrorCode == RalviRio.Common.Interfaces.ApiErrorCode.ResourceNotFound)
+        catch (ServerException e) when (e.ErrorCode == (long)RalviRio.Common.Interfaces.ApiErrorCode.ResourceNotFound)
         {
             return false;
         }
