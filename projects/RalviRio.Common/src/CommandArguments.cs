@@ -1,3 +1,4 @@
+// (Common: the client and the server (ApiCallArguments) read command lines with it.)
 using System.Linq;
 using System;
 using System.Collections.Generic;
