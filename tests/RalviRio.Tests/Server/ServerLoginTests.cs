@@ -32,21 +32,9 @@ namespace RalviRio.Tests.Server
         [Fact]
         public void TheDefaultAdministratorLogsInThroughTheRpcListenerAndListsTheUsers()
         {
-            RalviRio.Tests.Storage.EmbeddedFirebird.Use();
-            // Program.Main's set-up
-            ComponentInitializer.Initialize();
-            FirebirdFileGroupRegistration.Initialize();
-            string directory = Path.Combine(Path.GetTempPath(), "RalviRioServerLogin-" + Guid.NewGuid().ToString("N"));
-            string dataDirectory = Path.Combine(directory, "data");
-            Directory.CreateDirectory(dataDirectory);
-            // A licensed server creates the master database with its product key as the key file's recovery passphrase
-            // (CreateStoreInstance); behind the check the test creates it with a passphrase of its own.
-            ArchiveFileGroupManager.Create(dataDirectory, ProductType.Server, null, "recovery passphrase");
-            var host = new RalviRio.Server.WindowsService();
-            var service = new ArchiveComplianceService(host, dataDirectory, null, null,
-                AuditLogTarget.Create(AuditLogType.FileSystem, dataDirectory), Path.Combine(directory, "Cache"), false);
-            try
+            using (var behindCheck = new ServiceBehindLicenceCheck())
             {
+                ArchiveComplianceService service = behindCheck.Service;
                 // WindowsService.MSTcpServer_FastRpcInvoke's dispatch: the call runs in the session's context.
                 FastRpcInvokeHandler invoke = (remoteInfo, sessionID, method, requestStream) =>
                 {
@@ -59,10 +47,9 @@ namespace RalviRio.Tests.Server
                     });
                     return response;
                 };
-                using (var server = new TcpServer(IPAddress.Loopback, 0, CreateCertificate(), service, invoke, host))
+                using (var server = new TcpServer(IPAddress.Loopback, 0, CreateCertificate(), service, invoke, behindCheck.Host))
                 {
                     server.Start();
-                    ((ServiceHost)service).StoreKickOffUnchecked();
 
                     using (var client = new TcpClient("127.0.0.1", server.LocalPort))
                     using (var stream = new SslStream(client.GetStream(), false, (sender, certificate, chain, errors) => true))
@@ -95,10 +82,6 @@ namespace RalviRio.Tests.Server
                         Assert.Contains(users, u => u.UserName == "admin");
                     }
                 }
-            }
-            finally
-            {
-                ((IDisposable)service).Dispose();
             }
         }
 
