@@ -36,4 +36,12 @@ public sealed class ProfileList : List<ProfileInfo>
 	{
 		return FindByName(name) ?? (throwIfNotFound ? throw new System.ApplicationException("Profile not found.") : (ProfileInfo)null);
 	}
+
+	/// <summary>
+	/// Whether the list holds the profile in that version (a profile changed since has another version).
+	/// </summary>
+	public bool Contains(long profileID, long version)
+	{
+		return Exists(p => p.ProfileID == profileID && p.Version == version);
+	}
 }
