@@ -36,7 +36,7 @@ internal static class ResultFormatter
     /// Lists the same kinds as Format; a new kind has to be added to both switches to keep the long
     /// and short texts in step.
     /// </summary>
-    public static string FormatShort(ManagedWorkerResultType type)
+    public static string FormatShort(this ManagedWorkerResultType type)
     {
         switch (type)
         {

@@ -26,6 +26,14 @@ public sealed class FileGroup
 	public long? StatSize { get; set; }
 
 	public string Identity { get; set; }
+
+	/// <summary>
+	/// Open: not disabled (requested closed) and no error recorded (a group requested open that failed is not open).
+	/// </summary>
+	public bool IsOpen
+	{
+		get { return RequestedState != FileGroupState.Disabled && Error == null; }
+	}
 }
 
 /// <summary>

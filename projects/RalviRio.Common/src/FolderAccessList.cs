@@ -35,4 +35,29 @@ public sealed class FolderAccessList : Dictionary<string, FolderAccess>
 		}
 		return result;
 	}
+
+	/// <summary>
+	/// Whether the list grants that access (all its flags) to at least one folder.
+	/// </summary>
+	public bool ContainsFolderAccess(FolderAccess access)
+	{
+		foreach (FolderAccess value in Values)
+		{
+			if ((value & access) == access)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public FolderAccessList Clone()
+	{
+		var result = new FolderAccessList();
+		foreach (var item in this)
+		{
+			result[item.Key] = item.Value;
+		}
+		return result;
+	}
 }

@@ -170,6 +170,14 @@ internal sealed class ServerConnection : Authentication
         }
     }
 
+    /// <summary>
+    /// Sets a boolean global property ("1" or "0", as StoreGetGlobalPropertyBool reads it).
+    /// </summary>
+    public void StoreSetGlobalProperty(string name, bool value, string reason)
+    {
+        StoreSetGlobalProperty(name, value ? "1" : "0", reason);
+    }
+
     public bool? StoreGetGlobalPropertyBool(string name)
     {
         switch (TextNormalizer.Normalize(StoreGetGlobalProperty(name)))
