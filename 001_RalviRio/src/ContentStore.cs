@@ -294,4 +294,10 @@ INTERSECT
     {
         return 0;
     }
+
+    // The content lives in the Content table, not in container files: there are none to list.
+    public Dictionary<long, string> GetAllContainers()
+    {
+        return new Dictionary<long, string>();
+    }
 }

@@ -454,4 +454,10 @@ class SqlServerContentStore : IContainerStore, IDisposable
 		return 0;
 	}
 
+	// The content lives in the CONTENT table, not in container files: there are none to list.
+	public Dictionary<long, string> GetAllContainers()
+	{
+		return new Dictionary<long, string>();
+	}
+
 }

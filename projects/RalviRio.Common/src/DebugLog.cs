@@ -46,6 +46,19 @@ public sealed class DebugLog : ILogWriter, IDisposable
 		Logger.Exception(message, ex);
 	}
 
+	/// <summary>
+	/// Writes an error to the program's log (the other version's name, used by the content container file).
+	/// </summary>
+	public static void Error(string message)
+	{
+		Logger.Error(message);
+	}
+
+	public static void Error(string message, System.Exception ex)
+	{
+		Logger.Exception(message, ex);
+	}
+
 	public DebugLog()
 	{
 		Level = DefaultLogLevel;

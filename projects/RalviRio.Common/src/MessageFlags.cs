@@ -12,4 +12,6 @@ public enum MessageFlags
 	Outgoing = 1,
 	HasAttachments = 2,
 	HeaderHashMapi = 4,
+	// read by the user (old stores' recovery records carry it; the archive sets no such bit itself)
+	Read = 8,
 }

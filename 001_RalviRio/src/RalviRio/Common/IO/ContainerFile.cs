@@ -3,8 +3,8 @@
  * file starts with a fixed signature, then a table of 1024 Int64 offsets in which -1 marks an
  * unused slot, then the entry data from DataOffset onward. Each entry is an entry marker, an Int64
  * length and the data bytes. OpenStream creates this layout for an empty writable file or
- * validates and loads it otherwise, and AddEntry writes an entry's data before it updates the
- * table. Optimize copies the kept entries into a temporary container and swaps it in for the
+ * validates and loads it otherwise, and WriteEntry writes an entry's data before it updates the
+ * table. Compact copies the kept entries into a temporary container and swaps it in for the
  * original, so every slot number stays the same.
  */
 using System;
@@ -37,7 +37,7 @@ namespace RalviRio.Common.IO
         private byte[] entryPointer = Encoding.ASCII.GetBytes("ENTRY-DATA");
         private string path;
         /// <summary>
-        /// Once AddEntry or Optimize needs to write, this becomes true for good and the file is
+        /// Once WriteEntry or Compact needs to write, this becomes true for good and the file is
         /// reopened for writing.
         /// </summary>
         private bool write;
@@ -208,7 +208,7 @@ namespace RalviRio.Common.IO
             }
         }
 
-        public void GetEntry(int index, StreamDelegate d)
+        public void ReadEntry(int index, StreamDelegate d)
         {
             // A free slot counts as out of range for reading, unlike GetEntryLength, which returns
             // -1 for it.
@@ -222,10 +222,10 @@ namespace RalviRio.Common.IO
             stream.Seek(DataOffset + offset, SeekOrigin.Begin);
             CheckHeader(stream, entryPointer);
 
-            // The length is the byte count AddEntry stored; PartialStream gets it together with
+            // The length is the byte count WriteEntry stored; SegmentStream gets it together with
             // the stream, which now sits on the first data byte.
             long length = new BinaryReader(stream).ReadInt64();
-            using (PartialStream ps = new PartialStream(stream, length))
+            using (SegmentStream ps = new SegmentStream(stream, length))
             {
                 // The delegate has to finish with the stream during the call, because the partial
                 // stream is disposed right after it returns.
@@ -240,7 +240,7 @@ namespace RalviRio.Common.IO
                 throw new ArgumentOutOfRangeException("index");
             }
             // -1 means a free slot, which differs from 0, an entry added without data such as
-            // Optimize writes for dropped entries.
+            // Compact writes for dropped entries.
             if (indexEntries[index] < 0)
             {
                 return -1;
@@ -251,7 +251,7 @@ namespace RalviRio.Common.IO
             return new BinaryReader(stream).ReadInt64();
         }
 
-        public int AddEntry(StreamDelegate d)
+        public int WriteEntry(StreamDelegate d)
         {
             // A read-only container reopens itself for writing, which also reloads the table from
             // disk.
@@ -337,7 +337,7 @@ namespace RalviRio.Common.IO
             }
         }
 
-        public bool Optimize(System.Collections.BitArray marked)
+        public bool Compact(System.Collections.BitArray marked)
         {
             if (!write)
             {
@@ -383,18 +383,18 @@ namespace RalviRio.Common.IO
                 using (ContainerFile newContainer = new ContainerFile(tempFilePath, true))
                 {
                     // Unmarked entries become empty entries instead of being skipped, so each kept
-                    // entry keeps its slot number. Copying nests the calls: GetEntry passes the
-                    // source stream to newContainer.AddEntry, which copies it into the target
+                    // entry keeps its slot number. Copying nests the calls: ReadEntry passes the
+                    // source stream to newContainer.WriteEntry, which copies it into the target
                     // stream.
                     for (int i = 0; i < entryCount; ++i)
                     {
                         if (marked[i])
                         {
-                            GetEntry(i, source => newContainer.AddEntry(target => StreamUtilities.Copy(source, target)));
+                            ReadEntry(i, source => newContainer.WriteEntry(target => StreamUtilities.Copy(source, target)));
                         }
                         else
                         {
-                            newContainer.AddEntry(target => { });
+                            newContainer.WriteEntry(target => { });
                         }
                     }
                 }
@@ -457,7 +457,7 @@ namespace RalviRio.Common.IO
             }
         }
 
-        public bool WillFit(int numberOfAddCalls)
+        public bool IsFull(int numberOfAddCalls)
         {
             return (this.EntryCount + numberOfAddCalls) > 1024;
         }

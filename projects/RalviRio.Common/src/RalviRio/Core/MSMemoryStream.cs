@@ -27,6 +27,19 @@ namespace RalviRio.Core
 			Position = 0;
 		}
 
+		/// <summary>
+		/// While set, disposing the stream (for example by a stream written over it) leaves it open.
+		/// </summary>
+		public bool IgnoreDispose { get; set; }
+
+		protected override void Dispose(bool disposing)
+		{
+			if (!IgnoreDispose)
+			{
+				base.Dispose(disposing);
+			}
+		}
+
 		public void Serialize(BinaryWriter writer)
 		{
 			writer.Write(Length);

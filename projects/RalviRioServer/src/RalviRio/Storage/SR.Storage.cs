@@ -6,5 +6,7 @@ namespace RalviRio.Storage
 	internal static partial class SR
 	{
 		public static string RalviRio_AutoCreateFileGroupError(object error) => string.Format("Auto create file group error: {0}.", error);
+		public static string DBStorageMailNotFound => global::SR.DBStorageMailNotFound;
+		public static string RalviRio_FileGroupOpenErrorDbInUse(object name) => global::SR.RalviRio_FileGroupOpenErrorDbInUse(name);
 	}
 }
