@@ -23,9 +23,19 @@ namespace AngleSharp.DOM.Css
 
 	internal static class CssParser
 	{
-		// a context of its own: AngleSharp's default configuration registers the code-pages encoding provider (its
-		// EncodingMetaHandler), which under Mono stalls the process's HTTP listeners and requests; CSS needs only the selector parser
-		static global::AngleSharp.IBrowsingContext NewContext() => global::AngleSharp.BrowsingContext.New(global::AngleSharp.CssConfigurationExtensions.WithCss(new global::AngleSharp.Configuration(new object[] { new System.Func<global::AngleSharp.IBrowsingContext, global::AngleSharp.Css.Parser.ICssSelectorParser>(context => new global::AngleSharp.Css.Parser.CssSelectorParser()) })));
+		// a context of its own, never AngleSharp's default configuration (Configuration.Default, which a selector parser made
+		// without a context falls back to): that creates its EncodingMetaHandler, which registers the code-pages encoding
+		// provider for the whole process; under Mono that provider's Encoding.GetEncoding(0) calls the Windows-only
+		// GetCPInfoExW, so the HTTP listener's request parsing (HttpListenerRequestUriBuilder's type initializer) fails
+		// for good and every HTTP request to the process stalls. CSS needs only the selector parser and its factories; the
+		// selector parser is made on this context as AngleSharp's own configuration makes it (that constructor is internal).
+		static global::AngleSharp.IBrowsingContext NewContext() => global::AngleSharp.BrowsingContext.New(global::AngleSharp.CssConfigurationExtensions.WithCss(new global::AngleSharp.Configuration(new object[]
+		{
+			new global::AngleSharp.Css.DefaultAttributeSelectorFactory(),
+			new global::AngleSharp.Css.DefaultPseudoClassSelectorFactory(),
+			new global::AngleSharp.Css.DefaultPseudoElementSelectorFactory(),
+			new System.Func<global::AngleSharp.IBrowsingContext, global::AngleSharp.Css.Parser.ICssSelectorParser>(context => (global::AngleSharp.Css.Parser.ICssSelectorParser)System.Activator.CreateInstance(typeof(global::AngleSharp.Css.Parser.CssSelectorParser), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { context }, null)),
+		})));
 
 		public static CSSStyleSheet ParseStyleSheet(string text, bool includeUnknownRules)
 		{

@@ -50,6 +50,9 @@ namespace RalviRio.Tests.Common
             Assert.DoesNotContain("tracker", result);
             Assert.Contains("font-family: Arial , Verdana;", result);
             Assert.False(sanitizer.CssErrorsEncountered);
+            // the CSS parser left the process's encodings alone (AngleSharp's default configuration registers the code-pages
+            // provider, whose ANSI code page lookup fails under Mono and with it every HTTP request the process receives)
+            Encoding.GetEncoding(0);
         }
 
         [Fact]
