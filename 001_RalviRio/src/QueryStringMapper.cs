@@ -217,12 +217,12 @@ using Newtonsoft.Json.Linq;
 			string dateRangeFrom=StringNormalizer.Normalize(q[QueryParameterNameDateRangeFrom]);
 			if(dateRangeFrom!=null && dateRangeFrom!="yyyy-mm-dd")
 			{
-				criteria.DateRangeFrom=DateTimeSerializer.DeserializeDateISO(dateRangeFrom);
+				criteria.DateRangeFrom=DateTimeSerializer.DeserializeDateISO(dateRangeFrom).Value;
 			}
 			dateRangeFrom=StringNormalizer.Normalize(q[QueryParameterNameDateRangeTo]);
 			if(dateRangeFrom!=null && dateRangeFrom!="yyyy-mm-dd")
 			{
-				criteria.DateRangeTo=DateTimeSerializer.DeserializeDateISO(dateRangeFrom);
+				criteria.DateRangeTo=DateTimeSerializer.DeserializeDateISO(dateRangeFrom).Value;
 			}
 			if(int.TryParse(StringNormalizer.Normalize(q[QueryParameterNameDateInterval]), out var dateRangeInterval) && 
 					Enum.IsDefined(typeof(DateInterval), dateRangeInterval))
@@ -243,12 +243,12 @@ using Newtonsoft.Json.Linq;
 			dateRangeFrom=StringNormalizer.Normalize(q[QueryParameterNameArchiveDateRangeFrom]);
 			if(dateRangeFrom!=null && dateRangeFrom!="yyyy-mm-dd")
 			{
-				criteria.ArchiveDateRangeFrom=DateTimeSerializer.DeserializeDateISO(dateRangeFrom);
+				criteria.ArchiveDateRangeFrom=DateTimeSerializer.DeserializeDateISO(dateRangeFrom).Value;
 			}
 			dateRangeFrom=StringNormalizer.Normalize(q[QueryParameterNameArchiveDateRangeTo]);
 			if(dateRangeFrom!=null && dateRangeFrom!="yyyy-mm-dd")
 			{
-				criteria.ArchiveDateRangeTo=DateTimeSerializer.DeserializeDateISO(dateRangeFrom);
+				criteria.ArchiveDateRangeTo=DateTimeSerializer.DeserializeDateISO(dateRangeFrom).Value;
 			}
 			if(int.TryParse(StringNormalizer.Normalize(q[QueryParameterNameArchiveDateInterval]), out dateRangeInterval) && 
 					Enum.IsDefined(typeof(DateInterval), dateRangeInterval))
