@@ -47,7 +47,7 @@ namespace RalviRio.Tests.Server
                     });
                     return response;
                 };
-                using (var server = new TcpServer(IPAddress.Loopback, 0, CreateCertificate(), service, invoke, behindCheck.Host))
+                using (var server = new TcpServer(IPAddress.Loopback, 0, CreateCertificate(), service, invoke, null))
                 {
                     server.Start();
 

@@ -8,12 +8,13 @@ namespace RalviRio.Tests.Server
     /// What WindowsService.Start builds after the licence check, over a fresh data directory: Program.Main's set-up,
     /// the master database (a licensed server creates it with its product key as the key file's recovery passphrase;
     /// without a licence the test gives a passphrase of its own) and the archive service with the store opened
-    /// (StoreKickOffUnchecked). Tests using it belong to the collection "EmbeddedFirebird".
+    /// (StoreKickOffUnchecked). Tests using it belong to the collection "EmbeddedFirebird". The service's host answers as
+    /// WindowsService does (the on-premises server, no cloud instance).
     /// </summary>
     sealed class ServiceBehindLicenceCheck : IDisposable
     {
         public readonly string DataDirectory;
-        public readonly RalviRio.Server.WindowsService Host = new RalviRio.Server.WindowsService();
+        public readonly ServerHost Host = new ServerHost();
         public readonly ArchiveComplianceService Service;
         readonly string directory;
 
@@ -37,5 +38,15 @@ namespace RalviRio.Tests.Server
             ((IDisposable)Service).Dispose();
             try { Directory.Delete(directory, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
+    }
+
+    /// <summary>WindowsService's answers as the archive service's host (ICloudInstanceInfo).</summary>
+    sealed class ServerHost : ICloudInstanceInfo
+    {
+        public ProductType ProductType => ProductType.Server;
+        public string CloudInstanceID => null;
+        public string CloudInstanceURLAlias => null;
+        public string SoftwareProvidedBy => null;
+        public void UpdateCertificateThumbprint(string thumbprint) => throw new NotSupportedException();
     }
 }
