@@ -6,9 +6,9 @@ namespace RalviRio.Tests.Server
 {
     /// <summary>
     /// What WindowsService.Start builds after the licence check, over a fresh data directory: Program.Main's set-up,
-    /// the master database (a licensed server creates it with its product key as the key file's recovery passphrase;
-    /// without a licence the test gives a passphrase of its own) and the archive service with the store opened
-    /// (StoreKickOffUnchecked). Tests using it belong to the collection "EmbeddedFirebird". The service's host answers as
+    /// the master database and the archive service with the store opened (StoreKickOffUnchecked). A licensed server
+    /// creates and opens the store with the licence's product key (the key file's recovery passphrase); without a
+    /// licence the test gives a passphrase of its own and hands the opened store to the service. Tests using it belong to the collection "EmbeddedFirebird". The service's host answers as
     /// WindowsService does (the on-premises server, no cloud instance).
     /// </summary>
     sealed class ServiceBehindLicenceCheck : IDisposable
@@ -17,6 +17,7 @@ namespace RalviRio.Tests.Server
         public readonly ServerHost Host = new ServerHost();
         public readonly ArchiveComplianceService Service;
         readonly string directory;
+        const string ProductKey = "recovery passphrase";
 
         public ServiceBehindLicenceCheck()
         {
@@ -27,9 +28,12 @@ namespace RalviRio.Tests.Server
             directory = Path.Combine(Path.GetTempPath(), "RalviRioServer-" + Guid.NewGuid().ToString("N"));
             DataDirectory = Path.Combine(directory, "data");
             Directory.CreateDirectory(DataDirectory);
-            ArchiveFileGroupManager.Create(DataDirectory, ProductType.Server, null, "recovery passphrase");
-            Service = new ArchiveComplianceService(Host, DataDirectory, null, null,
-                AuditLogTarget.Create(AuditLogType.FileSystem, DataDirectory), Path.Combine(directory, "Cache"), false);
+            ArchiveFileGroupManager.Create(DataDirectory, ProductType.Server, null, ProductKey);
+            AuditLogTarget auditLog = AuditLogTarget.Create(AuditLogType.FileSystem, DataDirectory);
+            // The store as CreateStoreInstance opens it, with the product key a licence would give, handed to the
+            // service as its store instance.
+            ArchiveFileGroupManager store = ArchiveFileGroupManager.Open(DataDirectory, ProductType.Server, auditLog, null, null, null, ProductKey, false, false);
+            Service = new ArchiveComplianceService(Host, DataDirectory, null, store, auditLog, Path.Combine(directory, "Cache"), false);
             ((ServiceHost)Service).StoreKickOffUnchecked();
         }
 
