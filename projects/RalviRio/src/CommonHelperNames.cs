@@ -25,3 +25,5 @@ global using AttachmentLocator = global::AttachmentHelper;
 global using IProfileEditor = global::IHelpTopicProvider;
 // The client calls the Microsoft 365 app credential's settings (Common's Office365Credentials) AppCredential.
 global using AppCredential = global::Office365Credentials;
+// The client calls the search text parser (Common's SearchHighlighter) QueryValidator.
+global using QueryValidator = RalviRio.Common.Search.SearchHighlighter;

@@ -4,7 +4,7 @@ namespace RalviRio.Common.Search
 	///   One term of a search text as SearchHighlighter parses it: an optional field ("from:"), the text without
 	///   its quotes and stars, how the text matches, and whether the term excludes ("-word").
 	/// </summary>
-	internal sealed class TextualQueryTerm
+	public sealed class TextualQueryTerm
 	{
 		public TextualQueryTerm(string field, string text, TextualQueryTermType type, bool exclude)
 		{
