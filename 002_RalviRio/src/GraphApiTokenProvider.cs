@@ -92,7 +92,7 @@ internal sealed class GraphApiTokenProvider : IGraphAuthentication
 
     #region methods
 
-    public IHttpRequestInfo GetAuthenticatedGraphRequest(string requestUri, string method, string acceptHeader, params (string name, string value)[] additionalheaders)
+    public IHttpRequestInfo GetAuthenticatedGraphRequest(string requestUri, string method, string acceptHeader, params (string key, string value)[] additionalheaders)
     {
         if (requestUri == null)
         {
@@ -131,7 +131,7 @@ internal sealed class GraphApiTokenProvider : IGraphAuthentication
         {
             foreach (var h in additionalheaders)
             {
-                string name = h.name;
+                string name = h.key;
                 string value = h.value;
 
                 if (value != null)

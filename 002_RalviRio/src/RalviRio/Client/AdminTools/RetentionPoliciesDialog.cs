@@ -66,7 +66,7 @@ namespace RalviRio.Client.AdminTools
                                                                   {
                                                                     null,
                                                                     policy.Name,
-                                                                    SearchCriteria.ComposeArchiveSelectionSummary (policy.SearchCriteria?.IncludedArchives, policy.SearchCriteria?.ExcludedArchives),
+                                                                    RetentionSearchCriteria.ComposeArchiveSelectionSummary (policy.SearchCriteria?.IncludedArchives, policy.SearchCriteria?.ExcludedArchives),
                                                                     DateIntervalFormatter.Format (policy.PeriodInterval, policy.Period),
                                                                     ReferenceDateTranslator.Translate (policy.ReferenceDateType),
                                                                     policy.Delete ? StringResources.RetentionPolicyEnabled : StringResources.RetentionPolicyDisabled
@@ -93,7 +93,7 @@ namespace RalviRio.Client.AdminTools
       InternalCreatePolicySummaryItem (ref y, Icons.Filter16, BuildFilterText (retentionPolicy.SearchCriteria));
 
       y += itemDistanceY;
-      InternalCreatePolicySummaryItem (ref y, Icons.FolderClosed16, SearchCriteria.ComposeArchiveSelectionSummary (retentionPolicy.SearchCriteria?.IncludedArchives, retentionPolicy.SearchCriteria?.ExcludedArchives));
+      InternalCreatePolicySummaryItem (ref y, Icons.FolderClosed16, RetentionSearchCriteria.ComposeArchiveSelectionSummary (retentionPolicy.SearchCriteria?.IncludedArchives, retentionPolicy.SearchCriteria?.ExcludedArchives));
 
       y += itemDistanceY;
       InternalCreatePolicySummaryItem (ref y, Icons.FilterDate16, DateIntervalFormatter.Format (retentionPolicy.PeriodInterval, retentionPolicy.Period));
@@ -232,7 +232,7 @@ namespace RalviRio.Client.AdminTools
       }
     }
 
-    private static string BuildFilterText (SearchCriteria criteria)
+    private static string BuildFilterText (RetentionSearchCriteria criteria)
     {
       if (criteria == null || (string.IsNullOrEmpty (criteria.From) && string.IsNullOrEmpty (criteria.To) &&
                                string.IsNullOrEmpty (criteria.Query)))
@@ -376,7 +376,7 @@ namespace RalviRio.Client.AdminTools
           writer.WriteLine (string.Join ("\t",
                                          policy.Enabled ? StringResources.RetentionPolicyEnabled : StringResources.RetentionPolicyDisabled,
                                          policy.Name,
-                                         SearchCriteria.ComposeArchiveSelectionSummary (policy.SearchCriteria?.IncludedArchives, policy.SearchCriteria?.ExcludedArchives),
+                                         RetentionSearchCriteria.ComposeArchiveSelectionSummary (policy.SearchCriteria?.IncludedArchives, policy.SearchCriteria?.ExcludedArchives),
                                          DateIntervalFormatter.Format (policy.PeriodInterval, policy.Period),
                                          ReferenceDateTranslator.Translate (policy.ReferenceDateType),
                                          policy.Delete ? StringResources.RetentionPolicyEnabled : StringResources.RetentionPolicyDisabled));
