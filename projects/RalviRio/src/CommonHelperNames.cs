@@ -27,3 +27,7 @@ global using IProfileEditor = global::IHelpTopicProvider;
 global using AppCredential = global::Office365Credentials;
 // The client calls the search text parser (Common's SearchHighlighter) QueryValidator.
 global using QueryValidator = RalviRio.Common.Search.SearchHighlighter;
+// The import workers call the profile host's global property store (GlobalPropertyStore) ProfileGlobalProperties.
+global using ProfileGlobalProperties = global::GlobalPropertyStore;
+// The client calls the list of strings with AddIfNotInList (Common's ArgumentList) AddressList.
+global using AddressList = global::ArgumentList;

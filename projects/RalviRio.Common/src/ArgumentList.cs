@@ -2,12 +2,33 @@
  * A list of strings (LDAP attribute names, addresses, command-line arguments) that the readable
  * server line builds with AddIfNotInList and searches with IndexOf under a given comparison.
  * (The namespaced twin's ArgumentList in RalviRio/Common/Utils is another class: a parsed command line.)
+ * The client calls it AddressList.
  */
 using System;
 using System.Collections.Generic;
 
 internal sealed class ArgumentList : List<string>
 {
+    public ArgumentList()
+    {
+    }
+
+    public ArgumentList(IEnumerable<string> values)
+        : base(values)
+    {
+    }
+
+    public void Sort(StringComparison comparison)
+    {
+        Sort((x, y) => string.Compare(x, y, comparison));
+    }
+
+    /// <summary>The values joined by separator.</summary>
+    public string Implode(string separator)
+    {
+        return string.Join(separator, this);
+    }
+
     public int IndexOf(string value, StringComparison comparison)
     {
         return FindIndex(x => string.Equals(x, value, comparison));
