@@ -1,0 +1,37 @@
+/// <summary>
+/// The web access handler for the first segment of the request path (RestHandlerFactory, once the licence is
+/// valid); null (404) for an unknown one. The segments are those the handlers name in their comments (/go/, /go2/,
+/// /relay-url/, /setup-download, /authentication/session); "static", "health" and "version" are the plainest names
+/// for the static files, the health check and the add-in's version check. Handlers of web access that don't build
+/// yet (login, frames, settings, search, messages, folder trees, add-in UI, REST) are not routed yet.
+/// </summary>
+internal static class ResourceHandlerFactory
+{
+	public static IHttpRequestProcessor GetHandler(string action, ServiceClient2 serviceClient)
+	{
+		switch (action)
+		{
+			case null:
+			case "":
+				return new RootRedirectHandler(serviceClient);
+			case "static":
+				return new StaticFileHandler(serviceClient);
+			case "health":
+				return new HealthCheckHandler(serviceClient);
+			case "version":
+				return new AddinVersionCheckHandler(serviceClient);
+			case "authentication":
+				return new AuthenticationSessionHandler(serviceClient);
+			case "go":
+				return new GoPageHandler(serviceClient);
+			case "go2":
+				return new Go2PageHandler(serviceClient);
+			case "relay-url":
+				return new OutlookRedirectHandler(serviceClient);
+			case "setup-download":
+				return new OutlookSetupDownloadHandler(serviceClient);
+			default:
+				return null;
+		}
+	}
+}
