@@ -70,6 +70,9 @@ internal sealed class MimeParser
             var data = new MSMemoryStream();
             part.Content.Stream.Seek(0, SeekOrigin.Begin);
             part.Content.Stream.CopyTo(data);
+            // the hash of the content as stored: the archive stores equal contents once (single instance) and checks
+            // what it reads back against it
+            result.ContentHash = StreamHelper.ComputeHash(data);
             data.Seek(0, SeekOrigin.Begin);
             result.Data = data;
             result.ContentIsDecoded = false;
