@@ -36,4 +36,10 @@ internal static class Encodings
 	/// How long job results are kept when "jobResults.deleteAfter" is not set (DateCalculator form).
 	/// </summary>
 	public const string DefaultJobResultsDeleteAfter = "1:month";
+
+	/// <summary>
+	/// The archive messages go to that match no user (a profile's catch-all target folder starts with it). No name is given in
+	/// the first commit: the plainest one.
+	/// </summary>
+	public const string CatchAllArchiveName = "catchall";
 }

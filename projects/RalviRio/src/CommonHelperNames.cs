@@ -31,3 +31,5 @@ global using QueryValidator = RalviRio.Common.Search.SearchHighlighter;
 global using ProfileGlobalProperties = global::GlobalPropertyStore;
 // The client calls the list of strings with AddIfNotInList (Common's ArgumentList) AddressList.
 global using AddressList = global::ArgumentList;
+// The client calls Common's Encodings (shared archive constants) ArchiveNames.
+global using ArchiveNames = global::Encodings;
