@@ -18,8 +18,8 @@ using Xunit;
 namespace RalviRio.Tests.LetsEncrypt
 {
     /// <summary>
-    /// The server's Let's Encrypt renewal as WindowsService.Start sets it up (account, callback for the new thumbprint,
-    /// account key handler, challenge port, the configured certificate and host name): the heartbeat finds the certificate
+    /// The server's Let's Encrypt renewal as WindowsService.Start sets it up from the server's settings (account, callback
+    /// for the new thumbprint, account key handler, challenge port, the configured certificate and host name): the heartbeat finds the certificate
     /// due, orders a new one from the ACME stand-in and installs it in the machine store in place of the old one.
     /// </summary>
     [Collection("LetsEncrypt")]
@@ -97,16 +97,24 @@ namespace RalviRio.Tests.LetsEncrypt
             var renewed = new ManualResetEventSlim();
             try
             {
-                int port = FreePort();
-                Certes.AcmeStandIn.Http01Port = port;
-                var account = new LetsEncryptAccount { EmailAddress = "postmaster@localhost" };
+                // the settings Start reads, and the manager built from them as Start builds it
+                var configuration = ServerConfiguration.Instance;
+                configuration.LetsEncryptEnabled = true;
+                configuration.LetsEncryptEmailAddress = "postmaster@localhost";
+                configuration.LetsEncryptHostname = "localhost";
+                configuration.TlsCertificateThumbprint = old.Thumbprint;
+                configuration.EndpointLetsEncryptHTTP01Challenge.Port = FreePort();
+                Certes.AcmeStandIn.Http01Port = configuration.EndpointLetsEncryptHTTP01Challenge.GetEffectivePort();
+                ArgumentValidator.EmailAddress(configuration.LetsEncryptEmailAddress, "Lets Encrypt Email Address");
+                var account = new LetsEncryptAccount();
+                account.EmailAddress = configuration.LetsEncryptEmailAddress;
                 using (new LetsEncryptCertificateManager(
                         account,
                         thumbprint => { renewedThumbprint = thumbprint; renewed.Set(); },
                         new EnvironmentKeyHandler((environment, key) => { }),
-                        port)
+                        configuration.EndpointLetsEncryptHTTP01Challenge.GetEffectivePort())
                     .AddManagedCertificate("0000000000000000000000000000000000000000", "missing.localhost")
-                    .AddManagedCertificate(old.Thumbprint, "localhost"))
+                    .AddManagedCertificate(configuration.TlsCertificateThumbprint, new string[] { configuration.LetsEncryptHostname }))
                 {
                     Assert.True(renewed.Wait(TimeSpan.FromSeconds(60)));
                     for (int i = 0; i < 50 && InStore(old.Thumbprint); i++)
@@ -120,6 +128,7 @@ namespace RalviRio.Tests.LetsEncrypt
             }
             finally
             {
+                ServerConfiguration.Instance.LetsEncryptEnabled = false;
                 CertificateStore.UninstallCertificate(old.Thumbprint);
                 if (renewedThumbprint != null)
                     CertificateStore.UninstallCertificate(renewedThumbprint);

@@ -70,7 +70,9 @@ namespace RalviRio.Tests.Vss
         {
             Assert.True(File.Exists(Path.Combine(MSEnv.AppDir, "RalviRioVss_x64.dll")));
             var store = new Store();
-            using (var writer = new VssBackupWriter(store.Host, Guid.NewGuid(), "RalviRio Server", 60000, false))
+            // as WindowsService.Start creates and starts it
+            VssBackupWriter.RequireSupportedPlatform();
+            using (var writer = new VssBackupWriter(store.Host, new Guid("{C6E74FB3-D234-43D1-BC7D-E219047578E7}"), ProductInfo.GetFullAppName(false), 60000, ServerConfiguration.Instance.VssWriterExcludeIndexes))
             {
                 writer.Start();
                 using (var requester = new VssBackupRequester())
