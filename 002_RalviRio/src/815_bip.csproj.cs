@@ -1,3 +1,4 @@
+using RalviRio.Common.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -496,16 +496,6 @@ public enum RetentionPeriod
 	Monthly
 }
 
-[Flags]
-public enum FolderAccess
-{
-	None,
-	Read = 1,
-	Write = 2,
-	Delete = 4,
-	Full = 255
-}
-
 enum LoginNameFormat
 {
 	None,
@@ -570,20 +560,6 @@ public enum AuthenticationMode
 {
 	Integrated,
 	DirectoryServices,
-}
-
-[Flags]
-public enum UserRights
-{
-	None = 0,
-	Login = 1,
-	ChangePassword = 2,
-	Import = 4,
-	ModifyImportProfiles = 8,
-	Export = 16,
-	ModifyExportProfiles = 32,
-	Delete = 64,
-	All = 0xFFFF
 }
 
 public enum YesNoContract

@@ -8,6 +8,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using RalviRio.Controls;
+using RalviRio.Common.Types;
 
 namespace RalviRio.Client.AdminTools
 {

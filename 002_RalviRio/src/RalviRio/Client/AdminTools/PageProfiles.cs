@@ -474,7 +474,7 @@ namespace RalviRio.Client.AdminTools
         /// </summary>
         private bool AddProfile(Profile2 profile, bool showEditor)
         {
-            UserRights permissionNeeded = (type == ProfileManagerType.Archive) ? UserRights.CreateImportProfiles : UserRights.CreateExportProfiles;
+            UserRights permissionNeeded = (type == ProfileManagerType.Archive) ? UserRights.ModifyImportProfiles : UserRights.ModifyExportProfiles;
             if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(permissionNeeded))
                 throw new ServerAccessDeniedException(null);
             
@@ -802,7 +802,7 @@ namespace RalviRio.Client.AdminTools
                 }
             }
                 
-            UserRights permissionNeeded = (this.type == ProfileManagerType.Archive) ? UserRights.RunProfiles : UserRights.RunExportProfiles;
+            UserRights permissionNeeded = (this.type == ProfileManagerType.Archive) ? UserRights.Import : UserRights.Export;
             if (!ClientContext.Current.UserInfo.IsAdminOrHasRights(permissionNeeded))
                 throw new ServerAccessDeniedException(null);
 

@@ -20,7 +20,7 @@ namespace RalviRio.Common.Types {
 
 		public bool IsCloudArchiveAdmin { get; set; }
 
-		public global::UserRights Rights { get; set; }
+		public UserRights Rights { get; set; }
 
 		public global::LoginPrivilege LoginPrivileges { get; set; }
 
@@ -35,7 +35,7 @@ namespace RalviRio.Common.Types {
 		/// <summary>
 		/// Whether the user is an administrator or has all of the rights.
 		/// </summary>
-		public bool IsAdminOrHasRights(global::UserRights rights) {
+		public bool IsAdminOrHasRights(UserRights rights) {
 			return IsAdmin || (Rights & rights) == rights;
 		}
 
