@@ -85,7 +85,7 @@ public static class StringNormalizer
 		return sb.ToString();
 	}
 
-	public static int? ToInt32(string s)
+	public static int? ToInt32(this string s)
 	{
 		int value;
 		s = Normalize(s);

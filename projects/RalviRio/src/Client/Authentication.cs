@@ -49,6 +49,14 @@ internal abstract class Authentication : IDisposable
         get { return HostPortAddress.Parse(HostAndPort, 0, HostPortAddress.AddressParseMode.Legacy).Host; }
     }
 
+    /// <summary>
+    /// The server's port (from HostAndPort; the RPC port FastRpcClient uses when none is given).
+    /// </summary>
+    public int Port
+    {
+        get { return HostPortAddress.Parse(HostAndPort, FastRpcClient.DefaultPort, HostPortAddress.AddressParseMode.Legacy).Port; }
+    }
+
     public AuthenticationMethod UsedAuthentication { get; }
 
     /// <summary>

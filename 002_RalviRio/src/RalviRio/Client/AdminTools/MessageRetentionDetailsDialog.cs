@@ -188,17 +188,17 @@ namespace RalviRio.Client.AdminTools
 
 		private void lkMinimumRetentionDatePolicy_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			AddOrUpdateRetentionPolicyDialog.ShowDialog(this, keepPolicy, viewOnly: true);
+			AddOrUpdateRetentionPolicyDialog.ShowDialog(this, keepPolicy, readOnly: true);
 		}
 
 		private void lkMaximumRetentionDatePolicy_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			AddOrUpdateRetentionPolicyDialog.ShowDialog(this, maximumKeepPolicy, viewOnly: true);
+			AddOrUpdateRetentionPolicyDialog.ShowDialog(this, maximumKeepPolicy, readOnly: true);
 		}
 
 		private void lkDeletePolicy_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			AddOrUpdateRetentionPolicyDialog.ShowDialog(this, deletePolicy, viewOnly: true);
+			AddOrUpdateRetentionPolicyDialog.ShowDialog(this, deletePolicy, readOnly: true);
 		}
 
 		protected override void Dispose(bool disposing)

@@ -13,4 +13,37 @@ public class UserInfoList : List<UserInfo>
     {
         return Exists(u => string.Equals(u.UserName, userName, System.StringComparison.OrdinalIgnoreCase));
     }
+
+    /// <summary>
+    /// The users by each value mapped to them under that kind ("SMTP": addresses, "POP3": mailbox names), values compared
+    /// ignoring case; a value mapped to several users lists them all.
+    /// </summary>
+    public Dictionary<string, UserInfo[]> BuildMappingDictionary(string kind)
+    {
+        var lists = new Dictionary<string, List<UserInfo>>(System.StringComparer.OrdinalIgnoreCase);
+        foreach (UserInfo user in this)
+        {
+            if (user.Mappings == null || !user.Mappings.TryGetValue(kind, out string[] values) || values == null)
+            {
+                continue;
+            }
+            foreach (string value in values)
+            {
+                if (!lists.TryGetValue(value, out List<UserInfo> users))
+                {
+                    lists[value] = users = new List<UserInfo>();
+                }
+                if (!users.Contains(user))
+                {
+                    users.Add(user);
+                }
+            }
+        }
+        var result = new Dictionary<string, UserInfo[]>(System.StringComparer.OrdinalIgnoreCase);
+        foreach (var pair in lists)
+        {
+            result[pair.Key] = pair.Value.ToArray();
+        }
+        return result;
+    }
 }

@@ -45,5 +45,16 @@ namespace RalviRio.Common.Types {
 		public string GetPrimaryEmailAddress() {
 			return Mappings != null && Mappings.TryGetValue("SMTP", out string[] addresses) ? addresses?.FirstOrDefault() : null;
 		}
+
+		/// <summary>
+		/// The first SMTP address mapped to the user; if there is none, null or (throwIfNone) an exception.
+		/// </summary>
+		public string GetPrimaryEmailAddress(bool throwIfNone) {
+			string address = GetPrimaryEmailAddress();
+			if (address == null && throwIfNone) {
+				throw new InvalidOperationException("No e-mail address is mapped to user " + UserName + ".");
+			}
+			return address;
+		}
 	}
 }
