@@ -341,6 +341,34 @@ public sealed class EmailValidator : IDisposable
         return GetAllEmailAddresses("To", "Cc", "Bcc");
     }
 
+    /// <summary>
+    /// How Outlook is to store the MIME message in the stream (read from its position): S/MIME-signed or -encrypted messages
+    /// (multipart/signed, application/pkcs7-mime) are not converted, as MAPI's MIME conversion breaks their signature.
+    /// </summary>
+    internal static Encodings.MimeConversionFlags CalculateMimeToMapiConversionFlags(Stream stream)
+    {
+        long position = stream.Position;
+        try
+        {
+            HeaderList headers = HeaderList.Load(stream);
+            string value = headers[HeaderId.ContentType];
+            if (value != null && MimeKit.ContentType.TryParse(value, out MimeKit.ContentType contentType)
+                && (contentType.IsMimeType("multipart", "signed") || contentType.IsMimeType("application", "pkcs7-mime") || contentType.IsMimeType("application", "x-pkcs7-mime")))
+            {
+                return Encodings.MimeConversionFlags.MIMECONV_FORCE_NOCONVERSION;
+            }
+            return Encodings.MimeConversionFlags.None;
+        }
+        catch (FormatException)
+        {
+            return Encodings.MimeConversionFlags.None;
+        }
+        finally
+        {
+            stream.Position = position;
+        }
+    }
+
     public static bool IsEmailAddress(string emailAddress)
     {
         return emailAddress != null && EmailAddressRegex.IsMatch(emailAddress);

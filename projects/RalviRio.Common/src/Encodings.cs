@@ -42,4 +42,16 @@ internal static class Encodings
 	/// the first commit: the plainest one.
 	/// </summary>
 	public const string CatchAllArchiveName = "catchall";
+
+	/// <summary>
+	/// How the Outlook side stores a MIME message it is handed (the flags go to the MAPI helper with the message; the
+	/// Outlook-message path adds 2). The first commit names one flag and gives no values: the plainest ones.
+	/// </summary>
+	[System.Flags]
+	public enum MimeConversionFlags
+	{
+		None = 0,
+		/// <summary>MAPI's MIME conversion would change the message (a signed or encrypted S/MIME message): store it as an Outlook message.</summary>
+		MIMECONV_FORCE_NOCONVERSION = 0x100,
+	}
 }
