@@ -1,5 +1,5 @@
 /// <summary>
-/// The readable server line's messages (server-search's part: saved searches of the REST API). Each text is its key
+/// The readable server line's messages (server-search's part: saved searches of the REST API; the web access search page's texts, which RalviRio.Web.SR keeps). Each text is its key
 /// made readable.
 /// </summary>
 internal static partial class SR
@@ -9,4 +9,56 @@ internal static partial class SR
 	public static string SavedSearchNotExisting(object searchName) => string.Format("There is no saved search named '{0}'.", searchName);
 
 	public static string SavedSearchAccessDenied => RalviRio.RestApi.Services.SR.SavedSearchAccessDenied;
+
+	public static string SearchDateIntervalDay => RalviRio.Web.SR.SearchDateIntervalDay;
+
+	public static string SearchDateIntervalMonth => RalviRio.Web.SR.SearchDateIntervalMonth;
+
+	public static string SearchDateIntervalWeek => RalviRio.Web.SR.SearchDateIntervalWeek;
+
+	public static string SearchDateIntervalYear => RalviRio.Web.SR.SearchDateIntervalYear;
+
+	public static string SearchDrCustom => RalviRio.Web.SR.SearchDrCustom;
+
+	public static string SearchDrLastMonth => RalviRio.Web.SR.SearchDrLastMonth;
+
+	public static string SearchDrLastWeek => RalviRio.Web.SR.SearchDrLastWeek;
+
+	public static string SearchDrLastYear => RalviRio.Web.SR.SearchDrLastYear;
+
+	public static string SearchDrNotOlderThanDate => RalviRio.Web.SR.SearchDrNotOlderThanDate;
+
+	public static string SearchDrNotOlderThanRange => RalviRio.Web.SR.SearchDrNotOlderThanRange;
+
+	public static string SearchDrNotSpecified => RalviRio.Web.SR.SearchDrNotSpecified;
+
+	public static string SearchDrOlderThanDate => RalviRio.Web.SR.SearchDrOlderThanDate;
+
+	public static string SearchDrOlderThanRange => RalviRio.Web.SR.SearchDrOlderThanRange;
+
+	public static string SearchDrThisMonth => RalviRio.Web.SR.SearchDrThisMonth;
+
+	public static string SearchDrThisWeek => RalviRio.Web.SR.SearchDrThisWeek;
+
+	public static string SearchDrThisYear => RalviRio.Web.SR.SearchDrThisYear;
+
+	public static string SearchDrToday => RalviRio.Web.SR.SearchDrToday;
+
+	public static string SearchDrYesterday => RalviRio.Web.SR.SearchDrYesterday;
+
+	public static string SearchPrHigh => RalviRio.Web.SR.SearchPrHigh;
+
+	public static string SearchPrLow => RalviRio.Web.SR.SearchPrLow;
+
+	public static string SearchPrMedium => RalviRio.Web.SR.SearchPrMedium;
+
+	public static string SearchPrNotSpecified => RalviRio.Web.SR.SearchPrNotSpecified;
+
+	public static string SearchSoBetween => RalviRio.Web.SR.SearchSoBetween;
+
+	public static string SearchSoMaximal => RalviRio.Web.SR.SearchSoMaximal;
+
+	public static string SearchSoMinimal => RalviRio.Web.SR.SearchSoMinimal;
+
+	public static string SearchSoNotSpecified => RalviRio.Web.SR.SearchSoNotSpecified;
 }
