@@ -10,4 +10,12 @@ internal static class CertificateHelper
 	{
 		return (sender, certificate, chain, sslPolicyErrors) => ignoreSslPolicyErrors || sslPolicyErrors == SslPolicyErrors.None;
 	}
+
+	/// <summary>
+	/// The same decision for the mail library's connections (the connectors' IMAP, POP3, SMTP).
+	/// </summary>
+	public static Rebex.Net.ICertificateVerifier GetCertificateVerifier(bool ignoreSslPolicyErrors)
+	{
+		return ignoreSslPolicyErrors ? Rebex.Net.CertificateVerifier.AcceptAll : Rebex.Net.CertificateVerifier.Default;
+	}
 }

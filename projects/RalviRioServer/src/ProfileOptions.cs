@@ -1,8 +1,9 @@
-// ArchiveComplianceService asks a profile whether it is an ITestableProfile to try its connection, and whether as an
-// IOutboundConnection its connection is secure (dashboard); the connectors' profiles say both as
-// IOutboundConnectionSecurity (every profile with Test() declares it). One interface, three names.
+// ArchiveComplianceService asks a profile whether it is an ITestableProfile to try its connection; the
+// connectors' profiles say so as IOutboundConnectionSecurity (every profile with Test() declares it). One interface,
+// two names. Whether a profile's connection is secure (IOutboundConnection, the dashboard) it says as
+// IProfileMetaInformation, through ICatchallProfile (ProfileInterfaces.cs).
 global using ITestableProfile = global::IOutboundConnectionSecurity;
-global using IOutboundConnection = global::IOutboundConnectionSecurity;
+global using IOutboundConnection = RalviRio.Connectors.IProfileMetaInformation;
 
 /// <summary>
 /// A profile that can leave unread messages in the mailbox.
@@ -36,9 +37,4 @@ internal interface IDeleteConditional
 internal interface IOutboundConnectionSecurity
 {
     void Test();
-
-    /// <summary>
-    /// The connection to the mail server is encrypted and its certificate checked.
-    /// </summary>
-    bool OutboundConnectionSecure { get; }
 }

@@ -130,6 +130,16 @@ internal abstract class ProfileRunner
 		set { this["ignoreSSLPolicyErrors"] = Convert.ToInt32(value).ToString(); }
 	}
 
+	public System.Net.Security.RemoteCertificateValidationCallback RemoteCertificateValidationCallback
+	{
+		get { return CertificateHelper.GetExternalRemoteCertificateValidationCallback(IgnoreSSLPolicyErrors); }
+	}
+
+	public Rebex.Net.ICertificateVerifier CertificateVerifier
+	{
+		get { return CertificateHelper.GetCertificateVerifier(IgnoreSSLPolicyErrors); }
+	}
+
 	public IMailboxCache MailboxCache
 	{
 		get { return _profileHost.MailboxCache; }

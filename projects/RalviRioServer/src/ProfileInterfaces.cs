@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// A profile that imports only messages in a date range: after CutOffDate and before CutOffBeforeDate, each given as a
+/// date or as a variable (an interval back from now, DateIntervalFormatter).
+/// </summary>
+internal interface IDateFilterable
+{
+	DateTime? CutOffDate { get; set; }
+
+	string CutOffDateVariable { get; set; }
+
+	DateTime? CutOffBeforeDate { get; set; }
+
+	string CutOffBeforeDateVariable { get; set; }
+}
+
+/// <summary>
+/// A profile whose source folders can be chosen (SourceFolderProfile keeps them).
+/// </summary>
+internal interface IFolderFilterable
+{
+	List<string> IncludeSourceFolders { get; }
+
+	List<string> ExcludeSourceFolders { get; }
+
+	bool DisableAutoExcludeSourceFolders { get; set; }
+
+	string AutoExcludedSourceFolders { get; }
+}
+
+// The profiles declare the kinds below; no built file asks a profile for one of them yet, so they declare no member.
+
+/// <summary>A profile with the extended settings page (timeouts, connection debug log).</summary>
+internal interface IExtendedProfile
+{
+}
+
+/// <summary>
+/// A profile that says whether its connection to its mail server is secure (every profile that declares it has
+/// OutboundConnectionSecure; the dashboard warns about insecure ones).
+/// </summary>
+internal interface ICatchallProfile : RalviRio.Connectors.IProfileMetaInformation
+{
+}
+
+/// <summary>A batch profile with options of its own.</summary>
+internal interface IBatchProfileOptions
+{
+}
+
+/// <summary>A profile that can read public folders.</summary>
+internal interface IPublicFoldersSupport
+{
+}
+
+/// <summary>A profile that runs only on the server.</summary>
+internal interface IServerSideRunner
+{
+}
+
+/// <summary>A profile that reads an Exchange mailbox.</summary>
+internal interface IExchangeSource
+{
+}
+
+/// <summary>A batch profile that can synchronize the directory's users first.</summary>
+internal interface IDirectorySyncOptions
+{
+}
