@@ -20,7 +20,7 @@ namespace RalviRio.Common.Types {
 
 		public bool IsCloudArchiveAdmin { get; set; }
 
-		public global::UserRights Rights { get; set; }
+		public UserRights Rights { get; set; }
 
 		public global::LoginPrivilege LoginPrivileges { get; set; }
 
@@ -35,7 +35,7 @@ namespace RalviRio.Common.Types {
 		/// <summary>
 		/// Whether the user is an administrator or has all of the rights.
 		/// </summary>
-		public bool IsAdminOrHasRights(global::UserRights rights) {
+		public bool IsAdminOrHasRights(UserRights rights) {
 			return IsAdmin || (Rights & rights) == rights;
 		}
 
@@ -44,6 +44,17 @@ namespace RalviRio.Common.Types {
 		/// </summary>
 		public string GetPrimaryEmailAddress() {
 			return Mappings != null && Mappings.TryGetValue("SMTP", out string[] addresses) ? addresses?.FirstOrDefault() : null;
+		}
+
+		/// <summary>
+		/// The first SMTP address mapped to the user; if there is none, null or (throwIfNone) an exception.
+		/// </summary>
+		public string GetPrimaryEmailAddress(bool throwIfNone) {
+			string address = GetPrimaryEmailAddress();
+			if (address == null && throwIfNone) {
+				throw new InvalidOperationException("No e-mail address is mapped to user " + UserName + ".");
+			}
+			return address;
 		}
 	}
 }
