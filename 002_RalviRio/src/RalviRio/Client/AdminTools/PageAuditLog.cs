@@ -63,10 +63,10 @@ namespace RalviRio.Client.AdminTools
 			{
 				if (ClientContext.Current.ProductType == ProductType.ServiceProviderEdition)
 				{
-					if ((FlagsHelper.IsSet<ProductFlags>(AuditEventCatalog.Get(item).Usage, ProductFlags.RalviRioCloudEdition) == false))
+					if ((FlagsHelper.IsSet<AuditUsage>(AuditEventCatalog.Get(item).Usage, AuditUsage.RalviRioCloudEdition) == false))
 						continue;
 				}
-				else if ((FlagsHelper.IsSet<ProductFlags>(AuditEventCatalog.Get(item).Usage, ProductFlags.ZaldeLio) == false))
+				else if ((FlagsHelper.IsSet<AuditUsage>(AuditEventCatalog.Get(item).Usage, AuditUsage.ZaldeLio) == false))
 					continue;
 
 				cmbFilterEventType.Items.Add(new ComboItem<string>(item.ToString(), item.ToString()));

@@ -157,7 +157,7 @@ namespace RalviRio.Client.AdminTools
 
             chkRightLogin.Checked = FlagsHelper.IsSet(rights, UserRights.Login);
             chkRightChangePassword.Checked = FlagsHelper.IsSet(rights, UserRights.ChangePassword);
-            chkMultiFactorAuthentication.Checked = (info.MFAStatus != ActivationState.Off);
+            chkMultiFactorAuthentication.Checked = (info.MFAStatus != ActivationState.Disabled);
             chkRightDelete.Checked = FlagsHelper.IsSet(rights, UserRights.Delete);
 
             chkRightLoginWinClient.Checked = FlagsHelper.IsSet(loginPrivileges, LoginPrivilege.WinClient);
@@ -335,7 +335,7 @@ namespace RalviRio.Client.AdminTools
 
             ClientContext.Current.Intf.UserUpdate(userName, TextNormalizer.Normalize(edtDistinguishedName.Text), TextNormalizer.Normalize(edtFullName.Text), chkIsAdmin.Checked, rights, loginPrivileges, auth);
 
-            if (initialMfaStatus == ActivationState.Off)
+            if (initialMfaStatus == ActivationState.Disabled)
             {
                 if (chkMultiFactorAuthentication.Checked)
                 {

@@ -394,13 +394,13 @@ namespace RalviRio.Common.Modules {
 			}
 			string s = null;
 			if (_msg.Mail.BodyFormat == BodyFormat.Html) {
-				using (HtmlDocument eol = _msg.Mail.GetHtmlBody()) {
+				using (BinaryContent eol = _msg.Mail.GetHtmlBody()) {
 					if (eol != null) {
 						s = eol.ToString();
 					}
 				}
 			} else {
-				using (HtmlDocument eol = _msg.Mail.GetPlainTextBody()) {
+				using (BinaryContent eol = _msg.Mail.GetPlainTextBody()) {
 					if (eol != null) {
 						s = eol.ToString();
 					}

@@ -68,7 +68,7 @@ public interface SessionContext
 	void FolderCreate(string folder);
 	void FolderDelete(string folder, bool ignoreNonEmptyFolders);
 	void FolderDeleteEmpty(string folder);
-	FolderTreeNode FolderGetChildFolders(string folder, int maxLevels, bool filterIfAdminPreviewBlocked);
+	FolderTreeNode FolderGetChildFolders(string parentFolderName, int recurse, bool skipFoldersWithoutAccess);
 	FolderTreeNode FolderGetChildFoldersGeneral(string folder, int maxLevels, bool filterIfAdminPreviewBlocked, bool dontFilterFirstLevel);
 	bool FolderExists(string folder);
 	void FolderMove(Guid terminalID, string fromFolder, string toFolder);
@@ -182,7 +182,7 @@ public interface SessionContext
 	UserInfo UserGetInfo(string userName, bool includeFolderAccess, bool includeMappings);
 	UserInfoList UserList(bool includeFolderAccess, bool includeMappings);
 	string UserPrimarySmtpMappingDict();
-	void UserSetFolderAccess(string userName, string folder, FolderAccess access);
+	void UserSetFolderAccess(string userName, string folderName, FolderAccess access);
 	void UserClearFolderAccess(string userName);
 	void UserSetMappings(string userName, string type, string[] objects);
 	void UserSetPassword(string userName, string password);
