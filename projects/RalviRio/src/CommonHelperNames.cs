@@ -33,9 +33,3 @@ global using ProfileGlobalProperties = global::GlobalPropertyStore;
 global using AddressList = global::ArgumentList;
 // The client calls Common's Encodings (shared archive constants) ArchiveNames.
 global using ArchiveNames = global::Encodings;
-// ConnectorRegistry.List names three connectors no file defines; the three Profile2-line connectors it does not name
-// (whose profiles return them, so GetConnector must find them by internal name) stand in its places. The pairing only
-// sets their order in the list.
-global using MailFileConnector = global::MsgFileConnector;
-global using MailArchiveConnector = global::FileSystemMultidropConnector;
-global using ExchangeServerConnector = global::MultidropConnector;
