@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using RalviRio.Common.Interfaces;
+using RalviRio.Common.Types;
 using RalviRio.Core;
 
 internal abstract class MailboxExportWorkerBase : ExportWorker

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using RalviRio.Client.Profiles;
+using RalviRio.Common.Progress;
 
 namespace RalviRio.Client.ProfileWizards
 {
