@@ -176,7 +176,7 @@ internal sealed class EwsClient : IDisposable
 		XmlResolver = null
 	};
 
-	private static String M365HttpUserAgent = ProductNameHelper.FromProductType(ProductInfo.ProductType, false).Replace(" ", "") + "/" + RalviRio.Core.MSEnv.AppVersion;
+	private static String M365HttpUserAgent = ProductInfo.GetFullAppName(ProductInfo.ProductType, false).Replace(" ", "") + "/" + RalviRio.Core.MSEnv.AppVersion;
 
 	#region XML Templates
 

@@ -13,7 +13,7 @@ internal sealed class GraphApiTokenProvider : IGraphAuthentication
 {
     #region static fields & member initializers
 
-    private static readonly string M365HttpUserAgent = ProductNameHelper.FromProductType(ProductInfo.ProductType, false).Replace(" ", "") + "/" + MSEnv.AppVersion;
+    private static readonly string M365HttpUserAgent = ProductInfo.GetFullAppName(ProductInfo.ProductType, false).Replace(" ", "") + "/" + MSEnv.AppVersion;
 
     private static readonly Random Rnd = new Random();
 

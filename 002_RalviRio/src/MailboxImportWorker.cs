@@ -372,7 +372,7 @@ internal sealed class MailboxImportWorker : ImportWorker {
                   status = CopyResult.SkippedGraphConversionFailed;
                   error = null;
                 } else {
-                  error = new Exception(RalviRio.Connectors.Mailboxes.SR.GraphContentConversionFailed(HomePageLinkBuilder.CreateHomePageGo("help", "graphmimeconversionfailed").Product(ProductNameHelper.FromProductType(ProductInfo.ProductType, false)).ToUrlString()), ex);
+                  error = new Exception(RalviRio.Connectors.Mailboxes.SR.GraphContentConversionFailed(HomePageLinkBuilder.CreateHomePageGo("help", "graphmimeconversionfailed").Product(ProductInfo.GetFullAppName(ProductInfo.ProductType, false)).ToUrlString()), ex);
                 }
                 Logger.Exception("MSGraphConversionException", ex);
               }
@@ -382,7 +382,7 @@ internal sealed class MailboxImportWorker : ImportWorker {
                   status = CopyResult.SkippedGraphErrorItemNotFound;
                   error = null;
                 } else {
-                  error = new Exception(RalviRio.Connectors.Mailboxes.SR.GraphErrorMailItemNotFound(HomePageLinkBuilder.CreateHomePageGo("help", "grapherrormailitemnotfound").Product(ProductNameHelper.FromProductType(ProductInfo.ProductType, false)).ToUrlString()), ex);
+                  error = new Exception(RalviRio.Connectors.Mailboxes.SR.GraphErrorMailItemNotFound(HomePageLinkBuilder.CreateHomePageGo("help", "grapherrormailitemnotfound").Product(ProductInfo.GetFullAppName(ProductInfo.ProductType, false)).ToUrlString()), ex);
                 }
                 Logger.Exception("MSGraphMailItemNotFoundException", ex);
               }
