@@ -66,6 +66,39 @@ public sealed class RetentionSearchCriteria : MessageSearchCriteria
 	{
 		return JsonConvert.DeserializeObject<MessageSearchCriteria>(JsonConvert.SerializeObject(this));
 	}
+
+	/// <summary>
+	/// Whether a retention policy can use the search texts (SearchHighlighter.ValidateQueryStringForRetentionPolicies finds
+	/// nothing in the query, From or To).
+	/// </summary>
+	public bool IsValid()
+	{
+		return (RalviRio.Common.Search.SearchHighlighter.ValidateQueryStringForRetentionPolicies(Query)
+			| RalviRio.Common.Search.SearchHighlighter.ValidateQueryStringForRetentionPolicies(From)
+			| RalviRio.Common.Search.SearchHighlighter.ValidateQueryStringForRetentionPolicies(To))
+			== RalviRio.Common.Search.SearchHighlighter.QueryValidationFlags.None;
+	}
+
+	/// <summary>
+	/// The archives a policy covers as one line: the included ones, then the excluded ones with a leading "-" (as a search
+	/// text excludes a word); empty for all archives.
+	/// </summary>
+	public static string ComposeArchiveSelectionSummary(IEnumerable<string> includedArchives, IEnumerable<string> excludedArchives)
+	{
+		var parts = new List<string>();
+		if (includedArchives != null)
+		{
+			parts.AddRange(includedArchives);
+		}
+		if (excludedArchives != null)
+		{
+			foreach (string archive in excludedArchives)
+			{
+				parts.Add("-" + archive);
+			}
+		}
+		return string.Join(", ", parts);
+	}
 }
 
 /// <summary>

@@ -122,7 +122,7 @@ namespace RalviRio.Client.AdminTools {
 
 		private void UpdateVariableUiItems () {
 			msgMessageDateWarning.Visible = ReferenceDateTypes[msCmbReferenceDate.SelectedIndex] == RetentionDateType.MessageDate;
-			edtArchives.Text = SearchCriteria.ComposeArchiveSelectionSummary ( includedArchives, excludedArchives );
+			edtArchives.Text = RetentionSearchCriteria.ComposeArchiveSelectionSummary ( includedArchives, excludedArchives );
 			var validName = !string.IsNullOrWhiteSpace ( edtRetentionPolicyName.Text );
 			int retentionPeriod;
 			var validPeriod = int.TryParse ( edtRetentionPolicyPeriod.Text, out retentionPeriod ) && retentionPeriod > 0;
@@ -270,7 +270,7 @@ namespace RalviRio.Client.AdminTools {
 			edtSearchFrom.Text =
 			edtSearchQuery.Text =
 			edtSearchToCcBcc.Text = string.Empty;
-			edtArchives.Text = SearchCriteria.ComposeArchiveSelectionSummary ( includedArchives, excludedArchives );
+			edtArchives.Text = RetentionSearchCriteria.ComposeArchiveSelectionSummary ( includedArchives, excludedArchives );
 			UpdateSearchQueryControls ( false );
 		}
 
@@ -348,7 +348,7 @@ namespace RalviRio.Client.AdminTools {
 		private void WriteRetentionPolicy () {
 			retentionPolicy.Name = edtRetentionPolicyName.Text.Trim ();
 			if ( rdbOnlySomeMessages.Checked )
-				retentionPolicy.SearchCriteria = new SearchCriteria {
+				retentionPolicy.SearchCriteria = new RetentionSearchCriteria {
 					From = edtSearchFrom.TextNormalized,
 					To = edtSearchToCcBcc.TextNormalized,
 					Query = edtSearchQuery.TextNormalized,
