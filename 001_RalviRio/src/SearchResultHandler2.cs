@@ -133,9 +133,9 @@ internal sealed class SearchResultHandler2: HandlerBase
 				AsyncSearchStatus status=Service.MessageSearchAsyncRun( criteria, sort, 10000);
 				// Simulate asynchronous process
 				string currentSearchResultID=status.SearchID;
-				while( status.Status==AsyncSearchStatusEnum.Running)
+				while( status.Status==AsyncSearchStatusEnum.Active)
 				{
-					status=Service.MessageSearchAsyncGetStatus( currentSearchResultID);
+					status=Service.MessageSearchAsyncGetStatus( currentSearchResultID, null);
 				}
 				switch( status.Status)
 				{

@@ -1,5 +1,5 @@
 /// <summary>
-/// The readable server line's messages (server-search's part: saved searches of the REST API; the web access search page's texts, which RalviRio.Web.SR keeps). Each text is its key
+/// The readable server line's messages (server-search's part: saved searches of the REST API; the web access search page's and result list's texts, which RalviRio.Web.SR keeps). Each text is its key
 /// made readable.
 /// </summary>
 internal static partial class SR
@@ -61,4 +61,30 @@ internal static partial class SR
 	public static string SearchSoMinimal => RalviRio.Web.SR.SearchSoMinimal;
 
 	public static string SearchSoNotSpecified => RalviRio.Web.SR.SearchSoNotSpecified;
+
+	public static string GenericRestError => RalviRio.Web.SR.GenericRestError;
+
+	public static string ListSortAlphaAsc => RalviRio.Web.SR.ListSortAlphaAsc;
+
+	public static string ListSortAlphaDesc => RalviRio.Web.SR.ListSortAlphaDesc;
+
+	public static string ListSortBy => RalviRio.Web.SR.ListSortBy;
+
+	public static string ListSortDate => RalviRio.Web.SR.ListSortDate;
+
+	public static string ListSortDateAsc => RalviRio.Web.SR.ListSortDateAsc;
+
+	public static string ListSortDateDesc => RalviRio.Web.SR.ListSortDateDesc;
+
+	public static string ListSortFromTo => RalviRio.Web.SR.ListSortFromTo;
+
+	public static string ListSortSubject => RalviRio.Web.SR.ListSortSubject;
+
+	public static string PleaseWait => RalviRio.Web.SR.PleaseWait;
+
+	public static string SearchMessageCountLabel => RalviRio.Web.SR.SearchMessageCountLabel;
+
+	public static string SearchResultFolderEmpty => RalviRio.Web.SR.SearchResultFolderEmpty;
+
+	public static string SearchResultNoResults => RalviRio.Web.SR.SearchResultNoResults;
 }

@@ -246,6 +246,19 @@ namespace RalviRio.Common.Search
 		}
 
 		/// <summary>
+		///   The text HTML-encoded, each highlighted place (as HighspeedSimpleHighlight finds them) in a mark element,
+		///   for web access's result list; whether there was one.
+		/// </summary>
+		public bool HighspeedHtmlHighlight(string field, string text, out string html)
+		{
+			bool any = HighspeedSimpleHighlight(field, text, out string highlighted);
+			html = System.Net.WebUtility.HtmlEncode(highlighted ?? string.Empty)
+				.Replace(HighlightStart.ToString(), "<mark>")
+				.Replace(HighlightEnd.ToString(), "</mark>");
+			return any;
+		}
+
+		/// <summary>
 		///   What a retention policy's search text may not hold (a policy's query is matched as plain words).
 		/// </summary>
 		[Flags]
