@@ -1,9 +1,10 @@
 /// <summary>
 /// The web access handler for the first segment of the request path (RestHandlerFactory, once the licence is
 /// valid); null (404) for an unknown one. The segments are those the handlers name in their comments (/go/, /go2/,
-/// /relay-url/, /setup-download, /authentication/session); "static", "health" and "version" are the plainest names
-/// for the static files, the health check and the add-in's version check. Handlers of web access that don't build
-/// yet (login, frames, settings, search, messages, folder trees, add-in UI, REST) are not routed yet.
+/// /relay-url/, /setup-download, /authentication/session, /search-result/); "static", "health", "version" and "search"
+/// are the plainest names for the static files, the health check, the add-in's version check and the search page.
+/// Handlers of web access that don't build yet (login, frames, settings, messages, folder trees, add-in UI, REST) are
+/// not routed yet.
 /// </summary>
 internal static class ResourceHandlerFactory
 {
@@ -30,6 +31,10 @@ internal static class ResourceHandlerFactory
 				return new OutlookRedirectHandler(serviceClient);
 			case "setup-download":
 				return new OutlookSetupDownloadHandler(serviceClient);
+			case "search":
+				return new SearchPageHandler(serviceClient);
+			case "search-result":
+				return new SearchResultHandler2(serviceClient);
 			default:
 				return null;
 		}
