@@ -132,7 +132,7 @@ internal sealed class ApiExceptionHandler2 : IExceptionHandler
 
         if (ex is ServerException && includeErrorDetail)
         {
-            httpError.Add(JsonConfig.ApiErrorKeys.ServerStackTraceKey, ((ServerException)ex).ServerExceptionInfo);
+            httpError.Add(JsonConfig.ApiErrorKeys.ServerStackTraceKey, ((ServerException)ex).StackTrace);
         }
 
         if (ex is LoginDelayedException)
@@ -240,7 +240,7 @@ internal sealed class ApiExceptionHandler2 : IExceptionHandler
 
         return RequestExtensions.CreateRestApiErrorResponse(
             request,
-            MapApiErrorCode(ex.ErrorCode),
+            MapApiErrorCode((ApiErrorCode)ex.ErrorCode),
             httpError);
     }
 }

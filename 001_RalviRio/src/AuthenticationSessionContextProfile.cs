@@ -21,6 +21,7 @@ internal sealed class AuthenticationSessionContextProfile : Profile
                 switch (value)
                 {
                     case IdP.AuthenticationSessionContext.WebAccess:
+                    case IdP.AuthenticationSessionContext.RestApi:
                         return AuthenticationContext.Web;
 
                     case IdP.AuthenticationSessionContext.OutlookAppWeb:

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using AutoMapper;
 using RalviRio.Common.Interfaces;
+using AuthenticationSessionState2 = RalviRio.Common.Communication.AuthenticationSessionState;
 using RestApi = RalviRio.RestApi;
 
 /// <summary>

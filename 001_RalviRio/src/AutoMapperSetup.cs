@@ -1,4 +1,5 @@
 using AutoMapper;
+using RalviRio.RestApi.AutoMapperProfiles;
 
 /// <summary>
 /// Provides initialization of the automapper to map internal types

@@ -1,4 +1,5 @@
 using AutoMapper;
+using RalviRio.Common.Types;
 using Models = RalviRio.RestApi.Models;
 
 internal sealed class FolderAccessModeProfile : Profile

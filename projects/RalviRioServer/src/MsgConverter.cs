@@ -9,7 +9,7 @@ using MimeKit.Tnef;
 /// Outlook TNEF part (winmail.dat, application/ms-tnef), which the archive keeps as sent. MakeParsableForDisplayOrIndex
 /// gives the same message with each TNEF part replaced by the body and attachments it holds.
 /// </summary>
-internal static class MsgConverter
+internal static partial class MsgConverter
 {
 	public static bool IsParsableForDisplayOrIndex(EmailValidator mimeEntity)
 	{

@@ -2,6 +2,7 @@ namespace RalviRio.RestApi.AutoMapperProfiles
 {
 	using RalviRio.RestApi.Models;
 	using RalviRio.Common.Types;
+	using MessageSearchCriteria = RalviRio.Common.Types.MessageSearchCriteria;
 
 	using AutoMapper;
 

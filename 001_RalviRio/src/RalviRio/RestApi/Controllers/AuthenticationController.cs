@@ -1,5 +1,6 @@
 using AutoMapper;
 using RalviRio.Common.Interfaces;
+using AuthenticationType2 = RalviRio.Common.Communication.AuthenticationSessionType;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 using RalviRio.RestApi.Models;
@@ -94,7 +95,7 @@ namespace RalviRio.RestApi.Controllers
                     default:
                         if (authenticationSessionCreateResponse.LoginException != null && authenticationSessionCreateResponse.LoginException is ServerException serverException)
                         {
-                            throw new ApiException(SR.AuthenticationFailed, serverException.ErrorCode, serverException);
+                            throw new ApiException(SR.AuthenticationFailed, (ApiErrorCode)serverException.ErrorCode, serverException);
                         }
                         throw new ApiException(SR.AuthenticationFailed, ApiErrorCode.AuthenticationFailed);
                 }

@@ -9,5 +9,6 @@ namespace RalviRio.RestApi.Models
 		WebAccess = 0,
 		OutlookAppWeb = 1,
 		OutlookAppDesktop = 2,
+		RestApi = 3, // the REST API's own clients (AuthenticationController)
 	}
 }

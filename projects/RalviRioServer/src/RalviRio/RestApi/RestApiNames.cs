@@ -1,0 +1,2 @@
+// Names the REST API's controllers use for types the REST line has under other names.
+global using AuthenticationSessionContextEnum = RalviRio.RestApi.Models.AuthenticationSessionContext;
