@@ -48,7 +48,7 @@ sealed class SearchRequestHandler:RequestHandlerBase
 
 		var status = this.Service.MessageSearchAsyncGetStatus(searchId, waitMS);
 		var response=new SearchStatusResponse();
-		response.Finished=(status.Status != AsyncSearchStatusEnum.Ongoing);
+		response.Finished=(status.Status != AsyncSearchStatusEnum.Active);
 		response.Progress=status.Progress;
 		response.ErrorMessage=StringNormalizer.Normalize(status.ErrorMessage);
 		if (status.Status == AsyncSearchStatusEnum.Finished)
@@ -59,7 +59,7 @@ sealed class SearchRequestHandler:RequestHandlerBase
 				response.FoundMessageCount = status.FoundMessageCount;
 			}
 		}
-		else if(status.Status == AsyncSearchStatusEnum.Ongoing)
+		else if(status.Status == AsyncSearchStatusEnum.Active)
 		{
 			response.StatusIdentifier = string.Format("/searches/{0}", status.SearchID);
 		}
@@ -131,7 +131,7 @@ sealed class SearchRequestHandler:RequestHandlerBase
 			}
 
             var response = new SearchStatusResponse();
-			response.Finished=(status.Status != AsyncSearchStatusEnum.Ongoing);
+			response.Finished=(status.Status != AsyncSearchStatusEnum.Active);
 			response.Progress=status.Progress;
 			response.ErrorMessage=StringNormalizer.Normalize(status.ErrorMessage);
 			if (status.Status == AsyncSearchStatusEnum.Finished)
@@ -142,7 +142,7 @@ sealed class SearchRequestHandler:RequestHandlerBase
 				    response.FoundMessageCount=status.FoundMessageCount;
                 }
             }
-            else if(status.Status == AsyncSearchStatusEnum.Ongoing)
+            else if(status.Status == AsyncSearchStatusEnum.Active)
             {
                 response.StatusIdentifier=string.Format(UrlTemplates.Search, status.SearchID);
             }

@@ -61,6 +61,14 @@ public static class JsonHelper
 	}
 
 	/// <summary>
+	/// The text as a file name (FileNameHelper.CreateSafeFileName) for the last segment of a URL, percent-encoded.
+	/// </summary>
+	public static string CreateSafeFileNameUrl(string name)
+	{
+		return Uri.EscapeDataString(FileNameHelper.CreateSafeFileName(name));
+	}
+
+	/// <summary>
 	/// Plain text as HTML: characters encoded, line breaks as &lt;br /&gt;.
 	/// </summary>
 	public static string ConvertPlainTextToHtml(string text)

@@ -1,5 +1,5 @@
 /// <summary>
-/// The readable server line's messages (server-search's part: saved searches of the REST API; the web access search page's and result list's texts, which RalviRio.Web.SR keeps). Each text is its key
+/// The readable server line's messages (server-search's part: saved searches of the REST API; the web access search handlers' and their request base's texts, which RalviRio.Web.SR keeps). Each text is its key
 /// made readable.
 /// </summary>
 internal static partial class SR
@@ -87,4 +87,16 @@ internal static partial class SR
 	public static string SearchResultFolderEmpty => RalviRio.Web.SR.SearchResultFolderEmpty;
 
 	public static string SearchResultNoResults => RalviRio.Web.SR.SearchResultNoResults;
+
+	public static string AccessDenied => RalviRio.Web.SR.AccessDenied;
+
+	public static string IncompleteRequest => RalviRio.Web.SR.IncompleteRequest;
+
+	public static string InvalidCommand => RalviRio.Web.SR.InvalidCommand;
+
+	public static string InvalidRequest => RalviRio.Web.SR.InvalidRequest;
+
+	public static string CachedSearchResultNotFound => RalviRio.Web.SR.CachedSearchResultNotFound;
+
+	public static string InvalidValueFor(object arg0) => RalviRio.Web.SR.InvalidValueFor(arg0);
 }

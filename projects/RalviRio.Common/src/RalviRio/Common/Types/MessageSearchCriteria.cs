@@ -50,6 +50,42 @@ namespace RalviRio.Common.Types {
 			Folder,
 		}
 
+		public MessageSearchCriteria() {
+		}
+
+		/// <summary>
+		/// The same criteria as the given ones (e.g. web access's SearchCriteria, the JSON form its search page posts).
+		/// </summary>
+		public MessageSearchCriteria(MessageSearchCriteria criteria) {
+			if (criteria == null)
+				throw new ArgumentNullException(nameof(criteria));
+			Query = criteria.Query;
+			QuerySubject = criteria.QuerySubject;
+			QueryFromToCcBcc = criteria.QueryFromToCcBcc;
+			QueryMessageBody = criteria.QueryMessageBody;
+			QueryAttachments = criteria.QueryAttachments;
+			QueryAttachmentContents = criteria.QueryAttachmentContents;
+			From = criteria.From;
+			To = criteria.To;
+			Folder = criteria.Folder;
+			FolderRecurse = criteria.FolderRecurse;
+			FileGroupID = criteria.FileGroupID;
+			DateRange = criteria.DateRange;
+			DateRangeFrom = criteria.DateRangeFrom;
+			DateRangeTo = criteria.DateRangeTo;
+			DateInterval = criteria.DateInterval;
+			IntervalCount = criteria.IntervalCount;
+			ArchiveDateRange = criteria.ArchiveDateRange;
+			ArchiveDateRangeFrom = criteria.ArchiveDateRangeFrom;
+			ArchiveDateRangeTo = criteria.ArchiveDateRangeTo;
+			ArchiveDateInterval = criteria.ArchiveDateInterval;
+			ArchiveDateIntervalCount = criteria.ArchiveDateIntervalCount;
+			HasAttachments = criteria.HasAttachments;
+			SizeMin = criteria.SizeMin;
+			SizeMax = criteria.SizeMax;
+			Priority = criteria.Priority;
+		}
+
 		public string Query { get; set; }
 		public bool QuerySubject { get; set; }
 		public bool QueryFromToCcBcc { get; set; }
