@@ -605,8 +605,8 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 		var version = GetFirebirdVersionFromPath( fromPath );
 		Close( fromPath );
 
-		var gbakPath = Path.Combine( GetFirebirdBasePath( version ), "gbak.exe" );
-		var arguments = "-v -t \"" + fromPath + "\" \"" + toPath + "\""; // -v = verbose output, -t = non transactional dump
+		var gbakPath = GetGbakPath( version );
+		var arguments = "-v -t \"" + GetGbakDatabasePath( fromPath ) + "\" \"" + toPath + "\""; // -v = verbose output, -t = non transactional dump
 		RunGBAK( gbakPath, arguments, callback );
 	}
 
@@ -618,9 +618,20 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 			Close( toPath );
 		}
 
-		var gbakPath = Path.Combine( GetFirebirdBasePath( FirebirdEmbeddedDatabase.LatestFirebirdVersion ), "gbak.exe" );
-		var arguments = "-v -c -p 4096 \"" + fromPath + "\" \"" + toPath + "\""; // -v = verbose output, -c = overwrite existing database
+		var gbakPath = GetGbakPath( FirebirdEmbeddedDatabase.LatestFirebirdVersion );
+		var arguments = "-v -c -p 4096 \"" + fromPath + "\" \"" + GetGbakDatabasePath( toPath ) + "\""; // -v = verbose output, -c = overwrite existing database
 		RunGBAK( gbakPath, arguments, callback );
+	}
+
+	// without the program's own Firebird: this machine's gbak, reaching the database files through the Firebird server
+	private static string GetGbakPath( int version )
+	{
+		return FirebirdServer != null ? "gbak" : Path.Combine( GetFirebirdBasePath( version ), "gbak.exe" );
+	}
+
+	private static string GetGbakDatabasePath( string fullPath )
+	{
+		return FirebirdServer != null ? FirebirdServer + ":" + fullPath : fullPath;
 	}
 
 	private static void RunGBAK( string gbakPath, string arguments, ProgressCallback2 callback )
@@ -725,7 +736,11 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 					{
 						File.Copy( oldFullpathKeyFile, newFullpathKeyFile );
 					}
-					EnableEncryption( newFullpath, callback );
+					// the DbCrypt plugin ships with the program's own Firebird; a system Firebird has none
+					if( File.Exists( Firebird4ClientLibraryPath ) )
+					{
+						EnableEncryption( newFullpath, callback );
+					}
 				}
 				FileOperations.RenameFile( newFullpath, fullPath );
 			}
