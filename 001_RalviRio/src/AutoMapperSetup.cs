@@ -34,6 +34,9 @@ internal sealed class AutoMapperSetup
             x.AddProfile<SearchSortFieldProfile>();
             x.AddProfile<SearchSortDirectionProfile>();
             x.AddProfile<SearchResultProfile>();
+            // the user information (tokens/user; SessionTokenManager.GetUserInformation maps it) and its rights
+            x.AddProfile<RalviRio.RestApi.Models.UserInfoProfile>();
+            x.AddProfile<RalviRio.RestApi.Models.UserRightsProfile>();
         });
         Mapper.AssertConfigurationIsValid();
     }

@@ -11,6 +11,13 @@ internal static class WebApiConfigurator
 		global::System.Web.Http.HttpRouteCollectionExtensions.MapHttpRoute(httpConfiguration.Routes, "DefaultApi", "{controller}/{id}", new { id = RouteParameter.Optional });
 		global::WebApiSetup.Register(httpConfiguration);
 		global::Owin.AppBuilderUseExtensions.Use<global::FrameAncestorsMiddleware>(appBuilder, global::System.Array.Empty<object>());
+		// each request its own anonymous principal, which RequestClaimsManager gives the request's token (Mono's
+		// default thread principal is one object shared by all threads: a token added to it stayed for later requests)
+		global::Owin.AppBuilderUseExtensions.Use(appBuilder, (global::System.Func<global::Microsoft.Owin.IOwinContext, global::System.Func<global::System.Threading.Tasks.Task>, global::System.Threading.Tasks.Task>)((context, next) =>
+		{
+			context.Request.User = new global::System.Security.Claims.ClaimsPrincipal(new global::System.Security.Claims.ClaimsIdentity());
+			return next();
+		}));
 		global::Owin.WebApiAppBuilderExtensions.UseWebApi(appBuilder, httpConfiguration);
 	}
 }

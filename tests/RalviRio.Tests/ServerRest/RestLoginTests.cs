@@ -1,0 +1,94 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using RalviRio.Tests.Server;
+using Xunit;
+
+namespace RalviRio.Tests.ServerRest
+{
+	/// <summary>
+	/// Behind the licence check: the REST API as RestApiHost starts it over the archive service (WindowsService hands it
+	/// a ServiceAdapter); the default administrator logs in (authenticate/internal), gets a reference token and with it
+	/// his user information and the archives; after revoking the token the archives are refused.
+	/// </summary>
+	[Collection("EmbeddedFirebird")]
+	public class RestLoginTests
+	{
+		private static int FreePort()
+		{
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			return port;
+		}
+
+		private static (HttpStatusCode, string) Send(string method, string url, string token, string json)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+			request.Method = method;
+			request.Timeout = 60000;
+			if (token != null)
+			{
+				request.Headers[HttpRequestHeader.Authorization] = "Bearer " + token;
+			}
+			if (json != null)
+			{
+				request.ContentType = "application/json";
+				byte[] body = Encoding.UTF8.GetBytes(json);
+				using (Stream s = request.GetRequestStream())
+				{
+					s.Write(body, 0, body.Length);
+				}
+			}
+			else if (method == "POST")
+			{
+				request.ContentLength = 0;
+			}
+			HttpWebResponse response;
+			try
+			{
+				response = (HttpWebResponse)request.GetResponse();
+			}
+			catch (WebException ex) when (ex.Response != null)
+			{
+				response = (HttpWebResponse)ex.Response;
+			}
+			using (response)
+			using (var reader = new StreamReader(response.GetResponseStream()))
+			{
+				return (response.StatusCode, reader.ReadToEnd());
+			}
+		}
+
+		[Fact]
+		public void TheDefaultAdministratorLogsInOverRestAndListsTheArchives()
+		{
+			using (var behindCheck = new ServiceBehindLicenceCheck())
+			{
+				string root = "http://localhost:" + FreePort() + "/" + JsonConfig.ApiRoutes.Endpoint + "/";
+				var options = new Microsoft.Owin.Hosting.StartOptions();
+				options.Urls.Add(root);
+				using (Microsoft.Owin.Hosting.WebApp.Start(options, app => WebApiConfigurator.ConfigureWebApi(app, new ServiceAdapter(behindCheck.Service))))
+				{
+					var (loginStatus, login) = Send("POST", root + "authenticate/internal", null, "{\"userName\":\"admin\",\"password\":\"admin\"}");
+					Assert.True(loginStatus == HttpStatusCode.OK, login);
+					string token = (string)JObject.Parse(login).SelectToken("$..access_token");
+					Assert.False(string.IsNullOrEmpty(token), login);
+
+					var (userStatus, user) = Send("GET", root + "tokens/user", token, null);
+					Assert.True(userStatus == HttpStatusCode.OK, user);
+					Assert.Contains("admin", user);
+
+					var (archivesStatus, archives) = Send("GET", root + "archives", token, null);
+					Assert.True(archivesStatus == HttpStatusCode.OK, archives);
+
+					Assert.Equal(HttpStatusCode.NoContent, Send("POST", root + "tokens/revoke", token, null).Item1);
+					Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", root + "archives", token, null).Item1);
+				}
+			}
+		}
+	}
+}
