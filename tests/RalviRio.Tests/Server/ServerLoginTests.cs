@@ -58,15 +58,10 @@ namespace RalviRio.Tests.Server
                         var reader = new BinaryReader(stream);
                         var writer = new BinaryWriter(stream);
 
-                        writer.Write(MsrpcOpCodes.FastRpcLogin);
-                        foreach (string value in new[] { "admin", "admin", "en-US", "en-US", "RalviRio.Tests", Environment.MachineName, null })
-                            ApiSerializer.Write(writer, value);
-                        writer.Flush();
-                        ApiSerializer.ThrowIfError(reader);
-                        MSBinaryString sessionID = ApiSerializer.Read<MSBinaryString?>(reader).Value;
-                        Assert.Equal("admin", ApiSerializer.Read<string>(reader));
-                        Assert.False(ApiSerializer.Read<bool>(reader));
-                        ApiSerializer.Read<string>(reader);
+                        // A wrong password gets no session; the connection stays usable.
+                        Assert.Null(Login(reader, writer, "admin", "wrong", out _));
+                        MSBinaryString sessionID = Login(reader, writer, "admin", "admin", out bool secondFactorRequired).Value;
+                        Assert.False(secondFactorRequired);
 
                         server::SessionContext session = new server::ApiServiceAdapter((method, request) =>
                         {
@@ -83,6 +78,21 @@ namespace RalviRio.Tests.Server
                     }
                 }
             }
+        }
+
+        /// <summary>FastRpcLogin as the client sends it; the session, or null when the log-in failed.</summary>
+        static MSBinaryString? Login(BinaryReader reader, BinaryWriter writer, string userName, string password, out bool secondFactorRequired)
+        {
+            writer.Write(MsrpcOpCodes.FastRpcLogin);
+            foreach (string value in new[] { userName, password, "en-US", "en-US", "RalviRio.Tests", Environment.MachineName, null })
+                ApiSerializer.Write(writer, value);
+            writer.Flush();
+            ApiSerializer.ThrowIfError(reader);
+            MSBinaryString? sessionID = ApiSerializer.Read<MSBinaryString?>(reader);
+            Assert.Equal(userName, ApiSerializer.Read<string>(reader));
+            secondFactorRequired = ApiSerializer.Read<bool>(reader);
+            ApiSerializer.Read<string>(reader);
+            return sessionID;
         }
 
         /// <summary>A self-signed certificate for localhost with its private key (Mono has no CertificateRequest).</summary>
