@@ -4,13 +4,14 @@ using System.Security.Cryptography;
 /// Issues the REST API's tokens: random strings of letters and digits, a reference token (the login's token,
 /// sent as Bearer header) of JsonConfig.TokenSettings.ReferenceTokenLength characters, a transient token (short-lived,
 /// sent as access_token in the URL) of TransientTokenLength characters. A token's kind is told by its length.
-/// Lifetime of a reference token: one hour (plainest value; TokenInformation says "usually 1 hour").
+/// A reference token lives as long as an idle server session (MSConstants.SessionExpirationInMinutes), since its use
+/// keeps the session alive.
 /// </summary>
 internal sealed class TokenIssuer : ITokenFactory
 {
 	private const string TokenCharacters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
 
-	public int TokenLifetime => 3600;
+	public int TokenLifetime => RalviRio.Core.MSConstants.SessionExpirationInMinutes * 60;
 
 	public TypedValue CreateReferenceToken()
 	{
