@@ -21,4 +21,7 @@ internal static partial class SR
 	public static string ValidationRange(object field) => string.Format("The value of '{0}' is out of range.", field);
 
 	public static string InvalidUserAgent => "Invalid user agent.";
+
+	// the Outlook add-in's footer (OutlookAddinHandler); RalviRio.Web.SR keeps the text
+	public static string OlkAddinConnectedToZaldeLio => RalviRio.Web.SR.OlkAddinConnectedToZaldeLio;
 }

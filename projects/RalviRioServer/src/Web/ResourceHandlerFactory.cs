@@ -1,10 +1,11 @@
 /// <summary>
 /// The web access handler for the first segment of the request path (RestHandlerFactory, once the licence is
 /// valid); null (404) for an unknown one. The segments are those the handlers name in their comments (/go/, /go2/,
-/// /relay-url/, /setup-download, /authentication/session, /search-result/); "static", "health", "version", "search" and
+/// /relay-url/, /setup-download, /authentication/session, /search-result/, the add-in's /ui/); the add-in's sign-in
+/// (…/authenticate, …/mfaunlock) takes "auth"; "static", "health", "version", "search" and
 /// "message" (/message/gid/mid/…) are the plainest names for the static files, the health check, the add-in's version
 /// check, the search page and the message page. Handlers of web access that don't build yet (login, frames, settings,
-/// folder trees, add-in UI, REST) are not routed yet.
+/// folder trees, REST) are not routed yet.
 /// </summary>
 internal static class ResourceHandlerFactory
 {
@@ -31,6 +32,10 @@ internal static class ResourceHandlerFactory
 				return new OutlookRedirectHandler(serviceClient);
 			case "setup-download":
 				return new OutlookSetupDownloadHandler(serviceClient);
+			case "auth":
+				return new AuthenticationHandler(serviceClient);
+			case "ui":
+				return new OutlookAddinHandler(serviceClient);
 			case "message":
 				return new MessageHandler(serviceClient);
 			case "search":
