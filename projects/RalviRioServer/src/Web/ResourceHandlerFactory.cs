@@ -1,7 +1,8 @@
 /// <summary>
 /// The web access handler for the first segment of the request path (RestHandlerFactory, once the licence is
 /// valid); null (404) for an unknown one. The segments are those the handlers name in their comments (/go/, /go2/,
-/// /relay-url/, /setup-download, /authentication/session, /search-result/, the add-in's /ui/); the add-in's sign-in
+/// /relay-url/, /setup-download, /authentication/session, /search-result/, the add-in's /ui/, the Service Provider
+/// Edition's /download/client|outlook-add-in|gpo-templates); the add-in's sign-in
 /// (…/authenticate, …/mfaunlock) takes "auth"; "static", "health", "version", "search" and
 /// "message" (/message/gid/mid/…) are the plainest names for the static files, the health check, the add-in's version
 /// check, the search page and the message page. Handlers of web access that don't build yet (login, frames, settings,
@@ -36,6 +37,8 @@ internal static class ResourceHandlerFactory
 				return new AuthenticationHandler(serviceClient);
 			case "ui":
 				return new OutlookAddinHandler(serviceClient);
+			case "download":
+				return new ServiceProviderDownloadHandler(serviceClient);
 			case "message":
 				return new MessageHandler(serviceClient);
 			case "search":
