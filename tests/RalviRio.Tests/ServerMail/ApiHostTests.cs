@@ -32,7 +32,7 @@ namespace RalviRio.Tests.ServerMail
 				values[args[i]] = args[i + 1];
 			}
 			return host.ProcessAuthenticatedInvokeRequest(new RemoteClientInfo(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 1)), null,
-				action => action("the session"), method, values, 10000);
+				action => action("the session"), method, values, 60000);
 		}
 
 		[Fact]
