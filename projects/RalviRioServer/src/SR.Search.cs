@@ -99,4 +99,8 @@ internal static partial class SR
 	public static string CachedSearchResultNotFound => RalviRio.Web.SR.CachedSearchResultNotFound;
 
 	public static string InvalidValueFor(object arg0) => RalviRio.Web.SR.InvalidValueFor(arg0);
+
+	public static string AttachmentNotFound => RalviRio.Web.SR.AttachmentNotFound;
+
+	public static string MsgArchivedOutsideTrial => RalviRio.Web.SR.MsgArchivedOutsideTrial;
 }

@@ -52,7 +52,7 @@ public sealed class IndexReference : MailAttachmentRef
 
 public sealed class NameReference : MailAttachmentRef
 {
-    public NameReference(int gid, long mid, string name, MemoryStream memoryStream)
+    public NameReference(int gid, long mid, string name, RalviRio.Core.MSMemoryStream memoryStream)
     {
         Gid = gid;
         Mid = mid;
@@ -66,5 +66,5 @@ public sealed class NameReference : MailAttachmentRef
 
     public string Name { get; }
 
-    public MemoryStream MemoryStream { get; }
+    public RalviRio.Core.MSMemoryStream MemoryStream { get; }
 }

@@ -10,7 +10,7 @@ namespace RalviRio.Common.Mime
 {
     public sealed class Rfc2822FileContainerEntry
     {
-        public Rfc2822FileContainerEntry(string fileName, MemoryStream content)
+        public Rfc2822FileContainerEntry(string fileName, RalviRio.Core.MSMemoryStream content)
         {
             FileName = fileName;
             Content = content;
@@ -18,7 +18,7 @@ namespace RalviRio.Common.Mime
 
         public string FileName { get; }
 
-        public MemoryStream Content { get; }
+        public RalviRio.Core.MSMemoryStream Content { get; }
     }
 
     public sealed class Rfc2822FileContainerReader
@@ -45,7 +45,7 @@ namespace RalviRio.Common.Mime
         {
             if (entity.FileName != null && entity.Data != null)
             {
-                var content = new MemoryStream();
+                var content = new RalviRio.Core.MSMemoryStream();
                 entity.GetDecodedData(content);
                 content.Seek(0, SeekOrigin.Begin);
                 _entries.Add(new Rfc2822FileContainerEntry(entity.FileName, content));
