@@ -221,7 +221,7 @@ internal sealed class ImapBatchImportProfile : BatchImportProfileBase, IDeleteCo
    }
 
    public override string GetDisplayName() {
-      return SR.DisplayNameMulti;
+      return RalviRio.Connectors.Imap.SR.DisplayNameMulti;
    }
 
    public bool OutboundConnectionSecure {

@@ -13,7 +13,7 @@ using RalviRio.Connectors.Imap;
         }
 
         public override string GetDisplayName() {
-            return SR.DisplayName;
+            return RalviRio.Connectors.Imap.SR.DisplayName;
         }
 
         public override ImportProfileBase CreateImportProfile(ProfileHost2 host)

@@ -253,13 +253,13 @@ using RalviRio.Connectors.Imap;
         public static string GetDisplayName(ImapSubType subType) {
             switch (subType) {
                 case ImapSubType.MDaemon:
-                    return SR.DisplayNameMDaemon;
+                    return RalviRio.Connectors.Imap.SR.DisplayNameMDaemon;
                 case ImapSubType.Kerio:
-                    return SR.DisplayNameKerio;
+                    return RalviRio.Connectors.Imap.SR.DisplayNameKerio;
                 case ImapSubType.IceWarp:
-                    return SR.DisplayNameIceWarp;
+                    return RalviRio.Connectors.Imap.SR.DisplayNameIceWarp;
                 default:
-                    return SR.DisplayName;
+                    return RalviRio.Connectors.Imap.SR.DisplayName;
             }
         }
 

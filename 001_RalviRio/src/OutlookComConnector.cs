@@ -9,7 +9,7 @@ internal sealed class OutlookComConnector : ConnectorBase
 
     public override string GetDisplayName()
     {
-        return SR.DisplayName;
+        return RalviRio.Connectors.OutlookCom.SR.DisplayName;
     }
 
     public override ImportProfileBase CreateImportProfile( ProfileHost2 host )

@@ -40,6 +40,26 @@ public sealed class DeleteCondition
 
 	public int Number { get; }
 
+	/// <summary>
+	/// Whether an archived message may go from the source mailbox: arcDateUtc is when it was archived (null: just now),
+	/// msgDateUtc its date.
+	/// </summary>
+	public bool CanDelete(DateTime? arcDateUtc, DateTime msgDateUtc)
+	{
+		DateTime now = DateTime.UtcNow;
+		switch (Type)
+		{
+			case DeletionTiming.ImmediatelyAfterImport:
+				return true;
+			case DeletionTiming.AtLeastAfterImport:
+				return DateCalculator.DateAdd(Interval, Number, arcDateUtc ?? now) <= now;
+			case DeletionTiming.IfOlderThan:
+				return DateCalculator.DateAdd(Interval, Number, msgDateUtc) <= now;
+			default:
+				return false;
+		}
+	}
+
 	public string Serialize()
 	{
 		switch (Type)

@@ -2,3 +2,4 @@
 // EwsAutoConfigurator: one class each, two names.
 global using ThunderbirdAutoConfigurator = global::ThunderbirdAutoConfig;
 global using EwsAutoConfigurator = global::EwsProfileFactory;
+global using SocketType = RalviRio.Common.Types.AutoConfig.ThunderbirdSocketType;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using RalviRio.Common.Types;
 
 // The server's profile kinds under ProfileRunner (the client's are ImportProfile2, ImportProfileBase and ExportProfile
 // under Profile2, 002): an import profile reads one mailbox ('I'), a batch import profile reads many mailboxes through
@@ -129,6 +130,60 @@ internal abstract class ImportProfileBase : SourceFolderProfile
 	}
 
 	public abstract ImportWorker CreateImportWorker();
+
+	/// <summary>
+	/// What the import worker does (the client's CreateMailboxImportWorkerContext): the open source mailbox and its
+	/// folders, the profile's folder filters, date filters and delete condition, and the target archive; the profile
+	/// adds its own in PostProcessContext.
+	/// </summary>
+	public ImportContext CreateImportContext()
+	{
+		FolderTree folders = GetSourceFolders(true);
+		IMailbox mailbox = (IMailbox)folders.Key;
+		folders.Key = null;
+		try
+		{
+			ImportContext context = new ImportContext(mailbox, folders);
+			context.SourceFoldersInclude = IncludeSourceFolders.ToArray();
+			context.SourceFoldersExclude = ExcludeSourceFolders.ToArray();
+			context.SourceFoldersAutoExclude = !DisableAutoExcludeSourceFolders;
+			context.FilterExcludeUnRead = this is IExcludeUnReadOption option && option.ExcludeUnReadSupported && this["excludeUnRead"] == "1";
+			if (this is IDateFilterable filter)
+			{
+				context.FilterCutOffBeforeDateUtc = filter.CutOffBeforeDate?.ToUniversalTime() ?? VariableDateUtc(filter.CutOffBeforeDateVariable);
+				context.FilterCutOffDateUtc = filter.CutOffDate?.ToUniversalTime() ?? VariableDateUtc(filter.CutOffDateVariable);
+			}
+			if (this is IDeleteConditional deleting)
+			{
+				context.DeleteCondition = DeleteCondition.Deserialize(deleting.DeleteCondition);
+				context.DeleteFlaggedMails = deleting.DeleteFlaggedMailsSupported && deleting.DeleteFlaggedMails;
+			}
+			else
+			{
+				context.DeleteCondition = DeleteCondition.None;
+			}
+			context.TargetUserName = EffectiveTargetUserFolder;
+			context.TargetAutoMove = true;
+			PostProcessContext(context);
+			return context;
+		}
+		catch
+		{
+			DisposeHelper.DisposeAndNull(ref mailbox);
+			throw;
+		}
+	}
+
+	/// <summary>
+	/// A date given as a period before now ("30:day"); null for none.
+	/// </summary>
+	private static DateTime? VariableDateUtc(string variable)
+	{
+		DateCalculator.Deserialize(variable, out DateInterval interval, out int value);
+		return interval == DateInterval.None ? (DateTime?)null : DateCalculator.DateAdd(interval, -value, DateTime.UtcNow);
+	}
+
+	protected abstract void PostProcessContext(ImportContext context);
 }
 
 /// <summary>
