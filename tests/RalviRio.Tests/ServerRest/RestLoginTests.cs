@@ -90,5 +90,29 @@ namespace RalviRio.Tests.ServerRest
 				}
 			}
 		}
+
+		[Fact]
+		public void ATokenWhoseSessionEndedIsRefusedAsUnauthorized()
+		{
+			using (var behindCheck = new ServiceBehindLicenceCheck())
+			{
+				string root = "http://localhost:" + FreePort() + "/" + JsonConfig.ApiRoutes.Endpoint + "/";
+				var options = new Microsoft.Owin.Hosting.StartOptions();
+				options.Urls.Add(root);
+				using (Microsoft.Owin.Hosting.WebApp.Start(options, app => WebApiConfigurator.ConfigureWebApi(app, new ServiceAdapter(behindCheck.Service))))
+				{
+					string credentials = "{\"userName\":\"admin\",\"password\":\"admin\"}";
+					string first = (string)JObject.Parse(Send("POST", root + "authenticate/internal", null, credentials).Item2).SelectToken("$..access_token");
+					string second = (string)JObject.Parse(Send("POST", root + "authenticate/internal", null, credentials).Item2).SelectToken("$..access_token");
+
+					// Changing the password ends the user's other sessions (SessionChangePassword).
+					var (changeStatus, change) = Send("POST", root + "tokens/changepassword", second, "{\"currentPassword\":\"admin\",\"newPassword\":\"Qx7-Lm2+Rt9#Vb4\"}");
+					Assert.True(changeStatus == HttpStatusCode.NoContent, change);
+
+					var (status, answer) = Send("GET", root + "archives", first, null);
+					Assert.True(status == HttpStatusCode.Unauthorized, answer);
+				}
+			}
+		}
 	}
 }

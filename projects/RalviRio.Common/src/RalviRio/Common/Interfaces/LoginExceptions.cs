@@ -6,15 +6,15 @@ namespace RalviRio.Common.Interfaces
 	/// The server refused the login (wrong user name or password, or an account that may not sign in).
 	/// </summary>
 	[Serializable]
-	public class ServerLoginFailedException : Exception
+	internal class ServerLoginFailedException : ServerException
 	{
 		public ServerLoginFailedException()
-			: base("The login failed.")
+			: this("The login failed.")
 		{
 		}
 
 		public ServerLoginFailedException(string message)
-			: base(message)
+			: base(message, ApiErrorCode.AuthenticationFailed)
 		{
 		}
 	}
