@@ -1,4 +1,4 @@
-internal abstract class HandlerBase : IHttpRequestProcessor {
+internal abstract partial class HandlerBase : IHttpRequestProcessor {
     public const string CookieSessionID = "MWA_SID";
     public const string CookieCulture = "MWA_CUL";
     public const string CookieUICulture = "MWA_UIC";

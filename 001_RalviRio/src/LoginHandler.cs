@@ -76,7 +76,7 @@ sealed class LoginHandler : HandlerBase {
 			} else {
 
 				string sRealUserName = sUserName;
-				MSBinaryString? sessionID = this.ServiceClient.SessionLogin(new ClientIdentity(context.RemoteEndPoint), ref sRealUserName, sPassword, null, null, context.RequestUserAgent, null);
+				MSBinaryString? sessionID = this.ServiceClient.SessionLogin(new ClientIdentity(context.RemoteEndPoint), ref sRealUserName, sPassword, null, null, context.RequestUserAgent, null, null, out _, out _);
 
 				if (sessionID != null) {
 

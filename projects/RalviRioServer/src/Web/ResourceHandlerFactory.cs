@@ -5,8 +5,10 @@
 /// Edition's /download/client|outlook-add-in|gpo-templates); the add-in's sign-in
 /// (…/authenticate, …/mfaunlock) takes "auth"; "static", "health", "version", "search" and
 /// "message" (/message/gid/mid/…) are the plainest names for the static files, the health check, the add-in's version
-/// check, the search page and the message page. Handlers of web access that don't build yet (login, frames, settings,
-/// folder trees, REST) are not routed yet.
+/// check, the search page and the message page. The pages name /login/ and /main/ (the frames) themselves, and
+/// HandlerBase.VirtualRestApiRoot /rest/ (WebRestApiHandler: /rest/{messages|searches|searchresults|derefer}/…, the
+/// resource handlers RequestBuilder.GetHandler gives); "settings" and "foldertree" (…/get-subfolders[-virtual]) are the
+/// plainest names for the settings page and the folder tree.
 /// </summary>
 internal static class ResourceHandlerFactory
 {
@@ -45,6 +47,16 @@ internal static class ResourceHandlerFactory
 				return new SearchPageHandler(serviceClient);
 			case "search-result":
 				return new SearchResultHandler2(serviceClient);
+			case "login":
+				return new LoginHandler(serviceClient);
+			case "main":
+				return new FramesHandler(serviceClient);
+			case "settings":
+				return new SettingsPageHandler(serviceClient);
+			case "foldertree":
+				return new FolderTreeHandler(serviceClient);
+			case "rest":
+				return new WebRestApiHandler(serviceClient);
 			default:
 				return null;
 		}

@@ -513,6 +513,130 @@ namespace RalviRio.Web {
             }
         }
 
+        public static string LoginAbout {
+            get {
+                return ResourceStore.GetString("LoginAbout");
+            }
+        }
+
+        public static string LoginFailed {
+            get {
+                return ResourceStore.GetString("LoginFailed");
+            }
+        }
+
+        public static string LoginFailedInitCred {
+            get {
+                return ResourceStore.GetString("LoginFailedInitCred");
+            }
+        }
+
+        public static string LoginIncomplete {
+            get {
+                return ResourceStore.GetString("LoginIncomplete");
+            }
+        }
+
+        public static string LoginLogin {
+            get {
+                return ResourceStore.GetString("LoginLogin");
+            }
+        }
+
+        public static string LoginPassword {
+            get {
+                return ResourceStore.GetString("LoginPassword");
+            }
+        }
+
+        public static string LoginUserName {
+            get {
+                return ResourceStore.GetString("LoginUserName");
+            }
+        }
+
+        public static string LoginWindowsAuthentication {
+            get {
+                return ResourceStore.GetString("LoginWindowsAuthentication");
+            }
+        }
+
+        public static string SettingsUiAutoDetect {
+            get {
+                return ResourceStore.GetString("SettingsUiAutoDetect");
+            }
+        }
+
+        public static string SettingsUiDateAndTime {
+            get {
+                return ResourceStore.GetString("SettingsUiDateAndTime");
+            }
+        }
+
+        public static string SettingsUiDateTimeOrNumberFormat {
+            get {
+                return ResourceStore.GetString("SettingsUiDateTimeOrNumberFormat");
+            }
+        }
+
+        public static string SettingsUiDisplayLanguage {
+            get {
+                return ResourceStore.GetString("SettingsUiDisplayLanguage");
+            }
+        }
+
+        public static string SettingsUiH1(object arg0) {
+            return ResourceStore.GetString("SettingsUiH1", new object[] { arg0 });
+        }
+
+        public static string SettingsUiRegionAndLanguage {
+            get {
+                return ResourceStore.GetString("SettingsUiRegionAndLanguage");
+            }
+        }
+
+        public static string SettingsUiServerLocalTimeZone {
+            get {
+                return ResourceStore.GetString("SettingsUiServerLocalTimeZone");
+            }
+        }
+
+        public static string SettingsUiSettingsChanged {
+            get {
+                return ResourceStore.GetString("SettingsUiSettingsChanged");
+            }
+        }
+
+        public static string SettingsUiTimeZone {
+            get {
+                return ResourceStore.GetString("SettingsUiTimeZone");
+            }
+        }
+
+        public static string WebClientHintBtnLegacy {
+            get {
+                return ResourceStore.GetString("WebClientHintBtnLegacy");
+            }
+        }
+
+        public static string WebClientHintBtnModern {
+            get {
+                return ResourceStore.GetString("WebClientHintBtnModern");
+            }
+        }
+
+        public static string WebClientHintHeader {
+            get {
+                return ResourceStore.GetString("WebClientHintHeader");
+            }
+        }
+
+        public static string WebClientHintNote {
+            get {
+                return ResourceStore.GetString("WebClientHintNote");
+            }
+        }
+
         public class ResourceStore {
 
             private static ResourceManager resourceManager = new ResourceManager("RalviRio.Web.SR", typeof(SR).Assembly);
