@@ -5,6 +5,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Xml;
 using RalviRio.Common.Types.AutoConfig;
+using SocketType = RalviRio.Common.Types.AutoConfig.ThunderbirdSocketType;
 
 internal sealed class EwsProfileFactory
 {

@@ -12,7 +12,7 @@ internal sealed class SeaMonkeyConnector : ConnectorBase {
    }
 
    public override string GetDisplayName() {
-         return SR.SeaMonkeyDisplayName;
+         return RalviRio.Connectors.Mozilla.SR.SeaMonkeyDisplayName;
    }
 
    public override ImportProfileBase CreateImportProfile(ProfileHost2 host) {

@@ -89,7 +89,7 @@ internal sealed class SeaMonkeyImportProfile : ImportProfileBase, IDateFilterabl
    }
 
    public override string AutoExcludedSourceFolders {
-      get { return SR.AutoExcludedSourceFolders; }
+      get { return RalviRio.Connectors.Mozilla.SR.AutoExcludedSourceFolders; }
    }
 
    public override FolderTree GetSourceFolders(bool withkeys) {

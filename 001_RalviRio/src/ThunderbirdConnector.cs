@@ -11,7 +11,7 @@ internal sealed class ThunderbirdConnector : ConnectorBase {
    }
 
    public override string GetDisplayName() {
-         return SR.ThunderbirdDisplayName;
+         return RalviRio.Connectors.Mozilla.SR.ThunderbirdDisplayName;
    }
 
    public override ImportProfileBase CreateImportProfile(ProfileHost2 host) {

@@ -2,4 +2,3 @@
 // EwsAutoConfigurator: one class each, two names.
 global using ThunderbirdAutoConfigurator = global::ThunderbirdAutoConfig;
 global using EwsAutoConfigurator = global::EwsProfileFactory;
-global using SocketType = RalviRio.Common.Types.AutoConfig.ThunderbirdSocketType;

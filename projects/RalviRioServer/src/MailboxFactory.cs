@@ -27,6 +27,10 @@ internal static class MailboxFactory
 			case "IMAP-TLS":
 			case "IMAP-SSL":
 				return OpenMailboxImap(settings);
+			case "POP3":
+			case "POP3-TLS":
+			case "POP3-SSL":
+				return OpenMailboxPop3(settings);
 			default:
 				throw new NotSupportedException();
 		}
@@ -50,6 +54,136 @@ internal static class MailboxFactory
 		int timeout = settings.Timeout < 1 ? DefaultTimeout : settings.Timeout; // 0 = unlimited is not allowed
 		HostPortAddress address = HostPortAddress.Parse(settings.Host, 0, HostPortAddress.AddressParseMode.Legacy);
 		return new AutoDiscoverMailboxSession(address.Host, address.Port, settings.Protocol, timeout * 1000, settings.CertificateVerifier, mailboxType, authentication);
+	}
+
+	private static IMailbox OpenMailboxPop3(IConnectionSettings settings)
+	{
+		int timeout = settings.Timeout < 1 ? DefaultTimeout : settings.Timeout;
+		HostPortAddress address = HostPortAddress.Parse(settings.Host, 0, HostPortAddress.AddressParseMode.Legacy);
+		return new Pop3Mailbox(address.Host, address.Port, settings.Protocol, timeout * 1000, settings.CertificateVerifier, settings.UserName, settings.Password);
+	}
+}
+
+/// <summary>
+/// A POP3 mailbox (the client's Pop3Mailbox): one folder, its messages by their unique IDs; deleted messages go when
+/// the session ends.
+/// </summary>
+internal sealed class Pop3Mailbox : IMailbox
+{
+	private Pop3 _pop3;
+	private Queue<MessageEntry> _messages;
+	private readonly Dictionary<string, int> _sequenceNumbers = new Dictionary<string, int>();
+
+	public Pop3Mailbox(string serverName, int port, string protocol, int timeout, ICertificateVerifier certificateVerifier, string userName, string password)
+	{
+		_pop3 = new Pop3();
+		_pop3.Timeout = timeout;
+		if (certificateVerifier != null)
+		{
+			_pop3.Settings.SslServerCertificateVerifier = certificateVerifier;
+		}
+		_pop3.Connect(serverName, port, protocol == "POP3-SSL" ? SslMode.Implicit : protocol == "POP3-TLS" ? SslMode.Explicit : SslMode.None);
+		_pop3.Login(userName, password);
+	}
+
+	public AccessMode SupportMask
+	{
+		get { return AccessMode.RandomAccess; }
+	}
+
+	public bool IsReady
+	{
+		get { return _pop3 != null; }
+	}
+
+	public FolderTree GetFolders()
+	{
+		FolderTree root = new FolderTree();
+		FolderTree inbox = root.CreateFolder("Inbox");
+		inbox.Key = "INBOX";
+		inbox.IsInboxFolder = true;
+		return root;
+	}
+
+	public object CreateFolder(object parentKey, string name)
+	{
+		throw new NotSupportedException();
+	}
+
+	public void SelectFolder(object key)
+	{
+		_messages = null;
+	}
+
+	public bool IsReadOnlyFolder
+	{
+		get { return false; }
+	}
+
+	public void CreateMessage(Stream stream, DateTime? internalDate)
+	{
+		throw new NotSupportedException();
+	}
+
+	public int EnumMessages(IMessageCallback callback)
+	{
+		_messages = new Queue<MessageEntry>();
+		foreach (Pop3MessageInfo info in _pop3.GetMessageList(Pop3ListFields.UniqueId))
+		{
+			_sequenceNumbers[info.UniqueId] = info.SequenceNumber;
+			using (MemoryStream headers = new MemoryStream())
+			{
+				_pop3.GetMessageHeaders(info.SequenceNumber, headers);
+				EmailValidator header = new EmailValidator { HeaderString = Encodings.Encoding.GetString(headers.ToArray()) };
+				_messages.Enqueue(new MessageEntry
+				{
+					Key = info.UniqueId,
+					DisplayName = header.Subject,
+					DateUtc = header.SupposedDate ?? DateTime.UtcNow,
+					NormalizedMessageID = HashHelper.NormalizeMessageID(header.GetRawFieldValue("Message-ID")),
+					NormalizedHeaderHash = StreamHelper.ComputeHash(headers.ToArray()),
+					IsRead = true,
+				});
+			}
+		}
+		return _messages.Count;
+	}
+
+	public MessageEntry NextMessage()
+	{
+		return _messages != null && _messages.Count != 0 ? _messages.Dequeue() : null;
+	}
+
+	public void GetMessage(object key, Stream stream)
+	{
+		_pop3.GetMessage(_sequenceNumbers[(string)key], stream);
+	}
+
+	public void DeleteMessage(object key)
+	{
+		_pop3.Delete(_sequenceNumbers[(string)key]);
+	}
+
+	public void Purge()
+	{
+	}
+
+	public void SetMessageStoreHint(object key, string storeHint)
+	{
+	}
+
+	public void CancelAsync()
+	{
+	}
+
+	public void Dispose()
+	{
+		if (_pop3 != null)
+		{
+			_pop3.Disconnect();
+			_pop3.Dispose();
+			_pop3 = null;
+		}
 	}
 }
 
@@ -376,4 +510,20 @@ internal sealed class OAuthCredentials : IMailboxAuthentication
 /// </summary>
 internal abstract class EwsCredentials
 {
+}
+
+/// <summary>
+/// EWS sign-in with a user name and password.
+/// </summary>
+internal sealed class EwsBasicCredentials : EwsCredentials
+{
+	public EwsBasicCredentials(string userName, string password)
+	{
+		UserName = userName;
+		Password = password;
+	}
+
+	public string UserName { get; }
+
+	public string Password { get; }
 }

@@ -15,3 +15,9 @@ global using ImportScope = global::LoginPrivileges;
 global using AuthenticationMode = global::AuthenticationType;
 // The Outlook.com profile reads the Outlook.com IMAP server's name from ServerSettings (OutlookComSettings).
 global using ServerSettings = global::OutlookComSettings;
+// Archive-wide constants (the catch-all archive's name) are Common's Encodings; the client calls them ArchiveNames.
+global using ArchiveDefaults = global::Encodings;
+// The mail client whose profile a ProfileMailbox reads (RalviRioContracts.cs calls it MailClientKind).
+global using ClientKind = global::MailClientKind;
+// Whether a host is Google Mail's IMAP server (the client's GoogleHostDetector, in the common library).
+global using GoogleServerCheck = global::GoogleHostDetector;

@@ -148,10 +148,10 @@ internal abstract class ImportProfileBase : SourceFolderProfile
 			context.SourceFoldersExclude = ExcludeSourceFolders.ToArray();
 			context.SourceFoldersAutoExclude = !DisableAutoExcludeSourceFolders;
 			context.FilterExcludeUnRead = this is IExcludeUnReadOption option && option.ExcludeUnReadSupported && this["excludeUnRead"] == "1";
-			if (this is IDateFilterable filter)
+			if (this is IDateFilterable)
 			{
-				context.FilterCutOffBeforeDateUtc = filter.CutOffBeforeDate?.ToUniversalTime() ?? VariableDateUtc(filter.CutOffBeforeDateVariable);
-				context.FilterCutOffDateUtc = filter.CutOffDate?.ToUniversalTime() ?? VariableDateUtc(filter.CutOffDateVariable);
+				context.FilterCutOffBeforeDateUtc = GetDate("cutOffBeforeDate")?.ToUniversalTime() ?? VariableDateUtc(this["cutOffBeforeDateVariable"]);
+				context.FilterCutOffDateUtc = GetDate("cutOffDate")?.ToUniversalTime() ?? VariableDateUtc(this["cutOffDateVariable"]);
 			}
 			if (this is IDeleteConditional deleting)
 			{

@@ -2,18 +2,12 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// A profile that imports only messages in a date range: after CutOffDate and before CutOffBeforeDate, each given as a
-/// date or as a variable (an interval back from now, DateIntervalFormatter).
+/// A profile that imports only messages in a date range: after its "cutOffDate" and before its "cutOffBeforeDate"
+/// property, each given as a date or as a variable ("...Variable": an interval back from now, DateIntervalFormatter).
+/// Not every such profile has properties for them (WindowsLiveMailImportProfile), so the worker reads the settings.
 /// </summary>
 internal interface IDateFilterable
 {
-	DateTime? CutOffDate { get; set; }
-
-	string CutOffDateVariable { get; set; }
-
-	DateTime? CutOffBeforeDate { get; set; }
-
-	string CutOffBeforeDateVariable { get; set; }
 }
 
 /// <summary>
