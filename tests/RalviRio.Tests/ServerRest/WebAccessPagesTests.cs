@@ -32,15 +32,12 @@ namespace RalviRio.Tests.ServerRest
 			public IHttpRequestProcessor GetHandler(string[] fpath, string[] vpath) => ResourceHandlerFactory.GetHandler(vpath.Length == 0 ? null : vpath[0], serviceClient);
 		}
 
-		private static HttpWebResponse Send(string url, string cookie, string form)
+		private static HttpWebResponse Send(string url, CookieContainer cookies, string form)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.AllowAutoRedirect = false;
 			request.Timeout = 60000;
-			if (cookie != null)
-			{
-				request.Headers[HttpRequestHeader.Cookie] = cookie;
-			}
+			request.CookieContainer = cookies;
 			if (form != null)
 			{
 				request.Method = "POST";
@@ -76,17 +73,16 @@ namespace RalviRio.Tests.ServerRest
 				string target = "https://example.org/help";
 				string derefer = root + "rest/derefer" + UrlValidator.Instance.ProtectAndRegisterUrl(target);
 
-				using (HttpWebResponse refused = Send(derefer, null, null))
+				var cookie = new CookieContainer();
+				using (HttpWebResponse refused = Send(derefer, cookie, null))
 				{
 					Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
 				}
 
-				string cookie;
-				using (HttpWebResponse login = Send(root + "login/", null, "u=admin&p=admin"))
+				using (HttpWebResponse login = Send(root + "login/", cookie, "u=admin&p=admin"))
 				{
 					Assert.Equal(HttpStatusCode.Found, login.StatusCode);
-					cookie = HandlerBase.CookieSessionID + "=" + login.Cookies[HandlerBase.CookieSessionID]?.Value;
-					Assert.NotEqual(HandlerBase.CookieSessionID + "=", cookie);
+					Assert.NotNull(login.Cookies[HandlerBase.CookieSessionID]);
 				}
 
 				using (HttpWebResponse redirect = Send(derefer, cookie, null))
