@@ -44,4 +44,9 @@ internal static partial class SR
 	public static string WebClientHintHeader => RalviRio.Web.SR.WebClientHintHeader;
 
 	public static string WebClientHintNote => RalviRio.Web.SR.WebClientHintNote;
+
+	// WebDavUnauthorizedException (the mailbox texts are RalviRio.Connectors.Mailboxes.SR's)
+	public static string WebDavAuthUnauthorized => RalviRio.Connectors.Mailboxes.SR.WebDavAuthUnauthorized;
+
+	public static string WebDavAuthUnauthorizedFBA => RalviRio.Connectors.Mailboxes.SR.WebDavAuthUnauthorizedFBA;
 }
