@@ -1433,8 +1433,8 @@ internal abstract class FileGroup2 : IDisposable
 					var record = new ArchivedMessageRecord();
 					record.Mid = reader.GetInt64(reader.GetOrdinal("MailID"));
 					record.Folder = _folderManager[reader.GetInt64(reader.GetOrdinal("FolderID"))];
-					record.MessageID = (string)reader["MessageID"];
-					record.HeaderHash = (string)reader["HeaderHash"];
+					record.MessageID = reader["MessageID"] as string;
+					record.HeaderHash = reader["HeaderHash"] as string;
 					record.DateUtc = (DateTime)reader["Date"];
 					record.ArchiveDateUtc = (DateTime)reader["ArcDate"];
 					record.Size = (long)reader["Size"];

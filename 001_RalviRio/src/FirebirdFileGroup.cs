@@ -520,7 +520,7 @@ internal sealed class FirebirdFileGroup : FileGroup2
 						msgInfo.Date = reader.GetDateTime(2);
 						msgInfo.ArcDate = reader.GetDateTime(3);
 						msgInfo.Flags = (MessageFlags)reader.GetInt32(4);
-						msgInfo.HeaderHash = reader.GetString(5);
+						msgInfo.HeaderHash = reader[5] as string;
 
 						messageList.Add(msgInfo);
 					}
@@ -559,9 +559,9 @@ internal sealed class FirebirdFileGroup : FileGroup2
 						info.ArcDate = reader.GetDateTime(2);
 						if (complete)
 						{
-							info.MessageID = reader.GetString(3);
+							info.MessageID = reader[3] as string;
 
-							info.HeaderHash = reader.GetString(4);
+							info.HeaderHash = reader[4] as string;
 
 							// Flags
 							info.Flags = (MessageFlags)reader.GetInt32(5);
@@ -620,8 +620,8 @@ internal sealed class FirebirdFileGroup : FileGroup2
 					archiveInfo.Mid = mid;
 					archiveInfo.Folder = this._folderManager[reader.GetInt64(0)];
 
-					archiveInfo.MessageID = (string)reader["MessageID"];
-					archiveInfo.HeaderHash = (string)reader["HeaderHash"];
+					archiveInfo.MessageID = reader["MessageID"] as string;
+					archiveInfo.HeaderHash = reader["HeaderHash"] as string;
 					archiveInfo.DateUtc = (DateTime)reader["Date"];
 					archiveInfo.ArcDateUtc = (DateTime)reader["ArcDate"];
 					archiveInfo.Size = (long)reader["Size"];

@@ -542,7 +542,7 @@ internal sealed class PostgresFileGroup:FileGroup2
 						ri.Date = dr.GetDateTime(2);
 						ri.ArcDate = dr.GetDateTime(3);
 						ri.Flags = (MessageFlags)dr.GetInt32(4);
-						ri.HeaderHash = dr.GetString(5);
+						ri.HeaderHash = dr[5] as string;
 						result.Add(ri);
 					}
 				}
@@ -583,8 +583,8 @@ internal sealed class PostgresFileGroup:FileGroup2
 						ri.ArcDate = dr.GetDateTime(2);
 						if (complete)
 						{
-							ri.MessageID = dr.GetString(3);
-							ri.HeaderHash = dr.GetString(4);
+							ri.MessageID = dr[3] as string;
+							ri.HeaderHash = dr[4] as string;
 							ri.Flags = (MessageFlags)dr.GetInt32(5);
 						}
 						result.Add(ri);
@@ -648,8 +648,8 @@ internal sealed class PostgresFileGroup:FileGroup2
 					archiveInfo.Gid = FileGroupID;
 					archiveInfo.Mid = mid;
 					archiveInfo.Folder = _folderManager[(long)dr["FolderID"]];
-					archiveInfo.MessageID = (string)dr["MessageID"];
-					archiveInfo.HeaderHash = (string)dr["HeaderHash"];
+					archiveInfo.MessageID = dr["MessageID"] as string;
+					archiveInfo.HeaderHash = dr["HeaderHash"] as string;
 					archiveInfo.DateUtc = (DateTime)dr["Date"];
 					archiveInfo.ArcDateUtc = (DateTime)dr["ArcDate"];
 					archiveInfo.Size = (long)dr["Size"];

@@ -509,7 +509,7 @@ internal sealed class SqlServerFileGroup : FileGroup2
                item.Date = reader.GetDateTime(2);
                item.ArcDate = reader.GetDateTime(3);
                item.Flags = (MessageFlags)reader.GetInt32(4);
-               item.HeaderHash = reader.GetString(5);
+               item.HeaderHash = reader[5] as string;
 
                ret.Add(item);
             }
@@ -550,8 +550,8 @@ internal sealed class SqlServerFileGroup : FileGroup2
 
                if (complete)
                {
-                  msg.MessageID = reader.GetString(3);
-                  msg.HeaderHash = reader.GetString(4);
+                  msg.MessageID = reader[3] as string;
+                  msg.HeaderHash = reader[4] as string;
                   msg.Flags = (MessageFlags)reader.GetInt32(5);
                }
 
@@ -606,8 +606,8 @@ internal sealed class SqlServerFileGroup : FileGroup2
                archiveInfo.Gid = this.FileGroupID;
                archiveInfo.Mid = mid;
                archiveInfo.Folder = _folderManager[(long)reader["FolderID"]];
-               archiveInfo.MessageID = (string)reader["MessageID"];
-               archiveInfo.HeaderHash = (string)reader["HeaderHash"];
+               archiveInfo.MessageID = reader["MessageID"] as string;
+               archiveInfo.HeaderHash = reader["HeaderHash"] as string;
                archiveInfo.DateUtc = (DateTime)reader["Date"];
                archiveInfo.ArcDateUtc = (DateTime)reader["ArcDate"];
                archiveInfo.Size = (long)reader["Size"];

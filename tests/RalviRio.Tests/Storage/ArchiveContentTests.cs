@@ -62,5 +62,37 @@ namespace RalviRio.Tests.Storage
                 try { Directory.Delete(directory, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
         }
+
+        [Fact]
+        public void AMessageWithoutMessageIdOrHeaderHashReadsBack()
+        {
+            EmbeddedFirebird.Use();
+            ComponentInitializer.Initialize();
+            FirebirdFileGroupRegistration.Initialize();
+            string directory = Path.Combine(Path.GetTempPath(), "RalviRioContent-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                ArchiveFileGroupManager.Create(directory, ProductType.Server, null, "recovery passphrase");
+                using (var store = ArchiveFileGroupManager.Open(directory, ProductType.Server, null, () => null, () => { }, null,
+                    "recovery passphrase", false, true))
+                {
+                    string mime = "From: alice@example.com\r\nTo: bob@example.com\r\nSubject: no id\r\n\r\nNo Message-ID here\r\n";
+                    var archived = store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(mime)),
+                        new[] { new ArchiveJob { Folder = "alice@example.com", DateUtc = new DateTime(2024, 3, 5) } }, null)[0];
+
+                    MessageArchiveInfo info;
+                    EmailValidator root;
+                    store.MessageRetrieve(archived.Gid, archived.Mid, false, false, out info, out root);
+                    Assert.Null(info.MessageID);
+                    Assert.Null(info.HeaderHash);
+                    using (var stream = store.MessageRetrieveMimeStream(archived.Gid, archived.Mid, false, false))
+                        Assert.Contains("No Message-ID here", Encoding.ASCII.GetString(stream.ToArray()));
+                }
+            }
+            finally
+            {
+                try { Directory.Delete(directory, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+            }
+        }
     }
 }
