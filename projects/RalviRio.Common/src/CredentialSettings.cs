@@ -6,30 +6,17 @@
 using System;
 using System.IO;
 using Newtonsoft.Json;
+using RalviRio.Common.Types;
 using Rebex.Security.Certificates;
 
 [JsonObject(MemberSerialization.OptIn)]
-internal sealed class Office365Credentials : CredentialSetting
+internal sealed class Office365Credentials : CredentialSettings
 {
 	[JsonProperty("tenantId")]
 	public string TenantId { get; set; }
 
 	[JsonProperty("applicationId")]
 	public string ApplicationId { get; set; }
-
-	[JsonProperty("certificate")]
-	private string CertificateData { get; set; }
-
-	public Certificate Certificate
-	{
-		get { return CertificateSettings.Load(CertificateData); }
-		set { CertificateData = CertificateSettings.Save(value); }
-	}
-
-	public override string Serialize()
-	{
-		return JsonConvert.SerializeObject(this);
-	}
 
 	public static Office365Credentials Deserialize(string serialized)
 	{
@@ -38,25 +25,36 @@ internal sealed class Office365Credentials : CredentialSetting
 }
 
 [JsonObject(MemberSerialization.OptIn)]
-internal sealed class SignedEnvelopeSettings : CredentialSetting
+internal sealed class SignedEnvelopeSettings : CredentialSettings
 {
-	[JsonProperty("certificate")]
-	private string CertificateData { get; set; }
-
-	public Certificate Certificate
-	{
-		get { return CertificateSettings.Load(CertificateData); }
-		set { CertificateData = CertificateSettings.Save(value); }
-	}
-
-	public override string Serialize()
-	{
-		return JsonConvert.SerializeObject(this);
-	}
-
 	public static SignedEnvelopeSettings Deserialize(string serialized)
 	{
 		return JsonConvert.DeserializeObject<SignedEnvelopeSettings>(serialized);
+	}
+}
+
+namespace RalviRio.Common.Types
+{
+	/// <summary>
+	/// The settings of a credential kind that holds a certificate (the contract's CredentialSettings; the dashboard
+	/// reads the certificate's expiry through it): the certificate as PFX data (Base64) in the "certificate" property.
+	/// </summary>
+	[JsonObject(MemberSerialization.OptIn)]
+	public abstract class CredentialSettings : CredentialSetting
+	{
+		[JsonProperty("certificate")]
+		protected string CertificateData { get; set; }
+
+		public Certificate Certificate
+		{
+			get { return CertificateSettings.Load(CertificateData); }
+			set { CertificateData = CertificateSettings.Save(value); }
+		}
+
+		public override string Serialize()
+		{
+			return JsonConvert.SerializeObject(this);
+		}
 	}
 }
 
