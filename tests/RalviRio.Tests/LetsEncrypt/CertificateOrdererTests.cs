@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
@@ -14,18 +13,9 @@ namespace RalviRio.Tests.LetsEncrypt
     [Collection("LetsEncrypt")]
     public class CertificateOrdererTests
     {
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         static CertificateOrderer Order(LetsEncryptAccount account, List<byte[]> newAccountKeys)
         {
-            int port = FreePort();
+            int port = TestHttp.FreePort();
             Certes.AcmeStandIn.Http01Port = port;
             return CertificateOrderer.OrderCertificateAsync(null, DeploymentEnvironment.Staging, account, (environment, key) => newAccountKeys.Add(key), port, "localhost")
                 .GetAwaiter().GetResult();

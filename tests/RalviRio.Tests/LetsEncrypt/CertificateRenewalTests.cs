@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
@@ -25,15 +24,6 @@ namespace RalviRio.Tests.LetsEncrypt
     [Collection("LetsEncrypt")]
     public class CertificateRenewalTests
     {
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>A self-signed certificate for the domain with its private key, valid for the given days.</summary>
         static X509Certificate2 Certificate(string domain, int days, out Org.BouncyCastle.X509.X509Certificate certificate)
         {
@@ -103,7 +93,7 @@ namespace RalviRio.Tests.LetsEncrypt
                 configuration.LetsEncryptEmailAddress = "postmaster@localhost";
                 configuration.LetsEncryptHostname = "localhost";
                 configuration.TlsCertificateThumbprint = old.Thumbprint;
-                configuration.EndpointLetsEncryptHTTP01Challenge.Port = FreePort();
+                configuration.EndpointLetsEncryptHTTP01Challenge.Port = TestHttp.FreePort();
                 Certes.AcmeStandIn.Http01Port = configuration.EndpointLetsEncryptHTTP01Challenge.GetEffectivePort();
                 ArgumentValidator.EmailAddress(configuration.LetsEncryptEmailAddress, "Lets Encrypt Email Address");
                 var account = new LetsEncryptAccount();

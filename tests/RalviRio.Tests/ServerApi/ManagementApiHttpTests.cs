@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -22,11 +21,7 @@ namespace RalviRio.Tests.ServerApi
         {
             using (var server = new RalviRio.Tests.Server.ServiceBehindLicenceCheck())
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                string prefix = "http://127.0.0.1:" + port + "/";
+                string prefix = "http://127.0.0.1:" + TestHttp.FreePort() + "/";
                 new HttpPrefixListener(new[] { prefix }, new ApiHandlerFactory(new ServiceAdapter(server.Service))).Start();
 
                 JObject answer = Invoke(prefix + "api/invoke/GetUsers", "admin", "admin");

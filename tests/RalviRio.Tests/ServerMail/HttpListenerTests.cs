@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace RalviRio.Tests.ServerMail
@@ -29,40 +28,16 @@ namespace RalviRio.Tests.ServerMail
 			}
 		}
 
-		private static int FreePort()
-		{
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			return port;
-		}
-
-		private static HttpWebResponse Get(string url)
-		{
-			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-			request.AllowAutoRedirect = false;
-			request.Timeout = 10000;
-			try
-			{
-				return (HttpWebResponse)request.GetResponse();
-			}
-			catch (WebException ex) when (ex.Response != null)
-			{
-				return (HttpWebResponse)ex.Response;
-			}
-		}
-
 		[Fact]
 		public void RequestsReachTheSelectedHandlerOrGetNotFound()
 		{
-			int port = FreePort();
+			int port = TestHttp.FreePort();
 			string root = "http://localhost:" + port + "/";
 			Selector selector = new Selector();
 			HttpPrefixListener listener = new HttpPrefixListener(new[] { root }, selector);
 			listener.Start();
 
-			using (HttpWebResponse response = Get(root + "go/a/b/c?x=1"))
+			using (HttpWebResponse response = TestHttp.Get(root + "go/a/b/c?x=1"))
 			{
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 				Assert.Equal("/app/", response.Headers["Location"]);
@@ -72,14 +47,14 @@ namespace RalviRio.Tests.ServerMail
 			// the handler path leaves out the first two segments
 			Assert.Equal(new[] { "b", "c" }, selector.LastVPath);
 
-			using (HttpWebResponse response = Get(root + "nothing/here"))
+			using (HttpWebResponse response = TestHttp.Get(root + "nothing/here"))
 			{
 				Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
 			}
 
 			// "m" paths are never served
 			selector.LastFPath = null;
-			using (HttpWebResponse response = Get(root + "m/go"))
+			using (HttpWebResponse response = TestHttp.Get(root + "m/go"))
 			{
 				Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
 			}

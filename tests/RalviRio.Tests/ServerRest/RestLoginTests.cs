@@ -1,6 +1,5 @@
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using RalviRio.Tests.Server;
@@ -16,15 +15,6 @@ namespace RalviRio.Tests.ServerRest
 	[Collection("EmbeddedFirebird")]
 	public class RestLoginTests
 	{
-		private static int FreePort()
-		{
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			return port;
-		}
-
 		private static (HttpStatusCode, string) Send(string method, string url, string token, string json)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -47,16 +37,7 @@ namespace RalviRio.Tests.ServerRest
 			{
 				request.ContentLength = 0;
 			}
-			HttpWebResponse response;
-			try
-			{
-				response = (HttpWebResponse)request.GetResponse();
-			}
-			catch (WebException ex) when (ex.Response != null)
-			{
-				response = (HttpWebResponse)ex.Response;
-			}
-			using (response)
+			using (HttpWebResponse response = TestHttp.Response(request))
 			using (var reader = new StreamReader(response.GetResponseStream()))
 			{
 				return (response.StatusCode, reader.ReadToEnd());
@@ -68,7 +49,7 @@ namespace RalviRio.Tests.ServerRest
 		{
 			using (var behindCheck = new ServiceBehindLicenceCheck())
 			{
-				string root = "http://localhost:" + FreePort() + "/" + JsonConfig.ApiRoutes.Endpoint + "/";
+				string root = "http://localhost:" + TestHttp.FreePort() + "/" + JsonConfig.ApiRoutes.Endpoint + "/";
 				var options = new Microsoft.Owin.Hosting.StartOptions();
 				options.Urls.Add(root);
 				using (Microsoft.Owin.Hosting.WebApp.Start(options, app => WebApiConfigurator.ConfigureWebApi(app, new ServiceAdapter(behindCheck.Service))))
