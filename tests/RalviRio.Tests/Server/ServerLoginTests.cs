@@ -7,14 +7,6 @@ using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Pkcs;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 using Xunit;
@@ -47,7 +39,7 @@ namespace RalviRio.Tests.Server
                     });
                     return response;
                 };
-                using (var server = new TcpServer(IPAddress.Loopback, 0, CreateCertificate(), service, invoke, null))
+                using (var server = new TcpServer(IPAddress.Loopback, 0, (X509Certificate2)CertificateFactory.CreateNewSelfSignedCertificate("localhost", 1), service, invoke, null))
                 {
                     server.Start();
 
@@ -93,30 +85,6 @@ namespace RalviRio.Tests.Server
             secondFactorRequired = ApiSerializer.Read<bool>(reader);
             ApiSerializer.Read<string>(reader);
             return sessionID;
-        }
-
-        /// <summary>A self-signed certificate for localhost with its private key (Mono has no CertificateRequest).</summary>
-        static X509Certificate2 CreateCertificate()
-        {
-            var generator = new RsaKeyPairGenerator();
-            generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
-            AsymmetricCipherKeyPair keyPair = generator.GenerateKeyPair();
-            var name = new X509Name("CN=localhost");
-            var certificateGenerator = new X509V3CertificateGenerator();
-            certificateGenerator.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
-            certificateGenerator.SetIssuerDN(name);
-            certificateGenerator.SetSubjectDN(name);
-            certificateGenerator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            certificateGenerator.SetNotAfter(DateTime.UtcNow.AddDays(1));
-            certificateGenerator.SetPublicKey(keyPair.Public);
-            var certificate = certificateGenerator.Generate(new Asn1SignatureFactory("SHA256WithRSA", keyPair.Private));
-            var pfx = new Pkcs12StoreBuilder().Build();
-            pfx.SetKeyEntry("server", new AsymmetricKeyEntry(keyPair.Private), new[] { new X509CertificateEntry(certificate) });
-            using (var stream = new MemoryStream())
-            {
-                pfx.Save(stream, "test".ToCharArray(), new SecureRandom());
-                return new X509Certificate2(stream.ToArray(), "test", X509KeyStorageFlags.Exportable);
-            }
         }
     }
 }

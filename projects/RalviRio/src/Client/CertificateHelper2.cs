@@ -62,19 +62,18 @@ internal static class CertificateHelper2
     }
 
     /// <summary>
-    /// The validation of an outside server's certificate: valid ones, or all when policy errors are ignored.
+    /// The validation of an outside server's certificate: Common's CertificateHelper decides.
     /// </summary>
     public static RemoteCertificateValidationCallback GetExternalRemoteCertificateValidationCallback(bool ignoreSslPolicyErrors)
     {
-        return (sender, certificate, chain, sslPolicyErrors) => ignoreSslPolicyErrors || sslPolicyErrors == SslPolicyErrors.None;
+        return CertificateHelper.GetExternalRemoteCertificateValidationCallback(ignoreSslPolicyErrors);
     }
 
     /// <summary>
-    /// The same decision for the mail library's connections (IMAP, POP3, SMTP): valid certificates, or all when policy
-    /// errors are ignored.
+    /// The same decision for the mail library's connections (IMAP, POP3, SMTP).
     /// </summary>
     public static Rebex.Net.ICertificateVerifier GetCertificateVerifier(bool ignoreSslPolicyErrors)
     {
-        return ignoreSslPolicyErrors ? Rebex.Net.CertificateVerifier.AcceptAll : Rebex.Net.CertificateVerifier.Default;
+        return CertificateHelper.GetCertificateVerifier(ignoreSslPolicyErrors);
     }
 }

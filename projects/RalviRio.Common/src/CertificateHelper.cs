@@ -2,7 +2,8 @@ using System.Net.Security;
 
 /// <summary>
 /// The validation of an outside web service's certificate (AppIntegrationClient, MaintenanceApiClient): valid
-/// certificates, or all when the profile says to ignore policy errors. The client's CertificateHelper2 decides the same.
+/// certificates, or all when the profile says to ignore policy errors. The client's CertificateHelper2 hands its
+/// outside servers' decisions to it.
 /// </summary>
 internal static class CertificateHelper
 {
