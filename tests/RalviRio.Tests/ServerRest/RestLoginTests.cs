@@ -77,7 +77,7 @@ namespace RalviRio.Tests.ServerRest
 		{
 			using (var behindCheck = new ServiceBehindLicenceCheck())
 			{
-				string root = "http://localhost:" + FreePort() + "/" + JsonConfig.ApiRoutes.Endpoint + "/";
+				string root = "http://localhost:" + TestHttp.FreePort() + "/" + JsonConfig.ApiRoutes.Endpoint + "/";
 				var options = new Microsoft.Owin.Hosting.StartOptions();
 				options.Urls.Add(root);
 				using (Microsoft.Owin.Hosting.WebApp.Start(options, app => WebApiConfigurator.ConfigureWebApi(app, new ServiceAdapter(behindCheck.Service))))

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using RalviRio.Tests.Server;
 using Xunit;
@@ -48,14 +47,7 @@ namespace RalviRio.Tests.ServerRest
 					s.Write(body, 0, body.Length);
 				}
 			}
-			try
-			{
-				return (HttpWebResponse)request.GetResponse();
-			}
-			catch (WebException ex) when (ex.Response != null)
-			{
-				return (HttpWebResponse)ex.Response;
-			}
+			return TestHttp.Response(request);
 		}
 
 		[Fact]
@@ -63,10 +55,7 @@ namespace RalviRio.Tests.ServerRest
 		{
 			using (var behindCheck = new ServiceBehindLicenceCheck())
 			{
-				TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-				l.Start();
-				int port = ((IPEndPoint)l.LocalEndpoint).Port;
-				l.Stop();
+				int port = TestHttp.FreePort();
 				ServiceClient2 client = new ServiceAdapter(behindCheck.Service);
 				new HttpPrefixListener(new[] { "http://localhost:" + port + "/" }, new LicensedRequests(client)).Start();
 				string root = "http://localhost:" + port + "/a/" + client.WebVersion + "/";
