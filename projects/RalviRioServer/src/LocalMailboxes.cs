@@ -100,6 +100,10 @@ internal sealed class EmlMailbox : IMailbox
 		{
 			if (_extensions.Any(e => file.EndsWith("." + e, StringComparison.OrdinalIgnoreCase)))
 			{
+				if (file.EndsWith(".msg", StringComparison.OrdinalIgnoreCase))
+				{
+					OutlookInstall.RequireOutlook2000OrHigher(); // an Outlook message file is converted through Outlook's MAPI
+				}
 				using (FileStream stream = File.OpenRead(file))
 				{
 					_messages.Enqueue(LocalMessages.ReadEntry(MimeMessage.Load(stream), file, File.GetLastWriteTimeUtc(file)));
