@@ -1,6 +1,5 @@
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using RalviRio.Tests.Server;
 using Xunit;
@@ -32,15 +31,12 @@ namespace RalviRio.Tests.ServerRest
 			public IHttpRequestProcessor GetHandler(string[] fpath, string[] vpath) => ResourceHandlerFactory.GetHandler(vpath.Length == 0 ? null : vpath[0], serviceClient);
 		}
 
-		private static HttpWebResponse Send(string url, string cookie, string form)
+		private static HttpWebResponse Send(string url, CookieContainer cookies, string form)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.AllowAutoRedirect = false;
 			request.Timeout = 60000;
-			if (cookie != null)
-			{
-				request.Headers[HttpRequestHeader.Cookie] = cookie;
-			}
+			request.CookieContainer = cookies;
 			if (form != null)
 			{
 				request.Method = "POST";
@@ -51,14 +47,7 @@ namespace RalviRio.Tests.ServerRest
 					s.Write(body, 0, body.Length);
 				}
 			}
-			try
-			{
-				return (HttpWebResponse)request.GetResponse();
-			}
-			catch (WebException ex) when (ex.Response != null)
-			{
-				return (HttpWebResponse)ex.Response;
-			}
+			return TestHttp.Response(request);
 		}
 
 		[Fact]
@@ -66,27 +55,23 @@ namespace RalviRio.Tests.ServerRest
 		{
 			using (var behindCheck = new ServiceBehindLicenceCheck())
 			{
-				TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-				l.Start();
-				int port = ((IPEndPoint)l.LocalEndpoint).Port;
-				l.Stop();
+				int port = TestHttp.FreePort();
 				ServiceClient2 client = new ServiceAdapter(behindCheck.Service);
 				new HttpPrefixListener(new[] { "http://localhost:" + port + "/" }, new LicensedRequests(client)).Start();
 				string root = "http://localhost:" + port + "/a/" + client.WebVersion + "/";
 				string target = "https://example.org/help";
 				string derefer = root + "rest/derefer" + UrlValidator.Instance.ProtectAndRegisterUrl(target);
 
-				using (HttpWebResponse refused = Send(derefer, null, null))
+				var cookie = new CookieContainer();
+				using (HttpWebResponse refused = Send(derefer, cookie, null))
 				{
 					Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
 				}
 
-				string cookie;
-				using (HttpWebResponse login = Send(root + "login/", null, "u=admin&p=admin"))
+				using (HttpWebResponse login = Send(root + "login/", cookie, "u=admin&p=admin"))
 				{
 					Assert.Equal(HttpStatusCode.Found, login.StatusCode);
-					cookie = HandlerBase.CookieSessionID + "=" + login.Cookies[HandlerBase.CookieSessionID]?.Value;
-					Assert.NotEqual(HandlerBase.CookieSessionID + "=", cookie);
+					Assert.NotNull(login.Cookies[HandlerBase.CookieSessionID]);
 				}
 
 				using (HttpWebResponse redirect = Send(derefer, cookie, null))
