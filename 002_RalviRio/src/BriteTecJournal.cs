@@ -311,12 +311,6 @@ public enum ActivationState
 }
 
 [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
-public enum RetentionDateType
-{
-	ArchiveDate,
-	MessageDate
-}
-
 public enum FileGroupProblem
 {
 	[ApiName("none")]
@@ -514,19 +508,6 @@ public enum MessageRequiredAction
 	MoveDone
 }
 
-[Flags]
-public enum RetentionPolicyError
-{
-	None = 0,
-	NoArchiveStores = 1,
-	ArchiveStoreDisabled = 2,
-	ArchiveStoreWriteProtected = 4,
-	ArchiveStoreNeedsUpgrade = 8,
-	ArchiveStoreError = 16,
-	IndexNeedsRebuild = 32,
-	InvalidSearchCriteria = 64,
-}
-
 public enum CompletionState
 {
 	[ApiName("running")]
@@ -560,13 +541,6 @@ public enum AuthenticationMode
 {
 	Integrated,
 	DirectoryServices,
-}
-
-public enum YesNoContract
-{
-	No,
-	Yes,
-	ContractExtensionRequired
 }
 
 enum UpdateResult
@@ -659,18 +633,6 @@ enum ClientType
 	/// </summary>
 	[ApiName("AuthenticationTest")]
 	AuthenticationTest
-}
-
-public enum OpenIdStatus
-{
-	[ApiName("NotFound")]
-	NotFound,
-	[ApiName("OpenIDConnectInProgress")]
-	OpenIDConnectInProgress,
-	[ApiName("OpenIDConnectFailed")]
-	OpenIDConnectFailed,
-	[ApiName("OpenIDAuthenticated")]
-	OpenIDAuthenticated
 }
 
 public enum OpenIdAuthenticationType

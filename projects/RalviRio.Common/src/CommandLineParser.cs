@@ -66,6 +66,14 @@ internal static class CommandLineParser
 	}
 
 	/// <summary>
+	/// A yes/no parameter: "true"/"false" (any case), defaultValue when missing or not such a value.
+	/// </summary>
+	public static bool ExtractOptionalParameterValue(string commandLine, string name, bool defaultValue)
+	{
+		return bool.TryParse(ExtractParameterValue(commandLine, name), out bool value) ? value : defaultValue;
+	}
+
+	/// <summary>
 	/// The arguments of a command line (quotes removed, escapes undone).
 	/// </summary>
 	public static List<string> Split(string commandLine)

@@ -53,7 +53,7 @@ public static class DateCalculator
 	/// <summary>
 	/// The period for display; with a negative number only the interval's name (e.g. for a list to choose from).
 	/// </summary>
-	public static string Format(DateInterval interval, int number)
+	public static string Format(this DateInterval interval, int number)
 	{
 		return number < 0 ? SR.DateIntervalName(interval) : SR.DateIntervalPeriod(number, interval);
 	}

@@ -34,6 +34,19 @@ public sealed class FileGroup
 	{
 		get { return RequestedState != FileGroupState.Disabled && Error == null; }
 	}
+
+	/// <summary>
+	/// The archive store for display: its name, type and where it is (server and database, or directory).
+	/// </summary>
+	public string GetDisplayText()
+	{
+		if (Properties == null)
+			return Name;
+		string location = Properties.Type == FileGroupProperties.TypeSQLServer || Properties.Type == FileGroupProperties.TypePostgreSQL
+			? Properties.ServerName + " / " + Properties.DatabaseName
+			: Properties.DatabasePath;
+		return Name + " (" + Properties.Type + ")" + (string.IsNullOrEmpty(location) ? string.Empty : ": " + location);
+	}
 }
 
 /// <summary>

@@ -74,4 +74,42 @@ public sealed class ProfileInfo
 			return dic;
 		}
 	}
+
+	/// <summary>
+	/// Set by the client while it sends a profile to be run with its password (cmd's archive/export commands). The JSON
+	/// above writes the settings in full either way: 001's Types.cs masks one setting when this is false, but that setting's
+	/// name is a hidden string (not decoded), so nothing is masked here.
+	/// </summary>
+	public bool IncludePasswordWhenSerializing { get; set; }
+
+	/// <summary>
+	/// Writes the profile (its JSON) for the clipboard.
+	/// </summary>
+	public void Serialize(System.IO.BinaryWriter writer)
+	{
+		writer.Write(JsonConvert.SerializeObject(this));
+		writer.Flush();
+	}
+
+	public static ProfileInfo Deserialize(System.IO.BinaryReader reader)
+	{
+		return JsonConvert.DeserializeObject<ProfileInfo>(reader.ReadString());
+	}
+
+	/// <summary>
+	/// Owners are compared only when both are known; equal or unknown owners leave it to the names (culture-sensitive,
+	/// case-insensitive), as 001's Types.cs compares them.
+	/// </summary>
+	public static int CompareByOwnerAndName(ProfileInfo x, ProfileInfo y)
+	{
+		if (x.Owner != null && y.Owner != null)
+		{
+			int ownerComp = string.Compare(x.Owner, y.Owner, System.StringComparison.CurrentCultureIgnoreCase);
+			if (ownerComp != 0)
+			{
+				return ownerComp;
+			}
+		}
+		return System.StringComparer.CurrentCultureIgnoreCase.Compare(x.Name, y.Name);
+	}
 }

@@ -13,6 +13,12 @@ public sealed class RetentionPolicy
 {
 	public const int MaximumRetentionPolicyCount = 9999;
 
+	/// <summary>
+	/// The longest period in years the client accepts (no value given: the largest three-digit count, far below the end
+	/// of the calendar that DateTime.AddYears reaches).
+	/// </summary>
+	public const int MaximumYears = 999;
+
 	[JsonProperty("name")]
 	public string Name { get; set; }
 
@@ -34,10 +40,23 @@ public sealed class RetentionPolicy
 
 	[JsonProperty("referenceDateType")]
 	[JsonConverter(typeof(StringEnumConverter))]
-	public ReferenceDateType ReferenceDateType { get; set; }
+	public ReferenceDateType? ReferenceDateType { get; set; }
 
 	[JsonProperty("delete")]
 	public bool Delete { get; set; }
+
+	/// <summary>
+	/// Writes the policy (its JSON) for the clipboard.
+	/// </summary>
+	public void Serialize(System.IO.BinaryWriter writer)
+	{
+		writer.Write(JsonConvert.SerializeObject(this));
+	}
+
+	public static RetentionPolicy Deserialize(System.IO.BinaryReader reader)
+	{
+		return JsonConvert.DeserializeObject<RetentionPolicy>(reader.ReadString());
+	}
 }
 
 /// <summary>
@@ -45,8 +64,8 @@ public sealed class RetentionPolicy
 /// </summary>
 public enum ReferenceDateType
 {
-	MessageDate,
-	ArchiveDate
+	ArchiveDate,
+	MessageDate
 }
 
 /// <summary>

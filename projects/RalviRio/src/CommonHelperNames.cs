@@ -33,3 +33,16 @@ global using ProfileGlobalProperties = global::GlobalPropertyStore;
 global using AddressList = global::ArgumentList;
 // The client calls Common's Encodings (shared archive constants) ArchiveNames.
 global using ArchiveNames = global::Encodings;
+// The client calls a worker's stored report (Common's WorkerResultReport) WorkerReport.
+global using WorkerReport = global::WorkerResultReport;
+// The client calls the dashboard's update notice (Common's UpdateAvailability; same values) YesNoContract.
+global using YesNoContract = global::UpdateAvailability;
+// The client calls a drive of the server on the dashboard (Common's DashboardDriveInfo) ServerDrive.
+global using ServerDrive = global::DashboardDriveInfo;
+// The client calls the retention policy date choice (Common's ReferenceDateType; same names) RetentionDateType.
+global using RetentionDateType = global::ReferenceDateType;
+// The client names the folder statistics of the archive without their namespace; an item is a FolderStatistic.
+global using FolderStatistics = RalviRio.Common.Types.FolderStatistics;
+global using FolderStatistic = RalviRio.Common.Types.FolderStatItem;
+// The client calls what keeps the retention policies from running (Common's RetentionPolicyErrors) RetentionPolicyError too.
+global using RetentionPolicyError = global::RetentionPolicyErrors;

@@ -20,3 +20,5 @@ global using aat = RalviRio.Common.IO.ContainerFile;
 global using aaf = CommonIO.CountingStream;
 global using UIHelpers = global::DisposeHelper;
 global using CountingStream = CommonIO.CountingStream;
+// The server calls the retention policy date choice (Common's ReferenceDateTranslator) DateSelector.
+global using DateSelector = global::ReferenceDateTranslator;

@@ -5,15 +5,5 @@ using RalviRio.Common.Types;
 /// </summary>
 internal static class DateRangeTypes
 {
-	public static readonly DateRangeType[] ValuesForStatusReports =
-	{
-		DateRangeType.Today,
-		DateRangeType.Yesterday,
-		DateRangeType.ThisWeek,
-		DateRangeType.LastWeek,
-		DateRangeType.ThisMonth,
-		DateRangeType.LastMonth,
-		DateRangeType.ThisYear,
-		DateRangeType.LastYear
-	};
+	public static readonly DateRangeType[] ValuesForStatusReports = DateRangeConverter.ValuesForStatusReports;
 }

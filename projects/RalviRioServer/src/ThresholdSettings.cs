@@ -3,6 +3,6 @@
 /// </summary>
 internal static class ThresholdSettings
 {
-	public const int SoonExpiringDaysLicense = 30;
-	public const int SoonExpiringDaysSupport = 30;
+	public const int SoonExpiringDaysLicense = RalviRio.Common.Constants.SoonExpiringDaysLicense;
+	public const int SoonExpiringDaysSupport = RalviRio.Common.Constants.SoonExpiringDaysSupport;
 }

@@ -20,6 +20,7 @@ using System.Windows.Forms;
 
 namespace RalviRio.Client
 {
+    using DashboardMessage = RalviRio.Controls.Dashboard.DashboardMessage;
     public class StartPage : RalviRio.Controls.MSUserControl, IHomepage, IPage2, IPage, IPageNotify
     {
         private EventHandler _goAbout;
@@ -188,7 +189,7 @@ namespace RalviRio.Client
                 buttonsToDisplay.Add(this.btnGoAdminTools);
             }
 
-            if (ClientContext.Current.UserInfo.Auth == AuthType.Database && (ClientContext.Current.UserEffectiveRights & UserRights.ChangePassword) == UserRights.ChangePassword)
+            if (ClientContext.Current.UserInfo.Auth == AuthenticationMode.Integrated && (ClientContext.Current.UserEffectiveRights & UserRights.ChangePassword) == UserRights.ChangePassword)
             {
                 if (ProductInfo.ProductType == ProductType.Server || (ProductInfo.ProductType == ProductType.ServiceProviderEdition && !(ClientContext.Current.UserName == "$archiveadmin" || ClientContext.Current.UserName == "$sysadmin")))
                 {
@@ -196,7 +197,7 @@ namespace RalviRio.Client
                 }
             }
 
-            if (ClientContext.Current.UsedAuthentication == AuthType.Database && ProductInfo.ProductType != ProductType.Home)
+            if (ClientContext.Current.UsedAuthentication == Authentication.AuthenticationMethod.Standard && ProductInfo.ProductType != ProductType.Home)
             {
                 buttonsToDisplay.Add(this.btnLogout);
             }

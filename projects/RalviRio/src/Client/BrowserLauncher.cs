@@ -35,6 +35,35 @@ internal static class BrowserLauncher
         }
     }
 
+    /// <summary>
+    /// Creates a shortcut on the user's desktop that starts the program with the arguments and returns its path: a
+    /// Windows shortcut (.lnk, through the Windows Script Host) where there is one, else a desktop entry (.desktop).
+    /// </summary>
+    public static string CreateShortcutOnDesktop(string name, string targetPath, string arguments)
+    {
+        string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+        if (string.IsNullOrEmpty(desktop))
+            desktop = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        Directory.CreateDirectory(desktop);
+        foreach (char c in Path.GetInvalidFileNameChars())
+            name = name.Replace(c, '_');
+        Type shellType = Type.GetTypeFromProgID("WScript.Shell");
+        if (shellType != null)
+        {
+            string path = Path.Combine(desktop, name + ".lnk");
+            object shell = Activator.CreateInstance(shellType);
+            object shortcut = ComHelper.ComInvoke(shell, "CreateShortcut", new object[] { path });
+            ComHelper.ComSet(shortcut, "TargetPath", targetPath);
+            ComHelper.ComSet(shortcut, "Arguments", arguments);
+            ComHelper.ComSet(shortcut, "WorkingDirectory", Path.GetDirectoryName(targetPath));
+            ComHelper.ComInvoke(shortcut, "Save", new object[0]);
+            return path;
+        }
+        string entry = Path.Combine(desktop, name + ".desktop");
+        File.WriteAllText(entry, "[Desktop Entry]\nType=Application\nName=" + name + "\nExec=mono \"" + targetPath + "\" " + arguments + "\n");
+        return entry;
+    }
+
     public static void OpenInNotepad(string path)
     {
         Process.Start(new ProcessStartInfo("notepad.exe", "\"" + path + "\"") { UseShellExecute = true });

@@ -20,7 +20,7 @@ internal static class ImageListFactory
 	/// </summary>
 	private static readonly Color InvalidBackgroundColor = Color.FromArgb(255, 220, 220);
 
-	public static ImageList CreateSmallImageList(IEnumerable<Image> images)
+	public static ImageList CreateSmallImageList(params Image[] images)
 	{
 		return CreateImageList(16, Padding.Empty, images);
 	}

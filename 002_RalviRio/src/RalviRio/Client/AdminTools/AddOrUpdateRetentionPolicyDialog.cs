@@ -430,7 +430,7 @@ namespace RalviRio.Client.AdminTools {
 			this.btnOk = new RalviRio.Controls.MSButton();
 			this.btnCancel = new RalviRio.Controls.MSButton();
 			this.edtRetentionPolicyPeriod = new RalviRio.Controls.MSTextBox();
-			this.localizer = new RalviRio.Client.AdminTools.FormLocalizer(this.components);
+			this.localizer = new RalviRio.FormLocalizer(this.components);
 			this.lblToBccCCC = new RalviRio.Controls.MSLabel();
 			this.lblFrom = new RalviRio.Controls.MSLabel();
 			this.edtSearchFrom = new RalviRio.Controls.MSTextBox();

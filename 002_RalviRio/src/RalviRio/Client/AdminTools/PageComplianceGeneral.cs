@@ -91,7 +91,7 @@ namespace RalviRio.Client.AdminTools
                 this.ResumeLayout();
             }
 
-            if (ProductInfo.ProductType != RalviRio.Client.Common.ProductType.MSE)
+            if (ProductInfo.ProductType != ProductType.Server)
             {
                 // Hide irrelevant sections
                 this.lblPasswordPolicyTitle.Visible = false;

@@ -33,6 +33,7 @@ using RalviRio.Common.Progress;
 using RalviRio.Client.ProfileWizards;
 using RalviRio.Client.Profiles;
 using RalviRio.Client.Home;
+using RalviRio.Client.ProfileConversion;
 
 #pragma warning disable CS0169 // field not used
 #pragma warning disable CS0414 // field assigned but never used

@@ -1215,10 +1215,37 @@ namespace RalviRio.Client.AdminTools {
         {
             get { return global::RalviRio.Client.AdminTools.StringResources.Keys.GetString(global::RalviRio.Client.AdminTools.StringResources.Keys.WorkerResultsProfilesFiltered); }
         }
+        public static string UseDifferentDirectories
+        {
+            get { return global::RalviRio.Client.AdminTools.StringResources.Keys.GetString(global::RalviRio.Client.AdminTools.StringResources.Keys.UseDifferentDirectories); }
+        }
+
+        public static string UseDifferentBaseDirectories
+        {
+            get { return global::RalviRio.Client.AdminTools.StringResources.Keys.GetString(global::RalviRio.Client.AdminTools.StringResources.Keys.UseDifferentBaseDirectories); }
+        }
+
+        public static string BaseDirectory
+        {
+            get { return global::RalviRio.Client.AdminTools.StringResources.Keys.GetString(global::RalviRio.Client.AdminTools.StringResources.Keys.BaseDirectory); }
+        }
+
+        public static string BaseDirectorySimple
+        {
+            get { return global::RalviRio.Client.AdminTools.StringResources.Keys.GetString(global::RalviRio.Client.AdminTools.StringResources.Keys.BaseDirectorySimple); }
+        }
 // AUTO-GENERATED CONTENT END
         
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
         public class Keys {
+            public const string UseDifferentDirectories = "UseDifferentDirectories";
+
+            public const string UseDifferentBaseDirectories = "UseDifferentBaseDirectories";
+
+            public const string BaseDirectory = "BaseDirectory";
+
+            public const string BaseDirectorySimple = "BaseDirectorySimple";
+
             public const string AdsSettingsBrowseBaseDNPrompt = "AdsSettingsBrowseBaseDNPrompt";
 
             public const string AdsSettingsBrowseBaseDNTitle = "AdsSettingsBrowseBaseDNTitle";

@@ -126,5 +126,11 @@ namespace RalviRio.Common
 		/// UTF-8 that writes no byte-order mark.
 		/// </summary>
 		public static readonly Encoding DefaultEncodingUtf8NoBom = new UTF8Encoding(false);
+
+		/// <summary>
+		/// How many days before the licence or the support contract ends the dashboard and the status report warn of it.
+		/// </summary>
+		public const int SoonExpiringDaysLicense = 30;
+		public const int SoonExpiringDaysSupport = 30;
 	}
 }

@@ -1,5 +1,8 @@
 // Contract types of 002's IRalviRioApi that stand in Common under their own namespaces (001's files).
-global using AuthenticationSessionState = RalviRio.Common.Communication.AuthenticationSessionState;
+// The client's AuthenticationSessionState is the sign-in state object (Common's AuthenticationSessionState3, what the
+// server's AuthenticationSessionGetState returns); its State enum is the one the client calls OpenIdStatus.
+global using AuthenticationSessionState = global::AuthenticationSessionState3;
+global using OpenIdStatus = RalviRio.Common.Communication.AuthenticationSessionState;
 global using RecoveryKey = RalviRio.Common.Security.RecoveryKey;
 global using FileGroupCollection = global::FileGroupList;
 global using RetentionPolicyCollection = global::RetentionPolicies;

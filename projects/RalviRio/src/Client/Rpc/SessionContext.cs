@@ -106,7 +106,7 @@ public interface SessionContext
 	void ProfileConnectorChange(long profileID, string connector, PropertyBag properties);
 	void ProfileChangeUserName(long profileID, string userName);
 	void ProfileDelete(long profileID);
-	ProfileList ProfileList(string userName, char? type);
+	ProfileList ProfileList(string userName, char? type = null);
 	ProfileStatus[] ProfileStatusList(string userName, char[] types);
 	ProfileInfo ProfileGetInfo(long profileID);
 	ObjectDictionary ProfileDict();
@@ -169,7 +169,7 @@ public interface SessionContext
 	void TerminalTest(Guid terminalID);
 	string TestWait(string input, int waitSeconds, int level);
 	void TestRpc(MSMemoryStream inputData, string inputDataHash, long outputCompressableBytes, long outputUncompressableBytes, out MSMemoryStream outputData, out string outputDataHash);
-	void UserAdd(string userName, string password, string distinguishedName, string fullName, bool isAdmin, UserRights rights, LoginPrivilege loginPrivileges, AuthenticationMode auth);
+	void UserAdd(string userName, string password, string userDomain, string fullName, bool admin, UserRights status, LoginPrivilege capabilities, AuthenticationMode authenticationType);
 	void UserDataDelete(string userName, string folder, string name);
 	string[] UserDataList(string userName, string folder);
 	string UserDataLoad(string userName, string folder, string name);

@@ -310,4 +310,12 @@ internal static class StringResources
 	public static string WizardTitleChangePassword => resourceManager.GetString("WizardTitleChangePassword", Culture);
 
 	public static string WizardTitleNewPassword => resourceManager.GetString("WizardTitleNewPassword", Culture);
+
+	public static string LicenseExpired => resourceManager.GetString("LicenseExpired", Culture);
+
+	public static string RebuildingSearchIndex => resourceManager.GetString("RebuildingSearchIndex", Culture);
+
+	public static string UpdatingSearchIndex => resourceManager.GetString("UpdatingSearchIndex", Culture);
+
+	public static string ImportCantBeRunAsAnyWinUser(string profileName, string profileOwner, string windowsUser) => string.Format(resourceManager.GetString("ImportCantBeRunAsAnyWinUser", Culture), profileName, profileOwner, windowsUser);
 }

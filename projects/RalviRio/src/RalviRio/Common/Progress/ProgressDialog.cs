@@ -140,6 +140,10 @@ namespace RalviRio.Common.Progress {
 			}
 		}
 
+		public static void Show(IWin32Window owner, ProgressDialogMethod method) {
+			Show(owner, null, ProgressFlags.None, method);
+		}
+
 		public static void Show(IWin32Window owner, ProgressFlags flags, ProgressDialogMethod method) {
 			Show(owner, null, flags, method);
 		}

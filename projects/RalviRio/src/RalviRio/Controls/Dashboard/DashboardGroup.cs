@@ -59,6 +59,38 @@ namespace RalviRio.Controls.Dashboard
             return AddMessage((Image)null, message.Text, onClick);
         }
 
+        /// <summary>
+        /// The advertisement banner of the start page: the image with the link's description; a click opens the link in the
+        /// web browser. The image is added to components so that it is disposed with the page.
+        /// </summary>
+        public DashboardMessage AddAdBannerRow(System.ComponentModel.IContainer components, Image image, string linkDescription, string linkUrl)
+        {
+            EventHandler onClick = null;
+            if (!string.IsNullOrEmpty(linkUrl))
+                onClick = delegate { BrowserLauncher.OpenInWebBrowser(linkUrl, false); };
+            var message = AddMessage(image, linkDescription, onClick);
+            if (components != null && image != null)
+                components.Add(new ImageHolder(image));
+            return message;
+        }
+
+        private sealed class ImageHolder : System.ComponentModel.Component
+        {
+            private readonly Image _image;
+
+            public ImageHolder(Image image)
+            {
+                _image = image;
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                    _image.Dispose();
+                base.Dispose(disposing);
+            }
+        }
+
         protected override void OnLayout(LayoutEventArgs e)
         {
             _headingLabel.Location = new Point(Context.GetColumnPadding(0) / 2, 0);

@@ -6,7 +6,7 @@ using System.IO;
 using RalviRio.Common.Communication;
 using RalviRio.Core;
 
-internal sealed class AuthenticationSessionState3
+public sealed class AuthenticationSessionState3
 {
 	public AuthenticationSessionState State { get; set; }
 

@@ -1,7 +1,0 @@
-using RalviRio.Common.Types;
-/// <summary>
-/// A value of the server's session contract (IRalviRioApi) as the client receives it.
-/// </summary>
-public class WorkerReport
-{
-}
