@@ -8,7 +8,7 @@ using RalviRio.Common.Types;
 
 public sealed class Credential
 {
-	public long CredentialId { get; set; }
+	public long? CredentialId { get; set; }
 
 	public CredentialType Type { get; set; }
 

@@ -33,4 +33,12 @@ public sealed class DebugLogFile : DebugLogWriter
 			System.IO.File.AppendAllText(PhysicalPath, line + Environment.NewLine);
 		}
 	}
+
+	/// <summary>
+	/// Ends the log (each line is appended and the file closed again, so nothing stays open).
+	/// </summary>
+	public void Close()
+	{
+		Dispose();
+	}
 }

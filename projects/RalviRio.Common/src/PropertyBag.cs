@@ -42,6 +42,14 @@ public class PropertyBag
 		values.Clear();
 	}
 
+	/// <summary>
+	/// The value, or defaultValue when there is none.
+	/// </summary>
+	public string Get(string name, string defaultValue)
+	{
+		return this[name] ?? defaultValue;
+	}
+
 	public string ReadString(string name)
 	{
 		return this[name];

@@ -46,3 +46,7 @@ global using FolderStatistics = RalviRio.Common.Types.FolderStatistics;
 global using FolderStatistic = RalviRio.Common.Types.FolderStatItem;
 // The client calls what keeps the retention policies from running (Common's RetentionPolicyErrors) RetentionPolicyError too.
 global using RetentionPolicyError = global::RetentionPolicyErrors;
+// The client calls a credential's settings (Common's CredentialSetting, what CredentialChangeSettings takes) CredentialSettings.
+global using CredentialSettings = global::CredentialSetting;
+// The client calls a set of named values (Common's PropertyBag) PropertySet, as 001's Types.cs does.
+global using PropertySet = global::PropertyBag;

@@ -25,7 +25,7 @@ namespace RalviRio.Tests.ServerMail
 			public server::OpenIdAuthenticationResult AuthenticationSessionAuthenticateOpenID(MSBinaryString sessionId, string code) => throw NotAsked();
 			public server::OpenIdAuthenticationResult AuthenticationSessionAuthenticateOpenID(MSBinaryString sessionId, string idToken, string authorizationCode) => throw NotAsked();
 			public server::OpenIdAuthenticationResult AuthenticationSessionOpenIDFailed(MSBinaryString sessionId, string error, string errorDescription) => throw NotAsked();
-			public server::AuthenticationSessionState3 AuthenticationSessionState(MSBinaryString sessionId, bool keepSession) => throw NotAsked();
+			public AuthenticationSessionState3 AuthenticationSessionState(MSBinaryString sessionId, bool keepSession) => throw NotAsked();
 			public string AuthenticationSessionGetProviderRedirect(server::OpenIdState openIDState) => throw NotAsked();
 			public AuthenticationType2 UserGetAuthenticationType(string username) => throw NotAsked();
 			public bool UnlockSessionWithMfaCode(server::RemoteClientInfo remoteInfo, MSBinaryString sessionID, string mfaCode, bool requestTrustedDeviceToken, out string trustedDeviceToken) => throw NotAsked();

@@ -51,6 +51,22 @@ internal sealed class ServerConnection : Authentication
 
     public string UserName { get; private set; }
 
+    /// <summary>
+    /// The server the session is connected to (name[:port]), as the credential store names it.
+    /// </summary>
+    public string ConnectedTo
+    {
+        get { return HostAndPort; }
+    }
+
+    /// <summary>
+    /// The server as the user gave it at sign-in (name[:port]), for command lines that connect again.
+    /// </summary>
+    public string OriginalHostAndPort
+    {
+        get { return HostAndPort; }
+    }
+
     public string InstanceName { get; }
 
     public bool IsLocal { get; }

@@ -672,7 +672,7 @@ namespace RalviRio.Common.DebugUI
 		private void ExportToFile(FolderNode folder, bool recursive)
 		{
 			string path;
-			using (SaveFileDialog fd = new SaveFileDialog())
+			using (System.Windows.Forms.SaveFileDialog fd = new System.Windows.Forms.SaveFileDialog())
 			{
 				fd.Filter = "Text Files (*.txt)|*.txt";
 				if (fd.ShowDialog(this) != DialogResult.OK)

@@ -3636,13 +3636,13 @@ internal sealed class ApiServiceAdapter : SessionContext
 		}
 	}
 
-	void SessionContext.CredentialChangeSettings(long credentialID, CredentialSettings setting)
+	void SessionContext.CredentialChangeSettings(long credentialID, CredentialSetting setting)
 	{
 		using (MSMemoryStream requestStream = new MSMemoryStream())
 		{
 			BinaryWriter writer = new BinaryWriter(requestStream);
 			ApiSerializer.Write<long>(writer, credentialID);
-			ApiSerializer.Write<CredentialSettings>(writer, setting);
+			ApiSerializer.Write<CredentialSetting>(writer, setting);
 			writer.Flush();
 			using (Stream responseStream = _dispatch("CredentialChangeSettings", requestStream))
 			{

@@ -227,7 +227,7 @@ public interface SessionContext
 	Credential CredentialGet(long credentialID);
 	Credential CredentialAdd(Credential credential);
 	void CredentialChangeDescription(long credentialID, string description);
-	void CredentialChangeSettings(long credentialID, CredentialSettings setting);
+	void CredentialChangeSettings(long credentialID, CredentialSetting setting);
 	void CredentialDelete(long credentialID);
 	AuthenticationSessionState AuthenticationSessionGetState(MSBinaryString sessionId);
 }

@@ -72,4 +72,6 @@ internal static class SRCompliance
 	public static string PasswordPolicyEnable => resourceManager.GetString("PasswordPolicyEnable", Culture);
 
 	public static string PasswordPolicyEnabled => resourceManager.GetString("PasswordPolicyEnabled", Culture);
+
+	public static string ConfirmChangeAuditing => resourceManager.GetString("ConfirmChangeAuditing", Culture);
 }

@@ -23,9 +23,21 @@ namespace RalviRio.Controls {
 		public bool CueBannerShowWhenFocused { get; set; }
 
 		/// <summary>
-		/// Whether a multi-line box drops its inner margins.
+		/// Drops the inner left and right margins of a multi-line box (EM_SETMARGINS; Windows only, elsewhere the box
+		/// keeps its margins).
 		/// </summary>
-		public bool RemoveMultilineMargins { get; set; }
+		public void RemoveMultilineMargins() {
+			if (System.Environment.OSVersion.Platform == System.PlatformID.Win32NT) {
+				SendMessage(Handle, EM_SETMARGINS, (System.IntPtr)(EC_LEFTMARGIN | EC_RIGHTMARGIN), System.IntPtr.Zero);
+			}
+		}
+
+		private const int EM_SETMARGINS = 0xD3;
+		private const int EC_LEFTMARGIN = 1;
+		private const int EC_RIGHTMARGIN = 2;
+
+		[System.Runtime.InteropServices.DllImport("user32.dll")]
+		private static extern System.IntPtr SendMessage(System.IntPtr hWnd, int msg, System.IntPtr wParam, System.IntPtr lParam);
 
 		/// <summary>
 		/// The trimmed text, or null when it is empty.

@@ -82,6 +82,10 @@ namespace RalviRio.Controls {
 			return SelectedIndices.Cast<int>().ToArray();
 		}
 
+		public void SetSelectedIndices(System.Collections.Generic.IEnumerable<int> indices) {
+			SetSelectedIndices(System.Linq.Enumerable.ToArray(indices));
+		}
+
 		public void SetSelectedIndices(int[] indices) {
 			_updating = true;
 			try {

@@ -91,6 +91,11 @@ namespace RalviRio.Common.Types
             }
         }
 
+        public void SetChildFolders(System.Collections.Generic.IEnumerable<FolderTreeNode> childFolders)
+        {
+            SetChildFolders(System.Linq.Enumerable.ToArray(childFolders));
+        }
+
         public void SetChildFolders(FolderTreeNode[] childFolders)
         {
             ChildFolders = childFolders;

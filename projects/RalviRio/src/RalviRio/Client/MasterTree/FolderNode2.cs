@@ -47,4 +47,12 @@ public sealed class FolderNode2 : ITreeNodeInfo
 			return _children;
 		}
 	}
+
+	/// <summary>
+	/// Forgets the child nodes, so that they are built again from the folder's subfolders (after a subfolder was added).
+	/// </summary>
+	public void ResetChildren()
+	{
+		_children = null;
+	}
 }
