@@ -1,9 +1,12 @@
 using System.Windows.Forms;
 using Rebex.Security.Certificates;
 
+namespace RalviRio.Client.CredentialManager;
+
 /// <summary>
 /// The Microsoft 365 credential dialog's certificate work: a new self-signed certificate (Common's CertificateFactory)
-/// and saving its public part as a .cer file the user uploads to the app registration.
+/// and saving its public part as a .cer file the user uploads to the app registration. (Common's CertificateHelper, the
+/// outside servers' certificate decisions, is the one the rest of the client names.)
 /// </summary>
 internal static class CertificateHelper
 {
