@@ -8,6 +8,8 @@ using System.Net.Security;
 using System.Web;
 using RalviRio;
 using RalviRio.Core;
+// The client has its own ExchangeVersion class (a server version number): the API's enum by its full name.
+using EwsVersion = Microsoft.Exchange.WebServices.Data.ExchangeVersion;
 
 internal sealed class ExchangeAutodiscover : IExchangeAutoDiscover
 {
@@ -35,7 +37,7 @@ internal sealed class ExchangeAutodiscover : IExchangeAutoDiscover
 			throw new ArgumentNullException("credentials");
 		}
 		Logger.Info("Exchange Autodiscover will be performed with emailAddress = '$'.", emailAddress);
-		ExchangeService exchangeService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
+		ExchangeService exchangeService = new ExchangeService(EwsVersion.Exchange2007_SP1);
 		exchangeService.Credentials = credentials;
 		exchangeService.TraceEnabled = true;
 		exchangeService.TraceEnablePrettyPrinting = true;
@@ -84,7 +86,7 @@ internal sealed class ExchangeAutodiscover : IExchangeAutoDiscover
 		}
 	}
 
-	private AutodiscoverService CreateAutodiscoverService(ExchangeVersion exchangeVersion, string autoDiscoverDomainName, ExchangeCredentials credentials, bool enableScpLookup, RemoteCertificateValidationCallback remoteCertificateValidationCallback)
+	private AutodiscoverService CreateAutodiscoverService(EwsVersion exchangeVersion, string autoDiscoverDomainName, ExchangeCredentials credentials, bool enableScpLookup, RemoteCertificateValidationCallback remoteCertificateValidationCallback)
 	{
 		AutodiscoverService autodiscoverService = new AutodiscoverService(exchangeVersion);
 		autodiscoverService.TraceEnabled = true;
@@ -153,7 +155,7 @@ internal sealed class ExchangeAutodiscover : IExchangeAutoDiscover
 			{
 				Logger.Info("Trying auto-discover without pre-defined domain name.");
 			}
-			AutodiscoverService service = CreateAutodiscoverService(ExchangeVersion.Exchange2013, autoDiscoverDomainName, credentials, enableScpLookup, remoteCertificateValidationCallback);
+			AutodiscoverService service = CreateAutodiscoverService(EwsVersion.Exchange2013, autoDiscoverDomainName, credentials, enableScpLookup, remoteCertificateValidationCallback);
 			Logger.Info("Sending public folder auto-discover requests for user mailbox '" + emailAddress + "' ...");
 			if (TryGetUserSettings(service, emailAddress, UserSettingName.PublicFolderInformation, out anchorMailbox) && TryGetUserSettings(service, anchorMailbox, UserSettingName.InternalRpcClientServer, out publicFolderMailbox))
 			{
@@ -209,10 +211,10 @@ internal sealed class ExchangeAutodiscover : IExchangeAutoDiscover
 				Logger.Info("Trying auto-discover without pre-defined domain name.");
 			}
 			mailboxSmtpAddress = null;
-			ExchangeVersion exchangeVersion = ExchangeVersion.Exchange2007_SP1;
+			EwsVersion exchangeVersion = EwsVersion.Exchange2007_SP1;
 			if (isMicrosoft365)
 			{
-				exchangeVersion = ExchangeVersion.Exchange2013;
+				exchangeVersion = EwsVersion.Exchange2013;
 				publicFolderMailboxId = "ExchangeGuid+" + publicFolderMailboxId;
 			}
 			Logger.Info("Sending auto-discover request for public folder mailbox ID '" + publicFolderMailboxId + "' ...");

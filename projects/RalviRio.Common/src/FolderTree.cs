@@ -28,15 +28,12 @@ public sealed class FolderTree
     }
 
     /// <summary>
-    /// A folder added to the parent's child folders (none without a parent).
+    /// A folder below the parent; the callers add it to the parent's child folders themselves (they all do, so adding it
+    /// here too listed every folder twice).
     /// </summary>
     public FolderTree(string name, object key, FolderTree parent) : this(name, key)
     {
-        if (parent != null)
-        {
-            Parent = parent;
-            parent.Folders.Add(this);
-        }
+        Parent = parent;
     }
 
     public string Name { get; set; }
@@ -182,6 +179,34 @@ public sealed class FolderTree
     public void Sort(bool recursive)
     {
         Sort((a, b) => string.Compare(a.DisplayText, b.DisplayText, StringComparison.CurrentCultureIgnoreCase), recursive);
+    }
+
+    /// <summary>
+    /// Marks every folder below an auto-excluded folder auto-excluded too.
+    /// </summary>
+    public void RecursiveHandDownIsAutoExcluded()
+    {
+        foreach (FolderTree folder in Folders)
+        {
+            if (IsAutoExcluded)
+            {
+                folder.IsAutoExcluded = true;
+            }
+            folder.RecursiveHandDownIsAutoExcluded();
+        }
+    }
+
+    /// <summary>
+    /// Removes the folders below this one that have no key (the mailbox cannot open them) and no folder with a key below
+    /// them; a folder without a key stays where it leads to folders with one.
+    /// </summary>
+    public void RecursiveRemoveFoldersWithoutKey()
+    {
+        foreach (FolderTree folder in Folders)
+        {
+            folder.RecursiveRemoveFoldersWithoutKey();
+        }
+        Folders.RemoveAll(folder => folder.Key == null && folder.Folders.Count == 0);
     }
 
     public void Sort(Comparison<FolderTree> comparison, bool sortFolders)

@@ -38,6 +38,22 @@ namespace App.Ranges
 			}
 		}
 
+		/// <summary>
+		/// Base64 of the stream's rest on one line (no CR LF), as an XML element's content wants it (EWS CreateItem's MimeContent).
+		/// </summary>
+		public static void DirectEncodeWithoutCRLF(Stream fromStream, Stream toStream)
+		{
+			Base64Stream encoder = new Base64Stream(toStream, 0);
+			try
+			{
+				StreamCopier.CopyTo(fromStream, encoder);
+			}
+			finally
+			{
+				encoder.Close();
+			}
+		}
+
 		public override Int64 GetEncodedLength(Stream fromStream)
 		{
 			return GetEncodedLength(fromStream.Length);
