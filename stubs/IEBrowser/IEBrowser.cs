@@ -117,8 +117,33 @@ namespace IStaySharp.WebBrowser
         }
     }
 
+    /// <summary>
+    /// Internet Explorer's commands (OLECMDID) the viewer asks for.
+    /// </summary>
+    public enum Command
+    {
+        Print = 6,
+        PrintPreview = 7,
+        Copy = 12,
+        SelectAll = 17,
+    }
+
+    /// <summary>
+    /// How a command runs (OLECMDEXECOPT).
+    /// </summary>
+    public enum CommandOptions
+    {
+        DoDefault = 0,
+        PromptUser = 1,
+        DontPromptUser = 2,
+    }
+
     public class IEBrowser : Control
     {
+        // OLECMDF: the command is supported, and enabled
+        private const int CommandSupported = 1;
+        private const int CommandEnabled = 2;
+
         private readonly TextBox view = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill, BorderStyle = BorderStyle.None };
         private IEBrowserSiteBase site;
         private BrowserDocument document;
@@ -166,6 +191,69 @@ namespace IStaySharp.WebBrowser
         internal void ShowDocumentText(string text)
         {
             view.Text = text;
+        }
+
+        /// <summary>
+        /// Whether the command can run now (OLECMDF flags): Copy with text selected, Select all and printing always.
+        /// </summary>
+        public int QueryStatusWB(Command command)
+        {
+            switch (command)
+            {
+                case Command.Copy:
+                    return CommandSupported | (view.SelectionLength > 0 ? CommandEnabled : 0);
+                case Command.SelectAll:
+                case Command.Print:
+                case Command.PrintPreview:
+                    return CommandSupported | CommandEnabled;
+                default:
+                    return 0;
+            }
+        }
+
+        public void ExecWB(Command command, CommandOptions options)
+        {
+            switch (command)
+            {
+                case Command.Copy:
+                    if (view.SelectionLength > 0)
+                        Clipboard.SetText(view.SelectedText);
+                    break;
+                case Command.SelectAll:
+                    view.SelectAll();
+                    break;
+                case Command.Print:
+                case Command.PrintPreview:
+                    ShowPrintPreviewDialog();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The print preview of the document's text.
+        /// </summary>
+        public void ShowPrintPreviewDialog()
+        {
+            string[] lines = view.Lines;
+            int next = 0;
+            using (var printDocument = new System.Drawing.Printing.PrintDocument())
+            using (var font = new System.Drawing.Font("Courier New", 10f))
+            using (var dialog = new PrintPreviewDialog { Document = printDocument })
+            {
+                printDocument.BeginPrint += (sender, e) => next = 0;
+                printDocument.PrintPage += (sender, e) =>
+                {
+                    float y = e.MarginBounds.Top;
+                    float lineHeight = font.GetHeight(e.Graphics);
+                    while (next < lines.Length && y + lineHeight <= e.MarginBounds.Bottom)
+                    {
+                        e.Graphics.DrawString(lines[next++], font, System.Drawing.Brushes.Black, e.MarginBounds.Left, y);
+                        y += lineHeight;
+                    }
+                    e.HasMorePages = next < lines.Length;
+                };
+                dialog.ShowDialog(FindForm());
+            }
         }
 
         /// <summary>

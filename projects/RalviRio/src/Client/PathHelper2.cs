@@ -11,6 +11,12 @@ internal static class PathHelper2
 {
 	private static readonly char[] InvalidFolderChars = "<>\"|?*".ToCharArray();
 
+	/// <summary>
+	/// The characters a file or folder name on Windows must not contain (control characters and &lt;&gt;:"/\|?*), which
+	/// exported folder names are escaped for.
+	/// </summary>
+	public static readonly char[] InvalidChars = "<>:\"/\\|?*".ToCharArray().Concat(Enumerable.Range(0, 32).Select(i => (char)i)).ToArray();
+
 	public static bool IsValidFolderChar(char c)
 	{
 		return !char.IsControl(c) && Array.IndexOf(InvalidFolderChars, c) < 0;

@@ -10,6 +10,21 @@ namespace RalviRio.Common
 			get { return "Server does not support Windows authentication"; }
 		}
 
+		internal static string RecoveryPassphrase
+		{
+			get { return "Recovery passphrase"; }
+		}
+
+		internal static string RecoveryPassphraseNoOverwrite(string appName)
+		{
+			return "Recovery passphrase no overwrite: " + appName;
+		}
+
+		internal static string RecoveryPassphrasePrintout(string identifier, string passphrase)
+		{
+			return "Recovery passphrase printout" + System.Environment.NewLine + identifier + System.Environment.NewLine + passphrase + System.Environment.NewLine;
+		}
+
 		internal static string DateIntervalName(RalviRio.Common.Types.DateInterval interval)
 		{
 			return "Date interval " + interval.ToString().ToLowerInvariant();

@@ -91,6 +91,24 @@ namespace RalviRio.Common.Types
             }
         }
 
+        /// <summary>
+        /// The folder and its loaded subfolders as a folder tree (names only; no keys).
+        /// </summary>
+        public FolderTree ToGenericFolder()
+        {
+            var folder = new FolderTree(Name);
+            if (ChildFolders != null)
+            {
+                foreach (FolderTreeNode child in ChildFolders)
+                {
+                    FolderTree childFolder = child.ToGenericFolder();
+                    childFolder.Parent = folder;
+                    folder.Folders.Add(childFolder);
+                }
+            }
+            return folder;
+        }
+
         public void SetChildFolders(System.Collections.Generic.IEnumerable<FolderTreeNode> childFolders)
         {
             SetChildFolders(System.Linq.Enumerable.ToArray(childFolders));
