@@ -346,7 +346,7 @@ internal sealed class MapiMailbox : IMessageStore, IDisposable
 				mailInfo.DateUtc = DateTime.UtcNow;
 		}
 
-        MapiMessageFlag flags = row.MessageFlags;
+        MapiMessageFlag flags = (MapiMessageFlag)row.MessageFlags;
         mailInfo.IsRead = (flags & MapiMessageFlag.mmfRead) == MapiMessageFlag.mmfRead;
         mailInfo.IsFlaggedOrFollowUpRequired = row.IsFollowUpRequired;
 

@@ -246,6 +246,19 @@ internal enum RalviRioFolderType
     msfServerFailures = 14,
     msfJunkEmail = 15,
     msfRSSFeeds = 16,
+    // The names MapiMailbox gives three of the folders above, and the special folders of later Outlook versions
+    // (numbered on from the last, as no values are given).
+    msfOutBox = msfOutbox,
+    msfSentItems = msfSentMail,
+    msfDeletedItems = msfWastebasket,
+    msfReminders = 17,
+    msfConversationActionSettings = 18,
+    msfIMContactList = 19,
+    msfQuickContacts = 20,
+    msfConversationHistory = 21,
+    msfRecipientCache = 22,
+    msfGlobalAddressList = 23,
+    msfPeopleCentricConversationBuddies = 24,
 }
 
 internal interface IMapiStoreProvider

@@ -177,6 +177,33 @@ public sealed class FolderTree
     }
 
     /// <summary>
+    /// Drops the folders below this one that have no key (nothing to open) and no folder with a key below them.
+    /// </summary>
+    public void RecursiveRemoveFoldersWithoutKey()
+    {
+        foreach (FolderTree folder in Folders)
+        {
+            folder.RecursiveRemoveFoldersWithoutKey();
+        }
+        Folders.RemoveAll(f => f.Key == null && f.Folders.Count == 0);
+    }
+
+    /// <summary>
+    /// Marks every folder below an auto-excluded folder as auto-excluded too.
+    /// </summary>
+    public void RecursiveHandDownIsAutoExcluded()
+    {
+        foreach (FolderTree folder in Folders)
+        {
+            if (IsAutoExcluded)
+            {
+                folder.IsAutoExcluded = true;
+            }
+            folder.RecursiveHandDownIsAutoExcluded();
+        }
+    }
+
+    /// <summary>
     /// Orders the child folders by display text (case ignored), and with recursive their children too.
     /// </summary>
     public void Sort(bool recursive)

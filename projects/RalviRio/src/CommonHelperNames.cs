@@ -50,3 +50,5 @@ global using RetentionPolicyError = global::RetentionPolicyErrors;
 global using CredentialSettings = global::CredentialSetting;
 // The client calls a set of named values (Common's PropertyBag) PropertySet, as 001's Types.cs does.
 global using PropertySet = global::PropertyBag;
+// The client calls the program's build environment (MSEnv.Environment_) ProductEnvironment.
+global using ProductEnvironment = RalviRio.Core.MSEnv.Environment_;
