@@ -9,7 +9,7 @@ internal sealed class GoogleAppsBatchImportProfile : ImportProfileBase, ICutOffM
     {
         if (!host.Service.SessionGetUserIsAdmin())
         {
-            throw new RalviRio.Common.Interfaces.ServerException("The Google Workspace batch archiver can only be accessed by administrators.");
+            throw new ServerException("The Google Workspace batch archiver can only be accessed by administrators.");
         }
         TargetFolderPatternReceived = DefaultTargetFolderPatternReceived();
         TargetFolderPatternSentItems = DefaultTargetFolderPatternSentItems();

@@ -22,3 +22,5 @@ global using UIHelpers = global::DisposeHelper;
 global using CountingStream = CommonIO.CountingStream;
 // The server calls the retention policy date choice (Common's ReferenceDateTranslator) DateSelector.
 global using DateSelector = global::ReferenceDateTranslator;
+// The server calls a Google service account's access token (Common's GoogleOAuthClient) ServiceAccountToken.
+global using ServiceAccountToken = global::GoogleOAuthClient;
