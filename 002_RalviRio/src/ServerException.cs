@@ -103,6 +103,8 @@ internal class ServerException : Exception, IArchiveSerializable
                 return new ServerLicenseException(message);
             case nameof(ServerUnavailableException):
                 return new ServerUnavailableException(message);
+            case nameof(ServerArchivingNotPossibleException):
+                return new ServerArchivingNotPossibleException(message);
             default:
                 return new ServerException(message, number);
         }

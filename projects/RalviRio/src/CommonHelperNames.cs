@@ -52,3 +52,5 @@ global using CredentialSettings = global::CredentialSetting;
 global using PropertySet = global::PropertyBag;
 // The client calls the program's build environment (MSEnv.Environment_) ProductEnvironment.
 global using ProductEnvironment = RalviRio.Core.MSEnv.Environment_;
+// The client calls the result of archiving a message (Common's ArchivedMessageResult, what MessageArchive returns) ArchiveResult.
+global using ArchiveResult = RalviRio.Common.Types.ArchivedMessageResult;

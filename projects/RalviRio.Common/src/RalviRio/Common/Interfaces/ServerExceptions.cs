@@ -42,4 +42,28 @@ namespace RalviRio.Common.Interfaces
 		{
 		}
 	}
+
+	/// <summary>
+	/// The archive can't take messages now (ApiErrorCode.ArchivingNotPossible): an import stops instead of going on
+	/// with the next folder.
+	/// </summary>
+	internal class ServerArchivingNotPossibleException : ServerException
+	{
+		public ServerArchivingNotPossibleException(string message)
+			: base(message, ApiErrorCode.ArchivingNotPossible)
+		{
+		}
+	}
+
+	/// <summary>
+	/// No archive could be found for a message from its senders and recipients (multi-mailbox and journal imports): the
+	/// message is skipped as unmappable.
+	/// </summary>
+	internal class ServerUnmappableException : ServerException
+	{
+		public ServerUnmappableException(System.Collections.Generic.IEnumerable<string>[] addressLists)
+			: base("No archive for: " + string.Join(", ", System.Linq.Enumerable.SelectMany(addressLists, a => a ?? new string[0])), ApiErrorCode.ArchivingNotPossible)
+		{
+		}
+	}
 }

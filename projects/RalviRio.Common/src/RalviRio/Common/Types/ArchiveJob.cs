@@ -22,5 +22,15 @@ namespace RalviRio.Common.Types
         public bool IsSent { get; set; }
 
         public long __Mid { get; set; }
+
+        /// <summary>
+        /// Keeps one job per target folder (the first; folder names compared without case), so that a message mapped to
+        /// one archive by several addresses is archived there once.
+        /// </summary>
+        public static void RemoveDuplicatesFromList(System.Collections.Generic.List<ArchiveJob> jobs)
+        {
+            var folders = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            jobs.RemoveAll(job => !folders.Add(job.Folder ?? string.Empty));
+        }
     }
 }
