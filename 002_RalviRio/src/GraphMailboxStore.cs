@@ -303,7 +303,7 @@ internal sealed class GraphMailboxStore : IMessageStore, IDisposable
 								graphMessage.InternetMessageId,
 								graphMessage.Subject,
 								isRead: graphMessage.IsRead ?? true,
-								isNew: !string.IsNullOrEmpty(dateProperty),
+								isSent: !string.IsNullOrEmpty(dateProperty),
 								isFlagged: flagged,
 								receivedDateTime: receivedDateTime?.UtcDateTime,
 								lastModifiedDateTime: lastModifiedDateTime?.UtcDateTime,

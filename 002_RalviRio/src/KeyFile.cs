@@ -254,7 +254,7 @@ internal sealed class KeyFile
 		{
 			get
 			{
-				if (Id == Guid.Empty || Timestamp == DateTime.MinValue || Key == null || Mode == KeyMode.Unknown || 
+				if (Id == Guid.Empty || Timestamp == DateTime.MinValue || Key == null || Mode == KeyMode.None || 
 					!Enum.IsDefined(typeof(KeyMode), Mode))
 				{
 					return false;

@@ -11,7 +11,7 @@ internal sealed class MessageRecord
 	public MessageRecord(
 		string itemId, string messageHeaderString, string messageId,
 		string subject, bool isRead, bool isSent, bool isFlagged,
-		DateTime? receivedDateTime, DateTime? lastModifiedDateTime, DateTime? sendDateTime)
+		DateTime? receivedDateTime, DateTime? lastModifiedDateTime, DateTime? sentDateTime)
 	{
 		this.ItemId = itemId;
 		MessageHeaderString = messageHeaderString;
@@ -20,7 +20,7 @@ internal sealed class MessageRecord
 		IsRead = isRead;
 		IsSent = isSent;
 		IsFlagged = isFlagged;
-		SentDateTime = sendDateTime;
+		SentDateTime = sentDateTime;
 		ReceivedDateTime = receivedDateTime;
 		LastModifiedDateTime = lastModifiedDateTime;
 	}

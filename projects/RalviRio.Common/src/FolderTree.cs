@@ -177,11 +177,39 @@ public sealed class FolderTree
     }
 
     /// <summary>
-    /// Orders the child folders by display text (case ignored), and with recursive their children too.
+    /// Orders the child folders by display text (case ignored), and with recursive their children too (the callers
+    /// name the flag recursive or deep).
     /// </summary>
-    public void Sort(bool recursive)
+    public void Sort(bool recursive = false, bool deep = false)
     {
-        Sort((a, b) => string.Compare(a.DisplayText, b.DisplayText, StringComparison.CurrentCultureIgnoreCase), recursive);
+        Sort((a, b) => string.Compare(a.DisplayText, b.DisplayText, StringComparison.CurrentCultureIgnoreCase), recursive || deep);
+    }
+
+    /// <summary>
+    /// Drops the folders below that have no key and no folder with a key under them (they can't be read).
+    /// </summary>
+    public void RecursiveRemoveFoldersWithoutKey()
+    {
+        foreach (FolderTree folder in Folders.ToArray())
+        {
+            folder.RecursiveRemoveFoldersWithoutKey();
+            if (folder.Key == null && folder.Folders.Count == 0)
+            {
+                Folders.Remove(folder);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The folders below an auto-excluded folder are auto-excluded too.
+    /// </summary>
+    public void RecursiveHandDownIsAutoExcluded()
+    {
+        foreach (FolderTree folder in Folders)
+        {
+            folder.IsAutoExcluded |= IsAutoExcluded;
+            folder.RecursiveHandDownIsAutoExcluded();
+        }
     }
 
     public void Sort(Comparison<FolderTree> comparison, bool sortFolders)

@@ -35,6 +35,11 @@ public sealed class DashboardMessage : ReportMessage
 	/// Marks naming where the message belongs (e.g. "BatchImportWorkerBase.TopLevelMessage").
 	/// </summary>
 	public string[] Flags { get; set; }
+
+	public bool ContainsFlag(string flag)
+	{
+		return Flags != null && System.Array.IndexOf(Flags, flag) != -1;
+	}
 }
 
 public sealed class MessageList2 : List<DashboardMessage>

@@ -44,4 +44,35 @@ public static class RegistryReader
             }
         }
     }
+
+    /// <summary>
+    /// All values of a key as text (an empty set for a missing key).
+    /// </summary>
+    public static PropertyBag ReadPropertySet(RegistryHive hive, string keyName, RegistryView view)
+    {
+        PropertyBag properties = new PropertyBag();
+        using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))
+        using (RegistryKey key = baseKey.OpenSubKey(keyName, false))
+        {
+            if (key != null)
+            {
+                foreach (string valueName in key.GetValueNames())
+                {
+                    properties[valueName] = key.GetValue(valueName)?.ToString();
+                }
+            }
+        }
+        return properties;
+    }
+
+    /// <summary>
+    /// Writes each property as a string value of the key.
+    /// </summary>
+    public static void WritePropertySet(RegistryHive hive, string keyName, RegistryView view, PropertyBag properties)
+    {
+        foreach (string name in properties.Keys)
+        {
+            SetStringValue(hive, keyName, name, properties[name], view);
+        }
+    }
 }

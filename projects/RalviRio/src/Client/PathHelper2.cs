@@ -11,6 +11,11 @@ internal static class PathHelper2
 {
 	private static readonly char[] InvalidFolderChars = "<>\"|?*".ToCharArray();
 
+	/// <summary>
+	/// The characters a file or folder name may not hold on Windows.
+	/// </summary>
+	public static readonly char[] InvalidChars = "<>:\"/\\|?*".ToCharArray();
+
 	public static bool IsValidFolderChar(char c)
 	{
 		return !char.IsControl(c) && Array.IndexOf(InvalidFolderChars, c) < 0;

@@ -11,7 +11,15 @@ public class UserInfoList : List<UserInfo>
     /// </summary>
     public bool ContainsUserName(string userName)
     {
-        return Exists(u => string.Equals(u.UserName, userName, System.StringComparison.OrdinalIgnoreCase));
+        return FindByUserName(userName) != null;
+    }
+
+    /// <summary>
+    /// The user of that name (ignoring case); null if none.
+    /// </summary>
+    public UserInfo FindByUserName(string userName)
+    {
+        return Find(u => string.Equals(u.UserName, userName, System.StringComparison.OrdinalIgnoreCase));
     }
 
     /// <summary>
