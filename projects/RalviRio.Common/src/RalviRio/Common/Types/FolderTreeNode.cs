@@ -50,21 +50,6 @@ namespace RalviRio.Common.Types
         /// The folder at the path (folder names) below this one, looking at most maxLevels levels down; null when a
         /// folder on the way is missing or was not read.
         /// </summary>
-        /// <summary>
-        /// The folder and the child folders known as a folder tree (names only).
-        /// </summary>
-        public FolderTree ToGenericFolder()
-        {
-            FolderTree folder = new FolderTree(Name);
-            foreach (FolderTreeNode child in ChildFolders ?? new FolderTreeNode[0])
-            {
-                FolderTree childFolder = child.ToGenericFolder();
-                childFolder.Parent = folder;
-                folder.Folders.Add(childFolder);
-            }
-            return folder;
-        }
-
         public FolderTreeNode FindFolder(string[] path, int maxLevels, bool ignoreCase)
         {
             FolderTreeNode folder = this;
