@@ -6,7 +6,7 @@ using RalviRio.Connectors.GenericEml;
       }
 
       public override string GetDisplayName() {
-         return SR.DisplayName;
+         return RalviRio.Connectors.GenericEml.SR.DisplayName;
       }
 
       public override string GetImageKey() {

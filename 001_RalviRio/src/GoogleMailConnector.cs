@@ -12,7 +12,7 @@ using RalviRio.Connectors.GoogleMail;
         }
 
         public override string GetDisplayName() {
-            return SR.DisplayName;
+            return RalviRio.Connectors.GoogleMail.SR.DisplayName;
         }
 
         public override ImportProfileBase CreateImportProfile(ProfileHost2 host) {

@@ -165,7 +165,7 @@ using RalviRio.Connectors.GoogleMail;
       }
 
       public override string AutoExcludedSourceFolders {
-         get { return SR.AutoExcludedSourceFolders; }
+         get { return RalviRio.Connectors.GoogleMail.SR.AutoExcludedSourceFolders; }
       }
 
       public void Test() {

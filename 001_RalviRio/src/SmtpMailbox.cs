@@ -158,7 +158,7 @@ sealed class SmtpMailbox : IMailbox, IDisposable
       {
          if (ex.Status == SmtpExceptionStatus.ProtocolError)
          {
-            throw new ApplicationException(SR.GenericAuthenticateError(ex.Message));
+            throw new ApplicationException(RalviRio.Connectors.Mailboxes.SR.GenericAuthenticateError(ex.Message));
          }
          throw;
       }
@@ -239,7 +239,7 @@ sealed class SmtpMailbox : IMailbox, IDisposable
       }
       if (sex.Status == SmtpExceptionStatus.ProtocolError)
       {
-         text = SR.GenericServerError("SMTP", sex.Message);
+         text = RalviRio.Connectors.Mailboxes.SR.GenericServerError("SMTP", sex.Message);
       }
       else
       {

@@ -53,10 +53,14 @@ internal abstract class ConnectorBase
 /// </summary>
 internal static class ConnectorFactory
 {
-    // the connectors that build so far (the others of 001 wait on the mailbox layer, see server-mail-notes.md)
+    // the connectors whose stored profiles the server reads (GroupConnector's batch profile is made in code only)
     public static readonly List<ConnectorBase> List = new List<ConnectorBase>
     {
+        new OutlookComConnector(),
+        new ImapConnector(),
         new ExchangeProxyConnector(),
+        new GenericEmlConnector(),
+        new GoogleMailConnector(),
     };
 
     public static ConnectorBase GetConnector(string internalName, bool throwOnError)

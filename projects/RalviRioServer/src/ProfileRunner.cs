@@ -274,6 +274,14 @@ internal abstract class ProfileRunner
 		return GetDisplayName();
 	}
 
+	/// <summary>
+	/// The profile's delete condition in a few words.
+	/// </summary>
+	public virtual string GetDisplayTextForDeleteCondition()
+	{
+		return DeleteCondition.Deserialize((this as IDeleteConditional)?.DeleteCondition).FormatShort();
+	}
+
 	public virtual string GetImageKey()
 	{
 		return CreateConnector().GetImageKey();

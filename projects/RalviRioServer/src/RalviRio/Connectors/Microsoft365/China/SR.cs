@@ -35,6 +35,18 @@ namespace RalviRio.Connectors.Microsoft365.China {
             }
         }
 
+        public static string DisplayNameBatch {
+            get {
+                return ResourceStore.GetString("DisplayNameBatch");
+            }
+        }
+
+        public static string DisplayNameArchiveMailboxBatch {
+            get {
+                return ResourceStore.GetString("DisplayNameArchiveMailboxBatch");
+            }
+        }
+
         public static string DisplayNamePublicFolders {
             get {
                 return ResourceStore.GetString("DisplayNamePublicFolders");
