@@ -1,6 +1,5 @@
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using RalviRio.Tests.Server;
@@ -16,15 +15,6 @@ namespace RalviRio.Tests.ServerRest
 	[Collection("EmbeddedFirebird")]
 	public class RestLoginTests
 	{
-		private static int FreePort()
-		{
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			return port;
-		}
-
 		private static (HttpStatusCode, string) Send(string method, string url, string token, string json)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -47,16 +37,7 @@ namespace RalviRio.Tests.ServerRest
 			{
 				request.ContentLength = 0;
 			}
-			HttpWebResponse response;
-			try
-			{
-				response = (HttpWebResponse)request.GetResponse();
-			}
-			catch (WebException ex) when (ex.Response != null)
-			{
-				response = (HttpWebResponse)ex.Response;
-			}
-			using (response)
+			using (HttpWebResponse response = TestHttp.Response(request))
 			using (var reader = new StreamReader(response.GetResponseStream()))
 			{
 				return (response.StatusCode, reader.ReadToEnd());
@@ -68,7 +49,7 @@ namespace RalviRio.Tests.ServerRest
 		{
 			using (var behindCheck = new ServiceBehindLicenceCheck())
 			{
-				string root = "http://localhost:" + FreePort() + "/" + JsonConfig.ApiRoutes.Endpoint + "/";
+				string root = "http://localhost:" + TestHttp.FreePort() + "/" + JsonConfig.ApiRoutes.Endpoint + "/";
 				var options = new Microsoft.Owin.Hosting.StartOptions();
 				options.Urls.Add(root);
 				using (Microsoft.Owin.Hosting.WebApp.Start(options, app => WebApiConfigurator.ConfigureWebApi(app, new ServiceAdapter(behindCheck.Service))))
@@ -87,6 +68,30 @@ namespace RalviRio.Tests.ServerRest
 
 					Assert.Equal(HttpStatusCode.NoContent, Send("POST", root + "tokens/revoke", token, null).Item1);
 					Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", root + "archives", token, null).Item1);
+				}
+			}
+		}
+
+		[Fact]
+		public void ATokenWhoseSessionEndedIsRefusedAsUnauthorized()
+		{
+			using (var behindCheck = new ServiceBehindLicenceCheck())
+			{
+				string root = "http://localhost:" + TestHttp.FreePort() + "/" + JsonConfig.ApiRoutes.Endpoint + "/";
+				var options = new Microsoft.Owin.Hosting.StartOptions();
+				options.Urls.Add(root);
+				using (Microsoft.Owin.Hosting.WebApp.Start(options, app => WebApiConfigurator.ConfigureWebApi(app, new ServiceAdapter(behindCheck.Service))))
+				{
+					string credentials = "{\"userName\":\"admin\",\"password\":\"admin\"}";
+					string first = (string)JObject.Parse(Send("POST", root + "authenticate/internal", null, credentials).Item2).SelectToken("$..access_token");
+					string second = (string)JObject.Parse(Send("POST", root + "authenticate/internal", null, credentials).Item2).SelectToken("$..access_token");
+
+					// Changing the password ends the user's other sessions (SessionChangePassword).
+					var (changeStatus, change) = Send("POST", root + "tokens/changepassword", second, "{\"currentPassword\":\"admin\",\"newPassword\":\"Qx7-Lm2+Rt9#Vb4\"}");
+					Assert.True(changeStatus == HttpStatusCode.NoContent, change);
+
+					var (status, answer) = Send("GET", root + "archives", first, null);
+					Assert.True(status == HttpStatusCode.Unauthorized, answer);
 				}
 			}
 		}
