@@ -30,14 +30,14 @@ internal sealed class Microsoft365ChinaImportProfile : Microsoft365ImportProfile
     {
         if ( ArchiveMailbox )
         {
-            return SR.DisplayNameArchiveMailbox;
+            return RalviRio.Connectors.Microsoft365.China.SR.DisplayNameArchiveMailbox;
         }
 
         if ( PublicFolders )
         {
-            return SR.DisplayNamePublicFolders;
+            return RalviRio.Connectors.Microsoft365.China.SR.DisplayNamePublicFolders;
         }
 
-        return SR.DisplayName;
+        return RalviRio.Connectors.Microsoft365.China.SR.DisplayName;
     }
 }

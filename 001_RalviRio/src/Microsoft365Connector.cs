@@ -4,17 +4,17 @@ internal sealed class Microsoft365Connector : ConnectorBase
 {
     public override string GetDisplayName()
     {
-        return SR.DisplayName;
+        return RalviRio.Connectors.Microsoft365.Global.SR.DisplayName;
     }
 
     public string GetDisplayNamePublicFolders()
     {
-        return SR.DisplayNamePublicFolders;
+        return RalviRio.Connectors.Microsoft365.Global.SR.DisplayNamePublicFolders;
     }
 
     public string GetDisplayNameArchiveMailbox()
     {
-        return SR.DisplayNameArchiveMailbox;
+        return RalviRio.Connectors.Microsoft365.Global.SR.DisplayNameArchiveMailbox;
     }
 
     public override string GetImageKey()
@@ -44,11 +44,11 @@ internal sealed class Microsoft365Connector : ConnectorBase
 
     public static string SRDisplayNameBatch
     {
-        get { return SR.DisplayNameBatch; }
+        get { return RalviRio.Connectors.Microsoft365.Global.SR.DisplayNameBatch; }
     }
 
     public static string SRDisplayNameArchiveMailboxBatch
     {
-        get { return SR.DisplayNameArchiveMailboxBatch; }
+        get { return RalviRio.Connectors.Microsoft365.Global.SR.DisplayNameArchiveMailboxBatch; }
     }
 }

@@ -30,14 +30,14 @@ internal sealed class Microsoft365ImportProfile : Microsoft365ImportProfileBase
     {
         if ( ArchiveMailbox )
         {
-            return SR.DisplayNameArchiveMailbox;
+            return RalviRio.Connectors.Microsoft365.Global.SR.DisplayNameArchiveMailbox;
         }
 
         if ( PublicFolders )
         {
-            return SR.DisplayNamePublicFolders;
+            return RalviRio.Connectors.Microsoft365.Global.SR.DisplayNamePublicFolders;
         }
 
-        return SR.DisplayName;
+        return RalviRio.Connectors.Microsoft365.Global.SR.DisplayName;
     }
 }

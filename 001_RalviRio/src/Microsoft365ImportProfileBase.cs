@@ -27,7 +27,7 @@ internal abstract class Microsoft365ImportProfileBase : ImportProfileBase, IExch
         {
             case ProfilePreset.PublicFolders:
                 PublicFolders = true;
-                TargetFolder = SR.PublicFolders;
+                TargetFolder = RalviRio.Connectors.Microsoft365.SR.PublicFolders;
                 ExcludeSourceFolders.Clear();
                 DisableAutoExcludeSourceFolders = true;
                 break;
@@ -62,7 +62,7 @@ internal abstract class Microsoft365ImportProfileBase : ImportProfileBase, IExch
                 return null;
             }
 
-            return SR.AutoExcludedSourceFolders;
+            return RalviRio.Connectors.Microsoft365.SR.AutoExcludedSourceFolders;
         }
     }
 

@@ -1,3 +1,5 @@
+using System.IO;
+
 /// <summary>
 /// The server's property bag: profile settings, recovery records of the stores and the database header
 /// values, serialized as the client's <see cref="PropertyBag"/> is.
@@ -14,5 +16,19 @@ public sealed class RecoveryProperties : PropertyBag
 	public new RecoveryProperties Clone()
 	{
 		return Deserialize(Serialize());
+	}
+
+	/// <summary>
+	/// The settings as a session operation's argument (ApiSerializer): their JSON text. Without it they went as the
+	/// JSON of the bag object, which carries no values, and a profile sent to the server arrived empty.
+	/// </summary>
+	public void Serialize(BinaryWriter writer)
+	{
+		writer.Write(Serialize());
+	}
+
+	public static RecoveryProperties Deserialize(BinaryReader reader)
+	{
+		return Deserialize(reader.ReadString());
 	}
 }

@@ -56,11 +56,26 @@ internal static class ConnectorFactory
     // the connectors whose stored profiles the server reads (GroupConnector's batch profile is made in code only)
     public static readonly List<ConnectorBase> List = new List<ConnectorBase>
     {
+        new OutlookConnector(),
+        new EwsConnector(),
+        new ExchangeJournalConnector(),
         new OutlookComConnector(),
+        new ThunderbirdConnector(),
+        new SeaMonkeyConnector(),
+        new WindowsLiveMailConnector(),
         new ImapConnector(),
+        new Pop3Connector(),
+        new FileSystemConnector(),
+        new OutlookMsgConnector(),
         new ExchangeProxyConnector(),
         new GenericEmlConnector(),
+        new MultidropConnector(),
+        new FileSystemMultidropConnector(),
+        new NoSpamProxyConnector(),
+        new GatewayConnector(),
         new GoogleMailConnector(),
+        new Microsoft365Connector(),
+        new Microsoft365ChinaConnector(),
     };
 
     public static ConnectorBase GetConnector(string internalName, bool throwOnError)
