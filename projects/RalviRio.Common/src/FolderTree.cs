@@ -177,38 +177,39 @@ public sealed class FolderTree
     }
 
     /// <summary>
-    /// Drops the folders below this one that have no key (nothing to open) and no folder with a key below them.
+    /// Orders the child folders by display text (case ignored), and with recursive their children too (the callers
+    /// name the flag recursive or deep).
     /// </summary>
-    public void RecursiveRemoveFoldersWithoutKey()
+    public void Sort(bool recursive = false, bool deep = false)
     {
-        foreach (FolderTree folder in Folders)
-        {
-            folder.RecursiveRemoveFoldersWithoutKey();
-        }
-        Folders.RemoveAll(f => f.Key == null && f.Folders.Count == 0);
+        Sort((a, b) => string.Compare(a.DisplayText, b.DisplayText, StringComparison.CurrentCultureIgnoreCase), recursive || deep);
     }
 
     /// <summary>
-    /// Marks every folder below an auto-excluded folder as auto-excluded too.
+    /// Drops the folders below that have no key and no folder with a key under them (they can't be read).
+    /// </summary>
+    public void RecursiveRemoveFoldersWithoutKey()
+    {
+        foreach (FolderTree folder in Folders.ToArray())
+        {
+            folder.RecursiveRemoveFoldersWithoutKey();
+            if (folder.Key == null && folder.Folders.Count == 0)
+            {
+                Folders.Remove(folder);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The folders below an auto-excluded folder are auto-excluded too.
     /// </summary>
     public void RecursiveHandDownIsAutoExcluded()
     {
         foreach (FolderTree folder in Folders)
         {
-            if (IsAutoExcluded)
-            {
-                folder.IsAutoExcluded = true;
-            }
+            folder.IsAutoExcluded |= IsAutoExcluded;
             folder.RecursiveHandDownIsAutoExcluded();
         }
-    }
-
-    /// <summary>
-    /// Orders the child folders by display text (case ignored), and with recursive their children too.
-    /// </summary>
-    public void Sort(bool recursive)
-    {
-        Sort((a, b) => string.Compare(a.DisplayText, b.DisplayText, StringComparison.CurrentCultureIgnoreCase), recursive);
     }
 
     public void Sort(Comparison<FolderTree> comparison, bool sortFolders)
