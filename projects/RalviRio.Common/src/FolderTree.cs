@@ -209,34 +209,6 @@ public sealed class FolderTree
         }
     }
 
-    /// <summary>
-    /// Marks every folder below an auto-excluded folder auto-excluded too.
-    /// </summary>
-    public void RecursiveHandDownIsAutoExcluded()
-    {
-        foreach (FolderTree folder in Folders)
-        {
-            if (IsAutoExcluded)
-            {
-                folder.IsAutoExcluded = true;
-            }
-            folder.RecursiveHandDownIsAutoExcluded();
-        }
-    }
-
-    /// <summary>
-    /// Removes the folders below this one that have no key (the mailbox cannot open them) and no folder with a key below
-    /// them; a folder without a key stays where it leads to folders with one.
-    /// </summary>
-    public void RecursiveRemoveFoldersWithoutKey()
-    {
-        foreach (FolderTree folder in Folders)
-        {
-            folder.RecursiveRemoveFoldersWithoutKey();
-        }
-        Folders.RemoveAll(folder => folder.Key == null && folder.Folders.Count == 0);
-    }
-
     public void Sort(Comparison<FolderTree> comparison, bool sortFolders)
     {
         Folders.Sort(comparison);
