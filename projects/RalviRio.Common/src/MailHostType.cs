@@ -31,6 +31,19 @@ internal sealed class MailHostType
 		get { return PasswordHasher.GetDefaultPortFromProtocol(Protocol); }
 	}
 
+	/// <summary>
+	/// The kind whose protocol name a profile stores (case ignored); null for none of them.
+	/// </summary>
+	public static explicit operator MailHostType(string protocol)
+	{
+		foreach (MailHostType type in new[] { Imap, ImapTls, ImapSsl, Pop3, Pop3Tls, Pop3Ssl, ExchangeHttps, ExchangeHttp })
+		{
+			if (string.Equals(type.Protocol, protocol, System.StringComparison.OrdinalIgnoreCase))
+				return type;
+		}
+		return null;
+	}
+
 	public override string ToString()
 	{
 		return DisplayName;

@@ -4,3 +4,5 @@ global using Base64Encoder = App.Ranges.Base64Encoder;
 global using QuotedPrintableEncoder = App.Ranges.QuotedPrintableEncoder;
 // EwsClient sets the certificate check of one web request through the server's ServerCertificateHooks.
 global using CertificateValidationHelper = global::ServerCertificateHooks;
+// The e-mail account wizard finishes a Thunderbird autoconfig result through ThunderbirdAutoConfig2 (ThunderbirdAutoDiscover).
+global using ThunderbirdAutoDiscover = global::ThunderbirdAutoConfig2;

@@ -4,3 +4,5 @@
 global using MailFileConnector = global::MsgFileConnector;
 global using MailArchiveConnector = global::FileSystemMultidropConnector;
 global using ExchangeServerConnector = global::MultidropConnector;
+// The MSG import profile's editor calls the connector of OutlookMsgImportSource (MsgFileConnector) OutlookMsgImportConnector.
+global using OutlookMsgImportConnector = global::MsgFileConnector;

@@ -132,7 +132,7 @@ namespace RalviRio.Client.ProfileWizards
             this.btnCancel = new global::RalviRio.Controls.MSButton();
             this.picture = new System.Windows.Forms.PictureBox();
             this.lblTitle = new global::RalviRio.Controls.MSLabel();
-            this.localizer = new global::ResourceLocalizer(this.components);
+            this.localizer = new global::RalviRio.ResourceLocalizer(this.components);
             this.btnHelp = new global::RalviRio.Controls.MSButton();
             this.rdbMailboxSingle = new System.Windows.Forms.RadioButton();
             this.lblSingleMailboxDesc = new global::RalviRio.Controls.MSLabel();

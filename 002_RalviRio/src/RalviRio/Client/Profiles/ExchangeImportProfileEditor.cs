@@ -93,7 +93,7 @@ namespace RalviRio.Client.Profiles
 
 			// Special case - Title for public folders
 			if (mailbox == "/public")
-				name = SR.DisplayNamePublicFolders;
+				name = RalviRio.Connectors.Exchange.SR.DisplayNamePublicFolders;
 			if (name == null)
 				SuggestProfileName(new ExchangeProfileResources().GetDisplayName());
 			else

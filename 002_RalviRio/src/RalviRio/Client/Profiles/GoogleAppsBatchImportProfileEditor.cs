@@ -73,7 +73,7 @@ namespace RalviRio.Client.Profiles
 
 		private void DoSuggestProfileName()
 		{
-			SuggestProfileName(SR.DisplayNameMulti + " via IMAP-SSL");
+			SuggestProfileName(RalviRio.Connectors.GoogleApps.SR.DisplayNameMulti + " via IMAP-SSL");
 		}
 
 		private void cmbProtocol_SelectedIndexChanged(object sender, EventArgs e)

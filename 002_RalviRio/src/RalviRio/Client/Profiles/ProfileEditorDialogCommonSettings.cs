@@ -228,13 +228,13 @@ namespace RalviRio.Client.Profiles
 				{
 					ISentFolderDetection profileWithSentItemsFolders = (ISentFolderDetection)profile;
 					includeExcludeString = ImportProfile2.FormatSourceFolderSummary(sp.IncludeSourceFolders, sp.ExcludeSourceFolders,
-						profileWithSentItemsFolders.SentFolders, sp.DisableAutoExcludeSourceFolders ? null : (IEnumerable<string>)sp.AutoExcludedSourceFolders,
+						profileWithSentItemsFolders.SentFolders, sp.DisableAutoExcludeSourceFolders ? null : sp.AutoExcludedSourceFolders,
 						true, !profileWithSentItemsFolders.DisableAutomaticDetectionOfSentFolders);
 				}
 				else
 				{
 					includeExcludeString = ImportProfile2.FormatSourceFolderSummary(sp.IncludeSourceFolders, sp.ExcludeSourceFolders,
-						null, sp.DisableAutoExcludeSourceFolders ? null : (IEnumerable<string>)sp.AutoExcludedSourceFolders,
+						null, sp.DisableAutoExcludeSourceFolders ? null : sp.AutoExcludedSourceFolders,
 						false, false);
 				}
 				this.lblFolders.Text = includeExcludeString;

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Net;
+using System.Text;
 using System.Windows.Forms;
 
 namespace RalviRio.Common.Dialogs {
@@ -38,6 +41,19 @@ namespace RalviRio.Common.Dialogs {
 			using (var dialog = new HtmlViewerDialog(html, zoom, title)) {
 				dialog.ShowDialog(owner);
 			}
+		}
+
+		/// <summary>
+		/// Shows a worker's or connector's messages, one paragraph each with its type (information, warning, error).
+		/// </summary>
+		public static void ShowUserMessages(IWin32Window owner, IEnumerable<ReportMessage> messages) {
+			var html = new StringBuilder("<html><body style=\"font-family: Tahoma, sans-serif; font-size: 9pt\">");
+			foreach (ReportMessage message in messages) {
+				html.Append("<p><b>").Append(WebUtility.HtmlEncode(message.Type.ToString())).Append(":</b> ")
+					.Append(WebUtility.HtmlEncode(message.Text ?? string.Empty)).Append("</p>");
+			}
+			html.Append("</body></html>");
+			ShowDialog(owner, html.ToString(), 2f, null);
 		}
 	}
 }
