@@ -16,6 +16,8 @@ namespace RalviRio.Tests.Server
         public readonly string DataDirectory;
         public readonly ServerHost Host = new ServerHost();
         public readonly ArchiveComplianceService Service;
+        /// <summary>The store handed to the service (what a test archives behind the check goes in here).</summary>
+        public readonly ArchiveFileGroupManager Store;
         readonly string directory;
         const string ProductKey = "recovery passphrase";
 
@@ -32,7 +34,7 @@ namespace RalviRio.Tests.Server
             AuditLogTarget auditLog = AuditLogTarget.Create(AuditLogType.FileSystem, DataDirectory);
             // The store as CreateStoreInstance opens it, with the product key a licence would give, handed to the
             // service as its store instance.
-            ArchiveFileGroupManager store = ArchiveFileGroupManager.Open(DataDirectory, ProductType.Server, auditLog, null, null, null, ProductKey, false, false);
+            ArchiveFileGroupManager store = Store = ArchiveFileGroupManager.Open(DataDirectory, ProductType.Server, auditLog, null, null, null, ProductKey, false, false);
             Service = new ArchiveComplianceService(Host, DataDirectory, null, store, auditLog, Path.Combine(directory, "Cache"), false);
             ((ServiceHost)Service).StoreKickOffUnchecked();
         }
