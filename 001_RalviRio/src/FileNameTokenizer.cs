@@ -49,14 +49,7 @@ internal sealed class FileNameTokenizer : Tokenizer
 
     public override bool IncrementToken()
     {
-        Token token = Next();
-        if (token == null)
-        {
-            return false;
-        }
-        ClearAttributes();
-        termAttribute.SetEmpty().Append(token.ToString());
-        return true;
+        return LuceneTokenAdapter.IncrementToken(this, termAttribute, Next());
     }
 
     public Token Next()

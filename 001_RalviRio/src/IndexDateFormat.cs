@@ -50,14 +50,7 @@ static class IndexDateFormat
 
             public override bool IncrementToken()
             {
-                Token token = Next();
-                if (token == null)
-                {
-                    return false;
-                }
-                ClearAttributes();
-                termAttribute.SetEmpty().Append(token.ToString());
-                return true;
+                return LuceneTokenAdapter.IncrementToken(this, termAttribute, Next());
             }
 
             public Token Next()

@@ -107,13 +107,7 @@ internal static class SizeQuery
 			}
 			public override bool IncrementToken()
 			{
-				Token token = Next();
-				if (token == null) {
-					return false;
-				}
-				ClearAttributes();
-				termAttribute.SetEmpty().Append(token.ToString());
-				return true;
+				return LuceneTokenAdapter.IncrementToken(this, termAttribute, Next());
 			}
 			public Token Next()
 			{
@@ -169,13 +163,7 @@ internal sealed class SearchTokenizer : Tokenizer
 
 	public override bool IncrementToken()
 	{
-		Token token = Next();
-		if (token == null) {
-			return false;
-		}
-		ClearAttributes();
-		termAttribute.SetEmpty().Append(token.ToString());
-		return true;
+		return LuceneTokenAdapter.IncrementToken(this, termAttribute, Next());
 	}
 
 	public Token Next()
