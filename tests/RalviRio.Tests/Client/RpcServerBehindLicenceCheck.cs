@@ -39,6 +39,8 @@ namespace RalviRio.Tests.Client
 
         public string HostAndPort => "127.0.0.1:" + server.LocalPort;
 
+        public int LocalPort => server.LocalPort;
+
         public void Dispose()
         {
             server.Dispose();

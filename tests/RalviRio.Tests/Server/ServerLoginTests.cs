@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
-using System.Security.Cryptography.X509Certificates;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 using Xunit;
@@ -24,50 +23,32 @@ namespace RalviRio.Tests.Server
         [Fact]
         public void TheDefaultAdministratorLogsInThroughTheRpcListenerAndListsTheUsers()
         {
-            using (var behindCheck = new ServiceBehindLicenceCheck())
+            using (var server = new RalviRio.Tests.Client.RpcServerBehindLicenceCheck())
             {
-                ArchiveComplianceService service = behindCheck.Service;
-                // WindowsService.MSTcpServer_FastRpcInvoke's dispatch: the call runs in the session's context.
-                FastRpcInvokeHandler invoke = (remoteInfo, sessionID, method, requestStream) =>
+                using (var client = new TcpClient("127.0.0.1", server.LocalPort))
+                using (var stream = new SslStream(client.GetStream(), false, (sender, certificate, chain, errors) => true))
                 {
-                    MSMemoryStream response = null;
-                    ((ServiceHost)service).SessionInvoke(remoteInfo, sessionID, session =>
+                    stream.AuthenticateAsClient("localhost");
+                    var reader = new BinaryReader(stream);
+                    var writer = new BinaryWriter(stream);
+
+                    // A wrong password gets no session; the connection stays usable.
+                    Assert.Null(Login(reader, writer, "admin", "wrong", out _));
+                    MSBinaryString sessionID = Login(reader, writer, "admin", "admin", out bool secondFactorRequired).Value;
+                    Assert.False(secondFactorRequired);
+
+                    server::SessionContext session = new server::ApiServiceAdapter((method, request) =>
                     {
-                        response = new MSMemoryStream();
-                        requestStream.Seek(0, SeekOrigin.Begin);
-                        ApiDispatcher.Invoke(session, method, new BinaryReader(requestStream), new BinaryWriter(response));
+                        writer.Write(MsrpcOpCodes.FastRpc);
+                        ApiSerializer.Write(writer, sessionID);
+                        ApiSerializer.Write(writer, method);
+                        ApiSerializer.Write(writer, ((MemoryStream)request).ToArray());
+                        writer.Flush();
+                        Assert.Equal((byte)MsrpcStatus.OK, reader.ReadByte());
+                        return new MemoryStream(ApiSerializer.Read<byte[]>(reader));
                     });
-                    return response;
-                };
-                using (var server = new TcpServer(IPAddress.Loopback, 0, (X509Certificate2)CertificateFactory.CreateNewSelfSignedCertificate("localhost", 1), service, invoke, null))
-                {
-                    server.Start();
-
-                    using (var client = new TcpClient("127.0.0.1", server.LocalPort))
-                    using (var stream = new SslStream(client.GetStream(), false, (sender, certificate, chain, errors) => true))
-                    {
-                        stream.AuthenticateAsClient("localhost");
-                        var reader = new BinaryReader(stream);
-                        var writer = new BinaryWriter(stream);
-
-                        // A wrong password gets no session; the connection stays usable.
-                        Assert.Null(Login(reader, writer, "admin", "wrong", out _));
-                        MSBinaryString sessionID = Login(reader, writer, "admin", "admin", out bool secondFactorRequired).Value;
-                        Assert.False(secondFactorRequired);
-
-                        server::SessionContext session = new server::ApiServiceAdapter((method, request) =>
-                        {
-                            writer.Write(MsrpcOpCodes.FastRpc);
-                            ApiSerializer.Write(writer, sessionID);
-                            ApiSerializer.Write(writer, method);
-                            ApiSerializer.Write(writer, ((MemoryStream)request).ToArray());
-                            writer.Flush();
-                            Assert.Equal((byte)MsrpcStatus.OK, reader.ReadByte());
-                            return new MemoryStream(ApiSerializer.Read<byte[]>(reader));
-                        });
-                        UserList users = session.UserList(false, false);
-                        Assert.Contains(users, u => u.UserName == "admin");
-                    }
+                    UserList users = session.UserList(false, false);
+                    Assert.Contains(users, u => u.UserName == "admin");
                 }
             }
         }
