@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using RalviRio.Common;
 using RalviRio.Common.Dialogs;
 
 internal static class ConfigFileImporter

@@ -10,6 +10,26 @@ namespace RalviRio.Common
 			get { return "Server does not support Windows authentication"; }
 		}
 
+		internal static string GoogleApiConfigurationImportTitle
+		{
+			get { return "Import Google API configuration"; }
+		}
+
+		internal static string GoogleApiConfigurationImportFileTypeJSON
+		{
+			get { return "Google service account key (JSON)"; }
+		}
+
+		internal static string GoogleApiConfigurationImportInvalidJSONConfig
+		{
+			get { return "The file is not a valid Google service account key."; }
+		}
+
+		internal static string GoogleApiConfigurationImportInvalidFileType
+		{
+			get { return "Only JSON key files can be imported."; }
+		}
+
 		internal static string RecoveryPassphrase
 		{
 			get { return "Recovery passphrase"; }
