@@ -22,7 +22,7 @@ namespace RalviRio.Tests.Client
                 string userName = "admin";
                 MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
                 using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
-                    connection.Intf.UserSetPassword("admin", "cmd-test-password");
+                    connection.Intf.UserSetPassword("admin", "Cmd-Test-Passw0rd!");
 
                 string help = RunCmd(server, "help", out int helpExitCode);
                 Assert.Equal(0, helpExitCode);
@@ -37,7 +37,7 @@ namespace RalviRio.Tests.Client
         static string RunCmd(RpcServerBehindLicenceCheck server, string command, out int exitCode)
         {
             string exe = Path.Combine(Path.GetDirectoryName(typeof(ServerConnection).Assembly.Location), "RalviRio.exe");
-            var start = new ProcessStartInfo("mono", "\"" + exe + "\" cmd --nologo --h=" + server.HostAndPort + " --u=admin --p=cmd-test-password --pkv3=" + server.Certificate.Thumbprint + " -c " + command)
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" cmd --nologo --h=" + server.HostAndPort + " --u=admin --p=Cmd-Test-Passw0rd! --pkv3=" + server.Certificate.Thumbprint + " -c " + command)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

@@ -1,8 +1,10 @@
+extern alias server;
+
 using System;
 using System.IO;
 using System.Net.Mime;
 using System.Text;
-using App.Ranges;
+using server::App.Ranges; // the server's encoders (the client compiles the same sources)
 using RalviRio.Core;
 using Xunit;
 
