@@ -29,69 +29,43 @@ namespace RalviRio.Tests.Storage
         [Fact]
         public void AKeptMessageReadsBackWholeAfterADeletedOneIsCompactedAway()
         {
-            EmbeddedFirebird.Use();
-            ComponentInitializer.Initialize();
-            FirebirdFileGroupRegistration.Initialize();
-            string directory = Path.Combine(Path.GetTempPath(), "RalviRioContent-" + Guid.NewGuid().ToString("N"));
-            try
+            using (var fresh = new FreshStore("RalviRioContent"))
             {
-                ArchiveFileGroupManager.Create(directory, ProductType.Server, null, "recovery passphrase");
-                using (var store = ArchiveFileGroupManager.Open(directory, ProductType.Server, null, () => null, () => { }, null,
-                    "recovery passphrase", false, true))
+                string keptBody = "Kept body " + new string('k', 5000);
+                var deleted = fresh.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(Message("deleted", "Deleted body"))),
+                    Job("deleted"), null)[0];
+                var kept = fresh.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(Message("kept", keptBody))),
+                    Job("kept"), null)[0];
+
+                fresh.Store.MessageDelete(deleted.Gid, deleted.Mid);
+                fresh.Store.FileGroupCompact(kept.Gid, false);
+
+                using (var stream = fresh.Store.MessageRetrieveMimeStream(kept.Gid, kept.Mid, false, false))
                 {
-                    string keptBody = "Kept body " + new string('k', 5000);
-                    var deleted = store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(Message("deleted", "Deleted body"))),
-                        Job("deleted"), null)[0];
-                    var kept = store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(Message("kept", keptBody))),
-                        Job("kept"), null)[0];
-
-                    store.MessageDelete(deleted.Gid, deleted.Mid);
-                    store.FileGroupCompact(kept.Gid, false);
-
-                    using (var stream = store.MessageRetrieveMimeStream(kept.Gid, kept.Mid, false, false))
-                    {
-                        string text = Encoding.ASCII.GetString(stream.ToArray());
-                        Assert.Contains("Subject: kept", text);
-                        Assert.Contains(keptBody, text);
-                    }
-                    Assert.ThrowsAny<Exception>(() => store.MessageRetrieveMimeStream(deleted.Gid, deleted.Mid, false, false));
+                    string text = Encoding.ASCII.GetString(stream.ToArray());
+                    Assert.Contains("Subject: kept", text);
+                    Assert.Contains(keptBody, text);
                 }
-            }
-            finally
-            {
-                try { Directory.Delete(directory, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+                Assert.ThrowsAny<Exception>(() => fresh.Store.MessageRetrieveMimeStream(deleted.Gid, deleted.Mid, false, false));
             }
         }
 
         [Fact]
         public void AMessageWithoutMessageIdOrHeaderHashReadsBack()
         {
-            EmbeddedFirebird.Use();
-            ComponentInitializer.Initialize();
-            FirebirdFileGroupRegistration.Initialize();
-            string directory = Path.Combine(Path.GetTempPath(), "RalviRioContent-" + Guid.NewGuid().ToString("N"));
-            try
+            using (var fresh = new FreshStore("RalviRioContent"))
             {
-                ArchiveFileGroupManager.Create(directory, ProductType.Server, null, "recovery passphrase");
-                using (var store = ArchiveFileGroupManager.Open(directory, ProductType.Server, null, () => null, () => { }, null,
-                    "recovery passphrase", false, true))
-                {
-                    string mime = "From: alice@example.com\r\nTo: bob@example.com\r\nSubject: no id\r\n\r\nNo Message-ID here\r\n";
-                    var archived = store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(mime)),
-                        new[] { new ArchiveJob { Folder = "alice@example.com", DateUtc = new DateTime(2024, 3, 5) } }, null)[0];
+                string mime = "From: alice@example.com\r\nTo: bob@example.com\r\nSubject: no id\r\n\r\nNo Message-ID here\r\n";
+                var archived = fresh.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(mime)),
+                    new[] { new ArchiveJob { Folder = "alice@example.com", DateUtc = new DateTime(2024, 3, 5) } }, null)[0];
 
-                    MessageArchiveInfo info;
-                    EmailValidator root;
-                    store.MessageRetrieve(archived.Gid, archived.Mid, false, false, out info, out root);
-                    Assert.Null(info.MessageID);
-                    Assert.Null(info.HeaderHash);
-                    using (var stream = store.MessageRetrieveMimeStream(archived.Gid, archived.Mid, false, false))
-                        Assert.Contains("No Message-ID here", Encoding.ASCII.GetString(stream.ToArray()));
-                }
-            }
-            finally
-            {
-                try { Directory.Delete(directory, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+                MessageArchiveInfo info;
+                EmailValidator root;
+                fresh.Store.MessageRetrieve(archived.Gid, archived.Mid, false, false, out info, out root);
+                Assert.Null(info.MessageID);
+                Assert.Null(info.HeaderHash);
+                using (var stream = fresh.Store.MessageRetrieveMimeStream(archived.Gid, archived.Mid, false, false))
+                    Assert.Contains("No Message-ID here", Encoding.ASCII.GetString(stream.ToArray()));
             }
         }
     }

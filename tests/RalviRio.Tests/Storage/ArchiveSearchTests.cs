@@ -35,30 +35,21 @@ namespace RalviRio.Tests.Storage
         [Fact]
         public void AnArchivedMessageIsFoundThroughTheSearchIndexOfItsStore()
         {
-            EmbeddedFirebird.Use();
-            FirebirdEmbeddedDatabase.Initialize();
-            FirebirdFileGroupRegistration.Initialize();
-            string directory = Path.Combine(Path.GetTempPath(), "RalviRioSearch-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(directory);
-            ArchiveFileGroupManager.Create(directory, ProductType.Server, null, "recovery passphrase");
-
-            using (var store = ArchiveFileGroupManager.Open(directory, ProductType.Server, null, () => null, () => { }, null,
-                "recovery passphrase", false, true))
+            using (var fresh = new FreshStore("RalviRioSearch"))
             {
                 var job = new ArchiveJob { Folder = "alice@example.com", DateUtc = new DateTime(2024, 3, 5, 10, 0, 0) };
-                store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(Message)), new[] { job }, null);
+                fresh.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(Message)), new[] { job }, null);
 
                 var hits = new SearchResult2();
-                store.MessageSearch(Text("invoice"), hits, false, true);
+                fresh.Store.MessageSearch(Text("invoice"), hits, false, true);
                 Assert.Single(hits);
                 Assert.Equal(job.__Mid, hits[0].Mid);
                 Assert.Equal("Invoice March", hits[0].Subject);
 
                 var none = new SearchResult2();
-                store.MessageSearch(Text("reminder"), none, false, true);
+                fresh.Store.MessageSearch(Text("reminder"), none, false, true);
                 Assert.Empty(none);
             }
-            try { Directory.Delete(directory, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }
 }

@@ -18,46 +18,33 @@ namespace RalviRio.Tests.Storage
         [Fact]
         public void ALostStoreDatabaseIsRecoveredFromItsRecoveryRecords()
         {
-            EmbeddedFirebird.Use();
-            ComponentInitializer.Initialize();
-            FirebirdFileGroupRegistration.Initialize();
-            string directory = Path.Combine(Path.GetTempPath(), "RalviRioRecover-" + Guid.NewGuid().ToString("N"));
-            try
+            using (var fresh = new FreshStore("RalviRioRecover"))
             {
-                ArchiveFileGroupManager.Create(directory, ProductType.Server, null, "recovery passphrase");
-                using (var store = ArchiveFileGroupManager.Open(directory, ProductType.Server, null, () => null, () => { }, null,
-                    "recovery passphrase", false, true))
-                {
-                    string mime = "From: alice@example.com\r\nTo: bob@example.com\r\nSubject: recover me\r\n" +
-                        "Message-ID: <recover@example.com>\r\n\r\nRecovered body\r\n";
-                    var archived = store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(mime)),
-                        new[] { new ArchiveJob { Folder = "alice@example.com", MessageID = "recover@example.com",
-                            HeaderHash = StreamHelper.ComputeHash(Encoding.ASCII.GetBytes("recover")), DateUtc = new DateTime(2024, 3, 5) } }, null)[0];
-                    int gid = archived.Gid;
+                string mime = "From: alice@example.com\r\nTo: bob@example.com\r\nSubject: recover me\r\n" +
+                    "Message-ID: <recover@example.com>\r\n\r\nRecovered body\r\n";
+                var archived = fresh.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(mime)),
+                    new[] { new ArchiveJob { Folder = "alice@example.com", MessageID = "recover@example.com",
+                        HeaderHash = StreamHelper.ComputeHash(Encoding.ASCII.GetBytes("recover")), DateUtc = new DateTime(2024, 3, 5) } }, null)[0];
+                int gid = archived.Gid;
 
-                    store.FileGroupSetRequestedState(gid, FileGroupState.Disabled);
-                    var fileGroup = store.FileGroupList(false).FindByID(gid);
-                    string databasePath = fileGroup.Properties.DatabaseFilePath;
-                    string key = KeyManager.FromKeyFile(databasePath).GetBase64EncodedDecryptedEncryptionKey(databasePath);
-                    File.Delete(databasePath);
+                fresh.Store.FileGroupSetRequestedState(gid, FileGroupState.Disabled);
+                var fileGroup = fresh.Store.FileGroupList(false).FindByID(gid);
+                string databasePath = fileGroup.Properties.DatabaseFilePath;
+                string key = KeyManager.FromKeyFile(databasePath).GetBase64EncodedDecryptedEncryptionKey(databasePath);
+                File.Delete(databasePath);
 
-                    var recoveryProperties = new RecoveryRecordStore(fileGroup.Properties.ContentPath, key,
-                        fileGroup.Properties.Type == "FileSystemFlat").ReadRecoveryProperties();
-                    store.StoreRecover(gid, key, fileGroup.Properties, recoveryProperties, false,
-                        out var errorFiles, out var notRecovered, out var recovered, out var errorIndexes);
-                    Assert.True(File.Exists(databasePath));
-                    Assert.Equal(1, recovered);
-                    Assert.Empty(notRecovered);
+                var recoveryProperties = new RecoveryRecordStore(fileGroup.Properties.ContentPath, key,
+                    fileGroup.Properties.Type == "FileSystemFlat").ReadRecoveryProperties();
+                fresh.Store.StoreRecover(gid, key, fileGroup.Properties, recoveryProperties, false,
+                    out var errorFiles, out var notRecovered, out var recovered, out var errorIndexes);
+                Assert.True(File.Exists(databasePath));
+                Assert.Equal(1, recovered);
+                Assert.Empty(notRecovered);
 
-                    store.FileGroupSetRequestedState(gid, FileGroupState.Normal);
-                    long mid = store.FileGroupGetMidsStartingWith(gid, null).Single();
-                    using (var stream = store.MessageRetrieveMimeStream(gid, mid, false, false))
-                        Assert.Contains("Recovered body", Encoding.ASCII.GetString(stream.ToArray()));
-                }
-            }
-            finally
-            {
-                try { Directory.Delete(directory, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+                fresh.Store.FileGroupSetRequestedState(gid, FileGroupState.Normal);
+                long mid = fresh.Store.FileGroupGetMidsStartingWith(gid, null).Single();
+                using (var stream = fresh.Store.MessageRetrieveMimeStream(gid, mid, false, false))
+                    Assert.Contains("Recovered body", Encoding.ASCII.GetString(stream.ToArray()));
             }
         }
     }
