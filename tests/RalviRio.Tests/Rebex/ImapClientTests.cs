@@ -14,26 +14,13 @@ namespace RalviRio.Tests.Rebex
 	[Collection("Dovecot")]
 	public class ImapClientTests
 	{
-		private static string Host { get { return Environment.GetEnvironmentVariable("RR_IMAP_HOST") ?? "localhost"; } }
-
-		private static int Port { get { return int.Parse(Environment.GetEnvironmentVariable("RR_IMAP_PORT") ?? "143"); } }
-
-		private static Imap Connect()
-		{
-			Imap imap = new Imap();
-			imap.Timeout = 20000;
-			imap.Connect(Host, Port);
-			imap.Login("rrtest", "rrtest");
-			return imap;
-		}
-
 		[Fact]
 		public void LogsInListsFoldersAndFetchesStoredMessage()
 		{
 			string folder = "RR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			string raw = "From: Alice <alice@example.org>\r\nTo: bob@example.org\r\nSubject: Quarterly report\r\n" +
 				"Message-ID: <q1@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nNumbers are up.\r\n";
-			using (Imap imap = Connect())
+			using (Imap imap = TestDovecot.ConnectImap())
 			{
 				imap.CreateFolder(folder);
 				try
@@ -68,7 +55,7 @@ namespace RalviRio.Tests.Rebex
 		public void PurgingTheLastMessageLeavesAnEmptyFolder()
 		{
 			string folder = "RR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-			using (Imap imap = Connect())
+			using (Imap imap = TestDovecot.ConnectImap())
 			{
 				imap.CreateFolder(folder);
 				try
@@ -97,7 +84,7 @@ namespace RalviRio.Tests.Rebex
 			{
 				imap.Timeout = 20000;
 				imap.Settings.SslServerCertificateVerifier = CertificateVerifier.AcceptAll;
-				imap.Connect(Host, Port, SslMode.Explicit);
+				imap.Connect(TestDovecot.Host, TestDovecot.ImapPort, SslMode.Explicit);
 				Assert.True(imap.IsSecured);
 				imap.Login("rrtest", "rrtest");
 				Assert.NotEmpty(imap.GetFolderList());
@@ -106,7 +93,7 @@ namespace RalviRio.Tests.Rebex
 			using (Imap imap = new Imap())
 			{
 				imap.Timeout = 20000;
-				Assert.Throws<TlsException>(() => imap.Connect(Host, Port, SslMode.Explicit));
+				Assert.Throws<TlsException>(() => imap.Connect(TestDovecot.Host, TestDovecot.ImapPort, SslMode.Explicit));
 				Assert.False(imap.IsConnected);
 			}
 		}
@@ -117,7 +104,7 @@ namespace RalviRio.Tests.Rebex
 			using (Imap imap = new Imap())
 			{
 				imap.Timeout = 20000;
-				imap.Connect(Host, Port);
+				imap.Connect(TestDovecot.Host, TestDovecot.ImapPort);
 				ImapException ex = Assert.Throws<ImapException>(() => imap.Login("rrtest", "not-the-password"));
 				Assert.Equal(ImapExceptionStatus.ProtocolError, ex.Status);
 				Assert.False(imap.IsAuthenticated);

@@ -13,25 +13,21 @@ namespace RalviRio.Tests.Rebex
 	[Collection("Dovecot")]
 	public class Pop3ClientTests
 	{
-		private static string Host { get { return Environment.GetEnvironmentVariable("RR_IMAP_HOST") ?? "localhost"; } }
-
 		[Fact]
 		public void ListsDownloadsAndDeletesMessage()
 		{
 			string id = Guid.NewGuid().ToString("N") + "@example.org";
 			string raw = "From: alice@example.org\r\nTo: bob@example.org\r\nSubject: Pop check\r\nMessage-ID: <" + id + ">\r\n\r\n" +
 				"line one\r\n.starts with a dot\r\n";
-			using (Imap imap = new Imap())
+			using (Imap imap = TestDovecot.ConnectImap())
 			{
-				imap.Connect(Host, int.Parse(Environment.GetEnvironmentVariable("RR_IMAP_PORT") ?? "143"));
-				imap.Login("rrtest", "rrtest");
 				imap.StoreMessage("INBOX", new MemoryStream(Encoding.ASCII.GetBytes(raw)));
 				imap.Disconnect();
 			}
 
 			using (Pop3 pop3 = new Pop3())
 			{
-				pop3.Connect(Host, int.Parse(Environment.GetEnvironmentVariable("RR_POP3_PORT") ?? "110"));
+				pop3.Connect(TestDovecot.Host, int.Parse(Environment.GetEnvironmentVariable("RR_POP3_PORT") ?? "110"));
 				pop3.Login("rrtest", "rrtest");
 				Pop3MessageInfo found = null;
 				foreach (Pop3MessageInfo info in pop3.GetMessageList(Pop3ListFields.Envelope))
@@ -55,7 +51,7 @@ namespace RalviRio.Tests.Rebex
 
 			using (Pop3 pop3 = new Pop3())
 			{
-				pop3.Connect(Host, int.Parse(Environment.GetEnvironmentVariable("RR_POP3_PORT") ?? "110"));
+				pop3.Connect(TestDovecot.Host, int.Parse(Environment.GetEnvironmentVariable("RR_POP3_PORT") ?? "110"));
 				pop3.Login("rrtest", "rrtest");
 				foreach (Pop3MessageInfo info in pop3.GetMessageList(Pop3ListFields.Envelope))
 					Assert.False(info.MessageId != null && info.MessageId.Id == id, "the deleted message is gone");

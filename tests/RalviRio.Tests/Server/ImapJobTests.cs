@@ -23,10 +23,6 @@ namespace RalviRio.Tests.Server
     [Collection("EmbeddedFirebird")]
     public class ImapJobTests
     {
-        private static string Host { get { return Environment.GetEnvironmentVariable("RR_IMAP_HOST") ?? "127.0.0.1"; } }
-
-        private static int Port { get { return int.Parse(Environment.GetEnvironmentVariable("RR_IMAP_PORT") ?? "143"); } }
-
         /// <summary>
         /// The import job signs in, lists the folder and reads the message put there first; the archive refuses it
         /// because the server has no licence (the check stays in force), and the store stays empty.
@@ -36,7 +32,7 @@ namespace RalviRio.Tests.Server
         {
             string tag = Guid.NewGuid().ToString("N").Substring(0, 12);
             string folder = "RR-" + tag.Substring(0, 8);
-            using (Imap imap = Connect())
+            using (Imap imap = TestDovecot.ConnectImap())
             {
                 imap.CreateFolder(folder);
                 imap.StoreMessage(folder, new MemoryStream(Encoding.ASCII.GetBytes(Message(tag))));
@@ -93,7 +89,7 @@ namespace RalviRio.Tests.Server
 
                     Assert.True(status.Report.ResultType == ManagedWorkerResultType.Succeeded, status.Report.ResultMessage);
                 }
-                using (Imap imap = Connect())
+                using (Imap imap = TestDovecot.ConnectImap())
                 {
                     imap.SelectFolder(folder);
                     ImapMessageCollection list = imap.GetMessageList(ImapListFields.Envelope);
@@ -119,7 +115,7 @@ namespace RalviRio.Tests.Server
         private static RecoveryProperties ImapProfile()
         {
             var properties = new RecoveryProperties();
-            properties["host"] = Host + ":" + Port;
+            properties["host"] = TestDovecot.Host + ":" + TestDovecot.ImapPort;
             properties["protocol"] = "IMAP";
             properties["userName"] = "rrtest";
             properties.WritePassword("password", "rrtest");
@@ -148,18 +144,9 @@ namespace RalviRio.Tests.Server
             return status;
         }
 
-        private static Imap Connect()
-        {
-            Imap imap = new Imap();
-            imap.Timeout = 20000;
-            imap.Connect(Host, Port);
-            imap.Login("rrtest", "rrtest");
-            return imap;
-        }
-
         private static void DeleteFolder(string folder)
         {
-            using (Imap imap = Connect())
+            using (Imap imap = TestDovecot.ConnectImap())
             {
                 try { imap.DeleteFolder(folder); } catch (ImapException) { }
                 imap.Disconnect();
