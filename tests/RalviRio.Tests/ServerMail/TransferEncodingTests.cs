@@ -1,10 +1,13 @@
+extern alias server;
+
 using System;
 using System.IO;
 using System.Net.Mime;
 using System.Text;
-using App.Ranges;
 using RalviRio.Core;
 using Xunit;
+// the client compiles the same encoder files: the server's copy
+using TransferEncoder = server::App.Ranges.TransferEncoder;
 
 namespace RalviRio.Tests.ServerMail
 {
