@@ -4,10 +4,9 @@ using System;
 using System.IO;
 using System.Net.Mime;
 using System.Text;
+using server::App.Ranges; // the server's encoders (the client compiles the same sources)
 using RalviRio.Core;
 using Xunit;
-// the client compiles the same encoder files: the server's copy
-using TransferEncoder = server::App.Ranges.TransferEncoder;
 
 namespace RalviRio.Tests.ServerMail
 {
