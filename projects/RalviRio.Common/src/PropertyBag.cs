@@ -57,7 +57,13 @@ public class PropertyBag
 
 	public bool? ReadBoolean(string name)
 	{
-		switch (this[name])
+		return ParseBoolean(this[name]);
+	}
+
+	/// <summary>A stored boolean ("1"/"true"/"True", "0"/"false"/"False"); null for anything else.</summary>
+	public static bool? ParseBoolean(string value)
+	{
+		switch (value)
 		{
 			case "1":
 			case "true":

@@ -196,19 +196,7 @@ internal sealed class ServerConnection : Authentication
 
     public bool? StoreGetGlobalPropertyBool(string name)
     {
-        switch (TextNormalizer.Normalize(StoreGetGlobalProperty(name)))
-        {
-            case "1":
-            case "true":
-            case "True":
-                return true;
-            case "0":
-            case "false":
-            case "False":
-                return false;
-            default:
-                return null;
-        }
+        return PropertyBag.ParseBoolean(TextNormalizer.Normalize(StoreGetGlobalProperty(name)));
     }
 
     /// <summary>
