@@ -116,8 +116,10 @@ namespace RalviRio.Tests.LetsEncrypt
                     .AddManagedCertificate("0000000000000000000000000000000000000000", "missing.localhost")
                     .AddManagedCertificate(configuration.TlsCertificateThumbprint, new string[] { configuration.LetsEncryptHostname }))
                 {
-                    Assert.True(renewed.Wait(TimeSpan.FromSeconds(60)));
-                    for (int i = 0; i < 50 && InStore(old.Thumbprint); i++)
+                    // the heartbeat's first check comes after 15 s; ordering makes RSA keys, which takes long on a loaded
+                    // machine (37 s of a full run with the CPUs busy), so the wait allows minutes, not seconds
+                    Assert.True(renewed.Wait(TimeSpan.FromMinutes(5)));
+                    for (int i = 0; i < 600 && InStore(old.Thumbprint); i++)
                         Thread.Sleep(100);
                 }
 
