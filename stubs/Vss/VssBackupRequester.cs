@@ -50,12 +50,17 @@ public sealed unsafe class VssBackupRequester : IDisposable
 		return ForEachWriter("OnPrepareBackup", w => w.OnPrepareBackup(components)) || Abort();
 	}
 
+	/// <summary>The snapshot itself, taken while the writers are frozen (between OnFreeze and OnThaw).</summary>
+	public Action Snapshot { get; set; }
+
 	public bool DoSnapshotSet()
 	{
 		IVssWriterComponents* components = stackalloc IVssWriterComponents[1];
 		components->ComponentCount = (uint)Components.Count;
-		if (!ForEachWriter("OnPrepareSnapshot", w => w.OnPrepareSnapshot()) || !ForEachWriter("OnFreeze", w => w.OnFreeze())
-			|| !ForEachWriter("OnThaw", w => w.OnThaw()))
+		if (!ForEachWriter("OnPrepareSnapshot", w => w.OnPrepareSnapshot()) || !ForEachWriter("OnFreeze", w => w.OnFreeze()))
+			return Abort();
+		Snapshot?.Invoke();
+		if (!ForEachWriter("OnThaw", w => w.OnThaw()))
 			return Abort();
 		return ForEachWriter("OnPostSnapshot", w => w.OnPostSnapshot(components)) || Abort();
 	}

@@ -85,6 +85,7 @@ namespace RalviRio.Tests.LetsEncrypt
             CertificateStore.InstallCertificate(old);
             string renewedThumbprint = null;
             var renewed = new ManualResetEventSlim();
+            bool configurationFileExisted = File.Exists(ServerConfiguration.FilePath);
             try
             {
                 // the settings Start reads, and the manager built from them as Start builds it
@@ -101,7 +102,7 @@ namespace RalviRio.Tests.LetsEncrypt
                 using (new LetsEncryptCertificateManager(
                         account,
                         thumbprint => { renewedThumbprint = thumbprint; renewed.Set(); },
-                        new EnvironmentKeyHandler((environment, key) => { }),
+                        new EnvironmentKeyHandler(RalviRio.Server.WindowsService.SaveLetsEncryptAccountKey),
                         configuration.EndpointLetsEncryptHTTP01Challenge.GetEffectivePort())
                     .AddManagedCertificate("0000000000000000000000000000000000000000", "missing.localhost")
                     .AddManagedCertificate(configuration.TlsCertificateThumbprint, new string[] { configuration.LetsEncryptHostname }))
@@ -116,11 +117,14 @@ namespace RalviRio.Tests.LetsEncrypt
                 Assert.NotEqual(old.Thumbprint, renewedThumbprint);
                 Assert.True(InStore(renewedThumbprint));
                 Assert.False(InStore(old.Thumbprint));
-                Assert.True(account.PrivateKeys.ContainsKey(DeploymentEnvironment.Production));
+                Assert.Same(account.PrivateKeys[DeploymentEnvironment.Production], ServerConfiguration.Instance.LetsEncryptAccountPrivateKeyProduction);
             }
             finally
             {
                 ServerConfiguration.Instance.LetsEncryptEnabled = false;
+                ServerConfiguration.Instance.LetsEncryptAccountPrivateKeyProduction = null;
+                if (!configurationFileExisted)
+                    File.Delete(ServerConfiguration.FilePath);
                 CertificateStore.UninstallCertificate(old.Thumbprint);
                 if (renewedThumbprint != null)
                     CertificateStore.UninstallCertificate(renewedThumbprint);

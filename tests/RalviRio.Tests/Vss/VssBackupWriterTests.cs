@@ -1,18 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using RalviRio.Core;
+using RalviRio.Tests.Server;
 using RalviRio.Vss;
 using Xunit;
 
 namespace RalviRio.Tests.Vss
 {
     /// <summary>
-    /// The server's VssBackupWriter loading RalviRioVss_x64.dll and answering a backup that the VSS stand-in drives.
+    /// The server's VssBackupWriter loading RalviRioVss_x64.dll and answering a backup that the VSS stand-in drives: for the
+    /// service as it runs behind the licence check, and for a recorded ServiceHost in the error paths. (Collection
+    /// "EmbeddedFirebird": the service's store lock is shared by name; the stand-in's writers are process-wide.)
     /// </summary>
-    [Collection("Vss")]
+    [Collection("EmbeddedFirebird")]
     public class VssBackupWriterTests
     {
         /// <summary>
@@ -65,34 +70,56 @@ namespace RalviRio.Tests.Vss
             public override void WriteLine(string line) => Lines.Add(line);
         }
 
+        /// <summary>Whether another thread may take the store's lock (the one StoreAccessor holds while the store is frozen).</summary>
+        static bool StoreLockFree()
+        {
+            return Task.Run(() =>
+            {
+                using (var storeLock = new NamedLock("RalviRioAccess", true))
+                {
+                    try
+                    {
+                        storeLock.Acquire(false, 0).Dispose();
+                        return true;
+                    }
+                    catch (TimeoutException)
+                    {
+                        return false;
+                    }
+                }
+            }).Result;
+        }
+
         [Fact]
-        public void ABackupReportsTheStoresFilesAndFreezesAndThawsTheStore()
+        public void ABackupOfTheServiceReportsItsStoresFilesAndFreezesAndThawsTheStore()
         {
             Assert.True(File.Exists(Path.Combine(MSEnv.AppDir, "RalviRioVss_x64.dll")));
-            var store = new Store();
-            // as WindowsService.Start creates and starts it
-            VssBackupWriter.RequireSupportedPlatform();
-            using (var writer = new VssBackupWriter(store.Host, new Guid("{C6E74FB3-D234-43D1-BC7D-E219047578E7}"), ProductInfo.GetFullAppName(false), 60000, ServerConfiguration.Instance.VssWriterExcludeIndexes))
+            using (var server = new ServiceBehindLicenceCheck())
             {
-                writer.Start();
-                using (var requester = new VssBackupRequester())
+                // as WindowsService.Start creates and starts it for the service it built
+                VssBackupWriter.RequireSupportedPlatform();
+                using (var writer = new VssBackupWriter(server.Service, new Guid("{C6E74FB3-D234-43D1-BC7D-E219047578E7}"), ProductInfo.GetFullAppName(false), 60000, ServerConfiguration.Instance.VssWriterExcludeIndexes))
                 {
-                    Assert.True(requester.GatherWriterMetadata());
-                    var component = Assert.Single(requester.Components);
-                    Assert.Equal("Archive", component.LogicalPath);
-                    Assert.Equal("Master", component.Name);
-                    Assert.Equal(new[] { "/var/lib/ralvirio", "/var/lib/ralvirio/keys" }, component.FileGroupFiles.ConvertAll(x => x.Path));
+                    writer.Start();
+                    using (var requester = new VssBackupRequester())
+                    {
+                        Assert.True(requester.GatherWriterMetadata());
+                        var files = requester.Components.SelectMany(c => c.FileGroupFiles).ToList();
+                        Assert.Contains(files, f => f.Path == server.DataDirectory && f.FileSpec == ArchiveFileGroupManager.DatabaseFileName);
+                        Assert.Contains(files, f => f.Path == server.DataDirectory && f.FileSpec == ArchiveFileGroupManager.DatabaseKeyFileName);
 
-                    Assert.True(requester.PrepareForBackup());
-                    Assert.False(store.Frozen);
-                    Assert.True(requester.DoSnapshotSet());
-                    Assert.True(store.FrozenDuringSnapshot);
-                    Assert.False(store.Frozen);
-                    Assert.True(requester.BackupComplete());
-                    Assert.Empty(requester.Failures);
+                        Assert.True(requester.PrepareForBackup());
+                        Assert.True(StoreLockFree());
+                        bool frozenDuringSnapshot = false;
+                        requester.Snapshot = () => frozenDuringSnapshot = !StoreLockFree();
+                        Assert.True(requester.DoSnapshotSet());
+                        Assert.True(frozenDuringSnapshot);
+                        Assert.True(StoreLockFree());
+                        Assert.True(requester.BackupComplete());
+                        Assert.Empty(requester.Failures);
+                    }
                 }
             }
-            Assert.Equal(new[] { "StoreGetFileListUnchecked", "StoreFreezeUnchecked", "StoreThawUnchecked" }, store.Calls);
         }
 
         [Fact]

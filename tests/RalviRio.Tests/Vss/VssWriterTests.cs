@@ -6,7 +6,7 @@ using Xunit;
 namespace RalviRio.Tests.Vss
 {
     /// <summary>Drives RalviRioVss_x64's MSVssWriter through the VSS stand-in as a backup application would.</summary>
-    [Collection("Vss")]
+    [Collection("EmbeddedFirebird")]
     public class VssWriterTests
     {
         const int VSS_E_WRITERERROR_RETRYABLE = unchecked((int)0x800423F3);
