@@ -28,15 +28,12 @@ public sealed class FolderTree
     }
 
     /// <summary>
-    /// A folder added to the parent's child folders (none without a parent).
+    /// A folder below the parent; the callers add it to the parent's child folders themselves (they all do, so adding it
+    /// here too listed every folder twice).
     /// </summary>
     public FolderTree(string name, object key, FolderTree parent) : this(name, key)
     {
-        if (parent != null)
-        {
-            Parent = parent;
-            parent.Folders.Add(this);
-        }
+        Parent = parent;
     }
 
     public string Name { get; set; }
