@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using RalviRio.Core;
@@ -73,21 +73,25 @@ namespace RalviRio.Tests.Vss
         /// <summary>Whether another thread may take the store's lock (the one StoreAccessor holds while the store is frozen).</summary>
         static bool StoreLockFree()
         {
-            return Task.Run(() =>
+            // on a thread of its own: the thread that froze the store may take its lock again
+            bool free = false;
+            var thread = new Thread(() =>
             {
                 using (var storeLock = new NamedLock("RalviRioAccess", true))
                 {
                     try
                     {
                         storeLock.Acquire(false, 0).Dispose();
-                        return true;
+                        free = true;
                     }
                     catch (TimeoutException)
                     {
-                        return false;
                     }
                 }
-            }).Result;
+            });
+            thread.Start();
+            thread.Join();
+            return free;
         }
 
         [Fact]
