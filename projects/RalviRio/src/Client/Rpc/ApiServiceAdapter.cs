@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using RalviRio.Common;
 using RalviRio.Common.Interfaces;
+using RalviRio.Common.Search;
 using RalviRio.Common.Types;
 using RalviRio.Common.Utility;
 using RalviRio.Core;

@@ -1,8 +1,0 @@
-namespace RalviRio.Common.Types {
-
-	/// <summary>
-	/// A value of the server's session contract (IRalviRioApi) as the client receives it.
-	/// </summary>
-	public class AsyncSearchStatus {
-	}
-}
