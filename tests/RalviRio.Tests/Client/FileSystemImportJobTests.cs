@@ -15,6 +15,7 @@ namespace RalviRio.Tests.Client
     /// The client's own import job (a file-system profile runs in the client): FileSystemImportProfile's worker
     /// (MailboxImportWorker over FileSystemMailbox) reads the folder's .eml file and hands it to the server through the
     /// signed-in ServerConnection; the server behind its licence check refuses to archive it (the check stays in force).
+    /// The file is read once: the mailbox's folder tree lists the directory once.
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class FileSystemImportJobTests
