@@ -1,0 +1,50 @@
+extern alias client;
+
+using RalviRio.Common.Types;
+using RalviRio.Core;
+using Xunit;
+
+namespace RalviRio.Tests.Client
+{
+    /// <summary>
+    /// A profile the client stores on the server comes back as the same class: the connector its profile names
+    /// (CreateConnector's internal name) is found in ConnectorRegistry and makes a profile of the same class for the
+    /// stored type (import, batch import, export) — for every profile every registered connector makes for the
+    /// administrator signed in to a server behind its licence check.
+    /// </summary>
+    [Collection("EmbeddedFirebird")]
+    public class ConnectorRegistryTests
+    {
+        [Fact]
+        public void EveryRegisteredConnectorsProfileIsReadBackAsTheSameClass()
+        {
+            using (var server = new RpcServerBehindLicenceCheck())
+            {
+                CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
+                string userName = "admin";
+                MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
+                using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                {
+                    connection.AuthenticateAndInitialize();
+                    var host = new client::RpcProfileAdapter(connection);
+                    int profiles = 0;
+                    foreach (client::Connector connector in client::ConnectorRegistry.List)
+                    {
+                        foreach (char type in new[] { 'I', 'B', 'E' })
+                        {
+                            client::Profile2 profile = connector.CreateProfile(host, type);
+                            if (profile == null)
+                                continue;
+                            ProfileInfo info = profile.ToProfileInfo();
+                            client::Profile2 readBack = client::Profile2.FromProfileInfo(host, info);
+                            Assert.True(profile.GetType() == readBack.GetType(),
+                                connector.GetInternalName() + " " + type + ": " + profile.GetType().Name + " read back as " + readBack.GetType().Name);
+                            profiles++;
+                        }
+                    }
+                    Assert.True(profiles > 27, profiles.ToString());
+                }
+            }
+        }
+    }
+}
