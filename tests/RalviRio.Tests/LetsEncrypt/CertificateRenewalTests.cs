@@ -85,6 +85,7 @@ namespace RalviRio.Tests.LetsEncrypt
             CertificateStore.InstallCertificate(old);
             string renewedThumbprint = null;
             var renewed = new ManualResetEventSlim();
+            bool configurationFileExisted = File.Exists(ServerConfiguration.FilePath);
             try
             {
                 // the settings Start reads, and the manager built from them as Start builds it
@@ -101,24 +102,29 @@ namespace RalviRio.Tests.LetsEncrypt
                 using (new LetsEncryptCertificateManager(
                         account,
                         thumbprint => { renewedThumbprint = thumbprint; renewed.Set(); },
-                        new EnvironmentKeyHandler((environment, key) => { }),
+                        new EnvironmentKeyHandler(RalviRio.Server.WindowsService.SaveLetsEncryptAccountKey),
                         configuration.EndpointLetsEncryptHTTP01Challenge.GetEffectivePort())
                     .AddManagedCertificate("0000000000000000000000000000000000000000", "missing.localhost")
                     .AddManagedCertificate(configuration.TlsCertificateThumbprint, new string[] { configuration.LetsEncryptHostname }))
                 {
-                    Assert.True(renewed.Wait(TimeSpan.FromSeconds(60)));
-                    for (int i = 0; i < 50 && InStore(old.Thumbprint); i++)
+                    // the heartbeat's first check comes after 15 s; ordering makes RSA keys, which takes long on a loaded
+                    // machine (37 s of a full run with the CPUs busy), so the wait allows minutes, not seconds
+                    Assert.True(renewed.Wait(TimeSpan.FromMinutes(5)));
+                    for (int i = 0; i < 600 && InStore(old.Thumbprint); i++)
                         Thread.Sleep(100);
                 }
 
                 Assert.NotEqual(old.Thumbprint, renewedThumbprint);
                 Assert.True(InStore(renewedThumbprint));
                 Assert.False(InStore(old.Thumbprint));
-                Assert.True(account.PrivateKeys.ContainsKey(DeploymentEnvironment.Production));
+                Assert.Same(account.PrivateKeys[DeploymentEnvironment.Production], ServerConfiguration.Instance.LetsEncryptAccountPrivateKeyProduction);
             }
             finally
             {
                 ServerConfiguration.Instance.LetsEncryptEnabled = false;
+                ServerConfiguration.Instance.LetsEncryptAccountPrivateKeyProduction = null;
+                if (!configurationFileExisted)
+                    File.Delete(ServerConfiguration.FilePath);
                 CertificateStore.UninstallCertificate(old.Thumbprint);
                 if (renewedThumbprint != null)
                     CertificateStore.UninstallCertificate(renewedThumbprint);
