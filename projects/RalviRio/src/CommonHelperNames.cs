@@ -54,3 +54,5 @@ global using PropertySet = global::PropertyBag;
 global using ProductEnvironment = RalviRio.Core.MSEnv.Environment_;
 // The client calls the result of archiving a message (Common's ArchivedMessageResult, what MessageArchive returns) ArchiveResult.
 global using ArchiveResult = RalviRio.Common.Types.ArchivedMessageResult;
+// the connectors' mailbox cache (Common's IMailboxCache, the server's name) as 002 names it
+global using MailboxCache = global::IMailboxCache;

@@ -2,10 +2,10 @@ using System;
 using RalviRio.Core;
 
 /// <summary>
-/// The server's cache of mailbox data (folder lists, message lists) that connectors read before asking a
-/// mail server again: entries are found by key and carry the time they were last written.
+/// The cache of mailbox data (folder lists, message lists) that connectors read before asking a mail server again:
+/// entries are found by key and carry the time they were last written. The client's connectors call it MailboxCache.
 /// </summary>
-internal interface IMailboxCache
+public interface IMailboxCache
 {
 	bool TryReadEntry(string key, out MSMemoryStream stream, out DateTime lastWriteTimeUtc);
 
