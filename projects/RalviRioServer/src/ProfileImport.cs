@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
@@ -81,6 +83,7 @@ internal sealed class ImportContext : IDisposable
 internal sealed class ProfileImportWorker : ImportWorker
 {
 	private ImportContext _context;
+	private UserList _users;
 
 	public ProfileImportWorker(ImportProfileBase importProfile)
 		: base(importProfile)
@@ -156,6 +159,11 @@ internal sealed class ProfileImportWorker : ImportWorker
 				{
 					throw;
 				}
+				catch (ServerUnmappableException ex)
+				{
+					Logger.Exception("ProfileImportWorker.ProcessMessage", ex);
+					status = CopyResult.SkippedUnmappable;
+				}
 				catch (Exception ex)
 				{
 					Logger.Exception("ProfileImportWorker.ProcessMessage", ex);
@@ -204,34 +212,126 @@ internal sealed class ProfileImportWorker : ImportWorker
 			return CopyResult.SkippedFilterCutoffDate;
 		}
 
-		string archiveFolder = message.OverrideFolder ?? BuildFolderName(message.IsSent, folder.Path);
-		RequiredAction action = Service.MessageGetRequiredAction(archiveFolder, message.NormalizedMessageID, message.NormalizedHeaderHash, false,
-			_context.TargetUseDate ? message.DateUtc : (DateTime?)null, message.IsSent, _context.TargetAutoMove, null, null, out arcDateUtc, out int? gid, out long? mid);
-		if (action != RequiredAction.Import)
-		{
-			return CopyResult.Processed;
-		}
-
 		using (MSMemoryStream mimeStream = new MSMemoryStream())
 		{
-			_context.SourceMailbox.GetMessage(message.Key, mimeStream);
-			ArchiveJob job = new ArchiveJob
+			List<ArchiveJob> jobs = new List<ArchiveJob>();
+			if (_context.TargetUserName != null)
 			{
-				Folder = archiveFolder,
-				MessageID = message.NormalizedMessageID,
-				HeaderHash = message.NormalizedHeaderHash,
-				DateUtc = message.DateUtc,
-				IsSent = message.IsSent,
-			};
+				jobs.Add(NewJob(message, message.OverrideFolder ?? BuildFolderName(message.IsSent, _context.TargetUserName, null, folder.Path, null), message.IsSent));
+			}
+			else
+			{
+				_context.SourceMailbox.GetMessage(message.Key, mimeStream);
+				AddDeliveryJobs(jobs, message, mimeStream, folder.Path);
+			}
+
+			// The archive's answer for each target folder: only what it lacks is archived.
+			for (int i = jobs.Count - 1; i >= 0; i--)
+			{
+				RequiredAction action = Service.MessageGetRequiredAction(jobs[i].Folder, message.NormalizedMessageID, message.NormalizedHeaderHash, false,
+					_context.TargetUseDate ? message.DateUtc : (DateTime?)null, jobs[i].IsSent, _context.TargetAutoMove, null, null, out DateTime? arcDate, out int? gid, out long? mid);
+				if (action != RequiredAction.Import)
+				{
+					arcDateUtc = arcDateUtc == null || arcDate > arcDateUtc ? arcDate : arcDateUtc;
+					jobs.RemoveAt(i);
+				}
+			}
+			if (jobs.Count == 0)
+			{
+				return CopyResult.Processed;
+			}
+
+			if (mimeStream.Length == 0)
+			{
+				_context.SourceMailbox.GetMessage(message.Key, mimeStream);
+			}
 			arcDateUtc = null;
-			return Service.MessageArchive(mimeStream, new[] { job }, null).Length != 0 ? CopyResult.Archived : CopyResult.SkippedAlreadyArchived;
+			return Service.MessageArchive(mimeStream, jobs.ToArray(), null).Length != 0 ? CopyResult.Archived : CopyResult.SkippedAlreadyArchived;
 		}
 	}
 
+	private static ArchiveJob NewJob(MessageEntry message, string folder, bool isSent)
+	{
+		return new ArchiveJob
+		{
+			Folder = folder,
+			MessageID = message.NormalizedMessageID,
+			HeaderHash = message.NormalizedHeaderHash,
+			DateUtc = message.DateUtc,
+			IsSent = isSent,
+		};
+	}
+
 	/// <summary>
-	/// The archive folder: the target user's folder, then the profile's pattern for received or sent messages.
+	/// A profile without a target user (journal, multidrop) files the message with every user its senders (as sent),
+	/// recipients and POP3 recipients map to (the users' "SMTP" and "POP3" mappings); the addresses come from the
+	/// mailbox, else from the message's header. A message that maps to no user goes to the catch-all folder, else it
+	/// is unmappable.
 	/// </summary>
-	private string BuildFolderName(bool isSent, string sourceFolder)
+	private void AddDeliveryJobs(List<ArchiveJob> jobs, MessageEntry message, MSMemoryStream mimeStream, string sourceFolder)
+	{
+		if (!message.DeliveryInfoAvailable)
+		{
+			mimeStream.Seek(0, SeekOrigin.Begin);
+			using (EmailValidator header = new MimeParser().Parse(mimeStream, true))
+			{
+				message.DeliverySenderEmailAddresses = header.PragmaGetAllSenderEmailAddresses();
+				message.DeliveryRecipientEmailAddresses = header.PragmaGetAllRecipientEmailAddresses();
+				message.DeliveryRecipientPop3UserNames = new string[0];
+			}
+		}
+		foreach (string sender in message.DeliverySenderEmailAddresses)
+		{
+			AddUserJobs(jobs, message, "SMTP", sender, true, sourceFolder, sender);
+		}
+		foreach (string recipient in message.DeliveryRecipientEmailAddresses)
+		{
+			AddUserJobs(jobs, message, "SMTP", recipient, false, sourceFolder, recipient);
+		}
+		foreach (string userName in message.DeliveryRecipientPop3UserNames)
+		{
+			if (!AddUserJobs(jobs, message, "POP3", userName, false, sourceFolder, null) && userName.IndexOf('@') != -1)
+			{
+				AddUserJobs(jobs, message, "SMTP", userName, false, sourceFolder, userName);
+			}
+		}
+		if (jobs.Count == 0)
+		{
+			if (_context.TargetFolderCatchall == null)
+			{
+				throw new ServerUnmappableException(new IEnumerable<string>[] { message.DeliverySenderEmailAddresses, message.DeliveryRecipientEmailAddresses, message.DeliveryRecipientPop3UserNames });
+			}
+			jobs.Add(NewJob(message, _context.TargetFolderCatchall, false));
+		}
+	}
+
+	private bool AddUserJobs(List<ArchiveJob> jobs, MessageEntry message, string kind, string value, bool isSent, string sourceFolder, string emailAddressFromHeaders)
+	{
+		if (_users == null)
+		{
+			_users = Service.UserList(false, true);
+		}
+		bool found = false;
+		foreach (UserInfo user in _users)
+		{
+			if (user.Mappings.TryGetValue(kind, out string[] values) && values != null && values.Contains(value, StringComparer.OrdinalIgnoreCase))
+			{
+				user.Mappings.TryGetValue("SMTP", out string[] addresses);
+				string folder = BuildFolderName(isSent, user.UserName, addresses?.FirstOrDefault(), sourceFolder, emailAddressFromHeaders);
+				if (!jobs.Any(j => j.Folder == folder && j.IsSent == isSent))
+				{
+					jobs.Add(NewJob(message, folder, isSent));
+				}
+				found = true;
+			}
+		}
+		return found;
+	}
+
+	/// <summary>
+	/// The archive folder: the user's folder, then the profile's pattern for received or sent messages.
+	/// </summary>
+	private string BuildFolderName(bool isSent, string userName, string userEmailAddress, string sourceFolder, string emailAddressFromHeaders)
 	{
 		string pattern = isSent ? _context.TargetFolderPatternSent : _context.TargetFolderPatternReceived;
 		string folder = StringNormalizer.FormatWithNamedPlaceholders(pattern, placeholder =>
@@ -240,6 +340,10 @@ internal sealed class ProfileImportWorker : ImportWorker
 			{
 				case "p-email":
 					return _context.SourceEmailAddress ?? throw new FormatException("E-mail address not available in profile.");
+				case "u-email":
+					return userEmailAddress ?? throw new FormatException("E-mail address not available in user information.");
+				case "h-email":
+					return emailAddressFromHeaders ?? throw new FormatException("E-mail address from headers not available.");
 				case "p-mailbox":
 					if (_context.SourceMailboxName != null) return _context.SourceMailboxName;
 					int at = _context.SourceEmailAddress?.IndexOf('@') ?? -1;
@@ -251,6 +355,6 @@ internal sealed class ProfileImportWorker : ImportWorker
 					throw new FormatException("Unknown placeholder '" + placeholder + "'.");
 			}
 		});
-		return FolderFilter.FromPath(FolderFilter.ToPath(FolderFilter.EncodePart(_context.TargetUserName) + "/" + folder.Replace('\x09', ' ')));
+		return FolderFilter.FromPath(FolderFilter.ToPath(FolderFilter.EncodePart(userName) + "/" + folder.Replace('\x09', ' ')));
 	}
 }

@@ -106,6 +106,48 @@ namespace RalviRio.Tests.Server
             }
         }
 
+        /// <summary>
+        /// A profile without a target user (IMAP multidrop) files each message with the users its addresses map to: a
+        /// message for no known user goes to the catch-all folder (where the archive then asks for the licence), and
+        /// without a catch-all folder it is skipped as unmappable.
+        /// </summary>
+        [Fact]
+        public void TheMultidropJobSendsAMessageForNoKnownUserToTheCatchAllFolderElseSkipsIt()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            string folder = "RR-" + tag.Substring(0, 8);
+            using (Imap imap = TestDovecot.ConnectImap())
+            {
+                imap.CreateFolder(folder);
+                imap.StoreMessage(folder, new MemoryStream(Encoding.ASCII.GetBytes(Message(tag).Replace("To: rrtest@", "To: " + tag + "@"))));
+                imap.Disconnect();
+            }
+            try
+            {
+                using (var behindCheck = new ServiceBehindLicenceCheck())
+                {
+                    server::SessionContext session = AdministratorSession(behindCheck.Service);
+                    RecoveryProperties properties = ImapProfile();
+                    properties["subType"] = "3"; // IceWarp: every folder, not only the inbox
+                    properties["catchallTargetFolder"] = null;
+                    RunOnServer(session, 'I', properties, out MSBinaryString worker, "Multidrop");
+                    // A multidrop profile reads every folder of the mailbox.
+                    string log = Encoding.UTF8.GetString(session.ServerWorkerDownloadDebugLog(worker).ToArray());
+                    Assert.Contains("ServerUnmappableException: No archive for: alice@example.org, " + tag + "@example.org", log);
+                    Assert.DoesNotContain(typeof(RalviRio.Common.Interfaces.ServerLicenseException).Name, log);
+
+                    properties["catchallTargetFolder"] = "catchall/unmapped";
+                    RunOnServer(session, 'I', properties, out worker, "Multidrop");
+                    log = Encoding.UTF8.GetString(session.ServerWorkerDownloadDebugLog(worker).ToArray());
+                    Assert.Contains(typeof(RalviRio.Common.Interfaces.ServerLicenseException).Name, log);
+                }
+            }
+            finally
+            {
+                DeleteFolder(folder);
+            }
+        }
+
         private static string Message(string tag)
         {
             return "From: Alice <alice@example.org>\r\nTo: rrtest@example.org\r\nSubject: IMAP job check " + tag + "\r\n" +
@@ -133,9 +175,9 @@ namespace RalviRio.Tests.Server
         }
 
         /// <summary>Runs a temporary IMAP profile of the type on the server (debug log on) and waits until it completes.</summary>
-        private static WorkerStatus RunOnServer(server::SessionContext session, char type, RecoveryProperties properties, out MSBinaryString worker)
+        private static WorkerStatus RunOnServer(server::SessionContext session, char type, RecoveryProperties properties, out MSBinaryString worker, string connector = "IMAP")
         {
-            worker = session.ServerWorkerRunTemporaryProfile("IMAP job", "IMAP", type, properties, true, false);
+            worker = session.ServerWorkerRunTemporaryProfile("IMAP job", connector, type, properties, true, false);
             WorkerStatus status = session.ServerWorkerGetStatus(worker, -1, 0);
             var clock = Stopwatch.StartNew();
             while (status.StatusType != WorkerStatusType.Completed && clock.Elapsed < TimeSpan.FromMinutes(2))
