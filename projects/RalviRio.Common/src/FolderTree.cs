@@ -80,6 +80,12 @@ public sealed class FolderTree
                 return Name == null ? string.Empty : FolderPath.EncodePart(Name);
             }
             string parentPath = Parent.Path;
+            if (Name == null)
+            {
+                // an unnamed folder below the root (the mailbox root the IMAP and Graph mailboxes put their folders in)
+                // adds no part
+                return parentPath;
+            }
             return parentPath.Length == 0 ? FolderPath.EncodePart(Name) : parentPath + "/" + FolderPath.EncodePart(Name);
         }
     }

@@ -161,4 +161,19 @@ public class PropertyBag
 	{
 		return Deserialize(Serialize());
 	}
+
+	/// <summary>
+	/// The values as a session operation's argument (ApiSerializer): their JSON text, as RecoveryProperties go. The
+	/// client sends its profile settings as PropertyBag (ProfileTest, ProfileGetFolders …) and the server reads them as
+	/// RecoveryProperties; without it they went as the JSON of the bag object, which the server could not read.
+	/// </summary>
+	public void Serialize(System.IO.BinaryWriter writer)
+	{
+		writer.Write(Serialize());
+	}
+
+	public static PropertyBag Deserialize(System.IO.BinaryReader reader)
+	{
+		return Deserialize(reader.ReadString());
+	}
 }

@@ -19,15 +19,11 @@ public sealed class RecoveryProperties : PropertyBag
 	}
 
 	/// <summary>
-	/// The settings as a session operation's argument (ApiSerializer): their JSON text. Without it they went as the
-	/// JSON of the bag object, which carries no values, and a profile sent to the server arrived empty.
+	/// The settings as a session operation's argument (ApiSerializer): their JSON text (PropertyBag.Serialize(writer)).
+	/// Without it they went as the JSON of the bag object, which carries no values, and a profile sent to the server
+	/// arrived empty.
 	/// </summary>
-	public void Serialize(BinaryWriter writer)
-	{
-		writer.Write(Serialize());
-	}
-
-	public static RecoveryProperties Deserialize(BinaryReader reader)
+	public static new RecoveryProperties Deserialize(BinaryReader reader)
 	{
 		return Deserialize(reader.ReadString());
 	}
