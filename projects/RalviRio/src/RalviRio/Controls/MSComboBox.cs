@@ -20,6 +20,22 @@ namespace RalviRio.Controls {
 		}
 
 		/// <summary>
+		/// An owner-drawn box draws its items itself: the item's text (GetItemText) in the box's colours, the selected one
+		/// highlighted; handlers of DrawItem draw after it.
+		/// </summary>
+		protected override void OnDrawItem(DrawItemEventArgs e) {
+			e.DrawBackground();
+			if (e.Index >= 0 && e.Index < Items.Count) {
+				bool selected = (e.State & DrawItemState.Selected) == DrawItemState.Selected;
+				TextRenderer.DrawText(e.Graphics, GetItemText(Items[e.Index]), e.Font ?? Font, e.Bounds,
+					selected ? System.Drawing.SystemColors.HighlightText : ForeColor,
+					TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);
+			}
+			e.DrawFocusRectangle();
+			base.OnDrawItem(e);
+		}
+
+		/// <summary>
 		/// Whether the box has the flat look of the web pages.
 		/// </summary>
 		public bool ApplyWebStyle {
