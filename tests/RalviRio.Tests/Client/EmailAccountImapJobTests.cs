@@ -11,7 +11,8 @@ namespace RalviRio.Tests.Client
     /// <summary>
     /// The e-mail account wizard's last step (ThunderbirdAutoConfig2.FinalizeProfile) for an IMAP account: the client's
     /// own IMAP connector (ImapImportProfile → MailboxFactory → ImapMailbox) reads the dovecot mailbox's folders and takes
-    /// the sent-items folder by its name, then the server behind its licence check tests the finished profile.
+    /// the sent-items folder by its name, then the server behind its licence check tests the finished profile and lists
+    /// its folders for the profile editor.
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class EmailAccountImapJobTests
@@ -47,6 +48,10 @@ namespace RalviRio.Tests.Client
                         var imapProfile = Assert.IsType<client::ImapImportProfile>(profile);
                         Assert.Equal("rrtest", imapProfile.UserName);
                         Assert.Contains("Sent", imapProfile.SentFolders);
+                        // the profile editor's folder list of this server-side profile: the server reads the mailbox
+                        ProfileInfo info = result.ProfileInfo;
+                        FolderTree folders = connection.Intf.ProfileGetFolders(info.Owner, info.Type, info.Connector, info.Properties, false);
+                        Assert.Contains(folders.GetAllFolders(), f => f.Path == "Sent");
                     }
                 }
             }
