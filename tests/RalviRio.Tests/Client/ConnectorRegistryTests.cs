@@ -7,7 +7,8 @@ using Xunit;
 namespace RalviRio.Tests.Client
 {
     /// <summary>
-    /// A profile the client stores on the server comes back as the same class: the connector its profile names
+    /// A profile the client stores on the server (ProfileAdd, then ProfileList) comes back as the same class: the connector
+    /// its profile names
     /// (CreateConnector's internal name) is found in ConnectorRegistry and makes a profile of the same class for the
     /// stored type (import, batch import, export) — for every profile every registered connector makes for the
     /// administrator signed in to a server behind its licence check.
@@ -35,8 +36,13 @@ namespace RalviRio.Tests.Client
                             client::Profile2 profile = connector.CreateProfile(host, type);
                             if (profile == null)
                                 continue;
+                            profile.Owner = userName;
+                            profile.Name = connector.GetInternalName() + " " + type;
                             ProfileInfo info = profile.ToProfileInfo();
-                            client::Profile2 readBack = client::Profile2.FromProfileInfo(host, info);
+                            string name = info.Name;
+                            long id = connection.Intf.ProfileAdd(info.Owner, info.Type, info.Connector, ref name, info.Properties, info.ServerSideExecution);
+                            ProfileInfo stored = connection.Intf.ProfileList(userName, type).FindByProfileID(id, true);
+                            client::Profile2 readBack = client::Profile2.FromProfileInfo(host, stored);
                             Assert.True(profile.GetType() == readBack.GetType(),
                                 connector.GetInternalName() + " " + type + ": " + profile.GetType().Name + " read back as " + readBack.GetType().Name);
                             profiles++;
