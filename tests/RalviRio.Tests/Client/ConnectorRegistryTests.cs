@@ -8,10 +8,9 @@ namespace RalviRio.Tests.Client
 {
     /// <summary>
     /// A profile the client stores on the server (ProfileAdd, then ProfileList) comes back as the same class: the connector
-    /// its profile names
-    /// (CreateConnector's internal name) is found in ConnectorRegistry and makes a profile of the same class for the
-    /// stored type (import, batch import, export) — for every profile every registered connector makes for the
-    /// administrator signed in to a server behind its licence check.
+    /// its profile names (CreateConnector's internal name) is found in ConnectorRegistry and makes a profile of the same
+    /// class for the stored type (import, batch import, export) — for every profile every registered connector makes for
+    /// the administrator signed in to a server behind its licence check.
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class ConnectorRegistryTests

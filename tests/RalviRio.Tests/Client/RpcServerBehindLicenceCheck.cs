@@ -39,6 +39,9 @@ namespace RalviRio.Tests.Client
 
         public string HostAndPort => "127.0.0.1:" + server.LocalPort;
 
+        /// <summary>The server's store (what a test archives behind the check goes in here).</summary>
+        public ArchiveFileGroupManager Store => behindCheck.Store;
+
         public int LocalPort => server.LocalPort;
 
         public void Dispose()

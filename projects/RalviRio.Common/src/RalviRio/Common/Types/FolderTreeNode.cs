@@ -120,5 +120,50 @@ namespace RalviRio.Common.Types
             ChildFoldersAvailable = true;
             HasChildFolders = childFolders.Length != 0;
         }
+
+        /// <summary>
+        /// The tree below this folder as a session operation's result (ApiSerializer, FolderGetChildFolders): each folder's
+        /// name, whether it has subfolders and, when they were read, the subfolders. As JSON the parent references made a
+        /// loop and the subfolders (private setter) were not read back.
+        /// </summary>
+        public void Serialize(System.IO.BinaryWriter writer)
+        {
+            writer.Write(Name != null);
+            if (Name != null)
+            {
+                writer.Write(Name);
+            }
+            writer.Write(HasChildFolders);
+            writer.Write(ChildFoldersAvailable);
+            if (ChildFoldersAvailable)
+            {
+                writer.Write(ChildFolders.Length);
+                foreach (FolderTreeNode child in ChildFolders)
+                {
+                    child.Serialize(writer);
+                }
+            }
+        }
+
+        public static FolderTreeNode Deserialize(System.IO.BinaryReader reader)
+        {
+            return Deserialize(reader, null);
+        }
+
+        private static FolderTreeNode Deserialize(System.IO.BinaryReader reader, FolderTreeNode parentFolder)
+        {
+            string name = reader.ReadBoolean() ? reader.ReadString() : null;
+            var folder = new FolderTreeNode(parentFolder, name, reader.ReadBoolean());
+            if (reader.ReadBoolean())
+            {
+                var childFolders = new FolderTreeNode[reader.ReadInt32()];
+                for (int i = 0; i < childFolders.Length; i++)
+                {
+                    childFolders[i] = Deserialize(reader, folder);
+                }
+                folder.SetChildFolders(childFolders);
+            }
+            return folder;
+        }
     }
 }

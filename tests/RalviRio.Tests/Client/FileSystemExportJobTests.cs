@@ -1,0 +1,64 @@
+extern alias client;
+
+using System;
+using System.IO;
+using System.Text;
+using RalviRio.Common.Types;
+using RalviRio.Common.WorkerFramework;
+using RalviRio.Core;
+using Xunit;
+
+namespace RalviRio.Tests.Client
+{
+    /// <summary>
+    /// The client's own export job: FileSystemExportProfile's worker (FileSystemExportWorker) reads an archive folder
+    /// of the server behind its licence check through the signed-in ServerConnection ("folder:" scope) and writes its
+    /// message as a file into the target directory.
+    /// </summary>
+    [Collection("EmbeddedFirebird")]
+    public class FileSystemExportJobTests
+    {
+        [Fact]
+        public void TheExportJobWritesTheArchiveFoldersMessageIntoTheDirectory()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            string directory = Path.Combine(Path.GetTempPath(), "rr-fsexport-" + tag);
+            Directory.CreateDirectory(directory);
+            try
+            {
+                using (var server = new RpcServerBehindLicenceCheck())
+                {
+                    var job = new ArchiveJob { Folder = "admin/Export " + tag, DateUtc = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) };
+                    string message = "From: Alice <alice@example.org>\r\nTo: admin@example.org\r\nSubject: export job check " + tag + "\r\n" +
+                        "Message-ID: <" + tag + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nExported.\r\n";
+                    server.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(message)), new[] { job }, null);
+
+                    CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
+                    string userName = "admin";
+                    MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
+                    using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                    {
+                        connection.AuthenticateAndInitialize();
+                        var profile = new client::FileSystemExportProfile(new client::RpcProfileAdapter(connection))
+                        {
+                            Owner = userName, Name = "file system export", TargetDirectory = directory, Scope = "folder:admin/Export " + tag
+                        };
+                        Assert.False(profile.RunOnServerSide);
+                        using (var worker = profile.CreateWorker())
+                        {
+                            var result = worker.StartAndWait();
+                            Assert.True(result.Type == ManagedWorkerResultType.Succeeded, result.Type + ": " + result.Message + " " + result.ExceptionDetail);
+                        }
+                    }
+                }
+                string[] files = Directory.GetFiles(directory, "*", SearchOption.AllDirectories);
+                Assert.Single(files);
+                Assert.Contains("Subject: export job check " + tag, File.ReadAllText(files[0]));
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
+    }
+}
