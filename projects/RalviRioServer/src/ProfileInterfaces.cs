@@ -39,11 +39,6 @@ internal interface ICatchallProfile : RalviRio.Connectors.IProfileMetaInformatio
 {
 }
 
-/// <summary>A batch profile with options of its own.</summary>
-internal interface IBatchProfileOptions
-{
-}
-
 /// <summary>A profile that can read public folders.</summary>
 internal interface IPublicFoldersSupport
 {

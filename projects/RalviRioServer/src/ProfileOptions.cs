@@ -6,14 +6,6 @@ global using ITestableProfile = global::IOutboundConnectionSecurity;
 global using IOutboundConnection = RalviRio.Connectors.IProfileMetaInformation;
 
 /// <summary>
-/// A profile that can leave unread messages in the mailbox.
-/// </summary>
-internal interface IExcludeUnReadOption
-{
-    bool ExcludeUnReadSupported { get; }
-}
-
-/// <summary>
 /// A profile that deletes archived messages from the source mailbox under a condition, and optionally
 /// the flagged ones too.
 /// </summary>
