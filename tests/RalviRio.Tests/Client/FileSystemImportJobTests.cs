@@ -12,50 +12,85 @@ using Xunit;
 namespace RalviRio.Tests.Client
 {
     /// <summary>
-    /// The client's own import job (a file-system profile runs in the client): FileSystemImportProfile's worker
-    /// (MailboxImportWorker over FileSystemMailbox) reads the folder's .eml file and hands it to the server through the
-    /// signed-in ServerConnection; the server behind its licence check refuses to archive it (the check stays in force).
-    /// The file is read once: the mailbox's folder tree lists the directory once.
+    /// The client's own import jobs (file-based profiles run in the client): the profile's worker (MailboxImportWorker)
+    /// reads the messages through the profile's mailbox and hands each to the server through the signed-in
+    /// ServerConnection; the server behind its licence check refuses to archive them (the check stays in force).
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class FileSystemImportJobTests
     {
+        private static string Message(string subject)
+        {
+            return "From: Alice <alice@example.org>\r\nTo: admin@example.org\r\nSubject: " + subject + "\r\n" +
+                "Message-ID: <" + Guid.NewGuid().ToString("N") + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nChecked.\r\n";
+        }
+
+        /// <summary>
+        /// Runs the profile made for the signed-in administrator; each message read must be refused by the licence check.
+        /// </summary>
+        private static void RunAndExpectRefused(Func<client::IServerContext, string, client::ImportProfile2> makeProfile, int messages)
+        {
+            using (var server = new RpcServerBehindLicenceCheck())
+            {
+                CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
+                string userName = "admin";
+                MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
+                using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                {
+                    connection.AuthenticateAndInitialize();
+                    client::ImportProfile2 profile = makeProfile(new client::RpcProfileAdapter(connection), userName);
+                    Assert.False(profile.RunOnServerSide);
+                    using (var worker = (client::ReportingWorker)profile.CreateWorker())
+                    {
+                        var result = worker.StartAndWait();
+                        Dictionary<CopyResult, int> statistics = worker.GetResults().CreateStatistics();
+                        Assert.True(result.Type == ManagedWorkerResultType.CompletedWithErrors, result.Type + ": " + result.Message + " " + result.ExceptionDetail);
+                        Assert.Equal(messages, statistics.TryGetValue(CopyResult.Error, out int errors) ? errors : 0);
+                        Assert.False(statistics.ContainsKey(CopyResult.Archived));
+                        ItemErrorEntry[] items = worker.GetResults().GetFoldersWithErrors().SelectMany(f => f.GetItemsWithErrors()).ToArray();
+                        Assert.Equal(messages, items.Length);
+                        Assert.All(items, item => Assert.Contains("licen", item.ErrorMessage + " " + item.ErrorDetails, StringComparison.OrdinalIgnoreCase));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// A folder's .eml file, read once (the mailbox's folder tree lists the directory once).
+        /// </summary>
         [Fact]
         public void TheFileSystemJobReadsTheFolderAndTheServerRefusesWithoutALicence()
         {
             string directory = Path.Combine(Path.GetTempPath(), "rr-fsjob-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(directory);
-            File.WriteAllText(Path.Combine(directory, "one.eml"),
-                "From: Alice <alice@example.org>\r\nTo: admin@example.org\r\nSubject: file system job check\r\n" +
-                "Message-ID: <" + Guid.NewGuid().ToString("N") + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nChecked.\r\n");
+            File.WriteAllText(Path.Combine(directory, "one.eml"), Message("file system job check"));
             try
             {
-                using (var server = new RpcServerBehindLicenceCheck())
-                {
-                    CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
-                    string userName = "admin";
-                    MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
-                    using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
-                    {
-                        connection.AuthenticateAndInitialize();
-                        var profile = new client::FileSystemImportProfile(new RpcProfileAdapter(connection)) { Owner = userName, Path = directory, Name = "file system job" };
-                        Assert.False(profile.RunOnServerSide);
-                        using (var worker = (client::ReportingWorker)profile.CreateWorker())
-                        {
-                            var result = worker.StartAndWait();
-                            Dictionary<CopyResult, int> statistics = worker.GetResults().CreateStatistics();
-                            Assert.True(result.Type == ManagedWorkerResultType.CompletedWithErrors, result.Type + ": " + result.Message);
-                            Assert.Equal(1, statistics.TryGetValue(CopyResult.Error, out int errors) ? errors : 0);
-                            Assert.False(statistics.ContainsKey(CopyResult.Archived));
-                            ItemErrorEntry item = worker.GetResults().GetFoldersWithErrors().SelectMany(f => f.GetItemsWithErrors()).Single();
-                            Assert.Contains("licen", item.ErrorMessage + " " + item.ErrorDetails, StringComparison.OrdinalIgnoreCase);
-                        }
-                    }
-                }
+                RunAndExpectRefused((host, owner) => new client::FileSystemImportProfile(host) { Owner = owner, Path = directory, Name = "file system job" }, 1);
             }
             finally
             {
                 Directory.Delete(directory, true);
+            }
+        }
+
+        /// <summary>
+        /// An mbox file (MboxImportProfile over MozillaMailbox) is split at its "From " lines into its two messages.
+        /// </summary>
+        [Fact]
+        public void TheMboxJobReadsEachMessageOfTheFile()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "rr-mboxjob-" + Guid.NewGuid().ToString("N") + ".mbox");
+            File.WriteAllText(file,
+                "From alice@example.org Tue Dec  1 10:00:00 2026\n" + Message("mbox job check 1").Replace("\r\n", "\n") + "\n" +
+                "From alice@example.org Tue Dec  1 10:05:00 2026\n" + Message("mbox job check 2").Replace("\r\n", "\n") + "\n");
+            try
+            {
+                RunAndExpectRefused((host, owner) => new client::MboxImportProfile(host) { Owner = owner, Path = file, Name = "mbox job" }, 2);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
     }
