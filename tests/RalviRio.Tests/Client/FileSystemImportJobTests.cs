@@ -93,5 +93,28 @@ namespace RalviRio.Tests.Client
                 File.Delete(file);
             }
         }
+
+        /// <summary>
+        /// An Outlook .msg file (OutlookMsgImportSource: FileSystemMailbox over *.msg, converted to MIME) made from a
+        /// message by the client's own converter.
+        /// </summary>
+        [Fact]
+        public void TheMsgJobReadsTheOutlookFile()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "rr-msgjob-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            string eml = Path.Combine(directory, "one.eml.txt");
+            File.WriteAllText(eml, Message("msg job check"));
+            client::OutlookMsgConverter.ToOutlookMsg(eml, Path.Combine(directory, "one.msg"), 0);
+            File.Delete(eml);
+            try
+            {
+                RunAndExpectRefused((host, owner) => new client::OutlookMsgImportSource(host) { Owner = owner, Path = directory, Name = "msg job" }, 1);
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
     }
 }
