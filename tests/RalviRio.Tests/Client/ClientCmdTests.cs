@@ -18,10 +18,7 @@ namespace RalviRio.Tests.Client
         {
             using (var server = new RpcServerBehindLicenceCheck())
             {
-                CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
-                string userName = "admin";
-                MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
-                using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                using (var connection = server.ConnectAsAdministrator())
                     connection.Intf.UserSetPassword("admin", "Cmd-Test-Passw0rd!");
 
                 string help = RunCmd(server, "help", out int helpExitCode);

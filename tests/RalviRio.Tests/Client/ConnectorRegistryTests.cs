@@ -21,12 +21,9 @@ namespace RalviRio.Tests.Client
         {
             using (var server = new RpcServerBehindLicenceCheck())
             {
-                CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
-                string userName = "admin";
-                MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
-                using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                using (var connection = server.ConnectAsAdministrator())
                 {
-                    connection.AuthenticateAndInitialize();
+                    string userName = connection.UserName;
                     var host = new client::RpcProfileAdapter(connection);
                     int profiles = 0;
                     foreach (client::Connector connector in client::ConnectorRegistry.List)

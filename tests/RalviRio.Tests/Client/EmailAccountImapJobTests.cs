@@ -34,12 +34,9 @@ namespace RalviRio.Tests.Client
             {
                 using (var server = new RpcServerBehindLicenceCheck())
                 {
-                    CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
-                    string userName = "admin";
-                    MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
-                    using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                    using (var connection = server.ConnectAsAdministrator())
                     {
-                        connection.AuthenticateAndInitialize();
+                        string userName = connection.UserName;
                         var incoming = new client::ThunderbirdAutoConfig(ThunderbirdServerType.Imap, TestDovecot.Host, TestDovecot.ImapPort, ConnectionSecurity.Plain, "%EMAILLOCALPART%");
                         EwsAutoConfig result = client::ThunderbirdAutoConfig2.FinalizeProfile(incoming, new client::RpcProfileAdapter(connection), userName,
                             null, "rrtest", "rrtest@example.org", false, true);

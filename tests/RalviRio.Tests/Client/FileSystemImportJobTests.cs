@@ -32,12 +32,9 @@ namespace RalviRio.Tests.Client
             {
                 using (var server = new RpcServerBehindLicenceCheck())
                 {
-                    CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
-                    string userName = "admin";
-                    MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
-                    using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                    using (var connection = server.ConnectAsAdministrator())
                     {
-                        connection.AuthenticateAndInitialize();
+                        string userName = connection.UserName;
                         var profile = new client::FileSystemImportProfile(new RpcProfileAdapter(connection)) { Owner = userName, Path = directory, Name = "file system job" };
                         Assert.False(profile.RunOnServerSide);
                         using (var worker = (client::ReportingWorker)profile.CreateWorker())

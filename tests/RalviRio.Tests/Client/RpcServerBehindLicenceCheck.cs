@@ -41,6 +41,20 @@ namespace RalviRio.Tests.Client
 
         public int LocalPort => server.LocalPort;
 
+        /// <summary>
+        /// The client's connection to it as the default administrator (admin/admin) signs in: ServerConnection's password
+        /// authentication, the session initialized (the certificate accepted by its thumbprint, as --pkv3 gives it).
+        /// </summary>
+        public ServerConnection ConnectAsAdministrator()
+        {
+            CertificateHelper2.InitializeNonInteractive(null, Certificate.Thumbprint);
+            string userName = "admin";
+            MSBinaryString sessionID = ServerConnection.PasswordAuthentication(HostAndPort, ref userName, "admin", false, null, out _, out _);
+            var connection = new ServerConnection(HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard);
+            connection.AuthenticateAndInitialize();
+            return connection;
+        }
+
         public void Dispose()
         {
             server.Dispose();
