@@ -8,10 +8,9 @@ namespace RalviRio.Tests.Client
 {
     /// <summary>
     /// A profile the client stores on the server (ProfileAdd, then ProfileList) comes back as the same class: the connector
-    /// its profile names
-    /// (CreateConnector's internal name) is found in ConnectorRegistry and makes a profile of the same class for the
-    /// stored type (import, batch import, export) — for every profile every registered connector makes for the
-    /// administrator signed in to a server behind its licence check.
+    /// its profile names (CreateConnector's internal name) is found in ConnectorRegistry and makes a profile of the same
+    /// class for the stored type (import, batch import, export) — for every profile every registered connector makes for
+    /// the administrator signed in to a server behind its licence check.
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class ConnectorRegistryTests
@@ -21,12 +20,9 @@ namespace RalviRio.Tests.Client
         {
             using (var server = new RpcServerBehindLicenceCheck())
             {
-                CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
-                string userName = "admin";
-                MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
-                using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                using (var connection = server.ConnectAsAdministrator())
                 {
-                    connection.AuthenticateAndInitialize();
+                    string userName = connection.UserName;
                     var host = new client::RpcProfileAdapter(connection);
                     int profiles = 0;
                     foreach (client::Connector connector in client::ConnectorRegistry.List)
