@@ -7,10 +7,10 @@ using Xunit;
 namespace RalviRio.Tests.Client
 {
     /// <summary>
-    /// A profile the client stores on the server comes back as the same class: the connector its profile names
-    /// (CreateConnector's internal name) is found in ConnectorRegistry and makes a profile of the same class for the
-    /// stored type (import, batch import, export) — for every profile every registered connector makes for the
-    /// administrator signed in to a server behind its licence check.
+    /// A profile the client stores on the server (ProfileAdd, then ProfileList) comes back as the same class: the connector
+    /// its profile names (CreateConnector's internal name) is found in ConnectorRegistry and makes a profile of the same
+    /// class for the stored type (import, batch import, export) — for every profile every registered connector makes for
+    /// the administrator signed in to a server behind its licence check.
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class ConnectorRegistryTests
@@ -20,12 +20,9 @@ namespace RalviRio.Tests.Client
         {
             using (var server = new RpcServerBehindLicenceCheck())
             {
-                CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
-                string userName = "admin";
-                MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
-                using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                using (var connection = server.ConnectAsAdministrator())
                 {
-                    connection.AuthenticateAndInitialize();
+                    string userName = connection.UserName;
                     var host = new client::RpcProfileAdapter(connection);
                     int profiles = 0;
                     foreach (client::Connector connector in client::ConnectorRegistry.List)
@@ -35,8 +32,13 @@ namespace RalviRio.Tests.Client
                             client::Profile2 profile = connector.CreateProfile(host, type);
                             if (profile == null)
                                 continue;
+                            profile.Owner = userName;
+                            profile.Name = connector.GetInternalName() + " " + type;
                             ProfileInfo info = profile.ToProfileInfo();
-                            client::Profile2 readBack = client::Profile2.FromProfileInfo(host, info);
+                            string name = info.Name;
+                            long id = connection.Intf.ProfileAdd(info.Owner, info.Type, info.Connector, ref name, info.Properties, info.ServerSideExecution);
+                            ProfileInfo stored = connection.Intf.ProfileList(userName, type).FindByProfileID(id, true);
+                            client::Profile2 readBack = client::Profile2.FromProfileInfo(host, stored);
                             Assert.True(profile.GetType() == readBack.GetType(),
                                 connector.GetInternalName() + " " + type + ": " + profile.GetType().Name + " read back as " + readBack.GetType().Name);
                             profiles++;

@@ -11,7 +11,8 @@ namespace RalviRio.Tests.Client
     /// <summary>
     /// The e-mail account wizard's last step (ThunderbirdAutoConfig2.FinalizeProfile) for an IMAP account: the client's
     /// own IMAP connector (ImapImportProfile → MailboxFactory → ImapMailbox) reads the dovecot mailbox's folders and takes
-    /// the sent-items folder by its name, then the server behind its licence check tests the finished profile.
+    /// the sent-items folder by its name, then the server behind its licence check tests the finished profile and lists
+    /// its folders for the profile editor.
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class EmailAccountImapJobTests
@@ -33,12 +34,9 @@ namespace RalviRio.Tests.Client
             {
                 using (var server = new RpcServerBehindLicenceCheck())
                 {
-                    CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
-                    string userName = "admin";
-                    MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
-                    using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                    using (var connection = server.ConnectAsAdministrator())
                     {
-                        connection.AuthenticateAndInitialize();
+                        string userName = connection.UserName;
                         var incoming = new client::ThunderbirdAutoConfig(ThunderbirdServerType.Imap, TestDovecot.Host, TestDovecot.ImapPort, ConnectionSecurity.Plain, "%EMAILLOCALPART%");
                         EwsAutoConfig result = client::ThunderbirdAutoConfig2.FinalizeProfile(incoming, new client::RpcProfileAdapter(connection), userName,
                             null, "rrtest", "rrtest@example.org", false, true);
@@ -47,6 +45,10 @@ namespace RalviRio.Tests.Client
                         var imapProfile = Assert.IsType<client::ImapImportProfile>(profile);
                         Assert.Equal("rrtest", imapProfile.UserName);
                         Assert.Contains("Sent", imapProfile.SentFolders);
+                        // the profile editor's folder list of this server-side profile: the server reads the mailbox
+                        ProfileInfo info = result.ProfileInfo;
+                        FolderTree folders = connection.Intf.ProfileGetFolders(info.Owner, info.Type, info.Connector, info.Properties, false);
+                        Assert.Contains(folders.GetAllFolders(), f => f.Path == "Sent");
                     }
                 }
             }
