@@ -4,6 +4,7 @@
  * signing certificate). The settings are stored in their own serialized form.
  */
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using RalviRio.Common.Types;
 
 public sealed class Credential
@@ -14,6 +15,11 @@ public sealed class Credential
 
 	public string Description { get; set; }
 
+	/// <summary>
+	/// Over the session RPC (JSON) the settings carry their class ($type): CredentialSetting is abstract, and the
+	/// server could not read a credential the client added (CredentialAdd), nor the client one the server sent.
+	/// </summary>
+	[JsonProperty(TypeNameHandling = TypeNameHandling.Auto)]
 	public CredentialSetting Setting { get; set; }
 
 	/// <summary>
