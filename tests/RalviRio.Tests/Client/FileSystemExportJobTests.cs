@@ -33,12 +33,9 @@ namespace RalviRio.Tests.Client
                         "Message-ID: <" + tag + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nExported.\r\n";
                     server.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(message)), new[] { job }, null);
 
-                    CertificateHelper2.InitializeNonInteractive(null, server.Certificate.Thumbprint);
-                    string userName = "admin";
-                    MSBinaryString sessionID = ServerConnection.PasswordAuthentication(server.HostAndPort, ref userName, "admin", false, null, out _, out _);
-                    using (var connection = new ServerConnection(server.HostAndPort, sessionID, userName, false, ServerConnection.AuthenticationMethod.Standard))
+                    using (var connection = server.ConnectAsAdministrator())
                     {
-                        connection.AuthenticateAndInitialize();
+                        string userName = connection.UserName;
                         var profile = new client::FileSystemExportProfile(new client::RpcProfileAdapter(connection))
                         {
                             Owner = userName, Name = "file system export", TargetDirectory = directory, Scope = "folder:admin/Export " + tag
