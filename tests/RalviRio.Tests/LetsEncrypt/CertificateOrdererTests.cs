@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using Xunit;
 
 namespace RalviRio.Tests.LetsEncrypt
@@ -13,12 +14,31 @@ namespace RalviRio.Tests.LetsEncrypt
     [Collection("LetsEncrypt")]
     public class CertificateOrdererTests
     {
+        /// <summary>
+        /// Runs with no synchronization context, as the server's own threads do (the service's Start, the renewal's
+        /// heartbeat): the ordering's awaits then continue on the thread pool, not on the test runner's few worker threads,
+        /// which tests blocking at the same time may all hold.
+        /// </summary>
+        internal static T WithoutSynchronizationContext<T>(Func<T> run)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return run();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
+
         static CertificateOrderer Order(LetsEncryptAccount account, List<byte[]> newAccountKeys)
         {
             int port = TestHttp.FreePort();
             Certes.AcmeStandIn.Http01Port = port;
-            return CertificateOrderer.OrderCertificateAsync(null, DeploymentEnvironment.Staging, account, (environment, key) => newAccountKeys.Add(key), port, "localhost")
-                .GetAwaiter().GetResult();
+            return WithoutSynchronizationContext(() => CertificateOrderer.OrderCertificateAsync(null, DeploymentEnvironment.Staging, account, (environment, key) => newAccountKeys.Add(key), port, "localhost")
+                .GetAwaiter().GetResult());
         }
 
         [Fact]

@@ -99,16 +99,18 @@ namespace RalviRio.Tests.LetsEncrypt
                 ArgumentValidator.EmailAddress(configuration.LetsEncryptEmailAddress, "Lets Encrypt Email Address");
                 var account = new LetsEncryptAccount();
                 account.EmailAddress = configuration.LetsEncryptEmailAddress;
-                using (new LetsEncryptCertificateManager(
+                using (CertificateOrdererTests.WithoutSynchronizationContext(() => new LetsEncryptCertificateManager(
                         account,
                         thumbprint => { renewedThumbprint = thumbprint; renewed.Set(); },
                         new EnvironmentKeyHandler(RalviRio.Server.WindowsService.SaveLetsEncryptAccountKey),
                         configuration.EndpointLetsEncryptHTTP01Challenge.GetEffectivePort())
                     .AddManagedCertificate("0000000000000000000000000000000000000000", "missing.localhost")
-                    .AddManagedCertificate(configuration.TlsCertificateThumbprint, new string[] { configuration.LetsEncryptHostname }))
+                    .AddManagedCertificate(configuration.TlsCertificateThumbprint, new string[] { configuration.LetsEncryptHostname })))
                 {
                     // the heartbeat's first check comes after 15 s; ordering makes RSA keys, which takes long on a loaded
-                    // machine (37 s of a full run with the CPUs busy), so the wait allows minutes, not seconds
+                    // machine (37 s of a full run with the CPUs busy), so the wait allows minutes, not seconds; the manager
+                    // is made with no synchronization context, as in the service, so its heartbeat doesn't queue for the
+                    // test runner's worker threads
                     Assert.True(renewed.Wait(TimeSpan.FromMinutes(5)));
                     for (int i = 0; i < 600 && InStore(old.Thumbprint); i++)
                         Thread.Sleep(100);
