@@ -13,7 +13,7 @@ namespace RalviRio.Tests.Client
     /// <summary>
     /// The client's own export job: FileSystemExportProfile's worker (FileSystemExportWorker) reads an archive folder
     /// of the server behind its licence check through the signed-in ServerConnection ("folder:" scope) and writes its
-    /// message as a file into the target directory.
+    /// message as a file into the target directory; the run's result is reported to the server.
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class FileSystemExportJobTests
@@ -46,6 +46,11 @@ namespace RalviRio.Tests.Client
                             var result = worker.StartAndWait();
                             Assert.True(result.Type == ManagedWorkerResultType.Succeeded, result.Type + ": " + result.Message + " " + result.ExceptionDetail);
                         }
+                        // the run's result is reported to the server (WorkerHelper.WorkerCompleted), as the job reports page lists it
+                        var range = new DateRange(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddHours(1));
+                        var reported = Assert.Single(connection.Intf.WorkerResultList(range, null, userName));
+                        Assert.Equal('E', reported.Type);
+                        Assert.Equal(ManagedWorkerResultType.Succeeded, reported.Result);
                     }
                 }
                 string[] files = Directory.GetFiles(directory, "*", SearchOption.AllDirectories);
