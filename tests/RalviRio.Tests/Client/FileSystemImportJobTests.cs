@@ -113,5 +113,33 @@ namespace RalviRio.Tests.Client
                 Directory.Delete(directory, true);
             }
         }
+    
+        /// <summary>
+        /// A Thunderbird profile (ThunderbirdImportProfile over MozillaMailbox): its account directory is read from
+        /// prefs.js, and the Inbox mbox file's messages are read.
+        /// </summary>
+        [Fact]
+        public void TheThunderbirdJobReadsTheProfilesLocalFolders()
+        {
+            string profileDirectory = Path.Combine(Path.GetTempPath(), "rr-tbjob-" + Guid.NewGuid().ToString("N"));
+            string localFolders = Path.Combine(profileDirectory, "Mail", "Local Folders");
+            Directory.CreateDirectory(localFolders);
+            File.WriteAllText(Path.Combine(profileDirectory, "prefs.js"),
+                "user_pref(\"mail.server.server1.directory\", \"" + localFolders.Replace("\\", "\\\\") + "\");\n" +
+                "user_pref(\"mail.server.server1.hostname\", \"Local Folders\");\n" +
+                "user_pref(\"mail.server.server1.name\", \"Local Folders\");\n" +
+                "user_pref(\"mail.server.server1.type\", \"none\");\n");
+            File.WriteAllText(Path.Combine(localFolders, "Inbox"),
+                "From - Tue Dec  1 10:00:00 2026\n" + Message("thunderbird job check 1").Replace("\r\n", "\n") + "\n" +
+                "From - Tue Dec  1 10:05:00 2026\n" + Message("thunderbird job check 2").Replace("\r\n", "\n") + "\n");
+            try
+            {
+                RunAndExpectRefused((host, owner) => new client::ThunderbirdImportProfile(host) { Owner = owner, ThunderbirdProfile = profileDirectory, Name = "thunderbird job" }, 2);
+            }
+            finally
+            {
+                Directory.Delete(profileDirectory, true);
+            }
+        }
     }
 }
