@@ -139,7 +139,9 @@ namespace Rebex.Security.Certificates
 			switch (format)
 			{
 				case CertificateFormat.Pfx:
-					data = _certificate.Export(X509ContentType.Pfx);
+					// with an empty password: Mono can't read back a PKCS #12 it exported with none (LoadPfx(data, null)
+					// reads either)
+					data = _certificate.Export(X509ContentType.Pfx, string.Empty);
 					break;
 				case CertificateFormat.Base64Der:
 					data = System.Text.Encoding.ASCII.GetBytes("-----BEGIN CERTIFICATE-----\r\n" + Convert.ToBase64String(ToDer(), Base64FormattingOptions.InsertLineBreaks) + "\r\n-----END CERTIFICATE-----\r\n");
