@@ -14,7 +14,14 @@ namespace RalviRio.Controls {
 	/// "C") are separated by ';'. Rows are filled first and shown by Populate; QuickSearch shows only the rows with a
 	/// value containing it.
 	/// </summary>
-	public class SimpleDataGrid : UserControl {
+	public class SimpleDataGrid : UserControl, ISupportInitialize {
+
+		// The designer brackets the grid's set-up with BeginInit/EndInit; the grid needs nothing deferred.
+		void ISupportInitialize.BeginInit() {
+		}
+
+		void ISupportInitialize.EndInit() {
+		}
 
 		/// <summary>
 		/// One row: Key identifies it (SelectedKey, checked keys), Values are its column texts.

@@ -46,8 +46,9 @@ namespace RalviRio.Resources {
 			get { return new Bitmap(32, 32); }
 		}
 
+		// an animated GIF: a blank animated GIF, so that its time frames can be counted
 		internal static Bitmap ProgressIndicator {
-			get { return new Bitmap(32, 32); }
+			get { return (Bitmap)BlankImageResourceManager.BlankAnimatedGif(32, 32); }
 		}
 
 		internal static Bitmap StartPageProductLogoHome {

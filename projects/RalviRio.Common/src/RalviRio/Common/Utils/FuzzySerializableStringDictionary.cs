@@ -51,6 +51,9 @@ namespace RalviRio.Common.Utils
 		public void FromString(string text)
 		{
 			_values.Clear();
+			// no text (e.g. a server without licence: LicenseGetInfo gives none): no entries
+			if (string.IsNullOrEmpty(text))
+				return;
 			var serializer = new DataContractJsonSerializer(typeof(Dictionary<string, string>), new DataContractJsonSerializerSettings { UseSimpleDictionaryFormat = true });
 			using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(text ?? string.Empty)))
 			{
