@@ -1,10 +1,8 @@
-extern alias server;
-
 using System;
 using System.IO;
 using System.Net.Mime;
 using System.Text;
-using server::App.Ranges; // the server's encoders (the client compiles the same sources)
+using App.Ranges; // the encoders (Common: the server and the client use them)
 using RalviRio.Core;
 using Xunit;
 
