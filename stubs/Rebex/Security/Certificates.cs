@@ -50,7 +50,7 @@ namespace Rebex.Security.Certificates
 
 		public static Certificate LoadPfx(byte[] data, string password)
 		{
-			return new Certificate(new X509Certificate2(data, password, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet));
+			return new Certificate(new X509Certificate2(data, password ?? string.Empty, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet));
 		}
 
 		public static Certificate LoadPfx(string path, string password)
@@ -123,9 +123,18 @@ namespace Rebex.Security.Certificates
 				case Rebex.Security.Cryptography.HashingAlgorithmId.SHA512: hash = System.Security.Cryptography.HashAlgorithmName.SHA512; break;
 				default: hash = System.Security.Cryptography.HashAlgorithmName.SHA256; break;
 			}
-			System.Security.Cryptography.RSASignaturePadding padding = parameters != null && parameters.PaddingScheme == Rebex.Security.Cryptography.SignaturePaddingScheme.Pss
-				? System.Security.Cryptography.RSASignaturePadding.Pss : System.Security.Cryptography.RSASignaturePadding.Pkcs1;
-			return rsa.SignData(data, hash, padding);
+			if (parameters != null && parameters.PaddingScheme == Rebex.Security.Cryptography.SignaturePaddingScheme.Pss)
+			{
+				// PSS (MGF1 with the same hash, salt as long as the hash, as .NET's RSASignaturePadding.Pss) through
+				// BouncyCastle: the framework's RSACryptoServiceProvider (Mono's too) signs with PKCS#1 v1.5 only
+				Org.BouncyCastle.Crypto.IDigest digest = Org.BouncyCastle.Security.DigestUtilities.GetDigest(hash.Name);
+				var signer = new Org.BouncyCastle.Crypto.Signers.PssSigner(new Org.BouncyCastle.Crypto.Engines.RsaBlindedEngine(), digest, digest.GetDigestSize());
+				var key = Org.BouncyCastle.Security.DotNetUtilities.GetRsaKeyPair(rsa.ExportParameters(true)).Private;
+				signer.Init(true, new Org.BouncyCastle.Crypto.Parameters.ParametersWithRandom(key, new Org.BouncyCastle.Security.SecureRandom()));
+				signer.BlockUpdate(data, 0, data.Length);
+				return signer.GenerateSignature();
+			}
+			return rsa.SignData(data, hash, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
 		}
 
 		public byte[] ToDer()
@@ -139,7 +148,8 @@ namespace Rebex.Security.Certificates
 			switch (format)
 			{
 				case CertificateFormat.Pfx:
-					data = _certificate.Export(X509ContentType.Pfx);
+					// with an empty password: Mono's own PKCS#12 import refuses the files it exports without one
+					data = _certificate.Export(X509ContentType.Pfx, string.Empty);
 					break;
 				case CertificateFormat.Base64Der:
 					data = System.Text.Encoding.ASCII.GetBytes("-----BEGIN CERTIFICATE-----\r\n" + Convert.ToBase64String(ToDer(), Base64FormattingOptions.InsertLineBreaks) + "\r\n-----END CERTIFICATE-----\r\n");

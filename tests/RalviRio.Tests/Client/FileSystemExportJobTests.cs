@@ -62,5 +62,48 @@ namespace RalviRio.Tests.Client
                 Directory.Delete(directory, true);
             }
         }
+    
+        /// <summary>
+        /// The export bundle (ExportProfile2: CloudZipFileSourceWorker over CloudExportMailbox) writes the signing
+        /// certificate of its signed-envelope credential and a zip of the folder's message, each signed (PSS) with it.
+        /// </summary>
+        [Fact]
+        public void TheExportBundleJobWritesTheCertificateAndASignedZip()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            string directory = Path.Combine(Path.GetTempPath(), "rr-bundle-" + tag);
+            Directory.CreateDirectory(directory);
+            try
+            {
+                using (var server = new RpcServerBehindLicenceCheck())
+                {
+                    var job = new ArchiveJob { Folder = "admin/Bundle " + tag, DateUtc = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) };
+                    string message = "From: Alice <alice@example.org>\r\nTo: admin@example.org\r\nSubject: bundle job check " + tag + "\r\n" +
+                        "Message-ID: <" + tag + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nExported.\r\n";
+                    server.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(message)), new[] { job }, null);
+                    using (var connection = server.ConnectAsAdministrator())
+                    {
+                        var credential = new Credential { Description = "signing", Type = CredentialType.SignedEnvelope };
+                        credential.Setting = new SignedEnvelopeSettings { Certificate = CertificateFactory.CreateNewSelfSignedCertificate("RalviRio export", 1) };
+                        long? credentialId = connection.Intf.CredentialAdd(credential).CredentialId;
+                        var profile = new client::ExportProfile2(new client::RpcProfileAdapter(connection))
+                        {
+                            Owner = connection.UserName, Name = "bundle", TargetFolder = directory, CredentialId = credentialId, Scope = "folder:admin/Bundle " + tag
+                        };
+                        using (var worker = profile.CreateWorker())
+                        {
+                            var result = worker.StartAndWait();
+                            Assert.True(result.Type == ManagedWorkerResultType.Succeeded, result.Type + ": " + result.Message + " " + result.ExceptionDetail);
+                        }
+                    }
+                }
+                Assert.Single(Directory.GetFiles(directory, "*.cer"));
+                Assert.Single(Directory.GetFiles(directory, "*.mszip"));
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
     }
 }
