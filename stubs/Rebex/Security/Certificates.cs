@@ -50,7 +50,7 @@ namespace Rebex.Security.Certificates
 
 		public static Certificate LoadPfx(byte[] data, string password)
 		{
-			return new Certificate(new X509Certificate2(data, password ?? string.Empty, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet));
+			return new Certificate(new X509Certificate2(data, password, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet));
 		}
 
 		public static Certificate LoadPfx(string path, string password)
@@ -148,7 +148,8 @@ namespace Rebex.Security.Certificates
 			switch (format)
 			{
 				case CertificateFormat.Pfx:
-					// with an empty password: Mono's own PKCS#12 import refuses the files it exports without one
+					// with an empty password: Mono can't read back a PKCS #12 it exported with none (LoadPfx(data, null)
+					// reads either)
 					data = _certificate.Export(X509ContentType.Pfx, string.Empty);
 					break;
 				case CertificateFormat.Base64Der:
