@@ -123,9 +123,18 @@ namespace Rebex.Security.Certificates
 				case Rebex.Security.Cryptography.HashingAlgorithmId.SHA512: hash = System.Security.Cryptography.HashAlgorithmName.SHA512; break;
 				default: hash = System.Security.Cryptography.HashAlgorithmName.SHA256; break;
 			}
-			System.Security.Cryptography.RSASignaturePadding padding = parameters != null && parameters.PaddingScheme == Rebex.Security.Cryptography.SignaturePaddingScheme.Pss
-				? System.Security.Cryptography.RSASignaturePadding.Pss : System.Security.Cryptography.RSASignaturePadding.Pkcs1;
-			return rsa.SignData(data, hash, padding);
+			if (parameters != null && parameters.PaddingScheme == Rebex.Security.Cryptography.SignaturePaddingScheme.Pss)
+			{
+				// PSS (MGF1 with the same hash, salt as long as the hash, as .NET's RSASignaturePadding.Pss) through
+				// BouncyCastle: the framework's RSACryptoServiceProvider (Mono's too) signs with PKCS#1 v1.5 only
+				Org.BouncyCastle.Crypto.IDigest digest = Org.BouncyCastle.Security.DigestUtilities.GetDigest(hash.Name);
+				var signer = new Org.BouncyCastle.Crypto.Signers.PssSigner(new Org.BouncyCastle.Crypto.Engines.RsaBlindedEngine(), digest, digest.GetDigestSize());
+				var key = Org.BouncyCastle.Security.DotNetUtilities.GetRsaKeyPair(rsa.ExportParameters(true)).Private;
+				signer.Init(true, new Org.BouncyCastle.Crypto.Parameters.ParametersWithRandom(key, new Org.BouncyCastle.Security.SecureRandom()));
+				signer.BlockUpdate(data, 0, data.Length);
+				return signer.GenerateSignature();
+			}
+			return rsa.SignData(data, hash, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
 		}
 
 		public byte[] ToDer()
