@@ -56,3 +56,5 @@ global using ProductEnvironment = RalviRio.Core.MSEnv.Environment_;
 global using ArchiveResult = RalviRio.Common.Types.ArchivedMessageResult;
 // the connectors' mailbox cache (Common's IMailboxCache, the server's name) as 002 names it
 global using MailboxCache = global::IMailboxCache;
+// running code under another culture: Common's CultureScope, which 002's PageAuditLog calls LocaleScope
+global using LocaleScope = global::CultureScope;
