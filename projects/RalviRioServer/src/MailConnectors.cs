@@ -136,17 +136,7 @@ internal sealed class Pop3Profile : ImportProfileBase, IConnectionSettings, IDel
 
 	public override FolderTree GetSourceFolders(bool withkeys)
 	{
-		IMailbox mailbox = MailboxFactory.OpenMailbox(this);
-		FolderTree folders = mailbox.GetFolders();
-		if (withkeys)
-		{
-			folders.Key = mailbox;
-		}
-		else
-		{
-			mailbox.Dispose();
-		}
-		return folders;
+		return MailboxFactory.GetFolders(this, withkeys);
 	}
 
 	public void Test()
@@ -251,17 +241,7 @@ internal sealed class EwsProfile : ImportProfileBase, IConnectionSettings, IOutb
 
 	public override FolderTree GetSourceFolders(bool withkeys)
 	{
-		IMailbox mailbox = MailboxFactory.OpenMailbox(this);
-		FolderTree folders = mailbox.GetFolders();
-		if (withkeys)
-		{
-			folders.Key = mailbox;
-		}
-		else
-		{
-			mailbox.Dispose();
-		}
-		return folders;
+		return MailboxFactory.GetFolders(this, withkeys);
 	}
 
 	public void Test()

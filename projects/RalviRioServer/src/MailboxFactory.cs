@@ -36,6 +36,24 @@ internal static class MailboxFactory
 		}
 	}
 
+	/// <summary>
+	/// The folders of the mailbox the settings name; withkeys keeps the open mailbox as the root's key.
+	/// </summary>
+	public static FolderTree GetFolders(IConnectionSettings settings, bool withkeys)
+	{
+		IMailbox mailbox = OpenMailbox(settings);
+		FolderTree folders = mailbox.GetFolders();
+		if (withkeys)
+		{
+			folders.Key = mailbox;
+		}
+		else
+		{
+			mailbox.Dispose();
+		}
+		return folders;
+	}
+
 	private static IMailbox OpenMailboxImap(IConnectionSettings settings)
 	{
 		IMailboxAuthentication authentication;
