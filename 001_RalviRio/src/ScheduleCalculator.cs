@@ -134,7 +134,7 @@ internal sealed class ScheduleCalculator
 		{
 			afterUtc = _schedule.StartDateUtc;
 		}
-		afterUtc = TruncateSeconds(afterUtc).AddSeconds(1.0);
+		afterUtc = TruncateSeconds(afterUtc).AddSeconds(afterUtc.Second).AddMilliseconds(1.0);
 		switch (_schedule.Kind)
 		{
 			case ScheduleKind.Once:
@@ -275,7 +275,7 @@ internal sealed class ScheduleCalculator
 
 	private DateTime NextInterval(DateTime datetime, int interval, bool truncateEndOfDay)
 	{
-		int current = Convert.ToInt32(datetime.TimeOfDay.TotalMinutes);
+		int current = (int)datetime.TimeOfDay.TotalMinutes;
 		current = current / interval * interval + interval;
 		if (current >= 1440)
 		{

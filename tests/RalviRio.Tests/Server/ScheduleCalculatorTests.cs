@@ -38,6 +38,17 @@ namespace RalviRio.Tests.Server
         }
 
         [Fact]
+        public void AOnceScheduleWithSecondsRunsOnceAndThenNoMore()
+        {
+            JobSchedule once = Schedule(ScheduleKind.Once);
+            once.Date = new DateTime(2026, 12, 10, 23, 12, 33);
+            DateTime at = new DateTime(2026, 12, 10, 23, 12, 33, DateTimeKind.Utc);
+
+            Assert.Equal(at, ScheduleCalculator.NextScheduledTimeUtc(once, Utc(2026, 12, 10, 23), Utc(2026, 12, 11), out List<DateTime> missed));
+            Assert.Null(ScheduleCalculator.NextScheduledTimeUtc(once, at.AddMilliseconds(300), Utc(2026, 12, 11)));
+        }
+
+        [Fact]
         public void RunsMissedWhileTheServerWasDownAreCounted()
         {
             JobSchedule daily = Schedule(ScheduleKind.Daily);

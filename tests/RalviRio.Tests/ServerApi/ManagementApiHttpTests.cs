@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -33,13 +34,61 @@ namespace RalviRio.Tests.ServerApi
             }
         }
 
-        static JObject Invoke(string url, string userName, string password)
+        [Fact]
+        public void AJobOnceAtATimeWithSecondsRunsOnceAndTheSchedulerGoesOn()
+        {
+            var server = new RalviRio.Tests.Server.ServiceBehindLicenceCheck();
+            string prefix = "http://127.0.0.1:" + TestHttp.FreePort() + "/api/invoke/";
+            new HttpPrefixListener(new[] { prefix }, new ApiHandlerFactory(new ServiceAdapter(server.Service))).Start();
+            string at = DateTime.UtcNow.AddSeconds(3).ToString("yyyy-MM-ddTHH:mm:ss");
+            JObject created = Invoke(prefix + "CreateJob", "admin", "admin", "name=once&action=GetUsers&owner=admin&timeZoneId=UTC&date=" + at);
+            Assert.Equal("Succeeded", (string)created["statusCode"]);
+
+            string results = "GetJobResults", range = "fromIncluding=2000-01-01T00:00:00&toExcluding=2100-01-01T00:00:00&timeZoneId=UTC&jobId=" + created["result"]["id"];
+            for (int i = 0; i < 40 && ((JArray)Invoke(prefix + results, "admin", "admin", range)["result"]).Count == 0; i++)
+                System.Threading.Thread.Sleep(500);
+            System.Threading.Thread.Sleep(6000); // one more turn of the scheduler's heartbeat
+            Assert.Single((JArray)Invoke(prefix + results, "admin", "admin", range)["result"]);
+            Assert.Contains((JArray)Invoke(prefix + "GetJobs", "admin", "admin")["result"], j => (string)j["name"] == "once");
+            Assert.True(System.Threading.Tasks.Task.Run(() => server.Dispose()).Wait(30000), "the service did not stop");
+        }
+
+        [Fact]
+        public void DirectorySyncDryRunListsTheUsersOfAnLdapDirectory()
+        {
+            // the directory .ci/services/slapd.sh starts on localhost
+            using (var server = new RalviRio.Tests.Server.ServiceBehindLicenceCheck())
+            {
+                string prefix = "http://127.0.0.1:" + TestHttp.FreePort() + "/api/invoke/";
+                new HttpPrefixListener(new[] { prefix }, new ApiHandlerFactory(new ServiceAdapter(server.Service))).Start();
+                var config = new JObject { ["type"] = "ldapGeneric", ["server"] = "127.0.0.1:389", ["protocol"] = "LDAP",
+                    ["userName"] = "cn=admin,dc=ralvirio,dc=test", ["password"] = "rrldap", ["baseDN"] = "dc=ralvirio,dc=test",
+                    ["filter"] = "(objectClass=inetOrgPerson)", ["attrUserName"] = "uid", ["attrFullName"] = "cn", ["attrSmtpAddresses"] = "mail" };
+                JObject set = Invoke(prefix + "SetDirectoryServicesConfiguration", "admin", "admin", "config=" + Uri.EscapeDataString(config.ToString()));
+                Assert.Equal("Succeeded", (string)set["statusCode"]);
+                Assert.Equal("ldapGeneric", (string)Invoke(prefix + "GetDirectoryServicesConfiguration", "admin", "admin")["result"]["type"]);
+
+                JObject dryRun = Invoke(prefix + "SyncUsersWithDirectoryServices", "admin", "admin", "dryRun=true");
+                Assert.Equal(new[] { "alice", "bob" }, ((JArray)dryRun["result"]).Select(u => (string)u["userName"]).OrderBy(n => n));
+                // creating them is refused without a licence
+                Assert.Equal("Invalid license.", (string)Invoke(prefix + "SyncUsersWithDirectoryServices", "admin", "admin", "dryRun=false")["error"]["message"]);
+
+                config["baseDN"] = "ou=nobody,dc=ralvirio,dc=test";
+                Invoke(prefix + "SetDirectoryServicesConfiguration", "admin", "admin", "config=" + Uri.EscapeDataString(config.ToString()));
+                Assert.Contains("Check the base DN", (string)Invoke(prefix + "SyncUsersWithDirectoryServices", "admin", "admin", "dryRun=true")["error"]["message"]);
+            }
+        }
+
+        static JObject Invoke(string url, string userName, string password, string form = "")
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";
             request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password));
-            request.ContentLength = 0;
+            byte[] body = Encoding.UTF8.GetBytes(form);
+            request.ContentLength = body.Length;
+            using (var stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
             using (var response = (HttpWebResponse)request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
