@@ -17,7 +17,7 @@ using RalviRio.Common.Mime;
 /// content store keeps it), its content (as stored, decoded or still transfer-encoded), its child entities, and what
 /// the header says (subject, addresses, date, content type, file name).
 /// </summary>
-public sealed class EmailValidator : IDisposable
+public sealed class EmailValidator : IDisposable, IComparable<EmailValidator>
 {
     private static readonly Regex EmailAddressRegex = new Regex(
         @"^[^@\s""<>(),;:\\\[\]]+@[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?(?:\.[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?)*$",
@@ -34,6 +34,11 @@ public sealed class EmailValidator : IDisposable
     public long? MimeEntityID { get; set; }
 
     public int __Position { get; set; }
+
+    public int CompareTo(EmailValidator other)
+    {
+        return __Position.CompareTo(other.__Position);
+    }
 
     public string HeaderString
     {

@@ -68,5 +68,25 @@ namespace RalviRio.Tests.Storage
                     Assert.Contains("No Message-ID here", Encoding.ASCII.GetString(stream.ToArray()));
             }
         }
+
+        [Fact]
+        public void AMultipartMessageReadsBackWithItsPartsInOrderAndVerifies()
+        {
+            using (var fresh = new FreshStore("RalviRioContent"))
+            {
+                string mime = Message("multi", "").Replace("\r\n\r\n", "\r\nContent-Type: multipart/mixed; boundary=b\r\n\r\n") +
+                    "--b\r\nContent-Type: text/plain\r\n\r\nPart one\r\n--b\r\nContent-Type: text/plain\r\n\r\nPart two\r\n" +
+                    "--b\r\nContent-Type: text/plain\r\n\r\nPart three\r\n--b--\r\n";
+                var archived = fresh.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(mime)), Job("multi"), null)[0];
+
+                using (var stream = fresh.Store.MessageRetrieveMimeStream(archived.Gid, archived.Mid, false, false))
+                {
+                    string text = Encoding.ASCII.GetString(stream.ToArray());
+                    Assert.True(text.IndexOf("Part one") < text.IndexOf("Part two") && text.IndexOf("Part two") < text.IndexOf("Part three"), text);
+                    Assert.True(text.IndexOf("Part one") > 0);
+                }
+                fresh.Store.FileGroupVerify(archived.Gid, false);
+            }
+        }
     }
 }
