@@ -913,6 +913,7 @@ internal static class ApiMethods
 				break;
 			case "FileSystemFlat":
 				validInArguments = (databaseName == null) && (databasePath != null) && (contentPath == null) && (indexPath == null) && (serverName == null) && (userName == null) && (password == null);
+				indexPath = contentPath = databasePath;
 				break;
 			case "SQLServer":
 			case "PostgreSQL":

@@ -33,13 +33,52 @@ namespace RalviRio.Tests.ServerApi
             }
         }
 
-        static JObject Invoke(string url, string userName, string password)
+        [Fact]
+        public void CreateStoreMakesAFlatStoreThatMessagesGoIntoAndAreReadBackAndFoundFrom()
+        {
+            using (var server = new RalviRio.Tests.Server.ServiceBehindLicenceCheck())
+            {
+                string prefix = "http://127.0.0.1:" + TestHttp.FreePort() + "/";
+                new HttpPrefixListener(new[] { prefix }, new ApiHandlerFactory(new ServiceAdapter(server.Service))).Start();
+                JObject created = Finished(prefix, Invoke(prefix + "api/invoke/CreateStore", "admin", "admin",
+                    "name=flat&type=FileSystemFlat&databasePath=" + Uri.EscapeDataString(Path.Combine(server.DataDirectory, "flat"))));
+                Assert.Equal("Succeeded", (string)created["statusCode"]);
+                ArchivedAndFound(server.Store, (int)created["result"]["id"]);
+            }
+        }
+
+        /// <summary>A message archived into the current store lands in store gid, reads back whole and is found by a word of it.</summary>
+        internal static void ArchivedAndFound(ArchiveFileGroupManager store, int gid)
+        {
+            string mime = "From: alice@example.com\r\nTo: bob@example.com\r\nSubject: Okapi\r\nMessage-ID: <okapi@example.com>\r\n\r\nOkapi body\r\n";
+            var archived = store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(mime)),
+                new[] { new RalviRio.Common.Types.ArchiveJob { Folder = "alice@example.com", DateUtc = new DateTime(2024, 3, 5) } }, null)[0];
+            Assert.Equal(gid, archived.Gid);
+            using (var stream = store.MessageRetrieveMimeStream(archived.Gid, archived.Mid, false, false))
+                Assert.Contains("Okapi body", Encoding.ASCII.GetString(stream.ToArray()));
+            var hits = new SearchResult2();
+            store.MessageSearch(new RalviRio.Common.Types.MessageSearchCriteria { Query = "okapi", QueryMessageBody = true }, hits, false, true);
+            Assert.Contains(hits, h => h.Gid == gid && h.Mid == archived.Mid);
+        }
+
+        /// <summary>The answer of a call run asynchronously (a token), once it has finished.</summary>
+        internal static JObject Finished(string prefix, JObject answer)
+        {
+            while ((string)answer["statusCode"] == "Undefined")
+                answer = Invoke(prefix + "api/get-status", "admin", "admin", "token=" + answer["token"] + "&lastKnownStatusVersion=" + answer["statusVersion"] + "&millisecondsTimeout=5000");
+            return answer;
+        }
+
+        internal static JObject Invoke(string url, string userName, string password, string form = "")
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";
             request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password));
-            request.ContentLength = 0;
+            byte[] body = Encoding.UTF8.GetBytes(form);
+            request.ContentLength = body.Length;
+            using (var requestStream = request.GetRequestStream())
+                requestStream.Write(body, 0, body.Length);
             using (var response = (HttpWebResponse)request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
