@@ -3,5 +3,6 @@ internal static class ClientStartup
     public static void Initialize()
     {
         ClientCommands.Register();
+        RalviRio.Client.ThisAssembly.Initialize();
     }
 }

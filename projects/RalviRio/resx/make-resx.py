@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Writes a program's string resources (<out dir>/<base name>.resx; the client's resx/ folder unless --out DIR) from the first commit's sources:
 the keys the resource classes read (ResourceManager("base"), GetString("key"), Keys constants) and the
-keys the localizers read (ResourceSource, ResourcePrefix + SetResourceName). Each value is the key made readable.
+keys the localizers read (ResourceSource, ResourcePrefix + SetResourceName). Each value is the key made readable (a connector's DisplayName: the connector's name).
 Usage: make-resx.py [--out DIR] FILE... (repo-relative .cs paths; run from the repository root)"""
 import os, re, sys
 from xml.sax.saxutils import escape
@@ -19,6 +19,10 @@ def readable(key, nargs=0):
     return text + "".join(" {%d}" % i for i in range(nargs))
 
 def add(base, key, nargs=0, name=None):
+    # a connector's DisplayName reads as the connector (its namespace), so that menus listing several can be told apart
+    connector = re.match(r"RalviRio\.Connectors\.(.+)\.SR$", base)
+    if key == "DisplayName" and connector:
+        name = connector.group(1).replace(".", "")
     d = res.setdefault(base, {})
     if d.get(key, (None, -1))[1] < nargs:
         d[key] = (readable(name or key, nargs), nargs)

@@ -37,5 +37,15 @@ namespace RalviRio.Tests.Client
 
             Assert.True(checkedKeys > 100);
         }
+
+        /// <summary>The server wizards' implementation guide lists are embedded where ImplementationGuideReader reads them.</summary>
+        [Fact]
+        public void TheImplementationGuideListsAreRead()
+        {
+            foreach (var kind in new[] { ImplementationGuideReader.GuideListKind.Imap, ImplementationGuideReader.GuideListKind.Exchange })
+            {
+                Assert.NotEmpty(ImplementationGuideReader.ParseImplementationGuidePropertySet(ImplementationGuideReader.LoadImplementationGuideListResource(kind)));
+            }
+        }
     }
 }
