@@ -33,7 +33,8 @@ namespace RalviRio.Controls {
 		public bool IsBackVisible => CanGoBack();
 
 		/// <summary>
-		/// Puts the pages into the panel, shows the first one that wants to be shown, and returns the size of the biggest page.
+		/// Puts the pages into the panel (none shown: the first GoNext shows the first one that wants to be shown) and
+		/// returns the size of the biggest page.
 		/// </summary>
 		public Size SetPages(params Control[] pages) {
 			SuspendLayout();
@@ -48,12 +49,6 @@ namespace RalviRio.Controls {
 					page.Visible = false;
 					page.Dock = DockStyle.Fill;
 					Controls.Add(page);
-				}
-				int first = FindPage(0, 1, false);
-				if (first < 0) {
-					IsFinished = true;
-				} else {
-					ShowPage(first);
 				}
 				return biggest;
 			} finally {
