@@ -4,9 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using RalviRio.Common.Types;
 using RalviRio.Common.WorkerFramework;
 using RalviRio.Core;
+using RalviRio.Tests.Config;
 using Xunit;
 
 namespace RalviRio.Tests.Client
@@ -35,6 +37,7 @@ namespace RalviRio.Tests.Client
                 using (var connection = server.ConnectAsAdministrator())
                 {
                     string userName = connection.UserName;
+                client::ClientContext.Current = connection; // the profile editor's pages ask the signed-in client
                     client::ImportProfile2 profile = makeProfile(new client::RpcProfileAdapter(connection), userName);
                     Assert.False(profile.RunOnServerSide);
                     using (var worker = (client::ReportingWorker)profile.CreateWorker())
@@ -64,6 +67,54 @@ namespace RalviRio.Tests.Client
             try
             {
                 RunAndExpectRefused((host, owner) => new client::FileSystemImportProfile(host) { Owner = owner, Path = directory, Name = "file system job" }, 1);
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
+
+        /// <summary>
+        /// A folder profile edited in its Properties (ProfileEditorDialog): Next from its folder page, the cut-off date
+        /// ticked on the next page, Finish: the folder, Recurse and the file extensions are kept, and the profile runs.
+        /// </summary>
+        [Fact]
+        public void AFolderProfileEditedOnAnotherPageKeepsItsFolderAndRuns()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "rr-fsedit-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            File.WriteAllText(Path.Combine(directory, "one.eml"), Message("edited profile check"));
+            try
+            {
+                RunAndExpectRefused((host, owner) =>
+                {
+                    var template = new client::FileSystemImportProfile(host) { Owner = owner, Path = directory, Recurse = true, CustomFileExtensions = "eml", Name = "edited" };
+                    var info = template.ToProfileInfo();
+                    string name = info.Name;
+                    template.ProfileID = client::ClientContext.Current.Intf.ProfileAdd(owner, info.Type, info.Connector, ref name, info.Properties, info.ServerSideExecution);
+                    var edited = (client::FileSystemImportProfile)null;
+                    XvfbDisplay.Run(() =>
+                    {
+                        var timer = new Timer { Interval = 250 };
+                        timer.Tick += (s, e) =>
+                        {
+                            Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Name == "ProfileEditorDialog");
+                            var cutOff = (CheckBox)dialog?.Controls.Find("chkCutOffDate", true).Single();
+                            if (cutOff == null || (cutOff.Visible && cutOff.Checked))
+                                return;
+                            if (cutOff.Visible) // the user's click on the box
+                                typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(cutOff, new object[] { EventArgs.Empty });
+                            var next = (Button)dialog.Controls.Find("btnNext", true).Single();
+                            dialog.BeginInvoke((Action)next.PerformClick);
+                        };
+                        timer.Start();
+                        edited = (client::FileSystemImportProfile)client::RalviRio.Client.Profiles.ProfileEditorDialog.ShowDialog(null, null, template);
+                        timer.Dispose();
+                    });
+                    Assert.Equal(new object[] { directory, true, "eml" }, new object[] { edited.Path, edited.Recurse, edited.CustomFileExtensions });
+                    Assert.NotNull(edited.CutOffDate);
+                    return edited;
+                }, 1);
             }
             finally
             {
