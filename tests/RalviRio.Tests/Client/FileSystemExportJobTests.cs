@@ -2,6 +2,7 @@ extern alias client;
 
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using RalviRio.Common.Types;
 using RalviRio.Common.WorkerFramework;
@@ -93,7 +94,8 @@ namespace RalviRio.Tests.Client
                         using (var worker = profile.CreateWorker())
                         {
                             var result = worker.StartAndWait();
-                            Assert.True(result.Type == ManagedWorkerResultType.Succeeded, result.Type + ": " + result.Message + " " + result.ExceptionDetail);
+                            string messages = result.SecondaryMessageList == null ? "" : string.Join(" | ", result.SecondaryMessageList.Select(m => m.Text));
+                            Assert.True(result.Type == ManagedWorkerResultType.Succeeded, result.Type + ": " + result.Message + " " + result.ExceptionDetail + " " + messages);
                         }
                     }
                 }
