@@ -1,17 +1,21 @@
 /*
- * The signed licence file beside the program (RalviRio<product>.lic): read into LicenseDetails for
- * a product, and replaced by a newly activated licence.
+ * The server's signed licence file (config/RalviRioServerLicense.lic beside the program, as ConfigFilePaths
+ * names the hosting edition's): read into LicenseDetails, and replaced by a newly activated licence.
  */
 using System.IO;
+using System.Runtime.Serialization;
 using RalviRio.Common;
+using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using RalviRio.Core;
 
 internal static class LicenseFile
 {
-    private static string GetPath(ProductType productType)
+    private static string GetPath()
     {
-        return Path.Combine(MSEnv.AppDir, "RalviRio" + productType + ".lic");
+        var path = Path.Combine(MSEnv.AppDir, "config");
+        Directory.CreateDirectory(path);
+        return Path.Combine(path, "RalviRioServerLicense.lic");
     }
 
     /// <summary>
@@ -20,7 +24,7 @@ internal static class LicenseFile
     /// </summary>
     public static LicenseDetails GetProductSpecificLicenseInfo(ProductType productType)
     {
-        string path = GetPath(productType);
+        string path = GetPath();
         if (!File.Exists(path))
         {
             return new LicenseDetails(false, null);
@@ -32,10 +36,18 @@ internal static class LicenseFile
     }
 
     /// <summary>
-    /// Writes a signed licence as the server's licence file.
+    /// Writes a signed licence as the server's licence file; a text that does not read as a licence is refused.
     /// </summary>
     public static void WriteSignedLicense(string signedLicense)
     {
-        File.WriteAllText(GetPath(ProductType.Server), signedLicense);
+        try
+        {
+            new MSLicenseV3().FromString(signedLicense);
+        }
+        catch (SerializationException)
+        {
+            throw new UserErrorException(SR.LicenseFileInvalid);
+        }
+        File.WriteAllText(GetPath(), signedLicense);
     }
 }

@@ -7,7 +7,7 @@
 using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
-public sealed class ProfileInfo
+public sealed class ProfileInfo : System.IComparable<ProfileInfo>
 {
 	[JsonProperty("id")]
 	public long? ProfileID { get; set; }
@@ -94,6 +94,14 @@ public sealed class ProfileInfo
 	public static ProfileInfo Deserialize(System.IO.BinaryReader reader)
 	{
 		return JsonConvert.DeserializeObject<ProfileInfo>(reader.ReadString());
+	}
+
+	/// <summary>
+	/// Profiles sort by name (invariant culture, case-insensitive), as 001's Types.cs sorts them.
+	/// </summary>
+	public int CompareTo(ProfileInfo other)
+	{
+		return string.Compare(Name, other.Name, System.StringComparison.InvariantCultureIgnoreCase);
 	}
 
 	/// <summary>

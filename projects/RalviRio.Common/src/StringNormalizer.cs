@@ -42,7 +42,8 @@ public static class StringNormalizer
 	}
 
 	/// <summary>
-	/// The normalized items of a separated list (blank items left out); null where the list is null.
+	/// The normalized items of a separated list (blank items left out); null where the list is null. An item in square
+	/// brackets (SafeJoin's inBrackets) runs to the first separator after its first ']' and loses its brackets.
 	/// An item the validator (if any) refuses throws ArgumentOutOfRangeException.
 	/// </summary>
 	public static string[] SafeSplit(string s, char separator, Func<string, bool> validator)
@@ -50,9 +51,20 @@ public static class StringNormalizer
 		if (s == null)
 			return null;
 		var items = new List<string>();
-		foreach (string part in s.Split(separator))
+		for (int start = 0; start <= s.Length; )
 		{
-			string item = Normalize(part);
+			int from = start;
+			while (from < s.Length && char.IsWhiteSpace(s[from]))
+				from++;
+			if (from < s.Length && s[from] == '[')
+				from = Math.Max(from, s.IndexOf(']', from));
+			int end = s.IndexOf(separator, from);
+			if (end < 0)
+				end = s.Length;
+			string item = Normalize(s.Substring(start, end - start));
+			start = end + 1;
+			if (item != null && item[0] == '[' && item[item.Length - 1] == ']')
+				item = Normalize(item.Substring(1, item.Length - 2));
 			if (item == null)
 				continue;
 			if (validator != null && !validator(item))
@@ -63,7 +75,8 @@ public static class StringNormalizer
 	}
 
 	/// <summary>
-	/// Joins the non-blank items with the separator; inBrackets puts each item in square brackets.
+	/// Joins the non-blank items with the separator; inBrackets puts an item that holds the separator (or starts with
+	/// '[') in square brackets, so that SafeSplit gives it back whole.
 	/// </summary>
 	public static string SafeJoin(string[] items, char separator, bool inBrackets = false)
 	{
@@ -77,7 +90,7 @@ public static class StringNormalizer
 				continue;
 			if (sb.Length > 0)
 				sb.Append(separator);
-			if (inBrackets)
+			if (inBrackets && (s.IndexOf(separator) >= 0 || s[0] == '['))
 				sb.Append('[').Append(s).Append(']');
 			else
 				sb.Append(s);

@@ -738,7 +738,16 @@ namespace RalviRio.Client
                     {
                         break;
                     }
-                    ClientContext.Current.Intf.LicenseSetInfo(license, out dummy);
+                    try
+                    {
+                        ClientContext.Current.Intf.LicenseSetInfo(license, out dummy);
+                    }
+                    catch (ServerException ex)
+                    {
+                        // a text the server refuses (not a licence): shown, and the prompt comes again
+                        MessageDisplay.Exception(this, ex);
+                        continue;
+                    }
                     ClientContext.Current.InvalidateLicenseCache();
                     this.OpenPage(WellKnownPage.StartPage);
 

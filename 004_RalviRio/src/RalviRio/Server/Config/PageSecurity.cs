@@ -97,7 +97,7 @@ public class PageSecurity : MSUserControl, IConfigPage
 		if ( this.keyManagement != null )
 		{
 			bool usesProductKeyAsPassphrase = this.keyManagement.UsesProductKeyAsPassphrase();
-			bool showsProductKeyAsPassphrase = usesProductKeyAsPassphrase ? this.keyManagement.IsCorrectPassphrase( this.Host.ProductKey ) : false;
+			bool showsProductKeyAsPassphrase = usesProductKeyAsPassphrase && !string.IsNullOrEmpty( this.Host.ProductKey ) ? this.keyManagement.IsCorrectPassphrase( this.Host.ProductKey ) : false;
 
 			this.btnRecover.Enabled = this.masterKeyNeedsRecovery;
 

@@ -37,6 +37,8 @@ public static class Program
 
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
+        Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+        Application.ThreadException += (sender, e) => MessageDisplay.Exception(null, e.Exception);
 
         RuntimeInitializer.Initialize();
 

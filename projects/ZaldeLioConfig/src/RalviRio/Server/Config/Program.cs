@@ -13,6 +13,8 @@ static class Program
 	{
 		Application.EnableVisualStyles();
 		Application.SetCompatibleTextRenderingDefault( false );
+		Application.SetUnhandledExceptionMode( UnhandledExceptionMode.CatchException );
+		Application.ThreadException += ( sender, e ) => MessageDisplay.Exception( null, e.Exception );
 		Application.Run( new ConfigMainForm( new PageSecurity() ) );
 	}
 }
