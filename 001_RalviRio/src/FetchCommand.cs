@@ -751,7 +751,7 @@ internal sealed class FetchRequest
 	{
 		MemoryStream ms = new MemoryStream();
 		StreamReader reader = new StreamReader(stream, Encoding.Default);
-		StreamWriter writer = new StreamWriter(ms, Encoding.Default);
+		StreamWriter writer = new StreamWriter(ms); // UTF-8 without a byte-order mark
 		writer.NewLine = "\r\n";
 
 		bool include = false;

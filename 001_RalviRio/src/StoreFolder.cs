@@ -239,7 +239,7 @@ internal sealed class StoreFolder : IImapFolder, IDisposable
         return result;
     }
 
-    private static void InternalSkipHeaders(Stream stream)
+    internal static void InternalSkipHeaders(Stream stream)
     {
         var buffer = new int[4];
         do

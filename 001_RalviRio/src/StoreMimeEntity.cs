@@ -277,8 +277,9 @@ internal sealed class StoreMimeEntity : IMimeEntity, IDisposable
                         try
                         {
                             var writer = new MimeBuilder();
-                            writer.Build(mem, this.mimeEntity, false, null);
+                            writer.Build(mem, this.mimeEntity, true, null);
                             mem.Seek(0, SeekOrigin.Begin);
+                            StoreFolder.InternalSkipHeaders(mem); // the entity's body, as BODY[n] gives it
                             return mem;
                         }
                         catch

@@ -185,7 +185,7 @@ namespace Rebex.Net
 		ContinuationRequest = 4,
 		Unsolicited = 5,
 		Unknown = 6,
-		Server = 7,
+		Server = None,
 	}
 
 	public enum ImapResponseKind

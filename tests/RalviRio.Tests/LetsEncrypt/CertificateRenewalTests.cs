@@ -52,7 +52,7 @@ namespace RalviRio.Tests.LetsEncrypt
         /// Mono's machine store keeps only the certificate; it gives it back with its private key when the key is in the
         /// machine key container named by the hash of the certificate's signed part.
         /// </summary>
-        static RSACryptoServiceProvider KeepPrivateKeyForMonoStore(X509Certificate2 certificate, Org.BouncyCastle.X509.X509Certificate bcCertificate)
+        internal static RSACryptoServiceProvider KeepPrivateKeyForMonoStore(X509Certificate2 certificate, Org.BouncyCastle.X509.X509Certificate bcCertificate)
         {
             if (Type.GetType("Mono.Runtime") == null)
                 return null;

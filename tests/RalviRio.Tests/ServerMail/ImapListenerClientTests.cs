@@ -1,0 +1,96 @@
+extern alias server;
+
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using RalviRio.Common.Types;
+using RalviRio.Tests.Server;
+using Xunit;
+
+namespace RalviRio.Tests.ServerMail
+{
+	using MailKit;
+	using MailKit.Net.Imap;
+	using MailKit.Search;
+	using MailKit.Security;
+
+	/// <summary>
+	/// The server's IMAP listener as WindowsService.InternalStartImapServer starts it (EndpointImap, the configured
+	/// certificate from the machine store), behind the licence check, read by an IMAP client (MailKit).
+	/// </summary>
+	[Collection("EmbeddedFirebird")]
+	public class ImapListenerClientTests
+	{
+		const string Single = "From: ann@example.org\r\nSubject: Single hello\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=utf-8\r\n" +
+			"Content-Transfer-Encoding: 8bit\r\n\r\nHello B\u00f6b,\r\nsingle part body.\r\n";
+		const string Multi = "From: ann@example.org\r\nSubject: Multi report\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n" +
+			"--b1\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\nSee the attachment.\r\n--b1\r\nContent-Type: application/octet-stream; name=\"a.bin\"\r\n" +
+			"Content-Transfer-Encoding: base64\r\n\r\nAAECAwQFBgcICQ==\r\n--b1--\r\n";
+
+		static string Text(Stream stream) => Encoding.UTF8.GetString(((MemoryStream)stream).ToArray());
+
+		[Fact]
+		public void AnImapClientReadsTheArchiveOverStartTls()
+		{
+			var certificate = (X509Certificate2)CertificateFactory.CreateNewSelfSignedCertificate("localhost", 1);
+			var key = RalviRio.Tests.LetsEncrypt.CertificateRenewalTests.KeepPrivateKeyForMonoStore(certificate,
+				new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(certificate.RawData));
+			ServerConfiguration configuration = ServerConfiguration.Instance;
+			EndpointConfiguration endpoint = configuration.EndpointImap;
+			string thumbprint = configuration.TlsCertificateThumbprint;
+			server::CertificateStore.InstallCertificate(certificate);
+			try
+			{
+				using (var behindCheck = new ServiceBehindLicenceCheck())
+				{
+					foreach (string message in new[] { Single, Multi })
+						behindCheck.Store.MessageArchive(null, new MemoryStream(Encoding.UTF8.GetBytes(message)), new[] { new ArchiveJob { Folder = "admin/Inbox", DateUtc = DateTime.UtcNow } }, null);
+					configuration.EndpointImap = new EndpointConfiguration(true, TestHttp.FreePort()) { Host = "127.0.0.1" };
+					configuration.TlsCertificateThumbprint = certificate.Thumbprint;
+					var service = new server::RalviRio.Server.WindowsService();
+					typeof(server::RalviRio.Server.WindowsService).GetField("serviceInstance", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, behindCheck.Service);
+					typeof(server::RalviRio.Server.WindowsService).GetMethod("InternalStartImapServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+
+					using (var client = new ImapClient())
+					{
+						client.ServerCertificateValidationCallback = (sender, cert, chain, errors) => cert.GetCertHashString() == certificate.Thumbprint;
+						client.Connect("127.0.0.1", configuration.EndpointImap.GetEffectivePort(), SecureSocketOptions.StartTls);
+						Assert.Throws<AuthenticationException>(() => client.Authenticate("admin", "wrong"));
+						client.Authenticate("admin", "admin");
+						Assert.Contains("admin/Inbox", client.GetFolders(client.PersonalNamespaces[0]).Select(f => f.FullName));
+						IMailFolder inbox = client.GetFolder("admin/Inbox");
+						inbox.Open(FolderAccess.ReadOnly);
+						UniqueId multi = inbox.Search(SearchQuery.SubjectContains("Multi")).Single();
+						UniqueId single = inbox.Search(SearchQuery.SubjectContains("Single")).Single();
+
+						Assert.Equal(Single, Text(inbox.GetStream(single)));
+						Assert.Equal(Multi, Text(inbox.GetStream(multi)));
+						Assert.Equal("Hello B\u00f6b,\r\nsingle part body.\r\n", Text(inbox.GetStream(single, "1")));
+						Assert.Equal("Subject: Single hello\r\n\r\n", Text(inbox.GetStream(single, "HEADER.FIELDS (SUBJECT)")));
+						var structures = inbox.Fetch(new[] { single, multi }, MessageSummaryItems.BodyStructure | MessageSummaryItems.UniqueId);
+						var text = (BodyPartText)structures.Single(s => s.UniqueId == single).Body;
+						Assert.Equal(("text/plain", "utf-8"), (text.ContentType.MimeType, text.ContentType.Charset));
+						var mixed = (BodyPartMultipart)structures.Single(s => s.UniqueId == multi).Body;
+						Assert.Equal(new[] { "text/plain", "application/octet-stream" }, mixed.BodyParts.Select(p => p.ContentType.MimeType));
+						Assert.Equal("AAECAwQFBgcICQ==\r\n", Text(inbox.GetStream(multi, "2")));
+						client.Disconnect(true);
+					}
+				}
+			}
+			finally
+			{
+				configuration.EndpointImap = endpoint;
+				configuration.TlsCertificateThumbprint = thumbprint;
+				server::CertificateStore.UninstallCertificate(certificate.Thumbprint);
+				if (key != null)
+				{
+					key.PersistKeyInCsp = false;
+					key.Clear();
+				}
+			}
+		}
+	}
+}
