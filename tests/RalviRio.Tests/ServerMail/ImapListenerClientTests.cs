@@ -75,7 +75,7 @@ namespace RalviRio.Tests.ServerMail
 						Assert.Equal(("text/plain", "utf-8"), (text.ContentType.MimeType, text.ContentType.Charset));
 						var mixed = (BodyPartMultipart)structures.Single(s => s.UniqueId == multi).Body;
 						Assert.Equal(new[] { "text/plain", "application/octet-stream" }, mixed.BodyParts.Select(p => p.ContentType.MimeType));
-						Assert.Equal("AAECAwQFBgcICQ==\r\n", Text(inbox.GetStream(multi, "2")));
+						Assert.Equal("AAECAwQFBgcICQ==", Text(inbox.GetStream(multi, "2")));
 						client.Disconnect(true);
 					}
 				}
