@@ -185,7 +185,7 @@ namespace Rebex.Net
 		ContinuationRequest = 4,
 		Unsolicited = 5,
 		Unknown = 6,
-		Server = None,
+		Server = None, // the IMAP listener's name for an untagged line
 	}
 
 	public enum ImapResponseKind
