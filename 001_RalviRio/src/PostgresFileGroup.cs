@@ -420,8 +420,8 @@ internal sealed class PostgresFileGroup:FileGroup2
 			cmd.Parameters.Add("@MailID", NpgsqlTypes.NpgsqlDbType.Bigint).Value = mailID;
 
 			cmd.Parameters.Add("@FolderID", NpgsqlTypes.NpgsqlDbType.Bigint).Value = folderID;
-			cmd.Parameters.Add("@MessageID", NpgsqlTypes.NpgsqlDbType.Varchar, 200).Value = messageID;
-			cmd.Parameters.Add("@HeaderHash", NpgsqlTypes.NpgsqlDbType.Char, 40).Value = headerHash;
+			cmd.Parameters.Add("@MessageID", NpgsqlTypes.NpgsqlDbType.Varchar, 200).Value = (object)messageID ?? DBNull.Value;
+			cmd.Parameters.Add("@HeaderHash", NpgsqlTypes.NpgsqlDbType.Char, 40).Value = (object)headerHash ?? DBNull.Value;
 			cmd.Parameters.Add("@Date", NpgsqlTypes.NpgsqlDbType.Timestamp).Value = dateUtc;
 			cmd.Parameters.Add("@Flags", NpgsqlTypes.NpgsqlDbType.Integer).Value = (int)messageFlags;
 			cmd.Parameters.Add("@ArcDate", NpgsqlTypes.NpgsqlDbType.Timestamp).Value = arcDateUtc;

@@ -26,6 +26,8 @@ namespace RalviRio.Tests.Server
             RalviRio.Tests.Storage.EmbeddedFirebird.Use();
             ComponentInitializer.Initialize();
             FirebirdFileGroupRegistration.Initialize();
+            SqlServerFileGroupRegistration.Initialize();
+            PostgreSqlFileGroupRegistration.Initialize();
 
             directory = Path.Combine(Path.GetTempPath(), "RalviRioServer-" + Guid.NewGuid().ToString("N"));
             DataDirectory = Path.Combine(directory, "data");

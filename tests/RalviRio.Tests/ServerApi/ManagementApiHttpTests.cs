@@ -47,6 +47,39 @@ namespace RalviRio.Tests.ServerApi
             }
         }
 
+        [Fact]
+        public void CreateStoreMakesAPostgreSqlStoreThatMessagesGoIntoAndAreReadBackAndFoundFrom()
+        {
+            // a new UTF-8 database on the PostgreSQL that .ci/services/postgresql.sh starts (role rrtest)
+            string database = "rr" + Guid.NewGuid().ToString("N");
+            string server = "Host=127.0.0.1;Username=rrtest;Password=rrtest;Database=postgres;Pooling=false";
+            using (var connection = new Npgsql.NpgsqlConnection(server))
+            {
+                connection.Open();
+                new Npgsql.NpgsqlCommand("CREATE DATABASE " + database + " ENCODING 'UTF8' TEMPLATE template0", connection).ExecuteNonQuery();
+            }
+            try
+            {
+                using (var service = new RalviRio.Tests.Server.ServiceBehindLicenceCheck())
+                {
+                    string prefix = "http://127.0.0.1:" + TestHttp.FreePort() + "/";
+                    new HttpPrefixListener(new[] { prefix }, new ApiHandlerFactory(new ServiceAdapter(service.Service))).Start();
+                    JObject created = Finished(prefix, Invoke(prefix + "api/invoke/CreateStore", "admin", "admin", "name=pg&type=PostgreSQL&databaseName=" + database +
+                        "&serverName=127.0.0.1&userName=rrtest&password=rrtest&indexPath=" + Uri.EscapeDataString(Path.Combine(service.DataDirectory, "pg"))));
+                    Assert.True((string)created["statusCode"] == "Succeeded", created.ToString());
+                    ArchivedAndFound(service.Store, (int)created["result"]["id"]);
+                }
+            }
+            finally
+            {
+                using (var connection = new Npgsql.NpgsqlConnection(server))
+                {
+                    connection.Open();
+                    new Npgsql.NpgsqlCommand("DROP DATABASE " + database + " WITH (FORCE)", connection).ExecuteNonQuery();
+                }
+            }
+        }
+
         /// <summary>A message archived into the current store lands in store gid, reads back whole and is found by a word of it.</summary>
         internal static void ArchivedAndFound(ArchiveFileGroupManager store, int gid)
         {
