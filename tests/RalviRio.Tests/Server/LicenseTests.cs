@@ -1,4 +1,5 @@
 using RalviRio.Common;
+using RalviRio.Common.Interfaces;
 using RalviRio.Common.Types;
 using Xunit;
 
@@ -29,6 +30,14 @@ namespace RalviRio.Tests.Server
             Assert.Equal(MSLicenseV3.ValidateLicenseResult.InvalidSignature, license.ValidationResult);
             Assert.False(license.IsUsable);
             Assert.False(license.IsValid);
+        }
+
+        [Fact]
+        public void AMadeUpLicenceTextIsRefusedAndNotStored()
+        {
+            Assert.Throws<UserErrorException>(() => LicenseFile.WriteSignedLicense("MY-LICENCE-1234"));
+
+            Assert.False(LicenseFile.GetProductSpecificLicenseInfo(ProductType.Server).Exists);
         }
     }
 }
