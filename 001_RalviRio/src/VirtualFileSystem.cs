@@ -110,7 +110,7 @@ internal sealed class VirtualFileSystem : IFileSystem
     public WebClientInfo GetWebClientVersion()
     {
         // assets/app.info.json
-        if (TryGetFileInfo(@"\assets\app.info.json", out var fileInfo))
+        if (TryGetFileInfo(Sep(@"\assets\app.info.json"), out var fileInfo))
         {
             using (var stream = fileInfo.CreateReadStream())
             using (var sr = new StreamReader(stream, System.Text.Encoding.UTF8))
@@ -193,14 +193,14 @@ internal sealed class VirtualFileSystem : IFileSystem
         var darkAccentColorOrDefault = !string.IsNullOrEmpty(webBranding.WebHeaderBackgroundColor) ? webBranding.WebHeaderBackgroundColor : darkAccentColor;
         var accentColorOrDefault = !string.IsNullOrEmpty(webBranding.HighlightColor) ? webBranding.HighlightColor : ProductInfo.ProductType == ProductType.ServiceProviderEdition ? speAccentColor : accentColor;
 
-        var fileName = $@"\{languageDirectory}\css\runtime_branding.css";
+        var fileName = Sep($@"\{languageDirectory}\css\runtime_branding.css");
         var styles = string.Format(brandingCSS, accentColorOrDefault, darkAccentColorOrDefault, ColorConstantToOpaqueRGBA(accentColorOrDefault));
         temp[fileName] = new MemoryFileInfo(System.Text.Encoding.UTF8.GetBytes(styles), fileName, DateTime.UtcNow);
     }
 
     private void CreateBrandingHelperJs(Dictionary<string, IFileInfo> temp)
     {
-        const string helperJs = @"\customjs\helpers.js";
+        string helperJs = Sep(@"\customjs\helpers.js");
 
         if (!temp.TryGetValue(helperJs, out IFileInfo info))
         {
@@ -245,38 +245,38 @@ internal sealed class VirtualFileSystem : IFileSystem
 
         if ((webBranding.Favicon != null
             && webBranding.Favicon.Length > 0)
-            && temp.TryGetValue(@"\assets\img\favicon.ico", out IFileInfo faviconIcoInfo))
+            && temp.TryGetValue(Sep(@"\assets\img\favicon.ico"), out IFileInfo faviconIcoInfo))
         {
             (faviconIcoInfo as MemoryFileInfo)?.ReplaceBuffer(webBranding.Favicon);
         }
         else
         {
-            temp.Remove(@"\assets\img\favicon.ico");
+            temp.Remove(Sep(@"\assets\img\favicon.ico"));
         }
         if ((webBranding.FaviconPng != null
             && webBranding.FaviconPng.Length > 0)
-            && temp.TryGetValue(@"\assets\img\favicon.png", out IFileInfo faviconPngInfo))
+            && temp.TryGetValue(Sep(@"\assets\img\favicon.png"), out IFileInfo faviconPngInfo))
         {
             (faviconPngInfo as MemoryFileInfo)?.ReplaceBuffer(webBranding.FaviconPng);
         }
         else
         {
-            temp.Remove(@"\assets\img\favicon.png");
+            temp.Remove(Sep(@"\assets\img\favicon.png"));
         }
         if (webBranding.WebLoginHeaderImage != null
-            && temp.TryGetValue(@"\assets\img\login-header.png", out IFileInfo webLoginHeaderInfo))
+            && temp.TryGetValue(Sep(@"\assets\img\login-header.png"), out IFileInfo webLoginHeaderInfo))
         {
             (webLoginHeaderInfo as MemoryFileInfo)?.ReplaceBuffer(webBranding.WebLoginHeaderImage);
         }
 
         if (webBranding.WatermarkImage != null
-            && temp.TryGetValue(@"\assets\img\watermark.png", out IFileInfo watermarkInfo))
+            && temp.TryGetValue(Sep(@"\assets\img\watermark.png"), out IFileInfo watermarkInfo))
         {
             (watermarkInfo as MemoryFileInfo)?.ReplaceBuffer(webBranding.WatermarkImage);
         }
 
         if (webBranding.WebHeaderBackgroundImage != null &&
-            temp.TryGetValue(@"\assets\img\logo.png", out IFileInfo webHeaderBackgroundInfo))
+            temp.TryGetValue(Sep(@"\assets\img\logo.png"), out IFileInfo webHeaderBackgroundInfo))
         {
             (webHeaderBackgroundInfo as MemoryFileInfo)?.ReplaceBuffer(webBranding.WebHeaderBackgroundImage);
         }
@@ -289,7 +289,7 @@ internal sealed class VirtualFileSystem : IFileSystem
             return;
         }
 
-        var fileName = $@"\{languageDirectory}\index.html";
+        var fileName = Sep($@"\{languageDirectory}\index.html");
 
         if (!temp.TryGetValue(fileName, out IFileInfo info))
         {
@@ -303,7 +303,7 @@ internal sealed class VirtualFileSystem : IFileSystem
         }
 
         var tag = "";
-        if (temp.ContainsKey($@"\{languageDirectory}\css\runtime_branding.css"))
+        if (temp.ContainsKey(Sep($@"\{languageDirectory}\css\runtime_branding.css")))
         {
             tag = $@"<link rel=""stylesheet"" href=""./css/runtime_branding.css"" type=""text/css""/>";
         }
@@ -375,7 +375,7 @@ internal sealed class VirtualFileSystem : IFileSystem
 
     private void InitializeAboutPages(Dictionary<string, IFileInfo> temp)
     {
-        var aboutPath = @"\assets\about\";
+        var aboutPath = Sep(@"\assets\about\");
         temp[aboutPath] = new DirectoryFileInfo(aboutPath, selfFileInfo.LastWriteTime);
 
         if (webBranding != null && !string.IsNullOrWhiteSpace(webBranding.WebAboutHtml))
@@ -392,7 +392,7 @@ internal sealed class VirtualFileSystem : IFileSystem
             // Use german about text for web
             using (CultureScope.UseLocale("de-DE"))
             {
-                const string germanHtml = @"\assets\about\" + "de.html";
+                string germanHtml = Sep(@"\assets\about\" + "de.html");
                 temp[germanHtml] = new MemoryFileInfo(System.Text.Encoding.UTF8.GetBytes(ProductInfo.GetProductAboutHtml()), germanHtml, selfFileInfo.LastWriteTime);
             }
             using (CultureScope.UseLocale("en-US"))
@@ -412,7 +412,7 @@ internal sealed class VirtualFileSystem : IFileSystem
     {
         var availableLanguageDirectories = temp
             .Where(t => t.Value.IsDirectory && t.Key.Length >= 3 && t.Key.Length <= 7)
-            .Select(t => t.Key.Replace(@"\", ""))
+            .Select(t => t.Key.Replace(Sep(@"\"), ""))
             .Distinct()
             .ToList();
 
@@ -500,13 +500,18 @@ internal sealed class VirtualFileSystem : IFileSystem
             return path;
         }
 
-        if (availableLanguageDirectories.Any(language => path.StartsWith($@"\{language}\", StringComparison.InvariantCultureIgnoreCase)))
+        if (availableLanguageDirectories.Any(language => path.StartsWith(Sep($@"\{language}\"), StringComparison.InvariantCultureIgnoreCase)))
         {
             return path;
         }
 
-        return $@"\{Language}{path}";
+        return Sep($@"\{Language}") + path;
     }
+
+    /// <summary>
+    /// A path written with '\' in the separator of the keys (FixDirectory, FixFile): the platform's.
+    /// </summary>
+    private static string Sep(string path) => path.Replace('\\', Path.DirectorySeparatorChar);
 
     private static string FixDirectory(string path)
     {

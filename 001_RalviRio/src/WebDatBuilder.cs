@@ -6,17 +6,25 @@ using RalviRio.Core;
 internal static class WebDatBuilder
 {
 	/// <summary>
-	/// Debug builds only: creates the web resource container file.
+	/// Debug builds only: creates the web resource container files (RalviRioWeb.dat, RalviRioWebClient.dat).
 	/// </summary>
 	[System.Diagnostics.Conditional("DEBUG")]
 	public static void RebuildRalviRioWebDat()
 	{
-		string src = MSEnv.GetDevDir("src", "Web", "RalviRioWeb_dat");
-		string dest = Path.Combine(MSEnv.AppDir, "RalviRioWeb.dat");
+		InternalBuild("RalviRioWeb");
+		// the web client's container, served at /app/, is built the same way
+		InternalBuild("RalviRioWebClient");
+	}
+
+	private static void InternalBuild(string name)
+	{
+		string src = MSEnv.GetDevDir("src", "Web", name + "_dat");
+		string dest = Path.Combine(MSEnv.AppDir, name + ".dat");
 		ContainerFile.Create(dest);
 		using (var cf2 = new ContainerFile(dest))
 		{
 			var root = new DirectoryInfo(src);
+			InternalCopyToCF2(cf2, root, "");
 		}
 	}
 
@@ -43,6 +51,7 @@ internal static class WebDatBuilder
 			{
 				continue;
 			}
+			InternalCopyToCF2(cf2, subDir, prefix + subDir.Name + "/");
 		}
 	}
 }

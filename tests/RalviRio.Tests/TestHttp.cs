@@ -67,6 +67,6 @@ namespace RalviRio.Tests
 		public bool LicenseIsValid => false;
 		public RalviRio.Common.Types.ProductType ProductType => RalviRio.Common.Types.ProductType.Server;
 		public string WebVersion => string.Empty;
-		public server::WebBranding2 WebBranding => null;
+		public server::WebBranding2 WebBranding => new server::WebBranding2();
 	}
 }

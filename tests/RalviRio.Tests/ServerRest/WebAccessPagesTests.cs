@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using RalviRio.Common.Types;
 using RalviRio.Tests.Server;
 using Xunit;
 
@@ -48,6 +50,59 @@ namespace RalviRio.Tests.ServerRest
 				}
 			}
 			return TestHttp.Response(request);
+		}
+
+		private static string Page(HttpWebResponse response)
+		{
+			using (response)
+			using (var reader = new StreamReader(response.GetResponseStream()))
+			{
+				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				return reader.ReadToEnd();
+			}
+		}
+
+		/// <summary>
+		/// The pages come from the templates of the built RalviRioWeb.dat: a wrong password gets the login page again
+		/// with its failure shown, the right one a session; the folder tree, the search result and the message page
+		/// show the message archived in the administrator's folder.
+		/// </summary>
+		[Fact]
+		public void ThePagesFromTheWebResourcesShowTheArchivedMessage()
+		{
+			WebResources.Initialize(new WebBranding2());
+			using (var behindCheck = new ServiceBehindLicenceCheck())
+			{
+				var job = new ArchiveJob { Folder = "admin/Invoices", DateUtc = DateTime.UtcNow };
+				ArchivedMessageResult archived = behindCheck.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(
+					"From: alice@example.com\r\nTo: admin@example.com\r\nSubject: Invoice March\r\n\r\nPlease pay soon.\r\n")), new[] { job }, null)[0];
+				int port = TestHttp.FreePort();
+				ServiceClient2 client = new ServiceAdapter(behindCheck.Service);
+				new HttpPrefixListener(new[] { "http://localhost:" + port + "/" }, new LicensedRequests(client)).Start();
+				string root = "http://localhost:" + port + "/a/" + client.WebVersion + "/";
+				string message = "message/" + archived.Gid + "/" + archived.Mid + "/";
+
+				var cookie = new CookieContainer();
+				using (HttpWebResponse refused = Send(root + "login/", cookie, "u=admin&p=wrong"))
+				using (var reader = new StreamReader(refused.GetResponseStream()))
+				{
+					Assert.Equal(440, (int)refused.StatusCode);
+					Assert.Contains("#boxFailed { display: block; }", reader.ReadToEnd());
+				}
+				using (HttpWebResponse login = Send(root + "login/", cookie, "u=admin&p=admin"))
+				{
+					Assert.Equal(HttpStatusCode.Found, login.StatusCode);
+				}
+
+				Assert.Contains("get-subfolders", Page(Send(root + "foldertree/", cookie, null)));
+				Assert.Contains("Invoices", Page(Send(root + "foldertree/get-subfolders", cookie, null)));
+				Assert.Contains("admin/Invoices", Page(Send(root + "search-result/?c-f=admin/Invoices&c-f-r=0", cookie, null)));
+				string items = Page(Send(root + "search-result/get-messages/?c-f=admin/Invoices&c-f-r=0", cookie, null));
+				Assert.Contains("Invoice March", items);
+				Assert.Contains(message, items);
+				Assert.Contains("<h1>Invoice March</h1>", Page(Send(root + message, cookie, null)));
+				Assert.Contains("Please pay soon.", Page(Send(root + message + "body.html", cookie, null)));
+			}
 		}
 
 		[Fact]

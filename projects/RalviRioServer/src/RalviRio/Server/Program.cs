@@ -1,7 +1,7 @@
 /*
  * The server's start: sets up the store classes and the file-group types, runs the service in the
  * console until Ctrl+C is pressed or standard input ends, then stops it. A start that fails prints
- * its error and ends with exit code 1.
+ * its error and ends with exit code 1. With --build-web-dat it only builds the web resource containers.
  */
 using System;
 using System.Threading;
@@ -10,6 +10,12 @@ using RalviRio.Common;
 namespace RalviRio.Server {
     internal static class Program {
         public static int Main(string[] args) {
+            // the build makes the web resource containers beside the program (Debug builds)
+            if (args.Length == 1 && args[0] == "--build-web-dat") {
+                WebDatBuilder.RebuildRalviRioWebDat();
+                return 0;
+            }
+
             ComponentInitializer.Initialize();
             FirebirdFileGroupRegistration.Initialize();
             SqlServerFileGroupRegistration.Initialize();
