@@ -68,10 +68,12 @@ namespace RalviRio.Common.Dialogs
 				{
 					dialog.SetCurrentFolder(initialFolder);
 				}
+				// the folder chosen when OK is pressed: on Mono a closed dialog's tree has no selected node any more
+				FolderTreeNode folder = null;
+				dialog.btnOK.Click += (sender, e) => folder = GetNodeFolder(dialog.treeView.SelectedNode);
 				var res = dialog.ShowDialog(owner);
 				if (res == DialogResult.OK)
 				{
-					var folder = GetNodeFolder(dialog.treeView.SelectedNode);
 					if (folder != null)
 					{
 						selectedFolder = folder.FullName;

@@ -15,7 +15,7 @@ namespace RalviRio.Client
     /// criteria (as the main window's quick search does); the criteria can be kept as a search folder. Its texts are
     /// RalviRio.Client.UI's ExtendedSearch_* strings.
     /// </summary>
-    public class ExtendedSearch : MSUserControl, IPage
+    public class ExtendedSearch : MSUserControl, IPage2
     {
         private readonly IContainer components = new Container();
         private readonly FormLocalizer localizer;
@@ -116,6 +116,23 @@ namespace RalviRio.Client
                 SetCriteria(Host.SearchResultFolderCriteria);
         }
 
+        /// <summary>A saved search (its search folder's "new search query") opens with its criteria as saved.</summary>
+        public void Initialize(object[] args)
+        {
+            if (args?.Length == 1 && args[0] is SearchFolderKey key && key.Name != null)
+                SetCriteria(SearchFolderManager.Load(key, false));
+            else
+                Initialize();
+        }
+
+        public void InitializedAndShown()
+        {
+        }
+
+        public bool CloseQuery() => true;
+
+        public PageOptions Options => PageOptions.None;
+
         private void SetCriteria(MessageSearchCriteria criteria)
         {
             edtQuery.Text = criteria.Query;
@@ -132,10 +149,23 @@ namespace RalviRio.Client
             edtSizeMax.Text = criteria.SizeMax.HasValue ? (criteria.SizeMax.Value / 1024).ToString(CultureInfo.CurrentCulture) : string.Empty;
             cmbPriority.SelectedIndex = (int)criteria.Priority;
             cmbAttachments.SelectedIndex = criteria.HasAttachments == null ? 0 : criteria.HasAttachments.Value ? 1 : 2;
+            dateRange.SetDateRange(ToDateRange(criteria.DateRange, criteria.DateRangeFrom, criteria.DateRangeTo));
+            archiveDateRange.SetDateRange(ToDateRange(criteria.ArchiveDateRange, criteria.ArchiveDateRangeFrom, criteria.ArchiveDateRangeTo));
         }
 
         /// <summary>
-        /// The criteria as entered; sizes are in KB.
+        /// A range of the criteria as the page shows it: custom dates from the first to the day after the last; an
+        /// evaluated one (the last search's) as the custom dates of its local days.
+        /// </summary>
+        private static DateRange ToDateRange(MessageSearchCriteria.DateRangeEnum type, DateTime from, DateTime to)
+        {
+            if (type == MessageSearchCriteria.DateRangeEnum.EvaluatedUtc)
+                return new DateRange(from.ToLocalTime().Date, to.ToLocalTime().Date.AddDays(1));
+            return type == MessageSearchCriteria.DateRangeEnum.Custom ? new DateRange(from, to.AddDays(1)) : new DateRange((DateRangeType)(int)type);
+        }
+
+        /// <summary>
+        /// The criteria as entered (a custom range as its first and last day); sizes are in KB.
         /// </summary>
         private MessageSearchCriteria GetCriteria()
         {
@@ -161,17 +191,29 @@ namespace RalviRio.Client
             DateRange range = dateRange.GetDateRange();
             criteria.DateRange = (MessageSearchCriteria.DateRangeEnum)(int)range.Type;
             criteria.DateRangeFrom = range.FromIncluding;
-            criteria.DateRangeTo = range.ToExcluding;
+            criteria.DateRangeTo = range.Type == DateRangeType.Custom ? range.ToExcluding.AddDays(-1) : range.ToExcluding;
             DateRange archiveRange = archiveDateRange.GetDateRange();
             criteria.ArchiveDateRange = (MessageSearchCriteria.DateRangeEnum)(int)archiveRange.Type;
             criteria.ArchiveDateRangeFrom = archiveRange.FromIncluding;
-            criteria.ArchiveDateRangeTo = archiveRange.ToExcluding;
+            criteria.ArchiveDateRangeTo = archiveRange.Type == DateRangeType.Custom ? archiveRange.ToExcluding.AddDays(-1) : archiveRange.ToExcluding;
+            return criteria;
+        }
+
+        /// <summary>
+        /// The criteria as the server takes them: relative ranges evaluated in the local time zone, as a saved search's are
+        /// (SearchFolderManager.Load).
+        /// </summary>
+        internal MessageSearchCriteria GetEvaluatedCriteria()
+        {
+            MessageSearchCriteria criteria = GetCriteria();
+            criteria.EvaluateDateRange(TimeZoneInfo.Local);
+            criteria.EvaluateArchiveDateRange(TimeZoneInfo.Local);
             return criteria;
         }
 
         private void RunSearch()
         {
-            MessageSearchCriteria criteria = GetCriteria();
+            MessageSearchCriteria criteria = GetEvaluatedCriteria();
             if (Host == null)
                 return;
             Host.SearchResultFolderCriteria = criteria;

@@ -30,7 +30,7 @@ namespace RalviRio.Controls {
 			Controls.Add(dtpTo);
 			FillTypes();
 			cmbType.SelectedIndexChanged += (s, e) => UpdateCustomVisible();
-			SetDateRange(new DateRange(DateRangeType.Today));
+			SetDateRange(null); // not specified, as a new search's criteria; the log pages set their own
 		}
 
 		public bool MustSpecify {

@@ -15,7 +15,7 @@ namespace RalviRio.Common.Types
             HasChildFolders = hasChildFolders;
         }
 
-        public FolderTreeNode ParentFolder { get; }
+        public FolderTreeNode ParentFolder { get; private set; }
 
         public string Name { get; }
 
@@ -114,8 +114,13 @@ namespace RalviRio.Common.Types
             SetChildFolders(System.Linq.Enumerable.ToArray(childFolders));
         }
 
+        /// <summary>
+        /// The subfolders become this folder's (a subtree read below it, FolderGetChildFolders(FullName, …), has an unnamed
+        /// root as their parent, and their FullName missed this folder's).
+        /// </summary>
         public void SetChildFolders(FolderTreeNode[] childFolders)
         {
+            System.Array.ForEach(childFolders, child => child.ParentFolder = this);
             ChildFolders = childFolders;
             ChildFoldersAvailable = true;
             HasChildFolders = childFolders.Length != 0;
