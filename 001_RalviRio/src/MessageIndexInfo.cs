@@ -60,7 +60,7 @@ internal sealed class MessageIndexInfo : IDisposable
 		info.subject = mailMessage.Subject;
 		info.priority = mailMessage.Priority;
 		info.attachments = CreateAttachmentFileNames(mailMessage.Attachments);
-		info.body = mailMessage.GetPlainTextBody();
+		info.body = mailMessage.GetPlainTextBody() ?? ExtractHtmlText(mailMessage.GetHtmlBody());
 		if (indexAttachments != null && indexAttachments.Length != 0 && mailMessage.Attachments != null)
 		{
 			MailAttachment3[] attachments = mailMessage.Attachments;
@@ -150,6 +150,20 @@ internal sealed class MessageIndexInfo : IDisposable
 			return null;
 		}
 		return list.ToArray();
+	}
+
+	// a message without a plain-text body is indexed by the text of its HTML body
+	private static BinaryContent ExtractHtmlText(BinaryContent html)
+	{
+		if (html == null)
+		{
+			return null;
+		}
+		using (html)
+		using (MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(html.ToString())))
+		{
+			return ((IContentExtractor)DocumentFilterRegistry.Global.GetFilter(".html")).Extract(stream);
+		}
 	}
 
 	private static BinaryContent ExtractAttachment(MailAttachment3 attachment, string[] indexAttachments, bool attachmentsOfAttachmentsShouldBeIndexed)

@@ -45,7 +45,10 @@ sealed class SearchResultList : List<SearchResultItem>
 			SearchResultItem item = ReadItem(reader);
 
 			if (i >= start)
+			{
+				item.Index = i;
 				result.Add(item);
+			}
 		}
 
 		return result;

@@ -25,7 +25,7 @@ namespace RalviRio.Tests.LetsEncrypt
     public class CertificateRenewalTests
     {
         /// <summary>A self-signed certificate for the domain with its private key, valid for the given days.</summary>
-        static X509Certificate2 Certificate(string domain, int days, out Org.BouncyCastle.X509.X509Certificate certificate)
+        internal static X509Certificate2 Certificate(string domain, int days, out Org.BouncyCastle.X509.X509Certificate certificate)
         {
             var generator = new RsaKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
@@ -52,7 +52,7 @@ namespace RalviRio.Tests.LetsEncrypt
         /// Mono's machine store keeps only the certificate; it gives it back with its private key when the key is in the
         /// machine key container named by the hash of the certificate's signed part.
         /// </summary>
-        static RSACryptoServiceProvider KeepPrivateKeyForMonoStore(X509Certificate2 certificate, Org.BouncyCastle.X509.X509Certificate bcCertificate)
+        internal static RSACryptoServiceProvider KeepPrivateKeyForMonoStore(X509Certificate2 certificate, Org.BouncyCastle.X509.X509Certificate bcCertificate)
         {
             if (Type.GetType("Mono.Runtime") == null)
                 return null;

@@ -51,5 +51,20 @@ namespace RalviRio.Tests.Storage
                 Assert.Empty(none);
             }
         }
+
+        [Fact]
+        public void AWordOfAnHtmlBodyIsFound()
+        {
+            using (var fresh = new FreshStore("RalviRioSearch"))
+            {
+                string html = Message.Replace("\r\n\r\n", "\r\nContent-Type: text/html; charset=utf-8\r\n\r\n")
+                    .Replace("Please pay soon.", "<p>Please pay <b>soon</b>.</p>");
+                fresh.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(html)), new[] { new ArchiveJob { Folder = "alice@example.com" } }, null);
+
+                var hits = new SearchResult2();
+                fresh.Store.MessageSearch(new MessageSearchCriteria { Query = "soon", QueryMessageBody = true }, hits, false, true);
+                Assert.Single(hits);
+            }
+        }
     }
 }

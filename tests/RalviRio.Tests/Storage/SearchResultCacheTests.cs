@@ -36,5 +36,18 @@ namespace RalviRio.Tests.Storage
                 Assert.Equal(new long[] { 3, 1 }, page.Select(i => i.Mid));
             }
         }
+
+        [Fact]
+        public void TheItemsOfAPageAreNumberedByTheirPlaceInTheResult()
+        {
+            var result = new SearchResult2 { Item(1, 3, "beta"), Item(2, 1, "Alpha"), Item(3, 2, "gamma") };
+            result.MessageCount = 3;
+            using (var cache = new SearchResultCache())
+            {
+                cache.WriteSearchResultToResultCache("alice", "c1", result, "d-desc");
+                Assert.True(cache.GetSearchResultCacheEntry("alice", "c1", 1, 2, "d-desc", out SearchResultList page));
+                Assert.Equal(new[] { 1, 2 }, page.Select(i => i.Index));
+            }
+        }
     }
 }
