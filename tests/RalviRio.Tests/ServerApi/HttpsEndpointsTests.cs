@@ -27,12 +27,13 @@ namespace RalviRio.Tests.ServerApi
             var (web, api, thumbprint) = (config.EndpointHttps, config.EndpointApiViaHttps, config.TlsCertificateThumbprint);
             config.EndpointHttps = new EndpointConfiguration(true, TestHttp.FreePort()) { Host = "127.0.0.1" };
             config.EndpointApiViaHttps = new EndpointConfiguration(true, TestHttp.FreePort()) { Host = "127.0.0.1" };
-            config.TlsCertificateThumbprint = certificate.Thumbprint;
             var rest = (RestApiHost)null;
             try
             {
                 using (var server = new Server.ServiceBehindLicenceCheck())
                 {
+                    // set just before the registrations read it: the Let's Encrypt test sets it too
+                    config.TlsCertificateThumbprint = certificate.Thumbprint;
                     foreach (string register in new[] { "InternalRegisterApiCertificate", "InternalRegisterWebAndRestCertificate" })
                         typeof(RalviRio.Server.WindowsService).GetMethod(register, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
                     string apiRoot = "https://127.0.0.1:" + config.EndpointApiViaHttps.GetEffectivePort() + "/";
