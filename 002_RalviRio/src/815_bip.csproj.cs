@@ -57,6 +57,9 @@ internal static class ClientCommands
         console.WriteLine("livelog-server-enable");
         console.WriteLine("store-setprop --name=<name> [--value=<value>]");
         console.WriteLine("user-list");
+        console.WriteLine("x-html-sanitizer-ui");
+        console.WriteLine("x-mailbox-ui");
+        console.WriteLine("x-server-worker-ui");
         console.WriteLine("");
         console.WriteLine("*** Server-side Commands (Management API) ***");
         console.WriteLine("");
