@@ -32,8 +32,8 @@ namespace RalviRio.Tests.Extractor
             return dir;
         }
 
-        /// <summary>A one-page PDF whose name tree holds the given embedded files.</summary>
-        static byte[] PdfWithAttachments(params (string Name, string Content)[] files)
+        /// <summary>A one-page PDF with the page's text (Helvetica) whose name tree holds the given embedded files.</summary>
+        internal static byte[] PdfWithAttachments(string text, params (string Name, string Content)[] files)
         {
             var objects = new List<string>();
             var names = new StringBuilder();
@@ -44,12 +44,16 @@ namespace RalviRio.Tests.Extractor
             }
             objects.Add($"<< /Type /Catalog /Pages 2 0 R /Names << /EmbeddedFiles << /Names [{names}] >> >> >>");
             objects.Add("<< /Type /Pages /Kids [3 0 R] /Count 1 >>");
-            objects.Add("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 100 100] >>");
+            int n = files.Length, content = 4 + 2 * n;
+            objects.Add($"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 300 100] /Resources << /Font << /F1 {content + 1} 0 R >> >> /Contents {content} 0 R >>");
             for (int i = 0; i < files.Length; i++)
             {
                 objects.Add($"<< /Type /Filespec /F ({files[i].Name}) /UF ({files[i].Name}) /EF << /F {5 + 2 * i} 0 R >> >>");
                 objects.Add($"<< /Type /EmbeddedFile /Length {files[i].Content.Length} >>\nstream\n{files[i].Content}\nendstream");
             }
+            string page = $"BT /F1 12 Tf 10 50 Td ({text}) Tj ET";
+            objects.Add($"<< /Length {page.Length} >>\nstream\n{page}\nendstream");
+            objects.Add("<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>");
             var pdf = new StringBuilder("%PDF-1.7\n");
             var offsets = new List<int>();
             for (int i = 0; i < objects.Count; i++)
@@ -72,7 +76,7 @@ namespace RalviRio.Tests.Extractor
         {
             string dir = NewFolder(), output = NewFolder();
             string pdf = Path.Combine(dir, "mail.pdf");
-            File.WriteAllBytes(pdf, PdfWithAttachments(("invoice.xml", "<invoice/>"), ("notes.txt", "skip me")));
+            File.WriteAllBytes(pdf, PdfWithAttachments("", ("invoice.xml", "<invoice/>"), ("notes.txt", "skip me")));
 
             Assert.Equal(0, Run(Quote(pdf), Quote(output), Quote("pdf xml")));
 
@@ -86,7 +90,7 @@ namespace RalviRio.Tests.Extractor
             string dir = NewFolder();
             string pdf = Path.Combine(dir, "mail.pdf");
             string broken = Path.Combine(dir, "broken.pdf");
-            File.WriteAllBytes(pdf, PdfWithAttachments(("a.xml", "<a/>")));
+            File.WriteAllBytes(pdf, PdfWithAttachments("", ("a.xml", "<a/>")));
             File.WriteAllText(broken, "this is no PDF");
 
             Assert.Equal(10, Run(Quote(pdf), Quote(dir)));

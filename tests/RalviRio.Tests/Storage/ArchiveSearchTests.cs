@@ -51,5 +51,28 @@ namespace RalviRio.Tests.Storage
                 Assert.Empty(none);
             }
         }
+
+        [Fact]
+        public void APdfAttachmentIsFoundByAWordOfItsTextAndOfItsEmbeddedFile()
+        {
+            using (var fresh = new FreshStore("RalviRioSearch"))
+            {
+                fresh.Store.Properties["system.archiving.indexAttachments"] = "pdf txt";
+                fresh.Store.Properties["system.archiving.indexPDFAttachments"] = StoreProperties.TrueValue;
+                string pdf = Convert.ToBase64String(RalviRio.Tests.Extractor.ExtractorTests.PdfWithAttachments("Walrus tusks", ("notes.txt", "narwhal horn")));
+                string mime = Message.Replace("\r\n\r\n", "\r\nContent-Type: multipart/mixed; boundary=b\r\n\r\n") +
+                    "--b\r\nContent-Type: application/pdf\r\nContent-Disposition: attachment; filename=a.pdf\r\nContent-Transfer-Encoding: base64\r\n\r\n" +
+                    pdf + "\r\n--b--\r\n";
+                var job = new ArchiveJob { Folder = "alice@example.com", DateUtc = new DateTime(2024, 3, 5, 10, 0, 0) };
+                fresh.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(mime)), new[] { job }, null);
+
+                foreach (string word in new[] { "walrus", "narwhal" })
+                {
+                    var hits = new SearchResult2();
+                    fresh.Store.MessageSearch(Text(word), hits, false, true);
+                    Assert.Single(hits);
+                }
+            }
+        }
     }
 }
