@@ -25,7 +25,7 @@ namespace RalviRio.Tests.LetsEncrypt
     public class CertificateRenewalTests
     {
         /// <summary>A self-signed certificate for the domain with its private key, valid for the given days.</summary>
-        static X509Certificate2 Certificate(string domain, int days, out Org.BouncyCastle.X509.X509Certificate certificate)
+        internal static X509Certificate2 Certificate(string domain, int days, out Org.BouncyCastle.X509.X509Certificate certificate)
         {
             var generator = new RsaKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
