@@ -3,7 +3,8 @@
  * console until Ctrl+C is pressed or standard input ends, then stops it. A start that fails prints
  * its error and ends with exit code 1. "/locksmith --recoveryKeyPassphrase=…" (the configuration program's
  * locksmith) checks the recovery passphrase against the key file and gives the default administrator back
- * the default password, which the client's login makes the user change.
+ * the default password, which the client's login makes the user change. With --build-web-dat it only builds
+ * the web resource containers.
  */
 using System;
 using System.IO;
@@ -15,6 +16,12 @@ using RalviRio.Common.Types;
 namespace RalviRio.Server {
     internal static class Program {
         public static int Main(string[] args) {
+            // the build makes the web resource containers beside the program (Debug builds)
+            if (args.Length == 1 && args[0] == "--build-web-dat") {
+                WebDatBuilder.RebuildRalviRioWebDat();
+                return 0;
+            }
+
             ComponentInitializer.Initialize();
             FirebirdFileGroupRegistration.Initialize();
             SqlServerFileGroupRegistration.Initialize();
