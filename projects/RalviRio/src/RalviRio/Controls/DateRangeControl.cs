@@ -28,6 +28,7 @@ namespace RalviRio.Controls {
 			Controls.Add(cmbType);
 			Controls.Add(dtpFrom);
 			Controls.Add(dtpTo);
+			Size = new System.Drawing.Size(dtpTo.Right, Math.Max(cmbType.Height, dtpTo.Height)); // the list and both pickers, one line high
 			FillTypes();
 			cmbType.SelectedIndexChanged += (s, e) => UpdateCustomVisible();
 			SetDateRange(null); // not specified, as a new search's criteria; the log pages set their own
