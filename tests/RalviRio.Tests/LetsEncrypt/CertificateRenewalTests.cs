@@ -44,7 +44,7 @@ namespace RalviRio.Tests.LetsEncrypt
             using (var stream = new MemoryStream())
             {
                 pfx.Save(stream, "secret".ToCharArray(), new SecureRandom());
-                return new X509Certificate2(stream.ToArray(), "secret", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
+                return new X509Certificate2(stream.ToArray(), "secret", X509KeyStorageFlags.Exportable);
             }
         }
 
@@ -60,6 +60,22 @@ namespace RalviRio.Tests.LetsEncrypt
             var key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container, Flags = CspProviderFlags.UseMachineKeyStore });
             key.ImportParameters(((RSA)certificate.PrivateKey).ExportParameters(true));
             key.PersistKeyInCsp = true;
+            return key;
+        }
+
+        /// <summary>
+        /// Installs the certificate in the machine store with its key. Mono's store at times gives a certificate it was just
+        /// handed without its key (seen in one full run of five): it is handed again until the store gives it with the key.
+        /// </summary>
+        internal static RSACryptoServiceProvider InstallWithKey(X509Certificate2 certificate, Org.BouncyCastle.X509.X509Certificate bcCertificate)
+        {
+            RSACryptoServiceProvider key = null;
+            for (int i = 0; i < 10 && (i == 0 || CertificateStore.GetEffectiveCertificateFromStore(false, certificate.Thumbprint) == null); i++)
+            {
+                CertificateStore.UninstallCertificate(certificate.Thumbprint);
+                key = KeepPrivateKeyForMonoStore(certificate, bcCertificate);
+                CertificateStore.InstallCertificate(certificate);
+            }
             return key;
         }
 
@@ -81,8 +97,7 @@ namespace RalviRio.Tests.LetsEncrypt
         public void ACertificateDueForRenewalIsReplacedByOneFromTheAcmeServerEvenBesideAMissingOne()
         {
             var old = Certificate("localhost", 10, out var bcOld);
-            var oldKey = KeepPrivateKeyForMonoStore(old, bcOld);
-            CertificateStore.InstallCertificate(old);
+            var oldKey = InstallWithKey(old, bcOld);
             string renewedThumbprint = null;
             var renewed = new ManualResetEventSlim();
             bool configurationFileExisted = File.Exists(ServerConfiguration.FilePath);

@@ -21,8 +21,7 @@ namespace RalviRio.Tests.ServerApi
         public void TheManagementAndRestApisAnswerOverTlsWithTheRegisteredCertificate()
         {
             var certificate = LetsEncrypt.CertificateRenewalTests.Certificate("localhost", 2, out var bcCertificate);
-            var key = LetsEncrypt.CertificateRenewalTests.KeepPrivateKeyForMonoStore(certificate, bcCertificate);
-            CertificateStore.InstallCertificate(certificate);
+            var key = (System.Security.Cryptography.RSACryptoServiceProvider)null;
             ServerConfiguration config = ServerConfiguration.Instance;
             var (web, api, thumbprint) = (config.EndpointHttps, config.EndpointApiViaHttps, config.TlsCertificateThumbprint);
             config.EndpointHttps = new EndpointConfiguration(true, TestHttp.FreePort()) { Host = "127.0.0.1" };
@@ -32,7 +31,9 @@ namespace RalviRio.Tests.ServerApi
             {
                 using (var server = new Server.ServiceBehindLicenceCheck())
                 {
-                    // set just before the registrations read it: the Let's Encrypt test sets it too
+                    // installed and set just before the registrations read them: the store lost the key of a certificate
+                    // installed before the service was made (2 of 12 full runs); the Let's Encrypt test sets the thumbprint too
+                    key = LetsEncrypt.CertificateRenewalTests.InstallWithKey(certificate, bcCertificate);
                     config.TlsCertificateThumbprint = certificate.Thumbprint;
                     foreach (string register in new[] { "InternalRegisterApiCertificate", "InternalRegisterWebAndRestCertificate" })
                         typeof(RalviRio.Server.WindowsService).GetMethod(register, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);

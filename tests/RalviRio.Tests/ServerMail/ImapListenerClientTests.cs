@@ -36,12 +36,11 @@ namespace RalviRio.Tests.ServerMail
 		public void AnImapClientReadsTheArchiveOverStartTls()
 		{
 			var certificate = (X509Certificate2)CertificateFactory.CreateNewSelfSignedCertificate("localhost", 1);
-			var key = RalviRio.Tests.LetsEncrypt.CertificateRenewalTests.KeepPrivateKeyForMonoStore(certificate,
+			var key = RalviRio.Tests.LetsEncrypt.CertificateRenewalTests.InstallWithKey(certificate,
 				new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(certificate.RawData));
 			ServerConfiguration configuration = ServerConfiguration.Instance;
 			EndpointConfiguration endpoint = configuration.EndpointImap;
 			string thumbprint = configuration.TlsCertificateThumbprint;
-			server::CertificateStore.InstallCertificate(certificate);
 			try
 			{
 				using (var behindCheck = new ServiceBehindLicenceCheck())
