@@ -270,6 +270,10 @@ internal sealed class ProfileImportWorker : ImportWorker
 	/// </summary>
 	private void AddDeliveryJobs(List<ArchiveJob> jobs, MessageEntry message, MSMemoryStream mimeStream, string sourceFolder)
 	{
+		if (!message.DeliveryInfoAvailable && _context.SourceProcessExchangeJournalReports)
+		{
+			UnpackJournalReport(message, mimeStream);
+		}
 		if (!message.DeliveryInfoAvailable)
 		{
 			mimeStream.Seek(0, SeekOrigin.Begin);
@@ -303,6 +307,39 @@ internal sealed class ProfileImportWorker : ImportWorker
 			}
 			jobs.Add(NewJob(message, _context.TargetFolderCatchall, false));
 		}
+	}
+
+	/// <summary>
+	/// An Exchange envelope journal report (the profile's "archive journal reports") is unpacked as the client's
+	/// MailboxImportWorker does: the stream then holds the original message it carries, delivered to the senders and
+	/// recipients its envelope lists.
+	/// </summary>
+	private static void UnpackJournalReport(MessageEntry message, MSMemoryStream mimeStream)
+	{
+		mimeStream.Seek(0, SeekOrigin.Begin);
+		if (JournalReportParser.DetectType(RalviRio.Common.Mime.Header.ParseFromStream(mimeStream)) == JournalReportParser.ExchangeJournalReportType.None)
+		{
+			return;
+		}
+		mimeStream.Seek(0, SeekOrigin.Begin);
+		JournalReportParser report;
+		using (EmailValidator mailEntity = new MimeParser().Parse(mimeStream, true))
+		{
+			report = JournalReportParser.FromMimeEntity(mailEntity);
+			EmailValidator original = JournalReportParser.FindEmbeddedMessage(mailEntity, true, out _);
+			if (original?.Data == null) throw new Exception("Unable to find embedded message in journal report.");
+			mimeStream.SetLength(0);
+			original.GetDecodedData(mimeStream);
+		}
+		mimeStream.Seek(0, SeekOrigin.Begin);
+		RalviRio.Common.Mime.Header header = RalviRio.Common.Mime.Header.ParseFromStream(mimeStream);
+		message.NormalizedMessageID = header.NormalizedMessageID;
+		message.NormalizedHeaderHash = header.NormalizedHeaderHash;
+		message.DateUtc = new EmailValidator { HeaderString = header.ToString() }.SupposedDate ?? message.DateUtc;
+		message.DeliveryInfoAvailable = true;
+		message.DeliverySenderEmailAddresses = report.Senders;
+		message.DeliveryRecipientEmailAddresses = report.Recipients;
+		message.DeliveryRecipientPop3UserNames = new string[0];
 	}
 
 	private bool AddUserJobs(List<ArchiveJob> jobs, MessageEntry message, string kind, string value, bool isSent, string sourceFolder, string emailAddressFromHeaders)

@@ -165,7 +165,7 @@ namespace RalviRio.Tests.Server
         }
 
         /// <summary>The default administrator's session, in-process as ServerWorker makes its own.</summary>
-        private static server::SessionContext AdministratorSession(ServiceHost host)
+        internal static server::SessionContext AdministratorSession(ServiceHost host)
         {
             var remoteInfo = new server::RemoteClientInfo(new IPEndPoint(IPAddress.Loopback, 1));
             string userName = "admin";
@@ -175,7 +175,7 @@ namespace RalviRio.Tests.Server
         }
 
         /// <summary>Runs a temporary IMAP profile of the type on the server (debug log on) and waits until it completes.</summary>
-        private static WorkerStatus RunOnServer(server::SessionContext session, char type, RecoveryProperties properties, out MSBinaryString worker, string connector = "IMAP")
+        internal static WorkerStatus RunOnServer(server::SessionContext session, char type, RecoveryProperties properties, out MSBinaryString worker, string connector = "IMAP")
         {
             worker = session.ServerWorkerRunTemporaryProfile("IMAP job", connector, type, properties, true, false);
             WorkerStatus status = session.ServerWorkerGetStatus(worker, -1, 0);

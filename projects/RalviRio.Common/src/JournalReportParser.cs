@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
+using MessageHeader = RalviRio.Common.Mime.Header;
+
 /// <summary>
 /// Microsoft Exchange's journal reports (envelope journaling): a message whose first text part lists the original
 /// message's envelope as "Name: value" lines (Sender, Subject, Message-Id, To/Cc/Bcc/Recipient …) and that carries the
@@ -61,7 +63,8 @@ internal sealed class JournalReportParser
                 string value = rawLine.Substring(colon + 1).Trim();
                 // "To: a@b, Forwarded: c@d" / "To: a@b, Expanded: list@b": the address is the first part
                 int comma = value.IndexOf(',');
-                string address = (comma < 0 ? value : value.Substring(0, comma)).Trim();
+                // lower case, as the header's addresses reach the import workers
+                string address = (comma < 0 ? value : value.Substring(0, comma)).Trim().ToLowerInvariant();
                 if (address.Length == 0)
                     continue;
                 switch (name.ToLowerInvariant())
@@ -100,6 +103,7 @@ internal sealed class JournalReportParser
         Collect(message, e => e.ContentType != null && e.ContentType.StartsWith("message/rfc822", StringComparison.OrdinalIgnoreCase), attached);
         if (attached.Count == 0)
             return null;
+        attached.ForEach(WithData);
         if (!requireUnencrypted)
             return attached[0];
         foreach (EmailValidator candidate in attached)
@@ -114,6 +118,19 @@ internal sealed class JournalReportParser
         }
         noUnencryptedReportFound = true;
         return attached[0];
+    }
+
+    /// <summary>
+    /// MimeParser gives a message/rfc822 part the attached message as its one child (data of its own only where the part
+    /// is transfer-encoded): the data the callers read is that message written back.
+    /// </summary>
+    private static void WithData(EmailValidator attached)
+    {
+        if (attached.Data == null && attached.ChildEntities.Count == 1)
+        {
+            attached.Data = new MemoryStream();
+            new MimeBuilder().Build(attached.Data, attached.ChildEntities[0], false);
+        }
     }
 
     private static EmailValidator FindFirst(EmailValidator entity, Func<EmailValidator, bool> match)
