@@ -271,10 +271,12 @@ internal sealed class AutoDiscoverMailboxSession : IMailbox
 
 	public object CreateFolder(object parentKey, string name)
 	{
-		StringBuilder folderName = new StringBuilder(parentKey != null ? (string)parentKey + "/" : string.Empty);
+		ImapFolderCollection folders = _imap.GetFolderList(null, ImapFolderListMode.Default, false);
+		string separator = folders.Count != 0 && folders[0].Delimiter != null && folders[0].Delimiter.Length == 1 ? folders[0].Delimiter : "/";
+		StringBuilder folderName = new StringBuilder(parentKey != null ? (string)parentKey + separator : string.Empty);
 		foreach (char ch in name)
 		{
-			folderName.Append(ch == '/' || Array.IndexOf(InvalidFolderNameChars, ch) != -1 ? '_' : ch);
+			folderName.Append(ch == separator[0] || Array.IndexOf(InvalidFolderNameChars, ch) != -1 ? '_' : ch);
 		}
 		string fullFolderName = _mailboxType == MailboxKind.Gmail ? "RalviRio Export" : folderName.ToString();
 		try

@@ -162,11 +162,14 @@ internal abstract class BatchWorkerBase : ReportingWorker
 
 /// <summary>
 /// Runs an export profile ('E'): writes the archived messages of its scope ("folder:" and an archive folder, with its
-/// subfolders) into the mailbox it opens, in folders of the same names when RetainFolderStructure.
+/// subfolders) into the mailbox it opens, in folders of the same names when RetainFolderStructure; "search:" and the
+/// name of a search the profile's owner saved: its hits, into "RalviRio Export" and their folders' names (the client's
+/// SearchExportScope and FullScopeFolder).
 /// </summary>
 internal abstract class ExportWorkerBase : ExportWorker
 {
 	private const string FolderScopePrefix = "folder:";
+	private const string SearchScopePrefix = "search:";
 
 	protected ExportWorkerBase(ExportProfileBase exportProfile)
 		: base(exportProfile)
@@ -182,6 +185,11 @@ internal abstract class ExportWorkerBase : ExportWorker
 	{
 		Notify(NotificationType.SetTitle, ExportProfile.Name);
 		string scope = ExportProfile.Scope ?? string.Empty;
+		if (scope.StartsWith(SearchScopePrefix, StringComparison.Ordinal))
+		{
+			ExportSearch(scope.Substring(SearchScopePrefix.Length));
+			return;
+		}
 		if (!scope.StartsWith(FolderScopePrefix, StringComparison.Ordinal))
 		{
 			throw new FormatException("The export scope has an incorrect format.");
@@ -216,26 +224,62 @@ internal abstract class ExportWorkerBase : ExportWorker
 		mailbox.SelectFolder(key);
 		foreach (MessageInfo message in Service.MessageList(archiveFolder, false, false))
 		{
-			SafeToCancel();
-			Exception error = null;
-			try
-			{
-				using (MSMemoryStream mimeStream = Service.MessageRetrieveMimeStream(message.Gid, message.Mid, false))
-				{
-					mailbox.CreateMessage(mimeStream, message.Date);
-				}
-			}
-			catch (ServerCancelledException)
-			{
-				throw;
-			}
-			catch (Exception ex)
-			{
-				Logger.Exception("ExportWorkerBase.ExportFolder", ex);
-				error = ex;
-			}
-			SetItemProcessed(message.MessageID, error == null ? CopyResult.Copied : CopyResult.Error, error);
+			ExportMessage(mailbox, message.Gid, message.Mid, message.Date, message.MessageID);
 		}
+	}
+
+	private void ExportSearch(string name)
+	{
+		MessageSearchCriteria criteria = MessageSearchCriteria.Deserialize(Service.UserDataLoad(ExportProfile.Owner, "SearchCriteria", name));
+		criteria.EvaluateDateRange(TimeZoneInfo.Local);
+		criteria.EvaluateArchiveDateRange(TimeZoneInfo.Local);
+		List<IGrouping<string, SearchResultItem>> folders = Service.MessageSearch(Guid.Empty, criteria, false).GroupBy(m => m.Folder).ToList();
+		using (IMailbox mailbox = OpenMailbox())
+		{
+			object exportRoot = mailbox.CreateFolder(null, "RalviRio Export");
+			for (int i = 0; i < folders.Count; i++)
+			{
+				SafeToCancel();
+				BeginFolder(folders[i].Key);
+				object key = exportRoot;
+				if (ExportProfile.RetainFolderStructure && folders[i].Key != null)
+				{
+					foreach (string part in FolderFilter.ToPath(folders[i].Key).Skip(ExportProfile.ProfileHost.ProductType == ProductType.Home ? 1 : 0))
+					{
+						key = mailbox.CreateFolder(key, new string(part.Select(c => c < ' ' || "<>:\"/\\|?*".IndexOf(c) >= 0 ? '_' : c).ToArray()));
+					}
+				}
+				mailbox.SelectFolder(key);
+				foreach (SearchResultItem hit in folders[i])
+				{
+					ExportMessage(mailbox, hit.Gid, hit.Mid, hit.Date, hit.Subject);
+				}
+				ReportProgress(i + 1, folders.Count);
+			}
+		}
+	}
+
+	private void ExportMessage(IMailbox mailbox, int gid, long mid, DateTime date, string displayText)
+	{
+		SafeToCancel();
+		Exception error = null;
+		try
+		{
+			using (MSMemoryStream mimeStream = Service.MessageRetrieveMimeStream(gid, mid, false))
+			{
+				mailbox.CreateMessage(mimeStream, date);
+			}
+		}
+		catch (ServerCancelledException)
+		{
+			throw;
+		}
+		catch (Exception ex)
+		{
+			Logger.Exception("ExportWorkerBase.ExportFolder", ex);
+			error = ex;
+		}
+		SetItemProcessed(displayText, error == null ? CopyResult.Copied : CopyResult.Error, error);
 	}
 }
 

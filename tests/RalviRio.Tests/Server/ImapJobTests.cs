@@ -107,6 +107,55 @@ namespace RalviRio.Tests.Server
         }
 
         /// <summary>
+        /// A search the administrator saved (a custom date range, evaluated in local time) is exported by the export job
+        /// ("search:" scope): the two messages in the range go into "RalviRio Export" and their folder's path in the
+        /// mailbox, as the client's export puts them, the one before it does not.
+        /// </summary>
+        [Fact]
+        public void TheExportJobWritesTheHitsOfASavedSearchIntoTheirFoldersInTheMailbox()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            string folder = "RR-" + tag.Substring(0, 8);
+            string path = null;
+            try
+            {
+                using (var behindCheck = new ServiceBehindLicenceCheck())
+                {
+                    foreach (int day in new[] { 1, 9, 11 })
+                    {
+                        var job = new ArchiveJob { Folder = "admin/" + folder, DateUtc = new DateTime(2026, 12, day, 10, 0, 0, DateTimeKind.Utc) };
+                        behindCheck.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(Message(tag + "-" + day))), new[] { job }, null);
+                    }
+                    server::SessionContext session = AdministratorSession(behindCheck.Service);
+                    var criteria = new MessageSearchCriteria { Folder = "admin/" + folder, FolderRecurse = true, DateRange = MessageSearchCriteria.DateRangeEnum.Custom,
+                        DateRangeFrom = new DateTime(2026, 12, 5), DateRangeTo = new DateTime(2026, 12, 11) };
+                    session.UserDataSave("admin", "SearchCriteria", "December " + tag, criteria.SerializeAsString());
+                    RecoveryProperties properties = ImapProfile();
+                    properties["scope"] = "search:December " + tag;
+                    WorkerStatus status = RunOnServer(session, 'E', properties, out _);
+
+                    Assert.True(status.Report.ResultType == ManagedWorkerResultType.Succeeded, status.Report.ResultMessage);
+                }
+                using (Imap imap = TestDovecot.ConnectImap())
+                {
+                    path = string.Join(imap.GetFolderList()[0].Delimiter, "RalviRio Export", "admin", folder);
+                    imap.SelectFolder(path);
+                    ImapMessageCollection list = imap.GetMessageList(ImapListFields.Envelope);
+                    Assert.Equal(2, list.Count);
+                    Assert.Equal("IMAP job check " + tag + "-9", imap.GetMimeMessage(list[0].UniqueId).Subject);
+                    Assert.Equal("IMAP job check " + tag + "-11", imap.GetMimeMessage(list[1].UniqueId).Subject);
+                    imap.SelectFolder("INBOX");
+                    imap.Disconnect();
+                }
+            }
+            finally
+            {
+                if (path != null)
+                    DeleteFolder(path);
+            }
+        }
+
+        /// <summary>
         /// A profile without a target user (IMAP multidrop) files each message with the users its addresses map to: a
         /// message for no known user goes to the catch-all folder (where the archive then asks for the licence), and
         /// without a catch-all folder it is skipped as unmappable.
