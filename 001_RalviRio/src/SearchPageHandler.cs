@@ -23,6 +23,7 @@ internal sealed class SearchPageHandler: HandlerBase
 					return;
 
 				case "clear":
+					ValidateAntiXsrfToken( context.GetRequestPostData( Encoding.UTF8));
 					ProcessAjaxClearRequest( context);
 					return;
 
@@ -143,8 +144,6 @@ internal sealed class SearchPageHandler: HandlerBase
 
 	private void ProcessAjaxClearRequest( HttpRequestContext context)
 	{
-		ValidateAntiXsrfToken( context.GetRequestPostData( Encoding.UTF8));
-
 		MessageSearchCriteria criteria=new MessageSearchCriteria();
 		criteria.QueryAttachmentContents=true;
 		criteria.QueryAttachments=true;

@@ -105,6 +105,31 @@ namespace RalviRio.Tests.ServerRest
 			}
 		}
 
+		/// <summary>
+		/// A user who never searched opens the search page: its ajax/init call (with the page's Anti-XSRF token) gets
+		/// the criteria "New query" gives, the administrator's own archive and today's dates.
+		/// </summary>
+		[Fact]
+		public void TheSearchPageGivesANewUserTheNewCriteriaOnItsFirstLoad()
+		{
+			WebResources.Initialize(new WebBranding2());
+			using (var behindCheck = new ServiceBehindLicenceCheck())
+			{
+				int port = TestHttp.FreePort();
+				ServiceClient2 client = new ServiceAdapter(behindCheck.Service);
+				new HttpPrefixListener(new[] { "http://localhost:" + port + "/" }, new LicensedRequests(client)).Start();
+				string root = "http://localhost:" + port + "/a/" + client.WebVersion + "/";
+				var cookie = new CookieContainer();
+				Send(root + "login/", cookie, "u=admin&p=admin").Close();
+
+				string page = Page(Send(root + "search/", cookie, null));
+				string token = page.Split(new[] { "msweb_antiXsrfToken = \"" }, StringSplitOptions.None)[1].Split('"')[0];
+				string criteria = Page(Send(root + "search/ajax/init", cookie, "_antiXsrfToken=" + Uri.EscapeDataString(token)));
+				Assert.Contains("c-f=admin&c-f-r=1", criteria);
+				Assert.Contains("c-dr-from=" + DateTime.Now.ToString("yyyy-MM-dd"), criteria);
+			}
+		}
+
 		[Fact]
 		public void TheAdministratorSignsInAndUsesTheRestHandlerAndTheFolderTree()
 		{
