@@ -148,9 +148,7 @@ namespace Rebex.Security.Certificates
 			switch (format)
 			{
 				case CertificateFormat.Pfx:
-					// with an empty password: Mono can't read back a PKCS #12 it exported with none (LoadPfx(data, null)
-					// reads either)
-					data = _certificate.Export(X509ContentType.Pfx, string.Empty);
+					data = ExportPfx();
 					break;
 				case CertificateFormat.Base64Der:
 					data = System.Text.Encoding.ASCII.GetBytes("-----BEGIN CERTIFICATE-----\r\n" + Convert.ToBase64String(ToDer(), Base64FormattingOptions.InsertLineBreaks) + "\r\n-----END CERTIFICATE-----\r\n");
@@ -160,6 +158,26 @@ namespace Rebex.Security.Certificates
 					break;
 			}
 			output.Write(data, 0, data.Length);
+		}
+
+		/// <summary>
+		/// The certificate with its key as PKCS #12 with an empty password (LoadPfx(data, null) reads it). An RSA key is
+		/// written through BouncyCastle: Mono writes a private exponent shorter than the modulus with a zero byte before
+		/// it, and its own reader then drops the key without a word (about one key in fifteen).
+		/// </summary>
+		private byte[] ExportPfx()
+		{
+			System.Security.Cryptography.RSA rsa = _certificate.GetRSAPrivateKey();
+			if (rsa == null)
+				return _certificate.Export(X509ContentType.Pfx, string.Empty);
+			var pfx = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+			pfx.SetKeyEntry("key", new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(Org.BouncyCastle.Security.DotNetUtilities.GetRsaKeyPair(rsa.ExportParameters(true)).Private),
+				new[] { new Org.BouncyCastle.Pkcs.X509CertificateEntry(new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(_certificate.RawData)) });
+			using (var stream = new MemoryStream())
+			{
+				pfx.Save(stream, new char[0], new Org.BouncyCastle.Security.SecureRandom());
+				return stream.ToArray();
+			}
 		}
 
 		public void Save(string path, CertificateFormat format)

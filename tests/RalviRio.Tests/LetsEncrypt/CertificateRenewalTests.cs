@@ -64,19 +64,34 @@ namespace RalviRio.Tests.LetsEncrypt
         }
 
         /// <summary>
-        /// Installs the certificate in the machine store with its key. Mono's store at times gives a certificate it was just
-        /// handed without its key (seen in one full run of five): it is handed again until the store gives it with the key.
+        /// Makes a certificate for the domain and installs it in the machine store with its key. Mono's store gives a
+        /// certificate its key only when its TLS layer reads the key, and Mono writes a private exponent shorter than the
+        /// modulus with a zero byte before it, which that reader refuses (about one key in fifteen): such a certificate
+        /// is taken out again and a new one made.
         /// </summary>
-        internal static RSACryptoServiceProvider InstallWithKey(X509Certificate2 certificate, Org.BouncyCastle.X509.X509Certificate bcCertificate)
+        internal static X509Certificate2 InstallWithKey(string domain, int days, out RSACryptoServiceProvider key)
         {
-            RSACryptoServiceProvider key = null;
-            for (int i = 0; i < 10 && (i == 0 || CertificateStore.GetEffectiveCertificateFromStore(false, certificate.Thumbprint) == null); i++)
+            for (int attempt = 1; ; attempt++)
             {
-                CertificateStore.UninstallCertificate(certificate.Thumbprint);
+                var certificate = Certificate(domain, days, out var bcCertificate);
                 key = KeepPrivateKeyForMonoStore(certificate, bcCertificate);
                 CertificateStore.InstallCertificate(certificate);
+                if (attempt == 20 || CertificateStore.GetEffectiveCertificateFromStore(false, certificate.Thumbprint) != null)
+                    return certificate;
+                Uninstall(certificate, key);
             }
-            return key;
+        }
+
+        /// <summary>Takes the certificate out of the machine store and its key out of the machine key set.</summary>
+        internal static void Uninstall(X509Certificate2 certificate, RSACryptoServiceProvider key)
+        {
+            if (certificate != null)
+                CertificateStore.UninstallCertificate(certificate.Thumbprint);
+            if (key != null)
+            {
+                key.PersistKeyInCsp = false;
+                key.Clear();
+            }
         }
 
         static bool InStore(string thumbprint)
@@ -96,8 +111,7 @@ namespace RalviRio.Tests.LetsEncrypt
         [Fact]
         public void ACertificateDueForRenewalIsReplacedByOneFromTheAcmeServerEvenBesideAMissingOne()
         {
-            var old = Certificate("localhost", 10, out var bcOld);
-            var oldKey = InstallWithKey(old, bcOld);
+            var old = InstallWithKey("localhost", 10, out var oldKey);
             string renewedThumbprint = null;
             var renewed = new ManualResetEventSlim();
             bool configurationFileExisted = File.Exists(ServerConfiguration.FilePath);
@@ -142,14 +156,9 @@ namespace RalviRio.Tests.LetsEncrypt
                 ServerConfiguration.Instance.LetsEncryptAccountPrivateKeyProduction = null;
                 if (!configurationFileExisted)
                     File.Delete(ServerConfiguration.FilePath);
-                CertificateStore.UninstallCertificate(old.Thumbprint);
+                Uninstall(old, oldKey);
                 if (renewedThumbprint != null)
                     CertificateStore.UninstallCertificate(renewedThumbprint);
-                if (oldKey != null)
-                {
-                    oldKey.PersistKeyInCsp = false;
-                    oldKey.Clear();
-                }
             }
         }
     }

@@ -20,8 +20,7 @@ namespace RalviRio.Tests.ServerApi
         [Fact]
         public void TheManagementAndRestApisAnswerOverTlsWithTheRegisteredCertificate()
         {
-            var certificate = LetsEncrypt.CertificateRenewalTests.Certificate("localhost", 2, out var bcCertificate);
-            var key = (System.Security.Cryptography.RSACryptoServiceProvider)null;
+            var certificate = LetsEncrypt.CertificateRenewalTests.InstallWithKey("localhost", 2, out var key);
             ServerConfiguration config = ServerConfiguration.Instance;
             var (web, api, thumbprint) = (config.EndpointHttps, config.EndpointApiViaHttps, config.TlsCertificateThumbprint);
             config.EndpointHttps = new EndpointConfiguration(true, TestHttp.FreePort()) { Host = "127.0.0.1" };
@@ -31,9 +30,6 @@ namespace RalviRio.Tests.ServerApi
             {
                 using (var server = new Server.ServiceBehindLicenceCheck())
                 {
-                    // installed and set just before the registrations read them: the store lost the key of a certificate
-                    // installed before the service was made (2 of 12 full runs); the Let's Encrypt test sets the thumbprint too
-                    key = LetsEncrypt.CertificateRenewalTests.InstallWithKey(certificate, bcCertificate);
                     config.TlsCertificateThumbprint = certificate.Thumbprint;
                     foreach (string register in new[] { "InternalRegisterApiCertificate", "InternalRegisterWebAndRestCertificate" })
                         typeof(RalviRio.Server.WindowsService).GetMethod(register, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -60,12 +56,7 @@ namespace RalviRio.Tests.ServerApi
                 HttpApi.DeleteSsl(new IPEndPoint(IPAddress.Loopback, config.EndpointHttps.GetEffectivePort()));
                 HttpApi.DeleteSsl(new IPEndPoint(IPAddress.Loopback, config.EndpointApiViaHttps.GetEffectivePort()));
                 (config.EndpointHttps, config.EndpointApiViaHttps, config.TlsCertificateThumbprint) = (web, api, thumbprint);
-                CertificateStore.UninstallCertificate(certificate.Thumbprint);
-                if (key != null)
-                {
-                    key.PersistKeyInCsp = false;
-                    key.Clear();
-                }
+                LetsEncrypt.CertificateRenewalTests.Uninstall(certificate, key);
             }
         }
 

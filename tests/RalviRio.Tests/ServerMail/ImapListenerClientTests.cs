@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using RalviRio.Common.Types;
 using RalviRio.Tests.Server;
 using Xunit;
@@ -32,12 +33,22 @@ namespace RalviRio.Tests.ServerMail
 
 		static string Text(Stream stream) => Encoding.UTF8.GetString(((MemoryStream)stream).ToArray());
 
+		/// <summary>The lines about IMAP that the program logged after the given length of its log (the listener's start errors).</summary>
+		static string LogSince(string log, long length)
+		{
+			using (var file = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			{
+				file.Seek(length, SeekOrigin.Begin);
+				return string.Join(" | ", new StreamReader(file).ReadToEnd().Split('\n').Where(line => line.Contains("Imap")));
+			}
+		}
+
 		[Fact]
 		public void AnImapClientReadsTheArchiveOverStartTls()
 		{
-			var certificate = (X509Certificate2)CertificateFactory.CreateNewSelfSignedCertificate("localhost", 1);
-			var key = RalviRio.Tests.LetsEncrypt.CertificateRenewalTests.InstallWithKey(certificate,
-				new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(certificate.RawData));
+			var certificate = RalviRio.Tests.LetsEncrypt.CertificateRenewalTests.InstallWithKey("localhost", 1, out var key);
+			string log = Path.Combine(RalviRio.Core.MSEnv.LogDir, RalviRio.Core.MSEnv.AppName + ".log");
+			long logLength = File.Exists(log) ? new FileInfo(log).Length : 0;
 			ServerConfiguration configuration = ServerConfiguration.Instance;
 			EndpointConfiguration endpoint = configuration.EndpointImap;
 			string thumbprint = configuration.TlsCertificateThumbprint;
@@ -56,7 +67,21 @@ namespace RalviRio.Tests.ServerMail
 					using (var client = new ImapClient())
 					{
 						client.ServerCertificateValidationCallback = (sender, cert, chain, errors) => cert.GetCertHashString() == certificate.Thumbprint;
-						client.Connect("127.0.0.1", configuration.EndpointImap.GetEffectivePort(), SecureSocketOptions.StartTls);
+						// the listener binds its port on a thread of its own: the client tries until it listens
+						for (int attempt = 1; ; attempt++)
+						{
+							try
+							{
+								client.Connect("127.0.0.1", configuration.EndpointImap.GetEffectivePort(), SecureSocketOptions.StartTls);
+								break;
+							}
+							catch (System.Net.Sockets.SocketException refused) when (attempt < 100)
+							{
+								if (attempt == 99)
+									Assert.Fail(refused.Message + "; the listener's start: " + LogSince(log, logLength));
+								Thread.Sleep(100);
+							}
+						}
 						Assert.Throws<AuthenticationException>(() => client.Authenticate("admin", "wrong"));
 						client.Authenticate("admin", "admin");
 						Assert.Contains("admin/Inbox", client.GetFolders(client.PersonalNamespaces[0]).Select(f => f.FullName));
@@ -83,12 +108,7 @@ namespace RalviRio.Tests.ServerMail
 			{
 				configuration.EndpointImap = endpoint;
 				configuration.TlsCertificateThumbprint = thumbprint;
-				server::CertificateStore.UninstallCertificate(certificate.Thumbprint);
-				if (key != null)
-				{
-					key.PersistKeyInCsp = false;
-					key.Clear();
-				}
+				RalviRio.Tests.LetsEncrypt.CertificateRenewalTests.Uninstall(certificate, key);
 			}
 		}
 	}
