@@ -164,7 +164,7 @@ internal abstract class BatchWorkerBase : ReportingWorker
 /// Runs an export profile ('E'): writes the archived messages of its scope ("folder:" and an archive folder, with its
 /// subfolders) into the mailbox it opens, in folders of the same names when RetainFolderStructure; "search:" and the
 /// name of a search the profile's owner saved: its hits, into "RalviRio Export" and their folders' names (the client's
-/// SearchExportScope and FullScopeFolder).
+/// SearchExportScope and FullScopeFolder; the mailbox replaces the characters a folder name can't hold).
 /// </summary>
 internal abstract class ExportWorkerBase : ExportWorker
 {
@@ -246,7 +246,7 @@ internal abstract class ExportWorkerBase : ExportWorker
 				{
 					foreach (string part in FolderFilter.ToPath(folders[i].Key).Skip(ExportProfile.ProfileHost.ProductType == ProductType.Home ? 1 : 0))
 					{
-						key = mailbox.CreateFolder(key, new string(part.Select(c => c < ' ' || "<>:\"/\\|?*".IndexOf(c) >= 0 ? '_' : c).ToArray()));
+						key = mailbox.CreateFolder(key, part);
 					}
 				}
 				mailbox.SelectFolder(key);
