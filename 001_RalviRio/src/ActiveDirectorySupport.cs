@@ -604,7 +604,8 @@ internal static class ActiveDirectorySupport
           string distinguishedName;
           string ou;
           string cn;
-          foreach (SearchResult result in ds.FindAll())
+          using (SearchResultCollection results = ds.FindAll())
+          foreach (SearchResult result in results)
           {
             distinguishedName = null;
             ou = null;
