@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Threading;
 using RalviRio;
 using RalviRio.Common.Interfaces;
 
@@ -48,8 +49,9 @@ internal sealed class ApiHost {
 
         // generate token
         Byte[] binData = new Byte[16];
-        RandomNumberGenerator random = RandomNumberGenerator.Create();
-        random.GetBytes(binData);
+        using (RandomNumberGenerator random = RandomNumberGenerator.Create()) {
+            random.GetBytes(binData);
+        }
         // The token is the prefix followed by the string form of 16 bytes from a cryptographic
         // generator.
         string token = _tokenPrefix + ByteArrayUtility.ToString(binData);
@@ -73,7 +75,17 @@ internal sealed class ApiHost {
         InternalInvokeHandler begInv = this.InternalInvoke;
 
         // wait for completion
-        begInv.BeginInvoke(provideInvokeTarget, context, null, null).AsyncWaitHandle.WaitOne(millisecondsTimeout);
+        int pendingUsers = 2;
+        IAsyncResult asyncResult = begInv.BeginInvoke(provideInvokeTarget, context, ar => {
+            begInv.EndInvoke(ar);
+            if (Interlocked.Decrement(ref pendingUsers) == 0) {
+                ar.AsyncWaitHandle.Close();
+            }
+        }, null);
+        asyncResult.AsyncWaitHandle.WaitOne(millisecondsTimeout);
+        if (Interlocked.Decrement(ref pendingUsers) == 0) {
+            asyncResult.AsyncWaitHandle.Close();
+        }
 
         // tell the caller that we have a result or we will notify him later
         bool isConsumed;
