@@ -141,6 +141,11 @@ internal sealed class ApiJobWorker : ManagedWorkerBase
 
         if (result == null)
         {
+            if (CancellationPending)
+            {
+                throw new ServerCancelledException();
+            }
+
             return;
         }
 
