@@ -258,6 +258,8 @@ internal sealed partial class ArchiveComplianceService : System.IDisposable, ISe
 
 	PassphraseDescription ISessionHost<AccessContext>.FileGroupGetPassphraseDescription(AccessContext context, int gid)
 	{
+		context.Require(p => p.IsSysAdmin);
+
 		using (var api = GetStoreHandle(nameof(ISessionHost<AccessContext>.FileGroupGetPassphraseDescription)))
 		{
 			return api.Instance.FileGroupGetPassphraseDescription(gid);
