@@ -46,7 +46,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 		{
 			throw new ServerAccessDeniedException();
 		}
-		if (userName == context.Session.UserName && !isAdmin)
+		if (string.Compare(userName, context.Session.UserName, StringComparison.InvariantCultureIgnoreCase) == 0 && !isAdmin)
 		{
 			throw new UserErrorException(SR.UserUpdateAdminsMustNotRevokeTheirOwnAdminprivilege, ApiErrorCode.AdminsMustNotRevokeOwnAdminPrivilege);
 		}
@@ -470,6 +470,10 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 				throw new Exception("Profile not found.");
 			}
 			result = profiles[0];
+		}
+		if (!context.Session.UserIsAdmin && string.Compare(result.Owner, context.Session.UserName, StringComparison.InvariantCultureIgnoreCase) != 0)
+		{
+			throw new ServerAccessDeniedException("Access denied.");
 		}
 		context.Require((IAccessControl p) => (result.Type == 'I' && p.CanArchiveMessages) || (result.Type == 'E' && p.CanExportMessages) || (result.Type == 'B' && p.CanArchiveMessages) || ((result.Type == 'S') && (p.CanArchiveMessages && p.CanExportMessages)) || (result.Type == 'I' && p.CanModifyArchiveProfiles) || (result.Type == 'E' && p.CanModifyExportProfiles) || (result.Type == 'B' && (p.CanModifyArchiveProfiles || p.CanModifyExportProfiles)) || p.IsArchiveAdmin || ((result.Type == 'S' && p.CanModifyArchiveProfiles) && p.CanModifyExportProfiles));
 		return result;
