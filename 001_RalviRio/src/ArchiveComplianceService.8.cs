@@ -849,19 +849,19 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 	{
 		if (dateRange == null || CollectionUtil.IndexOf(DateRangeTypes.ValuesForStatusReports, dateRange.Value) == -1)
 		{
-			throw new ArgumentOutOfRangeException(SR.StatusReportErrorInvalidTimespan, nameof(dateRange));
+			throw new ArgumentOutOfRangeException(nameof(dateRange), SR.StatusReportErrorInvalidTimespan);
 		}
 
 		if (recipients == null || recipients.Length == 0)
 		{
-			throw new ArgumentNullException(SR.StatusReportErrorNoRecipientsProvided, nameof(recipients));
+			throw new ArgumentNullException(nameof(recipients), SR.StatusReportErrorNoRecipientsProvided);
 		}
 
 		recipients = recipients.Select(r => r.ToLowerInvariant()).Distinct().ToArray();
 
 		if (recipients.Any(item => !EmailValidator.IsEmailAddress(item)))
 		{
-			throw new ArgumentOutOfRangeException(SR.StatusReportErrorInvalidEmailAddresses, nameof(recipients));
+			throw new ArgumentOutOfRangeException(nameof(recipients), SR.StatusReportErrorInvalidEmailAddresses);
 		}
 
 		using (InstanceLease handle = GetStoreHandle("StatusReportSend"))
