@@ -624,18 +624,25 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
                         context.Require(p => p.IsSysAdmin);
 
                         ProgressReporter.Attach(terminalID);
-                        ProgressReporter.WriteLine(SR.StoreRenewMasterKeyStart);
-
-                        using (var handle = GetStoreHandle())
+                        try
                         {
-                            KeyManager km = ((IInstanceInfo)handle.Instance).KeyManagement;
-                            km.RenewMasterKey();
+                            ProgressReporter.WriteLine(SR.StoreRenewMasterKeyStart);
 
-                            handle.Instance.MakeMasterKeyKnown(km.GetMasterKeyId());
+                            using (var handle = GetStoreHandle())
+                            {
+                                KeyManager km = ((IInstanceInfo)handle.Instance).KeyManagement;
+                                km.RenewMasterKey();
 
-                            ProgressReporter.WriteLine(SR.StoreRenewMasterKeyMasterFileRenewed);
+                                handle.Instance.MakeMasterKeyKnown(km.GetMasterKeyId());
 
-                            handle.Instance.EnsureKeyFilesAreCurrent();
+                                ProgressReporter.WriteLine(SR.StoreRenewMasterKeyMasterFileRenewed);
+
+                                handle.Instance.EnsureKeyFilesAreCurrent();
+                            }
+                        }
+                        finally
+                        {
+                            ProgressReporter.Detach(flush: true);
                         }
                     }
                     finally
@@ -720,6 +727,8 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
     RecoveryKey ISessionHost<AccessContext>.StoreGenerateRecoveryKey(AccessContext context, bool storePassphrase)
     {
+        context.Require(p => p.IsSysAdmin);
+
         using (var handle = GetStoreHandle())
         {
             var km = ((IInstanceInfo)handle.Instance).KeyManagement;
