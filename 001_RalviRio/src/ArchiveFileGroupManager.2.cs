@@ -47,12 +47,13 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
         {
             if (_fileGroupInstances.Count == 0)
             {
+                FileGroup2 fileGroup = null;
                 try
                 {
                     Logger.Info("About to open RalviRio Home file group...");
                     FileGroupProperties props = FileGroupProperties.CreateFirebirdFlatProperties(_fullPath, @"RalviRioFileGroup");
                     InternalCheckIfFileGroupMustBeLocked(props);
-                    FileGroup2 fileGroup = FileGroup2.GetFileGroup(this, 1, "DefaultFileGroup", true, false, props);
+                    fileGroup = FileGroup2.GetFileGroup(this, 1, "DefaultFileGroup", true, false, props);
                     fileGroup.HealthCheck(null);
                     // This adds any missing recovery properties after we successfully opened the file group.
                     InternalUpdateFileGroupRecoveryInfo(fileGroup);
@@ -60,7 +61,9 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
                 }
                 catch (Exception exCaught)
                 {
+                    DisposeHelper.SafeDisposeAndNull(ref fileGroup);
                     _fileGroupOpenFailureErrors[1] = new FileGroupOpenError(exCaught);
+                    ++fgOpenFailed;
 
                     EventLogWriter.Error(ExceptionFormatter.Format(exCaught));
                     allOk = false;
