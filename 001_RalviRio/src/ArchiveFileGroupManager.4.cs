@@ -61,14 +61,14 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
                 {
                     int id = entry.ID;
                     RecoveryProperties properties = entry.Properties;
-                    int? timeout = properties.ReadInt32("timeout");
-                    if (timeout.HasValue == false)
+                    int? deleteAfterImport = properties.ReadInt32("deleteAfterImport");
+                    if (deleteAfterImport.HasValue == false)
                     {
                         continue;
                     }
 
                     properties["deleteAfterImport"] = null;
-                    properties["deleteCondition"] = timeout == 1 ? "after-import" : null;
+                    properties["deleteCondition"] = deleteAfterImport == 1 ? "after-import" : null;
 
                     using (FbCommand cmd = database.CreateCommand(txn))
                     {
