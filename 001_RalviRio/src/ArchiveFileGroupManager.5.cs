@@ -799,7 +799,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 						jobResult.JobID = r.GetInt64(1);
 						jobResult.JobAction = r.GetString(2);
 						jobResult.JobName = r.GetString(3);
-						jobResult.JobUsername = r.GetString(4);
+						jobResult.JobUsername = r.GetValue(4) as string;
 						jobResult.Result = (ManagedWorkerResultType)r.GetInt32(5);
 						jobResult.StartDateTime = r.GetDateTime(6);
 						if (!r.IsDBNull(7))
