@@ -244,7 +244,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 			}
 		}
 		Logger.Info("Loading file group key file.");
-		KeyFileLoader.KeyFileData passphraseDescription = KeyFileLoader.Load(KeyManager.KeyPathFromDatabasePath(KeyManager.KeyPathFromDatabasePath(fileGroup.Properties.DatabaseFilePath))).PassphraseDescription;
+		KeyFileLoader.KeyFileData passphraseDescription = KeyFileLoader.Load(KeyManager.KeyPathFromDatabasePath(fileGroup.Properties.DatabaseFilePath)).PassphraseDescription;
 		return new PassphraseDescription(passphraseDescription.PassphraseKind, passphraseDescription.Id.ToString());
 	}
 
@@ -671,7 +671,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 		List<FileGroup> fileGroups;
 		using (_xlock.Acquire(false, DefaultTimeout, false, false, "FileGroupVerify"))
 		{
-			fileGroups = InternalFileGroupList(false);
+			fileGroups = new List<FileGroup>(InternalFileGroupList(false));
 		}
 		if (gid != null)
 		{
@@ -745,7 +745,10 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 				ProgressReporter.SetStatusText(null);
 				ProgressReporter.WriteLine(string.Format("{0:N0} messages verified.", midList.Count));
 				ProgressReporter.WriteLine("Verify recovery records");
-				GetFileGroupForRead(fileGroup.FileGroupID).VerifyRecoveryRecords((error) => { errorCount++; ProgressReporter.WriteLine(error); });
+				using (_xlock.Acquire(false, DefaultTimeout, false, false, "FileGroupVerify"))
+				{
+					GetFileGroupForRead(fileGroup.FileGroupID).VerifyRecoveryRecords((error) => { errorCount++; ProgressReporter.WriteLine(error); });
+				}
 			}
 		}
 		ProgressReporter.SetPercentProgress(100);
