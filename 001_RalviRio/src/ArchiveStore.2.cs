@@ -574,8 +574,11 @@ internal sealed partial class ArchiveStore : IDisposable, IFileArchive
             }
 
             Logger.Info("Update of WebClient: Downloading new version.");
-            var webClient = new System.Net.WebClient();
-            var data = webClient.DownloadData(UpdateStatusWebClient.DownloadUrl);
+            byte[] data;
+            using (var webClient = new System.Net.WebClient())
+            {
+                data = webClient.DownloadData(UpdateStatusWebClient.DownloadUrl);
+            }
 
             if (HashHelper.GetSHA1HashHex(data) != UpdateStatusWebClient.DownloadHash)
             {
@@ -863,7 +866,7 @@ internal sealed partial class ArchiveStore : IDisposable, IFileArchive
             return;
         }
 
-        var timeSinceLastCollectorUpdate = DateTime.Now - telemetrySettings.LastRun;
+        var timeSinceLastCollectorUpdate = DateTime.UtcNow - telemetrySettings.LastRun;
         var updateTimeInterval = TimeSpan.FromDays(7);
 
         if (timeSinceLastCollectorUpdate < updateTimeInterval)
