@@ -23,18 +23,21 @@ internal sealed partial class ArchiveStore : IDisposable, IFileArchive
         {
             if (_fileGroupInstances.Count == 0)
             {
+                FileGroup f = null;
                 try
                 {
                     Logger.Info("About to open RalviRio Home file group...");
                     FileGroupSettings path = FileGroupSettings.CreateFirebirdFlatProperties(_fullPath, "RalviRioFileGroup");
                     InternalCheckIfFileGroupMustBeLocked(path);
-                    var f = FileGroup.GetFileGroup(this, 1, "DefaultFileGroup", true, false, path);
+                    f = FileGroup.GetFileGroup(this, 1, "DefaultFileGroup", true, false, path);
                     f.HealthCheck(null);
                     InternalUpdateFileGroupRecoveryInfo(f);
                     _fileGroupInstances.Add(f);
                 }
                 catch (Exception ex)
                 {
+                    DisposeHelper.SafeDisposeAndNull(ref f);
+
                     _fileGroupOpenFailureErrors[1] = new FileGroupError(ex);
 
                     ErrorLog.Error(ExceptionHelper.Format(ex));
