@@ -130,6 +130,7 @@ internal sealed class AuthenticationHandler : HandlerBase
         catch (Exception e)
         {
             Logger.Exception("HandlerBase.InternalAuthenticate", e);
+            this.WriteJsonResponse(context, HttpStatusCode.Unauthorized, new ErrorMessageValue<string>("Login failed."));
         }
     }
 
