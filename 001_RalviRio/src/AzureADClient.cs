@@ -147,8 +147,10 @@ internal sealed class AzureAdClient : IDisposable
 
 			try
 			{
-				eWSRequest.GetResponse();
-				return true;
+				using (eWSRequest.GetResponse())
+				{
+					return true;
+				}
 			}
 			catch (Exception)
 			{
