@@ -390,12 +390,15 @@ internal sealed class CloudInstanceClientManager : TokenManagerBase, IClientRegi
 
     private void KeepAliveTimerCallBack(object state)
     {
-        if (keepAliveTimerCallBackRunning)
+        lock (keepAliveTimer)
         {
-            return;
-        }
+            if (keepAliveTimerCallBackRunning)
+            {
+                return;
+            }
 
-        keepAliveTimerCallBackRunning = true;
+            keepAliveTimerCallBackRunning = true;
+        }
 
         try
         {
@@ -417,18 +420,20 @@ internal sealed class CloudInstanceClientManager : TokenManagerBase, IClientRegi
         }
         finally
         {
-            keepAliveTimerCallBackRunning = false;
+            lock (keepAliveTimer)
+            {
+                keepAliveTimerCallBackRunning = false;
+            }
         }
     }
 
     private void KeepAlive(SessionInformation session)
     {
-        InstanceConfig instance = serviceClientProvider.GetInstanceConfiguration(session.InstanceId);
-        ServiceProxyClient serviceInterfaceClient = new ServiceProxyClient(serviceClientProvider.GetInstanceHost(instance.InstanceID), instance.InstanceID, localhostRemoteInfo, session.SessionId);
-
         try
         {
             session.Touch();
+            InstanceConfig instance = serviceClientProvider.GetInstanceConfiguration(session.InstanceId);
+            ServiceProxyClient serviceInterfaceClient = new ServiceProxyClient(serviceClientProvider.GetInstanceHost(instance.InstanceID), instance.InstanceID, localhostRemoteInfo, session.SessionId);
             serviceInterfaceClient.Proxy.SessionKeepAlive();
         }
         catch (ServerLoginFailedException)
