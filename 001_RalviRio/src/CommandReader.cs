@@ -172,6 +172,10 @@ internal sealed class CommandReader
 			// => Add the token to form...
 			// ... the command to tokenize...
 			int index = line.LastIndexOf('{');
+			if (index < 0)
+			{
+				throw new CommandException(LogSeverity.Warning, "Invalid data size.");
+			}
 			string len = line.Substring(index + 1, line.Length - index - 2);
 			line = line.Substring(0, index) + "{" + blobs.Count.ToString() + "}";
 
