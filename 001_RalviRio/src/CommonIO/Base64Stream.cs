@@ -100,7 +100,7 @@ namespace CommonIO {
             }
         }
         ~Base64Stream() {
-            Close();
+            disposed = true;
         }
         void System.IDisposable.Dispose() {
             if (!disposed) {
@@ -339,7 +339,7 @@ namespace CommonIO {
                     System.Array.Copy(output, 0, wrapped, 0, split);
                     System.Array.Copy(lineBreak, 0, wrapped, split, lineBreak.Length);
                     System.Array.Copy(output, split, wrapped, split + lineBreak.Length, output.Length - split);
-                    currentLineLength = 0;
+                    currentLineLength = output.Length - split;
                     output = wrapped;
                 } else {
                     currentLineLength += output.Length;
