@@ -33,11 +33,19 @@ internal sealed class ContainerDirectory : IndexDirectory
 			xlock = new NamedLock(xlockName, false);
 		}
 		this.path = path;
-		if (!File.Exists(this.path))
+		try
 		{
-			throw new FileNotFoundException("The file '" + this.path + "' does not exist.", this.path);
+			if (!File.Exists(this.path))
+			{
+				throw new FileNotFoundException("The file '" + this.path + "' does not exist.", this.path);
+			}
+			InternalOpenContainerFile();
 		}
-		InternalOpenContainerFile();
+		catch
+		{
+			DisposeHelper.DisposeAndNull(ref xlock);
+			throw;
+		}
 	}
 
 	#endregion
