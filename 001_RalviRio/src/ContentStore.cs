@@ -158,7 +158,7 @@ INTERSECT
                 {
                     while (reader.Read())
                     {
-                        oidsToBeDeleted.Add((UInt32)reader[0]);
+                        oidsToBeDeleted.Add((UInt32)reader.GetInt32(0));
                     }
                 }
 
