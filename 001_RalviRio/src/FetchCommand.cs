@@ -26,7 +26,7 @@ internal sealed class FetchItem
 		switch (rawItem)
 		{
 			case "BODY":
-				this.SetSeen = true;
+				this.SetSeen = false;
 				this.Kind = ImapFetchItem.StructureSimple;
 				return;
 			case "BODYSTRUCTURE":
@@ -483,6 +483,7 @@ internal sealed class FetchRequest
 	private void FetchBody(ResponseBuilder response, IImapFolder folder, int index, FetchItem item)
 	{
 		Stream content;
+		IMimeEntity tree = null;
 
 		int[] sections = item.Sections;
 		if (sections.Length == 0)
@@ -527,6 +528,7 @@ internal sealed class FetchRequest
 		{
 			// Traverse the message to the desired entity.
 			IMimeEntity message = folder.GetMessageMimeEntity(index, MimeEntityScope.Tree);
+			tree = message;
 			if (message == null)
 			{
 				response.Add("");
@@ -538,6 +540,7 @@ internal sealed class FetchRequest
 			if (message == null)
 			{
 				response.Add("");
+				tree.Dispose();
 				return;
 			}
 
@@ -597,11 +600,13 @@ internal sealed class FetchRequest
 		{
 			// Output the body.
 			response.Add(content, item.PartialOffset, item.PartialLength);
+			tree?.Dispose();
 		}
 		else
 		{
 			// Empty body.
 			response.Add("");
+			tree?.Dispose();
 			return;
 		}
 	}
@@ -793,6 +798,7 @@ internal sealed class FetchRequest
 				}
 			}
 		}
+		reader.Dispose();
 		writer.WriteLine();
 		writer.Flush();
 		ms.Seek(0, SeekOrigin.Begin);
