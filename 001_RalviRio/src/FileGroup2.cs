@@ -631,7 +631,7 @@ internal abstract class FileGroup2 : IDisposable
 					InternalFolderMove_Reindex(
 						fromFolder,
 						messageIDsToReindex,
-						progressContext.GetChildContext(cntUpdateRecovery + 1, fromFolders.Count));
+						progressContext.GetChildContext(cntUpdateRecovery - 1, fromFolders.Count));
 
 					Logger.Info($"Finished Reindexing Messages");
 				}
@@ -2799,7 +2799,7 @@ internal abstract class FileGroup2 : IDisposable
 				indent?.Dispose();
 			}
 
-			ProgressReporter.SetPercentProgress(progressContext.GetProgressPercentage(currentAction++, numberOfActions));
+			ProgressReporter.SetPercentProgress(progressContext.GetProgressPercentage(currentAction, numberOfActions));
 		}
 
 		if (EnumFlags.IsSet(options, CompactOptions.RecoveryRecords))
@@ -3503,22 +3503,29 @@ internal abstract class FileGroup2 : IDisposable
 
 			this.MessageRetrieve(mid, true, MimeDetailLevel.None, out archiveInfo, out mimeEntity);
 
-			string displaySubject, displayFromOrTo;
-			InternalGetDisplayFieldValues(mimeEntity, ((archiveInfo.Flags & (int)MessageFlags.Outgoing) > 0), out displaySubject, out displayFromOrTo);
+			try
+			{
+				string displaySubject, displayFromOrTo;
+				InternalGetDisplayFieldValues(mimeEntity, ((archiveInfo.Flags & (int)MessageFlags.Outgoing) > 0), out displaySubject, out displayFromOrTo);
 
-			// Write Recovery Record for only one mid
-			_recoveryRecordStore.WriteEntry(new ArchivedMessageRecord(
-				mimeEntity,
-				mid,
-				archiveInfo.ArcDateUtc,
-				archiveInfo.DateUtc,
-				archiveInfo.Folder,
-				archiveInfo.MessageID,
-				archiveInfo.HeaderHash,
-				archiveInfo.Size,
-				displaySubject,
-				displayFromOrTo,
-				(MessageFlags)archiveInfo.Flags));
+				// Write Recovery Record for only one mid
+				_recoveryRecordStore.WriteEntry(new ArchivedMessageRecord(
+					mimeEntity,
+					mid,
+					archiveInfo.ArcDateUtc,
+					archiveInfo.DateUtc,
+					archiveInfo.Folder,
+					archiveInfo.MessageID,
+					archiveInfo.HeaderHash,
+					archiveInfo.Size,
+					displaySubject,
+					displayFromOrTo,
+					(MessageFlags)archiveInfo.Flags));
+			}
+			finally
+			{
+				DisposeHelper.DisposeAndNull(ref mimeEntity);
+			}
 		}
 	}
 
