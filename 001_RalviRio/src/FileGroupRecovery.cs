@@ -145,14 +145,18 @@ internal sealed class FileGroupRecovery : IDisposable
                         var folderName = FolderNameCodec.ToPath(record.Folder)[0];
                         newArchives.Add(folderName);
                         long fid;
-                        if (!folders.TryGetValue(record.Folder, out fid))
+                        var isNewFolder = !folders.TryGetValue(record.Folder, out fid);
+                        if (isNewFolder)
                         {
                             fid = WriteFolder(trans, record.Folder);
-                            folders.Add(record.Folder, fid);
                         }
                         WriteMail(trans, record, fid);
                         maxMid = Math.Max(maxMid, record.Mid);
                         trans.Commit();
+                        if (isNewFolder)
+                        {
+                            folders.Add(record.Folder, fid);
+                        }
                         count++;
                     }
                 }
@@ -277,6 +281,7 @@ internal sealed class FileGroupRecovery : IDisposable
                 if (Int32.TryParse(
                     Path.GetFileNameWithoutExtension(indexFile)?.Substring("Index".Length), out searchIndexID))
                 {
+                    greatest = searchIndexID > greatest ? searchIndexID : greatest;
                     try
                     {
                         if (
@@ -296,7 +301,7 @@ internal sealed class FileGroupRecovery : IDisposable
                         greatest = searchIndexID > greatest ? searchIndexID : greatest;
                         continue; //File is a .dat file but can not be opened for some reason
                     }
-                    if (archives.Contains(folder))
+                    if (archivesWithoutIndex.Contains(folder))
                     {
                         InsertSearchIndex(folder, searchIndexID, needsRebuild);
                         archivesWithoutIndex.Remove(folder);
