@@ -96,6 +96,10 @@ internal abstract class FileGroupSearchIndexManager : IEnumerable<SearchIndexBas
 			{
 				Logger.ExceptionInContext("FileGroupSearchIndexManager", ex, "Dispose", 129);
 			}
+			if (disposing)
+			{
+				CloseAll();
+			}
 		}
 	}
 
