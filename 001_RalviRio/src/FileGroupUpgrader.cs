@@ -225,10 +225,12 @@ internal sealed class FileGroupUpgrader
             if (string.IsNullOrEmpty(securityKey))
             {
                 // nothing found, create a new master key
-                var rng = RandomNumberGenerator.Create();
-                var key = new byte[32];
-                rng.GetBytes(key);
-                securityKey = Convert.ToBase64String(key);
+                using (var rng = RandomNumberGenerator.Create())
+                {
+                    var key = new byte[32];
+                    rng.GetBytes(key);
+                    securityKey = Convert.ToBase64String(key);
+                }
             }
 
             tx.AddParameterWithValue(cmd, "@Value", securityKey);
