@@ -48,6 +48,7 @@ internal sealed class FileSystemAuditLogProvider : IAuditLogStore, IDisposable
 		{
 			Close();
 			DisposeHelper.DisposeAndNull(ref _fslock);
+			_isDisposed = true;
 		}
 	}
 
@@ -122,8 +123,9 @@ internal sealed class FileSystemAuditLogProvider : IAuditLogStore, IDisposable
 					try
 					{
 						_currentLogFileDate = requiredDate;
+						_currentLogFile = new FileStream(requiredPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
 						_currentLogFile = new XtsStream(
-							new FileStream(requiredPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read),
+							_currentLogFile,
 							_encryptionkey,
 							CryptoSettings.XtsStreamDefaultSettings);
 						_currentLogFileWriter = new AuditLogWriter(_currentLogFile);
@@ -200,7 +202,15 @@ internal sealed class FileSystemAuditLogProvider : IAuditLogStore, IDisposable
 				Stream s = new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
 				if (isEncrypted)
 				{
-					s = new XtsStream(s, _encryptionkey, CryptoSettings.XtsStreamDefaultSettings);
+					try
+					{
+						s = new XtsStream(s, _encryptionkey, CryptoSettings.XtsStreamDefaultSettings);
+					}
+					catch
+					{
+						s.Dispose();
+						throw;
+					}
 				}
 				using (s)
 				{
