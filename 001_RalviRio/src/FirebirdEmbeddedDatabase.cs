@@ -1560,7 +1560,12 @@ SELECT IO.MON$PAGE_READS, IO.MON$PAGE_WRITES, IO.MON$PAGE_FETCHES, IO.MON$PAGE_M
 
 		internal void CleanUpPools()
 		{
-			foreach( TransactionPool mpool in this.poolPool.Values.SelectMany( x => x ).ToList() )
+			List<TransactionPool> pools;
+			lock( this.syncObject )
+			{
+				pools = this.poolPool.Values.SelectMany( x => x ).ToList();
+			}
+			foreach( TransactionPool mpool in pools )
 			{
 				try
 				{
