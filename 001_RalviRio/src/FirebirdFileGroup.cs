@@ -1236,6 +1236,7 @@ internal sealed class FirebirdFileGroup : FileGroup2
 							BinaryWriter sw = new BinaryWriter(stream);
 							new RecoveryRecord(rr, dateUtc, folder, messageID, headerHash, isRead, isOutgoing, true).Serialize(sw);
 							sw.Flush();
+							stream.Seek(0, SeekOrigin.Begin);
 
 							_contentStorage.WriteEntry(stream, false, out rrContainer, out rrEntry);
 						}
