@@ -25,7 +25,7 @@ sealed class GoogleWorkspaceDirectory : IDisposable
         _token.Scope.Add(GoogleScopes.AdminDirectoryGroup);
         _token.Scope.Add(GoogleScopes.AdminDirectoryUser);
 
-        if (!_token.AuthorizeServiceAccount(privateKey, null))
+        if (!_token.AuthorizeServiceAccount(privateKey, privateKeyPassword))
         {
             throw new Exception(StringResources.GoogleAppsLoginFailed);
         }
