@@ -51,7 +51,7 @@ abstract class HandlerBase : IRequestHandler {
 		WebDateFormats["d.MM.yyyy"] = "dd.mm.yyyy";
 		WebDateFormats["yyyy.MM.dd."] = "yyyy.mm.dd.";
 		WebDateFormats["yyyy.MM.dd"] = "yyyy.mm.dd";
-		WebDateFormats["MM/dd/yyyy"] = "mm.dd.yyyy";
+		WebDateFormats["MM/dd/yyyy"] = "mm/dd/yyyy";
 		WebDateFormats["dd.MM.yy"] = "dd.mm.yy";
 		WebDateFormats["dd/MM yyyy"] = "dd/mm yyyy";
 		WebDateFormats["dd-MM-yy"] = "dd-mm-yy";
@@ -331,7 +331,7 @@ abstract class HandlerBase : IRequestHandler {
 
 		StringBuilder sb = new StringBuilder();
 
-		string sCulture = uiCulture.Name.ToLowerInvariant();
+		string sCulture = culture.Name.ToLowerInvariant();
 		string sUICulture = uiCulture.Name.ToLowerInvariant();
 		sb.AppendLine("msweb_culture = \"" + JsonHelper.JsonEncode(sCulture) + "\";");
 		sb.AppendLine("msweb_uiculture = \"" + JsonHelper.JsonEncode(sUICulture) + "\";");
