@@ -29,13 +29,13 @@ internal abstract partial class HandlerBase : IHttpRequestProcessor {
         WebDateFormats["d.MM.yyyy"] = "dd.mm.yyyy";
         WebDateFormats["yyyy.MM.dd."] = "yyyy.mm.dd.";
         WebDateFormats["yyyy.MM.dd"] = "yyyy.mm.dd";
-        WebDateFormats["MM/dd/yyyy"] = "mm.dd.yyyy";
+        WebDateFormats["MM/dd/yyyy"] = "mm/dd/yyyy";
         WebDateFormats["dd.MM.yy"] = "dd.mm.yy";
         WebDateFormats["dd/MM yyyy"] = "dd/mm yyyy";
         WebDateFormats["dd-MM-yy"] = "dd-mm-yy";
         WebDateFormats["yy.MM.dd"] = "yy-mm-dd";
         WebDateFormats["d/MM/yyyy"] = "dd/mm/yyyy";
-        WebDateFormats["MM.dd.yyyy"] = "mm/dd/yyyy";
+        WebDateFormats["MM.dd.yyyy"] = "mm.dd.yyyy";
         WebDateFormats["d.M.yyyy."] = "dd.mm.yyyy.";
         WebDateFormats["yyyy-M-d"] = "yyyy-mm-dd";
     }
@@ -235,7 +235,7 @@ internal abstract partial class HandlerBase : IHttpRequestProcessor {
         System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
         System.Globalization.CultureInfo uiCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
-        string cultureName = uiCulture.Name.ToLowerInvariant();
+        string cultureName = culture.Name.ToLowerInvariant();
         string uiCultureName = uiCulture.Name.ToLowerInvariant();
         builder.AppendLine("msweb_culture = \"" + FileNameHelper2.JsonEncode(cultureName) + "\";");
         builder.AppendLine("msweb_uiculture = \"" + FileNameHelper2.JsonEncode(uiCultureName) + "\";");
