@@ -107,8 +107,18 @@ internal sealed class HttpPrefixListener
 		{
 			handler.ProcessRequest(context);
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
+			Logger.Info("Request handler failed in webaccess: " + ex.Message + ". Returning HTTP 500");
+			try
+			{
+				listenerContext.Response.StatusCode = 500;
+				listenerContext.Response.Close();
+			}
+			catch
+			{
+				listenerContext.Response.Abort();
+			}
 		}
 	}
 }
