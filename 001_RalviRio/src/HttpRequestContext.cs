@@ -185,7 +185,7 @@ internal sealed class HttpRequestContext {
     public NameValueCollection GetRequestPostData(System.Text.Encoding encoding) {
         using (Stream inStream = GetRequestPostData()) {
             using (var reader = new StreamReader(inStream, true)) {
-                return HttpUtility.ParseQueryString(reader.ReadToEnd(), Encoding.UTF8);
+                return HttpUtility.ParseQueryString(reader.ReadToEnd(), encoding);
             }
         }
     }
@@ -275,7 +275,7 @@ internal sealed class HttpRequestContext {
             foreach (Cookie cookie in responseCookies) {
                 var headerValue = cookie.Name + "=" + cookie.Value;
                 if (cookie.Expires != DateTime.MinValue) {
-                    headerValue += "; expires=" + cookie.Expires.ToString("R");
+                    headerValue += "; expires=" + cookie.Expires.ToUniversalTime().ToString("R", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 headerValue += "; path=/";
                 response.Headers.Add("Set-Cookie", headerValue);
