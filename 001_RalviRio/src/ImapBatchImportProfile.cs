@@ -166,8 +166,8 @@ internal sealed class ImapBatchImportProfile : BatchImportProfileBase, IDeleteCo
             }
             string emailAddress = null;
             string targetUserName = null;
-            emailAddress = reader[2];
-            targetUserName = reader[3];
+            emailAddress = StringNormalizer.Normalize(reader[2]);
+            targetUserName = StringNormalizer.Normalize(reader[3]);
             if (emailAddress == null) emailAddress = userName;
             emailAddress = emailAddress.ToLowerInvariant();
             if (!EmailValidator.IsEmailAddress(emailAddress)) {
