@@ -154,7 +154,7 @@ internal sealed class ImapResponseWriter
             }
         }
 
-        if (sb[sb.Length - 1] == ' ')
+        if (sb.Length > 0 && sb[sb.Length - 1] == ' ')
         {
             sb.Length--;
         }
