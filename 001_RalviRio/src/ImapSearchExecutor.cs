@@ -85,9 +85,10 @@ internal sealed class ImapSearchExecutor
         {
             if (_searchKeywords == null)
             {
-                _searchKeywords = new Dictionary<string, SearchPriority>(Keywords.Length);
+                Dictionary<string, SearchPriority> keywords = new Dictionary<string, SearchPriority>(Keywords.Length);
                 for (int i = 0; i < Keywords.Length; ++i)
-                    _searchKeywords[Keywords[i]] = Priorities[i];
+                    keywords[Keywords[i]] = Priorities[i];
+                _searchKeywords = keywords;
             }
 
             return _searchKeywords;
@@ -233,7 +234,7 @@ internal sealed class ImapSearchExecutor
             case "SENTON":
                 {
                     DateTime? date = GetDate(index);
-                    return date != null && date == (DateTime)value;
+                    return date != null && date.Value.Date == (DateTime)value;
                 }
 
             case "SENTSINCE":
@@ -243,7 +244,7 @@ internal sealed class ImapSearchExecutor
                 }
 
             case "SINCE":
-                return _folder.GetMessageInternalDate(index).Date > (DateTime)value;
+                return _folder.GetMessageInternalDate(index).Date >= (DateTime)value;
 
             case "SMALLER":
                 return _folder.GetMessageSize(index) < (long)value;
@@ -291,7 +292,10 @@ internal sealed class ImapSearchExecutor
         MimeMessage message = new MimeMessage();
         message.Options = MimeOptions.ReadOnly | MimeOptions.AutoDecodeHeaders | MimeOptions.UseBinaryParsers;
 
-        message.Load(_folder.GetMessageStream(index, MessageParts.Full));
+        using (var stream = _folder.GetMessageStream(index, MessageParts.Full))
+        {
+            message.Load(stream);
+        }
         return message;
     }
 
@@ -370,6 +374,9 @@ internal sealed class ImapSearchExecutor
 
     private bool ContainsAddress(MailAddressCollection addresses, string address)
     {
+        if (addresses == null)
+            return false;
+
         for (int i = 0; i < addresses.Count; ++i)
             if (ContainsString(addresses[i].Address, address))
                 return true;
