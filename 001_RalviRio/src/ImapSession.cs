@@ -539,7 +539,7 @@ internal sealed class ImapSession
                 string info = "\\HasNoChildren";
                 foreach (string f in _folders)
                 {
-                    if (f.Length > folder.Length && f[folder.Length] == '/')
+                    if (f.Length > folder.Length && f[folder.Length] == '/' && f.StartsWith(folder, StringComparison.Ordinal))
                     {
                         info = "\\HasChildren";
                         break;
