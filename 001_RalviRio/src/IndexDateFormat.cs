@@ -62,7 +62,7 @@ static class IndexDateFormat
                 else
                 {
                     isread = true;
-                    return new Token(value, 0, value.Length - 1);
+                    return new Token(value, 0, value.Length);
                 }
             }
         }
