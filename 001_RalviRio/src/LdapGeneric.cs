@@ -447,6 +447,7 @@ internal static class LdapGeneric
 			});
 
 		// let's see if there are any duplicated group names
+		result.Sort((a, b) => string.Compare(a.Name, b.Name, StringComparison.InvariantCultureIgnoreCase));
 		for (int i = 1; i < result.Count; i++)
 		{
 			if (string.Compare(result[i].Name, result[i - 1].Name, StringComparison.InvariantCultureIgnoreCase) == 0)
