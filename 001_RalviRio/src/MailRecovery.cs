@@ -117,14 +117,16 @@ internal sealed class MailRecovery : IDisposable
                     string str = FolderPath.ToPath(record.Folder)[0];
                     newArchives.Add(str);
                     long folderID;
-                    if (!folders.TryGetValue(record.Folder, out folderID))
+                    bool newFolder = !folders.TryGetValue(record.Folder, out folderID);
+                    if (newFolder)
                     {
                         folderID = this.WriteFolder(tx, record.Folder);
-                        folders.Add(record.Folder, folderID);
                     }
                     this.WriteMail(tx, record, folderID);
                     maxMid = Math.Max(maxMid, record.Mid);
                     tx.Commit();
+                    if (newFolder)
+                        folders.Add(record.Folder, folderID);
                     ++count;
                 }
             }
@@ -237,6 +239,8 @@ internal sealed class MailRecovery : IDisposable
                 int result;
                 if (int.TryParse(s, out result))
                 {
+                    if (result > num)
+                        num = result;
                     try
                     {
                         string identifier;
@@ -251,7 +255,7 @@ internal sealed class MailRecovery : IDisposable
                             num = result;
                         continue;
                     }
-                    if (archives.Contains(folder))
+                    if (archivesWithoutIndex.Contains(folder))
                     {
                         this.InsertSearchIndex(folder, result, needsRebuild);
                         archivesWithoutIndex.Remove(folder);
