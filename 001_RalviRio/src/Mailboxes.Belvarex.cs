@@ -138,6 +138,7 @@ internal sealed class BelvarexMailbox : IMailbox, IDisposable
         }
 
         DisposeHelper.DisposeAndNull(ref connlog);
+        DisposeHelper.DisposeAndNull(ref hashAlgorithm);
 
         GC.SuppressFinalize(this);
     }
