@@ -128,8 +128,8 @@ internal sealed class EwsResponseException : EwsException
 
         string responseElem = reader.Name;
         string responseClass = reader.GetAttribute("ResponseClass");
-        string responseMessageText = null;
-        string responseCode = null;
+        string responseMessageText = string.Empty;
+        string responseCode = string.Empty;
         while (reader.Read())
         {
             if (reader.NodeType == XmlNodeType.EndElement && reader.Name == responseElem)
