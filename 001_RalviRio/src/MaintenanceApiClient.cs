@@ -28,7 +28,13 @@ internal sealed class MaintenanceApiClient : IDisposable
 		catch (HttpRequestException e) when (e.InnerException is WebException ie)
 		{
 			Logger.Exception("Authentication to IceWarp Maintenance API failed", e);
+			client.Dispose();
 			throw ie;
+		}
+		catch
+		{
+			client.Dispose();
+			throw;
 		}
 		Logger.Info("Connected to IceWarp Maintenance API");
 	}
