@@ -169,6 +169,8 @@ internal sealed class MessageSet2
 			else if (r.Min > rr.Min)
 			{
 				_ranges.Insert(i + 1, r);
+				_lastContainsValue = 0;
+				_lastContainsRange = 0;
 				return;
 			}
 		}
