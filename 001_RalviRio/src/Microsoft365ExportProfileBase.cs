@@ -21,7 +21,7 @@ internal abstract class Microsoft365ExportProfileBase : ExportProfileBase, IConn
     {
         get { return GetInt64( "credentialId" ); }
 
-        set { this[ "credentialId" ] = value.HasValue ? value.Value.ToString() : null; }
+        set { this[ "credentialId" ] = value.HasValue ? value.Value.ToString() : null; ewsAuthentication = null; }
     }
 
     public override bool RunOnServerSide
