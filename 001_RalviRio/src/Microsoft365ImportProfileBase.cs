@@ -44,7 +44,12 @@ internal abstract class Microsoft365ImportProfileBase : ImportProfileBase, IExch
     {
         get { return GetInt64( "credentialId" ); }
 
-        set { this[ "credentialId" ] = value.HasValue ? value.Value.ToString() : null; }
+        set
+        {
+            this[ "credentialId" ] = value.HasValue ? value.Value.ToString() : null;
+
+            ewsAuthentication = null;
+        }
     }
 
     public string TargetFolder
