@@ -60,7 +60,7 @@ using Newtonsoft.Json.Converters;
             {
 				throw new ArgumentOutOfRangeException(paramName + ".fromEmailAddress");
             }
-			CheckRecipientSystemAdministrators("managementDatabase.systemAdministrators[]", administrators);
+			CheckRecipientSystemAdministrators(paramName, administrators);
 		}
 
 		void CheckRecipientSystemAdministrators(string paramName, IEnumerable< UserAccount > administrators)
