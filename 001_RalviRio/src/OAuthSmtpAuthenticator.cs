@@ -71,7 +71,9 @@ internal sealed class OAuthSmtpAuthenticator : ISmtpLoginHandler
 					throw new Exception(RalviRio.Storage.SR.SmtpOAuthTokenRequestFailed(ex.Message), ex);
 				}
 				authenticationResult = null;
-				Thread.Sleep(500 + Rnd.Next(1000));
+				int jitter;
+				lock (LockObject) { jitter = Rnd.Next(1000); }
+				Thread.Sleep(500 + jitter);
 			}
 		}
 	}
