@@ -154,7 +154,7 @@ internal sealed class OutlookAddinHandler : HandlerBase
 
     private void ProcessDisplayFolderRequest(HttpRequestContext context)
     {
-        long folderId = StringNormalizer.ToInt64(context.RequestVPath[2]).GetValueOrDefault();
+        long folderId = StringNormalizer.ToInt64(context.RequestVPath.Length > 2 ? context.RequestVPath[2] : null).GetValueOrDefault();
         string html = GetTemplate("OutlookFolder.html");
         ReplacePlaceholder(ref html, "folderid", folderId.ToString());
         context.WriteResponse(200, "text/html", html);
