@@ -81,7 +81,7 @@ internal sealed class PartialStream
 		}
 
 		byte[] buffer = new byte[4096];
-		int written = 0;
+		long written = 0;
 		while (written < _length)
 		{
 			int count = (int)Math.Min(buffer.Length, _length - written);
