@@ -59,8 +59,8 @@ internal sealed class PdfDocumentFilter : DocumentFilter, IIndexingSettings
 				si.WorkingDirectory = terminalServicesAppServerFix;
 			}
 
-			Process ps = Process.Start(si);
-
+			using (Process ps = Process.Start(si))
+			{
 			// After 60 seconds the process is killed. A timeout and a non-zero exit code both
 			// return null.
 			if (!ps.WaitForExit(60000))
@@ -73,6 +73,7 @@ internal sealed class PdfDocumentFilter : DocumentFilter, IIndexingSettings
 			{
 				Logger.Error("PDFParser.exe returned error code $ while extracting text.", ps.ExitCode);
 				return null;
+			}
 			}
 
 			BinaryContent plaintext;
@@ -235,8 +236,8 @@ internal sealed class PdfDocumentFilter : DocumentFilter, IIndexingSettings
 			si.WorkingDirectory = terminalServicesAppServerFix;
 		}
 
-		Process ps = Process.Start(si);
-
+		using (Process ps = Process.Start(si))
+		{
 		// Returning false tells the caller there are no embedded files to read.
 		if (!ps.WaitForExit(60000))
 		{
@@ -248,6 +249,7 @@ internal sealed class PdfDocumentFilter : DocumentFilter, IIndexingSettings
 		{
 			Logger.Error("RalviRioPDFAttachmentExtractor.exe returned error code $ while extracting text.", ps.ExitCode);
 			return false;
+		}
 		}
 
 		return true;
