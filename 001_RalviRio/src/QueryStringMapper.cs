@@ -145,7 +145,7 @@ using Newtonsoft.Json.Linq;
 
 			if(criteria.SizeMin.HasValue && criteria.SizeMax.HasValue)
 			{
-				store[QueryParameterNameSizeUnit]=(GetSizeUnit(Math.Max(criteria.SizeMin.Value, criteria.SizeMax.Value), out var unit));
+				store[QueryParameterNameSizeUnit]=(GetSizeUnit(Math.Min(criteria.SizeMin.Value, criteria.SizeMax.Value), out var unit));
 				store[QueryParameterNameSizeMin]=((criteria.SizeMin.Value/unit).ToString());
 				store[QueryParameterNameSizeMax]=((criteria.SizeMax.Value/unit).ToString());
 			}
