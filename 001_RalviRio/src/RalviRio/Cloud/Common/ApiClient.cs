@@ -90,7 +90,7 @@ namespace RalviRio.Cloud.Common
             {
                 // The writer is flushed but never disposed, because disposing a StreamWriter would
                 // also close memoryStream before it is copied.
-                var writer = new StreamWriter(memoryStream, Encoding.UTF8);
+                var writer = new StreamWriter(memoryStream, new UTF8Encoding(false));
                 {
                     bool isFirst = true;
 
