@@ -80,6 +80,7 @@ namespace RalviRio.Common
                   var output = new NativeLogOutput();
                   BugTracker.TrackSessionAction(output.WriteLine);
                   _logs.Add(output);
+                  _isActive = true;
                }
             }
             else
