@@ -43,6 +43,7 @@ namespace RalviRio.Common.IO
             RandomNumberGenerator rng = RandomNumberGenerator.Create();
             byte[] buffer = new byte[16];
             rng.GetBytes(buffer);
+            rng.Dispose();
             Guid id = new Guid(buffer);
 
             TerminalInstance ti = new TerminalInstance(id);
