@@ -174,7 +174,7 @@ namespace RalviRio.Common.Mime
 					{
 						valueLine = '\t' + valueLine;
 					}
-					m_Lines.Insert(headerLineIndex + i, valueLine);
+					m_Lines.Insert(++headerLineIndex, valueLine);
 				}
 			}
 		}
@@ -234,13 +234,17 @@ namespace RalviRio.Common.Mime
 
 		public void RemoveXRalviRioHeaders()
 		{
-			// Walks backwards so that RemoveAt does not shift lines not yet checked; only lines
-			// that themselves start with the prefix are removed.
+			// Walks backwards so that RemoveAt does not shift lines not yet checked; lines that
+			// start with the prefix are removed together with their continuation lines.
 			for (int i = m_Lines.Count - 1; i >= 0; i--)
 			{
 				if (m_Lines[i].StartsWith("X-RalviRio-", StringComparison.OrdinalIgnoreCase))
 				{
 					m_Lines.RemoveAt(i);
+					while (i < m_Lines.Count && (m_Lines[i][0] == ' ' || m_Lines[i][0] == '\t'))
+					{
+						m_Lines.RemoveAt(i);
+					}
 				}
 			}
 		}
