@@ -1851,21 +1851,23 @@ namespace RalviRio.Common.Security
                     throw new ArgumentOutOfRangeException( "iv" );
                 }
 
-                Aes aes = Aes.Create();
-                aes.Key = key;
-                aes.IV = iv;
-
-                ICryptoTransform transform;
-                if ( mode == CryptoStreamMode.Write )
+                using ( Aes aes = Aes.Create() )
                 {
-                    transform = aes.CreateEncryptor();
-                }
-                else
-                {
-                    transform = aes.CreateDecryptor();
-                }
+                    aes.Key = key;
+                    aes.IV = iv;
 
-                return ( new CryptoStream( stream, transform, mode ) );
+                    ICryptoTransform transform;
+                    if ( mode == CryptoStreamMode.Write )
+                    {
+                        transform = aes.CreateEncryptor();
+                    }
+                    else
+                    {
+                        transform = aes.CreateDecryptor();
+                    }
+
+                    return ( new CryptoStream( stream, transform, mode ) );
+                }
             }
         }
     }
