@@ -183,13 +183,13 @@ namespace RalviRio.Common.Types
                     // using "MSPropertySet" plus the name as the extra input.
                     string t = StringCipher.DecryptWithLocalMachineUser(s.Substring("!Encrypted!".Length), "MSPropertySet" + name);
                     // The unwrapped text must itself carry the "!Marked!" prefix, which is
-                    // stripped and returned without further decryption; otherwise the value is
+                    // stripped and the rest decrypted with the per-name key; otherwise the value is
                     // treated as absent.
                     if (!t.StartsWith("!Marked!", StringComparison.Ordinal))
                     {
                         return null;
                     }
-                    return t.Substring("!Marked!".Length);
+                    return StringCipher.Decrypt(t.Substring("!Marked!".Length), GetEncryptionKey(name));
                 }
                 catch
                 {
