@@ -94,15 +94,16 @@ namespace RalviRio.Common.Utils
             {
                throw new ArgumentNullException("args[" + i.ToString(System.Globalization.CultureInfo.InvariantCulture) + "]");
             }
+            var needsQuote = quoteAll || probeQuote.IsMatch(args[i]);
             if (probeSpace.IsMatch(args[i]))
             {
-               throw new ArgumentOutOfRangeException("args[" + i.ToString(System.Globalization.CultureInfo.InvariantCulture) + "]");
+               needsQuote = true;
             }
             if (args[i] == string.Empty)
             {
                result.Append("\"\"");
             }
-            else if (quoteAll || probeQuote.IsMatch(args[i]))
+            else if (needsQuote)
             {
                result.Append('"');
                result.Append(escaper.Replace(args[i], m => m.Groups[1].Value + m.Groups[1].Value + (m.Groups[2].Value == "\"" ? "\\\"": string.Empty)));
