@@ -140,9 +140,9 @@ namespace RalviRio.Connectors.ExportCommon
 			{
 				RalviRio.Common.Types.GenericFolder subfolder = privateFoldersRootFolder.GetOrAddChildFolder(
 					RalviRio.Common.Types.GenericFolder.ParsePath(mailbox), true);
-				// The key is the public folders prefix plus the raw mailbox string, which
-				// DeserializeScope maps to a PublicFolder.
-				subfolder.Key = RalviRio.Common.Constants.PublicFoldersKeyPrefix + mailbox;
+				// The key is the private folders prefix plus the raw mailbox string, which
+				// DeserializeScope maps to a PrivateFolder.
+				subfolder.Key = RalviRio.Common.Constants.PrivateFoldersKeyPrefix + mailbox;
 			}
 
 			return root;
