@@ -5,7 +5,7 @@
  * from the MailboxCache. The caller then drains GetNextEmail, which refills a queue through
  * _AddSingleEntry: summaries already in the cache are reused, and only the remaining UIDs have
  * their full headers downloaded. When the queue runs dry, the rebuilt cache is written back, or
- * the old item is dropped or left alone if nothing changed. DeleteMessage marks messages (copying
+ * the old item is rewritten or left alone if nothing changed. DeleteMessage marks messages (copying
  * them to the trash first on Gmail), and CommitDelete purges them.
  */
 namespace RalviRio.Connectors.Mailboxes
@@ -713,7 +713,7 @@ namespace RalviRio.Connectors.Mailboxes
         /// <summary>
         /// Returns queued summaries one at a time and returns null once the list is exhausted. At
         /// that point, if a cache is configured, it either writes _newCache back or keeps or
-        /// removes the old item.
+        /// rewrites the old item.
         /// </summary>
         public EmailSummary GetNextEmail()
         {
@@ -733,8 +733,8 @@ namespace RalviRio.Connectors.Mailboxes
             if (_newCache != null && _mailboxCache != null)
             {
                 // When both dictionaries hold the same UIDs with equal entries, nothing is
-                // rewritten. The old item is removed only when IsBlockedPutTime accepts its stored
-                // expiry; otherwise it is left as it is.
+                // rewritten. The old item is written again only when IsBlockedPutTime accepts its
+                // stored expiry; otherwise it is left as it is.
                 if (_cachedEmails != null && IsCachedDataUnchanged(_cachedEmails, _newCache))
                 {
                     DebugLog.Writeln("previous cache data was reused.");
@@ -743,11 +743,17 @@ namespace RalviRio.Connectors.Mailboxes
                     {
                         try
                         {
-                            _mailboxCache.Remove(_mailboxCacheMountPoint + _currentFolder);
+                            using (MSMemoryStream serializationStream = new MSMemoryStream())
+                            {
+                                EmailCacheEntry.Serialize(new BinaryWriter(serializationStream), _newCache.Values);
+                                serializationStream.Flush();
+                                serializationStream.Seek(0, SeekOrigin.Begin);
+                                _mailboxCache.Put(_mailboxCacheMountPoint + _currentFolder, serializationStream);
+                            }
                         }
                         catch (Exception e)
                         {
-                            DebugLog.WriteException("Unable to remove existing cache item", e);
+                            DebugLog.WriteException("Unable to refresh existing cache item", e);
                         }
                     }
                     else
