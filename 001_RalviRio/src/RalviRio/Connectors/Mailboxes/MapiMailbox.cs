@@ -117,7 +117,7 @@ namespace RalviRio.Connectors.Mailboxes
 				gfFolder.Key = new VersionKey(((VersionKey)parentFolder.Key).Store, folder.EntryID, folder);
 				parentFolder.Folders.Add(gfFolder);
 				gfFolder.IsAutoExcluded = parentFolder.IsAutoExcluded || IsFolderAutoExcluded(folder);
-				AddAndDiscoverSubFolders(gfFolder, folder.DisplayName);
+				AddAndDiscoverSubFolders(gfFolder, parentPath + folder.DisplayName + Global.DisplayNameSeparator);
 
 				if (!IsChildEnumerationAllowed(folder))
 				{
