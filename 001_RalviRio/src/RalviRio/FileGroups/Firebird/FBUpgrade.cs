@@ -88,9 +88,10 @@ namespace RalviRio.FileGroups.Firebird
                     while (reader.Read())
                     {
                         long mid = reader.GetInt64(0);
-                        // A MID with no entry in the dictionary gets a generated top folder: @~_
-                        // followed by the MID, so MID 42 gives @~_42.
-                        if (!rootNodes.TryGetValue(mid, out string topFolder))
+                        long folderId = reader.GetInt64(1);
+                        // A message whose FOLDERID has no entry in the dictionary gets a generated
+                        // top folder: @~_ followed by the MID, so MID 42 gives @~_42.
+                        if (!rootNodes.TryGetValue(folderId, out string topFolder))
                         {
                             topFolder = "@~_" + mid;
                         }
