@@ -1043,7 +1043,7 @@ namespace RalviRio.FileGroups.Firebird
                 }
 
                 // The BREMOVEFROMZALDELIO=0 condition is written once, in front of the first
-                // clause only, so it applies to the whole AND chain.
+                // clause or alone when there is none, so it applies to the whole AND chain.
                 for (int i = 0; i < whereClauses.Count; i++)
                 {
                     if (i == 0)
@@ -1055,6 +1055,10 @@ namespace RalviRio.FileGroups.Firebird
                         sb.Append(" AND ");
                     }
                     sb.Append(whereClauses[i]);
+                }
+                if (whereClauses.Count == 0)
+                {
+                    sb.Append("BREMOVEFROMZALDELIO=0");
                 }
                 cmd.CommandText = sb.ToString();
 
@@ -1117,7 +1121,7 @@ namespace RalviRio.FileGroups.Firebird
             {
                 int firstToBeQueried = i * 1000;
                 int lastToBeQueried = Math.Min((i + 1) * 1000 - 1, aCurrentMatchesWithoutFolders.Count - 1);
-                StringBuilder idsList = new StringBuilder("SELECT IDMESSAGE, SUBJECT, FROMSTRING, TOSTRING, OPTIONS FROM MESSAGE WHERE IDMESSAGE IN (");
+                StringBuilder idsList = new StringBuilder("SELECT IDMESSAGE, HEADERSTRING, HEADERCONTAINERID, HEADERENTRYID, HEADERHASH FROM MIMEENTITY WHERE IDPARENTMIMEENTITY IS NULL AND IDMESSAGE IN (");
                 for (int t1 = firstToBeQueried; t1 <= lastToBeQueried; t1++)
                 {
                     if (t1 != firstToBeQueried)
