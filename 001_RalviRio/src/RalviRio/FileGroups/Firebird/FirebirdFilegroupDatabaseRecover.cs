@@ -413,8 +413,8 @@ namespace RalviRio.FileGroups.Firebird
                         try
                         {
                             // Both continue branches jump past the currentIndex update below, so
-                            // files read as non-index or with another identity don't raise the
-                            // counter.
+                            // files read as non-index don't raise the counter; files with another
+                            // identity raise it before they continue.
                             if (!IndexFile.Read(filePath, out string openedIdentity, out folderPath))
                             {
                                 // file empty (no ralvirio index) or wrong type (no index style), checking identities doesn't make sense here
@@ -423,6 +423,7 @@ namespace RalviRio.FileGroups.Firebird
                             else if (openedIdentity != this.identity)
                             {
                                 // file contains foreign identity, ignore it
+                                currentIndex = Math.Max(currentIndex, indexID);
                                 continue;
                             }
                         }
