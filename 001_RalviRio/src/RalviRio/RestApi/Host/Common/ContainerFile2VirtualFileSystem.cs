@@ -116,7 +116,7 @@ namespace RalviRio.RestApi.Host.Common
 
         Dictionary<string, IFileInfo> ExtractFilesFromContainerFile(string containerFilePath)
         {
-            var extractedFiles = new Dictionary<string, IFileInfo>();
+            var extractedFiles = new Dictionary<string, IFileInfo>(StringComparer.OrdinalIgnoreCase);
 
             containerFile = new FileInfo(containerFilePath);
 
