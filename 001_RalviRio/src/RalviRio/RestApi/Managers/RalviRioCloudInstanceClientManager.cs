@@ -178,9 +178,9 @@ namespace RalviRio.RestApi.Managers
                 // passes without the entry being accessed through the cache.
                 this.sessions.Set(sessionTokenSet.AccessToken, session, new CacheItemPolicy { SlidingExpiration = TimeSpan.FromSeconds(sessionTokenSet.AccessTokenLifetime), UpdateCallback = this.OnRpcClientCacheRemovalCallback });
 
-                // This is what enrols the session in the keep-alive pass. Dictionary.Add throws if
-                // the same server session id is already present.
-                this.sessionsBySessionId.Add(session.SessionId, session);
+                // This is what enrols the session in the keep-alive pass. A session already present
+                // under the same server session id is replaced.
+                this.sessionsBySessionId[session.SessionId] = session;
 
                 return sessionTokenSet;
             }
@@ -446,12 +446,15 @@ namespace RalviRio.RestApi.Managers
         /// </summary>
         private void OnKeepAlive(object state)
         {
-            if (this.isKeepAliveRunning)
+            lock (this.keepAliveTimer)
             {
-                return;
-            }
+                if (this.isKeepAliveRunning)
+                {
+                    return;
+                }
 
-            this.isKeepAliveRunning = true;
+                this.isKeepAliveRunning = true;
+            }
             try
             {
                 SessionInformation[] sessionsSinceLastKeepAlive;
@@ -472,7 +475,10 @@ namespace RalviRio.RestApi.Managers
             }
             finally
             {
-                this.isKeepAliveRunning = false;
+                lock (this.keepAliveTimer)
+                {
+                    this.isKeepAliveRunning = false;
+                }
             }
         }
 
