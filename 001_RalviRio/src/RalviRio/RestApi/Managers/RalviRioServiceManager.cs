@@ -352,18 +352,18 @@ namespace RalviRio.RestApi.Managers
             using (this.readerWriterLock.Acquire(false, readWriteTimeoutMs, false, false))
             {
                 rpcClient = this.GetRpcClient();
-            }
 
-            // Starts from the user details cached on the client. It then copies POP3 user names
-            // and SMTP addresses from a fresh server query that includes disabled addresses.
-            var userInfo = AutoMapper.Mapper.Map<UserInfo>(rpcClient.UserInfo);
-            var userCreate = AutoMapper.Mapper.Map<UserInfo>(this.Server.GetUserInformation(rpcClient.UserInfo.UserName, false /* only the information */, true /* including the disabled mail addresses */));
-            userInfo.Pop3Usernames = userCreate.Pop3Usernames;
-            userInfo.SmtpAddresses = userCreate.SmtpAddresses;
-            // Admins always have to give a reason for deleting a message. For other users, the
-            // server's audit setting for message deletion decides.
-            userInfo.MessageDeleteRequiresReason = userInfo.IsAdmin ? true : rpcClient.Intf.IsMaintenanceDeleteReasonMandatory(AuditEventType.MessageDelete);
-            return userInfo;
+                // Starts from the user details cached on the client. It then copies POP3 user names
+                // and SMTP addresses from a fresh server query that includes disabled addresses.
+                var userInfo = AutoMapper.Mapper.Map<UserInfo>(rpcClient.UserInfo);
+                var userCreate = AutoMapper.Mapper.Map<UserInfo>(rpcClient.Intf.GetUserInformation(rpcClient.UserInfo.UserName, false /* only the information */, true /* including the disabled mail addresses */));
+                userInfo.Pop3Usernames = userCreate.Pop3Usernames;
+                userInfo.SmtpAddresses = userCreate.SmtpAddresses;
+                // Admins always have to give a reason for deleting a message. For other users, the
+                // server's audit setting for message deletion decides.
+                userInfo.MessageDeleteRequiresReason = userInfo.IsAdmin ? true : rpcClient.Intf.IsMaintenanceDeleteReasonMandatory(AuditEventType.MessageDelete);
+                return userInfo;
+            }
         }
 
 
