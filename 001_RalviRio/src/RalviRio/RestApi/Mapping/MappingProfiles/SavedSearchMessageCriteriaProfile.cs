@@ -46,7 +46,7 @@ namespace RalviRio.RestApi.Mapping.MappingProfiles
         /// ExcludeExtensions are explicitly ignored so the map configuration stays complete without
         /// touching them. The reverse map lists only the settings both types share.
         /// </summary>
-        protected internal override void Configure()
+        protected override void Configure()
         {
             //DTO  -> Domain
             Mapper.CreateMap<SavedSearchMessageCriteria, Common.Types.MessageSearchCriteria>()
