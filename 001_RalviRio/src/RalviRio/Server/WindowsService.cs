@@ -135,7 +135,7 @@ namespace RalviRio.Server {
 
                 if (ServerConfiguration.Instance.NetworkShares != null)
                 {
-                    ServerFeatureTelemetry.NetworkShares = ServerConfiguration.Instance.NetworkShares.Count > 1;
+                    ServerFeatureTelemetry.NetworkShares = ServerConfiguration.Instance.NetworkShares.Count > 0;
                     networkShareManager.CreateUserSelectedNetworkShares(ServerConfiguration.Instance.NetworkShares);
                 }
 
