@@ -122,30 +122,49 @@ namespace RalviRio.ServiceFoundation.JobScheduler
 					throw new ServerAccessDeniedException();
 				}
 
-				if (addToHistory)
+				try
 				{
-					serviceInProc.AddJobToHistory(Job, StartTime);
+					if (addToHistory)
+					{
+						serviceInProc.AddJobToHistory(Job, StartTime);
+					}
+
+					Worker = new JobWorker(serviceInProc, sessionID.Value, Job);
+					Worker.StatusTextChanged += Worker_StatusTextChanged;
+					Worker.ProgressChanged += Worker_ProgressChanged;
+					Worker.Notification += Worker_Notification;
+					Worker.Completed += Worker_Completed;
+
+					// All handlers are attached before StartAsync, so no early status, progress or
+					// completion event is missed.
+					Worker.DebugLogOutput = debugLog;
+
+					jobStatus = new JobStatus();
+					jobStatus.Job = Job;
+					jobStatus.ProgressPercentage = 0;
+					jobStatus.StartDateTimeUtc = StartTime;
+					jobStatus.CompletedDateTimeUtc = null;
+					jobStatus.IsRunning = true;
+					jobStatus.IsCancellationPending = false;
+
+					Worker.StartAsync();
 				}
+				catch (Exception)
+				{
+					try
+					{
+						serviceInProc.RequestSessionEnd(sessionID.Value);
+					}
+					catch (Exception ex)
+					{
+						DebugLog.Error(RalviRioServiceStrings.Scheduler_SessionEndFailed, ex);
 
-				Worker = new JobWorker(serviceInProc, sessionID.Value, Job);
-				Worker.StatusTextChanged += Worker_StatusTextChanged;
-				Worker.ProgressChanged += Worker_ProgressChanged;
-				Worker.Notification += Worker_Notification;
-				Worker.Completed += Worker_Completed;
+						// Ignored
+					}
 
-				// All handlers are attached before StartAsync, so no early status, progress or
-				// completion event is missed.
-				Worker.DebugLogOutput = debugLog;
-
-				jobStatus = new JobStatus();
-				jobStatus.Job = Job;
-				jobStatus.ProgressPercentage = 0;
-				jobStatus.StartDateTimeUtc = StartTime;
-				jobStatus.CompletedDateTimeUtc = null;
-				jobStatus.IsRunning = true;
-				jobStatus.IsCancellationPending = false;
-
-				Worker.StartAsync();
+					sessionID = null;
+					throw;
+				}
 			}
 		}
 
