@@ -33,7 +33,7 @@ namespace RalviRio.ServiceFoundation
 			if (aPreference.StartsWith("Compliance", StringComparison.InvariantCultureIgnoreCase))
 				aOriginSession.Check(IUserPrivilegesExtensions.IsComplianceOfficer);
 			else
-				aOriginSession.Check(IUserPrivilegesExtensions.IsAtLeastReadOnlyAdmin);
+				aOriginSession.Check(IUserPrivilegesExtensions.IsAdmin);
 
 			string oldValue;
 
@@ -99,7 +99,7 @@ namespace RalviRio.ServiceFoundation
 				{
 					result = ralviRio.Instance.GetUserInfos(false, false)
 						.Where(aUser => aUser.AccountType != AccountTypes.Preset)
-						.ToDictionary(aUser => aUser.UserFolder, aUser => new FolderStat());
+						.ToDictionary(aUser => aUser.UserFolder, aUser => new FolderStat() { Folder = aUser.UserFolder, HasCorrespondingUser = true });
 
 					userIDs = (aUserID != null) ? new int[] { (int)aUserID } : ralviRio.Instance.GetFullUserIDs();
 				}
@@ -288,7 +288,7 @@ namespace RalviRio.ServiceFoundation
 		{
 			aOriginSession.Check(IUserPrivilegesExtensions.IsAdmin);
 
-			if (ujd.ProductType != ProductType.Home)
+			if (ujd.ProductType == ProductType.Home)
 				throw new InvalidOperationException("This method is unavailable in the Home Edition.");
 
 			RalviRio.Common.IO.Terminal.SetCurrentOperation(aOperationID);
