@@ -456,6 +456,7 @@ namespace RalviRio.ServiceFoundation
 
         // The previous owner is kept so the audit event can record both the old and the new owner.
         profileInfo = profiles[0];
+        AssertAccessToProfileOwner(a, profileInfo.Owner, profileInfo.Type, null);
         scope.Instance.ChangeProfileOwner(profileId, toUser);
       }
 
