@@ -186,7 +186,7 @@ public sealed partial class RalviRioServiceFoundation : IDisposable,
 			temp.ServerName = Environment.MachineName;
 			temp.ServerOperatingSystem = st.OperatingSystem + " (" + (MSEnv.Is64BitOperatingSystem
 				? MSString.OperatingSystemBitness64Bit
-				: MSString.OperatingSystemBitness32Bit);
+				: MSString.OperatingSystemBitness32Bit) + ")";
 			temp.ServerProcessor = st.Processor;
 			temp.ServerTotalPhysicalMemory = st.TotalPhysicalMemory;
 			List<V2.Drive> driveList = new List<V2.Drive>();
@@ -637,7 +637,7 @@ public sealed partial class RalviRioServiceFoundation : IDisposable,
 				{
 					bool useSsl = lifetimeStorage.Instance.Properties[MSProperty.SmtpEnableSslName] ==
 					              MSConstants.YesString;
-					if (!securityProtocol.IsSecureSecurityProtocol() || useSsl)
+					if (!securityProtocol.IsSecureSecurityProtocol() || !useSsl)
 					{
 						temp.Messages.Add(DashboardTexts.DashboardMsgSmtpSettingsInsecureConnection, false)
 							.Tag = MSString.SmtpDialogTitle;
