@@ -99,6 +99,10 @@ namespace RalviRio.ServiceFoundation.SearchWorker
         public void Dispose()
         {
             Cancel();
+            lock (_syncRoot)
+            {
+                if (AsyncSearchResult.SearchStatus != AsyncSearchStatusEnum.Running) { _finishedEvent.Close(); }
+            }
         }
 
         public void Start()
