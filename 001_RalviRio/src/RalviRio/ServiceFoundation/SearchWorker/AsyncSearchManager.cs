@@ -161,8 +161,9 @@ namespace RalviRio.ServiceFoundation.SearchWorker
                 {
                     lock (_syncRoot)
                     {
-                        // The same ordering as in StartSearch ensures the finished entry is
-                        // present here.
+                        // The same ordering as in StartSearch ensures the finished entry was
+                        // added; a concurrent poll may already have taken it.
+                        if (!_finishedSearches.ContainsKey(searchID)) { return cm.yx.jho(searchID, controller.AsyncSearchResult); }
                         var status = cm.yx.jho(searchID, _finishedSearches[searchID]);
                         RemoveAsyncSearchResult(userName, searchID);
                         return status;
@@ -193,9 +194,9 @@ namespace RalviRio.ServiceFoundation.SearchWorker
             lock (_syncRoot)
             {
                 // Both stores are checked, so the call works before and after completion; found
-                // becomes true if either one held the ID.
+                // becomes true if either one held the ID for this user.
                 if (RemoveAsyncSearchResult(userName, searchID)) { found = true; }
-                if (_runningSearches.ContainsKey(searchID))
+                if (_runningSearches.ContainsKey(searchID) && _runningSearches[searchID].AsyncSearchResult.UserName.ToLowerInvariant() == userName.ToLowerInvariant())
                 {
                     AsyncSearchController controller = _runningSearches[searchID];
                     _runningSearches.Remove(searchID);
@@ -350,6 +351,7 @@ namespace RalviRio.ServiceFoundation.SearchWorker
                 _finishedSearches.Clear();
             }
             eq.ww.ivu<RalviRio.Storage.SearchResultCache.SearchResultCacheManager>(ref _searchResultCache);
+            _stopEvent.Dispose();
         }
 
         /// <summary>
@@ -379,6 +381,18 @@ namespace RalviRio.ServiceFoundation.SearchWorker
                                 finished.Value.Dispose();
                             }
 
+                            foreach (var entry in _finishedSearches)
+                            {
+                                if (entry.Value.SearchStatus == AsyncSearchStatusEnum.Succeeded && (entry.Value.FinishedTime.HasValue == false || entry.Value.FinishedTime.Value.AddMinutes(60) < DateTime.UtcNow))
+                                {
+                                    // Each succeeded result that is about to expire has its
+                                    // cached result set ended, using the search ID as the cache
+                                    // ID; EndSyncSearch does not touch the dictionary being
+                                    // enumerated.
+                                    EndSyncSearch(entry.Value.UserName, entry.Key);
+                                }
+                            }
+
                             // remove async search results without finish time or finished more than 60 minutes ago
                             foreach (var expired in _finishedSearches.Where(entry => entry.Value.FinishedTime.HasValue == false || entry.Value.FinishedTime.Value.AddMinutes(60) < DateTime.UtcNow).ToArray())
                             {
@@ -386,18 +400,6 @@ namespace RalviRio.ServiceFoundation.SearchWorker
                                 // after 13:00; a result with no FinishedTime is dropped on the
                                 // next tick.
                                 _finishedSearches.Remove(expired.Key);
-                            }
-
-                            foreach (var entry in _finishedSearches)
-                            {
-                                if (entry.Value.SearchStatus == AsyncSearchStatusEnum.Succeeded)
-                                {
-                                    // On every tick, each succeeded result still held here has its
-                                    // cached result set ended, using the search ID as the cache
-                                    // ID; EndSyncSearch does not touch the dictionary being
-                                    // enumerated.
-                                    EndSyncSearch(entry.Value.UserName, entry.Key);
-                                }
                             }
                         }
                     }
