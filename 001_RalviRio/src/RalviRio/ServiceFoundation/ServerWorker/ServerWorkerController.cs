@@ -191,6 +191,8 @@ namespace RalviRio.ServiceFoundation.ServerWorker
 					throw new ServerAccessDeniedException();
 				}
 
+				try
+				{
 				service = ServiceClientFactory.uis(serviceInProc, remoteInfo, sessionID.Value);
 
 				client = new Client(service, mailboxCache);
@@ -234,6 +236,15 @@ namespace RalviRio.ServiceFoundation.ServerWorker
 				completeTime = worker.CompleteTime;
 
 				statusSource.jue();
+				}
+				catch
+				{
+					service = null;
+					client = null;
+					serviceInProc.__n32b8a69e6d827280e0ce161e(sessionID.Value);
+					sessionID = null;
+					throw;
+				}
 			}
 		}
 
