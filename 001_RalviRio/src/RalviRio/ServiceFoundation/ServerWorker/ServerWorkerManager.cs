@@ -323,15 +323,25 @@ namespace RalviRio.ServiceFoundation.ServerWorker
 												// inner catch logs it, the controller stays out of
 												// the list and the remaining profiles wait for the
 												// next pass.
-												newController.Start();
+												try
+												{
+													newController.Start();
+												}
+												catch
+												{
+													newController.Dispose();
+													throw;
+												}
+
+												controllers.Add(newController);
 
 												// expire old ServerWorkers with the same profile (don't kill them)
 												foreach (ServerWorkerController oldController in controllers.FindAll(delegate (ServerWorkerController candidate)
 												{
 													// Matches by ID only, so completed automatic jobs
 													// from older versions go too; the new controller is
-													// not in the list yet, so it is never removed here.
-													return candidate.ProfileInfo.ProfileID == profile.ProfileID;
+													// skipped, so it is never removed here.
+													return candidate != newController && candidate.ProfileInfo.ProfileID == profile.ProfileID;
 												}).ToArray()) // ToArray() should avoid some issues caused by modification of list during iteration
 												{
 													if (oldController.ProfileInfo.ServerSideExecution != null && ServerSideExecution.oud(oldController.ProfileInfo.ServerSideExecution).Automatic == true
@@ -340,8 +350,6 @@ namespace RalviRio.ServiceFoundation.ServerWorker
 														RemoveController(oldController);
 													}
 												}
-
-												controllers.Add(newController);
 											}
 										}
 									}
@@ -436,7 +444,15 @@ namespace RalviRio.ServiceFoundation.ServerWorker
 
 				// Started before it is added, so a failed Start leaves nothing in the list; the
 				// returned ID is the key that later calls look up.
-				controller.Start();
+				try
+				{
+					controller.Start();
+				}
+				catch
+				{
+					controller.Dispose();
+					throw;
+				}
 
 				controllers.Add(controller);
 
