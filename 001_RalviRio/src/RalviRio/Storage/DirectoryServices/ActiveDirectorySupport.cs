@@ -663,7 +663,8 @@ namespace RalviRio.Storage.DirectoryServices
                                                          StringTable.Get(7046)
                                                      }, System.DirectoryServices.SearchScope.Subtree))
                     {
-                        foreach (SearchResult searchResult in searcher.FindAll())
+                        using (var searchResults = searcher.FindAll())
+                        foreach (SearchResult searchResult in searchResults)
                         {
                             string distinguishedName = null;
                             string name = null;
