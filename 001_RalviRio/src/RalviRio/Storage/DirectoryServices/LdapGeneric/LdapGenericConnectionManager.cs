@@ -43,8 +43,9 @@ namespace RalviRio.Storage.DirectoryServices.LDAPGeneric
       var ldapSettings = new LdapGenericConnectionSettings(protocol, serverName, bindDN, password, ignoreSslPolicyErrors, timeout);
 
       LdapGenericConnection conn;
-      if (gResources.TryGetValue(ldapSettings, out conn))
-        return conn;
+      lock (gResources)
+        if (gResources.TryGetValue(ldapSettings, out conn))
+          return conn;
 
       lock(gResources)
       {
@@ -65,11 +66,11 @@ namespace RalviRio.Storage.DirectoryServices.LDAPGeneric
     {
       try
       {
-        KeyValuePair<LdapGenericConnectionSettings, LdapGenericConnection>[] disposed =
-          gResources.Where(c => c.Value.DisposeIfUnreferenced()).ToArray();
-        if (disposed.Length > 0)
+        lock (gResources)
         {
-          lock (gResources)
+          KeyValuePair<LdapGenericConnectionSettings, LdapGenericConnection>[] disposed =
+            gResources.Where(c => c.Value.DisposeIfUnreferenced()).ToArray();
+          if (disposed.Length > 0)
           {
             foreach (var disposedConn in disposed)
               gResources.Remove(disposedConn.Key);
