@@ -431,8 +431,9 @@ namespace RalviRio.Storage.DirectoryServices.LdapGeneric
                     });
                 }
             });
-            // Compares each group name with the one just before it in result order, ignoring case,
-            // and throws on a match; GetUsers finds the selected groups by these names.
+            // Sorts the groups by name, then compares each group name with the one just before it,
+            // ignoring case, and throws on a match; GetUsers finds the selected groups by these names.
+            list.Sort((GroupEntry x, GroupEntry y) => string.Compare(x.Name, y.Name, StringComparison.InvariantCultureIgnoreCase));
             for (int i = 1; i < list.Count; i++)
             {
                 if (string.Compare(list[i].Name, list[i - 1].Name, StringComparison.InvariantCultureIgnoreCase) == 0)
