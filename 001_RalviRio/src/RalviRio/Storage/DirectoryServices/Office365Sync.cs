@@ -287,7 +287,7 @@ namespace RalviRio.Storage.DirectoryServices
 
 			// Requests the same property list as InternalGetUsers, so assignedPlans and the
 			// address fields are present for IsExchangeOnlineUser and GetSmtpAddresses.
-			IGroupMembersCollectionWithReferencesRequest req = client.Groups[subGroup].Members.Request().Select(@"id, displayName, accountEnabled, mail, otherMails, proxyAddresses, assignedPlans");
+			IGroupMembersCollectionWithReferencesRequest req = client.Groups[subGroup].Members.Request().Select(@"id, displayName, userPrincipalName, accountEnabled, mail, otherMails, proxyAddresses, assignedPlans");
 
 			do
 			{
@@ -307,7 +307,7 @@ namespace RalviRio.Storage.DirectoryServices
 			{
 				List<Microsoft.Graph.User> lst = new List<Microsoft.Graph.User>();
 
-				IGraphServiceUsersCollectionRequest req = client.Users.Request().Select(@"id, displayName, accountEnabled, mail, otherMails, proxyAddresses, assignedPlans");
+				IGraphServiceUsersCollectionRequest req = client.Users.Request().Select(@"id, displayName, userPrincipalName, accountEnabled, mail, otherMails, proxyAddresses, assignedPlans");
 
 				do
 				{
@@ -346,7 +346,7 @@ namespace RalviRio.Storage.DirectoryServices
 				{
 					if (se.InnerException is AuthenticationException aex
 						&& aex.InnerException is CryptographicException cex
-						&& (cex.HResult == -2146893802 || cex.HResult == 2146893798))
+						&& (cex.HResult == -2146893802 || cex.HResult == -2146893798))
 					{
 						retries++;
 
