@@ -885,7 +885,7 @@ namespace RalviRio.Storage
                 if(!renameSearchIndex && wso(oldName) != wso(newName) && mids != null && mids.Count > 0)
                 {
                     DebugLog.hbj(string.Format(ctz.Get(184471), new object[] { fileGroupID, oldName, newName, mids.Count }));
-                    ReindexMails(oldName, mids, progress.jom(done + 1, folderIDs.Count));
+                    ReindexMails(oldName, mids, progress.jom(done - 1, folderIDs.Count));
 
                     DebugLog.hbj(ctz.Get(184544));
                 }
@@ -3112,7 +3112,7 @@ namespace RalviRio.Storage
                     step++;
                 }
                 
-                Terminal.lwy(progress.joo(step++, stepCount));
+                Terminal.lwy(progress.joo(step, stepCount));
             }
 
             if(bpq.wvp == (steps & bpq.wvp))
@@ -3652,10 +3652,17 @@ namespace RalviRio.Storage
                 MessageArchiveInfo mainRecord;
                 age mimeRecord;
                 __nab43da6ceaaea0de60174504(mid, true, bpn.wvg, out mainRecord, out mimeRecord);
-                string displaySubject, displayFromOrTo;
-                wur(mimeRecord, (mainRecord.oaz & (int)aqc.oih) == (int)aqc.oih, out displaySubject, out displayFromOrTo);
-                var recoveryRecord = new RecoveryRecordV2(mimeRecord, mid, mainRecord.oax, mainRecord.oaw, mainRecord.oar, mainRecord.oau, mainRecord.oav, mainRecord.oay, displaySubject, displayFromOrTo, (aqc)mainRecord.oaz);
-                wrj.wzj(recoveryRecord);
+                try
+                {
+                    string displaySubject, displayFromOrTo;
+                    wur(mimeRecord, (mainRecord.oaz & (int)aqc.oih) == (int)aqc.oih, out displaySubject, out displayFromOrTo);
+                    var recoveryRecord = new RecoveryRecordV2(mimeRecord, mid, mainRecord.oax, mainRecord.oaw, mainRecord.oar, mainRecord.oau, mainRecord.oav, mainRecord.oay, displaySubject, displayFromOrTo, (aqc)mainRecord.oaz);
+                    wrj.wzj(recoveryRecord);
+                }
+                finally
+                {
+                    ww.ivu(ref mimeRecord);
+                }
             }
         }
 
