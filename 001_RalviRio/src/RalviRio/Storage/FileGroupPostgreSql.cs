@@ -369,7 +369,7 @@ namespace RalviRio.Storage
             if (!indexingBatchSize.HasValue)
                 seed = (int)npgsqlProvider.GetPrimaryKeyAndIncrement(transaction, "metadata", "nextsearchindexseed");
             else
-                seed = indexingBatchSize.Value;
+                seed = (int)npgsqlProvider.GetPrimaryKeyAndIncrement(transaction, "metadata", "nextsearchindexseed");
             using (NpgsqlCommand cmd = npgsqlProvider.CreateCommand(transaction))
             {
                 cmd.CommandText = @"INSERT INTO searchindices (FK_FolderID, Name, FK_SearchProviderId) VALUES (:p_folderid, :p_name, :p_searchproviderid)";
@@ -532,7 +532,7 @@ namespace RalviRio.Storage
                 {
                     Validation.Check(mimeEntity.ContentHash == null, "The MIME entity has a content hash but no content.");
                 }
-                AdjustStatisticsNumberOfMessages(cmd.ExecuteNonQuery());
+                cmd.ExecuteNonQuery();
             }
 
             // Call this method recursively in order for this function
@@ -560,7 +560,7 @@ namespace RalviRio.Storage
                 cmd.Parameters.Add("pk_messageid", NpgsqlDbType.Bigint).Value = messageID;
                 bool messageArchiveParamsUpdated = cmd.ExecuteNonQuery() == 1;
 
-                cmd.CommandText = "DELETE FROM messagearchiveparametercache WHERE fk_restrictionid = :pk_messageid";
+                cmd.CommandText = "DELETE FROM messagearchiveparametercache WHERE fk_messageid = :pk_messageid";
                 // True only when exactly one message row was updated and at least one cache row
                 // was deleted.
                 return cmd.ExecuteNonQuery() > 0 && messageArchiveParamsUpdated;
@@ -887,7 +887,7 @@ namespace RalviRio.Storage
                     // :p_subject1).
                     if (subject.IndexOf(',') == -1)
                     {
-                        parts.Add("LOWER(Subject) LIKE '%' || :p_subject || '%'");
+                        parts.Add("LOWER(Subject) LIKE '%' || LOWER(:p_subject) || '%'");
                         cmd.Parameters.AddWithValue("p_subject", subject);
                     }
                     else
