@@ -79,7 +79,7 @@ namespace RalviRio.Storage.FirebirdEmbedded
             // Names and types compare ordinally and case-sensitively, so a column that differs
             // only in letter case counts as different. All four fields must match for the result
             // to be true.
-            return _columnName == otherMetadata._columnName && _dataType == otherMetadata._dataType && _characterMaxLength == otherMetadata._characterMaxLength && _nullable == otherMetadata._nullable;
+            return otherMetadata != null && _columnName == otherMetadata._columnName && _dataType == otherMetadata._dataType && _characterMaxLength == otherMetadata._characterMaxLength && _nullable == otherMetadata._nullable;
         }
     }
 }
