@@ -179,6 +179,7 @@ namespace RalviRio.Storage.FirebirdEmbedded
 				// Releases connections opened so far and checks exclusive access before the
 				// original exception is rethrown; if that check throws, its exception replaces the
 				// original one.
+				_connectionPool?.Dispose();
 				CleanupFiles();
 				throw;
 			}
@@ -530,14 +531,14 @@ namespace RalviRio.Storage.FirebirdEmbedded
 		}
 
 		/// <summary>
-		/// Runs a CREATE TABLE through a pooled read-only transaction; the constructor calls it
+		/// Runs a simple query through a pooled read-only transaction; the constructor calls it
 		/// before reading the header.
 		/// </summary>
 		private void CreateDummyTable()
 		{
 			using (IDatabaseTransaction fbTransaction = BeginTransaction(false)) {
 				using (FbCommand fbCommand = CreateCommand(fbTransaction)) {
-					fbCommand.CommandText = "create table Dummy (value int)";
+					fbCommand.CommandText = "select count(*) from rdb$database";
 					fbCommand.ExecuteScalar();
 				}
 
@@ -1468,12 +1469,12 @@ namespace RalviRio.Storage.FirebirdEmbedded
 			public void Dispose()
 			{
 				IEnumerable<FirebirdTransaction> closeTransArr;
+				FirebirdTransactionPoolManager.Instance.Remove(this);
 				lock (_pad8Locker) {
 					if (_isDisposed) {
 						return;
 					}
 
-					FirebirdTransactionPoolManager.Instance.Remove(this);
 
 					closeTransArr = _availTransactions.ToList();
 					_availTransactions.Clear();
@@ -1668,7 +1669,11 @@ namespace RalviRio.Storage.FirebirdEmbedded
 			{
 				// Works on a copied list of all pools, and a failure in one pool is logged without
 				// skipping the others.
-				foreach (var pool in poolDict_.Values.SelectMany(p => p).ToList()) {
+				List<FirebirdReadOnlyTransactionPool> pools;
+				lock (lock_) {
+					pools = poolDict_.Values.SelectMany(p => p).ToList();
+				}
+				foreach (var pool in pools) {
 					try {
 						pool.DropOldPoolTransactions();
 					}
