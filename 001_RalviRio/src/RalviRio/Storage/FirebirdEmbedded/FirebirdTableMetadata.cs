@@ -37,6 +37,11 @@ namespace RalviRio.Storage.FirebirdEmbedded
 		/// </summary>
 		public bool Equals(FirebirdTableMetadata other)
 		{
+			if (other == null)
+			{
+				return false;
+			}
+
 			if (_tableName != other._tableName)
 			{
 				return false;
