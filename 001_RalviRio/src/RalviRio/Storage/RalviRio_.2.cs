@@ -433,7 +433,7 @@ namespace RalviRio.Storage
                 str1 = PathUtilities.GetRelativePath(this.xlb, Path.Combine(storagePath, name));
                 str2 = PathUtilities.GetRelativePath(this.xlb, FileGroupPaths.GetContentSubFolder(string.Intern("Content"), Path.Combine(attachmentsPath, name)));
                 str3 = PathUtilities.GetRelativePath(this.xlb, FileGroupPaths.GetIndexSubFolder(string.Intern("Content"), Path.Combine(indexPath, name)));
-                if (!Directory.Exists(str1) && !Directory.Exists(str2) && !Directory.Exists(str3))
+                if (!Directory.Exists(Path.Combine(this.xlb, str1)) && !Directory.Exists(Path.Combine(this.xlb, str2)) && !Directory.Exists(Path.Combine(this.xlb, str3)))
                     break;
                 // Only the suffix changes between tries, and `num` starts at 2, so the first retry
                 // gets suffix ".2".
@@ -769,7 +769,7 @@ namespace RalviRio.Storage
             System.Collections.Generic.List<FileGroupInfo> list;
             using (this.xle.Acquire(false, 15000, false, false, "FetchList"))
             {
-                list = this._GetFileGroups(false);
+                list = new System.Collections.Generic.List<FileGroupInfo>(this._GetFileGroups(false));
                 if (FileGroupID.HasValue)
                 {
                     // The lambda compares the `int` ID against the nullable `FileGroupID`; this
