@@ -975,7 +975,7 @@ namespace RalviRio.Storage
 
             if (category.Count == 0 && emailWordbreakingEnabled && identifier.IndexOf('@') != -1)
             {
-                return GetIndexCategory(identifier);
+                return GetIndexCategory(identifier.Substring(identifier.IndexOf('@') + 1));
             }
             else
             {
