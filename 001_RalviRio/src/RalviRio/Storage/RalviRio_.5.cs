@@ -230,7 +230,7 @@ namespace RalviRio.Storage
             if (usageVersion != 4)
                 return;
 
-            var now = DateTime.Now;
+            var now = DateTime.UtcNow;
             var lastRunTime = this.xkt.LastRun;
             if (now - lastRunTime < TimeSpan.FromDays(7)) // constant interval
                 return;
