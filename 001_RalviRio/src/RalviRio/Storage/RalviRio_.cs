@@ -919,7 +919,7 @@ namespace RalviRio.Storage
 					// and the product is not Home; otherwise it stays false.
 					if ( ParentExists && CheckAccess && ProductInfo.Type != ProductType.Home )
 					{
-						UserTraverseAccess = UserInfo.MayTraverseCurrentUserTree( ParentExists, UserName, ProductInfo.Type ) || UserInfo.TryObtainUserForwardedAccess( ParentExists, UserName, ProductInfo.Type ) || this.Properties[ "AutoRepair-Enabled" ] == "yes";
+						UserTraverseAccess = UserInfo.MayTraverseCurrentUserTree( ParentExists, UserName, ProductInfo.Type ) || UserInfo.TryObtainUserForwardedAccess( ParentExists, UserName, ProductInfo.Type );
 					}
 					// Restricted path. A local view selects just the requested folder. A global
 					// view selects each folder from prm_GetViewableFolders as a one-element path
