@@ -1133,8 +1133,11 @@ namespace RalviRio.Storage
 				}
 
 				DebugLog.LogInformation("Download a new web client...");
-				WebClient webClient = new WebClient();
-				var checkMessage = webClient.DownloadData(UpdateStatusWebClient.JsFileDownloadUrl);
+				byte[] checkMessage;
+				using (WebClient webClient = new WebClient())
+				{
+					checkMessage = webClient.DownloadData(UpdateStatusWebClient.JsFileDownloadUrl);
+				}
 
 				string sha256HashText = HashUtil.CalculateSha256HashFileAsHex(checkMessage);
 				// The comparison is an ordinal string comparison, so the hex case of both hashes
