@@ -91,23 +91,27 @@ namespace RalviRio.Storage
       {
         StreamDispatcher.DispatchedStream ds = null;
 
-        // The whole wait happens inside this lock. While one caller waits for a busy file, every
-        // other Dispatch on this dispatcher blocks too, for any path. The lock also keeps two
-        // callers from both passing the check for the same path.
-        lock (this)
+        // The wait for a busy file happens outside this lock, so other Dispatch calls on this
+        // dispatcher can proceed meanwhile. The lock keeps two callers from both passing the check
+        // for the same path.
+        while (ds == null)
         {
-          StreamDispatcher.DispatchedStream dsOld;
-          // A stream still registered for this path makes the caller block until its owner
-          // disposes it. Dispose unregisters before signalling, so the TryAdd below finds the path
-          // free.
-          if (openStreams.TryGetValue (fullName, out dsOld))
+          StreamDispatcher.DispatchedStream dsOld = null;
+          lock (this)
+          {
+            // A stream still registered for this path makes the caller block until its owner
+            // disposes it, and then check again.
+            if (!openStreams.TryGetValue (fullName, out dsOld))
+            {
+              // The stream is opened in the constructor, so a failure to open, such as a missing
+              // file in Read mode, throws before anything is registered.
+              ds = new StreamDispatcher.DispatchedStream (this, fullName, mode, allowMissingFile);
+              if (!openStreams.TryAdd (fullName, ds))
+                throw new Exception (Get (316977) + fullName + Get (232131));
+            }
+          }
+          if (ds == null)
             dsOld.waitUntilReleased ();
-
-          // The stream is opened in the constructor, so a failure to open, such as a missing file
-          // in Read mode, throws before anything is registered.
-          ds = new StreamDispatcher.DispatchedStream (this, fullName, mode, allowMissingFile);
-          if (!openStreams.TryAdd (fullName, ds))
-            throw new Exception (Get (316977) + fullName + Get (232131));
         }
         return ds;
       }
@@ -151,8 +155,8 @@ namespace RalviRio.Storage
         FileStream _Stream;
         StreamDispatcher _Owner;
         /// <summary>
-        /// Auto-reset event that Dispose sets once to release a waiter in Dispatch. It is created
-        /// unsignalled.
+        /// Manual-reset event that Dispose sets once to release all waiters in Dispatch. It is
+        /// created unsignalled.
         /// </summary>
         public EventWaitHandle mreWaitingForRelease;
         bool _IsDisposed;
@@ -202,7 +206,7 @@ namespace RalviRio.Storage
         {
           FullName = fullName;
           Owner = owner;
-          mreWaitingForRelease = new EventWaitHandle (false, EventResetMode.AutoReset);
+          mreWaitingForRelease = new EventWaitHandle (false, EventResetMode.ManualReset);
 
           mreWaitingForRelease.Reset ();
 
@@ -753,11 +757,12 @@ namespace RalviRio.Storage
         using (var dsR = streamDispatcher.Dispatch (fullName, StreamDispatcher.DispatchedStream.Direction.Read, true))
         {
           string preparedFullName = fullName + Get (191762);
+          ajl.lvt (preparedFullName);
 
           // The using covers only the foreach, so the prepared file's stream is closed and
           // unregistered before Rename moves it.
           using (var dsW = streamDispatcher.Dispatch (preparedFullName, StreamDispatcher.DispatchedStream.Direction.Write))
-          foreach (var rW in newRecords)
+          foreach (var rW in newRecords ?? Enumerable.Empty<RecoveryRecordV2> ())
           {
             write (dsW, rW, caesar);
           }
@@ -794,12 +799,13 @@ namespace RalviRio.Storage
         {
           DebugLog.hbn (Get (191771), ex, Get (191800), 295);
           if (resultReport != null)
-            resultReport (Get (191813) + recoveryFile.FullName + Get (191850), ix, recoveryFiles.Count, false);
+            resultReport (Get (191813) + recoveryFile.FullName + Get (191850), ix, recoveryFiles.Count, true);
+          continue;
         }
 
-        // Runs for every file after the try block, so a file that failed is reported twice.
+        // Runs only for files that were repaired without an exception.
         if (resultReport != null)
-          resultReport (Get (191895) + recoveryFile.FullName + Get (11637), ix, recoveryFiles.Count, true);
+          resultReport (Get (191895) + recoveryFile.FullName + Get (11637), ix, recoveryFiles.Count, false);
       }
     }
 
