@@ -151,8 +151,8 @@ namespace RalviRio.Storage
     }
 
     /// <summary>
-    /// Echoes the process arguments to the output; an argument that matches one of the hidden keys
-    /// has the value stored for that key replaced by an asterisk.
+    /// Echoes the process arguments to the output; an argument that contains the value stored for
+    /// one of the hidden keys has that value replaced by an asterisk.
     /// </summary>
     void WriteCommandLineArguments()
     {
@@ -169,8 +169,8 @@ namespace RalviRio.Storage
       for (int i = 0; i < commandLineArguments.Length; i++)
       {
         var commandLineArg = commandLineArguments[i];
-        // Keys are matched case-insensitively against each whole argument.
-        string matchingArgKey = hideArguments.FirstOrDefault(argKey => string.Equals(commandLineArg, argKey, StringComparison.InvariantCultureIgnoreCase));
+        // An argument matches a key when it contains the non-empty value stored for that key.
+        string matchingArgKey = hideArguments.FirstOrDefault(argKey => !string.IsNullOrEmpty(commandLineArgs[argKey]) && commandLineArg.Contains(commandLineArgs[argKey]));
         if (string.IsNullOrEmpty(matchingArgKey))
           arguments.Add(commandLineArg);
         else
@@ -198,9 +198,9 @@ namespace RalviRio.Storage
         throw new UserErrorException("Input folder '" + inputFolder + "' does not exist.");
       if (!Directory.Exists(outputFolder))
         throw new UserErrorException("Output folder '" + outputFolder + "' does not exist.");
-      // Recovery stops with a user error if any file exists at any depth under inputFolder.
-      if (Directory.GetFiles(inputFolder, "*.*", SearchOption.AllDirectories).Length > 0)
-        throw new UserErrorException("Input folder '" + inputFolder + "' must not contain any files.");
+      // Recovery stops with a user error if any file exists directly in outputFolder.
+      if (Directory.GetFiles(outputFolder, "*.*", SearchOption.TopDirectoryOnly).Length > 0)
+        throw new UserErrorException("Output folder '" + outputFolder + "' must not contain any files.");
 
       // The password is resolved once and used for every database.
       string password = GetRecoveryPasswordFromEnvironmentVariableOrKeyFile();
