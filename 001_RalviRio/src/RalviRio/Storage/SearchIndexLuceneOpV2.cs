@@ -590,7 +590,9 @@ namespace RalviRio.Storage
 
 			if (criteria.HasAttachments.HasValue)
 			{
-				TermQuery termQuery = new TermQuery(new Term(FieldName.MessageClass, MessageClass.ToString(MessageClass.AppointmentOccurrence)));
+				// Matches documents that carry any FileNames term, which AddDocument writes only
+				// when the message has attachments.
+				Query termQuery = new ConstantScoreRangeQuery(FieldName.FileNames, null, null, true, true);
 				if (criteria.HasAttachments.Value)
 				{
 					bq.Add(termQuery, BooleanClause.Occur.MUST);
