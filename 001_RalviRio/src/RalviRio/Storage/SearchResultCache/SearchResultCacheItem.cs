@@ -59,14 +59,14 @@ namespace RalviRio.Storage.SearchResultCache
                 // full read, sort and rewrite.
                 if (value != _sortCriteria)
                 {
-                    _sortCriteria = value;
                     _cache.Seek(0, SeekOrigin.Begin);
                     // Passing no skip or take yields the collection that is then sorted and stored
                     // as a whole.
                     SearchResultItemCollection coll = SearchResultItemCollection.CreateFromSerializationStream(new BinaryReader(_cache), null, null);
-                    Comparison<SearchResultItem> comparer = StringComparers.SortOrder.Comparison(_sortCriteria);
+                    Comparison<SearchResultItem> comparer = StringComparers.SortOrder.Comparison(value);
                     coll.Sort(comparer);
                     StoreNewCache(coll);
+                    _sortCriteria = value;
                 }
             }
         }
@@ -126,10 +126,19 @@ namespace RalviRio.Storage.SearchResultCache
             string tempFile = string.Format(az.Get(az.Util.CommonString, 200047), MSTemp.GetTempFileName());
             // DeleteOnClose ties the file's lifetime to this stream, so closing or disposing it
             // deletes the data.
-            _cache = new FileStream(tempFile, System.IO.FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, FileOptions.DeleteOnClose);
-            contentToSave.WriteToSerializationStream(new BinaryWriter(_cache));
-            _cache.Flush();
-            _cache.Seek(0, SeekOrigin.Begin);
+            Stream newCache = new FileStream(tempFile, System.IO.FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, FileOptions.DeleteOnClose);
+            try
+            {
+                contentToSave.WriteToSerializationStream(new BinaryWriter(newCache));
+                newCache.Flush();
+                newCache.Seek(0, SeekOrigin.Begin);
+            }
+            catch
+            {
+                newCache.Dispose();
+                throw;
+            }
+            _cache = newCache;
             // The old stream is closed only after the new file holds the data, and closing it
             // deletes the old temp file.
             if (oldCache != null)
