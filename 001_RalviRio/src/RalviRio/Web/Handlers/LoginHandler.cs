@@ -187,7 +187,7 @@ namespace RalviRio.Web.Handlers
 			}
 			else
 			{
-				HandlerBase.ReplaceToken( ref htmlFile, "$siteText", HtmlText.Encode( ServerSettings.Instance.EndpointHttps.Port.ToString() ?? "80" ) );
+				HandlerBase.ReplaceToken( ref htmlFile, "$siteText", HtmlText.Encode( "Archive Web Access" ) );
 				HandlerBase.ReplaceToken( ref htmlFile, "$siteHighlightColor", "#096CB6" );
 			}
 
