@@ -209,9 +209,9 @@ namespace RalviRio.Web.Handlers
                         {
                             cssFileUrl = VirtualRoot + "style/images/file-types/_default.svg";
                         }
-                        // Each attachment is rendered as a form with an image button showing the
-                        // icon, plus the HTML-encoded file name.
-                        sbAttachments.AppendLine(string.Format("<td scope=\"row\"><form action=\"{0}\"><div class=\"prop-frame\"><div class=\"prop-value\"><p>{2}</p></div><div class=\"btn-holder\"><input type=\"image\" src=\"{1}\" width=\"50\" /></div></div></form></td>",
+                        // Each attachment is rendered as a link with an image showing the icon,
+                        // plus the HTML-encoded file name.
+                        sbAttachments.AppendLine(string.Format("<td scope=\"row\"><a {0}><div class=\"prop-frame\"><div class=\"prop-value\"><p>{2}</p></div><div class=\"btn-holder\"><img src=\"{1}\" width=\"50\" alt=\"\" /></div></div></a></td>",
                         attachmentRef, cssFileUrl, StringUtil.HtmlEncode(att.FileName)));
                     }
                 }
@@ -382,7 +382,7 @@ namespace RalviRio.Web.Handlers
         /// Finds the attachment an inline image refers to. A "cid:" prefix, matched in any case, is
         /// stripped, and the rest is compared ordinally with ContentID, so "cid:img1" looks for
         /// ContentID "img1". Any other source is compared ordinally with FileName. A match returns
-        /// its download reference with "ed=0" appended; otherwise the result is null.
+        /// its download URL with "&ed=0" appended; otherwise the result is null.
         /// </summary>
         private static string RenderInlineAttachmentRef(IMailMessage msg, string contentId, string vroot)
         {
@@ -407,11 +407,20 @@ namespace RalviRio.Web.Handlers
                 string data = RenderMessageAttachmentRef(att, vroot);
                 if (data != null)
                 {
-                    return data + "ed=0";
+                    return GetHrefValue(data) + "&ed=0";
                 }
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Returns the quoted URL from an href attribute built by RenderMessageAttachmentRef.
+        /// </summary>
+        private static string GetHrefValue(string hrefAttribute)
+        {
+            const string prefix = "href=\"";
+            return hrefAttribute.Substring(prefix.Length, hrefAttribute.Length - prefix.Length - 1);
         }
 
         /// <summary>
