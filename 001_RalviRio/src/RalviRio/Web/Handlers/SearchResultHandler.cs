@@ -125,7 +125,7 @@ namespace RalviRio.Web.Handlers
 			HandlerBase.ReplaceToken( ref htmlFile, "#SORT_ALPHA_DESC#", HtmlText.Encode( ServiceStrings.ListSortAlphaDesc ) );
 			HandlerBase.ReplaceToken( ref htmlFile, "#SORT_DATE_ASC#", HtmlText.Encode( ServiceStrings.ListSortDateAsc ) );
 			HandlerBase.ReplaceToken( ref htmlFile, "#SORT_DATE_DESC#", HtmlText.Encode( ServiceStrings.ListSortDateDesc ) );
-			HandlerBase.ReplaceToken( ref htmlFile, "sort", sortOrder );
+			HandlerBase.ReplaceToken( ref htmlFile, "#SORT#", sortOrder );
 			HandlerBase.ReplaceToken( ref htmlFile, "#SEARCH_INFO#", strSearchInfo );
 			HandlerBase.ReplaceToken( ref htmlFile, "#ERROR_MESSAGE#", HtmlText.Encode( ServiceStrings.GenericRestError ) );
 			HandlerBase.ReplaceToken( ref htmlFile, "#LAYOUT_VERSION#", WebText.EscapeScript( ProductInfo.LayoutVersion ) );
@@ -260,7 +260,7 @@ namespace RalviRio.Web.Handlers
 
 				WebResponseWriter response = new WebResponseWriter( context );
 
-				response.AppendResponse( String.Format( "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<search-result offset=\"{0}\">", offset * 35 ) );
+				response.AppendResponse( String.Format( "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<search-result offset=\"{0}\">", offset ) );
 
 				// The row template and the shared-recipient fragment both come from one XML
 				// template file, picked out by section name.
