@@ -38,7 +38,7 @@ namespace RalviRio.Web
         {
           var num = decimal.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
           decimal scalingFactor = 1;
-          return decimal.Round(num*scalingFactor*72.0m/96.0m, 4).ToString(CultureInfo.InvariantCulture) + "px";
+          return decimal.Round(num*scalingFactor*96.0m/72.0m, 4).ToString(CultureInfo.InvariantCulture) + "px";
         }));
         return Encoding.UTF8.GetBytes(text);
       }
