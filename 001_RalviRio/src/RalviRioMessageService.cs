@@ -27,8 +27,10 @@ internal sealed class RalviRioMessageService : IRestMessageService
 
     private T GetMessage<T>(int gid, long mid) where T : IMessageHeaderInformation
     {
-        ArchivedMessage container = GetMessageContainer(gid, mid);
-        return this.MapFromContainer<T>(container);
+        using (ArchivedMessage container = GetMessageContainer(gid, mid))
+        {
+            return this.MapFromContainer<T>(container);
+        }
     }
 
     public Message GetMessage(int gid, long mid)
@@ -66,12 +68,18 @@ internal sealed class RalviRioMessageService : IRestMessageService
 
     public MessageHtmlBody GetMessageBodyAsHtml(int gid, long mid)
     {
-        return Mapper.Map<MessageHtmlBody>(GetMessageContainer(gid, mid).Mail);
+        using (ArchivedMessage container = GetMessageContainer(gid, mid))
+        {
+            return Mapper.Map<MessageHtmlBody>(container.Mail);
+        }
     }
 
     public MessagePlainTextBody GetMessageBodyAsPlainText(int gid, long mid)
     {
-        return Mapper.Map<MessagePlainTextBody>(GetMessageContainer(gid, mid).Mail);
+        using (ArchivedMessage container = GetMessageContainer(gid, mid))
+        {
+            return Mapper.Map<MessagePlainTextBody>(container.Mail);
+        }
     }
 
     public void DeleteMessage(int gid, long mid, string reason)
