@@ -259,7 +259,18 @@ namespace Rebex.Mail
             }
             catch (System.Net.Mail.SmtpFailedRecipientException ex)
             {
-                Rebex.Net.SmtpRejectedRecipient[] rejected = new[] { new Rebex.Net.SmtpRejectedRecipient(ex.FailedRecipient, ex) };
+                System.Net.Mail.SmtpFailedRecipientsException multiple = ex as System.Net.Mail.SmtpFailedRecipientsException;
+                Rebex.Net.SmtpRejectedRecipient[] rejected;
+                if (multiple != null && multiple.InnerExceptions != null && multiple.InnerExceptions.Length > 0)
+                {
+                    rejected = new Rebex.Net.SmtpRejectedRecipient[multiple.InnerExceptions.Length];
+                    for (int i = 0; i < multiple.InnerExceptions.Length; i++)
+                        rejected[i] = new Rebex.Net.SmtpRejectedRecipient(multiple.InnerExceptions[i].FailedRecipient, multiple.InnerExceptions[i]);
+                }
+                else
+                {
+                    rejected = new[] { new Rebex.Net.SmtpRejectedRecipient(ex.FailedRecipient, ex) };
+                }
                 throw new SmtpException("One or more recipients rejected. Call SmtpException.GetRejectedRecipients() to get a collection of rejected email addresses.", SmtpExceptionStatus.OperationFailure, rejected);
             }
             catch (System.Net.Mail.SmtpException ex)
