@@ -408,6 +408,9 @@ namespace Rebex.Net
 							}
 						}
 
+						if (attempt > 0)
+							_socket.Dispose();
+
 						_socket = new ImapSocket(this, _factory, address, serverPort);
 
 						attempt++;
@@ -1217,10 +1220,12 @@ namespace Rebex.Net
 							case "plain":
 								if (plain != null)
 									continue;
+								plain = part.Section;
 								break;
 							case "html":
 								if (html != null)
 									continue;
+								html = part.Section;
 								break;
 							default:
 								continue;
