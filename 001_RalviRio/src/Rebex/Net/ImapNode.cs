@@ -120,13 +120,13 @@ namespace Rebex.Net
 						break;
 
 					// Any other character starts an atom that runs to the next space or bracket.
-					// The comparison with "NIL" is case-sensitive, so only the uppercase form
-					// becomes a null entry and "nil" stays a string.
+					// The comparison with "NIL" ignores case, so any casing of it
+					// becomes a null entry.
 					default:
 						// atom string
 						string atomString = parser.ReadAtomString();
 						// is a NIL?
-						if (string.Compare(atomString, "NIL") == 0)
+						if (string.Compare(atomString, "NIL", System.StringComparison.OrdinalIgnoreCase) == 0)
 						{
 							_nodes.Add(null);
 						}
