@@ -171,7 +171,6 @@ namespace Rebex.Net
 						throw new ArgumentException(
 							StringUtil.Format("Pop3MessageCollection already contains message with unique ID '{0}'.", item.UniqueId), "item");
 					}
-					_uidTable.Add(item.UniqueId, item);
 				}
 				if (item.SequenceNumber != 0) {
 					if (_numTable.ContainsKey(item.SequenceNumber)) {
@@ -180,6 +179,8 @@ namespace Rebex.Net
 					}
 					_numTable.Add(item.SequenceNumber, item);
 				}
+				if (item.UniqueId != null)
+					_uidTable.Add(item.UniqueId, item);
 				// Example: Insert(0, m) puts m at the front, while Add passes -1, so m is appended
 				// at the end.
 				if (index >= 0)
@@ -240,7 +241,7 @@ namespace Rebex.Net
 					return false;
 
 				_list.Remove(item);
-				if (item.UniqueId != null)
+				if (item.UniqueId != null && _uidTable[item.UniqueId] == item)
 					_uidTable.Remove(item.UniqueId);
 				if (item.SequenceNumber != 0)
 					_numTable.Remove(item.SequenceNumber);
@@ -316,7 +317,7 @@ namespace Rebex.Net
 				}
 				Pop3MessageInfo message = (Pop3MessageInfo) _list[index];
 				_list.RemoveAt(index);
-				if (message.UniqueId != null)
+				if (message.UniqueId != null && _uidTable[message.UniqueId] == message)
 					_uidTable.Remove(message.UniqueId);
 				if (message.SequenceNumber != 0)
 					_numTable.Remove(message.SequenceNumber);
