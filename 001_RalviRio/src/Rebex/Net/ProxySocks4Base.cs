@@ -22,7 +22,7 @@ namespace Rebex.Net
 
 		public override IAsyncResult BeginConnect(string serverName, int serverPort, AsyncCallback callback, object state)
 		{
-			if (_serverName != null)
+			if (serverName == null)
 			{
 				throw new ArgumentNullException("serverName");
 			}
@@ -332,11 +332,16 @@ namespace Rebex.Net
 				// wait until the rest of the response packet is avaiable (if needed)
 				while (count < 8)
 				{
-					while (Available == 0)
+					while (Available == 0 && !Socket.Poll(0, SelectMode.SelectRead))
 					{
 						System.Threading.Thread.Sleep(1);
 					}
-					count += Socket.Receive(buffer, count, 8 - count, SocketFlags.None);
+					int received = Socket.Receive(buffer, count, 8 - count, SocketFlags.None);
+					if (received == 0)
+					{
+						throw new ProxySocketException("Connection was closed by the proxy server.", ProxySocketExceptionStatus.ProtocolError, null);
+					}
+					count += received;
 				}
 
 				if (buffer[1] != 0x5a) // 0x5a -> request granted
