@@ -57,7 +57,14 @@ namespace Rebex.Net
 			{
 				_hash.Initialize();
 				_hash.TransformBlock(_kh, 0, _kh.Length, _kh, 0);
-				_hash.TransformBlock(buffer, 0, buffer.Length, buffer, 0);
+				if (pos == 0)
+				{
+					_hash.TransformBlock(buffer, 0, buffer.Length, buffer, 0);
+				}
+				else
+				{
+					_hash.TransformBlock(tmp, 0, pos, tmp, 0);
+				}
 				_hash.TransformFinalBlock(new byte[0], 0, 0);
 
 				buffer = (byte[])_hash.Hash.Clone();
