@@ -1193,7 +1193,7 @@ namespace Rebex.Net
 				{
 					object parameter = parameters[i + startIndex];
 					if (parameter == null)
-						throw new ArgumentException(StringUtil.Format("Parameter at index '{1}' is null.", i + startIndex), "parameters");
+						throw new ArgumentException(StringUtil.Format("Parameter at index '{0}' is null.", i + startIndex), "parameters");
 					if (parameter is byte[])
 					{
 						literalizedParameters[i] = parameter;
