@@ -60,11 +60,15 @@ namespace Rebex.Security.Cryptography
         /// </summary>
         private static IntPtr _provider;
 
+        private static readonly object _providerLock = new object();
+
         /// <summary>
         /// Returns the handle of a cryptographic provider that supports the AES block cipher.
         /// </summary>
         public static IntPtr GetAesProvider()
         {
+            lock (_providerLock)
+            {
             if (_provider != IntPtr.Zero)
                 return _provider;
         
@@ -86,6 +90,7 @@ namespace Rebex.Security.Cryptography
                     Marshal.GetLastWin32Error()));
             
             return _provider;
+            }
         }
     }
 
