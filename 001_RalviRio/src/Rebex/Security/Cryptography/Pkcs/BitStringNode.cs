@@ -3,7 +3,7 @@
  * byte. In encoded form the count is the first content byte: GrowNode strips it off the first
  * chunk into Padding, and Save puts it back in front of Value. Constructed input is handled by an
  * InnerDataNode that buffers each segment, takes its first byte as the padding and passes the
- * bytes on to the outer node. Length adds that one extra byte to the size estimate.
+ * rest on to the outer node. Length adds that one extra byte to the size estimate.
  */
 using System;
 using System.Security.Cryptography;
@@ -213,7 +213,7 @@ namespace Rebex.Security.Cryptography.Pkcs
                 // The segment's first byte is recorded as the current padding, which the next
                 // segment's Begin then checks.
                 _outer.Padding = buf[0];
-                _outer.GrowNode(buf, 0, (int)_buffer.Length);
+                _outer._buffer.Write(buf, 1, (int)_buffer.Length - 1);
             }
 
             void IAsn1Node.Save(Asn1Encoder output)
