@@ -47,8 +47,8 @@ namespace Rebex.Security.Cryptography.Pkcs
             {
                 return false;
             }
-            // Only 0xFF counts as true; any other byte, such as 0x01, reads as false.
-            return data[0] == 0xff;
+            // Any nonzero byte counts as true; only 0x00 reads as false.
+            return data[0] != 0x00;
         }
 
         /// <summary>
