@@ -67,6 +67,7 @@ namespace Rebex.Security.Cryptography.Pkcs
                     _encoding = null;
                     break;
             }
+            _value = null;
             base.Begin(type, constructed, position);
         }
 
