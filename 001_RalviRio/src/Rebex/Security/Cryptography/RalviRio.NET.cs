@@ -22,9 +22,10 @@ namespace Rebex.Security.Cryptography
 				}
 				// try converting friendly name to oid
 				value = new Pkcs.OidNode(value).Oid.Value;
-				// The setter only stores the value; the native hash picks it up on the next
-				// Initialize.
+				// The setter stores the value and reinitializes the native hash so it is used
+				// right away.
 				ParameterSetValue = value;
+				Initialize();
 			}
 		}
 
