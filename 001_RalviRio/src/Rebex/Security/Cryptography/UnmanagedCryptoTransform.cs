@@ -205,7 +205,7 @@ namespace Rebex.Security.Cryptography
                     // A single-block first call only fills the hold and produces no output.
                     if (count == 0) return 0;
 
-                    if (input != output)
+                    if (input != output || inputOffset != outputOffset)
                         Array.Copy(input, inputOffset, output, outputOffset, count);
                 }
             }
@@ -213,7 +213,7 @@ namespace Rebex.Security.Cryptography
             {
                 // Skipped when transforming in place, since the data is already in the buffer that
                 // Transform works on.
-                if (input != output)
+                if (input != output || inputOffset != outputOffset)
                     Array.Copy(input, inputOffset, output, outputOffset, count);
             }
 
@@ -383,6 +383,7 @@ namespace Rebex.Security.Cryptography
                     Array.Copy(_blockLast, 0, tmp, 0, _blockSize);
                     Array.Copy(input, inputOffset, tmp, _blockSize, count);
                     count += _blockSize;
+                    _hasLastBlock = false;
                 }
 
                 Transform(tmp, 0, count);
