@@ -105,8 +105,6 @@ internal sealed class RecoveryProcessor
 
 	public bool Run()
 	{
-		InitializeOutput();
-		WriteObfuscatedCommandLineArgsToLog();
 		if (!Directory.Exists(inputDir))
 		{
 			throw new UserErrorException("inputDir '" + inputDir + "' does not exist.");
@@ -115,6 +113,8 @@ internal sealed class RecoveryProcessor
 		{
 			throw new UserErrorException("outputDir '" + outputDir + "' does not exist.");
 		}
+		InitializeOutput();
+		WriteObfuscatedCommandLineArgsToLog();
 		if (Directory.GetFiles(inputDir, "*.rr", SearchOption.AllDirectories).Length != 0)
 		{
 			throw new UserErrorException("inputDir '" + inputDir + "' contains recovery record files. Please use the in-place recovery function.");
@@ -192,7 +192,7 @@ internal sealed class RecoveryProcessor
 								recordsFound++;
 								try
 								{
-									var mimeEntity = ReadMimeEntity(contentFileSystem, recoveryRecord.MimeEntity, recoveryRecord.MimeEntityHashesReliable);
+									using (var mimeEntity = ReadMimeEntity(contentFileSystem, recoveryRecord.MimeEntity, recoveryRecord.MimeEntityHashesReliable))
 									using (var fileStream = new FileStream(Path.Combine(outputDir, Guid.NewGuid().ToString() + ".eml"), FileMode.Create, FileAccess.Write, FileShare.None))
 									{
 										string header = "X-RalviRio-Folder-UTF7: " + Encoding.ASCII.GetString(Encoding.UTF7.GetBytes(recoveryRecord.Folder)) + "\r\n";
@@ -226,12 +226,12 @@ internal sealed class RecoveryProcessor
 					}
 					output.WriteLine(string.Format("{0,5} recovery records found. Failed recoveries{1,5}.", recordsFound, failures));
 				}
-				output.WriteLine("");
-				output.WriteLine(string.Format("Count of recovery records  : {0}", recoveryRecordsFound));
-				output.WriteLine(string.Format("Count of recovered mails   : {0}", recoveryMailFilesRecovered));
-				output.WriteLine(string.Format("Count of failed recoveries : {0}", recoveryMailFailures));
 			}
 		}
+		output.WriteLine("");
+		output.WriteLine(string.Format("Count of recovery records  : {0}", recoveryRecordsFound));
+		output.WriteLine(string.Format("Count of recovered mails   : {0}", recoveryMailFilesRecovered));
+		output.WriteLine(string.Format("Count of failed recoveries : {0}", recoveryMailFailures));
 		output.WriteLine("Finished.");
 		EventHandler<ResultEventArgs<RecoveryResult>> finished2 = this.Finished;
 		finished2?.Invoke(this, new ResultEventArgs<RecoveryResult>
