@@ -17,16 +17,19 @@ internal sealed class RecoveryRecordStore {
         public RecoveryRecordFile Acquire(string fullName, RecoveryRecordFile.FileAccessMode mode, bool ignoreIfNotExists = false) {
             RecoveryRecordFile result = null;
 
-            lock (this) {
-                if (filesInUse.TryGetValue(fullName, out RecoveryRecordFile recoveryRecordFile)) {
-                    recoveryRecordFile.WaitForRelease();
+            while (true) {
+                RecoveryRecordFile recoveryRecordFile;
+                lock (this) {
+                    if (!filesInUse.TryGetValue(fullName, out recoveryRecordFile)) {
+                        result = new RecoveryRecordFile(this, fullName, mode, ignoreIfNotExists);
+                        if (!filesInUse.TryAdd(fullName, result)) {
+                            throw new Exception("Could not acquire exclusive access to \"" + fullName + "\".");
+                        }
+                        return result;
+                    }
                 }
-                result = new RecoveryRecordFile(this, fullName, mode, ignoreIfNotExists);
-                if (!filesInUse.TryAdd(fullName, result)) {
-                    throw new Exception("Could not acquire exclusive access to \"" + fullName + "\".");
-                }
+                recoveryRecordFile.WaitForRelease();
             }
-            return result;
         }
 
         public void Release(RecoveryRecordFile recoveryRecordFile) {
@@ -61,7 +64,7 @@ internal sealed class RecoveryRecordStore {
         internal RecoveryRecordFile(FileAccessManager owner, string fullName, FileAccessMode mode, bool ignoreIfNotExists = false) {
             FullName = fullName;
             Owner = owner;
-            resetEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
+            resetEvent = new EventWaitHandle(false, EventResetMode.ManualReset);
             resetEvent.Reset();
             EnsureOpenMode(mode, ignoreIfNotExists);
         }
