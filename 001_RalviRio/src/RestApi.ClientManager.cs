@@ -300,7 +300,7 @@ internal sealed class CloudInstanceClientManager : TokenManagerBase, IServerHand
 
 		if (accessTokenCache.Contains(token.Value))
 		{
-			SessionInformation sessionInformation = GetSessionInformation();
+			SessionInformation sessionInformation = (SessionInformation)accessTokenCache[token.Value];
 
 			TypedValue transientToken = tokenIssuer.CreateTransientToken();
 
