@@ -132,12 +132,23 @@ internal sealed class SavedSearchService : IRestSavedSearchService
     {
         if (SavedSearchExists(userName, searchName))
         {
-            // The stored entry is removed before the newly mapped criteria are written under the
-            // same name. As in AddSavedSearch, the input model is returned.
-            this.ralviRioServiceManager.Server.UserDataDelete(userName, SavedSearchService.UserDataFolderSavedSearch, searchName);
-
+            // The new criteria are mapped and serialized first; the stored entry is then removed
+            // and the new text written under the same name, and the previous text is written back
+            // if that save throws. As in AddSavedSearch, the input model is returned.
+            string previousCriteria = this.ralviRioServiceManager.Server.UserDataLoad(userName, SavedSearchService.UserDataFolderSavedSearch, searchName);
             RalviRio.Common.Types.MessageSearchCriteria messageSearchCriteria = Mapper.Map<RalviRio.Common.Types.MessageSearchCriteria>(savedSearch);
-            this.ralviRioServiceManager.Server.UserDataSave(userName, SavedSearchService.UserDataFolderSavedSearch, searchName, StringNormalizer.Normalize(messageSearchCriteria.SerializeAsString()));
+            string newCriteria = StringNormalizer.Normalize(messageSearchCriteria.SerializeAsString());
+
+            this.ralviRioServiceManager.Server.UserDataDelete(userName, SavedSearchService.UserDataFolderSavedSearch, searchName);
+            try
+            {
+                this.ralviRioServiceManager.Server.UserDataSave(userName, SavedSearchService.UserDataFolderSavedSearch, searchName, newCriteria);
+            }
+            catch
+            {
+                this.ralviRioServiceManager.Server.UserDataSave(userName, SavedSearchService.UserDataFolderSavedSearch, searchName, previousCriteria);
+                throw;
+            }
 
             return savedSearch;
         }
