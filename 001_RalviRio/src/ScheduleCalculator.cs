@@ -10,7 +10,7 @@ internal sealed class ScheduleCalculator
 	private ScheduleCalculator(JobSchedule schedule)
 	{
 		_schedule = schedule;
-		if (_schedule.IsValid)
+		if (_schedule != null && _schedule.IsValid)
 		{
 			_timeZone = TimeZoneInfo.FindSystemTimeZoneById(_schedule.TimeZoneID);
 		}
@@ -240,6 +240,10 @@ internal sealed class ScheduleCalculator
 		{
 			resultDate = resultDate.AddDays((double)((dayOfWeek.Value < resultDate.DayOfWeek ? 7 : 0) + dayOfWeek.Value - resultDate.DayOfWeek));
 			resultDate = resultDate.AddDays((double)((day.Value - 1) * 7));
+			if (resultDate.Month != month)
+			{
+				return null;
+			}
 		}
 		resultDate = new DateTime(resultDate.Year, resultDate.Month, resultDate.Day, newTime.Hours, newTime.Minutes, newTime.Seconds, resultDate.Kind);
 		return new DateTime?(resultDate);
