@@ -74,6 +74,8 @@ internal sealed class SearchManager : IDisposable
                 {
                     AsyncSearchStatus result = StatusConverter.FromStatusResult(searchID, _results[searchID]);
                     RemoveResult(userName, searchID);
+                    controller.Completed -= new EventHandler<SearchCompletedEventArgs>(ControllerCompleted);
+                    controller.Dispose();
                     return result;
                 }
             }
@@ -128,7 +130,10 @@ internal sealed class SearchManager : IDisposable
             {
                 lock (_syncObj)
                 {
-                    AsyncSearchStatus result = StatusConverter.FromStatusResult(searchID, _results[searchID]);
+                    AsyncSearchState state;
+                    if (!_results.TryGetValue(searchID, out state))
+                        throw new SearchNotFoundException(SR.AsyncSearchNotFound);
+                    AsyncSearchStatus result = StatusConverter.FromStatusResult(searchID, state);
                     RemoveResult(userName, searchID);
                     return result;
                 }
