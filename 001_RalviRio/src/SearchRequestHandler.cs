@@ -43,7 +43,7 @@ sealed class SearchRequestHandler:RequestHandlerBase
 		int waitMS = -1;
 		if (request.QueryParameters["wait"] != null)
 		{
-			int.TryParse(request.QueryParameters["wait"], out waitMS);
+			if (!int.TryParse(request.QueryParameters["wait"], out waitMS)) waitMS = -1;
 		}
 
 		var status = this.Service.MessageSearchAsyncGetStatus(searchId, waitMS);
@@ -117,7 +117,7 @@ sealed class SearchRequestHandler:RequestHandlerBase
 			int waitMS=-1;
 			if (request.QueryParameters["wait"] != null)
 			{
-				int.TryParse(request.QueryParameters["wait"], out waitMS);
+				if (!int.TryParse(request.QueryParameters["wait"], out waitMS)) waitMS=-1;
 			}
 			var sortSpec = StringNormalizer.Normalize(request.QueryParameters["sort"]);
 			if (!SortCriteriaValidator.IsValid(sortSpec))
