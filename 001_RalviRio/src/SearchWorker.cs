@@ -59,7 +59,15 @@ internal sealed class SearchController : IDisposable
 
     public bool WaitForCompletion(int millisecondsTimeout)
     {
-        return _evtCompleted.WaitOne(millisecondsTimeout);
+        try
+        {
+            return _evtCompleted.WaitOne(millisecondsTimeout);
+        }
+        catch (ObjectDisposedException)
+        {
+            // Dispose releases the event of a search that has completed (or never started).
+            return true;
+        }
     }
 
     public AsyncSearchState AsyncSearchResult { get; private set; }
@@ -67,7 +75,17 @@ internal sealed class SearchController : IDisposable
     public void Dispose()
     {
         this.CancelAsync();
+
+        lock (_syncObj)
+        {
+            if (this.AsyncSearchResult.SearchStatus != AsyncSearchStatusEnum.Active || _worker == null)
+                _evtCompleted.Dispose();
+            else
+                _disposeOnCompletion = true;
+        }
     }
+
+    private bool _disposeOnCompletion;
 
     private readonly object _syncObj = new object();
 
@@ -179,6 +197,8 @@ internal sealed class SearchController : IDisposable
 
             this.AsyncSearchResult = updatedResult;
             _evtCompleted.Set();
+            if (_disposeOnCompletion)
+                _evtCompleted.Dispose();
         }
     }   // WorkerCompleted       
 }
