@@ -115,25 +115,38 @@ internal sealed class ServerWorker : IDisposable
 				out string pendingSecondFactor);
 			if (_sessionID == null)
 				throw new ServerAccessDeniedException();
-			_service = ServiceDispatcher.Create(_serviceInProc, _remoteInfo, _sessionID.Value);
-			//
-			// Create worker
-			//
-			_profileHost = new ServerSessionContext(_service, _mailboxCache);
-			ProfileRunner info = ProfileRunner.FromProfileInfo(_profileHost, _profileInfo);
-			if (!info.RunOnServerSide)
-				throw new Exception("This profile cannot be run on the server side. Please use RalviRio Client (UI or command line version) to run this profile.");
-			info.CheckExecutionTypeConsistency();
-			info.__ConnectionDebugLogExplicitlyEnabled = _writeConnectionDebugLog;
-			ManagedWorkerBase worker = info.CreateWorker();
-			if (!(worker is IWorkerReport))
-				throw new Exception("This profile cannot be run on the server side because of an internal error (worker does not implement IWorkerReport).");
-			worker.StatusTextChanged += WorkerStatusTextChanged;
-			worker.ProgressChanged += WorkerProgressChanged;
-			worker.Notification += WorkerNotification;
-			worker.Completed += WorkerCompleted;
-			worker.DebugLogOutput = _debugLogOutput;
-			worker.Start();
+			ManagedWorkerBase worker;
+			try
+			{
+				_service = ServiceDispatcher.Create(_serviceInProc, _remoteInfo, _sessionID.Value);
+				//
+				// Create worker
+				//
+				_profileHost = new ServerSessionContext(_service, _mailboxCache);
+				ProfileRunner info = ProfileRunner.FromProfileInfo(_profileHost, _profileInfo);
+				if (!info.RunOnServerSide)
+					throw new Exception("This profile cannot be run on the server side. Please use RalviRio Client (UI or command line version) to run this profile.");
+				info.CheckExecutionTypeConsistency();
+				info.__ConnectionDebugLogExplicitlyEnabled = _writeConnectionDebugLog;
+				worker = info.CreateWorker();
+				if (!(worker is IWorkerReport))
+					throw new Exception("This profile cannot be run on the server side because of an internal error (worker does not implement IWorkerReport).");
+				worker.StatusTextChanged += WorkerStatusTextChanged;
+				worker.ProgressChanged += WorkerProgressChanged;
+				worker.Notification += WorkerNotification;
+				worker.Completed += WorkerCompleted;
+				worker.DebugLogOutput = _debugLogOutput;
+				worker.Start();
+			}
+			catch
+			{
+				MSBinaryString sessionID = _sessionID.Value;
+				_sessionID = null;
+				_service = null;
+				_profileHost = null;
+				_serviceInProc.SessionLogoutUnchecked(sessionID);
+				throw;
+			}
 			_worker = worker;
 			_statusStartTime = _worker.StartTime;
 			_statusCompleteTime = _worker.CompleteTime;
