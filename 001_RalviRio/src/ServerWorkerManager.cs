@@ -281,15 +281,16 @@ internal sealed class ServerWorkerManager : IDisposable, IServerWorkerManager
 
 	public WorkerStatus GetWorkerStatus(RalviRio.Core.MSBinaryString id, long fromVersion, int millisecondsTimeout)
 	{
+		ServerWorker worker;
 		lock (_syncObj)
 		{
 			if (_evtDisposed.WaitOne(0))
 				throw new ObjectDisposedException("ServerWorkerManager");
-			var worker = _workers.Find(m => m.ID.Equals(id));
+			worker = _workers.Find(m => m.ID.Equals(id));
 			if (worker == null)
 				throw new Exception("Worker not found.");
-			return worker.GetStatus(fromVersion, millisecondsTimeout);
 		}
+		return worker.GetStatus(fromVersion, millisecondsTimeout);
 	}
 
 	public MSMemoryStream DownloadWorkerDebugLog(MSBinaryString id)
