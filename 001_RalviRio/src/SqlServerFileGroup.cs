@@ -322,7 +322,7 @@ internal sealed class SqlServerFileGroup : FileGroup2
          using (var cmd = _db.CreateCommand(tx))
          {
             cmd.CommandText = @"SET IDENTITY_INSERT SearchIndex ON; INSERT INTO SearchIndex (SearchIndexID, Name, Version)
-                            VALUES (@SearchIndexID, @Folder, @Version)";
+                            VALUES (@SearchIndexID, @Folder, @Version); SET IDENTITY_INSERT SearchIndex OFF";
 
             cmd.Parameters.AddWithValue("@SearchIndexID", searchIndexID.Value);
             cmd.Parameters.AddWithValue("@Folder", folder);
