@@ -283,7 +283,7 @@ public sealed class SqlServerFileGroupDatabase : IDisposable
 				while (rdr.Read())
 				{
 					var name = rdr[0].ToString();
-					if (name != "master" && name != "tempdb" && name != "msdb")
+					if (name != "master" && name != "tempdb" && name != "msdb" && name != "model")
 					{
 						result.Add(rdr[0].ToString());
 					}
