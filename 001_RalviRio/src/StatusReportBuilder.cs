@@ -110,6 +110,7 @@ internal sealed class StatusReportBuilder
         StringBuilder html = new StringBuilder();
         usedIcons.Clear();
         this.dateRangeLabel = dateRangeLabel;
+        callForActionPrefix = "";
         Dictionary<long, WorkerResultSummary> archivingResults;
         Dictionary<long, WorkerResultSummary> exportResults;
         long itemsArchived = CollectWorkerResults(workerResultList, timeZoneInfo, out archivingResults, out exportResults);
@@ -236,14 +237,7 @@ internal sealed class StatusReportBuilder
                     DateTime? completeDateTime = jobResult.CompleteDateTime;
                     DateTime lastExecutionEnd = jobResults[jobResult.JobID].LastExecutionEnd;
                     bool isNewer = completeDateTime.HasValue && completeDateTime.GetValueOrDefault() > lastExecutionEnd;
-                    if (jobResult.Result == ManagedWorkerResultType.Failed)
-                    {
-                        jobResults[jobResult.JobID].Failed++;
-                    }
-                    else
-                    {
-                        jobResults[jobResult.JobID].Successful++;
-                    }
+                    TallyResult(jobResults[jobResult.JobID], jobResult.Result);
                     if (isNewer)
                     {
                         jobResults[jobResult.JobID].State = WorkerResultToState(jobResult.Result);
@@ -258,14 +252,7 @@ internal sealed class StatusReportBuilder
                     summary.LastExecutionEnd = jobResult.CompleteDateTime.Value;
                     summary.LastExecutionStart = jobResult.StartDateTime;
                     summary.Name = jobResult.JobName;
-                    if (jobResult.Result == ManagedWorkerResultType.Failed)
-                    {
-                        summary.Failed = 1;
-                    }
-                    else
-                    {
-                        summary.Successful = 1;
-                    }
+                    TallyResult(summary, jobResult.Result);
                     jobResults.Add(jobResult.JobID, summary);
                 }
             }
