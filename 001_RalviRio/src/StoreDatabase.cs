@@ -273,7 +273,7 @@ internal sealed class SchemaUpgrader
 
 				using (var reader = cmd.ExecuteReader()) {
 					while (reader.Read()) {
-						var json = reader.GetString(1);
+						var json = reader.IsDBNull(1) ? null : reader.GetString(1);
 						if (json != null) {
 							profiles.Add((reader.GetInt32(0), RecoveryProperties.Deserialize(json)));
 						}
