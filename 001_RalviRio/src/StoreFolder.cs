@@ -155,7 +155,7 @@ internal sealed class StoreFolder : IImapFolder, IDisposable
         switch (patternString)
         {
             case "SUBJECT <0>": return new MessageSearchCriteria { Query = sp.Value as string, QuerySubject = true };
-            case "FROM <0>": return new MessageSearchCriteria { To = sp.Value as string };
+            case "FROM <0>": return new MessageSearchCriteria { From = sp.Value as string };
             case "TO <0>":
             case "CC <0>": return new MessageSearchCriteria { To = sp.Value as string };
             case "(OR TO <0> CC <0>)": return new MessageSearchCriteria { To = sp[0].Value as string };
