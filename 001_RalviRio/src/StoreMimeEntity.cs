@@ -144,6 +144,8 @@ internal sealed class StoreMimeEntity : IMimeEntity, IDisposable
                 return "quoted-printable";
             case TransferEncoding.SevenBit:
                 return "7bit";
+            case TransferEncoding.EightBit:
+                return "8bit";
             case TransferEncoding.Unknown:
             default:
                 return "7bit";
