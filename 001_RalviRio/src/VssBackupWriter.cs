@@ -292,7 +292,7 @@ internal sealed class VssBackupWriter : IDisposable
 			lock (_backupSessionLock)
 			{
 				if (_backupSession == null)
-					throw new InvalidOperationException("No backup session has been started.");
+					return;
 				_backupSession.BackupShutdown();
 				DisposeHelper.SafeDisposeAndNull(ref _backupSession);
 				WriteEventLogEntry(EventLogEntryType.Information, "The backup session has been shut down.");
