@@ -58,7 +58,7 @@ internal abstract class WindowsIFilterDocumentFilter : DocumentFilter
 				si.WorkingDirectory = wd;
 			}
 
-			Process ps = Process.Start(si);
+			using (Process ps = Process.Start(si))
 
 			// Uses the same 60-second limit as the PDF filter, after which the process is killed
 			// and null is returned.
