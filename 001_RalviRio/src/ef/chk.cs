@@ -303,12 +303,13 @@ namespace ef
 
             DebugLog.hbj( ctz.Get(284078) );
 
-            var rng = System.Security.Cryptography.RandomNumberGenerator.Create();
-
             // Produces 32 bytes from the cryptographic generator. Their Base64 form, 44 characters
             // long, is stored as the key property that the constructor later reads into wra.
             byte[] key = new byte[ 32 ];
-            rng.GetBytes( key );
+            using( var rng = System.Security.Cryptography.RandomNumberGenerator.Create() )
+            {
+                rng.GetBytes( key );
+            }
 
             var encryptionKey = Convert.ToBase64String( key );
 
