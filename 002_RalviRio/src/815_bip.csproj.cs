@@ -408,14 +408,15 @@ internal static class ClientCommands
 
             if (inputUncompressableBytes > 0)
             {
-                RandomNumberGenerator rng = RandomNumberGenerator.Create();
-
-                while (inputUncompressableBytes > 0)
+                using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
                 {
-                    rng.GetBytes(block);
-                    int cb = (int)Math.Min(inputUncompressableBytes, block.Length);
-                    inputStream.Write(block, 0, cb);
-                    inputUncompressableBytes -= cb;
+                    while (inputUncompressableBytes > 0)
+                    {
+                        rng.GetBytes(block);
+                        int cb = (int)Math.Min(inputUncompressableBytes, block.Length);
+                        inputStream.Write(block, 0, cb);
+                        inputUncompressableBytes -= cb;
+                    }
                 }
             }
 
