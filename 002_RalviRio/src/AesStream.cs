@@ -78,7 +78,7 @@ internal sealed class AesStream : Stream
 			}
 			catch
 			{
-				if (_aesStream.CanWrite)
+				if (_mode == CryptoStreamMode.Write)
 				{
 					throw;
 				}
