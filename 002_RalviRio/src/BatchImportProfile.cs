@@ -15,6 +15,7 @@ internal abstract class BatchImportWorkerBase : ProfileWorker, IWorkerReport, ID
 	private object _syncobj = new object();
 	private List<BatchImportTask> _tasks = new List<BatchImportTask>();
 	private int _nextTaskIndex;
+	private int _failedTaskCount;
 
 	public BatchImportWorkerBase(ImportProfileBase batchImportProfile)
 	{
@@ -59,6 +60,7 @@ internal abstract class BatchImportWorkerBase : ProfileWorker, IWorkerReport, ID
 			theadCount = Math.Min(_tasks.Count, batchImportProfile.MaxThreads);
 			totalWorkerCount = _tasks.Count;
 			_nextTaskIndex = 0;
+			_failedTaskCount = 0;
 		}
 
 		threads = new Thread[theadCount];
@@ -179,7 +181,18 @@ internal abstract class BatchImportWorkerBase : ProfileWorker, IWorkerReport, ID
 					task = _tasks[_nextTaskIndex];
 					++_nextTaskIndex;
 				}
-				task.Execute();
+				try
+				{
+					task.Execute();
+				}
+				catch (Exception ex)
+				{
+					Logger.Exception("BatchImportWorkerBase.ThreadStart", ex);
+					lock (_syncobj)
+					{
+						++_failedTaskCount;
+					}
+				}
 			}
 		}
 		catch (Exception ex)
@@ -202,6 +215,10 @@ internal abstract class BatchImportWorkerBase : ProfileWorker, IWorkerReport, ID
 			}
 			lock (_syncobj)
 			{
+				if (_failedTaskCount != 0)
+				{
+					return true;
+				}
 				foreach (var task in _tasks)
 				{
 					if (task.Result != null)
@@ -265,6 +282,7 @@ internal abstract class BatchImportWorkerBase : ProfileWorker, IWorkerReport, ID
 
 		lock (_syncobj)
 		{
+			failCount = _failedTaskCount;
 			foreach (var task in _tasks)
 			{
 				if (task.Result != null)
