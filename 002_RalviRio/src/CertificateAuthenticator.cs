@@ -76,7 +76,7 @@ internal sealed class CertificateAuthenticator : IImapAuthentication
                                 .WithCertificate(x509cert)
                                 .Build();
 
-                            Logger.Info("Requesting OAuth2 token: ApplicationID = " + credential.ApplicationId + ", TenantID = " + credential.TenantId + ", Certificate = " + credential.Certificate.Thumbprint + ".");
+                            Logger.Info("Requesting OAuth2 token: ApplicationID = " + credential.ApplicationId + ", TenantID = " + credential.TenantId + ", Certificate = " + x509cert.Thumbprint + ".");
                             authenticationResult = AsyncHelper.RunSyncContextFree(() => confidentialClientApplication.AcquireTokenForClient(new string[] { imapApiScope }).ExecuteAsync());
                         }
                     }
