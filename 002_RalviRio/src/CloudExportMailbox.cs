@@ -41,6 +41,11 @@ internal sealed class CloudExportMailbox : IMessageStore, IDisposable
     public void Dispose()
     {
         DisposeHelper.SafeDisposeAndNull(ref targetZip);
+        if (hashAlgorithm != null)
+        {
+            hashAlgorithm.Dispose();
+            hashAlgorithm = null;
+        }
     }
 
     public bool IsReady
