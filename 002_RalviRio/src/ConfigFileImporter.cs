@@ -19,7 +19,8 @@ internal static class ConfigFileImporter
 		serviceAccountEmailAddress = null;
 		certificateThumbprint = null;
 
-		var dialog = new System.Windows.Forms.OpenFileDialog();
+		using (var dialog = new System.Windows.Forms.OpenFileDialog())
+		{
 		dialog.Title = SR.GoogleApiConfigurationImportTitle;
 		dialog.Filter = $"{SR.GoogleApiConfigurationImportFileTypeJSON} (*.json)|*.json";
 		dialog.Multiselect = false;
@@ -50,6 +51,7 @@ internal static class ConfigFileImporter
 				return false;
 			}
 			return true;
+		}
 		}
 
 		return false;
