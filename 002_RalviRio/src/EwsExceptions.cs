@@ -121,7 +121,7 @@ internal sealed class ResponseException : MailboxException
 					responseCode = reader.ReadString();
 			}
 		}
-		return new ResponseException(responseClass, responseCode, messageText);
+		return new ResponseException(responseClass ?? string.Empty, responseCode ?? string.Empty, messageText ?? string.Empty);
 	}
 
 	public static void ThrowIfNoSuccess(XmlReader reader)
