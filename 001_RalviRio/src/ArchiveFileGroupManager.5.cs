@@ -64,7 +64,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 		if (telemetrySettings.Version != 5)
 			return;
 
-		if (DateTime.Now - telemetrySettings.LastRun < TimeSpan.FromDays(7))
+		if (DateTime.UtcNow - telemetrySettings.LastRun < TimeSpan.FromDays(7))
 			return;
 
 		try
