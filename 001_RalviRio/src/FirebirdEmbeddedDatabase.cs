@@ -103,6 +103,7 @@ internal sealed class FirebirdEmbeddedDatabase : IDisposable
 		}
 		catch
 		{
+			this.readOnlyTransactionPool?.Dispose();
 			this.Close();
 			throw;
 		}
@@ -1383,13 +1384,13 @@ SELECT IO.MON$PAGE_READS, IO.MON$PAGE_WRITES, IO.MON$PAGE_FETCHES, IO.MON$PAGE_M
 		public void Dispose()
 		{
 			IEnumerable<FirebirdTransaction> disposeThese;
+			TransactionPoolManager.Instance.Remove( this );
 			lock( syncObject )
 			{
 				if( this.disposed )
 				{
 					return;
 				}
-				TransactionPoolManager.Instance.Remove( this );
 				disposeThese = available.ToList();
 				available.Clear();
 				disposed = true;
