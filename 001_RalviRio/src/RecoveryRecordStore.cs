@@ -417,6 +417,7 @@ internal sealed class RecoveryRecordStore {
         using (var aes = Aes.Create()) {
             using (var file = files.Acquire(subPathFirst, RecoveryRecordFile.FileAccessMode.Read, true)) {
                 var tmpFile = subPathFirst + ".new";
+                FileOperations.DeleteFile(tmpFile);
                 using (RecoveryRecordFile newFile = files.Acquire(tmpFile, RecoveryRecordFile.FileAccessMode.Write)) {
                     foreach (var recoveryRecord in recoveryRecords) {
                         WriteEntry(newFile, recoveryRecord, aes);
