@@ -38,6 +38,16 @@ namespace RalviRio.Tests.Server
         }
 
         [Fact]
+        public void AMonthlyScheduleOnTheFifthWeekdaySkipsMonthsWithOnlyFour()
+        {
+            JobSchedule fifthFriday = Schedule(ScheduleKind.Monthly);
+            fifthFriday.DayOfMonth = 5;
+            fifthFriday.DayOfWeek = DayOfWeek.Friday;
+            fifthFriday.Time = new TimeSpan(8, 0, 0);
+            Assert.Equal(Utc(2027, 1, 29, 8), ScheduleCalculator.NextScheduledTimeUtc(fifthFriday, Utc(2026, 12, 1)));
+        }
+
+        [Fact]
         public void AOnceScheduleWithSecondsRunsOnceAndThenNoMore()
         {
             JobSchedule once = Schedule(ScheduleKind.Once);
