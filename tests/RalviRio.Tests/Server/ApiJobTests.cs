@@ -1,5 +1,10 @@
+extern alias server;
+
+using System;
+using System.Net;
 using RalviRio.Common.Types;
 using RalviRio.Common.WorkerFramework;
+using RalviRio.Core;
 using Xunit;
 
 namespace RalviRio.Tests.Server
@@ -24,6 +29,24 @@ namespace RalviRio.Tests.Server
                 Assert.True(controller.WaitForCompletion(60000));
                 Assert.True(job.LastResultType == ManagedWorkerResultType.Succeeded, controller.Worker.ApiResult);
                 Assert.Contains("\"machineName\"", controller.Worker.ApiResult);
+            }
+        }
+
+        /// <summary>A job cancelled while its API call returns nothing ends cancelled, as one whose call returns a result.</summary>
+        [Fact]
+        public void AJobCancelledWhileItsCallReturnsNothingEndsCancelled()
+        {
+            using (var server = new ServiceBehindLicenceCheck())
+            {
+                var remoteInfo = new server::RemoteClientInfo(new IPEndPoint(IPAddress.Loopback, 0));
+                string userName = "admin";
+                MSBinaryString sessionID = ((ServiceHost)server.Service).SessionLogin(remoteInfo, ref userName, "admin", "en-US", "en-US", "RalviRio.Tests",
+                    Environment.MachineName, LoginFlags.None, null, out _, out _).Value;
+                var worker = new ApiJobWorker(server.Service, sessionID, new Job { Name = "retry", Action = "RetryOpenStores", Owner = "admin", JobSchedule = new JobSchedule() });
+                // The worker reports its first progress on its own thread before it calls the API method.
+                worker.ProgressChanged += (sender, e) => worker.CancelAsync();
+
+                Assert.Equal(ManagedWorkerResultType.Cancelled, worker.StartAndWait().Type);
             }
         }
     }
