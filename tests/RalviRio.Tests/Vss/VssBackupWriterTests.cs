@@ -145,6 +145,20 @@ namespace RalviRio.Tests.Vss
         }
 
         [Fact]
+        public void ARequesterThatOnlyGathersMetadataReleasesTheWriterWithoutAFailure()
+        {
+            var store = new Store();
+            using (var writer = new VssBackupWriter(store.Host, Guid.NewGuid(), "RalviRio Server", 60000, false))
+            {
+                writer.Start();
+                var requester = new VssBackupRequester();
+                Assert.True(requester.GatherWriterMetadata());
+                requester.Dispose();
+                Assert.Empty(requester.Failures);
+            }
+        }
+
+        [Fact]
         public void AFailureInACallbackReachesExceptionOccurred()
         {
             var store = new Store { FileListFailure = new IOException("The store's files can't be listed.") };
