@@ -333,7 +333,7 @@ namespace VssBackup
 				{
 					if (this._dataStoreDatabase == null)
 					{
-						throw new InvalidOperationException("WriterShutdown event was raised, but there was no prior PrepareForBackup event.");
+						return;
 					}
 					this._dataStoreDatabase.vssWriter_BackupShutdown();
 					DisposeHelper.RemoveAndDispose(ref this._dataStoreDatabase);
