@@ -100,6 +100,9 @@ namespace ImapServer {
 				}
 
 				var braceIndex = line.LastIndexOf('{');
+				if(braceIndex < 0) {
+					throw new SessionException(ErrorCode.ProtocolError, string.Intern("Server sent message with invalid literal length."));
+				}
 				var lengthText = line.Substring(braceIndex + 1, line.Length - braceIndex - 2);
 
 				line = line.Substring(0, braceIndex) + string.Intern(" \\{") + literals.Count + string.Intern("}");
