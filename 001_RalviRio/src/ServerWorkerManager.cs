@@ -184,18 +184,26 @@ internal sealed class ServerWorkerManager : IDisposable, IServerWorkerManager
 											//
 											var remoteInfo = new RemoteClientInfo(new IPEndPoint(IPAddress.Loopback, 0));
 											var worker = new ServerWorker(this, _serviceInProc, _mailboxCache, remoteInfo, MSEnv.AppVersion, profileInfo.Owner, ClientType.ZaldeLio, System.Environment.MachineName, profileInfo, false, false);
-											worker.Start();
+											try
+											{
+												worker.Start();
+											}
+											catch
+											{
+												worker.Dispose();
+												throw;
+											}
+											_workers.Add(worker);
 											//
 											// Remove terminated workers
 											//
-											foreach (var oldWorker in _workers.FindAll(m => (m.ProfileInfo.ProfileID == profileInfo.ProfileID)).ToArray())
+											foreach (var oldWorker in _workers.FindAll(m => (m != worker) && (m.ProfileInfo.ProfileID == profileInfo.ProfileID)).ToArray())
 											{
 												if ((oldWorker.ProfileInfo.ServerSideExecution != null) && ProfileExecutionSettings.Deserialize(oldWorker.ProfileInfo.ServerSideExecution).Automatic && (oldWorker.GetStatus().StatusType == WorkerStatusType.Completed))
 												{
 													InternalRemoveWorker(oldWorker);
 												}
 											}
-											_workers.Add(worker);
 										}
 									}
 								}
@@ -237,7 +245,15 @@ internal sealed class ServerWorkerManager : IDisposable, IServerWorkerManager
 			if (ProfileExecutionSettings.Deserialize(profileInfo.ServerSideExecution).Automatic)
 				throw new Exception("Profile is scheduled for automatic execution.");
 			var worker = new ServerWorker(this, _serviceInProc, _mailboxCache, remoteInfo, clientVersion, userName, userAgent, machineName, profileInfo, debugLogEnabled, writeConnectionDebugLog);
-			worker.Start();
+			try
+			{
+				worker.Start();
+			}
+			catch
+			{
+				worker.Dispose();
+				throw;
+			}
 			_workers.Add(worker);
 			return worker.ID;
 		}
@@ -261,7 +277,15 @@ internal sealed class ServerWorkerManager : IDisposable, IServerWorkerManager
 				ServerSideExecution = ProfileExecutionSettings.CreateManual().Serialize()
 			};
 			var worker = new ServerWorker(this, _serviceInProc, _mailboxCache, remoteInfo, clientVersion, userName, userAgent, machineName, profileInfo, debugLogEnabled, writeConnectionDebugLog);
-			worker.Start();
+			try
+			{
+				worker.Start();
+			}
+			catch
+			{
+				worker.Dispose();
+				throw;
+			}
 			_workers.Add(worker);
 			return worker.ID;
 		}
