@@ -74,29 +74,39 @@ internal sealed class JobController: IDisposable
 				throw new ServerAccessDeniedException();
 			}
 
-			if (logStart)
+			try
 			{
-				_serviceInProc.JobLogStarted(Job, StartTime);
+				if (logStart)
+				{
+					_serviceInProc.JobLogStarted(Job, StartTime);
+				}
+
+				Worker = new ApiJobWorker(_serviceInProc, _sessionID.Value, Job);
+				Worker.StatusTextChanged += WorkerStatusTextChanged;
+				Worker.ProgressChanged += WorkerProgressChanged;
+				Worker.Notification += WorkerNotification;
+				Worker.Completed += WorkerCompleted;
+				Worker.DebugLogOutput = _debugLogOutput;
+
+				_status = new JobStatus
+				{
+					Job = Job,
+					ProgressPercentage = 0,
+					StartDateTimeUtc = StartTime,
+					CompletedDateTimeUtc = null,
+					IsRunning = true,
+					IsCancellationPending = false
+				};
+
+				Worker.Start();
 			}
-
-			Worker = new ApiJobWorker(_serviceInProc, _sessionID.Value, Job);
-			Worker.StatusTextChanged += WorkerStatusTextChanged;
-			Worker.ProgressChanged += WorkerProgressChanged;
-			Worker.Notification += WorkerNotification;
-			Worker.Completed += WorkerCompleted;
-			Worker.DebugLogOutput = _debugLogOutput;
-
-			_status = new JobStatus
+			catch
 			{
-				Job = Job,
-				ProgressPercentage = 0,
-				StartDateTimeUtc = StartTime,
-				CompletedDateTimeUtc = null,
-				IsRunning = true,
-				IsCancellationPending = false
-			};
-
-			Worker.Start();
+				MSBinaryString sessionID = _sessionID.Value;
+				_sessionID = null;
+				_serviceInProc.SessionLogoutUnchecked(sessionID);
+				throw;
+			}
 		}
 	}
 
