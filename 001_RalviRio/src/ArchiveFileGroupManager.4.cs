@@ -48,7 +48,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
                     {
                         while (reader.Read())
                         {
-                            string serialized = reader.GetString(1);
+                            string serialized = reader.IsDBNull(1) ? null : reader.GetString(1);
                             if (serialized != null)
                             {
                                 items.Add((reader.GetInt32(0), RecoveryProperties.Deserialize(serialized)));
