@@ -97,6 +97,7 @@ namespace RalviRio.Tests.ServerMail
 						var structures = inbox.Fetch(new[] { single, multi }, MessageSummaryItems.BodyStructure | MessageSummaryItems.UniqueId);
 						var text = (BodyPartText)structures.Single(s => s.UniqueId == single).Body;
 						Assert.Equal(("text/plain", "utf-8"), (text.ContentType.MimeType, text.ContentType.Charset));
+						Assert.Equal("8bit", text.ContentTransferEncoding, StringComparer.OrdinalIgnoreCase);
 						var mixed = (BodyPartMultipart)structures.Single(s => s.UniqueId == multi).Body;
 						Assert.Equal(new[] { "text/plain", "application/octet-stream" }, mixed.BodyParts.Select(p => p.ContentType.MimeType));
 						Assert.Equal("AAECAwQFBgcICQ==", Text(inbox.GetStream(multi, "2")));
