@@ -227,12 +227,10 @@ namespace RalviRio.FileGroups.Firebird
                             // insert/get folderID
                             string topFolder = FolderUtil.FolderNamesFromFolder(recoveryRecord.Folder)[0];
                             indexPaths.Add(topFolder);
-                            if (!folderIds.TryGetValue(recoveryRecord.Folder, out long folderID))
+                            bool newFolder = !folderIds.TryGetValue(recoveryRecord.Folder, out long folderID);
+                            if (newFolder)
                             {
                                 folderID = this.InsertFolder(pooled, recoveryRecord.Folder);
-                                // The cache is updated only after InsertFolder returns, so a
-                                // failed folder insert leaves no ID cached.
-                                folderIds.Add(recoveryRecord.Folder, folderID);
                             }
 
                             this.InsertIntoMessagesTable(pooled, recoveryRecord, folderID);
@@ -241,6 +239,12 @@ namespace RalviRio.FileGroups.Firebird
                             maxMid = Math.Max(maxMid, recoveryRecord.Mid);
 
                             pooled.Commit();
+                            // The cache is updated only after the Commit, so a folder row rolled
+                            // back with a failed record leaves no ID cached.
+                            if (newFolder)
+                            {
+                                folderIds.Add(recoveryRecord.Folder, folderID);
+                            }
                         }
 
                         // Only records whose commit returned without exception are counted.
@@ -440,8 +444,8 @@ namespace RalviRio.FileGroups.Firebird
                             continue;
                         }
 
-                        // only index files for existing top folders were processed, others are ignored
-                        if (topFolders.Contains(folderPath))
+                        // only the first index file of each existing top folder is processed, others are ignored
+                        if (unrecovableFiles.Contains(folderPath))
                         {
                             // Entries for existing files get HIDDEN from force; the entries
                             // created further down always pass true.
