@@ -27,12 +27,12 @@ sealed class ResultCacheEntry : IDisposable
 			Touch();
 			if (value != _sortCriteria)
 			{
-				_sortCriteria = value;
 				_stream.Seek(0L, SeekOrigin.Begin);
 				SearchResultList obj = SearchResultList.Deserialize(new BinaryReader(_stream), null, null);
-				Comparison<SearchResultItem> searchResultComparison = SortCriteriaValidator.GetSearchResultComparison(_sortCriteria);
+				Comparison<SearchResultItem> searchResultComparison = SortCriteriaValidator.GetSearchResultComparison(value);
 				obj.Sort(searchResultComparison);
 				SaveDataToFile(obj);
+				_sortCriteria = value;
 			}
 		}
 	}
@@ -84,10 +84,19 @@ sealed class ResultCacheEntry : IDisposable
 		}
 		string tempFileName = MSTemp.GetTempFileName();
 		string path = $"{tempFileName}.dat";
-		_stream = new FileStream(path, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, FileOptions.DeleteOnClose);
-		data.Serialize(new BinaryWriter(_stream));
-		_stream.Flush();
-		_stream.Seek(0L, SeekOrigin.Begin);
+		Stream newStream = new FileStream(path, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, FileOptions.DeleteOnClose);
+		try
+		{
+			data.Serialize(new BinaryWriter(newStream));
+			newStream.Flush();
+			newStream.Seek(0L, SeekOrigin.Begin);
+		}
+		catch
+		{
+			newStream.Dispose();
+			throw;
+		}
+		_stream = newStream;
 		if (obj != null)
 		{
 			obj.Close();
