@@ -249,16 +249,18 @@ public sealed class KeyManager
 
       System.Security.Cryptography.ICryptoTransform crypt;
 
-      var aes = System.Security.Cryptography.Aes.Create();
-      aes.Key = key;
-      aes.IV = iv;
-      if (mode == System.Security.Cryptography.CryptoStreamMode.Write)
+      using (var aes = System.Security.Cryptography.Aes.Create())
       {
-        crypt = aes.CreateEncryptor();
-      }
-      else
-      {
-        crypt = aes.CreateDecryptor();
+        aes.Key = key;
+        aes.IV = iv;
+        if (mode == System.Security.Cryptography.CryptoStreamMode.Write)
+        {
+          crypt = aes.CreateEncryptor();
+        }
+        else
+        {
+          crypt = aes.CreateDecryptor();
+        }
       }
 
       return new System.Security.Cryptography.CryptoStream(stream, crypt, mode);
