@@ -417,11 +417,11 @@ namespace RalviRio.FileGroups.Firebird
                         try
                         {
                             // Both continue branches jump past the currentIndex update below, so
-                            // files read as non-index don't raise the counter; files with another
-                            // identity raise it before they continue.
+                            // they raise the counter before they continue.
                             if (!IndexFile.Read(filePath, out string openedIdentity, out folderPath))
                             {
                                 // file empty (no ralvirio index) or wrong type (no index style), checking identities doesn't make sense here
+                                currentIndex = Math.Max(currentIndex, indexID);
                                 continue;
                             }
                             else if (openedIdentity != this.identity)
