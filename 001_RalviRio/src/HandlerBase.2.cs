@@ -57,7 +57,7 @@ abstract class HandlerBase : IRequestHandler {
 		WebDateFormats["dd-MM-yy"] = "dd-mm-yy";
 		WebDateFormats["yy.MM.dd"] = "yy-mm-dd";
 		WebDateFormats["d/MM/yyyy"] = "dd/mm/yyyy";
-		WebDateFormats["MM.dd.yyyy"] = "mm/dd/yyyy";
+		WebDateFormats["MM.dd.yyyy"] = "mm.dd.yyyy";
 		WebDateFormats["d.M.yyyy."] = "dd.mm.yyyy.";
 		WebDateFormats["yyyy-M-d"] = "yyyy-mm-dd";
 	}
