@@ -489,12 +489,12 @@ namespace RalviRio.RestApi.Managers
         /// </summary>
         private void KeepAlive(SessionInformation session)
         {
-            var instance = this.serviceClientProvider.GetServiceClientInfo(session.InstanceId);
-            var amsProxy = new RalviRioServiceClient(serviceClientProvider.GetRpcContractManager(instance.InstanceID), instance.InstanceID, proxyLocalEndPoint, session.SessionId);
             try
             {
                 // Refresh session to prevent automatic logout of session.
                 session.UpdateKeepAliveDate();
+                var instance = this.serviceClientProvider.GetServiceClientInfo(session.InstanceId);
+                var amsProxy = new RalviRioServiceClient(serviceClientProvider.GetRpcContractManager(instance.InstanceID), instance.InstanceID, proxyLocalEndPoint, session.SessionId);
                 // The due date moves forward before the ping, so a failed ping is not retried
                 // until the next minute.
                 amsProxy.Proxy.Ping();
