@@ -276,7 +276,7 @@ internal sealed class CloudInstanceClientManager : TokenManagerBase, IClientRegi
 
         if (accessTokenCache.Contains(token.Value))
         {
-            var sessionInformation = GetSessionInformation();
+            var sessionInformation = (SessionInformation)accessTokenCache[token.Value];
             var transientAccessInformation = CreateTokenInformation(tokenIssuer.CreateTransientToken(), tokenLifetime);
 
             using (xLock.Acquire(true, xLockTimeout, false, false, nameof(CreateTransientToken)))
