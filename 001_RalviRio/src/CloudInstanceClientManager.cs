@@ -204,7 +204,7 @@ internal sealed class CloudInstanceClientManager : TokenManagerBase, IClientRegi
                 UpdateCallback = CacheEntryUpdateCallback
             });
 
-            sessionsToKeepAliveList.Add(sessionInformation.SessionId, sessionInformation);
+            sessionsToKeepAliveList[sessionInformation.SessionId] = sessionInformation;
 
             return tokenInformation;
         }
