@@ -443,12 +443,15 @@ internal sealed class CloudInstanceClientManager : TokenManagerBase, IServerHand
 
 	private void KeepAliveTimerCallBack(object state)
 	{
-		if (keepAliveTimerCallBackRunning)
+		lock (keepAliveTimer)
 		{
-			return;
-		}
+			if (keepAliveTimerCallBackRunning)
+			{
+				return;
+			}
 
-		keepAliveTimerCallBackRunning = true;
+			keepAliveTimerCallBackRunning = true;
+		}
 
 		try
 		{
@@ -478,7 +481,10 @@ internal sealed class CloudInstanceClientManager : TokenManagerBase, IServerHand
 		}
 		finally
 		{
-			keepAliveTimerCallBackRunning = false;
+			lock (keepAliveTimer)
+			{
+				keepAliveTimerCallBackRunning = false;
+			}
 		}
 	}
 
