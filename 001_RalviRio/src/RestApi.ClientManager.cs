@@ -189,7 +189,7 @@ internal sealed class CloudInstanceClientManager : TokenManagerBase, IServerHand
 
 			if (addToKeepAlive)
 			{
-				sessionsToKeepAliveList.Add(sessionInformation.SessionId, sessionInformation);
+				sessionsToKeepAliveList[sessionInformation.SessionId] = sessionInformation;
 			}
 
 			return tokenInformation;
@@ -217,7 +217,7 @@ internal sealed class CloudInstanceClientManager : TokenManagerBase, IServerHand
 			// running on the Server Device (via a KeepAlive message)
 			using (xLock.Acquire(true, xLockTimeoutMs, processInputQueue: false, logRepeat: false, stackInformation: nameof(UnlockSessionWithMFACode)))
 			{
-				sessionsToKeepAliveList.Add(sessionInformation.SessionId, sessionInformation);
+				sessionsToKeepAliveList[sessionInformation.SessionId] = sessionInformation;
 			}
 		}
 
