@@ -28,7 +28,7 @@ namespace RalviRio.RestApi.Mapping.MappingProfiles
         /// Builds the one map for this profile through the static Mapper, as a chain of ForMember
         /// calls.
         /// </summary>
-        protected internal override void Configure()
+        protected override void Configure()
         {
             Mapper.CreateMap<RalviRio.RestApi.Models.MessageSearchCriteria, RalviRio.Common.Types.MessageSearchCriteria>()
               .ForMember(obj => obj.From, config => { config.MapFrom(m => m.From); })
