@@ -22,7 +22,7 @@ namespace RalviRio.RestApi.Mapping.MappingProfiles
 
 		#region Overrides of Profile
 
-		protected internal override void Configure()
+		protected override void Configure()
 		{
 			Mapper.CreateMap<IMailAddress, MailAddress>()
 				.ForMember(r => r.DisplayName, cfg => cfg.MapFrom(i => i.DisplayName))
