@@ -33,7 +33,7 @@ namespace RalviRio.RestApi.Mapping.MappingProfiles
 
 		public override string ProfileName => az.ctz.Get(308525);
 
-		protected internal override void Configure()
+		protected override void Configure()
 		{
 			Mapper.CreateMap<FolderTreeNode, Folder>().ForMember((Folder c) => c.ChildFolders, delegate(IMemberConfigurationExpression<FolderTreeNode> c) {
 				c.Condition((FolderTreeNode s) => s.HasChildFolders && s.ChildFoldersAvailable);
