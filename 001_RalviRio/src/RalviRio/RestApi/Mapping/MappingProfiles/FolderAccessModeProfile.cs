@@ -14,7 +14,7 @@ namespace RalviRio.RestApi.Mapping.MappingProfiles
 			}
 		}
 
-		protected internal override void Configure()
+		protected override void Configure()
 		{
 			Mapper.CreateMap<RalviRio.Common.Types.FolderAccess, RalviRio.RestApi.Models.FolderAccessMode>().ConvertUsing(delegate(RalviRio.Common.Types.FolderAccess a)
 			{
