@@ -22,7 +22,7 @@ namespace RalviRio.RestApi.Mapping.MappingProfiles
 		/// Configure only registers the two maps; the converters run later, whenever Mapper maps a
 		/// value of one of these enum types.
 		/// </summary>
-		protected internal override void Configure()
+		protected override void Configure()
 		{
 			// In the inbound direction every outward member has an internal counterpart of the
 			// same name, for example LastWeek maps to LastWeek.
