@@ -23,5 +23,16 @@ namespace RalviRio.Tests.Storage
 
             Assert.Equal(criteria.SerializeAsString(), back.SerializeAsString());
         }
+
+        [Fact]
+        public void ASizeRangeFromKilobytesToMegabytesKeepsItsMinimum()
+        {
+            var criteria = new MessageSearchCriteria { SizeMin = 512 * 1024, SizeMax = 5 * 1024 * 1024 };
+
+            MessageSearchCriteria back = QueryStringMapper.FromQueryString(QueryStringMapper.ToQueryString(criteria));
+
+            Assert.Equal(512 * 1024, back.SizeMin);
+            Assert.Equal(5 * 1024 * 1024, back.SizeMax);
+        }
     }
 }
