@@ -19,12 +19,35 @@ namespace RalviRio.Tests.ServerMail
 			{
 				LastFPath = fpath;
 				LastVPath = vpath;
+				if (fpath.Length > 0 && fpath[0] == "fail")
+					return new FailingHandler();
 				return fpath.Length > 0 && fpath[0] == "go" ? new RedirectHandler("/app/") : null;
 			}
 
 			public AuthenticationSchemes SelectAuthenticationScheme(string[] fpath)
 			{
 				return AuthenticationSchemes.Anonymous;
+			}
+		}
+
+		private sealed class FailingHandler : IHttpRequestProcessor
+		{
+			public void ProcessRequest(HttpRequestContext context)
+			{
+				throw new InvalidOperationException("the handler failed");
+			}
+		}
+
+		[Fact]
+		public void AHandlerThatFailsGetsAServerErrorAnswer()
+		{
+			int port = TestHttp.FreePort();
+			string root = "http://localhost:" + port + "/";
+			new HttpPrefixListener(new[] { root }, new Selector()).Start();
+
+			using (HttpWebResponse response = TestHttp.Get(root + "fail/a"))
+			{
+				Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
 			}
 		}
 
