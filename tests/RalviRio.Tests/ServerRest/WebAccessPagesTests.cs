@@ -130,6 +130,32 @@ namespace RalviRio.Tests.ServerRest
 			}
 		}
 
+		/// <summary>
+		/// A user whose formatting culture (es-PA, month/day/year with slashes) differs from the UI culture gets the
+		/// formatting culture and its date format in the page's web vars.
+		/// </summary>
+		[Fact]
+		public void ThePageGivesTheFormattingCultureAndItsDateFormat()
+		{
+			WebResources.Initialize(new WebBranding2());
+			using (var behindCheck = new ServiceBehindLicenceCheck())
+			{
+				int port = TestHttp.FreePort();
+				ServiceClient2 client = new ServiceAdapter(behindCheck.Service);
+				new HttpPrefixListener(new[] { "http://localhost:" + port + "/" }, new LicensedRequests(client)).Start();
+				string root = "http://localhost:" + port + "/a/" + client.WebVersion + "/";
+				var cookie = new CookieContainer();
+				Send(root + "login/", cookie, "u=admin&p=admin").Close();
+				cookie.Add(new Cookie(HandlerBase.CookieUICulture, "en", "/", "localhost"));
+				cookie.Add(new Cookie(HandlerBase.CookieCulture, "es-PA", "/", "localhost"));
+
+				string page = Page(Send(root + "search/", cookie, null));
+				Assert.Contains("msweb_culture = \"es-pa\";", page);
+				Assert.Contains("msweb_uiculture = \"en\";", page);
+				Assert.Contains("msweb_dateFormat = \"mm/dd/yyyy\";", page);
+			}
+		}
+
 		[Fact]
 		public void TheAdministratorSignsInAndUsesTheRestHandlerAndTheFolderTree()
 		{
