@@ -320,7 +320,7 @@ namespace SettingsHandlers
       CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
       StringBuilder sb = new StringBuilder();
 
-      string culture = uiCulture.Name.ToLowerInvariant();
+      string culture = ci.Name.ToLowerInvariant();
       string uiCulturen = uiCulture.Name.ToLowerInvariant();
 
       sb.AppendLine("{ \"CultureName\": \"" + HtmlEncoder.JsonEncode(culture) + "\",");
