@@ -187,7 +187,7 @@ namespace App.Http
 			using (var stream = ReadBodyStream())
 			{
 				string s = new StreamReader(stream, true).ReadToEnd();
-				return HttpUtility.ParseQueryString(s, Encoding.UTF8);
+				return HttpUtility.ParseQueryString(s, encoding);
 			}
 		}
 
@@ -296,7 +296,7 @@ namespace App.Http
 				{
 					string cookieValue = cookie.Name + "=" + cookie.Value;
 					if (cookie.Expires != DateTime.MinValue)
-						cookieValue += "; expires=" + cookie.Expires.ToString("r");
+						cookieValue += "; expires=" + cookie.Expires.ToUniversalTime().ToString("r");
 					cookieValue += "; path=/";
 					// ReSharper disable once PossibleNullReferenceException
 					response.Headers.Add("Set-Cookie", cookieValue);
