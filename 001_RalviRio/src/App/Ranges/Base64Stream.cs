@@ -409,8 +409,8 @@ namespace App.Ranges
           // Append rest
           System.Array.Copy(werte, breakPos, tmp, breakPos + m_EOL.Length, werte.Length-breakPos);
 
-          // Fresh reduced line
-          m_lineCount = 0;
+          // Fresh line holding the characters carried over the break
+          m_lineCount = werte.Length - breakPos;
           // Switch to stuffed array
           werte = tmp;
         }
