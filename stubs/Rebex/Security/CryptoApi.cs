@@ -47,6 +47,7 @@ namespace Rebex.Security.Cryptography
 	{
 		private const int PROV_GOST_2001_DH = 75;
 		private static IntPtr _gostProvider;
+		private static readonly object _gostProviderLock = new object();
 
 		[DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
 		private static extern int CryptAcquireContext(out IntPtr hProv, string pszContainer, string pszProvider, int dwProvType, uint dwFlags);
@@ -54,14 +55,17 @@ namespace Rebex.Security.Cryptography
 		/// <summary>The GOST R 34.10-2001 provider (a verify-only context), acquired once.</summary>
 		public static IntPtr GetGostProvider()
 		{
-			if (_gostProvider == IntPtr.Zero)
+			lock (_gostProviderLock)
 			{
-				IntPtr provider;
-				if (CryptAcquireContext(out provider, null, null, PROV_GOST_2001_DH, clsCryptoHelper.CRYPT_VERIFYCONTEXT) == 0)
-					throw new CryptographicException(string.Format("Unable to acquire GOST CSP (0x{0:X8}).", Marshal.GetLastWin32Error()));
-				_gostProvider = provider;
+				if (_gostProvider == IntPtr.Zero)
+				{
+					IntPtr provider;
+					if (CryptAcquireContext(out provider, null, null, PROV_GOST_2001_DH, clsCryptoHelper.CRYPT_VERIFYCONTEXT) == 0)
+						throw new CryptographicException(string.Format("Unable to acquire GOST CSP (0x{0:X8}).", Marshal.GetLastWin32Error()));
+					_gostProvider = provider;
+				}
+				return _gostProvider;
 			}
-			return _gostProvider;
 		}
 	}
 
