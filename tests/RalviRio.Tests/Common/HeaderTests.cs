@@ -20,5 +20,16 @@ namespace RalviRio.Tests.Common
             Assert.Equal("pehash*" + noId.NormalizedHeaderHash, noId.NormalizedMessageID);
             Assert.Equal(40, noId.NormalizedHeaderHash.Length);
         }
+
+        [Fact]
+        public void SettingAFieldWithABlankLineKeepsItsLinesTogether()
+        {
+            Header header = Header.Parse("Subject: old\r\nTo: bob@example.org\r\n\r\n");
+
+            header["Subject"] = "first\r\n\r\nsecond";
+
+            Assert.Equal("first \tsecond", header["Subject"]);
+            Assert.Equal("bob@example.org", header["To"]);
+        }
     }
 }
