@@ -52,6 +52,38 @@ namespace RalviRio.Tests.Rebex
 		}
 
 		[Fact]
+		public void BodyTextIsTheFirstPlainTextPart()
+		{
+			string folder = "RR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			// as a mailing list sends it: the original message wrapped, its footer appended as a text part
+			string raw = "From: alice@example.org\r\nTo: list@example.org\r\nSubject: Notes\r\nMIME-Version: 1.0\r\n" +
+				"Content-Type: multipart/mixed; boundary=\"outer\"\r\n\r\n" +
+				"--outer\r\nContent-Type: multipart/mixed; boundary=\"inner\"\r\n\r\n" +
+				"--inner\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\nThe message itself.\r\n" +
+				"--inner--\r\n" +
+				"--outer\r\nContent-Type: text/plain; charset=us-ascii\r\nContent-Disposition: inline\r\n\r\nList footer.\r\n" +
+				"--outer--\r\n";
+			using (Imap imap = TestDovecot.ConnectImap())
+			{
+				imap.CreateFolder(folder);
+				try
+				{
+					imap.StoreMessage(folder, new MemoryStream(Encoding.ASCII.GetBytes(raw)));
+					imap.SelectFolder(folder);
+
+					ImapMessageCollection list = imap.GetMessageList(ImapListFields.Body);
+					Assert.Single(list);
+					Assert.Contains("The message itself.", list[0].BodyText);
+				}
+				finally
+				{
+					imap.SelectFolder("INBOX");
+					imap.DeleteFolder(folder);
+				}
+			}
+		}
+
+		[Fact]
 		public void PurgingTheLastMessageLeavesAnEmptyFolder()
 		{
 			string folder = "RR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
