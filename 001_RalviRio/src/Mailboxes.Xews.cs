@@ -127,7 +127,7 @@ internal sealed class EwsResponseException : EwsException
             throw new InvalidOperationException("reader.NodeType != XmlNodeType.Element");
 
         string responseElem = reader.Name;
-        string responseClass = reader.GetAttribute("ResponseClass");
+        string responseClass = reader.GetAttribute("ResponseClass") ?? string.Empty;
         string responseMessageText = string.Empty;
         string responseCode = string.Empty;
         while (reader.Read())
