@@ -55,7 +55,7 @@ internal sealed class OAuthSmtpAuthenticator : ISmtpLoginHandler
 							{
 								'/'
 							}) + "/" + credential.TenantId, true).WithTenantId(credential.TenantId).WithCertificate(certificateOriginal).Build();
-							Logger.Info("Requesting OAuth2 token: ApplicationID = " + credential.ApplicationId + ", TenantID = " + credential.TenantId + ", Certificate = " + credential.Certificate.Thumbprint + ".");
+							Logger.Info("Requesting OAuth2 token: ApplicationID = " + credential.ApplicationId + ", TenantID = " + credential.TenantId + ", Certificate = " + certificate.Thumbprint + ".");
 							authenticationResult = AsyncHelper.RunSyncContextFree(clientApplication.AcquireTokenForClient(smtpApiScopes).ExecuteAsync());
 						}
 					}
