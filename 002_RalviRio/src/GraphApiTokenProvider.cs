@@ -165,7 +165,7 @@ internal sealed class GraphApiTokenProvider : IGraphAuthentication
                                                                                           .WithCertificate(cert)
                                                                                           .Build();
 
-                            Logger.Info("Requesting OAuth2 token: ApplicationID = " + this.credential.ApplicationId + ", TenantID = " + this.credential.TenantId + ", Certificate = " + this.credential.Certificate.Thumbprint + ".");
+                            Logger.Info("Requesting OAuth2 token: ApplicationID = " + this.credential.ApplicationId + ", TenantID = " + this.credential.TenantId + ", Certificate = " + cert.Thumbprint + ".");
 
                             this.authenticationResult = AsyncHelper.RunSyncContextFree(app.AcquireTokenForClient(new string[] { this.GraphApiScope }).ExecuteAsync());
                         }
