@@ -123,7 +123,7 @@ internal sealed class TokenEwsAuthenticator : IEwsAuthenticationHandler
                                                                                           .WithCertificate(cert)
                                                                                           .Build();
 
-                            Logger.Info("Requesting OAuth2 token: ApplicationID = " + this.credential.ApplicationId + ", TenantID = " + this.credential.TenantId + ", Certificate = " + this.credential.Certificate.Thumbprint + ".");
+                            Logger.Info("Requesting OAuth2 token: ApplicationID = " + this.credential.ApplicationId + ", TenantID = " + this.credential.TenantId + ", Certificate = " + cert.Thumbprint + ".");
 
                             this.authenticationResult = AsyncHelper.RunSyncContextFree(app.AcquireTokenForClient(new string[] { this.ewsApiScope }).ExecuteAsync());
                         }
