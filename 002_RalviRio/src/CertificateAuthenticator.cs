@@ -93,7 +93,9 @@ internal sealed class CertificateAuthenticator : IImapAuthentication
                     throw new Exception(SR.ExchangeOnlineOAuthTokenRequestFailed(x.Message), x);
                 }
                 authenticationResult = null;
-                Thread.Sleep(500 + Rnd.Next(1000));
+                int jitter;
+                lock (LockObject) { jitter = Rnd.Next(1000); }
+                Thread.Sleep(500 + jitter);
                 continue;
             }
         }
