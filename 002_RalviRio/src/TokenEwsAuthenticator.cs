@@ -139,7 +139,9 @@ internal sealed class TokenEwsAuthenticator : IEwsAuthenticationHandler
                     throw new Exception(SR.ExchangeOnlineOAuthTokenRequestFailed(ex.Message), ex);
                 }
                 this.authenticationResult = null;
-                Thread.Sleep(500 + Rnd.Next(1000));
+                int jitter;
+                lock (LockObject) { jitter = Rnd.Next(1000); }
+                Thread.Sleep(500 + jitter);
                 continue;
             }
             break;
