@@ -27,6 +27,7 @@ abstract class Microsoft365ExportProfileBase : ExportProfile, IConnectionSetting
         set
         {
             this["credentialId"] = value == null ? null : value.Value.ToString();
+            ewsAuthentication = null;
         }
     }
 
