@@ -47,6 +47,7 @@ abstract class Microsoft365ImportProfileBase : ImportProfile2, IEwsMailboxSettin
         set
         {
             this["credentialId"] = value == null ? null : value.Value.ToString();
+            ewsAuthentication = null;
         }
     }
 
