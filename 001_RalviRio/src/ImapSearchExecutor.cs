@@ -240,7 +240,7 @@ internal sealed class ImapSearchExecutor
             case "SENTSINCE":
                 {
                     DateTime? date = GetDate(index);
-                    return date != null && date > (DateTime)value;
+                    return date != null && date.Value.Date >= (DateTime)value;
                 }
 
             case "SINCE":
