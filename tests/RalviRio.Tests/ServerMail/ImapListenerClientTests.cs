@@ -30,6 +30,7 @@ namespace RalviRio.Tests.ServerMail
 		const string Multi = "From: ann@example.org\r\nSubject: Multi report\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n" +
 			"--b1\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\nSee the attachment.\r\n--b1\r\nContent-Type: application/octet-stream; name=\"a.bin\"\r\n" +
 			"Content-Transfer-Encoding: base64\r\n\r\nAAECAwQFBgcICQ==\r\n--b1--\r\n";
+		const string Dated = "From: ann@example.org\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\nSubject: Dated note\r\n\r\nSent on the first.\r\n";
 
 		static string Text(Stream stream) => Encoding.UTF8.GetString(((MemoryStream)stream).ToArray());
 
@@ -58,6 +59,10 @@ namespace RalviRio.Tests.ServerMail
 				{
 					foreach (string message in new[] { Single, Multi })
 						behindCheck.Store.MessageArchive(null, new MemoryStream(Encoding.UTF8.GetBytes(message)), new[] { new ArchiveJob { Folder = "admin/Inbox", DateUtc = DateTime.UtcNow } }, null);
+					DateTime first = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+					behindCheck.Store.MessageArchive(null, new MemoryStream(Encoding.UTF8.GetBytes(Dated)), new[] { new ArchiveJob { Folder = "admin/Inbox", DateUtc = first } }, null);
+					// "admin/Notes" is as long as "admin/Inbox": its child's '/' stands where a child of the Inbox would have its own
+					behindCheck.Store.MessageArchive(null, new MemoryStream(Encoding.UTF8.GetBytes(Dated)), new[] { new ArchiveJob { Folder = "admin/Notes/2026", DateUtc = first } }, null);
 					configuration.EndpointImap = new EndpointConfiguration(true, TestHttp.FreePort()) { Host = "127.0.0.1" };
 					configuration.TlsCertificateThumbprint = certificate.Thumbprint;
 					var service = new server::RalviRio.Server.WindowsService();
@@ -84,11 +89,18 @@ namespace RalviRio.Tests.ServerMail
 						}
 						Assert.Throws<AuthenticationException>(() => client.Authenticate("admin", "wrong"));
 						client.Authenticate("admin", "admin");
-						Assert.Contains("admin/Inbox", client.GetFolders(client.PersonalNamespaces[0]).Select(f => f.FullName));
+						var folders = client.GetFolders(client.PersonalNamespaces[0]);
+						Assert.Contains("admin/Inbox", folders.Select(f => f.FullName));
+						Assert.False(folders.Single(f => f.FullName == "admin/Inbox").Attributes.HasFlag(FolderAttributes.HasChildren));
 						IMailFolder inbox = client.GetFolder("admin/Inbox");
 						inbox.Open(FolderAccess.ReadOnly);
 						UniqueId multi = inbox.Search(SearchQuery.SubjectContains("Multi")).Single();
 						UniqueId single = inbox.Search(SearchQuery.SubjectContains("Single")).Single();
+						UniqueId dated = inbox.Search(SearchQuery.SubjectContains("Dated")).Single();
+						// SINCE and SENTON take the whole given day (RFC 3501 6.4.4)
+						Assert.Contains(dated, inbox.Search(SearchQuery.DeliveredAfter(first.Date)));
+						Assert.DoesNotContain(dated, inbox.Search(SearchQuery.DeliveredAfter(first.Date.AddDays(1))));
+						Assert.Equal(new[] { dated }, inbox.Search(SearchQuery.SentOn(first.Date)));
 
 						Assert.Equal(Single, Text(inbox.GetStream(single)));
 						Assert.Equal(Multi, Text(inbox.GetStream(multi)));
