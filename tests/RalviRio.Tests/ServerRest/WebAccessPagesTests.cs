@@ -52,6 +52,18 @@ namespace RalviRio.Tests.ServerRest
 			return TestHttp.Response(request);
 		}
 
+		/// <summary>Starts web access over the service behind the check and signs the administrator in; gives its root.</summary>
+		private static string SignInAdministrator(ServiceBehindLicenceCheck behindCheck, CookieContainer cookie)
+		{
+			WebResources.Initialize(new WebBranding2());
+			int port = TestHttp.FreePort();
+			ServiceClient2 client = new ServiceAdapter(behindCheck.Service);
+			new HttpPrefixListener(new[] { "http://localhost:" + port + "/" }, new LicensedRequests(client)).Start();
+			string root = "http://localhost:" + port + "/a/" + client.WebVersion + "/";
+			Send(root + "login/", cookie, "u=admin&p=admin").Close();
+			return root;
+		}
+
 		private static string Page(HttpWebResponse response)
 		{
 			using (response)
@@ -112,15 +124,10 @@ namespace RalviRio.Tests.ServerRest
 		[Fact]
 		public void TheSearchPageGivesANewUserTheNewCriteriaOnItsFirstLoad()
 		{
-			WebResources.Initialize(new WebBranding2());
 			using (var behindCheck = new ServiceBehindLicenceCheck())
 			{
-				int port = TestHttp.FreePort();
-				ServiceClient2 client = new ServiceAdapter(behindCheck.Service);
-				new HttpPrefixListener(new[] { "http://localhost:" + port + "/" }, new LicensedRequests(client)).Start();
-				string root = "http://localhost:" + port + "/a/" + client.WebVersion + "/";
 				var cookie = new CookieContainer();
-				Send(root + "login/", cookie, "u=admin&p=admin").Close();
+				string root = SignInAdministrator(behindCheck, cookie);
 
 				string page = Page(Send(root + "search/", cookie, null));
 				string token = page.Split(new[] { "msweb_antiXsrfToken = \"" }, StringSplitOptions.None)[1].Split('"')[0];
@@ -137,15 +144,10 @@ namespace RalviRio.Tests.ServerRest
 		[Fact]
 		public void ThePageGivesTheFormattingCultureAndItsDateFormat()
 		{
-			WebResources.Initialize(new WebBranding2());
 			using (var behindCheck = new ServiceBehindLicenceCheck())
 			{
-				int port = TestHttp.FreePort();
-				ServiceClient2 client = new ServiceAdapter(behindCheck.Service);
-				new HttpPrefixListener(new[] { "http://localhost:" + port + "/" }, new LicensedRequests(client)).Start();
-				string root = "http://localhost:" + port + "/a/" + client.WebVersion + "/";
 				var cookie = new CookieContainer();
-				Send(root + "login/", cookie, "u=admin&p=admin").Close();
+				string root = SignInAdministrator(behindCheck, cookie);
 				cookie.Add(new Cookie(HandlerBase.CookieUICulture, "en", "/", "localhost"));
 				cookie.Add(new Cookie(HandlerBase.CookieCulture, "es-PA", "/", "localhost"));
 
