@@ -127,9 +127,9 @@ internal class FieldArchive : ISerializationArchive, IDisposable
         ArchiveField data = new ArchiveField();
         data.typeID = (MapiPropertyType.MSRC_STRING);
         data.index = idx;
-        data.length = Convert.ToUInt32( str.Length ); // this is the length of the string in characters
-
         int count = Encoding.Default.GetByteCount( str );
+        data.length = Convert.ToUInt32( count ); // this is the length of the string in bytes
+
         data.data = new RalviRio.Core.MSMemoryStream( count );
         byte[] raw = Encoding.Default.GetBytes( str );
         data.data.Write(raw, 0, raw.Length);
