@@ -30,15 +30,15 @@ internal sealed class FileSystemExportWorker : ExportWorker
 	private void ProcessVirtualFolder(VirtualFolder vfolder, string destDirectory)
 	{
 		BeginFolder(vfolder.FullName);
+		if (!fileSystemExportProfile.RetainFolderStructure)
+		{
+			destDirectory = fileSystemExportProfile.TargetDirectory;
+		}
 		List<FileEntry> files = FileListing.GetFiles(destDirectory);
 		foreach (VirtualFile vfile in vfolder.Files)
 		{
 			SafeToCancel();
 			StepProgress();
-			if (!fileSystemExportProfile.RetainFolderStructure)
-			{
-				destDirectory = fileSystemExportProfile.TargetDirectory;
-			}
 			CopyResult status;
 			Exception ex = null;
 			try
