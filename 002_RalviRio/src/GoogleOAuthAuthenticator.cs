@@ -74,6 +74,10 @@ internal sealed class GoogleOAuthAuthenticator : IImapAuthentication
                    oauth.BuildImapToken(IdentityToActAs),
                    ImapAuthentication.XOAuth2);
         }
+        else
+        {
+            throw new InvalidOperationException("Google OAuth authorization with refresh token failed for " + IdentityToActAs + ".");
+        }
     }
 
     public string RalviRioCachePrefix()
