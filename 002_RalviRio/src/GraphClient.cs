@@ -296,7 +296,7 @@ internal sealed class GraphClient : IDisposable
         connlog.WriteLine("Request Headers:");
         foreach (var item in request.Headers)
         {
-            connlog.WriteLine(item.Key + ": " + item.Value);
+            connlog.WriteLine(item.Key + ": " + (string.Equals(item.Key, "Authorization", StringComparison.OrdinalIgnoreCase) ? "***" : item.Value));
         }
 
         connlog.WriteCRLF();
