@@ -138,8 +138,8 @@ sealed class ImapBatchImportProfile : ImportProfileBase, IDeleteFlaggedOptions, 
                     continue;
                 string emailAddress = null;
                 string userName = null;
-                emailAddress = reader[2];
-                userName = reader[3];
+                emailAddress = TextNormalizer.Normalize(reader[2]);
+                userName = TextNormalizer.Normalize(reader[3]);
                 if (emailAddress == null)
                     emailAddress = userNameOfTheEmailAddressToImport;
                 emailAddress = emailAddress.ToLowerInvariant();
