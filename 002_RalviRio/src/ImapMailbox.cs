@@ -212,7 +212,7 @@ internal sealed class ImapMailbox : IMessageStore, IDisposable
 
 		if ((inboxMaybe != null) && (inboxMaybe.Key != null))
 		{
-			if (string.Compare(inboxMaybe.Key as string, "inbox", StringComparison.InvariantCultureIgnoreCase) == 0)
+			if (inboxMaybe.Name != "Inbox")
 			{
 				Logger.Info("The IMAP folder $ is renamed to Inbox because it has the inbox flag set.", inboxMaybe.Key);
 				inboxMaybe.Name = "Inbox";
