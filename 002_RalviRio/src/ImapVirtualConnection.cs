@@ -195,7 +195,14 @@ internal sealed class ImapVirtualConnection : IDisposable
 			{
 				// Try to log out. Ignore errors.
 				Logger.Info("Trying to log out");
-				copyOfConnection.Disconnect();
+				try
+				{
+					copyOfConnection.Disconnect();
+				}
+				catch (Exception ex)
+				{
+					Logger.Exception("ImapVirtualConnection.CloseNetworkConnection", ex);
+				}
 			}
 
 			// Close the connection.
