@@ -113,8 +113,7 @@ sealed class ImplementationGuides
 
   private static void DownloadImplementationGuideListFile(string url, ImplementationGuideType type)
   {
-    var client = new WebClient();
-
+    using (var client = new WebClient())
     switch (type)
     {
       case ImplementationGuideType.Exchange: client.DownloadFile(url, GetImplementationGuideListCacheFileName(ImplementationGuideType.Exchange, true)); break;
