@@ -220,7 +220,7 @@ public abstract class ImportProfile2 : Profile2
 			{
 				if (ProfileID.HasValue)
 				{
-					if (!oldPassword.Equals(this.Password, StringComparison.Ordinal))
+					if (!string.Equals(oldPassword, this.Password, StringComparison.Ordinal))
 					{
 						ProfileHost.Service.ProfileChangePasswordSilent(ProfileID.Value, this.Password);
 					}
