@@ -14,7 +14,7 @@ internal sealed class MessageFlag
 [JsonUnmappedMemberHandling(JsonUnmappedMemberHandling.Skip)]
 internal sealed class ODataPage<T>
 {
-	[JsonPropertyName("@@odata.context")]
+	[JsonPropertyName("@odata.context")]
 	public string ODataContext { get; set; }
 	[JsonPropertyName("@odata.nextLink")]
 	public string ODataNextLink { get; set; }
