@@ -82,9 +82,9 @@ internal sealed class MailboxSettings
 		tmp.QuickConnectSettings.MailboxType = properties.ReadString( "MailboxType");
 		tmp.QuickConnectSettings.UserName     = properties.ReadString( "MailboxUserName");
 		tmp.QuickConnectSettings.AdditionalParams = properties.ReadString( "MailboxAdditional");
-		// A missing value gives false here, not the true the constructor sets. For example, a key
-		// without ShowQuickConnect loads with quick connect hidden.
-		tmp.ShowQuickConnect = properties.ReadBoolean( "ShowQuickConnect").GetValueOrDefault(false);
+		// A missing value gives true here, the same as the constructor sets. For example, a key
+		// without ShowQuickConnect loads with quick connect shown.
+		tmp.ShowQuickConnect = properties.ReadBoolean( "ShowQuickConnect").GetValueOrDefault(true);
 
 		String s = properties.ReadString("Profiles");
 		// Without a Profiles value, the empty list created by the constructor is kept.
