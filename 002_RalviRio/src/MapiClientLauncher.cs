@@ -80,20 +80,29 @@ internal sealed class MapiClientLauncher
 
             if (!eventHandle.WaitOne(10000, false /*exitContext*/))
             {
+                TerminateStartedProcess();
                 throw new Exception("Unable to establish connection to MAPI client.");
             }
         }
 
-        rcTransport = new PipeClient(eventName);
-        var pid = rcTransport.Connect();
-
-        if (processClickToRun)
+        try
         {
-            process = Process.GetProcessById(pid);
-        }
+            rcTransport = new PipeClient(eventName);
+            var pid = rcTransport.Connect();
 
-        intf = new MapiServiceClient(rcTransport);
-        intf.Initialize();
+            if (processClickToRun)
+            {
+                process = Process.GetProcessById(pid);
+            }
+
+            intf = new MapiServiceClient(rcTransport);
+            intf.Initialize();
+        }
+        catch
+        {
+            TerminateStartedProcess();
+            throw;
+        }
     }
 
     public void Dispose()
@@ -135,12 +144,21 @@ internal sealed class MapiClientLauncher
                         }
                     }
 
+                    process.Dispose();
                     process = null;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Exception("Could not determine if MapiClient has exited.", ex);
+            }
+            finally
+            {
+                if (process != null)
+                {
+                    process.Dispose();
+                    process = null;
+                }
             }
         }
 
@@ -152,6 +170,28 @@ internal sealed class MapiClientLauncher
         string outlookBitness = OutlookInstallation.GetOutlookBitness();
         string executableName = "RalviRioMapiClient_" + outlookBitness + ".exe";
         return System.IO.Path.Combine(MSEnv.AppDir, executableName);
+    }
+
+    private void TerminateStartedProcess()
+    {
+        if (process == null)
+        {
+            return;
+        }
+
+        try
+        {
+            if (!process.HasExited)
+            {
+                process.Kill();
+            }
+        }
+        catch
+        {
+        }
+
+        process.Dispose();
+        process = null;
     }
 
     public IMapiStoreProvider Intf
