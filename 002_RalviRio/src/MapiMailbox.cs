@@ -402,7 +402,8 @@ internal sealed class MapiMailbox : IMessageStore, IDisposable
 		Stream outlookMsgStream = mapi.Intf.GetMessageMimeStream(mailKey.EntryID, useInternalMIMEConversion ? 2 : 0, out isPlainText);
 		try
 		{
-			SetInternalMIMEListEntry(fileId, false);	// Be consistent
+			if (!useInternalMIMEConversion)
+				SetInternalMIMEListEntry(fileId, false);	// Be consistent
 			bool isConvertedFromOutlookMsg = false;
 			if (OutlookMsgConverter.IsOutlookMsg(outlookMsgStream))
 			{
