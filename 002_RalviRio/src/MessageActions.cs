@@ -234,6 +234,7 @@ internal sealed class MessageActions {
 
 				for (int i = 0; i < items.Length; i++) {
 					if (dialog.CancellationRequested) {
+						result = DeleteResult.CancelledDuringOperation;
 						break;
 					}
 
