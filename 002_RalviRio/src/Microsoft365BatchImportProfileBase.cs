@@ -18,10 +18,10 @@ abstract class Microsoft365BatchImportProfileBase : ImportProfileBase, IConnecti
     public Microsoft365BatchImportProfileBase(IServerContext host, MailboxKind presets)
         : base(host)
     {
+        this.UserListExclude = true;
         if (presets == MailboxKind.ArchiveMailbox)
         {
             this.ArchiveMailbox = true;
-            UserListExclude = true;
             this.DisableAutoExcludeSourceFolders = true;
         }
     }
