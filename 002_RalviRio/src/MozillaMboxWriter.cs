@@ -21,9 +21,17 @@ sealed class MozillaMboxWriter : IDisposable
         if (deleteMsf)
         {
             string msf = path + ".msf";
-            if (File.Exists(msf))
+            try
             {
-                File.Delete(msf);
+                if (File.Exists(msf))
+                {
+                    File.Delete(msf);
+                }
+            }
+            catch
+            {
+                Dispose();
+                throw;
             }
         }
     }
