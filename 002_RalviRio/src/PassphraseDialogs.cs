@@ -13,23 +13,25 @@ internal sealed class PassphraseDialogs
 	private static Font printFont = new Font("Courier New", 10f);
 	public static bool SaveWithDialog(IWin32Window owner, string identifier, string passphrase)
 	{
-		var sfd = new SaveFileDialog();
-		sfd.DefaultExt = "txt";
-		sfd.Filter = "Text (*.txt)|*.txt";
-		sfd.OverwritePrompt = false;
-		sfd.FileName = PathHelper.CreateSafeFileName(ProductInfo.GetFullAppName(false) + " " + SR.RecoveryPassphrase + " " + DateTime.Now.ToString("yyyy-MM-dd HH-mm", CultureInfo.InvariantCulture) + ".txt");
-		sfd.FileOk += delegate(object sender, System.ComponentModel.CancelEventArgs e)
+		using (var sfd = new SaveFileDialog())
 		{
-			if (File.Exists(sfd.FileName))
+			sfd.DefaultExt = "txt";
+			sfd.Filter = "Text (*.txt)|*.txt";
+			sfd.OverwritePrompt = false;
+			sfd.FileName = PathHelper.CreateSafeFileName(ProductInfo.GetFullAppName(false) + " " + SR.RecoveryPassphrase + " " + DateTime.Now.ToString("yyyy-MM-dd HH-mm", CultureInfo.InvariantCulture) + ".txt");
+			sfd.FileOk += delegate(object sender, System.ComponentModel.CancelEventArgs e)
 			{
-				MessageDisplay.Warning(owner, SR.RecoveryPassphraseNoOverwrite(ProductInfo.GetFullAppName(false)));
-				e.Cancel = true;
+				if (File.Exists(sfd.FileName))
+				{
+					MessageDisplay.Warning(owner, SR.RecoveryPassphraseNoOverwrite(ProductInfo.GetFullAppName(false)));
+					e.Cancel = true;
+				}
+			};
+			if (sfd.ShowDialog(owner) == DialogResult.OK)
+			{
+				File.WriteAllText(sfd.FileName, SR.RecoveryPassphrasePrintout(identifier, passphrase));
+				return true;
 			}
-		};
-		if (sfd.ShowDialog(owner) == DialogResult.OK)
-		{
-			File.WriteAllText(sfd.FileName, SR.RecoveryPassphrasePrintout(identifier, passphrase));
-			return true;
 		}
 		return false;
 	}
