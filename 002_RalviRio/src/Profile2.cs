@@ -282,7 +282,8 @@ public abstract class Profile2
 
 	public void CheckApartmentState()
 	{
-		if (Thread.CurrentThread.GetApartmentState() != GetRequiredApartmentState())
+		ApartmentState requiredState = GetRequiredApartmentState();
+		if (requiredState != ApartmentState.Unknown && Thread.CurrentThread.GetApartmentState() != requiredState)
 		{
 			throw new System.InvalidOperationException("Invalid apartment state.");
 		}
