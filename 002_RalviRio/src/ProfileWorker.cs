@@ -349,10 +349,16 @@ public abstract class ProfileWorker : IDisposable, IWorker2
             // Completing fires before CompleteTime is set and Completed fires after. IsBusy stays
             // true through both calls, but with a SynchronizationContext the posted handlers may
             // run after it has been cleared.
-            OnCompleting(new CompletedEventArgs(result));
-            completeTime = DateTime.UtcNow;
-            OnCompleted(new CompletedEventArgs(result));
-            isBusy = false;
+            try
+            {
+                OnCompleting(new CompletedEventArgs(result));
+                completeTime = DateTime.UtcNow;
+                OnCompleted(new CompletedEventArgs(result));
+            }
+            finally
+            {
+                isBusy = false;
+            }
         }
         finally
         {
@@ -520,7 +526,8 @@ public abstract class ProfileWorker : IDisposable, IWorker2
             return;
         }
 
-        EventTargetInvoke(() => progressChanged(this, e));
+        ProgressChangedEventHandler handler = progressChanged;
+        EventTargetInvoke(() => handler(this, e));
     }
 
     protected virtual void OnStatusTextChanged(StatusTextEventArgs e)
@@ -536,7 +543,8 @@ public abstract class ProfileWorker : IDisposable, IWorker2
             return;
         }
 
-        EventTargetInvoke(() => StatusTextChanged(this, e));
+        EventHandler<StatusTextEventArgs> handler = StatusTextChanged;
+        EventTargetInvoke(() => handler(this, e));
     }
 
     /// <summary>
