@@ -184,6 +184,8 @@ internal sealed class ProxyMailbox : IMessageStore, IDisposable
 	public void DeleteMessage(object key)
 	{
 		string report = (string)key;
+		if (report.StartsWith(_missingemlMarker))
+			report = report.Remove(0, _missingemlMarker.Length);
 		string eml = Path.ChangeExtension(report, ".eml");
 		if (File.Exists(report))
 			FileOpener.DeleteFile(report);
