@@ -50,9 +50,11 @@ namespace RalviRio.Client.AdminTools
                     MessageReporter.Exception(owner, ex);
                 }
 
+                fbd.Dispose();
                 return true;
             }
 
+            fbd.Dispose();
             return false;
         }
     }
