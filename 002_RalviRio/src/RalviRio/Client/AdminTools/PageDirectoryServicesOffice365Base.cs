@@ -167,6 +167,7 @@ namespace RalviRio.Client.AdminTools
 				e.Graphics.FillRectangle(SystemBrushes.Control, e.Bounds);
 				e.Graphics.DrawString(entry.Description, e.Font, SystemBrushes.ControlText, e.Bounds, stringFormat);
 			}
+			stringFormat.Dispose();
 			e.DrawFocusRectangle();
 		}
 
