@@ -182,7 +182,7 @@ namespace RalviRio.Client.AdminTools
 			{
 				try
 				{
-					TerminalSimpleProgressDialog.Run(this, (indices[0].Version == 2) ? RalviRio.Client.StringResources.RebuildingSearchIndex : RalviRio.Client.StringResources.UpdatingSearchIndex, true, new TerminalSimpleProgressDialog.RunWithTerminalMethod(delegate(Guid terminalID)
+					TerminalSimpleProgressDialog.Run(this, (indexInfo.Version == 2) ? RalviRio.Client.StringResources.RebuildingSearchIndex : RalviRio.Client.StringResources.UpdatingSearchIndex, true, new TerminalSimpleProgressDialog.RunWithTerminalMethod(delegate(Guid terminalID)
 					{
 						ClientContext.Current.Intf.IndexRebuild(terminalID, indexInfo.FolderFullName, indexInfo.FileGroupID);
 						return null;
