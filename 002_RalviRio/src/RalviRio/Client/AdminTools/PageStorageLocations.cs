@@ -200,7 +200,7 @@ namespace RalviRio.Client.AdminTools
                 if (info.StatSize != null)
                 {
                     // Round up to whole mebibytes (2^20)
-                    long size = info.StatSize.Value / 1024 / 1024 + 1;
+                    long size = (info.StatSize.Value + 1024 * 1024 - 1) / (1024 * 1024);
                     values[ColumnStatSize] = size.ToString("N0");
                 }
                 values[ColumnDatabase] = info.Properties.DatabasePath ?? info.Properties.DatabaseName;
