@@ -389,7 +389,7 @@ namespace RalviRio.Client.AdminTools
 					this.grid.Text = StringResources.WorkerResult_GridColumns_Profiles + "|" + StringResources.WorkerResultsColUserName;
 				}
 
-				this.cmbResultType.Enabled = true;
+				this.cmbResultType.Enabled = !this._restrictToID.HasValue;
 				this.cmbResultType.Items.Clear();
 				this.cmbResultType.Items.Add(new ComboItem<ResultType>(StringResources.WorkerResult_ResultTypeAll, ResultType.Profiles));
 				this.cmbResultType.Items.Add(new ComboItem<ResultType>(StringResources.WorkerResult_ResultTypeArchiving, ResultType.Archiving));
