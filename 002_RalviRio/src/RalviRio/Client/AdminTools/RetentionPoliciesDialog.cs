@@ -226,6 +226,11 @@ namespace RalviRio.Client.AdminTools
     private void EditRetentionPolicy ()
     {
       var policy = GetSingleSelectedRetentionPolicy ();
+      if (policy == null)
+      {
+        return;
+      }
+
       if (AddOrUpdateRetentionPolicyDialog.ShowDialog (this, policy, false) != null)
       {
         UpdateUI ();
