@@ -82,7 +82,20 @@ namespace RalviRio.Client.AdminTools
 
 		private void UpdateTime()
 		{
-			DateTime now = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById(TimeZoneID));
+			string id = TimeZoneID;
+			TimeZoneInfo tz;
+			try {
+				tz = id == null ? null : TimeZoneInfo.FindSystemTimeZoneById(id);
+			} catch (TimeZoneNotFoundException) {
+				tz = null;
+			} catch (InvalidTimeZoneException) {
+				tz = null;
+			}
+			if (tz == null) {
+				lblThisTZ.Text = string.Empty;
+				return;
+			}
+			DateTime now = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, tz);
 			lblThisTZ.Text = now.ToShortDateString() + " " + now.ToLongTimeString();
 		}
 
