@@ -62,6 +62,7 @@ namespace RalviRio.Client.AdminTools
             InitializeComponent();
 
             this.folderImage = ImageListFactory.CreateImageList(16, new Padding(0), new Bitmap[] { RalviRio.Resources.Icons.FolderClosed16 });
+            this.components.Add(this.folderImage);
             this.folderImage.TransparentColor = Color.Fuchsia;
             this.lvwFolderAccess.SmallImageList = this.folderImage;
 
