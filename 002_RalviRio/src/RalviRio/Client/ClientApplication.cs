@@ -82,7 +82,7 @@ public static class ClientApplication
         var rememberPassword = registry.RememberPassword ?? remember;
 
         // authentication
-        var authentication = registry.Auth;
+        var authentication = registry.Auth == ServiceMode.Windows ? ServiceMode.Windows : mode;
 
         // user name and password
         var userName = user;
