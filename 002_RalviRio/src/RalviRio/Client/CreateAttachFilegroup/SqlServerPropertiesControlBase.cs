@@ -49,10 +49,11 @@ namespace RalviRio.Client.CreateAttachFilegroup
 
             if (pageRelevant && !testOnly)
             {
+                this.UpdateUI(true);
+
+                // set after the sync: its text changes (and the handlers they run) must not reset it
                 _buildPathFromName = (_showKind == CreateAttachFileGroupDialogShowKind.Attach ||
                     _showKind == CreateAttachFileGroupDialogShowKind.Create);
-
-                this.UpdateUI(true);
             }
 
             return pageRelevant;
