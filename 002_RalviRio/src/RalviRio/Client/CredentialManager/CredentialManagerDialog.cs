@@ -152,6 +152,7 @@ namespace RalviRio.Client.CredentialManager
             {
                 CredentialList = GetFilteredCredentialList();
                 SelectedCredentialId = resultCredential.CredentialId;
+                grid.SelectedKey = null;
                 RefreshGrid();
             }
         }
