@@ -855,10 +855,13 @@ namespace RalviRio.Client
                 if (RegexMessageIdentifier.IsMatch(query))
                 {
                     Match match = RegexMessageIdentifier.Match(query);
-                    int profileID = Int32.Parse(match.Groups[1].Value);
-                    long messageID = Int64.Parse(match.Groups[2].Value);
-                    MessageInspectorDialog.ShowDialog(this, this, profileID, messageID);
-                    return;
+                    int profileID;
+                    long messageID;
+                    if (Int32.TryParse(match.Groups[1].Value, out profileID) && Int64.TryParse(match.Groups[2].Value, out messageID))
+                    {
+                        MessageInspectorDialog.ShowDialog(this, this, profileID, messageID);
+                        return;
+                    }
                 }
 
                 MessageSearchCriteria quickSearchCriteria = new MessageSearchCriteria();
@@ -1324,7 +1327,7 @@ namespace RalviRio.Client
             if (!_profileWizardManagerInitialized)
             {
                 ProfileWizardManager.Initialize();
-                _profileWizardManagerInitialized = false;
+                _profileWizardManagerInitialized = true;
             }
 
             foreach (ProfileWizardGroup group in ProfileWizardManager.ExportBackupProfileWizardGroups)
