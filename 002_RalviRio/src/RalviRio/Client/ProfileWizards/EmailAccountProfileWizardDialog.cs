@@ -194,6 +194,8 @@ namespace RalviRio.Client.ProfileWizards
 				else
 				{
 					bool ignoreSSLPolicyErrors = false;
+					try
+					{
 					ProgressDialog.Show(this, StringResources.EmailAccountDetecting, ProgressFlags.Threadsafe | ProgressFlags.FakeCancellable,
 						delegate (ProgressContext progress)
 						{
@@ -228,6 +230,16 @@ namespace RalviRio.Client.ProfileWizards
 								}
 							}
 						});
+					}
+					catch (ServerCancelledException)
+					{
+						throw;
+					}
+					catch (Exception ex)
+					{
+						Logger.Exception(ex);
+						settings = null;
+					}
 
 					if (settings == null)
 					{
