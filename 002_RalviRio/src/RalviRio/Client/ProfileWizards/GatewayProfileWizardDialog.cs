@@ -173,7 +173,7 @@ namespace RalviRio.Client.ProfileWizards
             lblTitle.Name = "lblTitle";
             localizer.SetPropertyName(lblTitle, "");
             localizer.SetResourceName(lblTitle, "");
-            lblTitle.RightToLeft = RightToLeft.Yes;
+            lblTitle.RightToLeft = RightToLeft.Inherit;
             lblTitle.Size = new System.Drawing.Size(65, 22);
             lblTitle.TabIndex = 0;
             lblTitle.Text = "[Title]";
