@@ -218,7 +218,7 @@ public class Microsoft365ProfileWizardDialog : MSForm, IHelpTopicProvider
             this.lblTitle.Name = "lblTitle";
             this.localizer.SetPropertyName(this.lblTitle, "");
             this.localizer.SetResourceName(this.lblTitle, "");
-            this.lblTitle.RightToLeft = System.Windows.Forms.RightToLeft.Yes;
+            this.lblTitle.RightToLeft = System.Windows.Forms.RightToLeft.Inherit;
             this.lblTitle.Size = new System.Drawing.Size(122, 22);
             this.lblTitle.TabIndex = 0;
             this.lblTitle.Text = "[SetByCode]";
