@@ -174,6 +174,7 @@ namespace RalviRio.Client.Profiles
 			this.localizer.SetResourceName(this.edtHttpMailbox, "");
 			this.edtHttpMailbox.Size = new System.Drawing.Size(206, 21);
 			this.edtHttpMailbox.TabIndex = 5;
+			this.edtHttpMailbox.TextChanged += new System.EventHandler(this.edtMailbox_TextChanged);
 			// 
 			// ExchangeExportProfileEditor
 			// 
