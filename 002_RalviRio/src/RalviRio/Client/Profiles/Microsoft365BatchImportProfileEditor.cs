@@ -139,6 +139,8 @@ namespace RalviRio.Client.Profiles
 				e.Graphics.DrawString(credential.Description, e.Font, SystemBrushes.ControlText, e.Bounds, stringFormat);
 			}
 
+			stringFormat.Dispose();
+
 			e.DrawFocusRectangle();
 		}
 
