@@ -135,7 +135,7 @@ public class Microsoft365ExportProfileEditor : ProfileEditorBase, IHelpTopicProv
 		if (e.Index >= 0)
 		{
 			Credential obj = cmbCredentials.Items[e.Index] as Credential;
-			StringFormat stringFormat = new StringFormat(StringFormat.GenericDefault)
+			using StringFormat stringFormat = new StringFormat(StringFormat.GenericDefault)
 			{
 				LineAlignment = StringAlignment.Center
 			};
