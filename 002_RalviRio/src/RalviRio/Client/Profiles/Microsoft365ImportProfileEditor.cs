@@ -167,7 +167,7 @@ public class Microsoft365ImportProfileEditor : ProfileEditorBase, IHelpTopicProv
 		if (e.Index >= 0)
 		{
 			Credential obj = cmbCredentials.Items[e.Index] as Credential;
-			StringFormat stringFormat = new StringFormat(StringFormat.GenericDefault)
+			using StringFormat stringFormat = new StringFormat(StringFormat.GenericDefault)
 			{
 				LineAlignment = StringAlignment.Center
 			};
