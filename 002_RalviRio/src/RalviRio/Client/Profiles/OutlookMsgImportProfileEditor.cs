@@ -36,9 +36,9 @@ namespace RalviRio.Client.Profiles
 			OutlookMsgImportSource outlookMsgImportProfile = (OutlookMsgImportSource)profile;
 			edtDirectory.Text = outlookMsgImportProfile.Path;
 			chkRecurse.Checked = outlookMsgImportProfile.Recurse;
-			// Suggests the bare display name, and edtDirectory_TextChanged appends the folder name
+			// Suggests the display name plus the folder name, as edtDirectory_TextChanged does
 			// whenever the box text changes.
-			SuggestProfileName( new OutlookMsgImportConnector().GetDisplayName() );
+			edtDirectory_TextChanged( edtDirectory, System.EventArgs.Empty );
 		}
 
 		public override void WriteToProfile( Profile2 profile )
