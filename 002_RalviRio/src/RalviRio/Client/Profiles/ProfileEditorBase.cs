@@ -151,7 +151,7 @@ namespace RalviRio.Client.Profiles
 			string existingValue = edtCatchallTargetFolder.TextNormalized;
 			if (existingValue == null)
 			{
-				existingValue = ArchiveNames.CatchAllArchiveName + '/' + StringResources.DefaultCatchallRelativeTargetFolder;
+				existingValue = ArchiveNames.CatchAllArchiveName + '/' + defaultCatchallRelativeTargetFolder;
 			}
 
 			var startLocations = new System.Collections.Generic.List<string>() { ArchiveNames.CatchAllArchiveName, existingValue };
