@@ -115,16 +115,13 @@ namespace RalviRio.Client.Profiles
 
                 if (!specialHasOverrideScope)
                 {
-                    if (selectedScope == null || selectedScope is FullScopeFolder)
-                    {
-                        if (scopeFormat == "MSG")
-                            rdbMSG.Checked = true;
-                        else
-                            rdbEML.Checked = true;
+                    if (scopeFormat == "MSG")
+                        rdbMSG.Checked = true;
+                    else
+                        rdbEML.Checked = true;
 
-                        if (scope != null)
-                            TreeViewSelectNodeByTag(treeView, scope);
-                    }
+                    if (scope != null)
+                        TreeViewSelectNodeByTag(treeView, scope);
                 }
             }
 
