@@ -64,6 +64,9 @@ namespace RalviRio.Client.Profiles
             if (template == null || !template.ProfileHasSingleTargetArchive)
                 return false; // Do not show in GUI
 
+            if (testOnly)
+                return true;
+
             this.dialog.SetPageTitle(StringResources.ProfileEditorDialogImpTarget);
 
             if (this.isFirstShow)
