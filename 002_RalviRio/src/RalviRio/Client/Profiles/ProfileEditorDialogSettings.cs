@@ -52,6 +52,9 @@ namespace RalviRio.Client.Profiles
         /// <returns>True on success, false to skip this page.</returns>
         public bool PageShowing(bool testOnly)
         {
+            if (testOnly)
+                return true;
+
             this.dialog.SetPageTitle(dialog.EmbeddedEditor.OverrideSettingsPageTitle ?? StringResources.ProfileEditorDialogSettings);
             this.lblHelpText.Text = dialog.EmbeddedEditor.OverrideHelpText ?? StringResources.ProfileEditorDialogSettingsHelpText(dialog.Profile.GetDisplayName());
 
