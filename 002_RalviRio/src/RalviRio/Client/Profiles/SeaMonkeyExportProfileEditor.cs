@@ -81,7 +81,7 @@ namespace RalviRio.Client.Profiles
 			exportProfile.SeaMonkeyProfile = cmbProfile.Text;
 			exportProfile.RetainFolderStructure = chkRetainFolder.Checked;
 
-			Validate( exportProfile.SeaMonkeyProfile != null, cmbProfile );
+			Validate( NormStr( exportProfile.SeaMonkeyProfile ) != null, cmbProfile );
 		}
 
 		private void DoSuggestProfileName()
