@@ -593,6 +593,7 @@ namespace RalviRio.Common.DebugUI
 					return;
 				}
 
+				DisposeHelper.DisposeAndNull(ref mailbox);
 				Connect(profile);
 				RefreshUI();
 			}
@@ -808,6 +809,7 @@ namespace RalviRio.Common.DebugUI
 
 			DialogResult dialogResult = form.ShowDialog();
 			value = textBox.Text;
+			form.Dispose();
 			return dialogResult;
 		}
 
