@@ -174,7 +174,7 @@ namespace RalviRio.Common.Dialogs
 			}
 
 			//The root folder is already here, so we want to match the next folder
-			var match = (FolderNode2)model.FirstOrDefault(x => x.Text == folderPath[0]);
+			var match = (FolderNode2)model.FirstOrDefault(x => x.Text == folderPath[0] || (x.UnderlyingObject as FolderTreeNode)?.Name == folderPath[0]);
 
 			if (match != null)
 			{
