@@ -637,8 +637,8 @@ namespace RalviRio.Common.Dialogs
 			pnlUsername.Parent = tbpUsername;
 			pnlPassword.Parent = tbpPassword;
 			pnlNewPassword.Parent = tbpNewPassword;
-			pnlFinalizeMfa.Parent = tbpMfaCode;
-			pnlMfaCode.Parent = tbpFinalizeMfa;
+			pnlFinalizeMfa.Parent = tbpFinalizeMfa;
+			pnlMfaCode.Parent = tbpMfaCode;
 		}
 
 		//---------------------------------------------------------------------
