@@ -71,7 +71,10 @@ internal sealed class TextViewerDialog : MSForm
 
 	private void miCopy_Click(object sender, EventArgs e)
 	{
-		Clipboard.SetText(this.text);
+		if (!string.IsNullOrEmpty(this.text))
+		{
+			Clipboard.SetText(this.text);
+		}
 	}
 
 	private void miSaveAs_Click(object sender, EventArgs e)
