@@ -363,7 +363,9 @@ namespace RalviRio.Common.Modules {
 				toStream => {
 					try {
 						AttachmentReader.GetAttachmentContents(ClientContext.Current.Intf, e.Value, toStream);
-					} catch { }
+					} catch (Exception ex) {
+						MessageDisplay.Exception(this, ex);
+					}
 				}
 			);
 			this.DoDragDrop(dataObject, DragDropEffects.Copy);
