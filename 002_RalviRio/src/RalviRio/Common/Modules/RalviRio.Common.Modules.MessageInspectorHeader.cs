@@ -19,6 +19,10 @@ internal sealed class MessageInspectorHeader : Control
 
 	private List<Control> _valueControls = new List<Control>();
 
+	private Font _subjectFont;
+
+	private Font _fromFont;
+
 	private const int VerticalMargin = 3;
 
 	private const int FieldValueMargin = 12;
@@ -38,6 +42,10 @@ internal sealed class MessageInspectorHeader : Control
 		if (disposing)
 		{
 			Uninitialize();
+			_subjectFont?.Dispose();
+			_subjectFont = null;
+			_fromFont?.Dispose();
+			_fromFont = null;
 		}
 		base.Dispose(disposing);
 	}
@@ -62,9 +70,9 @@ internal sealed class MessageInspectorHeader : Control
 	{
 		Uninitialize();
 		_txtSubject = CreateTextBox(msg.Mail.Subject);
-		_txtSubject.Font = new Font("Tahoma", 11f, FontStyle.Bold, GraphicsUnit.Point);
+		_txtSubject.Font = _subjectFont ??= new Font("Tahoma", 11f, FontStyle.Bold, GraphicsUnit.Point);
 		_txtFrom = CreateTextBox(FormatMailAddressArray(msg.Mail.From));
-		_txtFrom.Font = new Font("Tahoma", 11f, FontStyle.Regular, GraphicsUnit.Point);
+		_txtFrom.Font = _fromFont ??= new Font("Tahoma", 11f, FontStyle.Regular, GraphicsUnit.Point);
 		AddRow(ResourceStrings.MsgFieldArchived, CreateTextBox(msg.ArchiveInfo.ArcDateUtc.ToLocalTime().ToString()));
 		AddRow(ResourceStrings.MsgFieldSent, CreateTextBox(msg.ArchiveInfo.DateUtc.ToLocalTime().ToString()));
 		string text = FormatMailAddressArray(msg.Mail.To);
