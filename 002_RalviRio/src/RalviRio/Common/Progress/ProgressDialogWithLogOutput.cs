@@ -45,7 +45,17 @@ namespace RalviRio.Common.Progress
             // the await, so the button has no handler while the job runs.
             dialog.Shown += async delegate
             {
-                if (await method(dialog))
+                Boolean succeeded;
+                try
+                {
+                    succeeded = await method(dialog);
+                }
+                catch (Exception ex)
+                {
+                    dialog.Report(ex.Message);
+                    succeeded = false;
+                }
+                if (succeeded)
                 {
                     dialog.activityIndicator.Image = Icons.Info16;
                     if (autoCloseOnSuccess)
@@ -66,7 +76,14 @@ namespace RalviRio.Common.Progress
                 }
                 dialog.btnClose.Enabled = true;
             };
-            return dialog.ShowDialog(owner);
+            try
+            {
+                return dialog.ShowDialog(owner);
+            }
+            finally
+            {
+                dialog.Dispose();
+            }
         }
 
         public void Report(String value)
@@ -79,13 +96,15 @@ namespace RalviRio.Common.Progress
                 var sb = new StringBuilder();
                 var sr = new StringReader(value);
                 String line;
+                var first = true;
                 while ((line = sr.ReadLine()) != null)
                 {
-                    if (sb.Length != 0)
+                    if (!first)
                     {
                         sb.Append("\r\n\t");
                     }
                     sb.Append(line);
+                    first = false;
                 }
                 value = sb.ToString();
             }
