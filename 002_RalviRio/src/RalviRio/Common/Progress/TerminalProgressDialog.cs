@@ -300,6 +300,8 @@ namespace RalviRio.Common.Progress
 
 		private void btnCopy_Click(object sender, EventArgs e)
 		{
+			if (string.IsNullOrEmpty(outputTextBox.Text))
+				return;
 			Clipboard.SetText(outputTextBox.Text);
 			MessageBox.Show(SRUI.DetailsCopiedToClipboard);
 		}
