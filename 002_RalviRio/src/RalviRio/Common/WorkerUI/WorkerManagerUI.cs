@@ -142,7 +142,10 @@ namespace RalviRio.Common.WorkerUI
 
         public void NotifyWorkerCompleted()
         {
-            _host.NotifyWorkerCompleted();
+            if (_host != null)
+            {
+                _host.NotifyWorkerCompleted();
+            }
         }
 
         public void NotifyProgressChanged()
