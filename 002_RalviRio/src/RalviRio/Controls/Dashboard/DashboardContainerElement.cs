@@ -31,6 +31,7 @@ namespace RalviRio.Controls.Dashboard
             foreach (KeyValuePair<Control, ControlPreferredSizeDelegate> kvp in _controls)
             {
                 this.Controls.Remove(kvp.Key);
+                kvp.Key.Dispose();
             }
             _controls.Clear();
             InvalidateLayout();
