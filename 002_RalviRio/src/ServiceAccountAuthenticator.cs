@@ -68,6 +68,10 @@ internal sealed class ServiceAccountAuthenticator : IImapAuthentication
                    oauth.BuildImapToken(IdentityToActAs),
                    ImapAuthentication.XOAuth2);
         }
+        else
+        {
+            throw new UnauthorizedAccessException("Service account authorization failed for " + IdentityToActAs + ".");
+        }
     }
 
     public string RalviRioCachePrefix()
