@@ -622,7 +622,7 @@ sealed class MboxReader : IDisposable
 		this.path = path;
 
 		// obtain real, current length
-		using (FileStream posStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+		using (FileStream posStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 		{
 			length = posStream.Length;
 		}
@@ -640,6 +640,11 @@ sealed class MboxReader : IDisposable
 		{
 			reader.Close();
 			reader = null;
+		}
+		if (stream != null)
+		{
+			stream.Close();
+			stream = null;
 		}
 
 		GC.SuppressFinalize(this);
