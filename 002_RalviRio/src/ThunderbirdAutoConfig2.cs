@@ -23,7 +23,7 @@ internal sealed class ThunderbirdAutoConfig2 {
 
         List<string> urls = new List<string>();
         urls.Add( "https://autoconfig.thunderbird.net/v1.1/" + domain );
-        urls.Add( "http://autoconfig." + domain + "/mail/config-v1.1.xml?emailaddress=" + emailAddress );
+        urls.Add( "http://autoconfig." + domain + "/mail/config-v1.1.xml?emailaddress=" + Uri.EscapeDataString( emailAddress ) );
         urls.Add( "http://" + domain + "/.well-known/autoconfig/mail/config-v1.1.xml" );
 
         XmlDocument result = null;
