@@ -88,8 +88,9 @@ internal sealed class WebBranding
                 {
                     if (webVersion == null)
                     {
-                        webVersion = RalviRio.Core.MSEnv.AppVersion;
-                        webVersion += "-" + ComputeHash().Substring(0, 8);
+                        var version = RalviRio.Core.MSEnv.AppVersion;
+                        version += "-" + ComputeHash().Substring(0, 8);
+                        webVersion = version;
                     }
                 }
             }
