@@ -328,11 +328,12 @@ internal sealed class WebDavAuthenticator
 						continue;
 					}
 
-					// Reads the cookies the 302 response stored for the login URL; a non-null
+					// Reads the cookies the 302 response stored for the login URL; a non-empty
 					// header ends the loop, otherwise the next path is tried.
 					cookies = request.CookieContainer.GetCookieHeader(new Uri(authUrl));
-					if (cookies != null)
+					if (!string.IsNullOrEmpty(cookies))
 						break;
+					cookies = null;
 				}
 			}
 			finally {
