@@ -89,11 +89,12 @@ internal sealed class ZipExportWriter : IDisposable {
         }
         catch( Exception ex) {
             Logger.Exception( "Zip File failed to close", ex );
+            throw;
         }
         finally {
             zipArchive = null;
+            DisposeHelper.SafeDisposeAndNull( ref targetStream );
         }
-        DisposeHelper.SafeDisposeAndNull( ref targetStream );
     }
 
     public void Dispose() {
