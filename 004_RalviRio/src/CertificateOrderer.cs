@@ -192,6 +192,16 @@ internal sealed class CertificateOrderer
             // start verification process
             await challengeContext.Validate();
         }
+        foreach (var challengeContext in challengeContextList)
+        {
+            // wait until the ACME server has finished verifying the challenge
+            var challenge = await challengeContext.Resource();
+            while (challenge.Status == ChallengeStatus.Pending || challenge.Status == ChallengeStatus.Processing)
+            {
+                await Task.Delay(1000);
+                challenge = await challengeContext.Resource();
+            }
+        }
     }
 
     /// <summary>

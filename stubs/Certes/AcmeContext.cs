@@ -200,8 +200,10 @@ namespace Certes
 					}
 					Status = response == KeyAuthz ? ChallengeStatus.Valid : ChallengeStatus.Invalid;
 				}
-				return new Challenge { Type = Type, Token = Token, Status = Status };
+				return await Resource();
 			}
+
+			public Task<Challenge> Resource() => Task.FromResult(new Challenge { Type = Type, Token = Token, Status = Status });
 		}
 
 		/// <summary>The stand-in's certificate authority.</summary>
@@ -287,6 +289,8 @@ namespace Certes.Acme
 		string KeyAuthz { get; }
 
 		Task<Challenge> Validate();
+
+		Task<Challenge> Resource();
 	}
 }
 
