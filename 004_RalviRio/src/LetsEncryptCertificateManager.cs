@@ -80,7 +80,18 @@ sealed class LetsEncryptCertificateManager : IDisposable
                 foreach (var item in managedCertificatesCopy)
                 {
                     ErrorLogger.Info($"Let's Encrypt: Checking expiry date for certificate {item.Thumbprint}");
-                    if (CertificateDaysLeft(item.Thumbprint) <= CertificateExpirationThreshold)
+                    int daysLeft;
+                    try
+                    {
+                        daysLeft = CertificateDaysLeft(item.Thumbprint);
+                    }
+                    catch (InvalidOperationException exception)
+                    {
+                        ErrorLogger.ExceptionInContext(nameof(LetsEncryptCertificateManager), exception);
+                        continue;
+                    }
+
+                    if (daysLeft <= CertificateExpirationThreshold)
                     {
                         try
                         {
