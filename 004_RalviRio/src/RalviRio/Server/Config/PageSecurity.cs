@@ -199,7 +199,10 @@ public class PageSecurity : MSUserControl, IConfigPage
 			commandlineoptions = " --recoveryKeyPassphrase=" + recoveryKeyPassphrase;
 		}
 		this.Host.SaveChanges();
-		System.Diagnostics.Process.Start( ServerLocator.GetServerExecutablePath(), "/locksmith" + commandlineoptions ).WaitForExit( 10000 );
+		using ( var locksmithProcess = System.Diagnostics.Process.Start( ServerLocator.GetServerExecutablePath(), "/locksmith" + commandlineoptions ) )
+		{
+			locksmithProcess.WaitForExit( 10000 );
+		}
 		this.ResetClientCredentials();
 		this.UpdateKeyManagement();
 		this.UpdateUI( false );
