@@ -44,7 +44,13 @@ namespace RalviRio.Vss
 			int hr = Module1.InitVssWriter(writer, *vssWriterId, vssWriterName, timeout);
 
 			if (hr < 0)
+			{
+				Marshal.FreeHGlobal(new IntPtr(vssWriterName));
+				vssWriterName = null;
+				Module1.FreeVssWriter(writer);
+				writer = null;
 				throw new Exception("Could not initialize VssWriter.", new Win32Exception(hr));
+			}
 
 			InitializeCallbacks();
 			GC.KeepAlive(this);
@@ -66,6 +72,7 @@ namespace RalviRio.Vss
 			if (writer != null)
 			{
 				hr = Module1.FreeVssWriter(writer);
+				writer = null;
 
 				if (hr < 0)
 					throw new Exception("Could not uninitialize VssWriter.", new Win32Exception(hr));
