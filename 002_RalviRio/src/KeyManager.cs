@@ -764,8 +764,8 @@ public sealed class KeyManager
       {
         // In ServiceProvider environments passphrase protection is disabled.
         // Therefore, we can't decrypt by passphrase, but have to decrypt
-        // by using DPAPI.
-        if (!KeyCrypto.TryDecryptDPAPI(keyContainer.EncryptedMasterKey.Key, out masterKey))
+        // the master key according to its stored mode.
+        if (!TryDecrypt(keyContainer.EncryptedMasterKey, out masterKey))
         {
           throw new Exception("masterkey can't be determined.");
         }
