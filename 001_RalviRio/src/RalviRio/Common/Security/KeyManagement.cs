@@ -716,7 +716,7 @@ namespace RalviRio.Common.Security
 
         /// <summary>
         /// Sets a new passphrase after proving access to the master key. Without a recovery entry,
-        /// the master key must unprotect directly through DPAPI; with one, the recovery code must
+        /// the master key is read according to its stored mode; with one, the recovery code must
         /// open it. An empty passphrase selects the in-memory product key with kind ProductKey, and
         /// throws if that is unset too. passphraseId is cleared in every case.
         /// </summary>
@@ -725,11 +725,10 @@ namespace RalviRio.Common.Security
             try
             {
                 byte[] masterKey;
-                // Without a recovery entry, only a DPAPI-mode master key can be read here, because
-                // the raw entry is passed to DPAPI without looking at its mode.
+                // Without a recovery entry, the master key is read according to its stored mode.
                 if ( container?.EncryptedRecoveryKey?.Key == null )
                 {
-                    if ( !Crypto.TryUnprotect( container.EncryptedMasterKey.Key,
+                    if ( !TryDecryptKey( container.EncryptedMasterKey,
                             out masterKey ) )
                     {
                         throw new Exception(
