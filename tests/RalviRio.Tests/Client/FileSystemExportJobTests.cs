@@ -63,6 +63,57 @@ namespace RalviRio.Tests.Client
                 Directory.Delete(directory, true);
             }
         }
+
+        /// <summary>
+        /// A synchronising export that flattens the folders (copy-always and retain-folder-structure off) compares a
+        /// subfolder's message with the file in the target directory, so a second run leaves the up-to-date file alone.
+        /// </summary>
+        [Fact]
+        public void AFlattenedSyncExportLeavesTheUpToDateFileOfASubfolder()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            string directory = Path.Combine(Path.GetTempPath(), "rr-fssync-" + tag);
+            Directory.CreateDirectory(directory);
+            try
+            {
+                using (var server = new RpcServerBehindLicenceCheck())
+                {
+                    var job = new ArchiveJob { Folder = "admin/Sync " + tag + "/Sub", DateUtc = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) };
+                    string message = "From: Alice <alice@example.org>\r\nTo: admin@example.org\r\nSubject: sync check " + tag + "\r\n" +
+                        "Message-ID: <" + tag + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nExported.\r\n";
+                    server.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(message)), new[] { job }, null);
+                    using (var connection = server.ConnectAsAdministrator())
+                    {
+                        var profile = new client::FileSystemExportProfile(new client::RpcProfileAdapter(connection))
+                        {
+                            Owner = connection.UserName, Name = "sync export", TargetDirectory = directory, Scope = "folder:admin/Sync " + tag,
+                            CopyAlways = false, RetainFolderStructure = false
+                        };
+                        for (int run = 0; run < 2; run++)
+                        {
+                            using (var worker = profile.CreateWorker())
+                            {
+                                var result = worker.StartAndWait();
+                                Assert.True(result.Type == ManagedWorkerResultType.Succeeded, result.Type + ": " + result.Message + " " + result.ExceptionDetail);
+                            }
+                            string file = Assert.Single(Directory.GetFiles(directory, "*", SearchOption.AllDirectories));
+                            if (run == 0)
+                            {
+                                // a mark of the same length and time: only a new copy would take it away
+                                DateTime time = File.GetLastWriteTimeUtc(file);
+                                File.WriteAllText(file, File.ReadAllText(file).Replace("Exported.", "Unchanged"));
+                                File.SetLastWriteTimeUtc(file, time);
+                            }
+                        }
+                        Assert.Contains("Unchanged", File.ReadAllText(Directory.GetFiles(directory)[0]));
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
     
         /// <summary>
         /// The export bundle (ExportProfile2: CloudZipFileSourceWorker over CloudExportMailbox) writes the signing
