@@ -2,7 +2,8 @@
 // AcmeContext and the account, order, authorization and challenge contexts answer as an ACME (RFC 8555) server
 // would, in this process: accounts by key, orders with one http-01 challenge per domain name, validation by fetching
 // http://<domain>/.well-known/acme-challenge/<token> — sent to AcmeStandIn.Http01Host:Http01Port on this machine —,
-// and a certificate for the CSR key signed by the stand-in's own issuer once every authorization is valid.
+// which as at an ACME server runs on its own after Validate (the challenge is processing until its Resource shows the
+// result), and a certificate for the CSR key signed by the stand-in's own issuer once every authorization is valid.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -181,26 +182,35 @@ namespace Certes
 
 			public ChallengeStatus Status { get; private set; } = ChallengeStatus.Pending;
 
-			public async Task<Challenge> Validate()
+			public Task<Challenge> Validate()
 			{
 				if (Status == ChallengeStatus.Pending)
 				{
-					string response;
-					try
-					{
-						var request = (HttpWebRequest)WebRequest.Create($"http://{AcmeStandIn.Http01Host}:{AcmeStandIn.Http01Port}/.well-known/acme-challenge/{Token}");
-						request.Host = domainName;
-						using (var webResponse = await request.GetResponseAsync())
-						using (var reader = new System.IO.StreamReader(webResponse.GetResponseStream()))
-							response = (await reader.ReadToEndAsync()).Trim();
-					}
-					catch (WebException)
-					{
-						response = null;
-					}
-					Status = response == KeyAuthz ? ChallengeStatus.Valid : ChallengeStatus.Invalid;
+					Status = ChallengeStatus.Processing;
+					string url = $"http://{AcmeStandIn.Http01Host}:{AcmeStandIn.Http01Port}/.well-known/acme-challenge/{Token}";
+					Task.Run(() => Fetch(url));
 				}
-				return await Resource();
+				return Resource();
+			}
+
+			private async Task Fetch(string url)
+			{
+				// an ACME server queues its validations: the client sees the challenge processing for a while
+				await Task.Delay(TimeSpan.FromSeconds(2));
+				string response;
+				try
+				{
+					var request = (HttpWebRequest)WebRequest.Create(url);
+					request.Host = domainName;
+					using (var webResponse = await request.GetResponseAsync())
+					using (var reader = new System.IO.StreamReader(webResponse.GetResponseStream()))
+						response = (await reader.ReadToEndAsync()).Trim();
+				}
+				catch (Exception)
+				{
+					response = null;
+				}
+				Status = response == KeyAuthz ? ChallengeStatus.Valid : ChallengeStatus.Invalid;
 			}
 
 			public Task<Challenge> Resource() => Task.FromResult(new Challenge { Type = Type, Token = Token, Status = Status });
