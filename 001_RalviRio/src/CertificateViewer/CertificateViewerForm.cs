@@ -58,8 +58,10 @@ namespace CertificateViewer
                     certificate.GetRawCertData());
                 ProcessStartInfo startInfo = new ProcessStartInfo("rundll32.exe",
                     "cryptext.dll,CryptExtOpenCER " + tempFile);
-                Process process = Process.Start(startInfo);
-                process.WaitForExit();
+                using (Process process = Process.Start(startInfo))
+                {
+                    process.WaitForExit();
+                }
             }
             finally
             {
