@@ -36,6 +36,10 @@ namespace RalviRio.Client.ProfileWizards
                 {
                     return null;
                 }
+                catch (Exception ex)
+                {
+                    Logger.Exception(ex); // the dialog detects again and falls back to the manual settings
+                }
             }
 
             if (thunderbirdServerConfig != null)
