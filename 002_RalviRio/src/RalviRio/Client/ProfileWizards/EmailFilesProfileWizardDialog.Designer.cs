@@ -78,7 +78,7 @@ namespace RalviRio.Client.ProfileWizards
       this.lblTitle.Name = "lblTitle";
       this.localizer.SetPropertyName(this.lblTitle, "");
       this.localizer.SetResourceName(this.lblTitle, "Title");
-      this.lblTitle.RightToLeft = RightToLeft.Yes;
+      this.lblTitle.RightToLeft = RightToLeft.Inherit;
       this.lblTitle.Size = new Size(79, 22);
       this.lblTitle.TabIndex = 14;
       // 
