@@ -77,7 +77,7 @@ namespace RalviRio.Client.ProfileWizards {
             this.lblTitle.Name = "lblTitle";
             this.localizer.SetPropertyName(this.lblTitle, "");
             this.localizer.SetResourceName(this.lblTitle, "Title");
-            this.lblTitle.RightToLeft = System.Windows.Forms.RightToLeft.Yes;
+            this.lblTitle.RightToLeft = System.Windows.Forms.RightToLeft.Inherit;
             this.lblTitle.Size = new System.Drawing.Size(79, 22);
             this.lblTitle.TabIndex = 14;
             // 
