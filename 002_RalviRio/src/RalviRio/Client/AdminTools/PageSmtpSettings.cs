@@ -447,6 +447,7 @@ namespace RalviRio.Client.AdminTools
 				e.Graphics.FillRectangle(SystemBrushes.Control, e.Bounds);
 				e.Graphics.DrawString(item.Description, e.Font, SystemBrushes.ControlText, e.Bounds, stringFormat);
 			}
+			stringFormat.Dispose();
 			e.DrawFocusRectangle();
 		}
 
