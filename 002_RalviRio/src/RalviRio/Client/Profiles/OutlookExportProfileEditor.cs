@@ -321,7 +321,7 @@ namespace RalviRio.Client.Profiles
 			// cmbProfile
 			// 
 			this.cmbProfile.AutoCompleteMode = System.Windows.Forms.AutoCompleteMode.Suggest;
-			this.cmbProfile.AutoCompleteSource = System.Windows.Forms.AutoCompleteSource.FileSystem;
+			this.cmbProfile.AutoCompleteSource = System.Windows.Forms.AutoCompleteSource.ListItems;
 			this.cmbProfile.DropDownWidth = 206;
 			this.cmbProfile.Location = new System.Drawing.Point(132, 51);
 			this.cmbProfile.Margin = new System.Windows.Forms.Padding(4);
