@@ -31,7 +31,7 @@ namespace RalviRio.Client.Profiles
 			this.edtCustomFileExtensions.Text = p.CustomFileExtensions;
 			this.edtCustomFileExtensions.Visible = p.CustomFileExtensions != null;
 			this.chkVerifySignature.Checked = p.VerifySignature;
-			SuggestProfileName( new FileSystemImportProfile( new RpcProfileAdapter( ClientContext.Current ) ).GetDisplayName() );
+			edtDirectory_TextChanged( this.edtDirectory, EventArgs.Empty );
 		}
 
 		public override void WriteToProfile( Profile2 profile )
