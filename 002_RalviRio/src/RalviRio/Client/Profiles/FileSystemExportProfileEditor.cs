@@ -24,7 +24,7 @@ namespace RalviRio.Client.Profiles
 			chkSynchronize.Checked = (!fsep.CopyAlways);
 			chkSignedExport.Checked = fsep.SignedExport;
 			chkRetainFolder.Checked = fsep.RetainFolderStructure;
-			SuggestProfileName(new FileSystemConnector().GetDisplayName());
+			edtDirectory_TextChanged(edtTargetDirectory, EventArgs.Empty);
 		}
 
 		// Write from UI to profile object
