@@ -32,7 +32,7 @@ namespace RalviRio.Client.Profiles
 			MboxImportProfile fileProfile = (MboxImportProfile)profile;
 			this.edtPath.Text = fileProfile.Path;
 
-			this.SuggestProfileName(new MboxConnector().GetDisplayName());
+			this.edtDirectory_TextChanged(this.edtPath, EventArgs.Empty);
 		}
 
 		public override void WriteToProfile(Profile2 profile)
