@@ -89,6 +89,9 @@ namespace RalviRio.Client.Profiles
                 return false;
             }
 
+            if (testOnly)
+                return true;
+
             this.dialog.SetPageTitle(StringResources.ProfileEditorDialogExpScope);
 
             if (isFirstShow)
