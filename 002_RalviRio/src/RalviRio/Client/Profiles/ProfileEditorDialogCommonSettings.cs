@@ -145,6 +145,9 @@ namespace RalviRio.Client.Profiles
 				return false;
 			}
 
+			if (testOnly)
+				return true;
+
 			if (this.dialog.EmbeddedEditor != null)
 				this.dialog.SetPageTitle(StringResources.ProfileEditorDialogSettingsAdvanced);
 			else
