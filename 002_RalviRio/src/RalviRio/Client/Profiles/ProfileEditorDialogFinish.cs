@@ -59,6 +59,8 @@ namespace RalviRio.Client.Profiles
         /// <returns>True on success, false to skip this page.</returns>
         public bool PageShowing(bool testOnly)
         {
+            if (testOnly)
+                return true;
 
             if (dialog.ProfileTemplate is ImportProfile2 || dialog.ProfileTemplate is ImportProfileBase)
             {
