@@ -59,6 +59,9 @@ namespace RalviRio.Client.Profiles {
 			if(!(dialog.ProfileTemplate is IUserListFilter)) {
 				return false;
 			}
+			if(testOnly) {
+				return true;
+			}
 			IUserListFilter profileTemplate = (IUserListFilter)dialog.ProfileTemplate;
 			dialog.SetPageTitle(StringResources.ProfileEditorDialogImpBatchUsers);
 			if(isFirstShow) {
