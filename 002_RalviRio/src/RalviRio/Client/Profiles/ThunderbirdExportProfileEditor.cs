@@ -84,7 +84,7 @@ namespace RalviRio.Client.Profiles
 			exportProfile.ThunderbirdProfile = cmbProfile.Text;
 			exportProfile.RetainFolderStructure = chkRetainFolder.Checked;
 
-			Validate( exportProfile.ThunderbirdProfile != null, cmbProfile );
+			Validate( NormStr( exportProfile.ThunderbirdProfile ) != null, cmbProfile );
 		}
 
 		private void DoSuggestProfileName()
