@@ -77,7 +77,7 @@ namespace RalviRio.Client.Profiles
 			base.WriteToProfile(profile);
 			ThunderbirdImportProfile item = (ThunderbirdImportProfile)profile;
 			item.ThunderbirdProfile = cmbProfile.Text;
-			Validate(item.ThunderbirdProfile != null, this.cmbProfile);
+			Validate(NormStr(item.ThunderbirdProfile) != null, this.cmbProfile);
 		}
 
 		#endregion
