@@ -1,7 +1,7 @@
 /*
  * Lets the user pick a SeaMonkey profile for import, either from a sorted drop-down of found
  * profiles or from a folder chosen with Browse. Reading a profile falls back to the first listed
- * entry when none is stored. The combo text is written back unchanged, must be non-null, and feeds
+ * entry when none is stored. The combo text is written back unchanged, must not be blank, and feeds
  * the suggested profile name.
  */
 using System;
@@ -77,7 +77,7 @@ namespace RalviRio.Client.Profiles
             // The combo text is stored as typed or picked, without NormStr.
             impProfile.SeaMonkeyProfile = this.cmbProfile.Text;
 
-            this.Validate(impProfile.SeaMonkeyProfile != null, this.cmbProfile);
+            this.Validate(NormStr(impProfile.SeaMonkeyProfile) != null, this.cmbProfile);
         }
 
 
