@@ -123,6 +123,45 @@ namespace RalviRio.Tests.Client
         }
 
         /// <summary>
+        /// A new folder profile: Next from its folder page shows the next page under that page's own title (the
+        /// wizard's look-ahead at the pages around it, PageShowing with testOnly, changes none of them).
+        /// </summary>
+        [Fact]
+        public void TheNextPageOfANewFolderProfileShowsItsOwnTitle()
+        {
+            using (var server = new RpcServerBehindLicenceCheck())
+            using (var connection = server.ConnectAsAdministrator())
+            {
+                client::ClientContext.Current = connection;
+                var template = new client::FileSystemImportProfile(new client::RpcProfileAdapter(connection)) { Owner = connection.UserName, Path = Path.GetTempPath() };
+                string title = null;
+                XvfbDisplay.Run(() =>
+                {
+                    var timer = new Timer { Interval = 250 };
+                    timer.Tick += (s, e) =>
+                    {
+                        Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Name == "ProfileEditorDialog");
+                        var cutOff = (CheckBox)dialog?.Controls.Find("chkCutOffDate", true).Single();
+                        if (cutOff == null)
+                            return;
+                        if (!cutOff.Visible) // the folder page
+                        {
+                            ((Button)dialog.Controls.Find("btnNext", true).Single()).PerformClick();
+                            return;
+                        }
+                        timer.Stop();
+                        title = dialog.Controls.Find("lblPageTitle", true).Single().Text;
+                        dialog.Close();
+                    };
+                    timer.Start();
+                    client::RalviRio.Client.Profiles.ProfileEditorDialog.ShowDialog(null, null, template);
+                    timer.Dispose();
+                });
+                Assert.Equal(client::RalviRio.Client.StringResources.ProfileEditorDialogSettingsAdvanced, title);
+            }
+        }
+
+        /// <summary>
         /// An mbox file (MboxImportProfile over MozillaMailbox) is split at its "From " lines into its two messages.
         /// </summary>
         [Fact]
