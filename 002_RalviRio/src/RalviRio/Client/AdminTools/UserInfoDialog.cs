@@ -90,6 +90,7 @@ namespace RalviRio.Client.AdminTools
             InitializeComponent();
 
             folderImage = ImageListFactory.CreateImageList(16, new Padding(0), new Bitmap[] { Icons.FolderClosed16 });
+            components.Add(folderImage);
             folderImage.TransparentColor = Color.Fuchsia;
             lvwFolderAccess.SmallImageList = folderImage;
 
