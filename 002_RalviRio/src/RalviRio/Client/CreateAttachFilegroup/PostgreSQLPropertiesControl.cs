@@ -47,8 +47,8 @@ namespace RalviRio.Client.CreateAttachFilegroup
 
             if (flag && (testOnly == false))
             {
-                _buildPathFromName = ((_showKind == CreateAttachFileGroupDialogShowKind.Attach) || (_showKind == CreateAttachFileGroupDialogShowKind.Create));
                 UpdateUI(true);
+                _buildPathFromName = ((_showKind == CreateAttachFileGroupDialogShowKind.Attach) || (_showKind == CreateAttachFileGroupDialogShowKind.Create));
             }
             return flag;
         }
