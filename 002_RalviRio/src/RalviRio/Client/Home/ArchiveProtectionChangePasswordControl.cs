@@ -47,6 +47,7 @@ public partial class ArchiveProtectionChangePasswordControl : MSUserControl, IAr
                     if( wizard.PasswordRemoved || MessageDisplay.ConfirmYesNo( this, StringResources.RemoveProtectionQuery ) )
                     {
                         wizard.PasswordRemoved = true;
+                        wizard.NewPassword = null;
                     }
                     else
                     {
