@@ -127,6 +127,10 @@ namespace RalviRio.Common.Progress
 
         private void btnCopyDetails_Click(object sender, EventArgs e)
         {
+            if (string.IsNullOrEmpty(this.edtLog.Text))
+            {
+                return;
+            }
             Clipboard.SetText(this.edtLog.Text);
         }
 
