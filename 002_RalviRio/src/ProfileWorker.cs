@@ -494,7 +494,8 @@ public abstract class ProfileWorker : IDisposable, IWorker2
             return;
         }
 
-        EventTargetInvoke(() => completing(this, e));
+        EventHandler<CompletedEventArgs> handler = completing;
+        EventTargetInvoke(() => handler(this, e));
     }
 
     protected virtual void OnCompleted(CompletedEventArgs e)
@@ -510,7 +511,8 @@ public abstract class ProfileWorker : IDisposable, IWorker2
             return;
         }
 
-        EventTargetInvoke(() => completed(this, e));
+        EventHandler<CompletedEventArgs> handler = completed;
+        EventTargetInvoke(() => handler(this, e));
     }
 
     protected virtual void OnProgressChanged(ProgressChangedEventArgs e)
