@@ -48,5 +48,20 @@ namespace RalviRio.Tests.Client
             Assert.Equal(ManagedWorkerResultType.Succeeded, Run(() => throw new SilentServerCancelledException()));
             Assert.Equal(ManagedWorkerResultType.Failed, Run(() => throw new InvalidOperationException("mailbox gone")));
         }
+
+        /// <summary>A Completed handler that throws on the worker thread leaves the worker free for the next run.</summary>
+        [Fact]
+        public void AThrowingCompletedHandlerLeavesTheWorkerFree()
+        {
+            int runs = 0;
+            using (var worker = new Worker(() => runs++))
+            {
+                worker.Completed += (sender, e) => throw new InvalidOperationException("handler failed");
+                worker.StartAndWait();
+                worker.StartAndWait();
+                Assert.Equal(2, runs);
+                Assert.False(worker.IsBusy);
+            }
+        }
     }
 }
