@@ -209,6 +209,8 @@ internal sealed class ProxyMailbox : IMailbox, IDisposable
     public void DeleteMessage(object key)
     {
         string repPath = (string)key;
+        if (repPath.StartsWith(_missingemlMarker))
+            repPath = repPath.Remove(0, _missingemlMarker.Length);
         string msgPath = Path.ChangeExtension(repPath, ".eml");
 
         if (File.Exists(repPath))
