@@ -18,7 +18,11 @@ namespace RalviRio.Connectors.Microsoft365
         public long? CredentialId
         {
             get => GetInt64("credentialId");
-            set => this["credentialId"] = value?.ToString();
+            set
+            {
+                this["credentialId"] = value?.ToString();
+                ewsAuthentication = null;
+            }
         }
 
         public override bool RunOnServerSide => true;
