@@ -39,8 +39,8 @@ internal sealed class PassphraseDialogs
 	public static bool PrintWithDialog(IWin32Window owner, string identifier, string passphrase)
 	{
 		using (var pd = new System.Drawing.Printing.PrintDocument())
+		using (var printDialog = new PrintDialog())
 		{
-			var printDialog = new PrintDialog();
 			printDialog.Document = pd;
 
 			pd.DefaultPageSettings.Margins = new System.Drawing.Printing.Margins(50, 50, 50, 50);
