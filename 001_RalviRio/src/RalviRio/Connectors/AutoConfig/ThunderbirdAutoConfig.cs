@@ -27,8 +27,8 @@ namespace RalviRio.Connectors.AutoConfig
 
 			// Mozilla Recommendation
 			// https://developer.mozilla.org/en-US/docs/Mozilla/Thunderbird/Autoconfiguration
-			urlsToCheck.Add("http://autoconfig." + domain + "/mail/config-v1.1.xml?emailaddress=" + emailAddress);
-			urlsToCheck.Add("https://" + domain + "/.well-known/autoconfig/mail/config-v1.1.xml?emailaddress=" + emailAddress);
+			urlsToCheck.Add("http://autoconfig." + domain + "/mail/config-v1.1.xml?emailaddress=" + Uri.EscapeDataString(emailAddress));
+			urlsToCheck.Add("https://" + domain + "/.well-known/autoconfig/mail/config-v1.1.xml?emailaddress=" + Uri.EscapeDataString(emailAddress));
 			urlsToCheck.Add("http://" + domain + "/.well-known/autoconfig/mail/config-v1.1.xml");
 
 			XmlDocument xAnswer = null;
