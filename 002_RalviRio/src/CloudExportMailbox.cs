@@ -40,12 +40,12 @@ internal sealed class CloudExportMailbox : IMessageStore, IDisposable
 
     public void Dispose()
     {
-        DisposeHelper.SafeDisposeAndNull(ref targetZip);
         if (hashAlgorithm != null)
         {
             hashAlgorithm.Dispose();
             hashAlgorithm = null;
         }
+        DisposeHelper.DisposeAndNull(ref targetZip);
     }
 
     public bool IsReady
