@@ -184,15 +184,7 @@ internal sealed class ServerWorkerManager : IDisposable, IServerWorkerManager
 											//
 											var remoteInfo = new RemoteClientInfo(new IPEndPoint(IPAddress.Loopback, 0));
 											var worker = new ServerWorker(this, _serviceInProc, _mailboxCache, remoteInfo, MSEnv.AppVersion, profileInfo.Owner, ClientType.ZaldeLio, System.Environment.MachineName, profileInfo, false, false);
-											try
-											{
-												worker.Start();
-											}
-											catch
-											{
-												worker.Dispose();
-												throw;
-											}
+											StartOrDispose(worker);
 											_workers.Add(worker);
 											//
 											// Remove terminated workers
@@ -223,6 +215,20 @@ internal sealed class ServerWorkerManager : IDisposable, IServerWorkerManager
 		}
 	}
 
+	/// <summary>Starts the worker; a worker whose start throws is disposed.</summary>
+	private static void StartOrDispose(ServerWorker worker)
+	{
+		try
+		{
+			worker.Start();
+		}
+		catch
+		{
+			worker.Dispose();
+			throw;
+		}
+	}
+
 	public void NotifyProfilesChanged()
 	{
 		_evtProfilesChanged.Set();
@@ -245,15 +251,7 @@ internal sealed class ServerWorkerManager : IDisposable, IServerWorkerManager
 			if (ProfileExecutionSettings.Deserialize(profileInfo.ServerSideExecution).Automatic)
 				throw new Exception("Profile is scheduled for automatic execution.");
 			var worker = new ServerWorker(this, _serviceInProc, _mailboxCache, remoteInfo, clientVersion, userName, userAgent, machineName, profileInfo, debugLogEnabled, writeConnectionDebugLog);
-			try
-			{
-				worker.Start();
-			}
-			catch
-			{
-				worker.Dispose();
-				throw;
-			}
+			StartOrDispose(worker);
 			_workers.Add(worker);
 			return worker.ID;
 		}
@@ -277,15 +275,7 @@ internal sealed class ServerWorkerManager : IDisposable, IServerWorkerManager
 				ServerSideExecution = ProfileExecutionSettings.CreateManual().Serialize()
 			};
 			var worker = new ServerWorker(this, _serviceInProc, _mailboxCache, remoteInfo, clientVersion, userName, userAgent, machineName, profileInfo, debugLogEnabled, writeConnectionDebugLog);
-			try
-			{
-				worker.Start();
-			}
-			catch
-			{
-				worker.Dispose();
-				throw;
-			}
+			StartOrDispose(worker);
 			_workers.Add(worker);
 			return worker.ID;
 		}
