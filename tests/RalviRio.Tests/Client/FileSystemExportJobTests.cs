@@ -29,10 +29,7 @@ namespace RalviRio.Tests.Client
             {
                 using (var server = new RpcServerBehindLicenceCheck())
                 {
-                    var job = new ArchiveJob { Folder = "admin/Export " + tag, DateUtc = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) };
-                    string message = "From: Alice <alice@example.org>\r\nTo: admin@example.org\r\nSubject: export job check " + tag + "\r\n" +
-                        "Message-ID: <" + tag + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nExported.\r\n";
-                    server.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(message)), new[] { job }, null);
+                    ArchiveMessage(server, "admin/Export " + tag, "export job check", tag);
 
                     using (var connection = server.ConnectAsAdministrator())
                     {
@@ -78,10 +75,7 @@ namespace RalviRio.Tests.Client
             {
                 using (var server = new RpcServerBehindLicenceCheck())
                 {
-                    var job = new ArchiveJob { Folder = "admin/Sync " + tag + "/Sub", DateUtc = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) };
-                    string message = "From: Alice <alice@example.org>\r\nTo: admin@example.org\r\nSubject: sync check " + tag + "\r\n" +
-                        "Message-ID: <" + tag + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nExported.\r\n";
-                    server.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(message)), new[] { job }, null);
+                    ArchiveMessage(server, "admin/Sync " + tag + "/Sub", "sync check", tag);
                     using (var connection = server.ConnectAsAdministrator())
                     {
                         var profile = new client::FileSystemExportProfile(new client::RpcProfileAdapter(connection))
@@ -129,10 +123,7 @@ namespace RalviRio.Tests.Client
             {
                 using (var server = new RpcServerBehindLicenceCheck())
                 {
-                    var job = new ArchiveJob { Folder = "admin/Bundle " + tag, DateUtc = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) };
-                    string message = "From: Alice <alice@example.org>\r\nTo: admin@example.org\r\nSubject: bundle job check " + tag + "\r\n" +
-                        "Message-ID: <" + tag + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nExported.\r\n";
-                    server.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(message)), new[] { job }, null);
+                    ArchiveMessage(server, "admin/Bundle " + tag, "bundle job check", tag);
                     using (var connection = server.ConnectAsAdministrator())
                     {
                         var credential = new Credential { Description = "signing", Type = CredentialType.SignedEnvelope };
@@ -157,6 +148,15 @@ namespace RalviRio.Tests.Client
             {
                 Directory.Delete(directory, true);
             }
+        }
+
+        /// <summary>Archives one message (subject and Message-ID made from the tag) into the folder of the server behind its licence check.</summary>
+        private static void ArchiveMessage(RpcServerBehindLicenceCheck server, string folder, string subject, string tag)
+        {
+            var job = new ArchiveJob { Folder = folder, DateUtc = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) };
+            string message = "From: Alice <alice@example.org>\r\nTo: admin@example.org\r\nSubject: " + subject + " " + tag + "\r\n" +
+                "Message-ID: <" + tag + "@example.org>\r\nDate: Tue, 01 Dec 2026 10:00:00 +0000\r\n\r\nExported.\r\n";
+            server.Store.MessageArchive(null, new MemoryStream(Encoding.ASCII.GetBytes(message)), new[] { job }, null);
         }
     }
 }
