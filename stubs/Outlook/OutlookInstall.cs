@@ -1,5 +1,5 @@
 // Stand-in for Microsoft Outlook on this machine (its installation, profiles and MAPI message store), which the server's
-// Outlook connectors (001/src/FileSystemConnector.cs: OutlookImportProfile, OutlookExportWorker, the suggestions) reach
+// Outlook connectors (projects/RalviRioServer/src/FileSystemConnector.cs: OutlookImportProfile, OutlookExportWorker, the suggestions) reach
 // through MAPI. Outlook is a Windows host program that is not here: this stand-in answers as a machine without Outlook.
 using System;
 using System.Collections.Generic;

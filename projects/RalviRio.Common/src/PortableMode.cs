@@ -1,4 +1,4 @@
-// (moved here from 002_RalviRio/src/BriteTecJournal.cs: server and client read it; 001 and 002's connectors call it AppEnvironment)
+// (moved here from projects/RalviRio/src/BriteTecJournal.cs: server and client read it; 001 and 002's connectors call it AppEnvironment)
 static class PortableMode
 {
 	public static bool IsPortable;

@@ -1,4 +1,4 @@
-// moved from 002_RalviRio/src/azp.cs (HtmlSanitizer/TagPolicy, now in Common)
+// moved from projects/RalviRio/src/azp.cs (HtmlSanitizer/TagPolicy, now in Common)
 internal enum TextRunKind
 {
     Unspecified,

@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// The event data of NodeActionHandler (001/src/UiContracts.cs), which no file of the server raises or handles;
+/// The event data of NodeActionHandler (projects/RalviRioServer/src/UiContracts.cs), which no file of the server raises or handles;
 /// written so the contracts file (with the IMAP listener's LogSeverity) builds.
 /// </summary>
 internal sealed class NodeActionArgs : EventArgs

@@ -3,7 +3,7 @@ using System.Resources;
 
 /// <summary>
 /// What the string resource classes of the connectors and web access (RalviRio.Connectors.*.SR, RalviRio.Web.SR) share,
-/// in the shape of the REST API's SR (001/src/RalviRio/RestApi/SR.cs): the resources named after the class T, their
+/// in the shape of the REST API's SR (projects/RalviRioServer/src/RalviRio/RestApi/SR.cs): the resources named after the class T, their
 /// culture and resource manager. Each SR derives from it and reads its strings through ResourceStore.
 /// </summary>
 internal abstract class ResourceStrings<T>

@@ -1,4 +1,4 @@
-// Moved from 001_RalviRio/src/StorageContracts.cs: the search index's document types (DocumentExtensions, LuceneMessageIndex)
+// Moved from projects/RalviRioServer/src/StorageContracts.cs: the search index's document types (DocumentExtensions, LuceneMessageIndex)
 // build before the store's contracts do.
 internal enum SortDateSource
 {

@@ -1,5 +1,5 @@
 // Stands in for the session core of the Rebex IMAP client that the in-tree partial class Imap
-// (001_RalviRio/src/Rebex/Net/Imap*.cs) uses but does not carry: its fields and events, the session lock,
+// (projects/RalviRio.Rebex/src/Rebex/Net/Imap*.cs) uses but does not carry: its fields and events, the session lock,
 // timeouts, state changes, logging, writing tagged commands (atoms, quoted strings and literals), reading and
 // processing responses (folder updates, notifications, errors), and the Begin/End and Task plumbing that the
 // partial files build on. Written from the in-tree callers.
