@@ -17,14 +17,14 @@ namespace DirectoryStore {
 
         public static int GetId(string key) {
             lock (syncRoot) {
-                int num;
-                if (ids.TryGetValue(key, out num)) {
-                    return num;
+                int id;
+                if (ids.TryGetValue(key, out id)) {
+                    return id;
                 }
-                num = nextId;
+                id = nextId;
                 nextId++;
-                ids[key] = num;
-                return num;
+                ids[key] = id;
+                return id;
             }
         }
     }

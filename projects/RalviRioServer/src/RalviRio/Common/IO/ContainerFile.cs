@@ -29,12 +29,12 @@ namespace RalviRio.Common.IO
         /// Signature written at the start of every container; a file that does not begin with these
         /// bytes is rejected.
         /// </summary>
-        private byte[] dataPointer = Encoding.ASCII.GetBytes("RalviRio Data");
+        private byte[] signature = Encoding.ASCII.GetBytes("RalviRio Data");
         /// <summary>
         /// Marker written before every entry and checked before reading one, so a wrong offset
         /// fails with ContainerFileException and never returns unrelated bytes.
         /// </summary>
-        private byte[] entryPointer = Encoding.ASCII.GetBytes("ENTRY-DATA");
+        private byte[] entryMarker = Encoding.ASCII.GetBytes("ENTRY-DATA");
         private string path;
         /// <summary>
         /// Once WriteEntry or Compact needs to write, this becomes true for good and the file is
@@ -81,24 +81,24 @@ namespace RalviRio.Common.IO
                     stream = InstalledFileProvider.OpenReadOnly(path);
                 }
 
-                byte[] dataPointerCheck;
-                dataPointerCheck = new byte[dataPointer.Length];
+                byte[] signatureCheck;
+                signatureCheck = new byte[signature.Length];
                 // A zero-byte read on a writable stream means a new empty file, which gets the
                 // signature and a table of free slots. An empty file opened read-only falls
                 // through to the check below and fails, because the zero-filled buffer does not
                 // match the signature.
-                if (stream.Read(dataPointerCheck, 0, dataPointer.Length) == 0 && write)
+                if (stream.Read(signatureCheck, 0, signature.Length) == 0 && write)
                 {
-                    stream.Write(dataPointer, 0, dataPointer.Length);
+                    stream.Write(signature, 0, signature.Length);
                     InitializeNewIndex();
                     UpdateIndexTable();
                 }
                 else
                 {
                     //check if the input file is a regular file
-                    for (int i = 0; i < dataPointer.Length; i++)
+                    for (int i = 0; i < signature.Length; i++)
                     {
-                        if (dataPointerCheck[i] != dataPointer[i])
+                        if (signatureCheck[i] != signature[i])
                         {
                             throw new ContainerFileException(path);
                         }
@@ -180,7 +180,7 @@ namespace RalviRio.Common.IO
         private void UpdateIndexTable()
         {
             // The table always starts right after the signature and is rewritten in full.
-            stream.Seek(dataPointer.Length, SeekOrigin.Begin);
+            stream.Seek(signature.Length, SeekOrigin.Begin);
             // The writer is not disposed, because disposing a BinaryWriter closes the stream it
             // writes to.
             BinaryWriter bw = new BinaryWriter(stream);
@@ -194,7 +194,7 @@ namespace RalviRio.Common.IO
         {
             try
             {
-                stream.Seek(dataPointer.Length, SeekOrigin.Begin);
+                stream.Seek(signature.Length, SeekOrigin.Begin);
                 BinaryReader reader = new BinaryReader(stream);
                 indexEntries      = new long[1024];
                 for (int i = 0; i < indexEntries.Length; i++)
@@ -220,7 +220,7 @@ namespace RalviRio.Common.IO
 
             //read to the end of the table plus the offset
             stream.Seek(DataOffset + offset, SeekOrigin.Begin);
-            CheckHeader(stream, entryPointer);
+            CheckHeader(stream, entryMarker);
 
             // The length is the byte count WriteEntry stored; SegmentStream gets it together with
             // the stream, which now sits on the first data byte.
@@ -247,7 +247,7 @@ namespace RalviRio.Common.IO
             }
             long pos = indexEntries[index];
             stream.Seek(DataOffset + pos, SeekOrigin.Begin);
-            CheckHeader(stream, entryPointer);
+            CheckHeader(stream, entryMarker);
             return new BinaryReader(stream).ReadInt64();
         }
 
@@ -294,7 +294,7 @@ namespace RalviRio.Common.IO
             }
 
             stream.Seek(DataOffset + offset, SeekOrigin.Begin);
-            stream.Write(entryPointer, 0, entryPointer.Length);
+            stream.Write(entryMarker, 0, entryMarker.Length);
 
             //alloc the length
             new BinaryWriter(stream).Write((long)0);
@@ -304,7 +304,7 @@ namespace RalviRio.Common.IO
             {
                 d(countingStream);
                 // Seeks back past the entry marker to overwrite the placeholder length.
-                stream.Seek(DataOffset + offset + entryPointer.Length, SeekOrigin.Begin);
+                stream.Seek(DataOffset + offset + entryMarker.Length, SeekOrigin.Begin);
 
                 new BinaryWriter(stream).Write(countingStream.BytesWritten);
 

@@ -124,12 +124,12 @@ namespace RalviRio.RestApi.Controllers
                 this.claimsManager.AddRemoteIpAddress(request);
 
                 bool mfaRequired;
+                string userName;
                 string mfaSecret;
-                string displaySecret;
-                var sessionState = this.authenticationManager.RegisterClient(credentials, out mfaSecret, out mfaRequired, out displaySecret);
+                var sessionState = this.authenticationManager.RegisterClient(credentials, out userName, out mfaRequired, out mfaSecret);
 
                 string mfaQrImageAsBase64 = null;
-                if (displaySecret != null)
+                if (mfaSecret != null)
                 {
                     string sessionHost;
                     if (ProductInfo.ProductType == ProductType.ServiceProviderEdition)
@@ -143,10 +143,10 @@ namespace RalviRio.RestApi.Controllers
                         var host = request.RequestUri.Host;
                         sessionHost = $"RalviRio Server - {host}";
                     }
-                    mfaQrImageAsBase64 = QrCodeHelper.CreateQRImageAsBase64(mfaSecret, displaySecret, sessionHost);
+                    mfaQrImageAsBase64 = QrCodeHelper.CreateQRImageAsBase64(userName, mfaSecret, sessionHost);
                 }
 
-                string mfaCode = displaySecret != null ? QrCodeHelper.ToDisplayString(displaySecret) : null;
+                string mfaCode = mfaSecret != null ? QrCodeHelper.ToDisplayString(mfaSecret) : null;
 
                 var response = new MfaTokenResult(sessionState, mfaRequired, mfaCode, mfaQrImageAsBase64);
                 return request.CreateResponse(HttpStatusCode.OK, response);
