@@ -1,7 +1,7 @@
 /*
  * The directory service settings as the management API hands them out and takes them
  * (Get/SetDirectoryServicesConfiguration) and the dashboard checks them (ConnectionType): one class
- * per public.ldap.type value, written from those callers. Each property is one public.ldap.* global
+ * per public.ldap.type value. Each property is one public.ldap.* global
  * property (StoreKey); ReadProperties/WriteProperties move them between the store and the object,
  * passwords are kept encrypted (ReadPassword/WritePassword), left unchanged when not given and
  * removed from what the API returns. The JSON names are the keys after "public.ldap." (and the

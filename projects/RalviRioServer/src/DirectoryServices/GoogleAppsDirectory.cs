@@ -1,6 +1,6 @@
 /*
- * The Google Workspace directory backend DirectoryServiceRouter names (written from its calls, on
- * GoogleWorkspaceDirectory, with the filtering of the namespaced twin's GoogleAppsSync): each call
+ * The Google Workspace directory backend DirectoryServiceRouter names (on GoogleWorkspaceDirectory,
+ * with the filtering of the namespaced twin's GoogleAppsSync): each call
  * logs in with the public.ldap.googleApps.* service account acting as the admin user. When groups
  * are configured (comma-separated names), only their members (nested groups included) are listed;
  * a configured group that does not exist fails the call.

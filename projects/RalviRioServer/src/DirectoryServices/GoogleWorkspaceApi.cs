@@ -1,5 +1,5 @@
 /*
- * What GoogleWorkspaceDirectory uses of Google's Admin SDK Directory API (written from its calls):
+ * What GoogleWorkspaceDirectory uses of Google's Admin SDK Directory API:
  * the service-account token (OAuth 2.0 JWT bearer grant, RFC 7523, signed RS256 with the service
  * account's key: the PEM private key of the JSON key file the client imports, or a base64 PKCS#12
  * file with its password, "notasecret" unless given), the scopes and URLs, and the JSON shapes of the users/groups/members lists.

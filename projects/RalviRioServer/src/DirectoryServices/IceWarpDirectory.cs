@@ -1,6 +1,6 @@
 /*
- * The IceWarp Server directory backend DirectoryServiceRouter and ArchiveFileGroupManager name
- * (written from their calls). It speaks IceWarp's XML administration API over HTTP(S)
+ * The IceWarp Server directory backend DirectoryServiceRouter and ArchiveFileGroupManager name.
+ * It speaks IceWarp's XML administration API over HTTP(S)
  * (POST <server>/icewarpapi/, <iq><query xmlns="admin:iq:rpc"><commandname>…</commandname>
  * <commandparams>…</commandparams></query></iq>; a session id comes back from "authenticate").
  * Users and groups are the accounts of the server's domains (account type 0: user, 7: group).

@@ -1,6 +1,6 @@
 /*
  * The INI and record readers the MDaemon adapter (Adapter-MDaemon.cs) reads MDaemon.ini, Groups.dat
- * and UserList.dat with (written from its calls). INI: "[section]" lines, "name=value" lines (the
+ * and UserList.dat with. INI: "[section]" lines, "name=value" lines (the
  * value trimmed; a line without "=" is a name with an empty value), ";" comment lines; properties
  * before the first section are dropped. LineReader reads a fixed-record file line by line as bytes.
  */

@@ -1,6 +1,6 @@
 /*
- * The Kerio Connect directory backend DirectoryServiceRouter names (DirectoryExporter), written from
- * its calls on the in-tree Kerio Admin API client (AdminApiClient), with what that client lacks:
+ * The Kerio Connect directory backend DirectoryServiceRouter names (DirectoryExporter), on the
+ * in-tree Kerio Admin API client (AdminApiClient), with what that client lacks:
  * the JSON-RPC 2.0 transport (JsonRpcClient, HTTPS POST, the session's X-Token header) and the
  * domain/user records. Settings (plainest form, beside the existing public.ldap.kerio.auth.imap.*):
  * public.ldap.kerio.server, .userName, .password, .ignoreSslPolicyErrors, .groups (comma-separated

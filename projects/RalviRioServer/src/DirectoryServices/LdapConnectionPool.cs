@@ -1,5 +1,5 @@
 /*
- * The pool LdapGeneric takes its LDAP connections from (written from its callers; the namespaced
+ * The pool LdapGeneric takes its LDAP connections from (the namespaced
  * twin's LdapGenericConnectionManager does the same for its own connection class). One
  * LdapConnectionHolder per distinct set of settings; a holder nobody references is disposed by
  * a timer after its idle time (at once for a password check), and the next Bind makes a new one.

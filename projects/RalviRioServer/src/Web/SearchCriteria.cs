@@ -3,7 +3,7 @@ using RalviRio.Common.Types;
 /// <summary>
 /// The search criteria as web access hands them to the search result page's script (JSON) and the script posts them
 /// back to start the search (UrlTemplates.SearchStart): the criteria, plus the time zone in which their date ranges are
-/// meant (written from SearchResultHandler2 and SearchRequestHandler).
+/// meant (SearchResultHandler2 and SearchRequestHandler write them).
 /// </summary>
 internal sealed class SearchCriteria : MessageSearchCriteria
 {

@@ -3,8 +3,8 @@ using System.Drawing;
 namespace RalviRio.Resources
 {
 	/// <summary>
-	/// The status report's header image. The image files are missing (001's Images.Designer.cs names a resource
-	/// file that is not there): a blank placeholder.
+	/// The status report's header image. The image files are missing (Images.Designer.cs, beside this file, names a
+	/// resource file that is not there): a blank placeholder.
 	/// </summary>
 	internal static class Images
 	{

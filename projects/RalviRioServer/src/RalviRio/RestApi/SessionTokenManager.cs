@@ -9,8 +9,8 @@ using RalviRio.RestApi.Models;
 using UserInfo = RalviRio.RestApi.Models.UserInfo;
 
 /// <summary>
-/// The on-premises REST API's sessions (the global line's name for RalviRio.RestApi.Managers.RalviRioServiceManager,
-/// written in the vocabulary of RestApi.ClientManager.cs's CloudInstanceClientManager): a login opens a server
+/// The on-premises REST API's sessions (the global line's name for RalviRio.RestApi.Managers.RalviRioServiceManager;
+/// CloudInstanceClientManager is the cloud instances' counterpart): a login opens a server
 /// session through this server's ServiceClient2 and hands out a reference token for it; tokens are kept in a
 /// memory cache (reference tokens with sliding, transient ones with absolute expiry) that maps them to the session;
 /// when the last use of a reference token expires or it is revoked, the session is logged out.
