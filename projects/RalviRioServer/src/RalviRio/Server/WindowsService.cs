@@ -601,10 +601,10 @@ namespace RalviRio.Server {
 
             // All web requests on the HTTPS prefix are handled by the REST handler factory on a
             // fresh adapter around the service instance.
-            HttpPrefixListener c = new HttpPrefixListener(
+            HttpPrefixListener listener = new HttpPrefixListener(
                 tcpListenerBindings.ToArray(),
                 new RestHandlerFactory(new ServiceAdapter(serviceInstance)));
-            c.Start();
+            listener.Start();
         }
 
         /// <summary>
@@ -656,8 +656,8 @@ namespace RalviRio.Server {
             // Registered here at startup and again whenever the thumbprint changes.
             InternalRegisterApiCertificate();
 
-            HttpPrefixListener c = new HttpPrefixListener(new string[] { hostPrefix }, new ApiHandlerFactory(new ServiceAdapter(serviceInstance)));
-            c.Start();
+            HttpPrefixListener listener = new HttpPrefixListener(new string[] { hostPrefix }, new ApiHandlerFactory(new ServiceAdapter(serviceInstance)));
+            listener.Start();
         }
 
         /// <summary>
@@ -830,9 +830,9 @@ namespace RalviRio.Server {
         /// errors are swallowed, so recording an error can never replace the exception being
         /// reported.
         /// </summary>
-        private static void SetLastStartError(string str) {
+        private static void SetLastStartError(string error) {
             try {
-                RegistryReader.SetStringValue(RegistryHive.LocalMachine, "SOFTWARE\\zaldatix\\RalviRio Server", "Last Start Error", str, RegistryView.Registry32);
+                RegistryReader.SetStringValue(RegistryHive.LocalMachine, "SOFTWARE\\zaldatix\\RalviRio Server", "Last Start Error", error, RegistryView.Registry32);
             } catch {
             }
         }
