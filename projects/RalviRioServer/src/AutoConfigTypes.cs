@@ -1,5 +1,5 @@
 /*
- * What the profile autoconfiguration hands back (ArchiveComplianceService.5.cs's ProfileThunderbirdAutoConfig and
+ * What the profile autoconfiguration hands back (ArchiveComplianceService.UsersAndProfiles.cs's ProfileThunderbirdAutoConfig and
  * ProfileEWSAutoConfig, over projects/RalviRioServer/src/AutoConfig.cs): the contract calls the best incoming server of a Thunderbird
  * autoconfig file ThunderbirdConfig (AutoConfig.cs: ThunderbirdServer) and the tested profile EwsAutoConfigResult
  * (AutoConfig.cs: AutoConfigResult); the autoconfigurators are AutoConfig.cs's ThunderbirdAutoConfig and

@@ -1,5 +1,5 @@
 /*
- * The Microsoft 365 application's own access token for the OpenID Connect sign-in checks (ACS.10): acquired with the
+ * The Microsoft 365 application's own access token for the OpenID Connect sign-in checks (ArchiveComplianceService.OpenID.cs): acquired with the
  * configured application's certificate (client credentials, MSAL) from the environment's authority for its Graph
  * scope; GetSubjectIdentifier gives the token's subject ("sub" claim). Without configured credentials the token is
  * null when an anonymous response is allowed, and otherwise the call fails.

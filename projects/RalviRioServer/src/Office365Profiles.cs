@@ -1,5 +1,5 @@
 /*
- * The Office 365 (EWS) profiles of earlier versions, as the dashboard (ArchiveComplianceService.7) looks for them among
+ * The Office 365 (EWS) profiles of earlier versions, as the dashboard (ArchiveComplianceService.Dashboard.cs) looks for them among
  * the stored profiles to advise converting them to Microsoft 365 profiles: a profile for several mailboxes (possibly
  * their archive mailboxes or the public folders), one for a single mailbox (possibly its archive mailbox), and the
  * generic one. No connector of this version reads a stored profile into one of them (ConnectorFactory knows none), so
