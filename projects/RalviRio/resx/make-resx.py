@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Writes a program's string resources (<out dir>/<base name>.resx; the client's resx/ folder unless --out DIR) from the first commit's sources:
+"""Writes a program's string resources (<out dir>/<base name>.resx; the client's resx/ folder unless --out DIR) from the sources:
 the keys the resource classes read (ResourceManager("base"), GetString("key"), Keys constants) and the
 keys the localizers read (ResourceSource, ResourcePrefix + SetResourceName). Each value is the key made readable (a connector's DisplayName: the connector's name).
 Usage: make-resx.py [--out DIR] FILE... (repo-relative .cs paths; run from the repository root)"""

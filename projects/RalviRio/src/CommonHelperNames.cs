@@ -48,13 +48,13 @@ global using FolderStatistic = RalviRio.Common.Types.FolderStatItem;
 global using RetentionPolicyError = global::RetentionPolicyErrors;
 // The client calls a credential's settings (Common's CredentialSetting, what CredentialChangeSettings takes) CredentialSettings.
 global using CredentialSettings = global::CredentialSetting;
-// The client calls a set of named values (Common's PropertyBag) PropertySet, as 001's Types.cs does.
+// The client calls a set of named values (Common's PropertyBag) PropertySet, as the server's Types.cs does.
 global using PropertySet = global::PropertyBag;
 // The client calls the program's build environment (MSEnv.Environment_) ProductEnvironment.
 global using ProductEnvironment = RalviRio.Core.MSEnv.Environment_;
 // The client calls the result of archiving a message (Common's ArchivedMessageResult, what MessageArchive returns) ArchiveResult.
 global using ArchiveResult = RalviRio.Common.Types.ArchivedMessageResult;
-// the connectors' mailbox cache (Common's IMailboxCache, the server's name) as 002 names it
+// the connectors' mailbox cache (Common's IMailboxCache, the server's name) as the client names it
 global using MailboxCache = global::IMailboxCache;
-// running code under another culture: Common's CultureScope, which 002's PageAuditLog calls LocaleScope
+// running code under another culture: Common's CultureScope, which the client's PageAuditLog calls LocaleScope
 global using LocaleScope = global::CultureScope;

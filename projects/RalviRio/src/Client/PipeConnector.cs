@@ -25,8 +25,8 @@ internal static class PipeConnector
 }
 
 /// <summary>
-/// The kind of a request PipeClient sends to the MAPI helper (its first byte). No values are given (the helper is not
-/// in the first commit): numbered from 1 in the order PipeClient's requests appear.
+/// The kind of a request PipeClient sends to the MAPI helper (its first byte). No values are given (the helper's source is not
+/// included): numbered from 1 in the order PipeClient's requests appear.
 /// </summary>
 internal enum MSRC_Pipe_Type : byte
 {

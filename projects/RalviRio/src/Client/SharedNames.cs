@@ -1,4 +1,4 @@
-// Classes 002 uses under its own names that stand in Common under the names 001 gives them.
+// Classes the client uses under its own names that stand in Common under the names the server gives them.
 global using MessageHeader = RalviRio.Common.Mime.Header;
 global using ServerSideExecution2 = ProfileExecutionSettings;
 global using MaintenanceTimeWindow = MaintenanceWindows;

@@ -1,4 +1,4 @@
-// Contract types of 002's IRalviRioApi that stand in Common under their own namespaces (001's files).
+// Contract types of the client's IRalviRioApi that stand in Common under their own namespaces.
 // The client's AuthenticationSessionState is the sign-in state object (Common's AuthenticationSessionState3, what the
 // server's AuthenticationSessionGetState returns); its State enum is the one the client calls OpenIdStatus.
 global using AuthenticationSessionState = global::AuthenticationSessionState3;
