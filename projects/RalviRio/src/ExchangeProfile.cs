@@ -209,7 +209,7 @@ internal sealed class ExchangeProfile : ImportProfile2, IEwsMailboxSettings, IHt
             UserMessageList.Current.Warning(RalviRio.Connectors.Exchange.SR.ImapNotRecommended, false);
             context.TargetUseHeaderHash = false;
 
-            // MAIL-25160: Prevent usage of delete function without include/exclude configuration.
+            // Prevent usage of delete function without include/exclude configuration.
             if ((context.DeleteCondition.Type != DeletionTiming.None) &&
                 (context.SourceFoldersInclude.Length == 0) && (context.SourceFoldersExclude.Length == 0))
             {
