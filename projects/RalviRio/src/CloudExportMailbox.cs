@@ -282,7 +282,6 @@ internal sealed class CloudExportMailbox : IMessageStore, IDisposable
             scope = defaultResult;
         }
 
-        scope = PathHelper.CreateSafeFileName(scope);
-        return scope;
+        return PathHelper.CreateSafeFileName(scope);
     }
 }

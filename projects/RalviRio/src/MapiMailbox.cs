@@ -193,8 +193,7 @@ internal sealed class MapiMailbox : IMessageStore, IDisposable
 		mapi.Intf.SelectFolder(parentFolderKey.FolderEntryID);
 		string subfolderEntryID = mapi.Intf.CreateFolder(name, false);
 
-		FolderKey subfolderKey = new FolderKey(parentFolderKey.StoreEntryID, subfolderEntryID, null);
-		return subfolderKey;
+		return new FolderKey(parentFolderKey.StoreEntryID, subfolderEntryID, null);
 	}
 
 	public void SelectFolder(object key)

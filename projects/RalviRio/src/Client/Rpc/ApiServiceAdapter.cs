@@ -39,8 +39,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				SessionInfo[] rv = ApiSerializer.Read<SessionInfo[]>(reader);
-				return rv;
+				return ApiSerializer.Read<SessionInfo[]>(reader);
 			}
 		}
 	}
@@ -58,8 +57,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -74,8 +72,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -133,8 +130,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -151,8 +147,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -200,8 +195,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				DateTime rv = ApiSerializer.Read<DateTime>(reader);
-				return rv;
+				return ApiSerializer.Read<DateTime>(reader);
 			}
 		}
 	}
@@ -217,8 +211,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				DashboardInfo rv = ApiSerializer.Read<DashboardInfo>(reader);
-				return rv;
+				return ApiSerializer.Read<DashboardInfo>(reader);
 			}
 		}
 	}
@@ -233,8 +226,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				DirectoryGroup[] rv = ApiSerializer.Read<DirectoryGroup[]>(reader);
-				return rv;
+				return ApiSerializer.Read<DirectoryGroup[]>(reader);
 			}
 		}
 	}
@@ -250,8 +242,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				DirectorySyncResult[] rv = ApiSerializer.Read<DirectorySyncResult[]>(reader);
-				return rv;
+				return ApiSerializer.Read<DirectorySyncResult[]>(reader);
 			}
 		}
 	}
@@ -268,8 +259,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -285,8 +275,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AuthenticationInitResponse rv = ApiSerializer.Read<AuthenticationInitResponse>(reader);
-				return rv;
+				return ApiSerializer.Read<AuthenticationInitResponse>(reader);
 			}
 		}
 	}
@@ -305,8 +294,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderNode rv = ApiSerializer.Read<FolderNode>(reader);
-				return rv;
+				return ApiSerializer.Read<FolderNode>(reader);
 			}
 		}
 	}
@@ -326,8 +314,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderNode rv = ApiSerializer.Read<FolderNode>(reader);
-				return rv;
+				return ApiSerializer.Read<FolderNode>(reader);
 			}
 		}
 	}
@@ -342,8 +329,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -452,8 +438,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -469,8 +454,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RecoveryKey rv = ApiSerializer.Read<RecoveryKey>(reader);
-				return rv;
+				return ApiSerializer.Read<RecoveryKey>(reader);
 			}
 		}
 	}
@@ -485,8 +469,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -503,8 +486,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -520,8 +502,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				PassphraseDescription rv = ApiSerializer.Read<PassphraseDescription>(reader);
-				return rv;
+				return ApiSerializer.Read<PassphraseDescription>(reader);
 			}
 		}
 	}
@@ -539,8 +520,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				int rv = ApiSerializer.Read<int>(reader);
-				return rv;
+				return ApiSerializer.Read<int>(reader);
 			}
 		}
 	}
@@ -556,8 +536,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FileGroupProperties rv = ApiSerializer.Read<FileGroupProperties>(reader);
-				return rv;
+				return ApiSerializer.Read<FileGroupProperties>(reader);
 			}
 		}
 	}
@@ -634,8 +613,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string[] rv = ApiSerializer.Read<string[]>(reader);
-				return rv;
+				return ApiSerializer.Read<string[]>(reader);
 			}
 		}
 	}
@@ -651,8 +629,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FileGroupCollection rv = ApiSerializer.Read<FileGroupCollection>(reader);
-				return rv;
+				return ApiSerializer.Read<FileGroupCollection>(reader);
 			}
 		}
 	}
@@ -830,8 +807,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -863,8 +839,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -881,8 +856,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ArchiveRenameWarning rv = ApiSerializer.Read<ArchiveRenameWarning>(reader);
-				return rv;
+				return ApiSerializer.Read<ArchiveRenameWarning>(reader);
 			}
 		}
 	}
@@ -946,8 +920,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderTreeNode rv = ApiSerializer.Read<FolderTreeNode>(reader);
-				return rv;
+				return ApiSerializer.Read<FolderTreeNode>(reader);
 			}
 		}
 	}
@@ -966,8 +939,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderTreeNode rv = ApiSerializer.Read<FolderTreeNode>(reader);
-				return rv;
+				return ApiSerializer.Read<FolderTreeNode>(reader);
 			}
 		}
 	}
@@ -983,8 +955,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -1016,8 +987,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				IndexInfoList rv = ApiSerializer.Read<IndexInfoList>(reader);
-				return rv;
+				return ApiSerializer.Read<IndexInfoList>(reader);
 			}
 		}
 	}
@@ -1049,8 +1019,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				int[] rv = ApiSerializer.Read<int[]>(reader);
-				return rv;
+				return ApiSerializer.Read<int[]>(reader);
 			}
 		}
 	}
@@ -1128,8 +1097,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -1144,8 +1112,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -1160,8 +1127,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -1176,8 +1142,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -1211,8 +1176,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ArchiveResult[] rv = ApiSerializer.Read<ArchiveResult[]>(reader);
-				return rv;
+				return ApiSerializer.Read<ArchiveResult[]>(reader);
 			}
 		}
 	}
@@ -1289,8 +1253,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -1308,8 +1271,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageKeyList rv = ApiSerializer.Read<MessageKeyList>(reader);
-				return rv;
+				return ApiSerializer.Read<MessageKeyList>(reader);
 			}
 		}
 	}
@@ -1325,8 +1287,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ImapMessageList rv = ApiSerializer.Read<ImapMessageList>(reader);
-				return rv;
+				return ApiSerializer.Read<ImapMessageList>(reader);
 			}
 		}
 	}
@@ -1381,8 +1342,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -1400,8 +1360,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -1418,8 +1377,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -1437,8 +1395,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -1456,8 +1413,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				long rv = ApiSerializer.Read<long>(reader);
-				return rv;
+				return ApiSerializer.Read<long>(reader);
 			}
 		}
 	}
@@ -1475,8 +1431,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageSearchResult rv = ApiSerializer.Read<MessageSearchResult>(reader);
-				return rv;
+				return ApiSerializer.Read<MessageSearchResult>(reader);
 			}
 		}
 	}
@@ -1619,8 +1574,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ProfileList rv = ApiSerializer.Read<ProfileList>(reader);
-				return rv;
+				return ApiSerializer.Read<ProfileList>(reader);
 			}
 		}
 	}
@@ -1637,8 +1591,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ProfileStatus[] rv = ApiSerializer.Read<ProfileStatus[]>(reader);
-				return rv;
+				return ApiSerializer.Read<ProfileStatus[]>(reader);
 			}
 		}
 	}
@@ -1654,8 +1607,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ProfileInfo rv = ApiSerializer.Read<ProfileInfo>(reader);
-				return rv;
+				return ApiSerializer.Read<ProfileInfo>(reader);
 			}
 		}
 	}
@@ -1670,8 +1622,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ObjectDictionary rv = ApiSerializer.Read<ObjectDictionary>(reader);
-				return rv;
+				return ApiSerializer.Read<ObjectDictionary>(reader);
 			}
 		}
 	}
@@ -1744,8 +1695,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderNode rv = ApiSerializer.Read<FolderNode>(reader);
-				return rv;
+				return ApiSerializer.Read<FolderNode>(reader);
 			}
 		}
 	}
@@ -1761,8 +1711,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ThunderbirdAutoConfig rv = ApiSerializer.Read<ThunderbirdAutoConfig>(reader);
-				return rv;
+				return ApiSerializer.Read<ThunderbirdAutoConfig>(reader);
 			}
 		}
 	}
@@ -1783,8 +1732,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				EwsAutoConfig rv = ApiSerializer.Read<EwsAutoConfig>(reader);
-				return rv;
+				return ApiSerializer.Read<EwsAutoConfig>(reader);
 			}
 		}
 	}
@@ -1816,8 +1764,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSBinaryString rv = ApiSerializer.Read<MSBinaryString>(reader);
-				return rv;
+				return ApiSerializer.Read<MSBinaryString>(reader);
 			}
 		}
 	}
@@ -1864,8 +1811,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ServerConfiguration rv = ApiSerializer.Read<ServerConfiguration>(reader);
-				return rv;
+				return ApiSerializer.Read<ServerConfiguration>(reader);
 			}
 		}
 	}
@@ -1880,8 +1826,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				EnvironmentInfo rv = ApiSerializer.Read<EnvironmentInfo>(reader);
-				return rv;
+				return ApiSerializer.Read<EnvironmentInfo>(reader);
 			}
 		}
 	}
@@ -1897,8 +1842,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string[] rv = ApiSerializer.Read<string[]>(reader);
-				return rv;
+				return ApiSerializer.Read<string[]>(reader);
 			}
 		}
 	}
@@ -1928,8 +1872,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -2019,8 +1962,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2035,8 +1977,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -2051,8 +1992,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2069,8 +2009,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -2087,8 +2026,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -2104,8 +2042,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2120,8 +2057,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2136,8 +2072,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				long rv = ApiSerializer.Read<long>(reader);
-				return rv;
+				return ApiSerializer.Read<long>(reader);
 			}
 		}
 	}
@@ -2172,8 +2107,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderStatistics rv = ApiSerializer.Read<FolderStatistics>(reader);
-				return rv;
+				return ApiSerializer.Read<FolderStatistics>(reader);
 			}
 		}
 	}
@@ -2316,8 +2250,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AutoCreateStoreConfiguration rv = ApiSerializer.Read<AutoCreateStoreConfiguration>(reader);
-				return rv;
+				return ApiSerializer.Read<AutoCreateStoreConfiguration>(reader);
 			}
 		}
 	}
@@ -2380,8 +2313,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSBinaryString rv = ApiSerializer.Read<MSBinaryString>(reader);
-				return rv;
+				return ApiSerializer.Read<MSBinaryString>(reader);
 			}
 		}
 	}
@@ -2402,8 +2334,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSBinaryString rv = ApiSerializer.Read<MSBinaryString>(reader);
-				return rv;
+				return ApiSerializer.Read<MSBinaryString>(reader);
 			}
 		}
 	}
@@ -2436,8 +2367,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				WorkerStatus rv = ApiSerializer.Read<WorkerStatus>(reader);
-				return rv;
+				return ApiSerializer.Read<WorkerStatus>(reader);
 			}
 		}
 	}
@@ -2453,8 +2383,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -2484,8 +2413,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ServerWorker[] rv = ApiSerializer.Read<ServerWorker[]>(reader);
-				return rv;
+				return ApiSerializer.Read<ServerWorker[]>(reader);
 			}
 		}
 	}
@@ -2526,8 +2454,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				WorkerResultCollection rv = ApiSerializer.Read<WorkerResultCollection>(reader);
-				return rv;
+				return ApiSerializer.Read<WorkerResultCollection>(reader);
 			}
 		}
 	}
@@ -2543,8 +2470,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				WorkerReport rv = ApiSerializer.Read<WorkerReport>(reader);
-				return rv;
+				return ApiSerializer.Read<WorkerReport>(reader);
 			}
 		}
 	}
@@ -2589,8 +2515,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				Guid rv = ApiSerializer.Read<Guid>(reader);
-				return rv;
+				return ApiSerializer.Read<Guid>(reader);
 			}
 		}
 	}
@@ -2608,8 +2533,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				TerminalMessage[] rv = ApiSerializer.Read<TerminalMessage[]>(reader);
-				return rv;
+				return ApiSerializer.Read<TerminalMessage[]>(reader);
 			}
 		}
 	}
@@ -2642,8 +2566,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2719,8 +2642,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string[] rv = ApiSerializer.Read<string[]>(reader);
-				return rv;
+				return ApiSerializer.Read<string[]>(reader);
 			}
 		}
 	}
@@ -2738,8 +2660,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2836,8 +2757,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ObjectDictionary rv = ApiSerializer.Read<ObjectDictionary>(reader);
-				return rv;
+				return ApiSerializer.Read<ObjectDictionary>(reader);
 			}
 		}
 	}
@@ -2855,8 +2775,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				UserInfo rv = ApiSerializer.Read<UserInfo>(reader);
-				return rv;
+				return ApiSerializer.Read<UserInfo>(reader);
 			}
 		}
 	}
@@ -2873,8 +2792,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				UserInfoList rv = ApiSerializer.Read<UserInfoList>(reader);
-				return rv;
+				return ApiSerializer.Read<UserInfoList>(reader);
 			}
 		}
 	}
@@ -2889,8 +2807,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -3036,8 +2953,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3052,8 +2968,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				CloudProcessStatistics rv = ApiSerializer.Read<CloudProcessStatistics>(reader);
-				return rv;
+				return ApiSerializer.Read<CloudProcessStatistics>(reader);
 			}
 		}
 	}
@@ -3084,8 +2999,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				TimeZoneCatalog rv = ApiSerializer.Read<TimeZoneCatalog>(reader);
-				return rv;
+				return ApiSerializer.Read<TimeZoneCatalog>(reader);
 			}
 		}
 	}
@@ -3101,8 +3015,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ScheduledJob rv = ApiSerializer.Read<ScheduledJob>(reader);
-				return rv;
+				return ApiSerializer.Read<ScheduledJob>(reader);
 			}
 		}
 	}
@@ -3148,8 +3061,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ScheduledJob rv = ApiSerializer.Read<ScheduledJob>(reader);
-				return rv;
+				return ApiSerializer.Read<ScheduledJob>(reader);
 			}
 		}
 	}
@@ -3181,8 +3093,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				JobResultCollection rv = ApiSerializer.Read<JobResultCollection>(reader);
-				return rv;
+				return ApiSerializer.Read<JobResultCollection>(reader);
 			}
 		}
 	}
@@ -3197,8 +3108,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				JobStatusCollection rv = ApiSerializer.Read<JobStatusCollection>(reader);
-				return rv;
+				return ApiSerializer.Read<JobStatusCollection>(reader);
 			}
 		}
 	}
@@ -3214,8 +3124,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -3233,8 +3142,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AsyncSearchStatus rv = ApiSerializer.Read<AsyncSearchStatus>(reader);
-				return rv;
+				return ApiSerializer.Read<AsyncSearchStatus>(reader);
 			}
 		}
 	}
@@ -3251,8 +3159,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AsyncSearchStatus rv = ApiSerializer.Read<AsyncSearchStatus>(reader);
-				return rv;
+				return ApiSerializer.Read<AsyncSearchStatus>(reader);
 			}
 		}
 	}
@@ -3286,8 +3193,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageSearchResult rv = ApiSerializer.Read<MessageSearchResult>(reader);
-				return rv;
+				return ApiSerializer.Read<MessageSearchResult>(reader);
 			}
 		}
 	}
@@ -3306,8 +3212,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageSearchResult rv = ApiSerializer.Read<MessageSearchResult>(reader);
-				return rv;
+				return ApiSerializer.Read<MessageSearchResult>(reader);
 			}
 		}
 	}
@@ -3323,8 +3228,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3340,8 +3244,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3358,8 +3261,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3374,8 +3276,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -3390,8 +3291,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3421,8 +3321,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool? rv = ApiSerializer.Read<bool?>(reader);
-				return rv;
+				return ApiSerializer.Read<bool?>(reader);
 			}
 		}
 	}
@@ -3452,8 +3351,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3500,8 +3398,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RetentionPolicyCollection rv = ApiSerializer.Read<RetentionPolicyCollection>(reader);
-				return rv;
+				return ApiSerializer.Read<RetentionPolicyCollection>(reader);
 			}
 		}
 	}
@@ -3565,8 +3462,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RetentionPolicyError rv = ApiSerializer.Read<RetentionPolicyError>(reader);
-				return rv;
+				return ApiSerializer.Read<RetentionPolicyError>(reader);
 			}
 		}
 	}
@@ -3581,8 +3477,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				CredentialList rv = ApiSerializer.Read<CredentialList>(reader);
-				return rv;
+				return ApiSerializer.Read<CredentialList>(reader);
 			}
 		}
 	}
@@ -3598,8 +3493,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				Credential rv = ApiSerializer.Read<Credential>(reader);
-				return rv;
+				return ApiSerializer.Read<Credential>(reader);
 			}
 		}
 	}
@@ -3615,8 +3509,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				Credential rv = ApiSerializer.Read<Credential>(reader);
-				return rv;
+				return ApiSerializer.Read<Credential>(reader);
 			}
 		}
 	}
@@ -3679,8 +3572,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AuthenticationSessionState rv = ApiSerializer.Read<AuthenticationSessionState>(reader);
-				return rv;
+				return ApiSerializer.Read<AuthenticationSessionState>(reader);
 			}
 		}
 	}
