@@ -1,4 +1,4 @@
-// The value archive of the client's store proxy (moved here from projects/RalviRio/src/azp.cs): ServerException,
+// The value archive of the client's store proxy: ServerException,
 // built in the common library, implements IArchiveSerializable.
 using System;
 using System.Collections.Generic;

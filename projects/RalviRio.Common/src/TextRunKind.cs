@@ -1,4 +1,4 @@
-// moved from projects/RalviRio/src/azp.cs (HtmlSanitizer/TagPolicy, now in Common)
+// What TagPolicy.LookupAttribute gives HtmlSanitizer for an attribute: how its value is to be treated (style, image, hyperlink).
 internal enum TextRunKind
 {
     Unspecified,
