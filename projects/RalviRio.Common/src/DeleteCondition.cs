@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using RalviRio.Common.Types;
 
-// (moved here from projects/RalviRio/src/BriteTecJournal.cs: DeleteCondition, shared by client and server, rests on it)
+// When a delete condition applies (DeleteCondition, shared by client and server, rests on it)
 public enum DeletionTiming
 {
 	None,

@@ -1,7 +1,7 @@
 /*
  * What an archived message's flags say (MessageArchiveInfo.Flags, search results): sent by the user,
  * has attachments, header hash taken from MAPI properties. One enum for server and client (001's Mime.Header
- * calls it MailMessageFlags). Moved here from projects/RalviRio/src/BriteTecJournal.cs.
+ * calls it MailMessageFlags).
  */
 using System;
 

@@ -1,5 +1,5 @@
 // The RPC wire's commands, status bytes and operation codes, which the client's connection and the server's listeners
-// (TcpServer, RpcOverHttpHandler) share; moved here unchanged from projects/RalviRio/src/BriteTecJournal.cs.
+// (TcpServer, RpcOverHttpHandler) share.
 enum MsrpcCommand : byte
 {
 	Login = 0,

@@ -1,4 +1,4 @@
-// (moved here from projects/RalviRio/src/BriteTecJournal.cs: server and client read it; 001 and 002's connectors call it AppEnvironment)
+// Whether the program runs portable (server and client read it; other versions of the connectors call it AppEnvironment)
 static class PortableMode
 {
 	public static bool IsPortable;
