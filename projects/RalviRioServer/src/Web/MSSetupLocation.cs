@@ -5,7 +5,7 @@ using RalviRio.Core;
 /// <summary>
 /// Where the Service Provider Edition keeps the setups it hands out (ServiceProviderDownloadHandler): the folder
 /// "Setup" beside the server's program, with the client's and the Outlook add-in's installers and the group policy
-/// templates. The first commit names neither folder nor files; these are the plainest names.
+/// templates. No source names the folder or the files; these are the plainest names.
 /// </summary>
 internal static class MSSetupLocation
 {

@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 
 /// <summary>
 /// What the Outlook add-in says it understands: the feature names it sends, comma-separated, in the
-/// X-RalviRio-Features request header (the plainest carrier; the first commit doesn't name it).
+/// X-RalviRio-Features request header (the plainest carrier; no source names it).
 /// </summary>
 internal static class FeatureFlags
 {
