@@ -7,7 +7,7 @@ using RalviRio.Common.Types;
 
 /// <summary>
 /// The user accounts of the master database ("USER" with its UserFolder, UserMapping and UserData rows):
-/// the members of ArchiveFileGroupManager the first commit calls but does not define.
+/// the members of ArchiveFileGroupManager its callers use that its other files do not define.
 /// </summary>
 internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceInfo {
 

@@ -24,5 +24,5 @@ global using CountingStream = CommonIO.CountingStream;
 global using DateSelector = global::ReferenceDateTranslator;
 // The server calls a Google service account's access token (Common's GoogleOAuthClient) ServiceAccountToken.
 global using ServiceAccountToken = global::GoogleOAuthClient;
-// what a profile's overview shows: 002's ArchiveSettings (in the common library), which 001's profiles call ProfileSummary
+// what a profile's overview shows: the client's ArchiveSettings (in the common library), which the server's profiles call ProfileSummary
 global using ProfileSummary = global::ArchiveSettings;

@@ -1,4 +1,4 @@
-// Names 001's other connectors and mailboxes use for types the server has under another name. One type each, two names.
+// Names the server's other connectors and mailboxes use for types the server has under another name. One type each, two names.
 // The in-memory mailbox cache (MailboxEntryCache) is a mailbox cache: what its base CacheBase names is IMailboxCache.
 global using CacheBase = global::IMailboxCache;
 // The Microsoft 365 profiles read the endpoints of the worldwide and the China cloud from CloudEndpoints: the client's

@@ -1,6 +1,6 @@
 /*
- * The connectors of the journal source profile (JournalSourceProfile.CreateConnector; 001 has no file for them, the
- * client's are 002's GatewayConnector and NoSpamProxyConnector): journal sources such as a gateway, a mail server or a
+ * The connectors of the journal source profile (JournalSourceProfile.CreateConnector; the client has its own
+ * GatewayConnector and NoSpamProxyConnector): journal sources such as a gateway, a mail server or a
  * hosted mail service ("Gateway"), and the NoSpamProxy gateway ("NoSpamProxy"), whose profiles have that source type.
  */
 internal class GatewayConnector : ConnectorBase

@@ -1,8 +1,8 @@
 /*
  * The archive service's operations for one session's context: what ArchiveComplianceService
  * implements for AccessContext, in the server's own type names. The client's copy of this contract is
- * 002's IRalviRioApi<TContext>. SessionContext, SessionContextWrapper, ApiDispatcher and
- * ApiServiceAdapter are generated from this file (/work/coord/server-core-gen-rpc.py).
+ * IRalviRioApi<TContext>. SessionContext, SessionContextWrapper, ApiDispatcher and
+ * ApiServiceAdapter list the same operations.
  */
 using System;
 using System.Collections.Generic;
