@@ -15,9 +15,6 @@ global using MailMessage2 = RalviRio.Common.Mail.IMailMessage;
 global using MailAttachment3 = RalviRio.Common.Mail.IMailAttachment;
 global using AttachmentReference = RalviRio.Common.Mail.MailAttachmentRef;
 global using MessageReferenceImpl = RalviRio.Common.Mail.MailMessageOnMimeEntity;
-// the content store's container file and byte counter (ContentFileSystem, ContainerFileStream) under their other names
-global using aat = RalviRio.Common.IO.ContainerFile;
-global using aaf = CommonIO.CountingStream;
 global using UIHelpers = global::DisposeHelper;
 global using CountingStream = CommonIO.CountingStream;
 // The server calls the retention policy date choice (Common's ReferenceDateTranslator) DateSelector.

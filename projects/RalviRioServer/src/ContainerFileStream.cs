@@ -1,7 +1,7 @@
 using System;
 using RalviRio.Storage;
 
-internal sealed class ContainerFileStream : aat, IKeyed<long>, IDisposable
+internal sealed class ContainerFileStream : RalviRio.Common.IO.ContainerFile, IKeyed<long>, IDisposable
 {
 	private object owner;
 

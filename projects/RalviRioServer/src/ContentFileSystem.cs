@@ -253,7 +253,7 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 					else
 					{
 						using Stream stream = InternalCreateEntryReadStream(fromStream, encrypted, compressed, version);
-						aaf counter = new aaf();
+						CountingStream counter = new CountingStream();
 						StreamHelper.CopyToEnd(stream, counter);
 						result = counter.Length;
 					}
