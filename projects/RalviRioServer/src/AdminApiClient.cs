@@ -6,7 +6,6 @@ using RalviRio.Core;
 using JsonObject = Newtonsoft.Json.Linq.JObject;
 using JsonArray = Newtonsoft.Json.Linq.JArray;
 using JsonValue = Newtonsoft.Json.Linq.JToken;
-using JsonItem = Newtonsoft.Json.Linq.JToken;
 
 internal sealed class AdminApiClient : IDisposable
 {
@@ -65,7 +64,7 @@ internal sealed class AdminApiClient : IDisposable
 			domain.Id = (string)item["id"];
 			domain.Name = (string)item["name"];
 
-			foreach (JsonItem alias in (IEnumerable)item["aliasList"])
+			foreach (JsonValue alias in (IEnumerable)item["aliasList"])
 			{
 				domain.Aliases.Add((string)(JsonValue)alias);
 			}

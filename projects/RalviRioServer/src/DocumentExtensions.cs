@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Cast = System.Linq.Enumerable;
 
 internal static class DocumentExtensions
 {
@@ -43,7 +42,7 @@ internal static class DocumentExtensions
 
 	internal static bool FieldExists(this Document doc, string fieldName)
 	{
-		return Cast.Any<IIndexableField>(Cast.Cast<IIndexableField>(doc.Fields), f => f.Name == fieldName);
+		return Enumerable.Any<IIndexableField>(Enumerable.Cast<IIndexableField>(doc.Fields), f => f.Name == fieldName);
 	}
 
 	internal static string ToIndexString(this SortDateSource documentType)
