@@ -2620,8 +2620,7 @@ internal static class ApiMethods
 		long id)
 	{
 		ArgumentValidator.PositiveNonZeroInteger(id, "id");
-		var data = service.WorkerResultDownloadReport(id);
-		return data;
+		return service.WorkerResultDownloadReport(id);
 	}
 
 	/// <summary>

@@ -450,8 +450,7 @@ internal static class HttpPlatform {
     }
 
     public static string CreateUniqueIdentifier() {
-        var id = "_" + Guid.NewGuid().ToString().Replace("-", string.Empty);
-        return id;
+        return "_" + Guid.NewGuid().ToString().Replace("-", string.Empty);
     }
 }
 internal sealed class RedirectHandler : IHttpRequestProcessor {
