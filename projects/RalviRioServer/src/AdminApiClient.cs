@@ -66,7 +66,7 @@ internal sealed class AdminApiClient : IDisposable
 
 			foreach (JsonValue alias in (IEnumerable)item["aliasList"])
 			{
-				domain.Aliases.Add((string)(JsonValue)alias);
+				domain.Aliases.Add((string)alias);
 			}
 
 			yield return domain;

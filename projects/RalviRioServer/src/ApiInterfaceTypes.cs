@@ -132,7 +132,7 @@ internal sealed class ApiMethodRegistry
 	public IEnumerable<string> GetMethodNames()
 	{
 		List<string> retVal = new List<string>(
-			(IEnumerable<string>)_dict.Keys);
+			_dict.Keys);
 		retVal.Sort(
 			delegate(string a, string b)
 			{

@@ -364,7 +364,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
             }
 
             // verify that subject is identical
-            var success = await AuthenticateOpenIDOffice365_CheckSubject(client, session, (string)JsonConvert.DeserializeObject<OpenIdSubject>(json, OpenIDJsonSerializerSettings).Subject);
+            var success = await AuthenticateOpenIDOffice365_CheckSubject(client, session, JsonConvert.DeserializeObject<OpenIdSubject>(json, OpenIDJsonSerializerSettings).Subject);
             if (!success)
                 return (false, null);
 

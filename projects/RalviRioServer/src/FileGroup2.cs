@@ -959,7 +959,7 @@ internal abstract class FileGroup2 : IDisposable
 		var rrContentContainer = mimeEntity.ContentContainer;
 		var rrContentEntry = mimeEntity.ContentEntry;
 		var rrContentHash = ByteArrayUtility.FromString(mimeEntity.ContentHash);
-		bool? rrContentIsDecoded = rrContentContainer != null ? mimeEntity.ContentIsDecoded : (bool?)null;
+		bool? rrContentIsDecoded = rrContentContainer != null ? mimeEntity.ContentIsDecoded : null;
 
 		return new MimeEntityInfo(rrHeaderContainer, rrHeaderEntry, rrHeaderHash, rrContentContainer, rrContentEntry, rrContentHash, rrContentIsDecoded, childEntities);
 	}

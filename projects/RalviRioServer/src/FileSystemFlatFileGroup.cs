@@ -38,7 +38,7 @@ internal sealed class FileSystemFlatFileGroup : IArchiveStorage
     bool isReadOnly,
     FileGroupProperties properties)
   {
-    return (FileGroup2) new FirebirdFileGroup(host, fileGroupID, name, isCurrent, isReadOnly, true, properties);
+    return new FirebirdFileGroup(host, fileGroupID, name, isCurrent, isReadOnly, true, properties);
   }
 
   public string[] ListOfKnownDatabases(FileGroupProperties properties)

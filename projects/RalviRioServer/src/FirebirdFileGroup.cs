@@ -1129,7 +1129,7 @@ internal sealed class FirebirdFileGroup : FileGroup2
 				if (index % 100 == 99)
 				{
 					ProgressReporter.WriteLine("  " + (index + 1).ToString() + " MIME entities upgraded...");
-					ProgressReporter.SetPercentProgress(progressContext.GetProgressPercentage(index + 1, (int)midList.Count));
+					ProgressReporter.SetPercentProgress(progressContext.GetProgressPercentage(index + 1, midList.Count));
 				}
 			}
 			ProgressReporter.WriteLine(midList.Count.ToString() + " MIME entites have been upgraded.");
@@ -1264,7 +1264,7 @@ internal sealed class FirebirdFileGroup : FileGroup2
 				if (index % 100 == 99)
 				{
 					ProgressReporter.WriteLine("  " + (index + 1).ToString() + " messages upgraded...");
-					ProgressReporter.SetPercentProgress(progressContext.GetProgressPercentage(index + 1, (int)list.Count));
+					ProgressReporter.SetPercentProgress(progressContext.GetProgressPercentage(index + 1, list.Count));
 				}
 			}
 			ProgressReporter.WriteLine(list.Count.ToString() + " messages have been upgraded.");

@@ -51,7 +51,7 @@ internal sealed class InternalFileSystemFileGroup : IArchiveStorage
       properties.IndexPath = InternalFileSystemFileGroup.IndexPathFromDatabasePath(properties.DatabasePath);
     if (string.IsNullOrWhiteSpace(properties.ContentPath))
       properties.ContentPath = InternalFileSystemFileGroup.ContentPathFromDatabasePath(properties.DatabasePath);
-    return (FileGroup2) new FirebirdFileGroup(host, fileGroupID, name, isCurrent, isReadOnly, false, properties);
+    return new FirebirdFileGroup(host, fileGroupID, name, isCurrent, isReadOnly, false, properties);
   }
 
   public string[] ListOfKnownDatabases(FileGroupProperties properties)

@@ -53,7 +53,7 @@ internal sealed class LuceneSearchIndex : SearchIndexBase
 		using (var directory = new ContainerDirectory(null, path, null))
 		{
 			InternalCheckIndexIdentifier(directory, fileGroupIdentifier, folder);
-			new IndexWriter((Lucene.Net.Store.Directory)directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new StandardAnalyzer(LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.CREATE }).Dispose();
+			new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new StandardAnalyzer(LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.CREATE }).Dispose();
 		}
     }
 
