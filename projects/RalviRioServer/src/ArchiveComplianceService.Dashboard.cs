@@ -256,7 +256,7 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 
 			if (_host.ProductType == ProductType.Server) {
 				// Backup not detected
-				if (_backupWarningTimestamp < DateTime.UtcNow.AddDays(-7)) {
+				if (_backupWarningTimestamp < DateTime.UtcNow.AddDays(BackupWarningThreshold)) {
 					if (store.Instance.Properties.ReadBoolean("public.backup.hideNotDetectedWarningMessage") != true) {
 						ret.Messages.Warning(SR.DashboardMsgBackupNotDetectedWarning)
 							.Tag = "OnlineHelpBackup";

@@ -127,7 +127,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
     /// <returns>The MFA secret of the given user, or null if the user has no MFA secret.</returns>
     public string UserGetMFASecret( string userName ) {
         string encryptedSecret = null;
-        using ( _xlock.Acquire( true, 15000, false, false, "UserGetMFASecret" ) ) {
+        using ( _xlock.Acquire( true, DefaultTimeout, false, false, "UserGetMFASecret" ) ) {
             using ( DatabaseTransaction tx = database.CreateTransaction( false ) ) {
                 using ( var cmd = database.CreateCommand( tx ) ) {
                     cmd.CommandText = $"SELECT \"MFASECRET\" FROM \"USER\" WHERE USERNAME = @UserName";

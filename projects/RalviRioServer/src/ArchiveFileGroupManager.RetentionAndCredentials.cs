@@ -20,7 +20,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
     public string JobResultDownload(long jobResultId)
     {
         string result = null;
-        using (_xlock.Acquire(false, 15000, false, false, "JobResultDownload"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "JobResultDownload"))
         {
             using (DatabaseTransaction transaction = database.CreateTransaction(true))
             {
@@ -159,7 +159,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public bool RetentionPoliciesCanDeleteMessage(RetentionPolicies retentionPolicies, int gid, long mid, out RetentionPolicy retentionPolicy)
     {
-        using (_xlock.Acquire(false, 15000, false, false, "RetentionPoliciesCanDeleteMessage"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "RetentionPoliciesCanDeleteMessage"))
         {
             return GetFileGroupForRead(gid).RetentionPoliciesCanDeleteMessage(retentionPolicies, mid, out retentionPolicy);
         }
@@ -167,7 +167,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public void RetentionPoliciesProcess(RetentionPolicies retentionPolicies, int gid, int searchIndexId, out Dictionary<long, RetentionPolicy> maydelete)
     {
-        using (_xlock.Acquire(false, 15000, false, false, "RetentionPoliciesProcess"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "RetentionPoliciesProcess"))
         {
             GetFileGroupForRead(gid).RetentionPoliciesProcess(retentionPolicies, searchIndexId, out maydelete);
         }
@@ -175,7 +175,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public void RetentionPoliciesGetRetentionDetails(RetentionPolicies retentionPolicies, int gid, long mid, out RetentionPolicy keepPolicy, out RetentionPolicy maximumKeepPolicy, out RetentionPolicy deletePolicy)
     {
-        using (_xlock.Acquire(false, 15000, false, false, "RetentionPoliciesGetRetentionDetails"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "RetentionPoliciesGetRetentionDetails"))
         {
             GetFileGroupForRead(gid).RetentionPoliciesGetRetentionDetails(retentionPolicies, mid, out keepPolicy, out maximumKeepPolicy, out deletePolicy);
         }
@@ -183,7 +183,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public CredentialList CredentialsGet()
     {
-        using (_xlock.Acquire(false, 15000, false, false, "CredentialsGet"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "CredentialsGet"))
         {
             CredentialList credentials = new ();
             using (DatabaseTransaction transaction = database.CreateTransaction(false))
@@ -220,7 +220,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public Credential CredentialGet(long credentialID)
     {
-        using (_xlock.Acquire(false, 15000, false, false, "CredentialGet"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "CredentialGet"))
         {
             Credential credential = null;
             using (DatabaseTransaction transaction = database.CreateTransaction(false))
@@ -261,7 +261,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public Credential CredentialAdd(Credential credential)
     {
-        using (_xlock.Acquire(false, 15000, false, false, "CredentialAdd"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "CredentialAdd"))
         {
             using (DatabaseTransaction transaction = database.CreateTransaction(true))
             {
@@ -284,7 +284,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public void CredentialChangeDescription(long credentialID, string description)
     {
-        using (_xlock.Acquire(false, 15000, false, false, "CredentialChangeDescription"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "CredentialChangeDescription"))
         {
             using (DatabaseTransaction transaction = database.CreateTransaction(true))
             {
@@ -305,7 +305,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public void CredentialChangeSettings(long credentialID, CredentialSetting setting)
     {
-        using (_xlock.Acquire(false, 15000, false, false, "CredentialChangeSettings"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "CredentialChangeSettings"))
         {
             using (DatabaseTransaction transaction = database.CreateTransaction(true))
             {
@@ -326,7 +326,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public void CredentialDelete(long credentialID)
     {
-        using (_xlock.Acquire(false, 15000, false, false, "CredentialDelete"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "CredentialDelete"))
         {
             using (DatabaseTransaction transaction = database.CreateTransaction(true))
             {
@@ -343,7 +343,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public AutoCreateStoreConfiguration GetAutoCreateStoreConfiguration()
     {
-        using (_xlock.Acquire(false, 15000, false, false, "GetAutoCreateStoreConfiguration"))
+        using (_xlock.Acquire(false, DefaultTimeout, false, false, "GetAutoCreateStoreConfiguration"))
         {
             AutoCreateStoreConfiguration configuration = new ();
             if (_props.ReadString("system.storeAutoCreate.mode") == "legacy")
@@ -366,7 +366,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public void SetAutoCreateStoreConfiguration(AutoCreateConfiguration config)
     {
-        using (_xlock.Acquire(true, 15000, false, false, "SetAutoCreateStoreConfiguration"))
+        using (_xlock.Acquire(true, DefaultTimeout, false, false, "SetAutoCreateStoreConfiguration"))
         {
             string mode = StringNormalizer.Normalize(_props.ReadString("system.storeAutoCreate.mode"));
             string status = StringNormalizer.Normalize(_props.ReadString("system.storeAutoCreate.status"));

@@ -42,7 +42,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 
 	public void ReInit()
 	{
-		using (var disposable = _xlock.Acquire(true, 10000, false, false, "ReInit"))
+		using (var disposable = _xlock.Acquire(true, DefaultTimeout, false, false, "ReInit"))
 		{
 			var stopwatch = Stopwatch.StartNew();
 			Dictionary<string, long> items;
@@ -118,7 +118,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 	public IEnumerable<string> FolderList()
 	{
 		List<string> result;
-		using (_xlock.Acquire(false, 10000, false, false, "FolderList"))
+		using (_xlock.Acquire(false, DefaultTimeout, false, false, "FolderList"))
 		{
 			result = new List<string>(_names.Keys);
 		}
@@ -127,7 +127,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 
 	public void FolderList(Action<IEnumerable<string>> callback)
 	{
-		using (_xlock.Acquire(false, 10000, false, false, "FolderList"))
+		using (_xlock.Acquire(false, DefaultTimeout, false, false, "FolderList"))
 		{
 			callback(_names.Keys);
 		}
@@ -136,7 +136,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 	public bool IsKnownFolder(string folder)
 	{
 		bool isInternalKnownFolder;
-		using (_xlock.Acquire(false, 10000, false, false, "IsKnownFolder"))
+		using (_xlock.Acquire(false, DefaultTimeout, false, false, "IsKnownFolder"))
 		{
 			isInternalKnownFolder = IsInternalKnownFolder(folder);
 		}
@@ -151,7 +151,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 	public bool TryGetFolder(string folder, out long folderId)
 	{
 		bool result;
-		using (_xlock.Acquire(false, 10000, false, false, "TryGetFolder"))
+		using (_xlock.Acquire(false, DefaultTimeout, false, false, "TryGetFolder"))
 		{
 			result = _names.TryGetValue(folder, out folderId);
 		}
@@ -161,14 +161,14 @@ internal sealed class FileGroupFolderManager : IDisposable
 	public long GetOrCreateFolder(string folder)
 	{
 		long result;
-		using (_xlock.Acquire(false, 10000, false, false, "GetOrCreateFolder"))
+		using (_xlock.Acquire(false, DefaultTimeout, false, false, "GetOrCreateFolder"))
 		{
 			if (_names.TryGetValue(folder, out result))
 			{
 				return result;
 			}
 		}
-		using (_xlock.Acquire(true, 10000, false, false, "GetOrCreateFolder"))
+		using (_xlock.Acquire(true, DefaultTimeout, false, false, "GetOrCreateFolder"))
 		{
 			if (_names.TryGetValue(folder, out result))
 			{
@@ -221,7 +221,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 
 	public void DeleteFolder(string folder, FolderDeleteOptions options)
 	{
-		using (_xlock.Acquire(true, 10000, false, false, "DeleteFolder"))
+		using (_xlock.Acquire(true, DefaultTimeout, false, false, "DeleteFolder"))
 		{
 			var list = new List<long>();
 			foreach (var keyValuePair in _ids)
@@ -370,7 +370,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 		var list = new List<long>();
 		if (!string.IsNullOrEmpty(folder))
 		{
-			using (_xlock.Acquire(false, 10000, false, false, "GetKnownFolderIDsByFolder"))
+			using (_xlock.Acquire(false, DefaultTimeout, false, false, "GetKnownFolderIDsByFolder"))
 			{
 				foreach (var keyValuePair in _names)
 				{
@@ -389,7 +389,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 		var dictionary = new Dictionary<string, long>();
 		if (!string.IsNullOrEmpty(folder))
 		{
-			using (_xlock.Acquire(false, 10000, false, false, "GetKnownFoldersByFolder"))
+			using (_xlock.Acquire(false, DefaultTimeout, false, false, "GetKnownFoldersByFolder"))
 			{
 				foreach (var keyValuePair in _names)
 				{
@@ -408,7 +408,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 		get
 		{
 			long result;
-			using (_xlock.Acquire(false, 10000, false, false, "Item"))
+			using (_xlock.Acquire(false, DefaultTimeout, false, false, "Item"))
 			{
 				if (!_names.TryGetValue(folder, out result))
 				{
@@ -424,7 +424,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 		get
 		{
 			string result;
-			using (_xlock.Acquire(false, 10000, false, false, "Item"))
+			using (_xlock.Acquire(false, DefaultTimeout, false, false, "Item"))
 			{
 				if (!_ids.TryGetValue(folderId, out result))
 				{

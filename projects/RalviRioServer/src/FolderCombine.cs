@@ -25,7 +25,7 @@ internal sealed class FolderCombine : List<KeyValuePair<long, string>>
 		{
 			return 0;
 		}
-		var num = total / 10000 + (total % 10000 <= 0 ? 0 : 1);
+		var num = total / FolderCombineMaxCount + (total % FolderCombineMaxCount <= 0 ? 0 : 1);
 		return total / num + (total % num <= 0 ? 0 : 1);
 	}
 
