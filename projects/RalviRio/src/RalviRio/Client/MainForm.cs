@@ -64,7 +64,7 @@ namespace RalviRio.Client
 
             if (ClientContext.Current is ServerConnection)
             {
-                string host = ((ServerConnection)ClientContext.Current).Host;
+                string host = ClientContext.Current.Host;
                 if (host == "localhost" || host == "127.0.0.1" || host == "[::1]")
                 {
                     host = Environment.MachineName;

@@ -861,7 +861,7 @@ namespace RalviRio.Client
             #region Server
 
             group = this.dashboard.AddGroup(SRDashboard.UserServerDesc);
-            group.AddRow(SRDashboard.UserServerConnectedToDesc, ((ServerConnection)(object)ClientContext.Current).Host);
+            group.AddRow(SRDashboard.UserServerConnectedToDesc, ClientContext.Current.Host);
 
             #endregion
 

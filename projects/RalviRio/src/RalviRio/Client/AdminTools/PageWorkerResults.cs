@@ -430,7 +430,7 @@ namespace RalviRio.Client.AdminTools
 		private void DoRefresh(bool retrieveData = true)
 		{
 			string userName = ClientContext.Current.UserInfo.IsAdmin ? null : ClientContext.Current.UserName;
-			ResultType typeCheckBoxes = (ResultType)this.cmbResultType.GetSelectedListItemValue<ResultType>();
+			ResultType typeCheckBoxes = this.cmbResultType.GetSelectedListItemValue<ResultType>();
 			this._list = new List<ResultInfo>();
 
 			if ((typeCheckBoxes & ResultType.Profiles) != ResultType.None)

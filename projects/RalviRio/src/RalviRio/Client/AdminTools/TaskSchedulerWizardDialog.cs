@@ -338,7 +338,7 @@ namespace RalviRio.Client.AdminTools
 
 			if (ClientContext.Current is ServerConnection)
 			{
-				var remote = (ServerConnection)ClientContext.Current;
+				var remote = ClientContext.Current;
 				launcherArguments.AppendFormat(@"--h=""{0}"" ", remote.OriginalHostAndPort);
 
 				if (!CertificateHelper2.ThumbprintImplicitlyAccepted && CertificateHelper2.AcceptedThumbprint != null)

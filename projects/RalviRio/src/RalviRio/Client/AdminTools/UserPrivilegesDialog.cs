@@ -363,7 +363,7 @@ namespace RalviRio.Client.AdminTools
             // Show the folder browser dialog.
             FolderNode selectedFolder = GenericFolderBrowserDialog.ShowDialog(this, excludeNode, StringResources.UsersToolAddFolderAccess, false);
 
-            if ((selectedFolder == null) || ((object)selectedFolder == (object)excludeNode))
+            if ((selectedFolder == null) || (selectedFolder == excludeNode))
             {
                 // Cancelled.
                 return;

@@ -48,7 +48,7 @@ namespace RalviRio.Client.ProfileWizards
                 {
                     // It's a Gmail account.
 
-                    GoogleAppsImportProfile gmailArchivingConnector = new GoogleAppsImportProfile((IServerContext)new RpcProfileAdapter(ClientContext.Current), OAuthClientType.OAuthInstalledApp);
+                    GoogleAppsImportProfile gmailArchivingConnector = new GoogleAppsImportProfile(new RpcProfileAdapter(ClientContext.Current), OAuthClientType.OAuthInstalledApp);
                     string oAuthToken = GoogleMailConsentDialog.AuthorizeGoogleMailAccess(owner, emailAddress);
                     if (oAuthToken == null)
                     {

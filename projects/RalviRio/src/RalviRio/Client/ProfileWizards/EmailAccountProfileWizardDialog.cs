@@ -37,7 +37,7 @@ namespace RalviRio.Client.ProfileWizards
 
 			if (UiSelfTest.__UISelfTestContext) return;
 
-			picture.Image = (Image)IconLoader.Load("GlobeDown", 48);
+			picture.Image = IconLoader.Load("GlobeDown", 48);
 
 			_supportedMailHostTypes = new List<MailHostType>();
 			_supportedMailHostTypes.Add(MailHostType.Imap);

@@ -33,17 +33,17 @@ namespace RalviRio.Client.ProfileWizards
                     return null;
 
                 if (dialog.rdbMailboxSingle.Checked)
-                    return new ExchangeProfile((IServerContext)new RpcProfileAdapter(ClientContext.Current));
+                    return new ExchangeProfile(new RpcProfileAdapter(ClientContext.Current));
                 if (dialog.rdbMailboxMultiple.Checked)
-                    return new MultiMailboxProfileSetup((IServerContext)new RpcProfileAdapter(ClientContext.Current));
+                    return new MultiMailboxProfileSetup(new RpcProfileAdapter(ClientContext.Current));
                 if (dialog.rdbMailboxPublic.Checked)
-                    return new ExchangeProfile((IServerContext)new RpcProfileAdapter(ClientContext.Current), MailboxKind.PublicFolders);
+                    return new ExchangeProfile(new RpcProfileAdapter(ClientContext.Current), MailboxKind.PublicFolders);
                 if (dialog.rdbJournal.Checked)
                     return new ExchangeJournalImportProfile(new RpcProfileAdapter(ClientContext.Current));
                 if (dialog.rdbArchiveMailboxSingle.Checked)
-                    return new ExchangeProfile((IServerContext)new RpcProfileAdapter(ClientContext.Current), MailboxKind.ArchiveMailbox);
+                    return new ExchangeProfile(new RpcProfileAdapter(ClientContext.Current), MailboxKind.ArchiveMailbox);
                 if (dialog.rdbArchiveMailboxMultiple.Checked)
-                    return new MultiMailboxProfileSetup((IServerContext)new RpcProfileAdapter(ClientContext.Current), MailboxKind.ArchiveMailbox);
+                    return new MultiMailboxProfileSetup(new RpcProfileAdapter(ClientContext.Current), MailboxKind.ArchiveMailbox);
             }
             return null;
         }

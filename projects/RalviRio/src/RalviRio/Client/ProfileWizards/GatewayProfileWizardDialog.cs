@@ -16,7 +16,7 @@ namespace RalviRio.Client.ProfileWizards
 
             this.localizer.Execute(this.GetType().Assembly);
 
-            this.picture.Image = (Image)IconLoader.Load("ZaldeLio", 48);
+            this.picture.Image = IconLoader.Load("ZaldeLio", 48);
 
             this.Text = StringResources.WizardGatewayTitle(ProductInfo.GetGatewayName());
             this.lblTitle.Text = StringResources.WizardGatewayTitle(ProductInfo.GetGatewayName());

@@ -12,7 +12,7 @@ namespace RalviRio.Client.ProfileWizards
       showEditor = true;
       if (!ClientContext.Current.UserInfo.IsAdmin || (ProductInfo.ProductType == ProductType.Home))
       {
-        return new GoogleAppsImportProfile((IServerContext)new RpcProfileAdapter(ClientContext.Current), OAuthClientType.OAuthInstalledApp);
+        return new GoogleAppsImportProfile(new RpcProfileAdapter(ClientContext.Current), OAuthClientType.OAuthInstalledApp);
       }
       return GoogleAppsProfileWizardDialog.ShowDialogEx(owner);
     }

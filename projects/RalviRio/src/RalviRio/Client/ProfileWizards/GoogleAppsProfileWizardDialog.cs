@@ -26,7 +26,7 @@ namespace RalviRio.Client.ProfileWizards
         }
         if (wizardDialog.rdbMailboxSingle.Checked)
         { // single mailbox profile
-          return new GoogleAppsImportProfile((IServerContext)new RpcProfileAdapter(ClientContext.Current), OAuthClientType.OAuthServiceAccount);
+          return new GoogleAppsImportProfile(new RpcProfileAdapter(ClientContext.Current), OAuthClientType.OAuthServiceAccount);
         }
         else if (wizardDialog.rdbMailboxMultiple.Checked)
         { // multiple mailboxes profile

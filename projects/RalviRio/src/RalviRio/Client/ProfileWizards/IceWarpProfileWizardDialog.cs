@@ -215,7 +215,7 @@ namespace RalviRio.Client.ProfileWizards {
             // Lokalisierung
             localizer.Execute(this.GetType().Assembly);
             // Icon laden
-            picture.Image = (Image)IconLoader.Load("IceWarp", 48);
+            picture.Image = IconLoader.Load("IceWarp", 48);
         }
 
         public static Profile2 ShowDialogEx(IWin32Window owner) {

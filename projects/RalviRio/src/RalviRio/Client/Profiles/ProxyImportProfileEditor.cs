@@ -38,7 +38,7 @@ public class ProxyImportProfileEditor : ProfileEditorBase, IFinalCheck
 		base.ReadFromProfile(profile);
 		updating = true;
 		try {
-			ProxyImportProfile proxyImportProfile = (ProxyImportProfile)(object)profile;
+			ProxyImportProfile proxyImportProfile = (ProxyImportProfile)profile;
 			edtDirectory.Text = proxyImportProfile.Directory;
 			chkDeleteAfterImport.Checked = proxyImportProfile.DeleteAfterImport;
 			chkDeleteUnmappable.Checked = proxyImportProfile.Unmappable == "delete";
@@ -52,7 +52,7 @@ public class ProxyImportProfileEditor : ProfileEditorBase, IFinalCheck
 	public override void WriteToProfile(Profile2 profile)
 	{
 		base.WriteToProfile(profile);
-		ProxyImportProfile proxyImportProfile = (ProxyImportProfile)(object)profile;
+		ProxyImportProfile proxyImportProfile = (ProxyImportProfile)profile;
 		proxyImportProfile.Directory = NormStr(edtDirectory.Text);
 		proxyImportProfile.DeleteAfterImport = chkDeleteAfterImport.Checked;
 		proxyImportProfile.Unmappable = (chkDeleteUnmappable.Checked ? "delete" : null);

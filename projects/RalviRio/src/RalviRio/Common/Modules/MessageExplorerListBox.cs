@@ -132,7 +132,7 @@ namespace RalviRio.Common.Modules
 
 				if (selectFirstResultItem)
 				{
-					ImageListFactory.Focus((Control)listBox);
+					ImageListFactory.Focus(listBox);
 				}
 			}
 		}
