@@ -20,10 +20,7 @@ namespace RalviRio.Client.AdminTools
 
 		public static string GetServiceControllerPath()
 		{
-			string AppDir = MSEnv.AppDir;
-			string ServiceControllerExePath = Path.Combine(AppDir, "ZaldeLioConfig.exe");
-
-			return ServiceControllerExePath;
+			return Path.Combine(MSEnv.AppDir, "ZaldeLioConfig.exe");
 		}
 	}
 }

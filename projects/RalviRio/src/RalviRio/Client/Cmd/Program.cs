@@ -21,8 +21,7 @@ namespace RalviRio.Client.Cmd {
 		/// </summary>
 		public static int Main_(string[] args_) {
 			ProductInfo.Environment = MSEnv.Environment_.BriteTec;
-			var productType = ProductType.Unknown;
-			ProductInfo.ProductType = productType;
+			ProductInfo.ProductType = ProductType.Unknown;
 			ProductInfo.MaybeLoadClientBranding();
 			EnvironmentBootstrap.Initialize_NoCloudServer();
 

@@ -190,8 +190,7 @@ namespace RalviRio.Client.CredentialManager
 
 		private bool ControlsAreValid()
 		{
-			bool flag = true;
-			bool valid = flag & ImageListFactory.Validate(this.edtName.TextNormalized != null, new Control[] { this.edtName }) & ImageListFactory.Validate(this.edtApplicationId.TextNormalized != null, new Control[] { this.edtApplicationId }) & ImageListFactory.Validate(this.edtDirectoryId.TextNormalized != null, new Control[] { this.edtDirectoryId }) & ImageListFactory.Validate(this.certificate != null, new Control[] { this.edtCertificate });
+			bool valid = ImageListFactory.Validate(this.edtName.TextNormalized != null, new Control[] { this.edtName }) & ImageListFactory.Validate(this.edtApplicationId.TextNormalized != null, new Control[] { this.edtApplicationId }) & ImageListFactory.Validate(this.edtDirectoryId.TextNormalized != null, new Control[] { this.edtDirectoryId }) & ImageListFactory.Validate(this.certificate != null, new Control[] { this.edtCertificate });
 			if (!valid)
 			{
 				ImageListFactory.ShowValidationFailed(this);

@@ -98,8 +98,7 @@ namespace RalviRio.Connectors.DatevDms
                     channel = GetChannel();
                 try
                 {
-                    var result = channel.RetrieveEmailAsStream(id, true, 0);
-                    return result;
+                    return channel.RetrieveEmailAsStream(id, true, 0);
                 }
                 catch (Exception)
                 {
