@@ -90,10 +90,10 @@ namespace RalviRio.Client
     {
       // The form sits 16 pixels in from the working area's bottom-right corner; for example, a
       // right edge of 1920 and a width of 280 give Left 1624.
-      int num = 0x10;
+      int margin = 0x10;
       Rectangle workingArea = Screen.PrimaryScreen.WorkingArea;
-      base.Left = (workingArea.Right - num) - base.Width;
-      base.Top = (workingArea.Bottom - num) - base.Height;
+      base.Left = (workingArea.Right - margin) - base.Width;
+      base.Top = (workingArea.Bottom - margin) - base.Height;
     }
 
     public static void DoHide()

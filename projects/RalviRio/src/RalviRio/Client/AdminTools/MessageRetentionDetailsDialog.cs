@@ -86,8 +86,7 @@ namespace RalviRio.Client.AdminTools
 		private void SetVisible(params Panel[] visiblePanels)
 		{
 			SuspendLayout();
-			Panel[] array = panels;
-			foreach (Panel panel in array)
+			foreach (Panel panel in panels)
 			{
 				panel.Visible = visiblePanels.Contains(panel);
 			}
@@ -97,17 +96,16 @@ namespace RalviRio.Client.AdminTools
 
 		private void DoLayout()
 		{
-			int num = 0;
-			Panel[] array = panels;
-			foreach (Panel panel in array)
+			int top = 0;
+			foreach (Panel panel in panels)
 			{
 				if (panel.Visible)
 				{
-					panel.Top = num;
-					num += panel.Height;
+					panel.Top = top;
+					top += panel.Height;
 				}
 			}
-			btnOk.Top = num;
+			btnOk.Top = top;
 			Height = 0;
 			Height += btnOk.Top + btnOk.Height + DpiScaler.Apply(9);
 		}

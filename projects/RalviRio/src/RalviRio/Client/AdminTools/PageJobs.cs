@@ -1367,14 +1367,14 @@ namespace RalviRio.Client.AdminTools
 			{
 				return jobName;
 			}
-			int num = 2;
-			string text = jobName;
-			while (this._statusList.Any(x => string.Equals(x.Job.Name, text)))
+			int number = 2;
+			string name = jobName;
+			while (this._statusList.Any(x => string.Equals(x.Job.Name, name)))
 			{
-				text = string.Format("{0} ({1})", jobName, num);
-				num++;
+				name = string.Format("{0} ({1})", jobName, number);
+				number++;
 			}
-			return text;
+			return name;
 		}
 
 		private void chkAllRows_CheckedChanged(object sender, EventArgs e)

@@ -146,11 +146,11 @@ namespace RalviRio.Client.AdminTools
 			{
 				this.edtPort.Text = MessageIdNormalizer.GetDefaultPortFromProtocol(this.cmbProtocol.Text).ToString();
 			}
-			bool flag = this.ControlsAreValid(true);
-			if (!flag)
+			bool valid = this.ControlsAreValid(true);
+			if (!valid)
 			{
 				ImageListFactory.ShowValidationFailed(this);
-				return flag;
+				return valid;
 			}
 			if (!this.chkRequiresAuthentication.Checked)
 			{
@@ -158,7 +158,7 @@ namespace RalviRio.Client.AdminTools
 				this.edtPassword.Text = null;
 			}
 			this.WriteSettings();
-			return flag;
+			return valid;
 		}
 
 		private void ReadSettings()
@@ -178,10 +178,8 @@ namespace RalviRio.Client.AdminTools
 			this.chkIgnoreSSLPolicyErrors.Checked = smtpSettings.IgnoreSslPolicyErrors;
 			this.edtFromDisplayName.Text = smtpSettings.FromDisplayName;
 			this.edtFromEmailAddress.Text = smtpSettings.FromEmailAddress;
-			MSTextBox mSTextBox = this.edtRcptEmailAddresses;
 			IEnumerable<string> recipientEmailAddresses = smtpSettings.RecipientEmailAddresses;
-			string text = (recipientEmailAddresses != null ? TextNormalizer.SafeJoin(recipientEmailAddresses.ToArray<string>(), ',', true) : null);
-			mSTextBox.Text = text;
+			this.edtRcptEmailAddresses.Text = (recipientEmailAddresses != null ? TextNormalizer.SafeJoin(recipientEmailAddresses.ToArray<string>(), ',', true) : null);
 		}
 
 		private void WriteSettings()
@@ -192,25 +190,23 @@ namespace RalviRio.Client.AdminTools
 
 		private SmtpSettings GetSettingsFromUI()
 		{
-			SmtpSettings num = new SmtpSettings()
+			SmtpSettings settings = new SmtpSettings()
 			{
 				Hostname = this.edtServer.TextNormalized,
 				Protocol = this.cmbProtocol.TextNormalized
 			};
-			int num1 = 0;
-			SmtpSettings port = num;
-			int? nullable = (int.TryParse(this.edtPort.TextNormalized, out num1) ? new int?(num1) : null);
-			port.Port = nullable;
-			num.AuthenticationRequired = this.chkRequiresAuthentication.Checked;
-			num.Username = this.edtUserName.TextNormalized;
-			num.Password = this.edtPassword.Text;
-			num.IgnoreSslPolicyErrors = this.chkIgnoreSSLPolicyErrors.Checked;
-			num.FromDisplayName = this.edtFromDisplayName.TextNormalized;
-			num.FromEmailAddress = this.edtFromEmailAddress.TextNormalized;
-			num.RecipientEmailAddresses = TextNormalizer.SafeSplit(this.edtRcptEmailAddresses.TextNormalized, ',');
-			num.AuthenticationType = this.cmbConnectionType.GetSelectedListItemValue<string>();
-			num.Microsoft365CredentialId = this.credentialId;
-			return num;
+			int port = 0;
+			settings.Port = (int.TryParse(this.edtPort.TextNormalized, out port) ? new int?(port) : null);
+			settings.AuthenticationRequired = this.chkRequiresAuthentication.Checked;
+			settings.Username = this.edtUserName.TextNormalized;
+			settings.Password = this.edtPassword.Text;
+			settings.IgnoreSslPolicyErrors = this.chkIgnoreSSLPolicyErrors.Checked;
+			settings.FromDisplayName = this.edtFromDisplayName.TextNormalized;
+			settings.FromEmailAddress = this.edtFromEmailAddress.TextNormalized;
+			settings.RecipientEmailAddresses = TextNormalizer.SafeSplit(this.edtRcptEmailAddresses.TextNormalized, ',');
+			settings.AuthenticationType = this.cmbConnectionType.GetSelectedListItemValue<string>();
+			settings.Microsoft365CredentialId = this.credentialId;
+			return settings;
 		}
 
 		private void UpdateCredentialElements()
@@ -229,14 +225,14 @@ namespace RalviRio.Client.AdminTools
 			this.cmbCredentials.ValueMember = "CredentialId";
 			if (this.credentialId.HasValue)
 			{
-				object obj = Enumerable.FirstOrDefault<Credential>(this.credentialList, (Credential x) => {
+				object credential = Enumerable.FirstOrDefault<Credential>(this.credentialList, (Credential x) => {
 					long? credentialId = x.CredentialId;
 					long? nullable = this.credentialId;
 					return (credentialId.GetValueOrDefault() == nullable.GetValueOrDefault() ? credentialId.HasValue == nullable.HasValue : false);
 				});
-				if (obj != null)
+				if (credential != null)
 				{
-					this.cmbCredentials.SelectedItem = obj;
+					this.cmbCredentials.SelectedItem = credential;
 					return;
 				}
 				this.credentialId = null;
@@ -313,18 +309,18 @@ namespace RalviRio.Client.AdminTools
 
 		private bool ControlsAreValid(bool allowEmpty)
 		{
-			bool flag = true;
+			bool valid = true;
 			SmtpSettings settingsFromUI = this.GetSettingsFromUI();
 			if (settingsFromUI.AuthenticationType == "standard")
 			{
-				int num = 0;
-				if (!int.TryParse(this.edtPort.TextNormalized, out num))
+				int port = 0;
+				if (!int.TryParse(this.edtPort.TextNormalized, out port))
 				{
-					flag &= ImageListFactory.Validate(false, new Control[] { this.edtPort });
+					valid &= ImageListFactory.Validate(false, new Control[] { this.edtPort });
 				}
 				else
 				{
-					flag &= ImageListFactory.Validate(settingsFromUI.IsValidPort(), new Control[] { this.edtPort });
+					valid &= ImageListFactory.Validate(settingsFromUI.IsValidPort(), new Control[] { this.edtPort });
 				}
 				if (!settingsFromUI.NeedsValidation() && allowEmpty)
 				{
@@ -334,18 +330,18 @@ namespace RalviRio.Client.AdminTools
 				}
 				else
 				{
-					flag &= ImageListFactory.Validate(settingsFromUI.IsValidHostname(), new Control[] { this.edtServer });
-					flag &= ImageListFactory.Validate(settingsFromUI.IsValidFromEmailAddress(), new Control[] { this.edtFromEmailAddress });
-					flag &= ImageListFactory.Validate(settingsFromUI.IsValidUsername(), new Control[] { this.edtUserName });
-					flag &= ImageListFactory.Validate(settingsFromUI.IsValidPassword(), new Control[] { this.edtPassword });
-					flag &= ImageListFactory.Validate(settingsFromUI.AreRecipientEmailAddressesValid(), new Control[] { this.edtRcptEmailAddresses });
+					valid &= ImageListFactory.Validate(settingsFromUI.IsValidHostname(), new Control[] { this.edtServer });
+					valid &= ImageListFactory.Validate(settingsFromUI.IsValidFromEmailAddress(), new Control[] { this.edtFromEmailAddress });
+					valid &= ImageListFactory.Validate(settingsFromUI.IsValidUsername(), new Control[] { this.edtUserName });
+					valid &= ImageListFactory.Validate(settingsFromUI.IsValidPassword(), new Control[] { this.edtPassword });
+					valid &= ImageListFactory.Validate(settingsFromUI.AreRecipientEmailAddressesValid(), new Control[] { this.edtRcptEmailAddresses });
 				}
 			}
 			else if (settingsFromUI.NeedsValidation() || !allowEmpty)
 			{
-				flag &= ImageListFactory.Validate(this.credentialId.HasValue, new Control[] { this.cmbCredentials });
-				flag &= ImageListFactory.Validate(settingsFromUI.IsValidFromEmailAddress(), new Control[] { this.edtFromEmailAddress });
-				flag &= ImageListFactory.Validate(settingsFromUI.AreRecipientEmailAddressesValid(), new Control[] { this.edtRcptEmailAddresses });
+				valid &= ImageListFactory.Validate(this.credentialId.HasValue, new Control[] { this.cmbCredentials });
+				valid &= ImageListFactory.Validate(settingsFromUI.IsValidFromEmailAddress(), new Control[] { this.edtFromEmailAddress });
+				valid &= ImageListFactory.Validate(settingsFromUI.AreRecipientEmailAddressesValid(), new Control[] { this.edtRcptEmailAddresses });
 			}
 			else
 			{
@@ -353,7 +349,7 @@ namespace RalviRio.Client.AdminTools
 				ImageListFactory.Validate(true, new Control[] { this.edtFromEmailAddress });
 				ImageListFactory.Validate(true, new Control[] { this.edtRcptEmailAddresses });
 			}
-			return flag;
+			return valid;
 		}
 
 		PageOptions RalviRio.Client.IPage2.Options

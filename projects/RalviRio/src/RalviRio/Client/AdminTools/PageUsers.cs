@@ -57,8 +57,7 @@ namespace RalviRio.Client.AdminTools
 		public PageUsers() {
 			InitializeComponent();
 			localizer.Execute(this.GetType().Assembly);
-			bool flag = UiSelfTest.__UISelfTestContext;
-			if (!flag) {
+			if (!UiSelfTest.__UISelfTestContext) {
 				grid.SmallImageList = ImageListFactory.CreateSmallImageList(new Bitmap[] { RalviRio.Resources.Icons.User16 });
 			}
 		}
@@ -87,37 +86,37 @@ namespace RalviRio.Client.AdminTools
 				if (userInfo.IsAdmin) {
 					system = StringResources.UsersToolPrivAdministrator;
 				} else {
-					List<string> list = new List<string>();
+					List<string> privilegeNames = new List<string>();
 					if ((userInfo.Rights & UserRights.Login) == UserRights.Login) {
-						list.Add(StringResources.UsersToolPrivLogin);
+						privilegeNames.Add(StringResources.UsersToolPrivLogin);
 					}
 					if ((userInfo.Rights & UserRights.ChangePassword) == UserRights.ChangePassword) {
-						list.Add(StringResources.UsersToolPrivChangePassword);
+						privilegeNames.Add(StringResources.UsersToolPrivChangePassword);
 					}
 					if ((userInfo.Rights & (UserRights.Import | UserRights.ModifyImportProfiles)) != 0) {
 						if ((userInfo.Rights & (UserRights.Import | UserRights.ModifyImportProfiles)) == (UserRights.Import | UserRights.ModifyImportProfiles)) {
-							list.Add(StringResources.UsersToolPrivArchive);
+							privilegeNames.Add(StringResources.UsersToolPrivArchive);
 						} else {
-							list.Add(StringResources.UsersToolPrivArchive + "*");
+							privilegeNames.Add(StringResources.UsersToolPrivArchive + "*");
 						}
 					}
 					if ((userInfo.Rights & (UserRights.Export | UserRights.ModifyExportProfiles)) != 0) {
 						if ((userInfo.Rights & (UserRights.Export | UserRights.ModifyExportProfiles)) == (UserRights.Export | UserRights.ModifyExportProfiles)) {
-							list.Add(StringResources.UsersToolPrivExport);
+							privilegeNames.Add(StringResources.UsersToolPrivExport);
 						} else {
-							list.Add(StringResources.UsersToolPrivExport + "*");
+							privilegeNames.Add(StringResources.UsersToolPrivExport + "*");
 						}
 					}
 					if ((userInfo.Rights & UserRights.Delete) == UserRights.Delete) {
-						list.Add(StringResources.UsersToolPrivDelete);
+						privilegeNames.Add(StringResources.UsersToolPrivDelete);
 					}
-					if (list.Count == 0) {
-						list.Add(StringResources.UsersToolPrivNone);
+					if (privilegeNames.Count == 0) {
+						privilegeNames.Add(StringResources.UsersToolPrivNone);
 					}
-					system = TextNormalizer.SafeJoin(list.ToArray(), ',', true);
+					system = TextNormalizer.SafeJoin(privilegeNames.ToArray(), ',', true);
 				}
-				string system2 = ((userInfo.Auth == AuthenticationMode.DirectoryServices) ? ((userInfo.MFAStatus == ActivationState.Disabled) ? StringResources.UsersToolAuthDirectoryServices : StringResources.UsersToolAuthDirectoryServicesWithMFA) : ((userInfo.MFAStatus == ActivationState.Disabled) ? StringResources.UsersToolAuthIntegrated : StringResources.UsersToolAuthIntegratedWithMFA));
-				grid.Rows.Add(userInfo.UserName, 0, -1, new string[] { userInfo.UserName, userInfo.FullName, FormatEmailAddresses(userInfo), system, system2 });
+				string authentication = ((userInfo.Auth == AuthenticationMode.DirectoryServices) ? ((userInfo.MFAStatus == ActivationState.Disabled) ? StringResources.UsersToolAuthDirectoryServices : StringResources.UsersToolAuthDirectoryServicesWithMFA) : ((userInfo.MFAStatus == ActivationState.Disabled) ? StringResources.UsersToolAuthIntegrated : StringResources.UsersToolAuthIntegratedWithMFA));
+				grid.Rows.Add(userInfo.UserName, 0, -1, new string[] { userInfo.UserName, userInfo.FullName, FormatEmailAddresses(userInfo), system, authentication });
 			}
 			grid.Populate();
 			if (grid.Rows.Count >= 2) {
@@ -133,75 +132,75 @@ namespace RalviRio.Client.AdminTools
 		}
 
 		private static string FormatEmailAddresses(RalviRio.Common.Types.UserInfo userInfo) {
-			string[] array;
-			if (userInfo.Mappings.TryGetValue("SMTP", out array) && !(array == null || array.Length == 0)) {
-				if (array.Length != 1) {
-					return TextNormalizer.SafeJoin(array, ',', true);
+			string[] addresses;
+			if (userInfo.Mappings.TryGetValue("SMTP", out addresses) && !(addresses == null || addresses.Length == 0)) {
+				if (addresses.Length != 1) {
+					return TextNormalizer.SafeJoin(addresses, ',', true);
 				}
-				return array[0];
+				return addresses[0];
 			} else {
 				return null;
 			}
 		}
 
 		private int InternalSortUserList(RalviRio.Common.Types.UserInfo info1, RalviRio.Common.Types.UserInfo info2) {
-			int num;
+			int result;
 			switch (_currentSortColumn) {
 			case 0:
-				num = string.Compare(info1.UserName, info2.UserName, StringComparison.CurrentCultureIgnoreCase);
+				result = string.Compare(info1.UserName, info2.UserName, StringComparison.CurrentCultureIgnoreCase);
 				break;
 			case 1:
-				num = string.Compare(info1.FullName, info2.FullName, StringComparison.CurrentCultureIgnoreCase);
+				result = string.Compare(info1.FullName, info2.FullName, StringComparison.CurrentCultureIgnoreCase);
 				break;
 			case 2:
-				num = string.Compare(FormatEmailAddresses(info1), FormatEmailAddresses(info2), StringComparison.CurrentCultureIgnoreCase);
+				result = string.Compare(FormatEmailAddresses(info1), FormatEmailAddresses(info2), StringComparison.CurrentCultureIgnoreCase);
 				break;
 			case 3:
-				num = -info1.IsAdmin.CompareTo(info2.IsAdmin);
-				if (num == 0) {
-					num = info1.Rights.CompareTo(info2.Rights);
+				result = -info1.IsAdmin.CompareTo(info2.IsAdmin);
+				if (result == 0) {
+					result = info1.Rights.CompareTo(info2.Rights);
 				}
 				break;
 			case 4:
-				num = ((int)info1.Auth).CompareTo((int)info2.Auth);
-				if (num == 0) {
-					num = ((info1.MFAStatus == ActivationState.Disabled) ? 0 : 1).CompareTo((info2.MFAStatus == ActivationState.Disabled) ? 0 : 1);
+				result = ((int)info1.Auth).CompareTo((int)info2.Auth);
+				if (result == 0) {
+					result = ((info1.MFAStatus == ActivationState.Disabled) ? 0 : 1).CompareTo((info2.MFAStatus == ActivationState.Disabled) ? 0 : 1);
 				}
 				break;
 			default:
-				num = 0;
+				result = 0;
 				break;
 			}
-			if (num == 0 && _currentSortColumn != 0) {
-				num = string.Compare(info1.UserName, info2.UserName, StringComparison.CurrentCultureIgnoreCase);
+			if (result == 0 && _currentSortColumn != 0) {
+				result = string.Compare(info1.UserName, info2.UserName, StringComparison.CurrentCultureIgnoreCase);
 			}
 			if (_currentSortDesc) {
-				num = -num;
+				result = -result;
 			}
-			return num;
+			return result;
 		}
 
 		private void UpdateUI() {
 			object[] selectedKeys = grid.SelectedKeys;
-			bool flag = false;
-			bool flag2 = false;
-			foreach (string text in selectedKeys) {
-				if (string.Compare(text, ClientContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase) == 0) {
-					flag = true;
+			bool ownUserSelected = false;
+			bool cloudSpecialUserSelected = false;
+			foreach (string userName in selectedKeys) {
+				if (string.Compare(userName, ClientContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase) == 0) {
+					ownUserSelected = true;
 				}
-				if (IsCloudSpecialUser(text)) {
-					flag2 = true;
+				if (IsCloudSpecialUser(userName)) {
+					cloudSpecialUserSelected = true;
 				}
 			}
-			btnEdit.Enabled = selectedKeys.Length != 0 && !flag2;
-			btnRename.Enabled = selectedKeys.Length == 1 && !flag && !flag2;
-			btnDelete.Enabled = selectedKeys.Length != 0 && !flag && !flag2;
+			btnEdit.Enabled = selectedKeys.Length != 0 && !cloudSpecialUserSelected;
+			btnRename.Enabled = selectedKeys.Length == 1 && !ownUserSelected && !cloudSpecialUserSelected;
+			btnDelete.Enabled = selectedKeys.Length != 0 && !ownUserSelected && !cloudSpecialUserSelected;
 		}
 
 		private void DoEdit() {
 			object[] selected = grid.SelectedKeys;
-			foreach (string text in selected) {
-				if (IsCloudSpecialUser(text)) {
+			foreach (string userName in selected) {
+				if (IsCloudSpecialUser(userName)) {
 					return;
 				}
 			}
@@ -222,24 +221,24 @@ namespace RalviRio.Client.AdminTools
 					bool unupdatedAdmins = false;
 					ProgressDialog.Show(this, delegate(ProgressContext dialog) {
 						dialog.ShowCancelButton();
-						foreach (string text2 in selected) {
+						foreach (string userName in selected) {
 							dialog.SafeToCancel();
-							RalviRio.Common.Types.UserInfo userInfo = ClientContext.Current.Intf.UserGetInfo(text2, false, false);
+							RalviRio.Common.Types.UserInfo userInfo = ClientContext.Current.Intf.UserGetInfo(userName, false, false);
 							if (userInfo.IsAdmin) {
 								unupdatedAdmins = true;
 							} else {
-								ClientContext.Current.Intf.UserUpdate(text2, userInfo.DistinguishedName, userInfo.FullName, userInfo.IsAdmin, newRights, newLoginPrivileges, userInfo.Auth);
+								ClientContext.Current.Intf.UserUpdate(userName, userInfo.DistinguishedName, userInfo.FullName, userInfo.IsAdmin, newRights, newLoginPrivileges, userInfo.Auth);
 								if (userInfo.MFAStatus == ActivationState.Disabled && initializeMfa) {
 									ClientContext.Current.Intf.UserInitializeMFA(userInfo.UserName);
 								}
 								if (userInfo.MFAStatus != ActivationState.Disabled && !initializeMfa) {
 									ClientContext.Current.Intf.UserDisableMFA(userInfo.UserName);
 								}
-								ClientContext.Current.Intf.UserClearFolderAccess(text2);
+								ClientContext.Current.Intf.UserClearFolderAccess(userName);
 								foreach (KeyValuePair<string, FolderAccess> keyValuePair in newFolderAccessList) {
-									ClientContext.Current.Intf.UserSetFolderAccess(text2, keyValuePair.Key, keyValuePair.Value);
+									ClientContext.Current.Intf.UserSetFolderAccess(userName, keyValuePair.Key, keyValuePair.Value);
 								}
-								ClientContext.Current.Intf.UserSetFolderAccess(text2, FolderPathHelper.EncodePart(text2), newOwnFolderAccess);
+								ClientContext.Current.Intf.UserSetFolderAccess(userName, FolderPathHelper.EncodePart(userName), newOwnFolderAccess);
 							}
 						}
 					});
@@ -252,16 +251,16 @@ namespace RalviRio.Client.AdminTools
 		}
 
 		private void btnCreateNew_Click(object sender, EventArgs e) {
-			string text = InputBox.Show(this, StringResources.UsersToolAddUserLoginName, false);
-			if (text == null) {
+			string userName = InputBox.Show(this, StringResources.UsersToolAddUserLoginName, false);
+			if (userName == null) {
 				return;
 			}
-			string text2 = text;
-			text = text.ToLowerInvariant();
-			ClientContext.Current.Intf.UserAdd(text, PasswordGenerator.Generate(text), null, text2, false, UserRights.Login | UserRights.ChangePassword | UserRights.Import | UserRights.ModifyImportProfiles, LoginPrivilege.All, AuthenticationMode.Integrated);
-			ClientContext.Current.Intf.UserSetFolderAccess(text, text, FolderAccess.Read | FolderAccess.Write);
+			string fullName = userName;
+			userName = userName.ToLowerInvariant();
+			ClientContext.Current.Intf.UserAdd(userName, PasswordGenerator.Generate(userName), null, fullName, false, UserRights.Login | UserRights.ChangePassword | UserRights.Import | UserRights.ModifyImportProfiles, LoginPrivilege.All, AuthenticationMode.Integrated);
+			ClientContext.Current.Intf.UserSetFolderAccess(userName, userName, FolderAccess.Read | FolderAccess.Write);
 			DoRefresh();
-			grid.SelectedKey = text;
+			grid.SelectedKey = userName;
 			Host.RefreshFolders();
 			DoEdit();
 		}
@@ -291,9 +290,9 @@ namespace RalviRio.Client.AdminTools
 			if (selected.Length == 0) {
 				return;
 			}
-			foreach (object obj in selected) {
-				string text = (string)obj;
-				if (string.Compare(text, ClientContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase) == 0) {
+			foreach (object key in selected) {
+				string userName = (string)key;
+				if (string.Compare(userName, ClientContext.Current.UserName, StringComparison.InvariantCultureIgnoreCase) == 0) {
 					throw new ServerAccessDeniedException("Access denied.");
 				}
 			}
@@ -307,9 +306,9 @@ namespace RalviRio.Client.AdminTools
 			try {
 				ProgressDialog.Show(this, ProgressFlags.Threadsafe, delegate(ProgressContext dialog) {
 					dialog.ShowCancelButton();
-					foreach (string text2 in selected) {
+					foreach (string userName in selected) {
 						dialog.SafeToCancel();
-						ClientContext.Current.Intf.UserDelete(text2);
+						ClientContext.Current.Intf.UserDelete(userName);
 					}
 				});
 			} catch (ServerCancelledException) {

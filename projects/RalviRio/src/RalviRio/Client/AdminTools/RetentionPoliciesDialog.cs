@@ -321,10 +321,10 @@ namespace RalviRio.Client.AdminTools
       using (var bw = new BinaryWriter (ms))
       {
         policy.Serialize (bw);
-        var obj = new DataObject ();
-        obj.SetData (ClipboardFormatId, ms.ToArray ());
+        var dataObject = new DataObject ();
+        dataObject.SetData (ClipboardFormatId, ms.ToArray ());
 
-        Clipboard.SetDataObject (obj, true);
+        Clipboard.SetDataObject (dataObject, true);
       }
     }
 

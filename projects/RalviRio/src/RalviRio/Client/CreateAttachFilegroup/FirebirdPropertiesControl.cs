@@ -62,18 +62,18 @@ namespace RalviRio.Client.CreateAttachFilegroup
 		public bool DoFinalCheck()
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			bool flag = false;
-			string text = null;
-			if ((text = syncedDirectoriesEdits.DoFinalCheck()) != null)
+			bool hasErrors = false;
+			string error = null;
+			if ((error = syncedDirectoriesEdits.DoFinalCheck()) != null)
 			{
-				flag = true;
-				stringBuilder.AppendLine(text);
+				hasErrors = true;
+				stringBuilder.AppendLine(error);
 			}
-			if (flag)
+			if (hasErrors)
 			{
 				MessageDisplay.Error(this, stringBuilder.ToString());
 			}
-			return !flag;
+			return !hasErrors;
 		}
 
 		protected void UpdateUI(bool sync)

@@ -43,14 +43,14 @@ namespace RalviRio.Client.CreateAttachFilegroup
 
         public override bool PageShowing(bool testOnly)
         {
-            bool flag = (_properties.Type == "PostgreSQL");
+            bool isPostgreSql = (_properties.Type == "PostgreSQL");
 
-            if (flag && (testOnly == false))
+            if (isPostgreSql && (testOnly == false))
             {
                 UpdateUI(true);
                 _buildPathFromName = ((_showKind == CreateAttachFileGroupDialogShowKind.Attach) || (_showKind == CreateAttachFileGroupDialogShowKind.Create));
             }
-            return flag;
+            return isPostgreSql;
         }
 
 

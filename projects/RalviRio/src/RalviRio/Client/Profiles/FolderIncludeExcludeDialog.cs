@@ -140,10 +140,10 @@ namespace RalviRio.Client.Profiles
 			}
 		}
 
-		private static void SetInExList( List<String> list, String[] array )
+		private static void SetInExList( List<String> list, String[] entries )
 		{
 			list.Clear();
-			foreach( String s in array )
+			foreach( String s in entries )
 			{
 				String trimmed = s.Trim();
 				if( trimmed != String.Empty )

@@ -115,10 +115,10 @@ public class Microsoft365ExportProfileEditor : ProfileEditorBase, IHelpTopicProv
 
 	private void btnCredentialManager_Click(object sender, EventArgs e)
 	{
-		long? num = CredentialManagerDialog.ShowDialog(this, credId, RalviRio.Common.Types.CredentialType.Office365_Modern);
-		if (num.HasValue)
+		long? selectedCredId = CredentialManagerDialog.ShowDialog(this, credId, RalviRio.Common.Types.CredentialType.Office365_Modern);
+		if (selectedCredId.HasValue)
 		{
-			credId = num;
+			credId = selectedCredId;
 		}
 		credentialList = null;
 		UpdateUI();
@@ -134,7 +134,7 @@ public class Microsoft365ExportProfileEditor : ProfileEditorBase, IHelpTopicProv
 	{
 		if (e.Index >= 0)
 		{
-			Credential obj = cmbCredentials.Items[e.Index] as Credential;
+			Credential credential = cmbCredentials.Items[e.Index] as Credential;
 			using StringFormat stringFormat = new StringFormat(StringFormat.GenericDefault)
 			{
 				LineAlignment = StringAlignment.Center
@@ -142,12 +142,12 @@ public class Microsoft365ExportProfileEditor : ProfileEditorBase, IHelpTopicProv
 			if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
 			{
 				e.Graphics.FillRectangle(SystemBrushes.Highlight, e.Bounds);
-				e.Graphics.DrawString(obj.Description, e.Font, SystemBrushes.HighlightText, e.Bounds, stringFormat);
+				e.Graphics.DrawString(credential.Description, e.Font, SystemBrushes.HighlightText, e.Bounds, stringFormat);
 			}
 			else
 			{
 				e.Graphics.FillRectangle(SystemBrushes.Control, e.Bounds);
-				e.Graphics.DrawString(obj.Description, e.Font, SystemBrushes.ControlText, e.Bounds, stringFormat);
+				e.Graphics.DrawString(credential.Description, e.Font, SystemBrushes.ControlText, e.Bounds, stringFormat);
 			}
 			e.DrawFocusRectangle();
 		}

@@ -51,8 +51,7 @@ internal sealed class MessageInspectorAttachmentList : Control
 		MessageAttachment[] attachmentsWithFileName = AttachmentLocator.GetAttachmentsWithFileName(msg.Mail);
 		if (attachmentsWithFileName != null && attachmentsWithFileName.Length != 0)
 		{
-			MessageAttachment[] array = attachmentsWithFileName;
-			foreach (MessageAttachment attachment in array)
+			foreach (MessageAttachment attachment in attachmentsWithFileName)
 			{
 				string fileName = attachment.FileName;
 				if (fileName != null)
@@ -167,13 +166,13 @@ internal sealed class MessageInspectorAttachmentList : Control
 
 	public void LayoutControls()
 	{
-		int num = 0;
+		int height = 0;
 		int width = base.Width;
 		if (_attachments.Count > 0)
 		{
 			int preferredHeight = _attachments[0].GetPreferredHeight();
 			int left = 0;
-			int num2 = num;
+			int top = height;
 			foreach (MessageInspectorAttachment attachment in _attachments)
 			{
 				attachment.Width = attachment.GetPreferredWidth();
@@ -181,18 +180,18 @@ internal sealed class MessageInspectorAttachmentList : Control
 				if (left > 0 && left + attachment.Width > width)
 				{
 					left = 0;
-					num2 += preferredHeight;
+					top += preferredHeight;
 				}
 				attachment.Left = left;
-				attachment.Top = num2;
+				attachment.Top = top;
 				attachment.Visible = true;
 				left += attachment.Width;
 			}
-			num = num2 + preferredHeight + DpiScaler.Apply(3);
+			height = top + preferredHeight + DpiScaler.Apply(3);
 		}
 		if (!base.DesignMode)
 		{
-			base.Height = num;
+			base.Height = height;
 		}
 	}
 

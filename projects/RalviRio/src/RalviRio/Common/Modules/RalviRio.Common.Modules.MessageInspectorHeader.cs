@@ -75,96 +75,96 @@ internal sealed class MessageInspectorHeader : Control
 		_txtFrom.Font = _fromFont ??= new Font("Tahoma", 11f, FontStyle.Regular, GraphicsUnit.Point);
 		AddRow(ResourceStrings.MsgFieldArchived, CreateTextBox(msg.ArchiveInfo.ArcDateUtc.ToLocalTime().ToString()));
 		AddRow(ResourceStrings.MsgFieldSent, CreateTextBox(msg.ArchiveInfo.DateUtc.ToLocalTime().ToString()));
-		string text = FormatMailAddressArray(msg.Mail.To);
-		if (!string.IsNullOrWhiteSpace(text))
+		string addresses = FormatMailAddressArray(msg.Mail.To);
+		if (!string.IsNullOrWhiteSpace(addresses))
 		{
-			AddRow(ResourceStrings.MsgFieldTo, CreateTextBox(text));
+			AddRow(ResourceStrings.MsgFieldTo, CreateTextBox(addresses));
 		}
-		text = FormatMailAddressArray(msg.Mail.Cc);
-		if (!string.IsNullOrWhiteSpace(text))
+		addresses = FormatMailAddressArray(msg.Mail.Cc);
+		if (!string.IsNullOrWhiteSpace(addresses))
 		{
-			AddRow(ResourceStrings.MsgFieldCc, CreateTextBox(text));
+			AddRow(ResourceStrings.MsgFieldCc, CreateTextBox(addresses));
 		}
-		text = FormatMailAddressArray(msg.Mail.Bcc);
-		if (!string.IsNullOrWhiteSpace(text))
+		addresses = FormatMailAddressArray(msg.Mail.Bcc);
+		if (!string.IsNullOrWhiteSpace(addresses))
 		{
-			AddRow(ResourceStrings.MsgFieldBcc, CreateTextBox(text));
+			AddRow(ResourceStrings.MsgFieldBcc, CreateTextBox(addresses));
 		}
-		string text2 = msg.ArchiveInfo.Folder;
-		if (!string.IsNullOrWhiteSpace(text2))
+		string folder = msg.ArchiveInfo.Folder;
+		if (!string.IsNullOrWhiteSpace(folder))
 		{
 			if (ProductInfo.ProductType == ProductType.Home)
 			{
-				text2 = FolderNameFormatter.ToDisplayFolder(text2, false);
+				folder = FolderNameFormatter.ToDisplayFolder(folder, false);
 			}
-			AddRow(ResourceStrings.MsgFieldFolder, CreateLinkLabel(text2, FolderLinkClicked));
+			AddRow(ResourceStrings.MsgFieldFolder, CreateLinkLabel(folder, FolderLinkClicked));
 		}
 		LayoutControls();
 	}
 
 	public void LayoutControls()
 	{
-		int num = 0;
+		int top = 0;
 		int width = base.Width;
 		if (_txtSubject != null)
 		{
 			_txtSubject.Left = 0;
-			_txtSubject.Top = num;
+			_txtSubject.Top = top;
 			_txtSubject.Width = width;
 			_txtSubject.Height = ComputeTextBoxHeight(_txtSubject);
 			_txtSubject.Visible = true;
-			num = _txtSubject.Bottom + DpiScaler.Apply(3);
+			top = _txtSubject.Bottom + DpiScaler.Apply(3);
 		}
 		if (_txtFrom != null)
 		{
 			_txtFrom.Left = 0;
-			_txtFrom.Top = num;
+			_txtFrom.Top = top;
 			_txtFrom.Width = width;
 			_txtFrom.Height = ComputeTextBoxHeight(_txtFrom);
 			_txtFrom.Visible = true;
-			num = _txtFrom.Bottom + DpiScaler.Apply(3) * 2;
+			top = _txtFrom.Bottom + DpiScaler.Apply(3) * 2;
 		}
-		int num2 = 0;
+		int labelWidth = 0;
 		foreach (MSTextBox fieldTextBox in _fieldTextBoxes)
 		{
 			using Graphics dc = fieldTextBox.CreateGraphics();
-			num2 = Math.Max(num2, TextRenderer.MeasureText(dc: dc, text: fieldTextBox.Text, font: fieldTextBox.Font, proposedSize: default(Size), flags: TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding).Width);
+			labelWidth = Math.Max(labelWidth, TextRenderer.MeasureText(dc: dc, text: fieldTextBox.Text, font: fieldTextBox.Font, proposedSize: default(Size), flags: TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding).Width);
 		}
-		num2 += DpiScaler.Apply(12);
+		labelWidth += DpiScaler.Apply(12);
 		for (int i = 0; i < _fieldTextBoxes.Count; i++)
 		{
-			MSTextBox mSTextBox = _fieldTextBoxes[i];
+			MSTextBox fieldTextBox = _fieldTextBoxes[i];
 			Control control = _valueControls[i];
-			mSTextBox.Left = 0;
-			mSTextBox.Top = num;
-			mSTextBox.Width = num2;
-			mSTextBox.Height = ComputeTextBoxHeight(mSTextBox);
-			mSTextBox.Visible = true;
-			int num3 = 0;
-			int num4 = 0;
+			fieldTextBox.Left = 0;
+			fieldTextBox.Top = top;
+			fieldTextBox.Width = labelWidth;
+			fieldTextBox.Height = ComputeTextBoxHeight(fieldTextBox);
+			fieldTextBox.Visible = true;
+			int maxHeight = 0;
+			int textHeight = 0;
 			if (control is Label)
 			{
-				control.Left = num2 + DpiScaler.Apply(1 + 12);
+				control.Left = labelWidth + DpiScaler.Apply(1 + 12);
 			}
 			else
 			{
-				control.Left = num2 + DpiScaler.Apply(4 + 12);
+				control.Left = labelWidth + DpiScaler.Apply(4 + 12);
 			}
-			control.Top = num;
+			control.Top = top;
 			control.Width = width - control.Left;
 			if (control is TextBox textBox)
 			{
-				num3 = 4 * ComputeTextBoxLineHeight(textBox);
-				num4 = ComputeTextBoxHeight(textBox);
-				control.Height = Math.Min(num4, num3);
-				textBox.ScrollBars = ((num4 > num3) ? ScrollBars.Vertical : ScrollBars.None);
+				maxHeight = 4 * ComputeTextBoxLineHeight(textBox);
+				textHeight = ComputeTextBoxHeight(textBox);
+				control.Height = Math.Min(textHeight, maxHeight);
+				textBox.ScrollBars = ((textHeight > maxHeight) ? ScrollBars.Vertical : ScrollBars.None);
 			}
 			control.Visible = true;
-			num += Math.Max(mSTextBox.Height, control.Height) + DpiScaler.Apply(3);
+			top += Math.Max(fieldTextBox.Height, control.Height) + DpiScaler.Apply(3);
 		}
 		if (!base.DesignMode)
 		{
-			base.Height = num;
+			base.Height = top;
 		}
 	}
 
@@ -263,8 +263,7 @@ internal sealed class MessageInspectorHeader : Control
 			return null;
 		}
 		StringBuilder stringBuilder = new StringBuilder();
-		IMailAddress[] array = addresses;
-		foreach (IMailAddress address in array)
+		foreach (IMailAddress address in addresses)
 		{
 			string text = FormatMailAddress(address);
 			if (text != null)

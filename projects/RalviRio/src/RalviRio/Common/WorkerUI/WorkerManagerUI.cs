@@ -113,16 +113,16 @@ namespace RalviRio.Common.WorkerUI
 
         public int GetRunningTasksCount()
         {
-            var num = 0;
+            var count = 0;
             for (int i = _tasks.Count - 1; i >= 0; i--)
             {
                 if (((IWorker)_tasks[i]).IsRunning)
                 {
-                    num++;
+                    count++;
                 }
             }
 
-            return num;
+            return count;
         }
 
         private void btnClearList_Click(object sender, EventArgs e)
