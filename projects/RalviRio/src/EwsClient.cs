@@ -205,7 +205,7 @@ internal sealed class EwsClient : IDisposable
 				"<t:FolderId Id=\"{parentFolderId}\"/>" +
 			"</m:ParentFolderIds>" +
 		"</m:FindFolder>";
-	private static readonly string TemplateGetFolderExtendedPropertyPrReplicaList = CreateExtendedFieldURI(0x6698, "Binary");
+	private static readonly string TemplateGetFolderExtendedPropertyPrReplicaList = CreateExtendedFieldURI(PropertyTagPrReplicaList, "Binary");
 
 	private const string TemplateGetSpecialFolderIdsBegin =
 		"<m:GetFolder>" +
@@ -291,17 +291,17 @@ internal sealed class EwsClient : IDisposable
 			"<m:ItemShape>" +
 				"<t:BaseShape>IdOnly</t:BaseShape>" +
 				"<t:AdditionalProperties>" +
-					CreateExtendedFieldURI(0x0FFF, "Binary") + // 4095, PR_ENTRYID
-					CreateExtendedFieldURI(0x0037, "String") + // 55, PR_SUBJECT
-					CreateExtendedFieldURI(0x1035, "String") + // 4149, PR_INTERNET_MESSAGE_ID
-					CreateExtendedFieldURI(0x300B, "Binary") + // 12299, PR_SEARCH_KEY
-					CreateExtendedFieldURI(0x6670, "Binary") + // 26224, PR_LONGTERM_ENTRYID_FROM_TABLE
-					CreateExtendedFieldURI(0x0E0A, "Binary") + // 3594, PR_SENTMAIL_ENTRYID
-					CreateExtendedFieldURI(0x3008, "SystemTime") + // 12296, PR_LAST_MODIFICATION_TIME
-					CreateExtendedFieldURI(0x0E06, "SystemTime") + // 3590, PR_MESSAGE_DELIVERY_TIME
-					CreateExtendedFieldURI(0x0039, "SystemTime") + // 57, PR_CLIENT_SUBMIT_TIME
-					CreateExtendedFieldURI(0x1090, "Integer") + // 4240, PR_FLAG_STATUS
-					CreateExtendedFieldURI(0x007D, "String") + // 125, PR_TRANSPORT_MESSAGE_HEADERS
+					CreateExtendedFieldURI(PropertyTagEntryID, "Binary") + // 4095, PR_ENTRYID
+					CreateExtendedFieldURI(PropertyTagSubject, "String") + // 55, PR_SUBJECT
+					CreateExtendedFieldURI(PropertyTagInternetMessageID, "String") + // 4149, PR_INTERNET_MESSAGE_ID
+					CreateExtendedFieldURI(PropertyTagSearchKey, "Binary") + // 12299, PR_SEARCH_KEY
+					CreateExtendedFieldURI(PropertyTagLongtermEntryIDFromTable, "Binary") + // 26224, PR_LONGTERM_ENTRYID_FROM_TABLE
+					CreateExtendedFieldURI(PropertyTagSentMailEntryID, "Binary") + // 3594, PR_SENTMAIL_ENTRYID
+					CreateExtendedFieldURI(PropertyTagLastModificationTime, "SystemTime") + // 12296, PR_LAST_MODIFICATION_TIME
+					CreateExtendedFieldURI(PropertyTagMessageDeliveryTime, "SystemTime") + // 3590, PR_MESSAGE_DELIVERY_TIME
+					CreateExtendedFieldURI(PropertyTagClientSubmitTime, "SystemTime") + // 57, PR_CLIENT_SUBMIT_TIME
+					CreateExtendedFieldURI(PropertyTagFlagStatus, "Integer") + // 4240, PR_FLAG_STATUS
+					CreateExtendedFieldURI(PropertyTagTransportMessageHeaders, "String") + // 125, PR_TRANSPORT_MESSAGE_HEADERS
 				"</t:AdditionalProperties>" +
 			"</m:ItemShape>" +
 			"<m:ItemIds>";
@@ -333,15 +333,15 @@ internal sealed class EwsClient : IDisposable
 	private static readonly string TemplateCreateItemEnd =
 					"</t:MimeContent>" +
 					"<t:ExtendedProperty>" +
-						CreateExtendedFieldURI(0x0E07, "Integer") + // 3591, PR_MESSAGE_FLAGS mfRead
+						CreateExtendedFieldURI(PropertyTagMessageFlags, "Integer") + // 3591, PR_MESSAGE_FLAGS mfRead
 						"<t:Value>1</t:Value>" +
 					"</t:ExtendedProperty>" +
 					"<t:ExtendedProperty>" +
-						CreateExtendedFieldURI(0x0039, "SystemTime") +
+						CreateExtendedFieldURI(PropertyTagClientSubmitTime, "SystemTime") +
 						"<t:Value>$</t:Value>" +
 					"</t:ExtendedProperty>" +
 					"<t:ExtendedProperty>" +
-						CreateExtendedFieldURI(0x0E06, "SystemTime") +
+						CreateExtendedFieldURI(PropertyTagMessageDeliveryTime, "SystemTime") +
 						"<t:Value>$</t:Value>" +
 					"</t:ExtendedProperty>" +
 					"<t:IsRead>true</t:IsRead>" +
