@@ -2,8 +2,8 @@
  * Client side of a request/reply protocol with a helper process. MapiRpcProxy turns each method
  * call into one MsrcArchive request carrying an opcode and the proxy's session ID, sends it
  * through an IArchiveTransport and waits for the reply. Every reply is checked the same way: if
- * field 0x2714 holds 2, the reply is read into a ServerException and thrown; otherwise the result
- * sits in field 0x2715, or the call returns nothing. MapiFolder, MapiMessage and MapiMsgStore are
+ * field 0x2714 (MsrcArchive.IDX_TYPE) holds 2, the reply is read into a ServerException and thrown; otherwise the result
+ * sits in field 0x2715 (IDX_RESULT), or the call returns nothing. MapiFolder, MapiMessage and MapiMsgStore are
  * plain records rebuilt from returned archives through Deserialize with fixed field indices. All
  * calls of one proxy share its transport and session ID, and some calls send no store or folder ID
  * at all.
@@ -493,14 +493,14 @@ internal sealed class MapiRpcProxy
 					// Status 2 in field 0x2714 marks a failed call. The same reply then carries
 					// the exception data, which ServerException.Deserialize reads before the
 					// exception is thrown; any other status counts as success.
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
 						throw e;
 					}
 					else
-						return resp.ReadStringArray(0x2715);
+						return resp.ReadStringArray(MsrcArchive.IDX_RESULT);
 				}
 				finally
 				{
@@ -541,7 +541,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -580,7 +580,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -589,7 +589,7 @@ internal sealed class MapiRpcProxy
 					else
 					{
 						List<MapiMsgStore> res = new List<MapiMsgStore>();
-						var archiveList = resp.ReadArchiveArray(0x2715);
+						var archiveList = resp.ReadArchiveArray(MsrcArchive.IDX_RESULT);
 						foreach( ISerializationArchive a in archiveList)
 						{
 							MapiMsgStore x = new MapiMsgStore();
@@ -634,7 +634,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -673,7 +673,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -711,14 +711,14 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
 						throw e;
 					}
 					else
-						return resp.ReadStringArray(0x2715);
+						return resp.ReadStringArray(MsrcArchive.IDX_RESULT);
 				}
 				finally
 				{
@@ -752,14 +752,14 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
 						throw e;
 					}
 					else
-						return resp.ReadInt(0x2715);
+						return resp.ReadInt(MsrcArchive.IDX_RESULT);
 				}
 				finally
 				{
@@ -793,7 +793,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -832,7 +832,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -841,7 +841,7 @@ internal sealed class MapiRpcProxy
 					else
 					{
 						List<MapiFolder> res = new List<MapiFolder>();
-						var archiveList = resp.ReadArchiveArray(0x2715);
+						var archiveList = resp.ReadArchiveArray(MsrcArchive.IDX_RESULT);
 						foreach( ISerializationArchive a in archiveList)
 						{
 							MapiFolder x = new MapiFolder();
@@ -885,14 +885,14 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
 						throw e;
 					}
 					else
-						return resp.ReadWString(0x2715);
+						return resp.ReadWString(MsrcArchive.IDX_RESULT);
 				}
 				finally
 				{
@@ -927,7 +927,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -936,7 +936,7 @@ internal sealed class MapiRpcProxy
 					else
 					{
 						List<MapiMessage> res = new List<MapiMessage>();
-						var archiveList = resp.ReadArchiveArray(0x2715);
+						var archiveList = resp.ReadArchiveArray(MsrcArchive.IDX_RESULT);
 						foreach( ISerializationArchive a in archiveList)
 						{
 							MapiMessage x = new MapiMessage();
@@ -980,7 +980,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -1019,7 +1019,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -1060,14 +1060,14 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
 						throw e;
 					}
 					else
-						return resp.ReadString(0x2715);
+						return resp.ReadString(MsrcArchive.IDX_RESULT);
 				}
 				finally
 				{
@@ -1105,7 +1105,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -1146,7 +1146,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -1188,7 +1188,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -1238,14 +1238,14 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
 						throw e;
 					}
 					else
-						return resp.ReadString(0x2715);
+						return resp.ReadString(MsrcArchive.IDX_RESULT);
 				}
 				finally
 				{
@@ -1280,7 +1280,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
@@ -1291,7 +1291,7 @@ internal sealed class MapiRpcProxy
 						MapiMsgStore res = new MapiMsgStore();
 						// The nested archive is disposed once Deserialize has copied its fields,
 						// before resp is disposed in the outer finally.
-						ISerializationArchive a = resp.ReadArchive(0x2715);
+						ISerializationArchive a = resp.ReadArchive(MsrcArchive.IDX_RESULT);
 						res.Deserialize(a);
 						a.Dispose();
 						return res;
@@ -1333,7 +1333,7 @@ internal sealed class MapiRpcProxy
 				FieldArchive resp = TransportDevice.Recv();
 				try
 				{
-					if( resp.ReadInt(0x2714) == 0x2)
+					if( resp.ReadInt(MsrcArchive.IDX_TYPE) == 0x2)
 					{
 						ServerException e = new ServerException();
 						e.Deserialize(resp);
