@@ -182,7 +182,7 @@ internal sealed class MozillaMailbox : IMessageStore, IDisposable
                 return null;
             }
             ProgressReporter.ReportProgress(Convert.ToInt32(currentFolderReader.stream.Position * 100 / currentFolderReader.stream.Length));
-            if ((currentFolderReader.MozillaStatus & (1024 + 8)) != 0)
+            if ((currentFolderReader.MozillaStatus & (MboxReader.MSG_FLAG_PARTIAL + MboxReader.MSG_FLAG_EXPUNGED)) != 0)
             {
                 ProgressReporter.SafeToCancel();
                 currentFolderReader.SkipMessage();
@@ -197,7 +197,7 @@ internal sealed class MozillaMailbox : IMessageStore, IDisposable
         return new MailboxMessageInfo 
         { 
             DisplayName = header.FastDispSubject,
-            IsRead = ((currentFolderReader.MozillaStatus & 1) == 1),
+            IsRead = ((currentFolderReader.MozillaStatus & MboxReader.MSG_FLAG_READ) == MboxReader.MSG_FLAG_READ),
             IsSent = PathHelper.SafeGetFileName(currentFolder.PhysicalPath).ToLowerInvariant() == "sent",
             Key = this.currentMessageKey,
             DateUtc = GetReceivedDate(header) ?? DateTime.UtcNow,
