@@ -37,7 +37,7 @@ internal sealed class MessageActions {
 		if (initialFileExtension == null) {
 			initialFileExtension = SettingsStore.Instance.Get(SettingsStore.LastSaveAsFileExtensionName);
 			if (initialFileExtension != "EML" && initialFileExtension != "MSG") {
-				if (OutlookInstallation.GetOutlookVersion().Major >= 9) {
+				if (OutlookInstallation.GetOutlookVersion().Major >= OutlookInstallation.Outlook2000) {
 					initialFileExtension = "MSG";
 				}
 				else {

@@ -117,7 +117,7 @@ internal sealed class OutlookUserAgent : MailUserAgentBase {
 
         string ex = GetClientExecutablePath();
         string args = "";
-        if ((!string.IsNullOrEmpty(profile)) && ver.Major >= 10) {
+        if ((!string.IsNullOrEmpty(profile)) && ver.Major >= OutlookInstallation.OutlookXP) {
             // /profile is supported in 2002, not in the original 2000 version!
             args += $"/profile \"{profile.Replace("\"", "\\\"")}\" ";
         }
