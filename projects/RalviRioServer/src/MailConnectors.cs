@@ -1,6 +1,6 @@
 using System;
 
-// The server's connectors and profiles that 001's files name and no 001 file holds (the client has them as
+// The server's connectors and profiles that the server's files name and no other server file holds (the client has them as
 // FileSystemConnector, Pop3Connector/Pop3ImportProfile, ExchangeProfile, MailboxNaming and OutlookComAuthorization).
 
 /// <summary>

@@ -8,7 +8,7 @@ using RalviRio.Common.Interfaces;
 using Rebex.Mime.Headers;
 using RalviRio.Core;
 
-// The server's mailbox layer under 001's import profiles (the client's is 002's MailboxFactory, ImapMailbox and the
+// The server's mailbox layer under its import profiles (the client's is its MailboxFactory, ImapMailbox and the
 // IImapAuthentication classes): a profile's connection settings open its source mailbox, the credentials it creates
 // sign in to the IMAP server.
 

@@ -1,4 +1,4 @@
-// 001's import profiles name the mailbox contracts of MailboxContracts.cs by other names: a profile that opens its
+// The server's import profiles name the mailbox contracts of MailboxContracts.cs by other names: a profile that opens its
 // mailbox with its own credentials (MailboxType, CreateAuthentication) is an IMailboxProvider, and the credentials it
 // creates are an IMailboxAuthentication. One type each, two names.
 global using IAuthenticatingProfile = global::IMailboxProvider;

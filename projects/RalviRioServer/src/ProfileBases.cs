@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using RalviRio.Common.Types;
 
 // The server's profile kinds under ProfileRunner (the client's are ImportProfile2, ImportProfileBase and ExportProfile
-// under Profile2, 002): an import profile reads one mailbox ('I'), a batch import profile reads many mailboxes through
+// under Profile2): an import profile reads one mailbox ('I'), a batch import profile reads many mailboxes through
 // import profiles it makes for each ('B'), an export profile writes archived messages out ('E').
 
 /// <summary>

@@ -1,5 +1,4 @@
-// Moved from projects/RalviRioServer/src/StorageContracts.cs: the search index's document types (DocumentExtensions, LuceneMessageIndex)
-// build before the store's contracts do.
+// The kind of a search index document (its "documenttype" field, DocumentExtensions and LuceneMessageIndex).
 internal enum SortDateSource
 {
 	Message = 0,
