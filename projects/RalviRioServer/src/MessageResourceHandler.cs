@@ -87,8 +87,7 @@ sealed class MessageResourceHandler:RequestHandlerBase
 			throw new HttpStatusException(400, SR.InvalidRequest);
 		}
 		this.Service.MessageDelete(gid, mid, null);
-		var response = new ApiResponse { HttpReturnCode = 204 };
-		return response;
+		return new ApiResponse { HttpReturnCode = 204 };
 	}
 
 	ArchivedMessage OpenMessageForDisplay(int gid, long mid)

@@ -41,9 +41,8 @@ internal sealed class ResponseBuilder : IEnumerable<object>, IDisposable
 		if (needEncode)
 		{
 			// RFC 2047 encoded word
-			string value64 = "\"=?utf-8?B?" +
+			return "\"=?utf-8?B?" +
 				Convert.ToBase64String(Encoding.UTF8.GetBytes(value)) + "?=\"";
-			return value64;
 		}
 
 		return '"' + value + '"';

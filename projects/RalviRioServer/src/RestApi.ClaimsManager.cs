@@ -40,9 +40,7 @@ internal sealed class RequestClaimsManager : IRequestTokenProvider
 
 		return InternalAddToken(() =>
 		{
-			TypedValue accessToken = GetReferenceToken(request);
-
-			return accessToken;
+			return GetReferenceToken(request);
 		});
 	}
 
@@ -55,9 +53,7 @@ internal sealed class RequestClaimsManager : IRequestTokenProvider
 
 		return InternalAddToken(() =>
 		{
-			TypedValue accessToken = GetTransientToken(request);
-
-			return accessToken;
+			return GetTransientToken(request);
 		});
 	}
 
@@ -70,10 +66,8 @@ internal sealed class RequestClaimsManager : IRequestTokenProvider
 
 		return InternalAddToken(() =>
 		{
-			TypedValue accessToken = GetReferenceToken(request)
+			return GetReferenceToken(request)
 				?? GetTransientToken(request, false);
-
-			return accessToken;
 		});
 	}
 

@@ -88,7 +88,6 @@ internal abstract class SearchIndexBase : IDisposable
         fieldAnalyzers.Add("date", new IndexDateFormat.DateAnalyzer());
         fieldAnalyzers.Add("archivedate", new IndexDateFormat.DateAnalyzer());
         fieldAnalyzers.Add("size", new SizeQuery.SizeAnalyzer());
-        var analyzer = new PerFieldAnalyzerWrapper(new SearchAnalyzer(), fieldAnalyzers);
-        return analyzer;
+        return new PerFieldAnalyzerWrapper(new SearchAnalyzer(), fieldAnalyzers);
     }
 }

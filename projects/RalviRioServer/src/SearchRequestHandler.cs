@@ -81,8 +81,7 @@ sealed class SearchRequestHandler:RequestHandlerBase
 
 		this.Service.MessageSearchAsyncCancelAsync(searchId);
 
-		var response = new ApiResponse { HttpReturnCode = 204 };
-		return response;
+		return new ApiResponse { HttpReturnCode = 204 };
 	}
 
 	protected override ApiResponse ProcessPostRequest(HttpRequestInfo request)

@@ -272,8 +272,7 @@ internal sealed class StoreFolder : IImapFolder, IDisposable
                 }
             case MessageParts.Full:
                 {
-                    var stream = this.InternalGetFullMessageStream(info.Gid, info.Mid);
-                    return stream;
+                    return this.InternalGetFullMessageStream(info.Gid, info.Mid);
                 }
             case MessageParts.None:
             default:

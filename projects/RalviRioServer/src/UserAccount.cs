@@ -46,8 +46,7 @@ using Newtonsoft.Json;
 				throw new ArgumentException("Invalid format.", nameof(passwordHash));
 			}
 		    var saltedPassword = PrepareHashString(parts[0], password, passwordType);
-		    var result = PasswordHasher.IsPBKDF2HashOf(parts[1], saltedPassword);
-			return result;
+			return PasswordHasher.IsPBKDF2HashOf(parts[1], saltedPassword);
 		}
 
 	    static string PrepareHashString(string salt, string password, PasswordType passwordType)

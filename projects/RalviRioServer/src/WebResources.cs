@@ -133,9 +133,8 @@ internal static class WebResources
 						actualPoints,
 						4);
 
-					string retVal = actualPointsRounded.ToString(
+					return actualPointsRounded.ToString(
 						CultureInfo.InvariantCulture) + "pt";
-					return retVal;
 				});
 
 			return Encodings.Encoding.GetBytes(asString);
