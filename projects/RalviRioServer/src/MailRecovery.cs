@@ -45,7 +45,7 @@ internal sealed class MailRecovery : IDisposable
         out List<string> archivesWithoutIndex)
     {
         string path = properties.DatabaseName + ".lock";
-        using (LockFile lockFile = new LockFile(Path.Combine(properties.DatabasePath, path), "File Group in recovery", string.Format("RalviRio Process with PID {0} on {1}", (object)Process.GetCurrentProcess().Id, (object)Environment.MachineName)))
+        using (LockFile lockFile = new LockFile(Path.Combine(properties.DatabasePath, path), "File Group in recovery", string.Format("RalviRio Process with PID {0} on {1}", Process.GetCurrentProcess().Id, Environment.MachineName)))
         {
             lockFile.Acquire();
             properties.ValidateSettings();
@@ -102,14 +102,14 @@ internal sealed class MailRecovery : IDisposable
         List<string> localFilesWithErrors = new List<string>();
         List<long> localMailsWithErrors = new List<long>();
         ProgressReporter.WriteLine("Recreating mail entries.");
-        recordStore.ReadAllEntries(recoverDeletedMessages, (RecoveryRecordStore.ErrorCallback)((error, fileName) =>
+        recordStore.ReadAllEntries(recoverDeletedMessages, (error, fileName) =>
         {
             ProgressReporter.WriteLine(error);
             localFilesWithErrors.Add(fileName);
-        }), (RecoveryRecordStore.RecordCallback)(record =>
+        }, record =>
         {
             if (count > 0L && count % 1000L == 0L)
-                ProgressReporter.WriteLine(string.Format("[Status] {0} mail entries recovered.", (object)count));
+                ProgressReporter.WriteLine(string.Format("[Status] {0} mail entries recovered.", count));
             try
             {
                 using (DatabaseTransaction tx = this.db.CreateTransaction(true))
@@ -136,13 +136,13 @@ internal sealed class MailRecovery : IDisposable
                 Logger.ExceptionInContext("FirebirdFilegroupDatabaseRecover", ex, nameof (WriteMailsFromRecoveryRecords), 164);
                 localMailsWithErrors.Add(record.Mid);
             }
-        }));
-        ProgressReporter.WriteLine(string.Format("{0} mails have been recovered.", (object)count));
+        });
+        ProgressReporter.WriteLine(string.Format("{0} mails have been recovered.", count));
         ProgressReporter.WriteLine("");
-        ProgressReporter.WriteLine(string.Format("Reseed MAIL_MAILID_GEN to {0}.", (object)maxMid));
+        ProgressReporter.WriteLine(string.Format("Reseed MAIL_MAILID_GEN to {0}.", maxMid));
         this.AlterSequence("MAIL_MAILID_GEN", maxMid);
         long newval = folders.Count > 0 ? folders.Max<KeyValuePair<string, long>>(x => x.Value) : 1L;
-        ProgressReporter.WriteLine(string.Format("Reseed FOLDER_FOLDERID_GEN to {0}.", (object)newval));
+        ProgressReporter.WriteLine(string.Format("Reseed FOLDER_FOLDERID_GEN to {0}.", newval));
         this.AlterSequence("FOLDER_FOLDERID_GEN", newval);
         archives = newArchives.OrderBy<string, string>(x => x).ToList<string>();
         filesWithErrors = localFilesWithErrors;
@@ -155,16 +155,16 @@ internal sealed class MailRecovery : IDisposable
         using (FbCommand fbCommand = this.db.CreateCommand(tx))
         {
             fbCommand.CommandText = "INSERT INTO Mail (MailID, FolderID, MessageID, HeaderHash, \"DATE\", Flags, ArcDate, \"SIZE\", RRContainer, RREntry, DisplaySubject, DisplayFromOrTo)\r\n                        VALUES (@MailID, @FolderID, @MessageID, @HeaderHash, @Date, @Flags, @ArcDate, @Size, null, null, @DisplaySubject, @DisplayFromOrTo)";
-            fbCommand.Parameters.Add("@MailID", FbDbType.BigInt).Value = (object)recoveryRecord.Mid;
-            fbCommand.Parameters.Add("@FolderID", FbDbType.BigInt).Value = (object)folderID;
-            fbCommand.Parameters.Add("@MessageID", FbDbType.VarChar, 200).Value = (object)recoveryRecord.MessageID;
-            fbCommand.Parameters.Add("@HeaderHash", FbDbType.Char, 40).Value = (object)recoveryRecord.HeaderHash;
-            fbCommand.Parameters.Add("@Date", FbDbType.TimeStamp).Value = (object)recoveryRecord.DateUtc;
-            fbCommand.Parameters.Add("@Flags", FbDbType.Integer).Value = (object)recoveryRecord.Flags;
-            fbCommand.Parameters.Add("@ArcDate", FbDbType.TimeStamp).Value = (object)recoveryRecord.ArchiveDateUtc;
-            fbCommand.Parameters.Add("@Size", FbDbType.BigInt).Value = (object)recoveryRecord.Size;
-            fbCommand.Parameters.Add("@DisplaySubject", FbDbType.VarChar).Value = (object)recoveryRecord.DisplaySubject;
-            fbCommand.Parameters.Add("@DisplayFromOrTo", FbDbType.VarChar).Value = (object)recoveryRecord.DisplayFromOrTo;
+            fbCommand.Parameters.Add("@MailID", FbDbType.BigInt).Value = recoveryRecord.Mid;
+            fbCommand.Parameters.Add("@FolderID", FbDbType.BigInt).Value = folderID;
+            fbCommand.Parameters.Add("@MessageID", FbDbType.VarChar, 200).Value = recoveryRecord.MessageID;
+            fbCommand.Parameters.Add("@HeaderHash", FbDbType.Char, 40).Value = recoveryRecord.HeaderHash;
+            fbCommand.Parameters.Add("@Date", FbDbType.TimeStamp).Value = recoveryRecord.DateUtc;
+            fbCommand.Parameters.Add("@Flags", FbDbType.Integer).Value = recoveryRecord.Flags;
+            fbCommand.Parameters.Add("@ArcDate", FbDbType.TimeStamp).Value = recoveryRecord.ArchiveDateUtc;
+            fbCommand.Parameters.Add("@Size", FbDbType.BigInt).Value = recoveryRecord.Size;
+            fbCommand.Parameters.Add("@DisplaySubject", FbDbType.VarChar).Value = recoveryRecord.DisplaySubject;
+            fbCommand.Parameters.Add("@DisplayFromOrTo", FbDbType.VarChar).Value = recoveryRecord.DisplayFromOrTo;
             fbCommand.ExecuteNonQuery();
         }
         this.WriteMimeEntity(tx, recoveryRecord.Mid, recoveryRecord.MimeEntity, new long?(), 0);
@@ -181,23 +181,23 @@ internal sealed class MailRecovery : IDisposable
         using (FbCommand fbCommand = this.db.CreateCommand(tx))
         {
             fbCommand.CommandText = "INSERT INTO MimeEntity (MimeEntityID, MailID, ParentMimeEntityID, \"POSITION\", ContentContainer, ContentEntry, ContentIsDecoded, ContentHash, HeaderContainer, HeaderEntry, HeaderHash)\r\n                    VALUES (@MimeEntityID, @MailID, @ParentMimeEntityID, @Position, @ContentContainer, @ContentEntry, @ContentIsDecoded, @ContentHash, @HeaderContainer, @HeaderEntry, @HeaderHash)";
-            fbCommand.Parameters.Add("@MimeEntityID", FbDbType.BigInt).Value = (object)id;
-            fbCommand.Parameters.Add("@MailID", FbDbType.BigInt).Value = (object)mid;
-            fbCommand.Parameters.Add("@ParentMimeEntityID", FbDbType.BigInt).Value = (object)parentMimeEntityID ?? (object)DBNull.Value;
-            fbCommand.Parameters.Add("@Position", FbDbType.Integer).Value = (object)mimeEntityPosition;
-            fbCommand.Parameters.Add("@ContentContainer", FbDbType.BigInt).Value = (object)recoveryMimeEntity.ContentContainer ?? (object)DBNull.Value;
-            fbCommand.Parameters.Add("@ContentEntry", FbDbType.Integer).Value = (object)recoveryMimeEntity.ContentEntry ?? (object)DBNull.Value;
-            fbCommand.Parameters.Add("@ContentIsDecoded", FbDbType.Boolean).Value = (object)(recoveryMimeEntity.ContentIsDecoded.GetValueOrDefault() ? 1 : 0);
+            fbCommand.Parameters.Add("@MimeEntityID", FbDbType.BigInt).Value = id;
+            fbCommand.Parameters.Add("@MailID", FbDbType.BigInt).Value = mid;
+            fbCommand.Parameters.Add("@ParentMimeEntityID", FbDbType.BigInt).Value = (object)parentMimeEntityID ?? DBNull.Value;
+            fbCommand.Parameters.Add("@Position", FbDbType.Integer).Value = mimeEntityPosition;
+            fbCommand.Parameters.Add("@ContentContainer", FbDbType.BigInt).Value = (object)recoveryMimeEntity.ContentContainer ?? DBNull.Value;
+            fbCommand.Parameters.Add("@ContentEntry", FbDbType.Integer).Value = (object)recoveryMimeEntity.ContentEntry ?? DBNull.Value;
+            fbCommand.Parameters.Add("@ContentIsDecoded", FbDbType.Boolean).Value = recoveryMimeEntity.ContentIsDecoded.GetValueOrDefault() ? 1 : 0;
             FbParameter fbParameter = fbCommand.Parameters.Add("@ContentHash", FbDbType.Char, 40);
             object obj;
             if (!(ByteArrayUtility.ToString(recoveryMimeEntity.ContentHash) is string format))
-                obj = (object)DBNull.Value;
+                obj = DBNull.Value;
             else
-                obj = (object)format;
+                obj = format;
             fbParameter.Value = obj;
-            fbCommand.Parameters.Add("@HeaderContainer", FbDbType.BigInt).Value = (object)recoveryMimeEntity.HeaderContainer;
-            fbCommand.Parameters.Add("@HeaderEntry", FbDbType.Integer).Value = (object)recoveryMimeEntity.HeaderEntry;
-            fbCommand.Parameters.Add("@HeaderHash", FbDbType.Char, 40).Value = (object)ByteArrayUtility.ToString(recoveryMimeEntity.HeaderHash);
+            fbCommand.Parameters.Add("@HeaderContainer", FbDbType.BigInt).Value = recoveryMimeEntity.HeaderContainer;
+            fbCommand.Parameters.Add("@HeaderEntry", FbDbType.Integer).Value = recoveryMimeEntity.HeaderEntry;
+            fbCommand.Parameters.Add("@HeaderHash", FbDbType.Char, 40).Value = ByteArrayUtility.ToString(recoveryMimeEntity.HeaderHash);
             fbCommand.ExecuteNonQuery();
         }
         if (recoveryMimeEntity.ChildEntities == null)
@@ -212,8 +212,8 @@ internal sealed class MailRecovery : IDisposable
         using (FbCommand fbCommand = this.db.CreateCommand(tx))
         {
             fbCommand.CommandText = "INSERT INTO Folder(FolderID, Name) VALUES(@FolderID, @Name)";
-            fbCommand.Parameters.AddWithValue("@FolderID", (object)id);
-            fbCommand.Parameters.AddWithValue("@Name", (object)folder);
+            fbCommand.Parameters.AddWithValue("@FolderID", id);
+            fbCommand.Parameters.AddWithValue("@Name", folder);
             fbCommand.ExecuteNonQuery();
         }
         return id;
@@ -226,15 +226,15 @@ internal sealed class MailRecovery : IDisposable
     {
         ProgressReporter.WriteLine("Try to reuse existing index files.");
         Directory.CreateDirectory(this.properties.IndexPath);
-        List<string> list1 = ((IEnumerable<string>)Directory.GetFiles(this.properties.IndexPath, "Index*.dat")).OrderBy<string, string>((Func<string, string>)(x => x)).ToList<string>();
-        archivesWithoutIndex = new List<string>((IEnumerable<string>)archives);
+        List<string> list1 = Directory.GetFiles(this.properties.IndexPath, "Index*.dat").OrderBy<string, string>(x => x).ToList<string>();
+        archivesWithoutIndex = new List<string>(archives);
         int num = 0;
         if (list1.Count > 0)
         {
-            List<string> list2 = new List<string>((IEnumerable<string>)list1);
+            List<string> list2 = new List<string>(list1);
             foreach (string str1 in list1)
             {
-                string folder = (string)null;
+                string folder = null;
                 string s = Path.GetFileNameWithoutExtension(str1)?.Substring("Index".Length);
                 int result;
                 if (int.TryParse(s, out result))
@@ -284,8 +284,8 @@ internal sealed class MailRecovery : IDisposable
             }
             ProgressReporter.WriteLine("");
         }
-        ProgressReporter.WriteLine(string.Format("Reseed SEARCHINDEX_SEARCHINDEXID_GEN to {0}.", (object)num));
-        this.AlterSequence("SEARCHINDEX_SEARCHINDEXID_GEN", (long)num);
+        ProgressReporter.WriteLine(string.Format("Reseed SEARCHINDEX_SEARCHINDEXID_GEN to {0}.", num));
+        this.AlterSequence("SEARCHINDEX_SEARCHINDEXID_GEN", num);
     }
 
     private void AlterSequence(string sequence, long newval)
@@ -294,7 +294,7 @@ internal sealed class MailRecovery : IDisposable
         {
             using (FbCommand fbCommand = this.db.CreateCommand(tx))
             {
-                fbCommand.CommandText = string.Format("ALTER SEQUENCE {0} RESTART WITH {1}", (object)sequence, (object)newval);
+                fbCommand.CommandText = string.Format("ALTER SEQUENCE {0} RESTART WITH {1}", sequence, newval);
                 fbCommand.ExecuteNonQuery();
             }
             tx.Commit();
@@ -308,10 +308,10 @@ internal sealed class MailRecovery : IDisposable
             using (FbCommand fbCommand = this.db.CreateCommand(tx))
             {
                 fbCommand.CommandText = "INSERT INTO SearchIndex (SearchIndexID, Name, Version, NeedsRebuild)\r\n                            VALUES (@SearchIndexID, @Folder, @Version, @NeedsRebuild)";
-                fbCommand.Parameters.AddWithValue("@SearchIndexID", (object)searchIndexID);
-                fbCommand.Parameters.AddWithValue("@Folder", (object)folder);
-                fbCommand.Parameters.AddWithValue("@Version", (object)(short)2);
-                fbCommand.Parameters.AddWithValue("@NeedsRebuild", (object)(needsRebuild ? 1 : 0));
+                fbCommand.Parameters.AddWithValue("@SearchIndexID", searchIndexID);
+                fbCommand.Parameters.AddWithValue("@Folder", folder);
+                fbCommand.Parameters.AddWithValue("@Version", (short)2);
+                fbCommand.Parameters.AddWithValue("@NeedsRebuild", needsRebuild ? 1 : 0);
                 fbCommand.ExecuteNonQuery();
             }
             tx.Commit();

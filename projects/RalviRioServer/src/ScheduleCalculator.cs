@@ -172,7 +172,7 @@ internal sealed class ScheduleCalculator
 		{
 			while ((nextUtc - afterUtc).TotalMinutes > _schedule.Interval.Value)
 			{
-				nextUtc = nextUtc.AddMinutes((double)(-_schedule.Interval.Value));
+				nextUtc = nextUtc.AddMinutes(-_schedule.Interval.Value);
 			}
 		}
 		return new DateTime?(nextUtc);
@@ -223,7 +223,7 @@ internal sealed class ScheduleCalculator
 			}
 			else
 			{
-				resultDate = resultDate.AddDays((double)(day.Value - 1));
+				resultDate = resultDate.AddDays(day.Value - 1);
 				if (resultDate.Month != month)
 				{
 					return null;
@@ -233,13 +233,13 @@ internal sealed class ScheduleCalculator
 		else if (day == null)
 		{
 			resultDate = resultDate.AddMonths(1);
-			resultDate = resultDate.AddDays((double)((dayOfWeek.Value < resultDate.DayOfWeek ? 7 : 0) + dayOfWeek.Value - resultDate.DayOfWeek));
+			resultDate = resultDate.AddDays((dayOfWeek.Value < resultDate.DayOfWeek ? 7 : 0) + dayOfWeek.Value - resultDate.DayOfWeek);
 			resultDate = resultDate.AddDays(-7.0);
 		}
 		else
 		{
-			resultDate = resultDate.AddDays((double)((dayOfWeek.Value < resultDate.DayOfWeek ? 7 : 0) + dayOfWeek.Value - resultDate.DayOfWeek));
-			resultDate = resultDate.AddDays((double)((day.Value - 1) * 7));
+			resultDate = resultDate.AddDays((dayOfWeek.Value < resultDate.DayOfWeek ? 7 : 0) + dayOfWeek.Value - resultDate.DayOfWeek);
+			resultDate = resultDate.AddDays((day.Value - 1) * 7);
 			if (resultDate.Month != month)
 			{
 				return null;
@@ -263,7 +263,7 @@ internal sealed class ScheduleCalculator
 		else
 		{
 			int offset = (7 + (int)dayOfWeek - (int)newDatetime.DayOfWeek) % 7;
-			return newDatetime.AddDays((double)offset);
+			return newDatetime.AddDays(offset);
 		}
 	}
 
@@ -285,7 +285,7 @@ internal sealed class ScheduleCalculator
 		{
 			return datetime.Date.AddDays(1.0);
 		}
-		return datetime.Date.AddMinutes((double)current);
+		return datetime.Date.AddMinutes(current);
 	}
 
 	private static DateTime TruncateSeconds(DateTime date)

@@ -169,7 +169,7 @@ internal sealed class SqlServerFileGroup : FileGroup2
          cmd.Parameters.AddWithValue("@FromFolderID", fromFolderID);
          cmd.Parameters.AddWithValue("@ToFolderID", toFolderID);
          cmd.Parameters.AddWithValue("@FolderCount", folderCount);
-         cmd.Parameters.AddWithValue("@Folders", (object)folders);
+         cmd.Parameters.AddWithValue("@Folders", folders);
          var prmFolderCmbID = cmd.Parameters.Add("@FolderCmbId", SqlDbType.BigInt);
          prmFolderCmbID.Direction = ParameterDirection.Output;
 

@@ -392,7 +392,7 @@ class SqlServerContentStore : IContainerStore, IDisposable
 					entry.ToString(CultureInfo.InvariantCulture)));
 		}
 
-		return ((container - 1) << entryBitCount) | ((int)entry & entryBitMask);
+		return ((container - 1) << entryBitCount) | (entry & entryBitMask);
 	}
 
 	private void GetContainerAndEntry(long contentId, out long container, out int entry)
@@ -403,7 +403,7 @@ class SqlServerContentStore : IContainerStore, IDisposable
 		}
 
 		container = (contentId >> entryBitCount) + 1;
-		entry = (int)(contentId & (int)(Math.Pow(2, (double)entryBitCount) - 1));
+		entry = (int)(contentId & (int)(Math.Pow(2, entryBitCount) - 1));
 	}
 
 	private int entryBitCount = 10;

@@ -13,11 +13,11 @@ internal static class WebApiConfigurator
 		global::Owin.AppBuilderUseExtensions.Use<global::FrameAncestorsMiddleware>(appBuilder, global::System.Array.Empty<object>());
 		// each request its own anonymous principal, which RequestClaimsManager gives the request's token (Mono's
 		// default thread principal is one object shared by all threads: a token added to it stayed for later requests)
-		global::Owin.AppBuilderUseExtensions.Use(appBuilder, (global::System.Func<global::Microsoft.Owin.IOwinContext, global::System.Func<global::System.Threading.Tasks.Task>, global::System.Threading.Tasks.Task>)((context, next) =>
+		global::Owin.AppBuilderUseExtensions.Use(appBuilder, (context, next) =>
 		{
 			context.Request.User = new global::System.Security.Claims.ClaimsPrincipal(new global::System.Security.Claims.ClaimsIdentity());
 			return next();
-		}));
+		});
 		global::Owin.WebApiAppBuilderExtensions.UseWebApi(appBuilder, httpConfiguration);
 	}
 }
