@@ -95,7 +95,7 @@ namespace RalviRio.Client.Profiles
 				cmbCutOffDateVarInterval.SelectedIndex = 0;
 				cmbCutOffBeforeDateVarInterval.SelectedIndex = 0;
 
-				lblMaxThreadsMax.Text = "(max " + 25.ToString() + ")";
+				lblMaxThreadsMax.Text = "(max " + Profile2.MaxThreadsMaxValue.ToString() + ")";
 			}
 		}
 
@@ -340,7 +340,7 @@ namespace RalviRio.Client.Profiles
 				if (timeout > 0)
 					this.edtTimeout.Text = timeout.ToString();
 				else
-					this.edtTimeout.Text = 300.ToString();
+					this.edtTimeout.Text = MailboxFactory.DefaultTimeout.ToString();
 			}
 
 			if (this.hasMaxThreads)
@@ -503,7 +503,7 @@ namespace RalviRio.Client.Profiles
 			if (!int.TryParse(this.edtTimeout.Text.Trim(), out timeout))
 				timeout = 0;
 			if (timeout <= 0)
-				timeout = 300;
+				timeout = MailboxFactory.DefaultTimeout;
 			profile.Timeout = timeout;
 			UpdateUI();
 		}
@@ -512,7 +512,7 @@ namespace RalviRio.Client.Profiles
 		{
 			IThreadLimit profile = (IThreadLimit)this.dialog.Profile;
 			int maxThreads = TextNormalizer.ToInt32(this.edtMaxThreads.TextNormalized) ?? 5;
-			maxThreads = Math.Min(Math.Max(maxThreads, 1), 25);
+			maxThreads = Math.Min(Math.Max(maxThreads, 1), Profile2.MaxThreadsMaxValue);
 			profile.MaxThreads = maxThreads;
 			UpdateUI();
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using RalviRio.Common.Database;
 using RalviRio.Common.Interfaces;
 using RalviRio.Common.Progress;
 using RalviRio.Common.Types;
@@ -587,7 +588,7 @@ namespace RalviRio.Common.Dialogs
 						}
 						else
 						{
-							string serverName = HostPortAddress.Parse(hostAndPort, 8462, HostPortAddress.AddressParseMode.Legacy).Host;
+							string serverName = HostPortAddress.Parse(hostAndPort, FastRpcClient.DefaultPort, HostPortAddress.AddressParseMode.Legacy).Host;
 							issuerAndLabel = "RalviRio Server - " + serverName;
 						}
 

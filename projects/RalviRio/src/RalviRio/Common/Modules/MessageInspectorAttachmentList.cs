@@ -187,7 +187,7 @@ internal sealed class MessageInspectorAttachmentList : Control
 				attachment.Visible = true;
 				left += attachment.Width;
 			}
-			height = top + preferredHeight + DpiScaler.Apply(3);
+			height = top + preferredHeight + DpiScaler.Apply(VerticalMargin);
 		}
 		if (!base.DesignMode)
 		{

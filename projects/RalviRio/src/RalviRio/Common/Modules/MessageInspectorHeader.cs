@@ -113,7 +113,7 @@ internal sealed class MessageInspectorHeader : Control
 			_txtSubject.Width = width;
 			_txtSubject.Height = ComputeTextBoxHeight(_txtSubject);
 			_txtSubject.Visible = true;
-			top = _txtSubject.Bottom + DpiScaler.Apply(3);
+			top = _txtSubject.Bottom + DpiScaler.Apply(VerticalMargin);
 		}
 		if (_txtFrom != null)
 		{
@@ -122,7 +122,7 @@ internal sealed class MessageInspectorHeader : Control
 			_txtFrom.Width = width;
 			_txtFrom.Height = ComputeTextBoxHeight(_txtFrom);
 			_txtFrom.Visible = true;
-			top = _txtFrom.Bottom + DpiScaler.Apply(3) * 2;
+			top = _txtFrom.Bottom + DpiScaler.Apply(VerticalMargin) * 2;
 		}
 		int labelWidth = 0;
 		foreach (MSTextBox fieldTextBox in _fieldTextBoxes)
@@ -144,23 +144,23 @@ internal sealed class MessageInspectorHeader : Control
 			int textHeight = 0;
 			if (control is Label)
 			{
-				control.Left = labelWidth + DpiScaler.Apply(1 + 12);
+				control.Left = labelWidth + DpiScaler.Apply(1 + FieldValueMargin);
 			}
 			else
 			{
-				control.Left = labelWidth + DpiScaler.Apply(4 + 12);
+				control.Left = labelWidth + DpiScaler.Apply(4 + FieldValueMargin);
 			}
 			control.Top = top;
 			control.Width = width - control.Left;
 			if (control is TextBox textBox)
 			{
-				maxHeight = 4 * ComputeTextBoxLineHeight(textBox);
+				maxHeight = MaxLinesPerHeaderField * ComputeTextBoxLineHeight(textBox);
 				textHeight = ComputeTextBoxHeight(textBox);
 				control.Height = Math.Min(textHeight, maxHeight);
 				textBox.ScrollBars = ((textHeight > maxHeight) ? ScrollBars.Vertical : ScrollBars.None);
 			}
 			control.Visible = true;
-			top += Math.Max(fieldTextBox.Height, control.Height) + DpiScaler.Apply(3);
+			top += Math.Max(fieldTextBox.Height, control.Height) + DpiScaler.Apply(VerticalMargin);
 		}
 		if (!base.DesignMode)
 		{
