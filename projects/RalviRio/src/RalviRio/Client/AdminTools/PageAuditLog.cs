@@ -185,13 +185,13 @@ namespace RalviRio.Client.AdminTools
 					var eventProps = PropertyBag.Deserialize(ev.Properties);
 					for (int i = 0; i < columns.Count; i++)
 					{
-						if (i == 0)
+						if (i == IndexAuditLogTimestamp)
 							line.Add(TextNormalizer.FormatForClipboard(ev.Timestamp.ToLocalTime().ToString("G")));
-						else if (i == 1)
+						else if (i == IndexAuditLogUserActivityType)
 							line.Add(TextNormalizer.FormatForClipboard(ev.EventType + " " + (ev.Success ? "(Success)" : "(Failure)")));
-						else if (i == 2)
+						else if (i == IndexAuditLogUserName)
 							line.Add(TextNormalizer.FormatForClipboard(ev.UserName));
-						else if (i == 3)
+						else if (i == IndexAuditLogDescription)
 						{
 							try
 							{

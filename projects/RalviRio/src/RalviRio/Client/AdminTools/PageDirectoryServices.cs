@@ -242,10 +242,10 @@ namespace RalviRio.Client.AdminTools
 
 			var p = ClientContext.Current.GlobalProperties;
 
-			UserRights rights = (UserRights)(p.ReadInt32("public.ldap.defaultPriv.rights") ?? 1);
-			LoginPrivilege logins = (LoginPrivilege)(p.ReadInt32("public.ldap.defaultPriv.login") ?? 63);
+			UserRights rights = (UserRights)(p.ReadInt32("public.ldap.defaultPriv.rights") ?? (int)UserRights.Login);
+			LoginPrivilege logins = (LoginPrivilege)(p.ReadInt32("public.ldap.defaultPriv.login") ?? (int)LoginPrivilege.All);
 			bool requireMultiFactorAuth = p.ReadBoolean("public.ldap.defaultPriv.mfa") ?? false;
-			FolderAccess ownFolderAccess = (FolderAccess)(p.ReadInt32("public.ldap.defaultPriv.ownFolderAccess") ?? 1);
+			FolderAccess ownFolderAccess = (FolderAccess)(p.ReadInt32("public.ldap.defaultPriv.ownFolderAccess") ?? (int)FolderAccess.Read);
 			FolderAccessList folderAccess = FolderAccessList.Deserialize(p.ReadString("public.ldap.defaultPriv.folderAccessList"));
 
 			if ( UserPrivilegesDialog.ShowDialog(this, ClientContext.Current.Intf.UseOpenIDConnect(), ref rights, ref logins, ref ownFolderAccess, ref folderAccess, ref requireMultiFactorAuth) )

@@ -212,10 +212,10 @@ namespace RalviRio.Client.AdminTools
 				}
 			} else {
 				GlobalPropertyStore globalProperties = ClientContext.Current.GlobalProperties;
-				UserRights newRights = (UserRights)(globalProperties.ReadInt32("public.ldap.defaultPriv.rights") ?? 1);
-				LoginPrivilege newLoginPrivileges = (LoginPrivilege)(globalProperties.ReadInt32("public.ldap.defaultPriv.login") ?? 63);
+				UserRights newRights = (UserRights)(globalProperties.ReadInt32("public.ldap.defaultPriv.rights") ?? (int)UserRights.Login);
+				LoginPrivilege newLoginPrivileges = (LoginPrivilege)(globalProperties.ReadInt32("public.ldap.defaultPriv.login") ?? (int)LoginPrivilege.All);
 				bool initializeMfa = globalProperties.ReadBoolean("public.ldap.defaultPriv.mfa") ?? false;
-				FolderAccess newOwnFolderAccess = (FolderAccess)(globalProperties.ReadInt32("public.ldap.defaultPriv.ownFolderAccess") ?? 1);
+				FolderAccess newOwnFolderAccess = (FolderAccess)(globalProperties.ReadInt32("public.ldap.defaultPriv.ownFolderAccess") ?? (int)FolderAccess.Read);
 				FolderAccessList newFolderAccessList = FolderAccessList.Deserialize(globalProperties.ReadString("public.ldap.defaultPriv.folderAccessList"));
 				if (UserPrivilegesDialog.ShowDialog(this, false, ref newRights, ref newLoginPrivileges, ref newOwnFolderAccess, ref newFolderAccessList, ref initializeMfa)) {
 					bool unupdatedAdmins = false;

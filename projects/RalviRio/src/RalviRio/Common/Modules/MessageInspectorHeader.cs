@@ -200,7 +200,7 @@ internal sealed class MessageInspectorHeader : Control
 
 	private int ComputeTextBoxLineHeight(TextBox textBox)
 	{
-		return ComputeTextBoxHeightForText(textBox, "Ip");
+		return ComputeTextBoxHeightForText(textBox, LineHeightMeasureText);
 	}
 
 	private MSTextBox CreateTextBox(string text)
