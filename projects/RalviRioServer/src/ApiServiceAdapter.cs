@@ -38,8 +38,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ActiveSession[] rv = ApiSerializer.Read<ActiveSession[]>(reader);
-				return rv;
+				return ApiSerializer.Read<ActiveSession[]>(reader);
 			}
 		}
 	}
@@ -57,8 +56,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -73,8 +71,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -132,8 +129,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -150,8 +146,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -199,8 +194,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				DateTime rv = ApiSerializer.Read<DateTime>(reader);
-				return rv;
+				return ApiSerializer.Read<DateTime>(reader);
 			}
 		}
 	}
@@ -216,8 +210,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				DashboardInfo rv = ApiSerializer.Read<DashboardInfo>(reader);
-				return rv;
+				return ApiSerializer.Read<DashboardInfo>(reader);
 			}
 		}
 	}
@@ -232,8 +225,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				DirectoryGroup[] rv = ApiSerializer.Read<DirectoryGroup[]>(reader);
-				return rv;
+				return ApiSerializer.Read<DirectoryGroup[]>(reader);
 			}
 		}
 	}
@@ -249,8 +241,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				DirectoryUser[] rv = ApiSerializer.Read<DirectoryUser[]>(reader);
-				return rv;
+				return ApiSerializer.Read<DirectoryUser[]>(reader);
 			}
 		}
 	}
@@ -267,8 +258,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -284,8 +274,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AuthenticationResult2 rv = ApiSerializer.Read<AuthenticationResult2>(reader);
-				return rv;
+				return ApiSerializer.Read<AuthenticationResult2>(reader);
 			}
 		}
 	}
@@ -304,8 +293,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				BrowseTreeNode rv = ApiSerializer.Read<BrowseTreeNode>(reader);
-				return rv;
+				return ApiSerializer.Read<BrowseTreeNode>(reader);
 			}
 		}
 	}
@@ -325,8 +313,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				BrowseTreeNode rv = ApiSerializer.Read<BrowseTreeNode>(reader);
-				return rv;
+				return ApiSerializer.Read<BrowseTreeNode>(reader);
 			}
 		}
 	}
@@ -341,8 +328,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -451,8 +437,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -468,8 +453,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RecoveryKey rv = ApiSerializer.Read<RecoveryKey>(reader);
-				return rv;
+				return ApiSerializer.Read<RecoveryKey>(reader);
 			}
 		}
 	}
@@ -484,8 +468,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -502,8 +485,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -519,8 +501,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				PassphraseDescription rv = ApiSerializer.Read<PassphraseDescription>(reader);
-				return rv;
+				return ApiSerializer.Read<PassphraseDescription>(reader);
 			}
 		}
 	}
@@ -538,8 +519,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				int rv = ApiSerializer.Read<int>(reader);
-				return rv;
+				return ApiSerializer.Read<int>(reader);
 			}
 		}
 	}
@@ -555,8 +535,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FileGroupProperties rv = ApiSerializer.Read<FileGroupProperties>(reader);
-				return rv;
+				return ApiSerializer.Read<FileGroupProperties>(reader);
 			}
 		}
 	}
@@ -633,8 +612,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string[] rv = ApiSerializer.Read<string[]>(reader);
-				return rv;
+				return ApiSerializer.Read<string[]>(reader);
 			}
 		}
 	}
@@ -650,8 +628,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FileGroupList rv = ApiSerializer.Read<FileGroupList>(reader);
-				return rv;
+				return ApiSerializer.Read<FileGroupList>(reader);
 			}
 		}
 	}
@@ -829,8 +806,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -862,8 +838,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -880,8 +855,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RenameWarning rv = ApiSerializer.Read<RenameWarning>(reader);
-				return rv;
+				return ApiSerializer.Read<RenameWarning>(reader);
 			}
 		}
 	}
@@ -945,8 +919,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RalviRio.Common.Types.FolderTreeNode rv = ApiSerializer.Read<RalviRio.Common.Types.FolderTreeNode>(reader);
-				return rv;
+				return ApiSerializer.Read<RalviRio.Common.Types.FolderTreeNode>(reader);
 			}
 		}
 	}
@@ -965,8 +938,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RalviRio.Common.Types.FolderTreeNode rv = ApiSerializer.Read<RalviRio.Common.Types.FolderTreeNode>(reader);
-				return rv;
+				return ApiSerializer.Read<RalviRio.Common.Types.FolderTreeNode>(reader);
 			}
 		}
 	}
@@ -982,8 +954,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -1015,8 +986,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				IndexInfoList rv = ApiSerializer.Read<IndexInfoList>(reader);
-				return rv;
+				return ApiSerializer.Read<IndexInfoList>(reader);
 			}
 		}
 	}
@@ -1048,8 +1018,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				int[] rv = ApiSerializer.Read<int[]>(reader);
-				return rv;
+				return ApiSerializer.Read<int[]>(reader);
 			}
 		}
 	}
@@ -1127,8 +1096,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -1143,8 +1111,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -1159,8 +1126,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -1175,8 +1141,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -1210,8 +1175,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ArchivedMessageResult[] rv = ApiSerializer.Read<ArchivedMessageResult[]>(reader);
-				return rv;
+				return ApiSerializer.Read<ArchivedMessageResult[]>(reader);
 			}
 		}
 	}
@@ -1288,8 +1252,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -1307,8 +1270,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageInfoList rv = ApiSerializer.Read<MessageInfoList>(reader);
-				return rv;
+				return ApiSerializer.Read<MessageInfoList>(reader);
 			}
 		}
 	}
@@ -1324,8 +1286,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MessageList rv = ApiSerializer.Read<MessageList>(reader);
-				return rv;
+				return ApiSerializer.Read<MessageList>(reader);
 			}
 		}
 	}
@@ -1380,8 +1341,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -1399,8 +1359,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -1417,8 +1376,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -1436,8 +1394,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -1455,8 +1412,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				long rv = ApiSerializer.Read<long>(reader);
-				return rv;
+				return ApiSerializer.Read<long>(reader);
 			}
 		}
 	}
@@ -1474,8 +1430,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				SearchResult2 rv = ApiSerializer.Read<SearchResult2>(reader);
-				return rv;
+				return ApiSerializer.Read<SearchResult2>(reader);
 			}
 		}
 	}
@@ -1618,8 +1573,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ProfileList rv = ApiSerializer.Read<ProfileList>(reader);
-				return rv;
+				return ApiSerializer.Read<ProfileList>(reader);
 			}
 		}
 	}
@@ -1636,8 +1590,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ProfileStatus[] rv = ApiSerializer.Read<ProfileStatus[]>(reader);
-				return rv;
+				return ApiSerializer.Read<ProfileStatus[]>(reader);
 			}
 		}
 	}
@@ -1653,8 +1606,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				Profile2 rv = ApiSerializer.Read<Profile2>(reader);
-				return rv;
+				return ApiSerializer.Read<Profile2>(reader);
 			}
 		}
 	}
@@ -1669,8 +1621,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ProfileDictionary rv = ApiSerializer.Read<ProfileDictionary>(reader);
-				return rv;
+				return ApiSerializer.Read<ProfileDictionary>(reader);
 			}
 		}
 	}
@@ -1743,8 +1694,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				BrowseTreeNode rv = ApiSerializer.Read<BrowseTreeNode>(reader);
-				return rv;
+				return ApiSerializer.Read<BrowseTreeNode>(reader);
 			}
 		}
 	}
@@ -1760,8 +1710,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ThunderbirdConfig rv = ApiSerializer.Read<ThunderbirdConfig>(reader);
-				return rv;
+				return ApiSerializer.Read<ThunderbirdConfig>(reader);
 			}
 		}
 	}
@@ -1782,8 +1731,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				EwsAutoConfigResult rv = ApiSerializer.Read<EwsAutoConfigResult>(reader);
-				return rv;
+				return ApiSerializer.Read<EwsAutoConfigResult>(reader);
 			}
 		}
 	}
@@ -1815,8 +1763,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSBinaryString rv = ApiSerializer.Read<MSBinaryString>(reader);
-				return rv;
+				return ApiSerializer.Read<MSBinaryString>(reader);
 			}
 		}
 	}
@@ -1863,8 +1810,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ServerConfiguration rv = ApiSerializer.Read<ServerConfiguration>(reader);
-				return rv;
+				return ApiSerializer.Read<ServerConfiguration>(reader);
 			}
 		}
 	}
@@ -1879,8 +1825,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				EnvironmentInfo rv = ApiSerializer.Read<EnvironmentInfo>(reader);
-				return rv;
+				return ApiSerializer.Read<EnvironmentInfo>(reader);
 			}
 		}
 	}
@@ -1896,8 +1841,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string[] rv = ApiSerializer.Read<string[]>(reader);
-				return rv;
+				return ApiSerializer.Read<string[]>(reader);
 			}
 		}
 	}
@@ -1927,8 +1871,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -2018,8 +1961,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2034,8 +1976,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -2050,8 +1991,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2068,8 +2008,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -2086,8 +2025,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -2103,8 +2041,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2119,8 +2056,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2135,8 +2071,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				long rv = ApiSerializer.Read<long>(reader);
-				return rv;
+				return ApiSerializer.Read<long>(reader);
 			}
 		}
 	}
@@ -2171,8 +2106,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				FolderStatistics rv = ApiSerializer.Read<FolderStatistics>(reader);
-				return rv;
+				return ApiSerializer.Read<FolderStatistics>(reader);
 			}
 		}
 	}
@@ -2315,8 +2249,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AutoCreateStoreConfiguration rv = ApiSerializer.Read<AutoCreateStoreConfiguration>(reader);
-				return rv;
+				return ApiSerializer.Read<AutoCreateStoreConfiguration>(reader);
 			}
 		}
 	}
@@ -2379,8 +2312,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSBinaryString rv = ApiSerializer.Read<MSBinaryString>(reader);
-				return rv;
+				return ApiSerializer.Read<MSBinaryString>(reader);
 			}
 		}
 	}
@@ -2401,8 +2333,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSBinaryString rv = ApiSerializer.Read<MSBinaryString>(reader);
-				return rv;
+				return ApiSerializer.Read<MSBinaryString>(reader);
 			}
 		}
 	}
@@ -2435,8 +2366,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				WorkerStatus rv = ApiSerializer.Read<WorkerStatus>(reader);
-				return rv;
+				return ApiSerializer.Read<WorkerStatus>(reader);
 			}
 		}
 	}
@@ -2452,8 +2382,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				MSMemoryStream rv = ApiSerializer.Read<MSMemoryStream>(reader);
-				return rv;
+				return ApiSerializer.Read<MSMemoryStream>(reader);
 			}
 		}
 	}
@@ -2483,8 +2412,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				WorkerInfo[] rv = ApiSerializer.Read<WorkerInfo[]>(reader);
-				return rv;
+				return ApiSerializer.Read<WorkerInfo[]>(reader);
 			}
 		}
 	}
@@ -2525,8 +2453,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				WorkerResultList rv = ApiSerializer.Read<WorkerResultList>(reader);
-				return rv;
+				return ApiSerializer.Read<WorkerResultList>(reader);
 			}
 		}
 	}
@@ -2542,8 +2469,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				WorkerResultReport rv = ApiSerializer.Read<WorkerResultReport>(reader);
-				return rv;
+				return ApiSerializer.Read<WorkerResultReport>(reader);
 			}
 		}
 	}
@@ -2588,8 +2514,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				Guid rv = ApiSerializer.Read<Guid>(reader);
-				return rv;
+				return ApiSerializer.Read<Guid>(reader);
 			}
 		}
 	}
@@ -2607,8 +2532,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				TerminalMessage[] rv = ApiSerializer.Read<TerminalMessage[]>(reader);
-				return rv;
+				return ApiSerializer.Read<TerminalMessage[]>(reader);
 			}
 		}
 	}
@@ -2641,8 +2565,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2718,8 +2641,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string[] rv = ApiSerializer.Read<string[]>(reader);
-				return rv;
+				return ApiSerializer.Read<string[]>(reader);
 			}
 		}
 	}
@@ -2737,8 +2659,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -2835,8 +2756,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ProfileDictionary rv = ApiSerializer.Read<ProfileDictionary>(reader);
-				return rv;
+				return ApiSerializer.Read<ProfileDictionary>(reader);
 			}
 		}
 	}
@@ -2854,8 +2774,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				UserInfo rv = ApiSerializer.Read<UserInfo>(reader);
-				return rv;
+				return ApiSerializer.Read<UserInfo>(reader);
 			}
 		}
 	}
@@ -2872,8 +2791,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				UserList rv = ApiSerializer.Read<UserList>(reader);
-				return rv;
+				return ApiSerializer.Read<UserList>(reader);
 			}
 		}
 	}
@@ -2888,8 +2806,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -3035,8 +2952,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3051,8 +2967,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				ProcessStatistics rv = ApiSerializer.Read<ProcessStatistics>(reader);
-				return rv;
+				return ApiSerializer.Read<ProcessStatistics>(reader);
 			}
 		}
 	}
@@ -3083,8 +2998,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				TimeZoneList rv = ApiSerializer.Read<TimeZoneList>(reader);
-				return rv;
+				return ApiSerializer.Read<TimeZoneList>(reader);
 			}
 		}
 	}
@@ -3100,8 +3014,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				Job rv = ApiSerializer.Read<Job>(reader);
-				return rv;
+				return ApiSerializer.Read<Job>(reader);
 			}
 		}
 	}
@@ -3147,8 +3060,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				Job rv = ApiSerializer.Read<Job>(reader);
-				return rv;
+				return ApiSerializer.Read<Job>(reader);
 			}
 		}
 	}
@@ -3180,8 +3092,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				JobResultList rv = ApiSerializer.Read<JobResultList>(reader);
-				return rv;
+				return ApiSerializer.Read<JobResultList>(reader);
 			}
 		}
 	}
@@ -3196,8 +3107,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				JobStatusCollection rv = ApiSerializer.Read<JobStatusCollection>(reader);
-				return rv;
+				return ApiSerializer.Read<JobStatusCollection>(reader);
 			}
 		}
 	}
@@ -3213,8 +3123,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -3232,8 +3141,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AsyncSearchStatus rv = ApiSerializer.Read<AsyncSearchStatus>(reader);
-				return rv;
+				return ApiSerializer.Read<AsyncSearchStatus>(reader);
 			}
 		}
 	}
@@ -3250,8 +3158,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AsyncSearchStatus rv = ApiSerializer.Read<AsyncSearchStatus>(reader);
-				return rv;
+				return ApiSerializer.Read<AsyncSearchStatus>(reader);
 			}
 		}
 	}
@@ -3285,8 +3192,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				SearchResult2 rv = ApiSerializer.Read<SearchResult2>(reader);
-				return rv;
+				return ApiSerializer.Read<SearchResult2>(reader);
 			}
 		}
 	}
@@ -3305,8 +3211,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				SearchResult2 rv = ApiSerializer.Read<SearchResult2>(reader);
-				return rv;
+				return ApiSerializer.Read<SearchResult2>(reader);
 			}
 		}
 	}
@@ -3322,8 +3227,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3339,8 +3243,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3357,8 +3260,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3373,8 +3275,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				string rv = ApiSerializer.Read<string>(reader);
-				return rv;
+				return ApiSerializer.Read<string>(reader);
 			}
 		}
 	}
@@ -3389,8 +3290,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3420,8 +3320,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool? rv = ApiSerializer.Read<bool?>(reader);
-				return rv;
+				return ApiSerializer.Read<bool?>(reader);
 			}
 		}
 	}
@@ -3451,8 +3350,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				bool rv = ApiSerializer.Read<bool>(reader);
-				return rv;
+				return ApiSerializer.Read<bool>(reader);
 			}
 		}
 	}
@@ -3499,8 +3397,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RetentionPolicies rv = ApiSerializer.Read<RetentionPolicies>(reader);
-				return rv;
+				return ApiSerializer.Read<RetentionPolicies>(reader);
 			}
 		}
 	}
@@ -3564,8 +3461,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				RetentionPolicyErrors rv = ApiSerializer.Read<RetentionPolicyErrors>(reader);
-				return rv;
+				return ApiSerializer.Read<RetentionPolicyErrors>(reader);
 			}
 		}
 	}
@@ -3580,8 +3476,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				CredentialList rv = ApiSerializer.Read<CredentialList>(reader);
-				return rv;
+				return ApiSerializer.Read<CredentialList>(reader);
 			}
 		}
 	}
@@ -3597,8 +3492,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				Credential rv = ApiSerializer.Read<Credential>(reader);
-				return rv;
+				return ApiSerializer.Read<Credential>(reader);
 			}
 		}
 	}
@@ -3614,8 +3508,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				Credential rv = ApiSerializer.Read<Credential>(reader);
-				return rv;
+				return ApiSerializer.Read<Credential>(reader);
 			}
 		}
 	}
@@ -3678,8 +3571,7 @@ internal sealed class ApiServiceAdapter : SessionContext
 			{
 				BinaryReader reader = new BinaryReader(responseStream);
 				ApiSerializer.ThrowIfError(reader);
-				AuthenticationSessionState3 rv = ApiSerializer.Read<AuthenticationSessionState3>(reader);
-				return rv;
+				return ApiSerializer.Read<AuthenticationSessionState3>(reader);
 			}
 		}
 	}
