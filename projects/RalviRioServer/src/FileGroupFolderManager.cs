@@ -26,17 +26,17 @@ internal sealed class FileGroupFolderManager : IDisposable
 		ReInit();
 	}
 
-	private static string FolderNamePoolAdd(string str)
+	private static string FolderNamePoolAdd(string name)
 	{
 		lock (FolderNamePool)
 		{
-			string text;
-			if (FolderNamePool.TryGetValue(str, out text))
+			string pooledName;
+			if (FolderNamePool.TryGetValue(name, out pooledName))
 			{
-				return text;
+				return pooledName;
 			}
-			FolderNamePool.Add(str, str);
-			return str;
+			FolderNamePool.Add(name, name);
+			return name;
 		}
 	}
 
@@ -45,16 +45,16 @@ internal sealed class FileGroupFolderManager : IDisposable
 		using (var disposable = _xlock.Acquire(true, DefaultTimeout, false, false, "ReInit"))
 		{
 			var stopwatch = Stopwatch.StartNew();
-			Dictionary<string, long> items;
-			Dictionary<long, string> items2;
+			Dictionary<string, long> names;
+			Dictionary<long, string> ids;
 			using (var transaction = _filegroup.CreateTransaction(false))
 			{
 				using (var dbCommand = transaction.CreateCommand())
 				{
 					dbCommand.CommandText = "SELECT SUM(CNT) FROM (SELECT COUNT(*) AS CNT FROM Folder UNION ALL SELECT SUM(FOLDERCOUNT) AS CNT FROM FOLDERCMB) SUBQ";
 					var capacity = Convert.ToInt32(dbCommand.ExecuteScalar());
-					items = new Dictionary<string, long>(capacity);
-					items2 = new Dictionary<long, string>(capacity);
+					names = new Dictionary<string, long>(capacity);
+					ids = new Dictionary<long, string>(capacity);
 				}
 				using (var dbCommand2 = transaction.CreateCommand())
 				{
@@ -64,9 +64,9 @@ internal sealed class FileGroupFolderManager : IDisposable
 						while (dbDataReader.Read())
 						{
 							var key = dbDataReader.GetInt64(0);
-							var text = FolderNamePoolAdd(dbDataReader.GetString(1));
-							items2.Add(key, text);
-							items.Add(text, key);
+							var folderName = FolderNamePoolAdd(dbDataReader.GetString(1));
+							ids.Add(key, folderName);
+							names.Add(folderName, key);
 						}
 					}
 				}
@@ -80,17 +80,17 @@ internal sealed class FileGroupFolderManager : IDisposable
 							var folderCombine = FolderCombine.Deserialize(ReadBytes(dbDataReader2, 0));
 							foreach (var keyValuePair in folderCombine)
 							{
-								var text2 = FolderNamePoolAdd(keyValuePair.Value);
-								items2.Add(keyValuePair.Key, text2);
-								items.Add(text2, keyValuePair.Key);
+								var folderName = FolderNamePoolAdd(keyValuePair.Value);
+								ids.Add(keyValuePair.Key, folderName);
+								names.Add(folderName, keyValuePair.Key);
 							}
 						}
 					}
 				}
 				transaction.Commit();
 			}
-			_names = items;
-			_ids = items2;
+			_names = names;
+			_ids = ids;
 			Logger.Info("FileGroupFolderManager.ReInit took $", new object[]
 			{
 				stopwatch.Elapsed
@@ -100,19 +100,19 @@ internal sealed class FileGroupFolderManager : IDisposable
 
 	private static byte[] ReadBytes(DbDataReader reader, int ordinal)
 	{
-		var num = (int)reader.GetBytes(ordinal, 0L, null, 0, 0);
-		var array = new byte[num];
-		var num2 = 0;
-		while (num2 < num)
+		var length = (int)reader.GetBytes(ordinal, 0L, null, 0, 0);
+		var buffer = new byte[length];
+		var offset = 0;
+		while (offset < length)
 		{
-			var num3 = (int)reader.GetBytes(ordinal, num2, array, num2, num - num2);
-			if (num3 == 0)
+			var bytesRead = (int)reader.GetBytes(ordinal, offset, buffer, offset, length - offset);
+			if (bytesRead == 0)
 			{
 				throw new IOException("Read past EOF.");
 			}
-			num2 += num3;
+			offset += bytesRead;
 		}
-		return array;
+		return buffer;
 	}
 
 	public IEnumerable<string> FolderList()
@@ -246,10 +246,10 @@ internal sealed class FileGroupFolderManager : IDisposable
 								while (dbDataReader.Read())
 								{
 									var item = dbDataReader.GetInt64(0);
-									var num = list.BinarySearch(item);
-									if (num >= 0)
+									var index = list.BinarySearch(item);
+									if (index >= 0)
 									{
-										list.RemoveAt(num);
+										list.RemoveAt(index);
 									}
 								}
 							}
@@ -289,10 +289,10 @@ internal sealed class FileGroupFolderManager : IDisposable
 					InternalDeleteFolders(transaction, list);
 					transaction.Commit();
 				}
-				foreach (var item2 in list)
+				foreach (var folderID in list)
 				{
-					var key = _ids[item2];
-					_ids.Remove(item2);
+					var key = _ids[folderID];
+					_ids.Remove(folderID);
 					_names.Remove(key);
 				}
 			}
@@ -328,20 +328,20 @@ internal sealed class FileGroupFolderManager : IDisposable
 		}
 		foreach (var keyValuePair in list)
 		{
-			var folderCombine2 = keyValuePair.Value;
-			var flag = false;
+			var folderCombine = keyValuePair.Value;
+			var changed = false;
 			foreach (var folderID in folderIDList)
 			{
-				var num = folderCombine2.FindIndex((KeyValuePair<long, string> m) => m.Key == folderID);
-				if (num != -1)
+				var index = folderCombine.FindIndex((KeyValuePair<long, string> m) => m.Key == folderID);
+				if (index != -1)
 				{
-					folderCombine2.RemoveAt(num);
-					flag = true;
+					folderCombine.RemoveAt(index);
+					changed = true;
 				}
 			}
-			if (flag)
+			if (changed)
 			{
-				if (folderCombine2.Count == 0)
+				if (folderCombine.Count == 0)
 				{
 					using (var dbCommand = tx.CreateCommand())
 					{
@@ -355,10 +355,10 @@ internal sealed class FileGroupFolderManager : IDisposable
 				{
 					dbCommand.CommandText = "UPDATE FolderCmb SET FromFolderID = @FromFolderID, ToFolderID = @ToFolderID, FolderCount = @FolderCount, Folders = @Folders WHERE FolderCmbID = @FolderCmbID";
 					tx.AddParameterWithValue(dbCommand, "@FolderCmbID", keyValuePair.Key);
-					tx.AddParameterWithValue(dbCommand, "@FromFolderID", folderCombine2.FromFolderID);
-					tx.AddParameterWithValue(dbCommand, "@ToFolderID", folderCombine2.ToFolderID);
-					tx.AddParameterWithValue(dbCommand, "@FolderCount", folderCombine2.Count);
-					tx.AddParameterWithValue(dbCommand, "@Folders", folderCombine2.Serialize());
+					tx.AddParameterWithValue(dbCommand, "@FromFolderID", folderCombine.FromFolderID);
+					tx.AddParameterWithValue(dbCommand, "@ToFolderID", folderCombine.ToFolderID);
+					tx.AddParameterWithValue(dbCommand, "@FolderCount", folderCombine.Count);
+					tx.AddParameterWithValue(dbCommand, "@Folders", folderCombine.Serialize());
 					dbCommand.ExecuteNonQuery();
 				}
 			}

@@ -25,8 +25,8 @@ internal sealed class FolderCombine : List<KeyValuePair<long, string>>
 		{
 			return 0;
 		}
-		var num = total / FolderCombineMaxCount + (total % FolderCombineMaxCount <= 0 ? 0 : 1);
-		return total / num + (total % num <= 0 ? 0 : 1);
+		var combineCount = total / FolderCombineMaxCount + (total % FolderCombineMaxCount <= 0 ? 0 : 1);
+		return total / combineCount + (total % combineCount <= 0 ? 0 : 1);
 	}
 
 	public byte[] Serialize()
@@ -58,17 +58,17 @@ internal sealed class FolderCombine : List<KeyValuePair<long, string>>
 		{
 			var binaryReader = new BinaryReader(memoryStream, Encoding.UTF8);
 			SerializationHelper.RequireSignature(binaryReader, "MSFC1");
-			var num = BinaryStringReader.MSReadVInt32(binaryReader);
-			var folderCombine = new FolderCombine(num);
-			var empty = string.Empty;
-			for (var i = 0; i < num; i++)
+			var count = BinaryStringReader.MSReadVInt32(binaryReader);
+			var folderCombine = new FolderCombine(count);
+			var previousName = string.Empty;
+			for (var i = 0; i < count; i++)
 			{
-				var num3 = BinaryStringReader.MSReadVInt64(binaryReader);
-				var num4 = BinaryStringReader.MSReadVInt32(binaryReader);
-				var num5 = BinaryStringReader.MSReadVInt32(binaryReader);
-				var text3 = empty.Substring(0, num4) + new string(binaryReader.ReadChars(num5));
-				folderCombine.Add(new KeyValuePair<long, string>(num3, text3));
-				empty = text3;
+				var folderID = BinaryStringReader.MSReadVInt64(binaryReader);
+				var prefixLength = BinaryStringReader.MSReadVInt32(binaryReader);
+				var suffixLength = BinaryStringReader.MSReadVInt32(binaryReader);
+				var folderName = previousName.Substring(0, prefixLength) + new string(binaryReader.ReadChars(suffixLength));
+				folderCombine.Add(new KeyValuePair<long, string>(folderID, folderName));
+				previousName = folderName;
 			}
 			result = folderCombine;
 		}
@@ -83,12 +83,12 @@ internal sealed class FolderCombine : List<KeyValuePair<long, string>>
 			{
 				throw new InvalidOperationException("The folder combine is empty.");
 			}
-			var num = this[0].Key;
+			var fromFolderID = this[0].Key;
 			for (var i = 0; i < Count; i++)
 			{
-				num = Math.Min(num, this[i].Key);
+				fromFolderID = Math.Min(fromFolderID, this[i].Key);
 			}
-			return num;
+			return fromFolderID;
 		}
 	}
 
@@ -100,12 +100,12 @@ internal sealed class FolderCombine : List<KeyValuePair<long, string>>
 			{
 				throw new InvalidOperationException("The folder combine is empty.");
 			}
-			var num = this[0].Key;
+			var toFolderID = this[0].Key;
 			for (var i = 0; i < Count; i++)
 			{
-				num = Math.Max(num, this[i].Key);
+				toFolderID = Math.Max(toFolderID, this[i].Key);
 			}
-			return num;
+			return toFolderID;
 		}
 	}
 }
