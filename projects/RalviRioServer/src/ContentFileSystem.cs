@@ -66,18 +66,18 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 			{
 				File.Delete(System.IO.Path.Combine(this.fullPath, "$ralviriocontent"));
 			}
-			catch (Exception arg)
+			catch (Exception ex)
 			{
-				Logger.Exception("ContentFileSystem.ctor:DeleteOldRalviRioContent", arg);
+				Logger.Exception("ContentFileSystem.ctor:DeleteOldRalviRioContent", ex);
 			}
 			activeContainer = 1L;
 			try
 			{
 				FindHighestContainerNumber(new DirectoryInfo(fullPath));
 			}
-			catch (Exception arg2)
+			catch (Exception ex)
 			{
-				Logger.Exception("ContentFileSystem.ctor:FindHighestContainerNumber", arg2);
+				Logger.Exception("ContentFileSystem.ctor:FindHighestContainerNumber", ex);
 			}
 		}
 		catch
@@ -92,20 +92,20 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 		FileInfo[] files = directoryInfo.GetFiles();
 		foreach (FileInfo fileInfo in files)
 		{
-			string text = fileInfo.Name;
-			if (text.EndsWith(".dat", StringComparison.OrdinalIgnoreCase))
+			string fileName = fileInfo.Name;
+			if (fileName.EndsWith(".dat", StringComparison.OrdinalIgnoreCase))
 			{
-				long? @int = StringNormalizer.ToInt64(text.Substring(0, text.Length - 4));
-				if (@int.HasValue && @int.Value > activeContainer)
+				long? containerNumber = StringNormalizer.ToInt64(fileName.Substring(0, fileName.Length - 4));
+				if (containerNumber.HasValue && containerNumber.Value > activeContainer)
 				{
-					activeContainer = @int.Value;
+					activeContainer = containerNumber.Value;
 				}
 			}
 		}
 		DirectoryInfo[] directories = directoryInfo.GetDirectories();
-		foreach (DirectoryInfo directoryInfo2 in directories)
+		foreach (DirectoryInfo subdirectory in directories)
 		{
-			FindHighestContainerNumber(directoryInfo2);
+			FindHighestContainerNumber(subdirectory);
 		}
 	}
 
@@ -140,14 +140,14 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 
 	private string FindFile(long id, bool throwOnMissing)
 	{
-		string text = GenerateAbsolutePath(id, includeFileName: true);
-		if (File.Exists(text))
+		string path = GenerateAbsolutePath(id, includeFileName: true);
+		if (File.Exists(path))
 		{
-			return text;
+			return path;
 		}
 		if (throwOnMissing)
 		{
-			throw new FileNotFoundException("Container file not found. Filename '" + text + "'", text);
+			throw new FileNotFoundException("Container file not found. Filename '" + path + "'", path);
 		}
 		return null;
 	}
@@ -163,20 +163,20 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 
 	private string GenerateAbsolutePath(long id, bool includeFileName)
 	{
-		string text;
+		string directory;
 		if (flatStorage)
 		{
-			text = fullPath;
+			directory = fullPath;
 		}
 		else
 		{
-			text = System.IO.Path.Combine(fullPath, GenerateRelativePath(id));
+			directory = System.IO.Path.Combine(fullPath, GenerateRelativePath(id));
 		}
 		if (includeFileName)
 		{
-			return System.IO.Path.Combine(text, id + ".dat");
+			return System.IO.Path.Combine(directory, id + ".dat");
 		}
-		return text;
+		return directory;
 	}
 
 	public static string GenerateRelativePath(long id)
@@ -186,13 +186,13 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 			throw new ArgumentOutOfRangeException("id");
 		}
 		StringBuilder stringBuilder = new StringBuilder();
-		long num = id / 1000;
-		int num2;
-		for (num2 = 0; num > 0 || num2 == 0; num /= 1000, num2++)
+		long remaining = id / 1000;
+		int level;
+		for (level = 0; remaining > 0 || level == 0; remaining /= 1000, level++)
 		{
-			stringBuilder.Insert(0, "ABCDEF"[num2] + (num % 1000).ToString().PadLeft(3, '0') + System.IO.Path.DirectorySeparatorChar);
+			stringBuilder.Insert(0, "ABCDEF"[level] + (remaining % 1000).ToString().PadLeft(3, '0') + System.IO.Path.DirectorySeparatorChar);
 		}
-		stringBuilder.Insert(0, "ABCDEF"[num2 - 1]);
+		stringBuilder.Insert(0, "ABCDEF"[level - 1]);
 		stringBuilder.Insert(1, System.IO.Path.DirectorySeparatorChar);
 		return stringBuilder.ToString();
 	}
@@ -350,14 +350,14 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 	private static void StreamReadHeader(Stream stream, out bool encrypted, out bool compressed, out long originalLength, out int version)
 	{
 		byte[] bytes = Encoding.ASCII.GetBytes("RalviRioData");
-		byte[] array = new byte[bytes.Length];
-		if (stream.Read(array, 0, array.Length) != array.Length)
+		byte[] header = new byte[bytes.Length];
+		if (stream.Read(header, 0, header.Length) != header.Length)
 		{
 			throw new ApplicationException(SR.ContentStorageFileUnreadable);
 		}
 		for (int i = 0; i < bytes.Length; i++)
 		{
-			if (array[i] != bytes[i])
+			if (header[i] != bytes[i])
 			{
 				throw new ApplicationException(SR.ContentStorageFileUnreadable);
 			}
@@ -369,23 +369,23 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 		}
 		if (version == 1 || version == 2 || version == 3 || version == 4)
 		{
-			int num = stream.ReadByte();
-			if (num == -1 || num > 1)
+			int encryptedFlag = stream.ReadByte();
+			if (encryptedFlag == -1 || encryptedFlag > 1)
 			{
 				throw new Exception(SR.ContentStorageFileUnreadable);
 			}
-			encrypted = num == 1;
+			encrypted = encryptedFlag == 1;
 		}
 		else
 		{
 			encrypted = false;
 		}
-		int num2 = stream.ReadByte();
-		if (num2 == -1 || num2 > 1)
+		int compressedFlag = stream.ReadByte();
+		if (compressedFlag == -1 || compressedFlag > 1)
 		{
 			throw new Exception(SR.ContentStorageFileUnreadable);
 		}
-		compressed = num2 == 1;
+		compressed = compressedFlag == 1;
 		if (version == 3 || version == 4)
 		{
 			originalLength = new BinaryReader(stream).ReadInt64();
@@ -422,10 +422,10 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 					fromStream.Seek(0L, SeekOrigin.Begin);
 					entry = containerFile.WriteEntry(delegate(Stream toStream)
 					{
-						bool flag = _masterKeyLegacy != null;
-						StreamWriteHeader(toStream, flag, compress, length);
+						bool encrypt = _masterKeyLegacy != null;
+						StreamWriteHeader(toStream, encrypt, compress, length);
 						Stream stream = toStream;
-						if (flag)
+						if (encrypt)
 						{
 							stream = CryptoStreamFactory.CreateCryptoStreamWrite(stream, _masterKey);
 						}
@@ -472,27 +472,27 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 				ActiveContainerFiles.Release(containerFile);
 			}
 		}
-		catch (Exception arg)
+		catch (Exception ex)
 		{
-			Logger.Exception("ContentFileSystem.IsContainerFileFullOrBroken", arg);
+			Logger.Exception("ContentFileSystem.IsContainerFileFullOrBroken", ex);
 			return false;
 		}
 	}
 
 	public Dictionary<long, string> GetAllContainers()
 	{
-		Dictionary<long, string> dictionary = new Dictionary<long, string>();
+		Dictionary<long, string> containers = new Dictionary<long, string>();
 		string[] files = Directory.GetFiles(fullPath, "*.dat", flatStorage ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories);
 		foreach (string fileName in files)
 		{
-			string text = FileNameHelper.SafeGetFileName(fileName);
-			long result;
-			if (long.TryParse(text.Substring(0, text.Length - 4), out result))
+			string name = FileNameHelper.SafeGetFileName(fileName);
+			long containerNumber;
+			if (long.TryParse(name.Substring(0, name.Length - 4), out containerNumber))
 			{
-				dictionary.Add(result, fileName);
+				containers.Add(containerNumber, fileName);
 			}
 		}
-		return dictionary;
+		return containers;
 	}
 
 	public void Compact(long container, BitArray entries)
@@ -535,12 +535,12 @@ internal sealed class ContentFileSystem : IContainerStore, IDisposable
 	{
 		for (int i = 0; i < bytes.Length; i++)
 		{
-			int num = stream.ReadByte();
-			if (num == -1)
+			int value = stream.ReadByte();
+			if (value == -1)
 			{
 				throw new IOException("Unexpected end of stream.");
 			}
-			bytes[i] = (byte)num;
+			bytes[i] = (byte)value;
 		}
 	}
 

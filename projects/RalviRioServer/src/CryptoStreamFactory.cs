@@ -14,26 +14,26 @@ internal static class CryptoStreamFactory
 	[Obsolete("This method is obsolete. It supports legacy password based encryption. Use version with byte[] key instead.")]
 	public static AesCryptoStream CreateCryptoStreamWriteLegacy(Stream innerStream, string password)
 	{
-		byte[] array = new byte[16];
-		RandomNumberGenerator.Create().GetBytes(array);
-		innerStream.Write(array, 0, 16);
-		byte[] key = new PasswordDeriveBytes(password, array).GetBytes(32);
+		byte[] salt = new byte[16];
+		RandomNumberGenerator.Create().GetBytes(salt);
+		innerStream.Write(salt, 0, 16);
+		byte[] key = new PasswordDeriveBytes(password, salt).GetBytes(32);
 		return CreateCryptoStreamWrite(innerStream, key, null);
 	}
 
 	public static AesCryptoStream CreateCryptoStreamRead(Stream innerStream, byte[] key, Aes aes = null)
 	{
-		byte[] array = new byte[16];
-		StreamReadBytes(innerStream, array);
-		return new AesCryptoStream(innerStream, key, array, CryptoStreamMode.Read, aes);
+		byte[] iV = new byte[16];
+		StreamReadBytes(innerStream, iV);
+		return new AesCryptoStream(innerStream, key, iV, CryptoStreamMode.Read, aes);
 	}
 
 	[Obsolete("This method is obsolete. It supports legacy password based encryption. Use version with byte[] key instead.")]
 	public static AesCryptoStream CreateCryptoStreamReadLegacy(Stream innerStream, string password)
 	{
-		byte[] array = new byte[16];
-		StreamReadBytes(innerStream, array);
-		byte[] key = new PasswordDeriveBytes(password, array).GetBytes(32);
+		byte[] salt = new byte[16];
+		StreamReadBytes(innerStream, salt);
+		byte[] key = new PasswordDeriveBytes(password, salt).GetBytes(32);
 		return CreateCryptoStreamRead(innerStream, key, null);
 	}
 
@@ -41,12 +41,12 @@ internal static class CryptoStreamFactory
 	{
 		for (int i = 0; i < bytes.Length; i++)
 		{
-			int num = stream.ReadByte();
-			if (num == -1)
+			int value = stream.ReadByte();
+			if (value == -1)
 			{
 				throw new IOException("Unexpected end of stream.");
 			}
-			bytes[i] = (byte)num;
+			bytes[i] = (byte)value;
 		}
 	}
 }

@@ -17,16 +17,16 @@ internal static class DocumentExtensions
 		{
 			return SortDateSource.Message;
 		}
-		int num;
-		if (!int.TryParse(value, out num))
+		int documentType;
+		if (!int.TryParse(value, out documentType))
 		{
 			throw new Exception("Invalid Lucene document type");
 		}
-		if (!Enum.IsDefined(typeof(SortDateSource), num))
+		if (!Enum.IsDefined(typeof(SortDateSource), documentType))
 		{
 			throw new Exception("Invalid Lucene document type");
 		}
-		return (SortDateSource)num;
+		return (SortDateSource)documentType;
 	}
 
 	internal static bool TryGet(this Document doc, string fieldName, out string fieldValue)
