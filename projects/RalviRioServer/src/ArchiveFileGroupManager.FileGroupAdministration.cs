@@ -638,7 +638,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 		{
 			fileGroupIds = InternalFileGroupList(false).Where(m => m.RequestedState != RalviRio.Common.Types.FileGroupState.Disabled).Select(m => m.FileGroupID).ToArray();
 		}
-		var flag = false;
+		var milestoneSet = false;
 		string val = DateTimeSerializer.Serialize(DateTime.UtcNow);
 		var upgradeIndex = 0;
 		foreach (var fileGroupId in fileGroupIds)
@@ -650,12 +650,12 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 				{
 					Logger.Info(string.Format("Setting milestone {0} in archive store {1:N0} of {2:N0}...", "dbversion.milestone2024.RecoveryRecordsAreOK", upgradeIndex + 1, fileGroupIds.Count()));
 					fileGroup.SetGlobalProperty("dbversion.milestone2024.RecoveryRecordsAreOK", val);
-					flag = true;
+					milestoneSet = true;
 				}
 			}
 			upgradeIndex += 1;
 		}
-		if (flag)
+		if (milestoneSet)
 		{
 			FileGroupClearAndSynchronize();
 		}

@@ -267,14 +267,14 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
             {
                 using (FbCommand fbCommand = database.CreateCommand(transaction))
                 {
-                    long num = database.CreateID(transaction, "CREDENTIAL", "CREDENTIALID");
+                    long credentialID = database.CreateID(transaction, "CREDENTIAL", "CREDENTIALID");
                     fbCommand.CommandText = "INSERT INTO CREDENTIAL (CREDENTIALID, CREDENTIALTYPE, DESCRIPTION, SETTINGS) VALUES (@CredentialID, @CredentialType, @Description, @Settings)";
-                    fbCommand.Parameters.AddWithValue("@CredentialID", num);
+                    fbCommand.Parameters.AddWithValue("@CredentialID", credentialID);
                     fbCommand.Parameters.AddWithValue("@CredentialType", (int)credential.Type);
                     fbCommand.Parameters.AddWithValue("@Description", credential.Description);
                     fbCommand.Parameters.AddWithValue("@Settings", credential.Setting.Serialize());
                     fbCommand.ExecuteNonQuery();
-                    credential.CredentialId = num;
+                    credential.CredentialId = credentialID;
                 }
                 transaction.Commit();
             }
@@ -411,26 +411,26 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
             {
                 return;
             }
-            FolderTreeNode[] array = new FolderTreeNode[Count];
-            int num = 0;
+            FolderTreeNode[] childNodes = new FolderTreeNode[Count];
+            int index = 0;
             foreach (string key in Keys)
             {
                 ArchiveFileGroupManager.FolderTree value = this[key];
-                array[num] = new FolderTreeNode(parentFolderTreeNode, key, value.Count != 0);
+                childNodes[index] = new FolderTreeNode(parentFolderTreeNode, key, value.Count != 0);
                 if (maxLevels > 1)
                 {
-                    value.AppendChildrenToFolderTreeNode(array[num], maxLevels - 1);
+                    value.AppendChildrenToFolderTreeNode(childNodes[index], maxLevels - 1);
                 }
-                num++;
+                index++;
             }
-            parentFolderTreeNode.SetChildFolders(array);
+            parentFolderTreeNode.SetChildFolders(childNodes);
         }
 
         internal void CreateFolderTree(string[] path, int maxLevels)
         {
             ArchiveFileGroupManager.FolderTree rawFolders = this;
-            int num = Math.Min(path.Length, maxLevels);
-            for (int i = 0; i < num; i++)
+            int levels = Math.Min(path.Length, maxLevels);
+            for (int i = 0; i < levels; i++)
             {
                 string key = path[i];
                 if (!rawFolders.TryGetValue(key, out var value))
@@ -472,37 +472,37 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
         internal void ProcessFolderEnumeration(IEnumerable<string> folderEnum)
         {
-            foreach (string item in folderEnum)
+            foreach (string folder in folderEnum)
             {
                 if (includeFolders != null)
                 {
-                    bool flag = false;
+                    bool included = false;
                     for (int i = 0; i < includeFolders.Length; i++)
                     {
-                        if (FolderPath.StartsWith(item, includeFolders[i]))
+                        if (FolderPath.StartsWith(folder, includeFolders[i]))
                         {
-                            flag = true;
+                            included = true;
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!included)
                     {
                         continue;
                     }
                 }
-                int num;
-                string[] array;
+                int levels;
+                string[] path;
                 if (maxLevelsFromRoot != int.MaxValue)
                 {
-                    num = FolderPath.ToPathFastUncheckedUntrimmed(item, fpRecycled);
-                    array = fpRecycled;
+                    levels = FolderPath.ToPathFastUncheckedUntrimmed(folder, fpRecycled);
+                    path = fpRecycled;
                 }
                 else
                 {
-                    array = FolderPath.ToPath(item);
-                    num = array.Length;
+                    path = FolderPath.ToPath(folder);
+                    levels = path.Length;
                 }
-                rawFolders.CreateFolderTree(array, Math.Min(num, maxLevelsFromRoot));
+                rawFolders.CreateFolderTree(path, Math.Min(levels, maxLevelsFromRoot));
             }
         }
     }
@@ -517,25 +517,25 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
         internal void BuildFolderTrees(IEnumerable<string> folderEnum)
         {
-            foreach (string item in folderEnum)
+            foreach (string folder in folderEnum)
             {
-                int num = item.IndexOf('/');
-                int num2 = item.IndexOf('\\');
-                if (num2 == -1 && num == -1)
+                int slashIndex = folder.IndexOf('/');
+                int backslashIndex = folder.IndexOf('\\');
+                if (backslashIndex == -1 && slashIndex == -1)
                 {
-                    PathBuffer[0] = item;
+                    PathBuffer[0] = folder;
                     folders.CreateFolderTree(PathBuffer, 1);
                 }
-                else if (num2 == -1 || (num != -1 && num2 > num))
+                else if (backslashIndex == -1 || (slashIndex != -1 && backslashIndex > slashIndex))
                 {
-                    PathBuffer[0] = item.Substring(0, num);
+                    PathBuffer[0] = folder.Substring(0, slashIndex);
                     folders.CreateFolderTree(PathBuffer, 2);
                 }
                 else
                 {
-                    int num3 = FolderPath.ToPathFastUncheckedUntrimmed(item, PathBuffer);
+                    int levels = FolderPath.ToPathFastUncheckedUntrimmed(folder, PathBuffer);
                     PathBuffer[1] = "$";
-                    folders.CreateFolderTree(PathBuffer, num3);
+                    folders.CreateFolderTree(PathBuffer, levels);
                 }
             }
         }

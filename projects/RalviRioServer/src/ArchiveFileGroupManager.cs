@@ -861,10 +861,10 @@ sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceInfo
                                     WHERE u.UserName = @UserName AND uf.Folder = @Folder";
                             cmd.Parameters.AddWithValue("@UserName", userName);
                             cmd.Parameters.AddWithValue("@Folder", topLevelFolder);
-                            object obj = cmd.ExecuteScalar();
-                            if (obj is short)
+                            object access = cmd.ExecuteScalar();
+                            if (access is short)
                             {
-                                if ((short)obj == 0)
+                                if ((short)access == 0)
                                 {
                                     throw new ServerAccessDeniedException();
                                 }
