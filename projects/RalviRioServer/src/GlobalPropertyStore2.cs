@@ -65,8 +65,6 @@ internal sealed class GlobalPropertyStore2 : StoreProperties
 					using (var fbCommand = _db.CreateCommand(transaction))
 					{
 						FirebirdParameterExtensions.AddEx(fbCommand.Parameters, "@GlobalPropertyID", 64, name);
-						var parameters = fbCommand.Parameters;
-						var parameterName = "@Value";
 						object value2;
 						if (value == null || value.Length > 255)
 						{
@@ -76,9 +74,7 @@ internal sealed class GlobalPropertyStore2 : StoreProperties
 						{
 							value2 = value;
 						}
-						parameters.AddWithValue(parameterName, value2);
-						var parameters2 = fbCommand.Parameters;
-						var parameterName2 = "@ValueLong";
+						fbCommand.Parameters.AddWithValue("@Value", value2);
 						object value3;
 						if (value == null || value.Length <= 255)
 						{
@@ -88,7 +84,7 @@ internal sealed class GlobalPropertyStore2 : StoreProperties
 						{
 							value3 = value;
 						}
-						parameters2.AddWithValue(parameterName2, value3);
+						fbCommand.Parameters.AddWithValue("@ValueLong", value3);
 						if (value == null)
 						{
 							fbCommand.CommandText = "DELETE FROM GLOBALPROPERTY WHERE GLOBALPROPERTYID = @GlobalPropertyID";
