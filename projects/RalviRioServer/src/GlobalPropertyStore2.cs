@@ -23,10 +23,10 @@ internal sealed class GlobalPropertyStore2 : StoreProperties
 		{
 			lock (_cacheLock)
 			{
-				string text;
-				if (_cache.TryGetValue(name, out text))
+				string propertyValue;
+				if (_cache.TryGetValue(name, out propertyValue))
 				{
-					return text;
+					return propertyValue;
 				}
 				using (var transaction = _db.CreateTransaction(false))
 				{
@@ -40,19 +40,19 @@ internal sealed class GlobalPropertyStore2 : StoreProperties
 							{
 								if (!fbDataReader.IsDBNull(1))
 								{
-									text = StringNormalizer.Normalize(fbDataReader.GetString(1));
+									propertyValue = StringNormalizer.Normalize(fbDataReader.GetString(1));
 								}
 								else if (!fbDataReader.IsDBNull(0))
 								{
-									text = StringNormalizer.Normalize(fbDataReader.GetString(0));
+									propertyValue = StringNormalizer.Normalize(fbDataReader.GetString(0));
 								}
 							}
 						}
 					}
 					transaction.Commit();
 				}
-				_cache.Add(name, text);
-				return text;
+				_cache.Add(name, propertyValue);
+				return propertyValue;
 			}
 		}
 		set
@@ -65,26 +65,26 @@ internal sealed class GlobalPropertyStore2 : StoreProperties
 					using (var fbCommand = _db.CreateCommand(transaction))
 					{
 						FirebirdParameterExtensions.AddEx(fbCommand.Parameters, "@GlobalPropertyID", 64, name);
-						object value2;
+						object shortValue;
 						if (value == null || value.Length > 255)
 						{
-							value2 = DBNull.Value;
+							shortValue = DBNull.Value;
 						}
 						else
 						{
-							value2 = value;
+							shortValue = value;
 						}
-						fbCommand.Parameters.AddWithValue("@Value", value2);
-						object value3;
+						fbCommand.Parameters.AddWithValue("@Value", shortValue);
+						object longValue;
 						if (value == null || value.Length <= 255)
 						{
-							value3 = DBNull.Value;
+							longValue = DBNull.Value;
 						}
 						else
 						{
-							value3 = value;
+							longValue = value;
 						}
-						fbCommand.Parameters.AddWithValue("@ValueLong", value3);
+						fbCommand.Parameters.AddWithValue("@ValueLong", longValue);
 						if (value == null)
 						{
 							fbCommand.CommandText = "DELETE FROM GLOBALPROPERTY WHERE GLOBALPROPERTYID = @GlobalPropertyID";
