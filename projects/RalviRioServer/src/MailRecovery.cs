@@ -52,26 +52,26 @@ internal sealed class MailRecovery : IDisposable
             string databaseFilePath = properties.DatabaseFilePath;
             if (File.Exists(databaseFilePath))
                 FileOperations.RenameFile(databaseFilePath, databaseFilePath + ".bak");
-            string str = recoveryProperties["fileGroup.identity"];
+            string fileGroupIdentity = recoveryProperties["fileGroup.identity"];
             if (!File.Exists(KeyManager.KeyPathFromDatabasePath(properties.DatabaseFilePath)))
                 host.KeyManagement.CreateDerivedKeyFile(databaseFilePath, Convert.FromBase64String(encryptionKey));
             ProgressReporter.WriteLine("Creating new empty database file \"" + properties.DatabaseName + "\".");
             FirebirdEmbeddedDatabase.CreateDatabase(databaseFilePath, FirebirdFileGroup.GetDatabaseScript(), true);
             using (FirebirdEmbeddedDatabase database = new FirebirdEmbeddedDatabase(databaseFilePath))
             {
-                database.SetGlobalProperty("fileGroup.identity", str);
-                string str1 = DateTimeSerializer.Serialize(DateTime.UtcNow);
-                database.SetGlobalProperty("dbversion.createdViaRecoverStore", str1);
-                database.SetGlobalProperty("dbversion.milestone2011", str1);
-                database.SetGlobalProperty("dbversion.milestone2018.RecoveryRecordsV2", str1);
-                database.SetGlobalProperty("dbversion.milestone2024.RecoveryRecordsAreOK", str1);
+                database.SetGlobalProperty("fileGroup.identity", fileGroupIdentity);
+                string createdUtc = DateTimeSerializer.Serialize(DateTime.UtcNow);
+                database.SetGlobalProperty("dbversion.createdViaRecoverStore", createdUtc);
+                database.SetGlobalProperty("dbversion.milestone2011", createdUtc);
+                database.SetGlobalProperty("dbversion.milestone2018.RecoveryRecordsV2", createdUtc);
+                database.SetGlobalProperty("dbversion.milestone2024.RecoveryRecordsAreOK", createdUtc);
                 foreach (string key in recoveryProperties.Keys)
                 {
                     if (key.StartsWith("dbversion."))
                         database.SetGlobalProperty(key, recoveryProperties[key]);
                 }
             }
-            using (MailRecovery recovery = new MailRecovery(properties, encryptionKey, str, flatStorage))
+            using (MailRecovery recovery = new MailRecovery(properties, encryptionKey, fileGroupIdentity, flatStorage))
             {
                 List<string> archives;
                 recovery.WriteMailsFromRecoveryRecords(recoverDeletedMessages, out archives, out filesWithError, out mailsWithError, out recoveredMailsCount);
@@ -114,8 +114,8 @@ internal sealed class MailRecovery : IDisposable
             {
                 using (DatabaseTransaction tx = this.db.CreateTransaction(true))
                 {
-                    string str = FolderPath.ToPath(record.Folder)[0];
-                    newArchives.Add(str);
+                    string archive = FolderPath.ToPath(record.Folder)[0];
+                    newArchives.Add(archive);
                     long folderID;
                     bool newFolder = !folders.TryGetValue(record.Folder, out folderID);
                     if (newFolder)
@@ -189,12 +189,12 @@ internal sealed class MailRecovery : IDisposable
             fbCommand.Parameters.Add("@ContentEntry", FbDbType.Integer).Value = (object)recoveryMimeEntity.ContentEntry ?? DBNull.Value;
             fbCommand.Parameters.Add("@ContentIsDecoded", FbDbType.Boolean).Value = recoveryMimeEntity.ContentIsDecoded.GetValueOrDefault() ? 1 : 0;
             FbParameter fbParameter = fbCommand.Parameters.Add("@ContentHash", FbDbType.Char, 40);
-            object obj;
-            if (!(ByteArrayUtility.ToString(recoveryMimeEntity.ContentHash) is string format))
-                obj = DBNull.Value;
+            object contentHashValue;
+            if (!(ByteArrayUtility.ToString(recoveryMimeEntity.ContentHash) is string contentHash))
+                contentHashValue = DBNull.Value;
             else
-                obj = format;
-            fbParameter.Value = obj;
+                contentHashValue = contentHash;
+            fbParameter.Value = contentHashValue;
             fbCommand.Parameters.Add("@HeaderContainer", FbDbType.BigInt).Value = recoveryMimeEntity.HeaderContainer;
             fbCommand.Parameters.Add("@HeaderEntry", FbDbType.Integer).Value = recoveryMimeEntity.HeaderEntry;
             fbCommand.Parameters.Add("@HeaderHash", FbDbType.Char, 40).Value = ByteArrayUtility.ToString(recoveryMimeEntity.HeaderHash);
@@ -226,50 +226,50 @@ internal sealed class MailRecovery : IDisposable
     {
         ProgressReporter.WriteLine("Try to reuse existing index files.");
         Directory.CreateDirectory(this.properties.IndexPath);
-        List<string> list1 = Directory.GetFiles(this.properties.IndexPath, "Index*.dat").OrderBy<string, string>(x => x).ToList<string>();
+        List<string> indexFiles = Directory.GetFiles(this.properties.IndexPath, "Index*.dat").OrderBy<string, string>(x => x).ToList<string>();
         archivesWithoutIndex = new List<string>(archives);
-        int num = 0;
-        if (list1.Count > 0)
+        int lastSearchIndexID = 0;
+        if (indexFiles.Count > 0)
         {
-            List<string> list2 = new List<string>(list1);
-            foreach (string str1 in list1)
+            List<string> unusedIndexFiles = new List<string>(indexFiles);
+            foreach (string indexFile in indexFiles)
             {
                 string folder = null;
-                string s = Path.GetFileNameWithoutExtension(str1)?.Substring("Index".Length);
-                int result;
-                if (int.TryParse(s, out result))
+                string indexNumber = Path.GetFileNameWithoutExtension(indexFile)?.Substring("Index".Length);
+                int searchIndexID;
+                if (int.TryParse(indexNumber, out searchIndexID))
                 {
-                    if (result > num)
-                        num = result;
+                    if (searchIndexID > lastSearchIndexID)
+                        lastSearchIndexID = searchIndexID;
                     try
                     {
                         string identifier;
-                        if (!LuceneSearchIndex.TryRetrieveIdentifierAndFolder(str1, out identifier, out folder))
+                        if (!LuceneSearchIndex.TryRetrieveIdentifierAndFolder(indexFile, out identifier, out folder))
                             continue;
                         if (identifier != this.identity)
                             continue;
                     }
                     catch
                     {
-                        if (result > num)
-                            num = result;
+                        if (searchIndexID > lastSearchIndexID)
+                            lastSearchIndexID = searchIndexID;
                         continue;
                     }
                     if (archivesWithoutIndex.Contains(folder))
                     {
-                        this.InsertSearchIndex(folder, result, needsRebuild);
+                        this.InsertSearchIndex(folder, searchIndexID, needsRebuild);
                         archivesWithoutIndex.Remove(folder);
-                        list2.Remove(str1);
+                        unusedIndexFiles.Remove(indexFile);
                     }
-                    if (result >= num)
-                        num = result;
+                    if (searchIndexID >= lastSearchIndexID)
+                        lastSearchIndexID = searchIndexID;
                 }
             }
-            if (list2.Count > 0)
+            if (unusedIndexFiles.Count > 0)
             {
                 ProgressReporter.WriteLine("Orphaned index files that could not be reused for an archive.");
-                foreach (string str in list2)
-                    ProgressReporter.WriteLine(" - " + str);
+                foreach (string indexFile in unusedIndexFiles)
+                    ProgressReporter.WriteLine(" - " + indexFile);
                 ProgressReporter.WriteLine("");
             }
         }
@@ -278,14 +278,14 @@ internal sealed class MailRecovery : IDisposable
             ProgressReporter.WriteLine("Archives where no existing index could be found. These need to be recreated and will be marked as broken.");
             foreach (string folder in archivesWithoutIndex)
             {
-                ++num;
-                this.InsertSearchIndex(folder, num, true);
+                ++lastSearchIndexID;
+                this.InsertSearchIndex(folder, lastSearchIndexID, true);
                 ProgressReporter.WriteLine(" - " + folder);
             }
             ProgressReporter.WriteLine("");
         }
-        ProgressReporter.WriteLine(string.Format("Reseed SEARCHINDEX_SEARCHINDEXID_GEN to {0}.", num));
-        this.AlterSequence("SEARCHINDEX_SEARCHINDEXID_GEN", num);
+        ProgressReporter.WriteLine(string.Format("Reseed SEARCHINDEX_SEARCHINDEXID_GEN to {0}.", lastSearchIndexID));
+        this.AlterSequence("SEARCHINDEX_SEARCHINDEXID_GEN", lastSearchIndexID);
     }
 
     private void AlterSequence(string sequence, long newval)

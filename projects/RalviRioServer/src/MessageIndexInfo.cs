@@ -70,13 +70,13 @@ internal sealed class MessageIndexInfo : IDisposable
 				{
 					continue;
 				}
-				string text = FileNameHelper.SafeGetExtension(attachment.FileName);
-				if (text == null)
+				string extension = FileNameHelper.SafeGetExtension(attachment.FileName);
+				if (extension == null)
 				{
 					continue;
 				}
-				text = text.TrimStart('.').ToLowerInvariant();
-				if (text == null || text == string.Empty || Array.IndexOf(indexAttachments, text) == -1)
+				extension = extension.TrimStart('.').ToLowerInvariant();
+				if (extension == null || extension == string.Empty || Array.IndexOf(indexAttachments, extension) == -1)
 				{
 					continue;
 				}
@@ -137,8 +137,7 @@ internal sealed class MessageIndexInfo : IDisposable
 			return null;
 		}
 		List<string> list = new List<string>();
-		MailAttachment3[] array = attachments;
-		foreach (MailAttachment3 attachment in array)
+		foreach (MailAttachment3 attachment in attachments)
 		{
 			if (attachment.FileName != null)
 			{
@@ -188,13 +187,13 @@ internal sealed class MessageIndexInfo : IDisposable
 		}
 		try
 		{
-			string text = FileNameHelper.SafeGetExtension(attachment.FileName).ToLowerInvariant();
+			string extension = FileNameHelper.SafeGetExtension(attachment.FileName).ToLowerInvariant();
 			IndexReference indexReference = Array.Find(attachment.References, (AttachmentReference m) => m is IndexReference) as IndexReference;
 			if (indexReference == null)
 			{
 				return null;
 			}
-			DocumentFilter filter = DocumentFilterRegistry.Global.GetFilter(text);
+			DocumentFilter filter = DocumentFilterRegistry.Global.GetFilter(extension);
 			if (filter == null)
 			{
 				return null;
@@ -206,29 +205,29 @@ internal sealed class MessageIndexInfo : IDisposable
 			}
 			if (filter is IContentExtractor extractor)
 			{
-				using (MSMemoryStream mSMemoryStream = new MSMemoryStream())
+				using (MSMemoryStream contentStream = new MSMemoryStream())
 				{
-					mimeEntity.GetDecodedData(mSMemoryStream);
-					mSMemoryStream.Flush();
-					mSMemoryStream.Seek(0L, SeekOrigin.Begin);
-					return extractor.Extract(mSMemoryStream);
+					mimeEntity.GetDecodedData(contentStream);
+					contentStream.Flush();
+					contentStream.Seek(0L, SeekOrigin.Begin);
+					return extractor.Extract(contentStream);
 				}
 			}
-			string text2 = indexReference.Gid.ToString() + "-" + indexReference.Mid + "-" + Guid.NewGuid().ToString() + text;
-			string text3 = Path.Combine(MSTemp.GetTempFileDirectory(), text2);
+			string tempFileName = indexReference.Gid.ToString() + "-" + indexReference.Mid + "-" + Guid.NewGuid().ToString() + extension;
+			string tempFilePath = Path.Combine(MSTemp.GetTempFileDirectory(), tempFileName);
 			try
 			{
-				using (Stream destinationStream = FileOperations.OpenCreate(text3))
+				using (Stream destinationStream = FileOperations.OpenCreate(tempFilePath))
 				{
 					mimeEntity.GetDecodedData(destinationStream);
 				}
-				return filter.Extract(text3);
+				return filter.Extract(tempFilePath);
 			}
 			finally
 			{
-				if (File.Exists(text3))
+				if (File.Exists(tempFilePath))
 				{
-					FileOperations.DeleteFile(text3);
+					FileOperations.DeleteFile(tempFilePath);
 				}
 			}
 		}

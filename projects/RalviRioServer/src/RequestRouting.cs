@@ -83,12 +83,12 @@ internal sealed class RequestRouting
 	public static string[] ExplodeAbsolutePath(global::System.Net.HttpListenerRequest request)
 	{
 		global::System.Collections.Generic.List<string> list = new global::System.Collections.Generic.List<string>((request.Url.AbsolutePath ?? string.Empty).Split('/'));
-		for (int num = list.Count - 1; num >= 0; num--)
+		for (int index = list.Count - 1; index >= 0; index--)
 		{
-			list[num] = global::StringNormalizer.Normalize(list[num]);
-			if (list[num] == null)
+			list[index] = global::StringNormalizer.Normalize(list[index]);
+			if (list[index] == null)
 			{
-				list.RemoveAt(num);
+				list.RemoveAt(index);
 			}
 		}
 		return list.ToArray();

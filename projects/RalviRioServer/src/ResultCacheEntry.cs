@@ -28,10 +28,10 @@ sealed class ResultCacheEntry : IDisposable
 			if (value != _sortCriteria)
 			{
 				_stream.Seek(0L, SeekOrigin.Begin);
-				SearchResultList obj = SearchResultList.Deserialize(new BinaryReader(_stream), null, null);
+				SearchResultList data = SearchResultList.Deserialize(new BinaryReader(_stream), null, null);
 				Comparison<SearchResultItem> searchResultComparison = SortCriteriaValidator.GetSearchResultComparison(value);
-				obj.Sort(searchResultComparison);
-				SaveDataToFile(obj);
+				data.Sort(searchResultComparison);
+				SaveDataToFile(data);
 				_sortCriteria = value;
 			}
 		}
@@ -77,10 +77,10 @@ sealed class ResultCacheEntry : IDisposable
 
 	private void SaveDataToFile(SearchResultList data)
 	{
-		Stream obj = null;
+		Stream oldStream = null;
 		if (_stream != null)
 		{
-			obj = _stream;
+			oldStream = _stream;
 		}
 		string tempFileName = MSTemp.GetTempFileName();
 		string path = $"{tempFileName}.dat";
@@ -97,10 +97,10 @@ sealed class ResultCacheEntry : IDisposable
 			throw;
 		}
 		_stream = newStream;
-		if (obj != null)
+		if (oldStream != null)
 		{
-			obj.Close();
-			DisposeHelper.DisposeAndNull(ref obj);
+			oldStream.Close();
+			DisposeHelper.DisposeAndNull(ref oldStream);
 		}
 	}
 
@@ -108,11 +108,11 @@ sealed class ResultCacheEntry : IDisposable
 	{
 		Touch();
 		_stream.Seek(0L, SeekOrigin.Begin);
-		SearchResultList obj = SearchResultList.Deserialize(new BinaryReader(_stream), null, null);
+		SearchResultList data = SearchResultList.Deserialize(new BinaryReader(_stream), null, null);
 		_stream.Seek(0L, SeekOrigin.Begin);
-		if (obj.RemoveMessage(gid, mid))
+		if (data.RemoveMessage(gid, mid))
 		{
-			SaveDataToFile(obj);
+			SaveDataToFile(data);
 			return true;
 		}
 		return false;
@@ -121,21 +121,20 @@ sealed class ResultCacheEntry : IDisposable
 	public bool RemoveMessages(MessageIdentifier[] messageList)
 	{
 		Touch();
-		bool flag = false;
+		bool removed = false;
 		_stream.Seek(0L, SeekOrigin.Begin);
-		SearchResultList obj = SearchResultList.Deserialize(new BinaryReader(_stream), null, null);
+		SearchResultList data = SearchResultList.Deserialize(new BinaryReader(_stream), null, null);
 		_stream.Seek(0L, SeekOrigin.Begin);
-		MessageIdentifier[] array = messageList;
-		foreach (MessageIdentifier messageIdentifier in array)
+		foreach (MessageIdentifier messageIdentifier in messageList)
 		{
-			if (obj.RemoveMessage(messageIdentifier.FileGroupID, messageIdentifier.StorageID))
+			if (data.RemoveMessage(messageIdentifier.FileGroupID, messageIdentifier.StorageID))
 			{
-				flag = true;
+				removed = true;
 			}
 		}
-		if (flag)
+		if (removed)
 		{
-			SaveDataToFile(obj);
+			SaveDataToFile(data);
 			return true;
 		}
 		return false;

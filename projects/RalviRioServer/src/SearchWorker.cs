@@ -323,9 +323,9 @@ internal sealed class SearchManagedWorker : ManagedWorkerBase
             Logger.Exception("SearchManagedWorker:ExecuteSearch", ex);
             this.ErrorCode = AsyncSearchErrorCode.Unspecified;
             this.ErrorMessage = ExceptionFormatter.Format(ex);
-            var ex2 = ex as ServerException;
-            if (ex2 != null)
-                this.InnerErrorCode = (ApiErrorCode)ex2.ErrorCode;
+            var serverException = ex as ServerException;
+            if (serverException != null)
+                this.InnerErrorCode = (ApiErrorCode)serverException.ErrorCode;
             throw;
         }
     }

@@ -15,24 +15,24 @@ internal static class UserListProvider
 			AccountDatabase db = adapter.GetAccountDatabase();
 
 			// Authorized for all accounts?
-			List<GroupInfo> list2 = null;
+			List<GroupInfo> authorizedGroups = null;
 			if (groups != null)
 			{
-				list2 = new List<GroupInfo>();
+				authorizedGroups = new List<GroupInfo>();
 				String[] arr = StringNormalizer.SafeSplit(groups, ' ');
 				foreach (String group in arr)
 				{
 					GroupInfo info = db.Groups.Find(delegate (GroupInfo m) { return m.Name == group; });
 					if (info != null)
 					{
-						list2.Add(info);
+						authorizedGroups.Add(info);
 					}
 				}
 			}
 
 			foreach (UserInfo2 user in db.Users)
 			{
-				if (list2 == null || Intersects(user.Groups, list2))
+				if (authorizedGroups == null || Intersects(user.Groups, authorizedGroups))
 				{
 					DirectoryUser m = new DirectoryUser();
 					m.UserName = user.Email;
