@@ -62,7 +62,7 @@ internal sealed class OAuthSmtpAuthenticator : ISmtpLoginHandler
 				}
 				break;
 			}
-			catch (CryptographicException ex) when (ex.HResult == -2146893802 || ex.HResult == -2146893798)
+			catch (CryptographicException ex) when (ex.HResult == KeysetDoesNotExistHResult || ex.HResult == KeysetAsRegisteredIsInvalidHResult)
 			{
 				num++;
 				if (num > 5)

@@ -142,7 +142,7 @@ sealed class ResultCacheEntry : IDisposable
 
 	public void Touch()
 	{
-		ValidUntil = DateTime.UtcNow.AddMilliseconds(300000.0);
+		ValidUntil = DateTime.UtcNow.AddMilliseconds(DefaultTimeToLive);
 	}
 
 	public void Dispose()
