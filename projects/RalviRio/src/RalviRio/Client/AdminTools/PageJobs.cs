@@ -25,7 +25,7 @@ namespace RalviRio.Client.AdminTools
 		private int topMenuButtonHorizontalPadding = DpiScaler.Apply(6);
 		private ImageList ilJobs;
 		private MSButton[] topMenuButtons;
-		private IPageHost buc;
+		private IPageHost host;
 		private int _currentProgressIndicatorImageIndex;
 		private int _currentSortColumn;
 		private bool _currentSortDesc;
@@ -136,11 +136,11 @@ namespace RalviRio.Client.AdminTools
 		{
 			get
 			{
-				return this.buc;
+				return this.host;
 			}
 			set
 			{
-				this.buc = value;
+				this.host = value;
 			}
 		}
 

@@ -15,7 +15,7 @@ namespace RalviRio.Client.AdminTools
 	
 	public class PageProductUpdates : MSUserControl, IPage
 	{
-		private IPageHost bsr;
+		private IPageHost host;
 		private System.ComponentModel.IContainer components = null;
 		private FormLocalizer localizer;
 		private MSCheckBox chkAutomaticUpdateCheck;
@@ -45,12 +45,12 @@ namespace RalviRio.Client.AdminTools
 		{
 		  get
 		  {
-		    return bsr;
+		    return host;
 		  }
 		
 		  set
 		  {
-		    bsr = value;
+		    host = value;
 		  }
 		}
 		

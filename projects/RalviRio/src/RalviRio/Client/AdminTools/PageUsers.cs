@@ -22,7 +22,7 @@ namespace RalviRio.Client.AdminTools
 
 		private bool _currentSortDesc;
 
-		private IPageHost caw;
+		private IPageHost host;
 
 		private System.ComponentModel.IContainer components;
 
@@ -64,10 +64,10 @@ namespace RalviRio.Client.AdminTools
 
 		public IPageHost Host {
 			get {
-				return caw;
+				return host;
 			}
 			set {
-				caw = value;
+				host = value;
 			}
 		}
 
