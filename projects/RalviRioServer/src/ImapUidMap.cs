@@ -39,8 +39,8 @@ internal sealed class ImapUidMap
         uniqueIdMapping.uniqueIdValidity = BinaryStringReader.MSReadVInt32(br);
         uniqueIdMapping.nextUniqueId = BinaryStringReader.MSReadVInt32(br);
 
-        int i1 = BinaryStringReader.MSReadVInt32(br);
-        for ( int i2 = 0; i2 < i1; ++i2 )
+        int count = BinaryStringReader.MSReadVInt32(br);
+        for ( int i = 0; i < count; ++i )
         {
             int gid = BinaryStringReader.MSReadVInt32(br);
             long mid = BinaryStringReader.MSReadVInt64(br);
