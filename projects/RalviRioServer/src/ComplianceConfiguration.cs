@@ -1,6 +1,6 @@
 /*
  * The compliance settings as the management API hands them out and takes them
- * (Get/SetComplianceConfiguration), written from those callers in the readable line's vocabulary
+ * (Get/SetComplianceConfiguration), in the server's own names
  * (the global compliance.* properties ArchiveComplianceService reads, AuditEventCatalog, AuditEventNames);
  * the rules are those of the namespaced twin (RalviRio/Common/Types/Compliance/ComplianceConfiguration.cs):
  * admin e-mail preview (stored inverted as compliance.adminPreviewBlocked) and the password policy
