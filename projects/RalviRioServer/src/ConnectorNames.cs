@@ -2,7 +2,7 @@
 // The in-memory mailbox cache (MailboxEntryCache) is a mailbox cache: what its base CacheBase names is IMailboxCache.
 global using CacheBase = global::IMailboxCache;
 // The Microsoft 365 profiles read the endpoints of the worldwide and the China cloud from CloudEndpoints: the client's
-// EndpointRegistry (moved to the common library).
+// EndpointRegistry (in the common library).
 global using CloudEndpoints = global::EndpointRegistry;
 // The Microsoft 365 profiles read their stored credential's app registration as AzureCredentialSettings: the server's
 // Office365Credentials (tenant, application, certificate).
