@@ -39,7 +39,7 @@ internal sealed class OAuthSmtpAuthenticator : ISmtpLoginHandler
 
 	private void RenewToken()
 	{
-		var num = 0;
+		var failedAttempts = 0;
 		while (true)
 		{
 			try
@@ -64,8 +64,8 @@ internal sealed class OAuthSmtpAuthenticator : ISmtpLoginHandler
 			}
 			catch (CryptographicException ex) when (ex.HResult == KeysetDoesNotExistHResult || ex.HResult == KeysetAsRegisteredIsInvalidHResult)
 			{
-				num++;
-				if (num > 5)
+				failedAttempts++;
+				if (failedAttempts > 5)
 				{
 					ExceptionFormatter.PreserveStackTraceBeforeRethrow(ex);
 					throw new Exception(RalviRio.Storage.SR.SmtpOAuthTokenRequestFailed(ex.Message), ex);
