@@ -2299,23 +2299,23 @@ internal static class ApiMethods
 					schedule.DayOfWeek = ParseDayOfWeek(dayOfWeek, "dayOfWeek");
 					if (!dayOfMonth.Equals("last", StringComparison.InvariantCulture))
 					{
-						if (!int.TryParse(dayOfMonth, out var num) || num < 1 || num > 4)
+						if (!int.TryParse(dayOfMonth, out var weekOfMonth) || weekOfMonth < 1 || weekOfMonth > 4)
 						{
 							throw new ArgumentException("dayOfMonth must be in the range of 1 to 4 or \"last\" when dayOfWeek is specified.");
 						}
 
-						schedule.DayOfMonth = num;
+						schedule.DayOfMonth = weekOfMonth;
 					}
 				}
 				else
 				{
 					if (!dayOfMonth.Equals("last", StringComparison.InvariantCulture))
 					{
-						if (!int.TryParse(dayOfMonth, out var num) || num < 1 || num > 31)
+						if (!int.TryParse(dayOfMonth, out var day) || day < 1 || day > 31)
 						{
 							throw new ArgumentException("dayOfMonth must be in the range of 1 to 31 or \"last\".");
 						}
-						schedule.DayOfMonth = num;
+						schedule.DayOfMonth = day;
 					}
 				}
 				schedule.Time = TimeSpan.ParseExact(time, @"hh\:mm\:ss", CultureInfo.InvariantCulture);

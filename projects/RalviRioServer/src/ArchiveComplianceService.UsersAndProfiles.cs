@@ -806,16 +806,16 @@ internal sealed partial class ArchiveComplianceService : IDisposable, ISessionHo
 	{
 		lock (this._profileExecutionLocks)
 		{
-			List<long> list = new List<long>();
-			DateTime dateTime = DateTime.UtcNow.AddSeconds(-60.0);
+			List<long> expiredKeys = new List<long>();
+			DateTime cutoff = DateTime.UtcNow.AddSeconds(-60.0);
 			foreach (KeyValuePair<long, KeyValuePair<MSBinaryString, DateTime>> keyValuePair in this._profileExecutionLocks)
 			{
-				if (keyValuePair.Value.Value < dateTime)
+				if (keyValuePair.Value.Value < cutoff)
 				{
-					list.Add(keyValuePair.Key);
+					expiredKeys.Add(keyValuePair.Key);
 				}
 			}
-			foreach (long key in list)
+			foreach (long key in expiredKeys)
 			{
 				this._profileExecutionLocks.Remove(key);
 			}

@@ -386,7 +386,7 @@ internal sealed class FileGroupFolderManager : IDisposable
 
 	public Dictionary<string, long> GetKnownFoldersByFolder(string folder)
 	{
-		var dictionary = new Dictionary<string, long>();
+		var folders = new Dictionary<string, long>();
 		if (!string.IsNullOrEmpty(folder))
 		{
 			using (_xlock.Acquire(false, DefaultTimeout, false, false, "GetKnownFoldersByFolder"))
@@ -395,12 +395,12 @@ internal sealed class FileGroupFolderManager : IDisposable
 				{
 					if (FolderPath.StartsWith(keyValuePair.Key, folder))
 					{
-						dictionary.Add(keyValuePair.Key, keyValuePair.Value);
+						folders.Add(keyValuePair.Key, keyValuePair.Value);
 					}
 				}
 			}
 		}
-		return dictionary;
+		return folders;
 	}
 
 	public long this[string folder]
