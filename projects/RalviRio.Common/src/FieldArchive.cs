@@ -402,7 +402,7 @@ internal class FieldArchive : ISerializationArchive, IDisposable
             uint arrayIndex = 1;
             foreach (int item in val)
             {
-                pTmpArchive.WriteInt(arrayIndex, (int)item);
+                pTmpArchive.WriteInt(arrayIndex, item);
                 arrayIndex++;
             }
             WriteArchiveInternal(idx, pTmpArchive, MapiPropertyType.MSRC_ARRAY_INT32);
@@ -584,7 +584,7 @@ internal class FieldArchive : ISerializationArchive, IDisposable
             uint arrayIndex = 1;
             foreach (long item in val)
             {
-                pTmpArchive.WriteInt64(arrayIndex, (long)item);
+                pTmpArchive.WriteInt64(arrayIndex, item);
                 arrayIndex++;
             }
             WriteArchiveInternal(idx, pTmpArchive, MapiPropertyType.MSRC_ARRAY_INT64);
@@ -879,7 +879,7 @@ internal class FieldArchive : ISerializationArchive, IDisposable
             uint arrayIndex = 1;
             foreach (ISerializationArchive item in val)
             {
-                tmpArchive.WriteArchive(arrayIndex, (ISerializationArchive)item);
+                tmpArchive.WriteArchive(arrayIndex, item);
                 arrayIndex++;
             }
 

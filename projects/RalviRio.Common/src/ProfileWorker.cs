@@ -416,12 +416,12 @@ public abstract class ProfileWorker : IDisposable, IWorker2
 
     public void ReportProgress(int percentProgress)
     {
-        ReportProgress(percentProgress, (object)null);
+        ReportProgress(percentProgress, null);
     }
 
     public void ReportProgress(int completed, int total)
     {
-        ReportProgress(completed, total, (object)null);
+        ReportProgress(completed, total, null);
     }
 
     public void ReportProgress(int completed, int total, object userState)

@@ -378,7 +378,7 @@ namespace App.Ranges
         int e=0;
         for(; e<= m_bufferFilledCount; e++)
         {
-          byte xTemp = (byte)(piece >> (int)26);
+          byte xTemp = (byte)(piece >> 26);
           werte[e] = m_Base64Table[xTemp];
           piece <<= 6;
         }

@@ -62,7 +62,7 @@ namespace App.Ranges
         }
         else if(byteToEncode < 32 || byteToEncode >= 126 || byteToEncode == 61 )
         {
-          buffer[0] = (byte)0x3D; //EQUALS SIGN
+          buffer[0] = 0x3D; //EQUALS SIGN
           buffer[1] = (byte)hexDigits[(byteToEncode & 240) >> 4];
           buffer[2] = (byte)hexDigits[byteToEncode & 15];
           buffererPosition = 3;
@@ -117,7 +117,7 @@ namespace App.Ranges
 
           if(peek == 2)
           {
-            if(buffer[0] != (byte)0x0D || buffer[1] != (byte)0x0A)
+            if(buffer[0] != 0x0D || buffer[1] != 0x0A)
             {
               char firstNibble  = (char)buffer[0];
               char secondNibble = (char)buffer[1];

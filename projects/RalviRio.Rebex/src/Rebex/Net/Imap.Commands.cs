@@ -924,7 +924,7 @@ namespace Rebex.Net
 
 				// The message is cloned first, so StoreMessageInternal works on a copy rather than
 				// on the caller's object.
-				return StoreMessageInternal(folder, (MimeMessage)message.Clone(), flags, keywords);
+				return StoreMessageInternal(folder, message.Clone(), flags, keywords);
 			}
 			catch (Exception error)
 			{

@@ -569,7 +569,7 @@ namespace Rebex.Net
 				byte[] tripleArr = Convert.FromBase64String(uniqueId);
 				if (tripleArr.Length != 9)
 					return false;
-				if (tripleArr[0] != (byte)0x00)
+				if (tripleArr[0] != 0x00)
 					return false;
 				id = (uint)(tripleArr[5] << 24) + (uint)(tripleArr[6] << 16) + (uint)(tripleArr[7] << 8) + (uint)(tripleArr[8]);
 				if (id == 0)
@@ -593,7 +593,7 @@ namespace Rebex.Net
 		{
 			byte[] tripleArr = new byte[9];
 
-			tripleArr[0] = (byte)0x00;
+			tripleArr[0] = 0x00;
 			tripleArr[1] = (byte)((validity >> 24) & 0xff);
 			tripleArr[2] = (byte)((validity >> 16) & 0xff);
 			tripleArr[3] = (byte)((validity >> 8) & 0xff);

@@ -79,7 +79,7 @@ namespace RalviRio.Common.Types
             writer.Write(this.UserCount != null);
             if (this.UserCount != null)
             {
-                writer.Write((int)this.UserCount.Value);
+                writer.Write(this.UserCount.Value);
             }
         }
 

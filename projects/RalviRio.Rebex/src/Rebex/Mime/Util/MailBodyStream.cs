@@ -23,7 +23,7 @@ namespace Rebex.Mime.Util
 
 			public override void Close()
 			{
-				( (MailBodyStream)_parent ).Visible = false;
+				_parent.Visible = false;
 				this.Position = 0;
 			}
 		}
