@@ -29,8 +29,7 @@ internal static class DateRangeConverter
 	/// </summary>
 	public static string Format(DateRangeType range)
 	{
-		string words = Regex.Replace(range.ToString(), "([a-z])([A-Z])", m => m.Groups[1].Value + " " + m.Groups[2].Value.ToLowerInvariant());
-		return words;
+		return Regex.Replace(range.ToString(), "([a-z])([A-Z])", m => m.Groups[1].Value + " " + m.Groups[2].Value.ToLowerInvariant());
 	}
 
 	public static string GetStatusReportParamValue(int index)

@@ -737,8 +737,7 @@ public sealed class KeyManager
   private bool IsCorrectPassphrase(byte[] passphrase)
   {
     byte[] masterKey;
-    bool result = KeyCrypto.TryDecryptAES(passphrase, keyContainer.EncryptedRecoveryKey.Key, out masterKey);
-    return result;
+    return KeyCrypto.TryDecryptAES(passphrase, keyContainer.EncryptedRecoveryKey.Key, out masterKey);
   }
 
   private Guid? reservedPassphraseId;

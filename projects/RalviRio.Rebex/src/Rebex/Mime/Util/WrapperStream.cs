@@ -96,8 +96,7 @@ namespace Rebex.Mime.Util
 		public override long Seek(long offset, SeekOrigin origin)
 		{
 			CheckState();
-			long rv = _inner.Seek(offset, origin);
-			return rv;
+			return _inner.Seek(offset, origin);
 		}
 
 		public override void SetLength(long value)
