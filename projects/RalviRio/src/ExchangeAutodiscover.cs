@@ -47,9 +47,9 @@ internal sealed class ExchangeAutodiscover : IExchangeAutoDiscover
 		exchangeService.WebProxy = null;
 		exchangeService.RemoteCertificateValidationCallback = remoteCertificateValidationCallback;
 		exchangeService.AutodiscoverUrl(emailAddress, IsHttpsRedirectionUrl);
-		string text = exchangeService.Url.ToString();
-		Logger.Info("Exchange Autodiscover result is $", text);
-		return text;
+		string ewsUrl = exchangeService.Url.ToString();
+		Logger.Info("Exchange Autodiscover result is $", ewsUrl);
+		return ewsUrl;
 	}
 
 	public string GetExchangeWebServiceUrlV2(string emailAddress, string urlTemplate)
@@ -72,8 +72,8 @@ internal sealed class ExchangeAutodiscover : IExchangeAutoDiscover
 				urlTemplate = string.Format(urlTemplate, HttpUtility.UrlEncode(emailAddress));
 				HttpResponseMessage httpResponseMessage = AsyncHelper.RunSyncContextFree(httpClient.GetAsync(urlTemplate));
 				httpResponseMessage.EnsureSuccessStatusCode();
-				string text = AsyncHelper.RunSyncContextFree(httpResponseMessage.Content.ReadAsStringAsync());
-				return JsonConvert.DeserializeObject<AutodiscoverResponse>(text, new JsonSerializerSettings
+				string responseJson = AsyncHelper.RunSyncContextFree(httpResponseMessage.Content.ReadAsStringAsync());
+				return JsonConvert.DeserializeObject<AutodiscoverResponse>(responseJson, new JsonSerializerSettings
 				{
 					MissingMemberHandling = MissingMemberHandling.Ignore
 				}).Url;
@@ -219,8 +219,8 @@ internal sealed class ExchangeAutodiscover : IExchangeAutoDiscover
 			}
 			Logger.Info("Sending auto-discover request for public folder mailbox ID '" + publicFolderMailboxId + "' ...");
 			AutodiscoverService service = CreateAutodiscoverService(exchangeVersion, autoDiscoverDomainName, credentials, enableScpLookup, remoteCertificateValidationCallback);
-			bool flag = TryGetUserSettings(service, publicFolderMailboxId, UserSettingName.SmtpAddress, out mailboxSmtpAddress);
-			if (flag)
+			bool found = TryGetUserSettings(service, publicFolderMailboxId, UserSettingName.SmtpAddress, out mailboxSmtpAddress);
+			if (found)
 			{
 				Logger.Info("Auto-discover request for public folder mailbox ID  '" + publicFolderMailboxId + "' was successful. X-AnchorMailbox = " + mailboxSmtpAddress + ".");
 			}
@@ -228,7 +228,7 @@ internal sealed class ExchangeAutodiscover : IExchangeAutoDiscover
 			{
 				Logger.Warn("Failed to auto-discover the public folder mailbox SMTP address for '" + publicFolderMailboxId + "'.");
 			}
-			return flag && !string.IsNullOrEmpty(mailboxSmtpAddress);
+			return found && !string.IsNullOrEmpty(mailboxSmtpAddress);
 		}
 		catch (Exception ex)
 		{

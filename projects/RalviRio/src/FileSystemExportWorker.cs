@@ -43,35 +43,35 @@ internal sealed class FileSystemExportWorker : ExportWorker
 			Exception ex = null;
 			try
 			{
-				bool flag = true;
+				bool copyNeeded = true;
 				if (!fileSystemExportProfile.CopyAlways)
 				{
 					foreach (FileEntry item in files)
 					{
 						if (string.Compare(item.Name, vfile.Name, StringComparison.InvariantCultureIgnoreCase) == 0)
 						{
-							flag = IsCopyNeeded(vfile, item);
+							copyNeeded = IsCopyNeeded(vfile, item);
 							break;
 						}
 					}
 				}
-				if (flag)
+				if (copyNeeded)
 				{
-					string text = Path.Combine(destDirectory, vfile.Name);
-					Logger.Info("Writing $", new object[] { text });
-					if (System.IO.File.Exists(text))
+					string destPath = Path.Combine(destDirectory, vfile.Name);
+					Logger.Info("Writing $", new object[] { destPath });
+					if (System.IO.File.Exists(destPath))
 					{
-						System.IO.File.SetAttributes(text, FileAttributes.Normal);
-						System.IO.File.Delete(text);
+						System.IO.File.SetAttributes(destPath, FileAttributes.Normal);
+						System.IO.File.Delete(destPath);
 					}
 					if (vfile.PhysicalPath != null)
 					{
-						System.IO.File.Copy(vfile.PhysicalPath, text, overwrite: true);
-						System.IO.File.SetLastWriteTimeUtc(text, vfile.LastWriteTimeUtc.Value);
+						System.IO.File.Copy(vfile.PhysicalPath, destPath, overwrite: true);
+						System.IO.File.SetLastWriteTimeUtc(destPath, vfile.LastWriteTimeUtc.Value);
 					}
 					else
 					{
-						VirtualFileSystem.CopyVirtualFile(vfile, text);
+						VirtualFileSystem.CopyVirtualFile(vfile, destPath);
 					}
 				}
 				status = CopyResult.Copied;
@@ -87,13 +87,13 @@ internal sealed class FileSystemExportWorker : ExportWorker
 		}
 		foreach (VirtualFolder folder in vfolder.Folders)
 		{
-			string text2 = Path.Combine(destDirectory, folder.Name);
-			if (!Directory.Exists(text2) && fileSystemExportProfile.RetainFolderStructure)
+			string destSubdirectory = Path.Combine(destDirectory, folder.Name);
+			if (!Directory.Exists(destSubdirectory) && fileSystemExportProfile.RetainFolderStructure)
 			{
-				Logger.Info("Creating $", new object[] { text2 });
-				Directory.CreateDirectory(text2);
+				Logger.Info("Creating $", new object[] { destSubdirectory });
+				Directory.CreateDirectory(destSubdirectory);
 			}
-			ProcessVirtualFolder(folder, text2);
+			ProcessVirtualFolder(folder, destSubdirectory);
 		}
 	}
 
@@ -130,9 +130,9 @@ internal sealed class FileSystemExportWorker : ExportWorker
 		if (scope is FullScopeFolder && fileSystemExportProfile.SignedExport)
 		{
 			mailSigner = new MailSigner();
-			string text = Path.Combine(fileSystemExportProfile.TargetDirectory, "publickey.pem");
-			mailSigner.ExportPublicKeyToFile(text, out publicKeyHash);
-			Logger.Info("Saved public key for export with hash $ to $", new object[] { publicKeyHash, text });
+			string publicKeyPath = Path.Combine(fileSystemExportProfile.TargetDirectory, "publickey.pem");
+			mailSigner.ExportPublicKeyToFile(publicKeyPath, out publicKeyHash);
+			Logger.Info("Saved public key for export with hash $ to $", new object[] { publicKeyHash, publicKeyPath });
 			((FullScopeFolder)scope).MailSigner = mailSigner;
 		}
 	}

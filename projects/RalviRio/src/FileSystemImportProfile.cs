@@ -176,12 +176,12 @@ internal sealed class FileSystemImportProfile : ImportProfile2, ISourceFolderFil
 
 	public string[] GetEffectiveFileExtensions()
 	{
-		string text = CustomFileExtensions;
-		if (string.IsNullOrEmpty(text))
+		string extensions = CustomFileExtensions;
+		if (string.IsNullOrEmpty(extensions))
 		{
-			text = "eml cnm msg";
+			extensions = "eml cnm msg";
 		}
-		List<string> list = new List<string>(text.Split(' '));
+		List<string> list = new List<string>(extensions.Split(' '));
 		for (int num = list.Count - 1; num >= 0; num--)
 		{
 			list[num] = list[num].Trim('.').ToLowerInvariant();

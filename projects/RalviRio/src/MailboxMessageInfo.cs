@@ -116,16 +116,16 @@ public sealed class MailboxMessageInfo
 		sb.Append(this.IsRead ? "Read " : "     ");
 		sb.Append(this.IsFlaggedOrFollowUpRequired ? "Flag " : "     ");
 		sb.Append(" ");
-		var foo = this.DisplayName ?? "";
-		if (foo.Length > 40)
+		var displayName = this.DisplayName ?? "";
+		if (displayName.Length > 40)
 		{
-			foo = foo.Substring(0, 40);
+			displayName = displayName.Substring(0, 40);
 		}
 		else
 		{
-			foo = foo.PadRight(40, ' ');
+			displayName = displayName.PadRight(40, ' ');
 		}
-		sb.Append(foo);
+		sb.Append(displayName);
 		sb.Append("  ");
 		sb.Append(this.NormalizedHeaderHash);
 		sb.Append("  ");

@@ -2,25 +2,25 @@ internal static class ProfileUsersFormatter
 {
 	public static string FormatUsers(IUserListFilter pu)
 	{
-		int num = ((pu.UserList != null) ? pu.UserList.Count : 0);
+		int userCount = ((pu.UserList != null) ? pu.UserList.Count : 0);
 		if (pu.UserListExclude)
 		{
-			switch (num)
+			switch (userCount)
 			{
 			case 0:
 				return ConnectorResources.ProfileUsersAll;
 			case 1:
 				return ConnectorResources.ProfileUsersExcludedOne(pu.UserList[0]);
 			default:
-				return ConnectorResources.ProfileUsersExcluded(num);
+				return ConnectorResources.ProfileUsersExcluded(userCount);
 			}
 		}
-		switch (num)
+		switch (userCount)
 		{
 		case 1:
 			return ConnectorResources.ProfileUsersIncludedOne(pu.UserList[0]);
 		default:
-			return ConnectorResources.ProfileUsersIncluded(num);
+			return ConnectorResources.ProfileUsersIncluded(userCount);
 		}
 	}
 }
