@@ -1,2 +1,3 @@
-// The readable line calls the IMAP listener's message list MessageList, the server contract ImapMessageList (Common).
+// The session contract (SessionContext.MessageListImap) and UidInfoProvider call the IMAP message list MessageList;
+// Common calls it ImapMessageList.
 global using MessageList = global::ImapMessageList;

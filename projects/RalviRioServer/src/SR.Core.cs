@@ -1,6 +1,6 @@
 /// <summary>
-/// The readable server line's messages (core part: the archive service, its sessions, jobs and workers; other server
-/// parts add theirs in their own part of SR). Each text is its key made readable.
+/// The server's messages for the archive service, its sessions, jobs and workers (the other SR files add the rest).
+/// Each text is its key made readable.
 /// </summary>
 internal static partial class SR
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// The readable server line's messages (server-api's part: the directory services). The texts are the directory
+/// The server's messages for the directory services. The texts are the directory
 /// services' resources (RalviRio.Storage.DirectoryServices.SR).
 /// </summary>
 internal static partial class SR

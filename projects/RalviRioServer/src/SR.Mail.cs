@@ -1,5 +1,5 @@
 /// <summary>
-/// The readable server line's messages (server-mail's part: mail sending, the management API, the REST API). Each text
+/// The server's messages for mail sending, the management API and the REST API. Each text
 /// is its key made readable.
 /// </summary>
 internal static partial class SR

@@ -1,5 +1,5 @@
 /// <summary>
-/// The REST API's messages, as the global REST line calls them: forwarded to the REST API's resource classes
+/// The REST API's messages, as the REST files outside a namespace call them: forwarded to the REST API's resource classes
 /// (RalviRio.RestApi.SR, RalviRio.RestApi.Services.SR). PathNotExisting is in neither: its text is its key made
 /// readable (so are the token and password messages of SessionTokenManager, which neither has).
 /// </summary>

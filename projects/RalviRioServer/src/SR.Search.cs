@@ -1,5 +1,5 @@
 /// <summary>
-/// The readable server line's messages (server-search's part: saved searches of the REST API; the web access search handlers' and their request base's texts, which RalviRio.Web.SR keeps). Each text is its key
+/// The server's messages for the REST API's saved searches, and the web access search handlers' and their request base's texts, which RalviRio.Web.SR keeps. Each text is its key
 /// made readable.
 /// </summary>
 internal static partial class SR

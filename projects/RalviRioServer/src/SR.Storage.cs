@@ -1,5 +1,5 @@
 /// <summary>
-/// The readable server line's messages (storage part; other server parts add theirs in their own part of SR).
+/// The server's messages for storage (the other SR files add the rest).
 /// Each text is its key made readable.
 /// </summary>
 internal static partial class SR

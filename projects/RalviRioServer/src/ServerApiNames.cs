@@ -1,4 +1,4 @@
-// Other names the server-api part's files give classes (one class each; these names point at it).
+// Other names the server's files give classes (one class each; these names point at it).
 // The directory-service readers (GoogleWorkspaceDirectory, AzureADClient, Office365DirectoryReader) name the
 // directory services' string resources StringResources.
 global using StringResources = global::RalviRio.Storage.DirectoryServices.SR;

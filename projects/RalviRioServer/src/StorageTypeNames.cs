@@ -1,3 +1,3 @@
-// One thing, two names (server-storage): the file groups' recovery code calls MimeEntityRecord (where a MIME entity's
+// One thing, two names: the file groups' recovery code calls MimeEntityRecord (where a MIME entity's
 // header and content are stored) MimeEntityInfo.
 global using MimeEntityInfo = global::MimeEntityRecord;
