@@ -14,7 +14,7 @@ internal sealed class FolderTreeHandler : HandlerBase {
     }
     private void InternalProcessPageRequest(HttpRequestContext context) {
         string html = GetTemplate("FolderTree.html");
-        HandlerBase.ReplacePlaceholder(ref html, "refreshView", FileNameHelper2.JsonEncode(RalviRio.Web.SR.FolderTreeRefreshView));
+        HandlerBase.ReplacePlaceholder(ref html, "refreshView", JsonHelper.JsonEncode(RalviRio.Web.SR.FolderTreeRefreshView));
         context.WriteResponse(200, "text/html", html);
     }
     private static string EncodeID(string str) {

@@ -237,8 +237,8 @@ internal abstract partial class HandlerBase : IHttpRequestProcessor {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         string cultureName = culture.Name.ToLowerInvariant();
         string uiCultureName = uiCulture.Name.ToLowerInvariant();
-        builder.AppendLine("msweb_culture = \"" + FileNameHelper2.JsonEncode(cultureName) + "\";");
-        builder.AppendLine("msweb_uiculture = \"" + FileNameHelper2.JsonEncode(uiCultureName) + "\";");
+        builder.AppendLine("msweb_culture = \"" + JsonHelper.JsonEncode(cultureName) + "\";");
+        builder.AppendLine("msweb_uiculture = \"" + JsonHelper.JsonEncode(uiCultureName) + "\";");
         builder.AppendLine("msweb_vroot = \"" + VirtualRoot + "\";");
         builder.AppendLine("msweb_vapiroot = \"" + VirtualRestApiRoot + "\";");
         string[] dayNames = culture.DateTimeFormat.DayNames;
@@ -249,7 +249,7 @@ internal abstract partial class HandlerBase : IHttpRequestProcessor {
             if (i != 0) {
                 builder.Append(", ");
             }
-            builder.Append("\"" + FileNameHelper2.JsonEncode(dayNames[i]) + "\"");
+            builder.Append("\"" + JsonHelper.JsonEncode(dayNames[i]) + "\"");
         }
         builder.AppendLine("];");
         abbrDayNames = culture.DateTimeFormat.AbbreviatedDayNames;
@@ -258,7 +258,7 @@ internal abstract partial class HandlerBase : IHttpRequestProcessor {
             if (j != 0) {
                 builder.Append(", ");
             }
-            builder.Append("\"" + FileNameHelper2.JsonEncode(abbrDayNames[j]) + "\"");
+            builder.Append("\"" + JsonHelper.JsonEncode(abbrDayNames[j]) + "\"");
         }
         builder.AppendLine("];");
         monthNames = culture.DateTimeFormat.MonthNames;
@@ -267,7 +267,7 @@ internal abstract partial class HandlerBase : IHttpRequestProcessor {
             if (k != 0) {
                 builder.Append(", ");
             }
-            builder.Append("\"" + FileNameHelper2.JsonEncode(monthNames[k]) + "\"");
+            builder.Append("\"" + JsonHelper.JsonEncode(monthNames[k]) + "\"");
         }
         builder.AppendLine("];");
         builder.AppendLine("msweb_firstDayOfWeek = " + ((int)culture.DateTimeFormat.FirstDayOfWeek).ToString() + ";");
@@ -278,7 +278,7 @@ internal abstract partial class HandlerBase : IHttpRequestProcessor {
         if (Service != null) {
             string antiXsrfToken = Service.SessionGetAntiXsrfToken();
             if (antiXsrfToken != null) {
-                builder.AppendLine("msweb_antiXsrfToken = \"" + FileNameHelper2.JsonEncode(antiXsrfToken) + "\";");
+                builder.AppendLine("msweb_antiXsrfToken = \"" + JsonHelper.JsonEncode(antiXsrfToken) + "\";");
             }
         }
         return new System.Web.HtmlString(builder.ToString());
@@ -337,7 +337,7 @@ internal abstract partial class HandlerBase : IHttpRequestProcessor {
                     if (IsOutlook) {
                         string html = GetTemplate("MessageBox.html");
                         html = html.Replace("{type}", "error");
-                        html = html.Replace("{message}", FileNameHelper2.ConvertPlainTextToHtml(RalviRio.Web.SR.OutlookAddinSessionExpired));
+                        html = html.Replace("{message}", JsonHelper.ConvertPlainTextToHtml(RalviRio.Web.SR.OutlookAddinSessionExpired));
                         state.context.WriteResponse(401, "text/html", html);
                     } else {
                         state.context.WriteResponse401NotAuthorized(default(System.Nullable<int>));
@@ -405,7 +405,7 @@ internal abstract partial class HandlerBase : IHttpRequestProcessor {
         }
         html = GetTemplate("MessageBox.html");
         html = html.Replace("{type}", "error");
-        html = html.Replace("{message}", FileNameHelper2.ConvertPlainTextToHtml(message));
+        html = html.Replace("{message}", JsonHelper.ConvertPlainTextToHtml(message));
         context.WriteResponse(statusCode, "text/html", html);
     }
     protected static void ReplacePlaceholder(ref string str, string placeholder, string value) {

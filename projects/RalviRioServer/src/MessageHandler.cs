@@ -102,7 +102,7 @@ internal sealed class MessageHandler : HandlerBase
 			ReplacePlaceholder(ref html, "buttonSend", HtmlEncoder.Encode(WebSR.MsgButtonSend));
 			ReplacePlaceholder(ref html, "buttonInternetHeaders", HtmlEncoder.Encode(WebSR.MsgButtonInternetHeaders));
 			ReplacePlaceholder(ref html, "sendBusy", HtmlEncoder.Encode(WebSR.MsgSendBusy));
-			ReplacePlaceholder(ref html, "sendSuccessful", FileNameHelper2.JsonEncode(WebSR.MsgSendSuccessful));
+			ReplacePlaceholder(ref html, "sendSuccessful", JsonHelper.JsonEncode(WebSR.MsgSendSuccessful));
 			ReplacePlaceholder(ref html, "sendTitle", HtmlEncoder.Encode(WebSR.MsgSendTitle));
 			ReplacePlaceholder(ref html, "sendRecipient", HtmlEncoder.Encode(WebSR.MsgSendRecipient));
 			ReplacePlaceholder(ref html, "sendOK", HtmlEncoder.Encode(WebSR.MsgSendOK));
@@ -452,7 +452,7 @@ internal sealed class MessageHandler : HandlerBase
 			EidReference id = Array.Find(attachment.References, delegate(AttachmentReference m) { return m is EidReference; }) as EidReference;
 			IndexReference ix = Array.Find(attachment.References, delegate (AttachmentReference m) { return m is IndexReference; }) as IndexReference;
 			NameReference ns = Array.Find(attachment.References, delegate (AttachmentReference m) { return m is NameReference; }) as NameReference;
-			string fileName = FileNameHelper2.CreateSafeFileNameUrl(attachment.FileName);
+			string fileName = JsonHelper.CreateSafeFileNameUrl(attachment.FileName);
 			if (id != null)
 			{
 				return string.Format(
@@ -507,7 +507,7 @@ internal sealed class MessageHandler : HandlerBase
 		}
 
 		// convert text to HTML
-		body = FileNameHelper2.ConvertPlainTextToHtml(body);
+		body = JsonHelper.ConvertPlainTextToHtml(body);
 
 		// create hyperlinks
 		if (createHyperlinks)

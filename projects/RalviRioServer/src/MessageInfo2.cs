@@ -137,7 +137,7 @@ sealed class AttachmentInfo
 			var refById = Array.Find(this.References, (m) => m is EidReference) as EidReference;
 			var refByIx = Array.Find(this.References, (m) => m is IndexReference) as IndexReference;
 			var refByOid = Array.Find(this.References, (m) => m is NameReference) as NameReference;
-			var name = FileNameHelper2.CreateSafeFileNameUrl(this.FileName);
+			var name = JsonHelper.CreateSafeFileNameUrl(this.FileName);
 			if (refById != null)
 				return $"{this._messageIdentifier}/attachments/byid/{refById.Eid}/{name}";
 			if (refByIx != null)

@@ -245,7 +245,7 @@ internal sealed class SearchPageHandler: HandlerBase
 
 	private void InternalWriteMessageSearchCriteria( HttpRequestContext context, MessageSearchCriteria criteria)
 	{
-		string serialized=FileNameHelper2.BuildQueryString( QueryStringMapper.ToQueryString( criteria));
+		string serialized=JsonHelper.BuildQueryString( QueryStringMapper.ToQueryString( criteria));
 		context.WriteResponse( 200, "text/plain", serialized);
 	}
 }

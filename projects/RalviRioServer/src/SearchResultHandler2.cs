@@ -46,7 +46,7 @@ internal sealed class SearchResultHandler2: HandlerBase
 	{
 		TimeZoneInfo timeZoneInfo=GetTimeZoneInfo( context);
 
-		string preservedQueryString=FileNameHelper2.BuildQueryString( FileNameHelper2.CloneNameValueCollection( context.RequestQueryString, "c-"));
+		string preservedQueryString=JsonHelper.BuildQueryString( JsonHelper.CloneNameValueCollection( context.RequestQueryString, "c-"));
 		MessageSearchCriteria criteria=QueryStringMapper.FromQueryString( context.RequestQueryString);
 		criteria.EvaluateDateRange( timeZoneInfo);
 		criteria.EvaluateArchiveDateRange( timeZoneInfo);
@@ -74,8 +74,8 @@ internal sealed class SearchResultHandler2: HandlerBase
 		string url=VirtualRoot+"/search-result/get-messages/?qid="+Guid.NewGuid().ToString()+"&"+preservedQueryString;
 		string keepAliveUrl=VirtualRoot+"/search-result/keep-alive/";
 		string page=GetTemplate( "SearchResult.html");
-		ReplacePlaceholder( ref page, "url", FileNameHelper2.JsonEncode( url));
-		ReplacePlaceholder( ref page, "keepAliveUrl", FileNameHelper2.JsonEncode( keepAliveUrl));
+		ReplacePlaceholder( ref page, "url", JsonHelper.JsonEncode( url));
+		ReplacePlaceholder( ref page, "keepAliveUrl", JsonHelper.JsonEncode( keepAliveUrl));
 		ReplacePlaceholder( ref page, "pleaseWait", HtmlEncoder.Encode( SR.PleaseWait));
 		ReplacePlaceholder( ref page, "searchMessageCountLabel", HtmlEncoder.Encode( SR.SearchMessageCountLabel));
 		ReplacePlaceholder( ref page, "ListSortBy", HtmlEncoder.Encode( SR.ListSortBy.Replace( "{0}", "").Trim()));
@@ -89,7 +89,7 @@ internal sealed class SearchResultHandler2: HandlerBase
 		ReplacePlaceholder( ref page, "sort", sort);
 		ReplacePlaceholder( ref page, "searchCriteria", searchCriteria);
 		ReplacePlaceholder( ref page, "GenericRestError", HtmlEncoder.Encode( SR.GenericRestError));
-		ReplacePlaceholder( ref page, "RestResourceSearchStart", FileNameHelper2.JsonEncode( UrlTemplates.SearchStart));
+		ReplacePlaceholder( ref page, "RestResourceSearchStart", JsonHelper.JsonEncode( UrlTemplates.SearchStart));
 		context.WriteResponse( 200, "text/html", page);
 	}
 
@@ -198,7 +198,7 @@ internal sealed class SearchResultHandler2: HandlerBase
 				string searchMessageResultTemplate=GetTemplate( "SearchResultMessage.html");
 				ReplacePlaceholder( ref searchMessageResultTemplate, "type", "information");
 				string resultMessage=(criteria.IsFolderContentsQuery)?(SR.SearchResultFolderEmpty):(SR.SearchResultNoResults);
-				ReplacePlaceholder( ref searchMessageResultTemplate, "message", FileNameHelper2.ConvertPlainTextToHtml( resultMessage));
+				ReplacePlaceholder( ref searchMessageResultTemplate, "message", JsonHelper.ConvertPlainTextToHtml( resultMessage));
 				context.WriteResponse( 200, "text/html", searchMessageResultTemplate);
 			}
 			else
@@ -210,7 +210,7 @@ internal sealed class SearchResultHandler2: HandlerBase
 		{
 			string searchMessageResultTemplate=GetTemplate( "SearchResultMessage.html");
 			ReplacePlaceholder( ref searchMessageResultTemplate, "type", "error");
-			ReplacePlaceholder( ref searchMessageResultTemplate, "message", FileNameHelper2.ConvertPlainTextToHtml( ExceptionFormatter.Format( ex)));
+			ReplacePlaceholder( ref searchMessageResultTemplate, "message", JsonHelper.ConvertPlainTextToHtml( ExceptionFormatter.Format( ex)));
 			context.WriteResponse( 200, "text/html", searchMessageResultTemplate);
 		}
 	}
