@@ -64,7 +64,7 @@ namespace Rebex.Net
 					{
 						stringNode = "BODY[]";
 					}
-					object node2 = node.GetNode(i + 1);
+					object value = node.GetNode(i + 1);
 					bool include;
 					switch (stringNode)
 					{
@@ -73,12 +73,12 @@ namespace Rebex.Net
 						// rejected. A valid UID is combined with the folder validity into the
 						// unique-id string, which replaces the raw number. UID is stored whatever
 						// fields says.
-						uint num2 = ImapTools.ToUInt32(ImapNode.ToString(node2, EncodingTools.ASCII), 0u);
-						if (num2 == 0)
+						uint uid = ImapTools.ToUInt32(ImapNode.ToString(value, EncodingTools.ASCII), 0u);
+						if (uid == 0)
 						{
 							throw new ImapException("Unable to parse server response.", ImapExceptionStatus.ParsingError);
 						}
-						node2 = ImapMessageSet.BuildUniqueId(validity, num2);
+						value = ImapMessageSet.BuildUniqueId(validity, uid);
 						include = true;
 						break;
 					case "RFC822.SIZE":
@@ -118,7 +118,7 @@ namespace Rebex.Net
 					}
 					if (include)
 					{
-						list.SetParameter(index, stringNode, node2, fields);
+						list.SetParameter(index, stringNode, value, fields);
 					}
 				}
 			}
@@ -145,14 +145,14 @@ namespace Rebex.Net
 				{
 					throw new InvalidOperationException("No folder is selected.");
 				}
-				// num is the byte offset of the next range and num2 is the length requested for
+				// offset is the byte offset of the next range and chunkLength is the length requested for
 				// each range. Example: after two full chunks, the third request is
 				// BODY.PEEK[section]<131072.65536>.
-				int num = 0;
-				int num2 = 65536;
+				int offset = 0;
+				int chunkLength = 65536;
 				StringBuilder stringBuilder;
 				string command;
-				string text;
+				string itemName;
 				while (true)
 				{
 					stringBuilder = new StringBuilder();
@@ -164,9 +164,9 @@ namespace Rebex.Net
 					if (chunked)
 					{
 						stringBuilder.Append("<");
-						stringBuilder.Append(num.ToString(CultureInfo.InvariantCulture));
+						stringBuilder.Append(offset.ToString(CultureInfo.InvariantCulture));
 						stringBuilder.Append(".");
-						stringBuilder.Append(num2.ToString(CultureInfo.InvariantCulture));
+						stringBuilder.Append(chunkLength.ToString(CultureInfo.InvariantCulture));
 						stringBuilder.Append(">");
 					}
 					// The sequence is rebuilt on each pass from the selected folder's ValidityId.
@@ -179,14 +179,14 @@ namespace Rebex.Net
 					// The name expected in the reply: the server echoes BODY[section] without
 					// .PEEK, followed by <offset> when a range was requested, e.g.
 					// BODY[1.2]<65536>.
-					text = "BODY[" + messagePart.Section + "]";
+					itemName = "BODY[" + messagePart.Section + "]";
 					if (chunked)
 					{
-						text = text + "<" + num.ToString(CultureInfo.InvariantCulture) + ">";
+						itemName = itemName + "<" + offset.ToString(CultureInfo.InvariantCulture) + ">";
 					}
 					// For a HEADER.FIELDS section the reply name comes as several nodes, so one
 					// exact comparison cannot match it.
-					bool flag = text.ToUpper(CultureInfo.InvariantCulture).IndexOf("[HEADER.FIELDS", StringComparison.Ordinal) >= 0;
+					bool isHeaderFields = itemName.ToUpper(CultureInfo.InvariantCulture).IndexOf("[HEADER.FIELDS", StringComparison.Ordinal) >= 0;
 					bool nextChunk = false;
 					foreach (ImapResponseLine linesInternal in imapResponse.GetLinesInternal())
 					{
@@ -207,49 +207,49 @@ namespace Rebex.Net
 							// for a "]" node. That node then stands in as the name, and the node
 							// after it is taken as the value. If no "]" is found, the rest of the
 							// line is skipped.
-							if (flag && text.StartsWith(stringNode))
+							if (isHeaderFields && itemName.StartsWith(stringNode))
 							{
 								i++;
-								text = null;
+								itemName = null;
 								for (; i < node.Count - 1; i++)
 								{
 									stringNode = node.GetStringNode(i);
 									if (stringNode == "]")
 									{
-										text = stringNode;
+										itemName = stringNode;
 										break;
 									}
 								}
-								if (text == null)
+								if (itemName == null)
 								{
 									break;
 								}
 							}
-							if (string.Compare(stringNode, text, StringComparison.OrdinalIgnoreCase) != 0)
+							if (string.Compare(stringNode, itemName, StringComparison.OrdinalIgnoreCase) != 0)
 							{
 								continue;
 							}
-							object node2 = node.GetNode(i + 1);
-							byte[] array;
+							object value = node.GetNode(i + 1);
+							byte[] data;
 							// A value that is not a byte array is accepted only when it is an
 							// empty string, which is treated as zero bytes. Any other value makes
 							// the method return false.
-							if ((array = node2 as byte[]) == null)
+							if ((data = value as byte[]) == null)
 							{
-								if (node2 as string != string.Empty)
+								if (value as string != string.Empty)
 								{
 									return false;
 								}
-								array = new byte[0];
+								data = new byte[0];
 							}
-							decodingStream.Write(array, 0, array.Length);
+							decodingStream.Write(data, 0, data.Length);
 							// In chunked mode, a non-empty piece advances the offset and starts
 							// the next FETCH. An empty piece, past the end, goes on to close the
 							// stream and return true. Example: a 70000-byte part returns pieces of
 							// 65536 and 4464 bytes, then an empty piece at offset 70000.
-							if (chunked && array.Length != 0)
+							if (chunked && data.Length != 0)
 							{
-								num += Math.Min(num2, array.Length);
+								offset += Math.Min(chunkLength, data.Length);
 								nextChunk = true;
 								break;
 							}
@@ -423,11 +423,11 @@ namespace Rebex.Net
 			}
 			// COMPRESS DEFLATE is sent only when the Compress extension is supported and enabled.
 			// Socket compression starts only when the reply's Code is None.
-			string text = "COMPRESS";
-			string text2 = WriteCommand(text, "DEFLATE");
-			ImapResponse imapResponse2 = ReadResponse(text, ImapResponseKind.Command, text2, flush: false);
-			ProcessResponse(text, imapResponse2, flush: false);
-			if (imapResponse2.Code == ImapResponseCode.None)
+			string command = "COMPRESS";
+			string tag = WriteCommand(command, "DEFLATE");
+			ImapResponse compressResponse = ReadResponse(command, ImapResponseKind.Command, tag, flush: false);
+			ProcessResponse(command, compressResponse, flush: false);
+			if (compressResponse.Code == ImapResponseCode.None)
 			{
 				Log(LogLevel.Info, "Info", "Starting DEFLATE compression.");
 				_socket.StartCompression();
@@ -440,10 +440,10 @@ namespace Rebex.Net
 		/// </summary>
 		private ImapResponse AuthenticateClearText(string userName, string password)
 		{
-			string text = "LOGIN";
-			string text2 = WriteCommandExt(text, "LOGIN " + userName + " **********", userName, password);
-			ImapResponse imapResponse = ReadResponse(text, ImapResponseKind.Command, text2, flush: false);
-			ProcessResponse(text, imapResponse);
+			string command = "LOGIN";
+			string tag = WriteCommandExt(command, "LOGIN " + userName + " **********", userName, password);
+			ImapResponse imapResponse = ReadResponse(command, ImapResponseKind.Command, tag, flush: false);
+			ProcessResponse(command, imapResponse);
 			return imapResponse;
 		}
 
@@ -468,15 +468,15 @@ namespace Rebex.Net
 		/// </summary>
 		private ImapResponse AuthenticateOAuth(string token)
 		{
-			string text = "AUTHENTICATE";
+			string command = "AUTHENTICATE";
 			object firstParameter = token;
 			if (_serverType == ImapServerType.OutlookCom)
 			{
 				firstParameter = new StringBuilder(token);
 			}
-			string text2 = WriteCommandExt(text, "AUTHENTICATE XOAUTH2 **********", "XOAUTH2", firstParameter);
-			ImapResponse imapResponse = ReadResponse(text, ImapResponseKind.CommandOrContinuation, text2, flush: false);
-			ProcessResponse(text, imapResponse);
+			string tag = WriteCommandExt(command, "AUTHENTICATE XOAUTH2 **********", "XOAUTH2", firstParameter);
+			ImapResponse imapResponse = ReadResponse(command, ImapResponseKind.CommandOrContinuation, tag, flush: false);
+			ProcessResponse(command, imapResponse);
 			// A reply with a non-zero Kind is turned into an exception. ParseOAuthError parses the
 			// description into a message; when it also returns an error value, the status is
 			// ProtocolError and Data["OAuth"] carries that value. Otherwise the status is
@@ -484,13 +484,13 @@ namespace Rebex.Net
 			if (imapResponse.Kind != 0)
 			{
 				string data;
-				string text3 = NetworkUtil.ParseOAuthError(imapResponse.Description, out data);
-				if (text3 == null)
+				string oauthError = NetworkUtil.ParseOAuthError(imapResponse.Description, out data);
+				if (oauthError == null)
 				{
 					throw new ImapException(data, ImapExceptionStatus.OperationFailure);
 				}
 				ImapException ex = new ImapException(data, ImapExceptionStatus.ProtocolError);
-				ex.Data["OAuth"] = text3;
+				ex.Data["OAuth"] = oauthError;
 				throw ex;
 			}
 			return imapResponse;
@@ -504,10 +504,10 @@ namespace Rebex.Net
 		/// </summary>
 		private ImapResponse AuthenticatePlain(string userName, string password)
 		{
-			string text = "AUTHENTICATE";
-			string text2 = WriteCommand(text, "PLAIN");
-			ImapResponse imapResponse = ReadResponse(text, ImapResponseKind.Continuation, text2, flush: false);
-			ProcessResponse(text, imapResponse);
+			string command = "AUTHENTICATE";
+			string tag = WriteCommand(command, "PLAIN");
+			ImapResponse imapResponse = ReadResponse(command, ImapResponseKind.Continuation, tag, flush: false);
+			ProcessResponse(command, imapResponse);
 			if (userName.IndexOf('\0') < 0)
 			{
 				bool swapped = false;
@@ -516,22 +516,22 @@ namespace Rebex.Net
 					// Rearranges the name only when a / or \ comes after its first /, @ or \. The
 					// part after the last / or \ becomes authzid and the part before it becomes
 					// authcid.
-					int num = userName.IndexOfAny(new char[3]
+					int firstSeparator = userName.IndexOfAny(new char[3]
 					{
 						'/',
 						'@',
 						'\\'
 					});
-					if (num >= 0)
+					if (firstSeparator >= 0)
 					{
-						int num2 = userName.LastIndexOfAny(new char[2]
+						int lastSlash = userName.LastIndexOfAny(new char[2]
 						{
 							'/',
 							'\\'
 						});
-						if (num < num2)
+						if (firstSeparator < lastSlash)
 						{
-							userName = userName.Substring(num2 + 1) + "\0" + userName.Substring(0, num2);
+							userName = userName.Substring(lastSlash + 1) + "\0" + userName.Substring(0, lastSlash);
 							swapped = true;
 						}
 					}
@@ -542,10 +542,10 @@ namespace Rebex.Net
 				}
 			}
 			byte[] bytes = Encoding.UTF8.GetBytes(userName + "\0" + password);
-			string text3 = Convert.ToBase64String(bytes, 0, bytes.Length);
-			WriteLine(text3, "**********");
-			imapResponse = ReadResponse(text, ImapResponseKind.Command, text2, flush: false);
-			ProcessResponse(text, imapResponse);
+			string credentials = Convert.ToBase64String(bytes, 0, bytes.Length);
+			WriteLine(credentials, "**********");
+			imapResponse = ReadResponse(command, ImapResponseKind.Command, tag, flush: false);
+			ProcessResponse(command, imapResponse);
 			return imapResponse;
 		}
 
@@ -560,22 +560,22 @@ namespace Rebex.Net
 		{
 			try
 			{
-				string text = "AUTHENTICATE";
-				string second = WriteCommand(text, "DIGEST-MD5");
-				ImapResponse imapResponse = ReadResponse(text, ImapResponseKind.Continuation, second, flush: false);
-				ProcessResponse(text, imapResponse);
+				string command = "AUTHENTICATE";
+				string tag = WriteCommand(command, "DIGEST-MD5");
+				ImapResponse imapResponse = ReadResponse(command, ImapResponseKind.Continuation, tag, flush: false);
+				ProcessResponse(command, imapResponse);
 				CryptMD5Digest cryptMD5Digest = new CryptMD5Digest(imapResponse.Description, "imap");
 				string str = cryptMD5Digest.DigestMD5(userName, password);
 				WriteLine(str);
-				imapResponse = ReadResponse(text, ImapResponseKind.Continuation, second, flush: false);
-				ProcessResponse(text, imapResponse);
+				imapResponse = ReadResponse(command, ImapResponseKind.Continuation, tag, flush: false);
+				ProcessResponse(command, imapResponse);
 				if (!cryptMD5Digest.CompareResponse(imapResponse.Description))
 				{
 					throw new ImapException("Bad DIGEST-MD5 response was received from the server.", ImapExceptionStatus.OperationFailure);
 				}
 				WriteLine("");
-				imapResponse = ReadResponse(text, ImapResponseKind.Command, second, flush: false);
-				ProcessResponse(text, imapResponse);
+				imapResponse = ReadResponse(command, ImapResponseKind.Command, tag, flush: false);
+				ProcessResponse(command, imapResponse);
 				return imapResponse;
 			}
 			catch (System.Security.Cryptography.CryptographicException ex)
@@ -596,19 +596,19 @@ namespace Rebex.Net
 			{
 				throw new ImapException("CramMD5 not supported in FIPS-compliant mode.", ImapExceptionStatus.OperationFailure);
 			}
-			string text = "AUTHENTICATE";
-			string text2 = WriteCommand(text, "CRAM-MD5");
-			ImapResponse imapResponse = ReadResponse(text, ImapResponseKind.Continuation, text2, flush: false);
-			ProcessResponse(text, imapResponse);
-			byte[] array = Convert.FromBase64String(imapResponse.Description);
-			string key = _encoding.GetString(array, 0, array.Length);
+			string command = "AUTHENTICATE";
+			string tag = WriteCommand(command, "CRAM-MD5");
+			ImapResponse imapResponse = ReadResponse(command, ImapResponseKind.Continuation, tag, flush: false);
+			ProcessResponse(command, imapResponse);
+			byte[] challengeBytes = Convert.FromBase64String(imapResponse.Description);
+			string challenge = _encoding.GetString(challengeBytes, 0, challengeBytes.Length);
 			CryptMD5Cram cryptMD5Cram = new CryptMD5Cram(_encoding.GetBytes(password));
-			string text3 = BitConverter.ToString(cryptMD5Cram.ComputeHash(_encoding.GetBytes(key))).Replace("-", "").ToLower(CultureInfo.InvariantCulture);
-			byte[] bytes = _encoding.GetBytes(userName + " " + text3);
-			string text4 = Convert.ToBase64String(bytes, 0, bytes.Length);
-			WriteLine(text4, new string('*', text4.Length));
-			imapResponse = ReadResponse(text, ImapResponseKind.Command, text2, flush: false);
-			ProcessResponse(text, imapResponse);
+			string digest = BitConverter.ToString(cryptMD5Cram.ComputeHash(_encoding.GetBytes(challenge))).Replace("-", "").ToLower(CultureInfo.InvariantCulture);
+			byte[] bytes = _encoding.GetBytes(userName + " " + digest);
+			string response = Convert.ToBase64String(bytes, 0, bytes.Length);
+			WriteLine(response, new string('*', response.Length));
+			imapResponse = ReadResponse(command, ImapResponseKind.Command, tag, flush: false);
+			ProcessResponse(command, imapResponse);
 			return imapResponse;
 		}
 
@@ -619,20 +619,20 @@ namespace Rebex.Net
 		/// </summary>
 		private ImapResponse AuthenticateLogin(string userName, string password)
 		{
-			string text = "AUTHENTICATE";
-			string text2 = WriteCommand(text, "LOGIN");
-			ImapResponse imapResponse = ReadResponse(text, ImapResponseKind.Continuation, text2, flush: false);
-			ProcessResponse(text, imapResponse);
+			string command = "AUTHENTICATE";
+			string tag = WriteCommand(command, "LOGIN");
+			ImapResponse imapResponse = ReadResponse(command, ImapResponseKind.Continuation, tag, flush: false);
+			ProcessResponse(command, imapResponse);
 			byte[] userNameBytes = _encoding.GetBytes(userName);
 			userName = Convert.ToBase64String(userNameBytes, 0, userNameBytes.Length);
 			WriteLine(userName);
-			imapResponse = ReadResponse(text, ImapResponseKind.Continuation, text2, flush: false);
-			ProcessResponse(text, imapResponse);
+			imapResponse = ReadResponse(command, ImapResponseKind.Continuation, tag, flush: false);
+			ProcessResponse(command, imapResponse);
 			byte[] bytes = _encoding.GetBytes(password);
 			password = Convert.ToBase64String(bytes, 0, bytes.Length);
 			WriteLine(password, "**********");
-			imapResponse = ReadResponse(text, ImapResponseKind.Command, text2, flush: false);
-			ProcessResponse(text, imapResponse);
+			imapResponse = ReadResponse(command, ImapResponseKind.Command, tag, flush: false);
+			ProcessResponse(command, imapResponse);
 			return imapResponse;
 		}
 
@@ -1003,7 +1003,7 @@ namespace Rebex.Net
 					return _notifications.Count > 0;
 				}
 				bool result = false;
-				int num = Environment.TickCount + duration;
+				int deadline = Environment.TickCount + duration;
 				// Without IDLE, the server is polled with NOOP at least every 5 seconds until the
 				// deadline, then once more unless an abort was requested. Example: a duration of
 				// 12000 gives NOOPs at about 0, 5 and 10 seconds, then a final one at 12 seconds.
@@ -1023,9 +1023,9 @@ namespace Rebex.Net
 								break;
 							}
 						}
-						Thread.Sleep(Math.Max(0, Math.Min(5000, num - Environment.TickCount)));
+						Thread.Sleep(Math.Max(0, Math.Min(5000, deadline - Environment.TickCount)));
 					}
-					while (Environment.TickCount < num);
+					while (Environment.TickCount < deadline);
 					if (!_aborting)
 					{
 						Execute("NOOP");
@@ -1045,13 +1045,13 @@ namespace Rebex.Net
 					{
 						ReportNotifications();
 					}
-					string text = "IDLE";
-					string text2 = WriteCommand(text);
-					ImapResponse imapResponse = ReadResponse(text, ImapResponseKind.Continuation, text2, flush: true);
-					ProcessResponse(text, imapResponse);
+					string command = "IDLE";
+					string tag = WriteCommand(command);
+					ImapResponse imapResponse = ReadResponse(command, ImapResponseKind.Continuation, tag, flush: true);
+					ProcessResponse(command, imapResponse);
 					result |= _notifications.Count > 0;
 					ReportNotifications();
-					while (Environment.TickCount < num)
+					while (Environment.TickCount < deadline)
 					{
 						lock (_sync)
 						{
@@ -1063,10 +1063,10 @@ namespace Rebex.Net
 								break;
 							}
 						}
-						imapResponse = ReadResponse(text, ImapResponseKind.Available, text2, flush: true);
+						imapResponse = ReadResponse(command, ImapResponseKind.Available, tag, flush: true);
 						if (imapResponse != null)
 						{
-							ProcessResponse(text, imapResponse);
+							ProcessResponse(command, imapResponse);
 							result |= _notifications.Count > 0;
 							ReportNotifications();
 						}
@@ -1074,8 +1074,8 @@ namespace Rebex.Net
 						ResetTimeout();
 					}
 					WriteLine("DONE");
-					imapResponse = ReadResponse(text, ImapResponseKind.Command, text2, flush: false);
-					ProcessResponse(text, imapResponse);
+					imapResponse = ReadResponse(command, ImapResponseKind.Command, tag, flush: false);
+					ProcessResponse(command, imapResponse);
 					result |= _notifications.Count > 0;
 					ReportNotifications();
 				}
