@@ -1203,7 +1203,7 @@ namespace Rebex.Net
 			for (int i = 0; i < list.Count; i++)
 			{
 				ImapMessageInfo info = list[i];
-				int num = info.SequenceNumber;
+				int sequenceNumber = info.SequenceNumber;
 
 				string plain = null;
 				string html = null;
@@ -1243,7 +1243,7 @@ namespace Rebex.Net
 						sb.Append("])");
 
 						// execute command
-						ImapResponse response = Execute(false, "FETCH", num, sb);
+						ImapResponse response = Execute(false, "FETCH", sequenceNumber, sb);
 
 						// process response
 						switch (response.Code)
