@@ -5,7 +5,7 @@ namespace RalviRio.Resources {
 
 	/// <summary>
 	/// The client's icons, by name and size (Copy16, Clock48, ArrowDown11x4).
-	/// Blank placeholders: the first commit has no image files.
+	/// Blank placeholders: the repository holds no image files.
 	/// </summary>
 	internal static class Icons {
 

@@ -5,7 +5,7 @@ namespace RalviRio.Resources {
 
 	/// <summary>
 	/// The client's larger images.
-	/// Blank placeholders: the first commit has no image files.
+	/// Blank placeholders: the repository holds no image files.
 	/// </summary>
 	internal static class Images {
 
