@@ -101,8 +101,7 @@ namespace RalviRio.Client.AdminTools
 			dtpOnceDate.Value = nowPlusOne.Date;
 			dtpOnceTime.Value = nowPlusOne;
 
-			Controls.MSComboBox comboBox = cmbInterval;
-			comboBox.SelectedItem = JobSchedule.GetIntervals().First(x => x.Item1 == JobSchedule.FindNearestInterval(60));
+			cmbInterval.SelectedItem = JobSchedule.GetIntervals().First(x => x.Item1 == JobSchedule.FindNearestInterval(60));
 
 			dtpTriggerDailyTime.Enabled = true;
 			dtpTriggerDailyTime.Value = nowPlusOne;

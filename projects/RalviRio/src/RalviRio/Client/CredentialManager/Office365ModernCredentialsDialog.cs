@@ -155,8 +155,7 @@ namespace RalviRio.Client.CredentialManager
 					}
 					else
 					{
-						Credential credential = ClientContext.Current.Intf.CredentialAdd(this.Credential);
-						this.credentialID = credential.CredentialId;
+						this.credentialID = ClientContext.Current.Intf.CredentialAdd(this.Credential).CredentialId;
 					}
 					base.DialogResult = DialogResult.OK;
 				}

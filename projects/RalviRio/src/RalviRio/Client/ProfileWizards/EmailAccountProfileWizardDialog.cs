@@ -255,8 +255,7 @@ namespace RalviRio.Client.ProfileWizards
 				return;
 			}
 
-			ProfileInfo profileInfo = settings.ProfileInfo;
-			ImportProfile2 profile = (ImportProfile2)Profile2.FromProfileInfo(profileHost, profileInfo);
+			ImportProfile2 profile = (ImportProfile2)Profile2.FromProfileInfo(profileHost, settings.ProfileInfo);
 			profile.Name = edtEmailAddress.TextNormalized;
 
 			if (profile is Pop3ImportProfile)
