@@ -590,8 +590,8 @@ internal static class ActiveDirectorySupport
 
       Logger.Info("The display name is $", displayText.ToString());
 
-      var list = new BrowseTreeNode();
-      var rootNode = list.CreateFolder(displayText.ToString());
+      var tree = new BrowseTreeNode();
+      var rootNode = tree.CreateFolder(displayText.ToString());
       rootNode.Key = defaultNamingContext;
 
       using (var root = new DirectoryEntry(adPathBase + defaultNamingContext, userName, password, auth))
@@ -657,9 +657,9 @@ internal static class ActiveDirectorySupport
       }
 
       // Sorted by display text, ignoring case under the current culture.
-      list.Sort((a, b) => string.Compare(a.DisplayText, b.DisplayText, StringComparison.CurrentCultureIgnoreCase), sortFolders: true);
+      tree.Sort((a, b) => string.Compare(a.DisplayText, b.DisplayText, StringComparison.CurrentCultureIgnoreCase), sortFolders: true);
 
-      return list;
+      return tree;
     }
     catch (Exception ex)
     {
