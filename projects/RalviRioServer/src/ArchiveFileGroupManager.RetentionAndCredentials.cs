@@ -61,7 +61,7 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
 
     public void EnsureKeyFilesAreCurrent()
     {
-        List<Exception> list = new List<Exception>();
+        List<Exception> errors = new List<Exception>();
         FileGroupList fileGroups = FileGroupList(false);
         for (int i = 0; i < fileGroups.Count; i++)
         {
@@ -73,14 +73,14 @@ internal sealed partial class ArchiveFileGroupManager : IDisposable, IInstanceIn
                     keyManagement.EnsureKeyFileIsCurrent(fileGroup.Properties.DatabaseFilePath, null);
                     ProgressReporter.WriteLine(SR.StoreRenewMasterKeyFilegroupFileRenewed(fileGroup.Name));
                 }
-                catch (Exception item)
+                catch (Exception ex)
                 {
-                    Logger.Exception(item);
-                    list.Add(item);
+                    Logger.Exception(ex);
+                    errors.Add(ex);
                 }
             }
         }
-        if (list.Count > 0)
+        if (errors.Count > 0)
         {
             FileGroupClearAndSynchronize();
         }
