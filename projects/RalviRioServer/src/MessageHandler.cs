@@ -398,7 +398,7 @@ internal sealed class MessageHandler : HandlerBase
 		return builder.ToString();
 	}
 
-	private void RenderAddressInfoListAsTR(StringBuilder headerFields, string p, IMailAddress[] addressInfoList)
+	private void RenderAddressInfoListAsTR(StringBuilder headerFields, string fieldName, IMailAddress[] addressInfoList)
 	{
 		if (addressInfoList == null || addressInfoList.Length == 0)
 		{
@@ -414,7 +414,7 @@ internal sealed class MessageHandler : HandlerBase
 			}
 			builder.Append(AddressInfoRenderer.RenderAddressInfo(addressInfoList[i], null));
 		}
-		headerFields.Append(CreateHeaderRow(HtmlEncoder.Encode(p), builder.ToString()));
+		headerFields.Append(CreateHeaderRow(HtmlEncoder.Encode(fieldName), builder.ToString()));
 	}
 
 	private void RenderAttachmentsAsTR(StringBuilder headerFields, MailMessage2 msg)
