@@ -525,8 +525,8 @@ internal sealed class OAuthCredentials : IMailboxAuthentication
 }
 
 /// <summary>
-/// How a profile signs in to Exchange Web Services (the Microsoft 365 profiles' ExchangeAuthentication); no built
-/// file asks it for anything yet.
+/// How a profile signs in to Exchange Web Services (the Microsoft 365 profiles' ExchangeAuthentication); no file
+/// of the server asks it for anything.
 /// </summary>
 internal abstract class EwsCredentials
 {

@@ -5,7 +5,7 @@ using System;
 /// <summary>
 /// How a Microsoft 365 profile signs in to Exchange Web Services: the app registration of the stored credential
 /// (tenant, application, certificate), for the mailboxes or the public folders, against the cloud's authority for the
-/// cloud's EWS scope. Nothing asks it for a token yet (the server opens no EWS mailbox, see MailboxFactory).
+/// cloud's EWS scope. Nothing asks it for a token (the server opens no EWS mailbox, see MailboxFactory).
 /// </summary>
 internal sealed class ExchangeAuthentication : EwsCredentials
 {

@@ -24,7 +24,7 @@ internal interface IFolderFilterable
 	string AutoExcludedSourceFolders { get; }
 }
 
-// The profiles declare the kinds below; no built file asks a profile for one of them yet, so they declare no member.
+// The profiles declare the kinds below; no file of the server asks a profile for one of them, so they declare no member.
 
 /// <summary>A profile with the extended settings page (timeouts, connection debug log).</summary>
 internal interface IExtendedProfile
