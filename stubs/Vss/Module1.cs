@@ -1,4 +1,4 @@
-// Stand-in for the native helper functions of 006's mixed-mode module (Module1): they create the native writer
+// Stand-in for the native helper functions of the VSS writer's mixed-mode module (Module1): they create the native writer
 // object, initialize and subscribe it, free it, and pass a writer failure on to CVssWriter::SetWriterFailure.
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Stand-in for the native side of the Windows VSS API (vss.h, vswriter.h) that 006's MSVssWriter handles by pointer:
+// Stand-in for the native side of the Windows VSS API (vss.h, vswriter.h) that MSVssWriter handles by pointer:
 // the GUID struct, the writer object MSVssWriterImpl (a CVssWriter calling back into the managed writer through
 // function pointers), and the metadata/components interfaces the VSS service hands to the writer's callbacks.
 using System;

@@ -1,6 +1,6 @@
 /*
  * What an archived message's flags say (MessageArchiveInfo.Flags, search results): sent by the user,
- * has attachments, header hash taken from MAPI properties. One enum for server and client (001's Mime.Header
+ * has attachments, header hash taken from MAPI properties. One enum for server and client (the server's Mime.Header
  * calls it MailMessageFlags).
  */
 using System;

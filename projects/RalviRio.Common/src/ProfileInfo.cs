@@ -77,7 +77,7 @@ public sealed class ProfileInfo : System.IComparable<ProfileInfo>
 
 	/// <summary>
 	/// Set by the client while it sends a profile to be run with its password (cmd's archive/export commands). The JSON
-	/// above writes the settings in full either way: 001's Types.cs masks one setting when this is false, but that setting's
+	/// above writes the settings in full either way: the server's Types.cs masks one setting when this is false, but that setting's
 	/// name is a hidden string (not decoded), so nothing is masked here.
 	/// </summary>
 	public bool IncludePasswordWhenSerializing { get; set; }
@@ -97,7 +97,7 @@ public sealed class ProfileInfo : System.IComparable<ProfileInfo>
 	}
 
 	/// <summary>
-	/// Profiles sort by name (invariant culture, case-insensitive), as 001's Types.cs sorts them.
+	/// Profiles sort by name (invariant culture, case-insensitive), as the server's Types.cs sorts them.
 	/// </summary>
 	public int CompareTo(ProfileInfo other)
 	{
@@ -106,7 +106,7 @@ public sealed class ProfileInfo : System.IComparable<ProfileInfo>
 
 	/// <summary>
 	/// Owners are compared only when both are known; equal or unknown owners leave it to the names (culture-sensitive,
-	/// case-insensitive), as 001's Types.cs compares them.
+	/// case-insensitive), as the server's Types.cs compares them.
 	/// </summary>
 	public static int CompareByOwnerAndName(ProfileInfo x, ProfileInfo y)
 	{

@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 /// <summary>
-/// Stream copying (plain and compressed), reading, hashing and conversions (002 calls it StreamCopier). Hashes are the SHA-1 of the data as lowercase hexadecimal.
+/// Stream copying (plain and compressed), reading, hashing and conversions (the client calls it StreamCopier). Hashes are the SHA-1 of the data as lowercase hexadecimal.
 /// </summary>
 public static class StreamHelper
 {

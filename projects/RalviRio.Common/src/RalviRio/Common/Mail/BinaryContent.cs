@@ -1,7 +1,7 @@
 /*
  * Text content handed out by the mail model and the content filters: a message body (plain text or
  * HTML) or the text extracted from an attachment for the search index. It is held as text, read
- * through a TextReader, and disposed by its owner. The client calls it HtmlDocument, 001's mail
+ * through a TextReader, and disposed by its owner. The client calls it HtmlDocument, the server's mail
  * model CoreStream.
  */
 using System;

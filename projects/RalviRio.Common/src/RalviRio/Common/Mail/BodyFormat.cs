@@ -1,5 +1,5 @@
 /*
- * Which body a mail message shows: its plain text or its HTML (001's mail model calls it MailBodyFormat
+ * Which body a mail message shows: its plain text or its HTML (the server's mail model calls it MailBodyFormat
  * and MailMessageFormat).
  */
 public enum BodyFormat
