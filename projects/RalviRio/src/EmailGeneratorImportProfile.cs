@@ -53,7 +53,7 @@ internal sealed class EmailGeneratorImportProfile : ImportProfile2
     {
         get
         {
-            return (string)this["url"];
+            return this["url"];
         }
         set
         {
