@@ -2,7 +2,7 @@
 // (projects/RalviRio.Rebex/src/Rebex/Net/Imap*.cs) uses but does not carry: its fields and events, the session lock,
 // timeouts, state changes, logging, writing tagged commands (atoms, quoted strings and literals), reading and
 // processing responses (folder updates, notifications, errors), and the Begin/End and Task plumbing that the
-// partial files build on. Written from the in-tree callers.
+// partial files build on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
