@@ -679,8 +679,8 @@ namespace Rebex.Net
 			try
 			{
 				ImapResponse imapResponse = null;
-				string first = null;
-				string second = null;
+				string command = null;
+				string tag = null;
 				byte[] incomingMessage = null;
 				bool done;
 				// Token loop. The first token is produced before AUTHENTICATE is sent, and
@@ -692,10 +692,10 @@ namespace Rebex.Net
 					byte[] nextMessage = sspiAuthentication.GetNextMessage(incomingMessage, out done);
 					if (package != null)
 					{
-						first = "AUTHENTICATE";
-						second = WriteCommand(first, package);
-						imapResponse = ReadResponse(first, ImapResponseKind.Continuation, second, flush: false);
-						ProcessResponse(first, imapResponse);
+						command = "AUTHENTICATE";
+						tag = WriteCommand(command, package);
+						imapResponse = ReadResponse(command, ImapResponseKind.Continuation, tag, flush: false);
+						ProcessResponse(command, imapResponse);
 						package = null;
 					}
 					if (nextMessage != null)
@@ -710,16 +710,16 @@ namespace Rebex.Net
 					{
 						break;
 					}
-					imapResponse = ReadResponse(first, ImapResponseKind.Continuation, second, flush: false);
-					ProcessResponse(first, imapResponse);
+					imapResponse = ReadResponse(command, ImapResponseKind.Continuation, tag, flush: false);
+					ProcessResponse(command, imapResponse);
 					incomingMessage = Convert.FromBase64String(imapResponse.Description);
 				}
 				// After the last token, the server may either complete the command or send one
 				// more continuation. On a continuation (non-zero Kind), the server message is
 				// unwrapped, a fixed four-byte reply is wrapped and sent, and the final tagged
 				// result is read.
-				imapResponse = ReadResponse(first, ImapResponseKind.CommandOrContinuation, second, flush: false);
-				ProcessResponse(first, imapResponse);
+				imapResponse = ReadResponse(command, ImapResponseKind.CommandOrContinuation, tag, flush: false);
+				ProcessResponse(command, imapResponse);
 				if (imapResponse.Kind != 0)
 				{
 					incomingMessage = Convert.FromBase64String(imapResponse.Description);
@@ -733,8 +733,8 @@ namespace Rebex.Net
 					};
 					wrapped = sspiAuthentication.Wrap(wrapped, -2147483647, out done);
 					WriteLine(Convert.ToBase64String(wrapped));
-					imapResponse = ReadResponse(first, ImapResponseKind.Command, second, flush: false);
-					ProcessResponse(first, imapResponse);
+					imapResponse = ReadResponse(command, ImapResponseKind.Command, tag, flush: false);
+					ProcessResponse(command, imapResponse);
 				}
 				return imapResponse;
 			}
