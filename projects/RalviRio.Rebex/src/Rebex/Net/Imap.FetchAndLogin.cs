@@ -481,7 +481,7 @@ namespace Rebex.Net
 			// description into a message; when it also returns an error value, the status is
 			// ProtocolError and Data["OAuth"] carries that value. Otherwise the status is
 			// OperationFailure.
-			if (imapResponse.Kind != 0)
+			if (imapResponse.Kind != ImapResponseKind.Command)
 			{
 				string data;
 				string oauthError = NetworkUtil.ParseOAuthError(imapResponse.Description, out data);
@@ -720,7 +720,7 @@ namespace Rebex.Net
 				// result is read.
 				imapResponse = ReadResponse(command, ImapResponseKind.CommandOrContinuation, tag, flush: false);
 				ProcessResponse(command, imapResponse);
-				if (imapResponse.Kind != 0)
+				if (imapResponse.Kind != ImapResponseKind.Command)
 				{
 					incomingMessage = Convert.FromBase64String(imapResponse.Description);
 					sspiAuthentication.Unwrap(incomingMessage, out var _);
