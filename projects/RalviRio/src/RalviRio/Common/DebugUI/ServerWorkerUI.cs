@@ -64,7 +64,7 @@ namespace RalviRio.Common.DebugUI
 				edtDetails.Text = null;
 		}
 
-		#region Wincows Form Designer Code
+		#region Windows Form Designer Code
 		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>
