@@ -328,9 +328,9 @@ internal sealed class EwsMailbox : IMessageStore, IDisposable
       try {
         stream.Seek(0L, SeekOrigin.Begin);
         using (EmailValidator document = new MimeParser().Parse(stream, false)) {
-          MailMessage2 ud = new MimeMessageAdapter(document);
-          headers = MessageHeader.Parse(ud.InternetMessageHeaders);
-          plainTextBody = ud.GetPlainTextBody();
+          MailMessage2 message = new MimeMessageAdapter(document);
+          headers = MessageHeader.Parse(message.InternetMessageHeaders);
+          plainTextBody = message.GetPlainTextBody();
         } // document
 
         string mimeBoundary = "----=__Part" + Guid.NewGuid().ToString().Replace("-", "_") + "__=";

@@ -180,14 +180,14 @@ internal sealed class MailboxImportWorker : ImportWorker {
     }
 
     private void ReportProgressInCurrentFolder(int completed, int total) {
-      double tz = 100.0 / (double)_mailboxFoldersFlat.Count;
-      int x = (int)((_currentFolderIndex + (double)completed / (double)total) * tz);
-      if (x < 0) {
-        x = 0;
-      } else if (x > 100) {
-        x = 100;
+      double percentPerFolder = 100.0 / (double)_mailboxFoldersFlat.Count;
+      int percent = (int)((_currentFolderIndex + (double)completed / (double)total) * percentPerFolder);
+      if (percent < 0) {
+        percent = 0;
+      } else if (percent > 100) {
+        percent = 100;
       }
-      this.ReportProgress(x);
+      this.ReportProgress(percent);
     }
 
     private enum SkipReason {

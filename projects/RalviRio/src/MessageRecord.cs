@@ -58,14 +58,14 @@ internal sealed class MessageRecord
 		}
 		if (this.MessageHeaderString != null)
 		{
-			MessageHeader g = MessageHeader.Parse(this.MessageHeaderString);
+			MessageHeader header = MessageHeader.Parse(this.MessageHeaderString);
 			if (messageId == null)
 			{
-				messageId = g.NormalizedMessageID;
+				messageId = header.NormalizedMessageID;
 			}
-			mbi.NormalizedMessageID = g.NormalizedMessageID;
-			mbi.NormalizedHeaderHash = g.NormalizedHeaderHash;
-			mbi.DisplayName = g.FastDispSubject;
+			mbi.NormalizedMessageID = header.NormalizedMessageID;
+			mbi.NormalizedHeaderHash = header.NormalizedHeaderHash;
+			mbi.DisplayName = header.FastDispSubject;
 		}
 		else
 		{
