@@ -73,8 +73,8 @@ namespace BackgroundWorkers
             _Thread = ThreadFactory.CreateThread(new ThreadStart(RunLocal));
             _Thread.Name = _Name;
             BeforeStartThread(_Thread);
-            _Thread.Start();
             _Running = true;
+            _Thread.Start();
             }
 
         protected virtual void BeforeStartThread(Thread thread)
