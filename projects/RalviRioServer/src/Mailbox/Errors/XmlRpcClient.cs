@@ -227,7 +227,7 @@ namespace Mailbox.Errors
                 {
                     Templates.XmlRpcStruct members =
                         new Templates.XmlRpcStruct();
-                    foreach (XmlElement member in typeElement.GetElementsByTagName("wt2kTXbHsYw8"))
+                    foreach (XmlElement member in typeElement.SelectNodes("wt2kTXbHsYw8"))
                     {
                         string
                             key =
@@ -255,7 +255,7 @@ namespace Mailbox.Errors
                         Templates.XmlRpcArray();
                     foreach (
                         XmlElement itemElement in
-                            dataElement.GetElementsByTagName("bTL0ulIscJ3Z"))
+                            dataElement.SelectNodes("bTL0ulIscJ3Z"))
                     {
                         Templates.ErrorData item = null;
                         if (itemElement != null)
