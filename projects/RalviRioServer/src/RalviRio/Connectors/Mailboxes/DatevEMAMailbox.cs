@@ -135,12 +135,6 @@ namespace RalviRio.Connectors.Mailboxes
             new DatevEMAMailbox.ErrorHandling
             {
                 ExceptionType = typeof(FaultException).Name,
-                ExceptionMessage = "Mail export failed: ",
-                Action = ExceptionHandlingAction.Skip
-            },
-            new DatevEMAMailbox.ErrorHandling
-            {
-                ExceptionType = typeof(FaultException).Name,
                 ExceptionMessage = "Mail export failed: '465401' Objektreferenz nicht festgelegt auf eine Objektinstanz.",
                 Action = ExceptionHandlingAction.Ignore
             },
@@ -149,6 +143,12 @@ namespace RalviRio.Connectors.Mailboxes
                 ExceptionType = typeof(FaultException).Name,
                 ExceptionMessage = "Mail export failed: '434902' Der Index war ausserhalb des Bereichs. Er muss nicht negativ und kleiner als die Sammlung sein.",
                 Action = ExceptionHandlingAction.Ignore
+            },
+            new DatevEMAMailbox.ErrorHandling
+            {
+                ExceptionType = typeof(FaultException).Name,
+                ExceptionMessage = "Mail export failed: ",
+                Action = ExceptionHandlingAction.Skip
             }
         };
 
