@@ -20,7 +20,7 @@ namespace CryptoStreams
 
 		private byte[] _iv;
 
-		private byte[] _headerExtra;
+		private byte[] _headerExtra = new byte[0];
 
 		private RandomNumberGenerator _random;
 
@@ -303,11 +303,12 @@ namespace CryptoStreams
 			}
 			_baseStream.Seek(0L, SeekOrigin.Begin);
 			_baseStream.Write(_signature, 0, _signature.Length);
-			_headerLength = 64;
+			_headerLength = 64 + _headerExtra.Length;
 			_codec.x6ff7c65ed4805c27(_baseStream, _headerLength);
 			_codec.x1cc8cfe834f421cf(_baseStream, _length);
 			_codec.x6ff7c65ed4805c27(_baseStream, _blockSize);
 			_baseStream.Write(_salt, 0, _salt.Length);
+			_baseStream.Write(_headerExtra, 0, _headerExtra.Length);
 		}
 
 		private void ReadHeader()
