@@ -28,7 +28,7 @@ namespace FirebirdSql.Data.Client.Common
                 for (int i = 0; i < 16; i++)
                 {
                     Marshal.DestroyStructure(
-                        (System.IntPtr)(pNativeData.ToInt32() + ArrayDescMarshal.ComputeLength(i)), typeof(ArrayBoundMarshal));
+                        (System.IntPtr)(pNativeData.ToInt64() + ArrayDescMarshal.ComputeLength(i)), typeof(ArrayBoundMarshal));
                 }
                 Marshal.FreeHGlobal(pNativeData);
                 pNativeData = System.IntPtr.Zero;
@@ -64,7 +64,7 @@ namespace FirebirdSql.Data.Client.Common
 
             for (int i = 0; i < arrayBounds.Length; i++)
             {
-                Marshal.StructureToPtr(arrayBounds[i], (System.IntPtr)(pNativeData.ToInt32() + ArrayDescMarshal.ComputeLength(i)), true);
+                Marshal.StructureToPtr(arrayBounds[i], (System.IntPtr)(pNativeData.ToInt64() + ArrayDescMarshal.ComputeLength(i)), true);
             }
 
             return pNativeData;
