@@ -308,7 +308,7 @@ namespace FolderCaching
 						{
 							using ( DbCommand cmd = ctx.CreateCommand() )
 							{
-								cmd.CommandText = "SELECT folder_id, folder_path FROM folders WHERE folder_id IN (" + batch + ")";
+								cmd.CommandText = "SELECT folder_id FROM attachments WHERE folder_id IN (" + batch + ")";
 
 								using ( DbDataReader reader = cmd.ExecuteReader() )
 								{
