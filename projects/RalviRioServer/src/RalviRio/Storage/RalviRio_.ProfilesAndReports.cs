@@ -611,9 +611,8 @@ namespace RalviRio.Storage
 		#region Scheduled Tasks
 
 		/// <summary>
-		/// Returns text with an owner line followed by a name line. Rows are ordered by owner and
-		/// name, so rows of one owner are adjacent. A pair is written only when the owner differs
-		/// from the previous row's owner.
+		/// Returns text with an owner line followed by a name line for each task. Rows are ordered
+		/// by owner and name, so rows of one owner are adjacent.
 		/// </summary>
 		public string GetScheduledTasks()
 		{
@@ -627,18 +626,13 @@ namespace RalviRio.Storage
 						command.CommandText = "select \"OWNER\", \"NAME\" from \"SCHEDULEDTASKS_\" order by \"OWNER\", \"NAME\"";
 						using (var reader = command.ExecuteReader())
 						{
-							string lastOwner = null;
 							while (reader.Read())
 							{
 								string owner = reader.GetString(0);
-								if (owner != lastOwner)
-								{
-									lastOwner = owner;
-									string name = reader.GetString(1);
+								string name = reader.GetString(1);
 
-									result.AppendLine(owner);
-									result.AppendLine(name);
-								}
+								result.AppendLine(owner);
+								result.AppendLine(name);
 							}
 						}
 					}
