@@ -320,6 +320,8 @@ namespace RalviRio.ServiceFoundation
 
 		void IBusinessLogic<SessionContext>.AbortTerminalControl(SessionContext aOriginSession, Guid aOperationID)
 		{
+			aOriginSession.Check(IUserPrivilegesExtensions.IsAdmin);
+
 			RalviRio.Common.IO.Terminal.BeginAbortTerminalControl(aOperationID);
 		}
 
