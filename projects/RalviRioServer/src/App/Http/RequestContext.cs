@@ -137,8 +137,8 @@ namespace App.Http
 		{
 			get
 			{
-				string s = Headers["Accept"];
-				return (s != null) && s.Contains("text/html");
+				string s = Headers["Accept-Encoding"];
+				return (s != null) && s.Contains("gzip");
 			}
 		}
 
