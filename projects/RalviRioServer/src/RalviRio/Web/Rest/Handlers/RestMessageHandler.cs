@@ -148,11 +148,11 @@ namespace RalviRio.Web.Rest.Handlers
 
 			if( action == "download" )
 			{
-				return SerializeMessageOpen( request, mailboxId, messageId );
+				return SerializeMessage( request, mailboxId, messageId );
 			}
 			else if( action == "open" )
 			{
-				return SerializeMessage( request, mailboxId, messageId );
+				return SerializeMessageOpen( request, mailboxId, messageId );
 			}
 			else if( action == null || action == "view" )
 			{
