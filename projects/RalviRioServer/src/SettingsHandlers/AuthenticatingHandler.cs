@@ -34,7 +34,7 @@ namespace SettingsHandlers
 
     private BackupSource _service;
 
-    private static readonly string[] _httpVerbs = new string[] { "GET", "POST", "HEAD", "PUT", "TRACE", "DELETE", "OPTIONS", "PATCH", "CCM_POST", "INVOKE", "LINK", "UNLINK", "CONNECT", "PROPFIND", "COPY" };
+    private static readonly string[] _uiLanguages = new string[] { "en", "de", "cs", "es", "fr", "it", "ja", "nl", "pt", "tr", "pl", "hu", "ru", "sl", "ko", "zh-cn", "zh-hk", "zh" };
 
     static AuthenticatingHandler()
     {
@@ -160,11 +160,11 @@ namespace SettingsHandlers
           {
             if (acceptHeader != null && acceptHeader.Length >= 2)
             {
-              for (int i = 0; i < _httpVerbs.Length; i++)
+              for (int i = 0; i < _uiLanguages.Length; i++)
               {
-                if (acceptHeader.StartsWith(_httpVerbs[i], StringComparison.OrdinalIgnoreCase))
+                if (acceptHeader.StartsWith(_uiLanguages[i], StringComparison.OrdinalIgnoreCase))
                 {
-                  uiCultureName = _httpVerbs[i];
+                  uiCultureName = _uiLanguages[i];
                   break;
                 }
               }
