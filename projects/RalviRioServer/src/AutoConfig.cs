@@ -58,8 +58,8 @@ internal sealed class ThunderbirdAutoConfig
 		string domain = emailAddress.Substring(emailAddress.IndexOf('@') + 1);
 		var urls = new List<string>();
 		urls.Add("https://autoconfig.thunderbird.net/v1.1/" + domain);
-		urls.Add("http://autoconfig." + domain + "/mail/config-v1.1.xml?emailaddress=" + Uri.EscapeDataString(emailAddress));
-		urls.Add("http://" + domain + "/.well-known/autoconfig/mail/config-v1.1.xml");
+		urls.Add("https://autoconfig." + domain + "/mail/config-v1.1.xml?emailaddress=" + Uri.EscapeDataString(emailAddress));
+		urls.Add("https://" + domain + "/.well-known/autoconfig/mail/config-v1.1.xml");
 		XmlDocument result = null;
 		foreach(string url in urls)
 		{

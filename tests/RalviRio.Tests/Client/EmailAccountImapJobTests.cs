@@ -1,4 +1,9 @@
 extern alias client;
+extern alias server;
+
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 
 using Rebex.Net;
 using RalviRio.Common.Types;
@@ -62,6 +67,53 @@ namespace RalviRio.Tests.Client
                         imap.Disconnect();
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// The wizard's lookup of the domain's own autoconfig file (the client's ThunderbirdAutoConfig2 and the server's
+        /// ThunderbirdAutoConfig that the wizard asks): a domain that answers it over plain http is not taken, as the
+        /// answer is what the password is later sent to.
+        /// </summary>
+        [Fact]
+        public void TheDomainsAutoconfigFileIsNotTakenOverPlainHttp()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string address = "dave@127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task answering = Task.Run(() =>
+            {
+                const string xml = "<clientConfig version=\"1.1\"><emailProvider id=\"127.0.0.1\"><incomingServer type=\"imap\">"
+                    + "<hostname>mail.example.org</hostname><port>993</port><socketType>SSL</socketType></incomingServer></emailProvider></clientConfig>";
+                try
+                {
+                    while (true)
+                    {
+                        using (TcpClient connection = listener.AcceptTcpClient())
+                        {
+                            try
+                            {
+                                NetworkStream stream = connection.GetStream();
+                                stream.Read(new byte[8192], 0, 8192);
+                                byte[] answer = System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + xml.Length + "\r\n\r\n" + xml);
+                                stream.Write(answer, 0, answer.Length);
+                            }
+                            catch (System.IO.IOException) { } // the requesting side gave up (a TLS handshake)
+                        }
+                    }
+                }
+                catch (SocketException) { } // stopped
+                catch (System.ObjectDisposedException) { }
+            });
+            try
+            {
+                Assert.Null(client::ThunderbirdAutoConfig2.LoadAutoConfigXml(address));
+                Assert.Null(server::ThunderbirdAutoConfig.LoadAutoConfigXml(address));
+            }
+            finally
+            {
+                listener.Stop();
+                answering.Wait();
             }
         }
     }

@@ -27,9 +27,9 @@ namespace RalviRio.Connectors.AutoConfig
 
 			// Mozilla Recommendation
 			// https://developer.mozilla.org/en-US/docs/Mozilla/Thunderbird/Autoconfiguration
-			urlsToCheck.Add("http://autoconfig." + domain + "/mail/config-v1.1.xml?emailaddress=" + Uri.EscapeDataString(emailAddress));
+			urlsToCheck.Add("https://autoconfig." + domain + "/mail/config-v1.1.xml?emailaddress=" + Uri.EscapeDataString(emailAddress));
 			urlsToCheck.Add("https://" + domain + "/.well-known/autoconfig/mail/config-v1.1.xml?emailaddress=" + Uri.EscapeDataString(emailAddress));
-			urlsToCheck.Add("http://" + domain + "/.well-known/autoconfig/mail/config-v1.1.xml");
+			urlsToCheck.Add("https://" + domain + "/.well-known/autoconfig/mail/config-v1.1.xml");
 
 			XmlDocument xAnswer = null;
 			foreach (string url in urlsToCheck)
