@@ -16,8 +16,6 @@ namespace RalviRio.Client.AdminTools
         {
             TerminalProgressDialog.Run(owner, (terminalID) =>
             {
-                fromIncluding = fromIncluding.AddDays(-1);
-
                 var dayCount = (toExcluding - fromIncluding).Days;
                 ClientContext.Current.Intf.AuditLogSetPercentProgress(terminalID, 0);
 
