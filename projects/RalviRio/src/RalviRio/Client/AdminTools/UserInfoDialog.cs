@@ -334,6 +334,19 @@ namespace RalviRio.Client.AdminTools
                 if (MessageReporter.Show(this, StringResources.UsersToolWarningOIDCMFAIncompatibility, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) != DialogResult.OK) return;
             }
 
+            // the mappings are checked before anything is stored, so an invalid one leaves the user as it was
+            if (emailAddressesChanged && TextNormalizer.SafeSplit(edtEmailAddresses.Text, ',').Any(s => !EmailValidator.IsEmailAddress(s.ToLowerInvariant())))
+            {
+                MessageReporter.Error(this, StringResources.UsersToolMappingAddSMTPInvalid);
+                return;
+            }
+
+            if (pop3UserNamesChanged && TextNormalizer.SafeSplit(edtPop3UserNames.Text, ',').Any(s => s.Contains(" ")))
+            {
+                MessageReporter.Error(this, StringResources.UsersToolMappingAddPOP3Invalid);
+                return;
+            }
+
             ClientContext.Current.Intf.UserUpdate(userName, TextNormalizer.Normalize(edtDistinguishedName.Text), TextNormalizer.Normalize(edtFullName.Text), chkIsAdmin.Checked, rights, loginPrivileges, auth);
 
             if (initialMfaStatus == ActivationState.Disabled)
