@@ -24,13 +24,12 @@ namespace App.Ranges
 					Segment ax = a[j];
 					if (bx.Overlaps(ax))
 					{
-						a.RemoveAt(j);
+						a.RemoveAt(j--);
 						if (bx.Start > ax.Start)
 							a.Add(new Segment(ax.Start, bx.Start - ax.Start));
 						if (bx.Start + bx.Length >= ax.Start + ax.Length)
-							break;
+							continue;
 						a.Add(new Segment(bx.Start + bx.Length, ax.Start + ax.Length - bx.Start - bx.Length));
-						break;
 					}
 				}
 			}
