@@ -36,6 +36,12 @@ namespace CommonIO {
         /// </summary>
         private int groupCount;
         private int groupIndex;
+        /// <summary>
+        /// Characters read from the base stream for the group, and bytes of it to skip once Flush
+        /// has given it back.
+        /// </summary>
+        private int groupCharCount;
+        private int skipCount;
         private Base64Mode mode;
         private bool disposed;
         /// <summary>
@@ -179,9 +185,12 @@ namespace CommonIO {
                     return;
                 }
             } else if (baseStream.CanSeek) {
-                // Decoding with a seekable base stream: moves the base stream back by the group
-                // size less the bytes already handed out.
-                baseStream.Position = baseStream.Position - (group.Length - groupIndex);
+                // Decoding with a seekable base stream: moves the base stream back to the
+                // characters of the group still held; its bytes already handed out are skipped
+                // when it is decoded again.
+                baseStream.Position = baseStream.Position - groupCharCount;
+                skipCount = groupIndex;
+                groupCount = -1;
             }
         }
         public override void Write(byte[] buffer, int offset, int count) {
@@ -245,6 +254,7 @@ namespace CommonIO {
             if (groupCount == -1) {
                 uint bits = 0u;
                 int bitCount = 0;
+                groupCharCount = 0;
                 do {
                     // Asks only for as many characters as are still needed to reach 24 bits, for
                     // example 4 at the start and 1 when 18 bits are held, so the base stream is
@@ -253,6 +263,7 @@ namespace CommonIO {
                     if (read == 0) {
                         break;
                     }
+                    groupCharCount += read;
                     for (int i = 0; i < read; i++) {
                         uint value = DecodeChar(readBuffer[i], throwOnInvalid);
                         // The 65535 sentinel marks a skipped character: whitespace, '=' or, when
@@ -280,7 +291,8 @@ namespace CommonIO {
                     group[i] = (byte)((bits & 16711680u) >> 16);
                     bits <<= 8;
                 }
-                groupIndex = 0;
+                groupIndex = skipCount;
+                skipCount = 0;
             }
             byte result = group[groupIndex++];
             // Once the last byte of the group is returned, the group is marked empty so the next

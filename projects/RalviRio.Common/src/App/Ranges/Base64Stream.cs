@@ -175,11 +175,13 @@ namespace App.Ranges
           break;
 
         case Base64Stream.StreamMode.Reading:
-          // go back by as much left in buffer
+          // go back to the characters of the group still left in buffer; the bytes of it
+          // already read are skipped when it is decoded again
           if(m_BaseStream.CanSeek)
           {
-            m_BaseStream.Position = m_BaseStream.Position -
-              (m_buffer.Length - m_decodeBufferPosition);
+            m_BaseStream.Position = m_BaseStream.Position - m_groupCharCount;
+            m_skipCount = m_decodeBufferPosition;
+            m_bufferFilledCount = -1;
           }
           break;
       }
@@ -280,6 +282,7 @@ namespace App.Ranges
       {
 				uint piece     =  0;
         int  validBits = 0;
+        m_groupCharCount = 0;
 
         // Fill piece initially
 				for(;;)
@@ -289,6 +292,7 @@ namespace App.Ranges
 
 					// Nothing to decode anymore.
 					if(decodeBufferFill == 0) {  break; }
+					m_groupCharCount += decodeBufferFill;
 
 					// Copy bytes in filled amount to piece
 					for (int j=0; j<decodeBufferFill; j++)
@@ -329,7 +333,8 @@ namespace App.Ranges
 				}
 
 				// Set read position for next call to next place
-				m_decodeBufferPosition = 0;
+				m_decodeBufferPosition = m_skipCount;
+				m_skipCount = 0;
 			}
 
       // Return top of internal buffer
@@ -533,6 +538,13 @@ namespace App.Ranges
     /// </summary>
     private int  m_bufferFilledCount = -1;
     private int  m_decodeBufferPosition = 0;
+
+    /// <summary>
+    /// DECODE: Characters read from the base stream for the group in m_buffer, and bytes of that
+    /// group to skip when Flush has given it back to the base stream
+    /// </summary>
+    private int  m_groupCharCount = 0;
+    private int  m_skipCount = 0;
 
     // Number of bytes read so far, used as length once known
     private int  m_origByteLength = 0;
