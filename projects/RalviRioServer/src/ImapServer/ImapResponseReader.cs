@@ -36,7 +36,14 @@ namespace ImapServer {
 
 		private string ReadLine() {
 			try {
-				var line = _reader.ReadLine();
+				// Byte by byte from the stream itself: a StreamReader would buffer the literal that
+				// follows a line announcing one, and ReadBytes would then miss it.
+				var bytes = new MemoryStream();
+				int b;
+				while((b = _stream.ReadByte()) >= 0 && b != '\n') {
+					bytes.WriteByte((byte)b);
+				}
+				var line = (b < 0 && bytes.Length == 0) ? null : _encoding.GetString(bytes.ToArray()).TrimEnd('\r');
 
 				if(_session.protocolTrace != null) {
 					_session.protocolTrace.WriteLine(line);
