@@ -37,6 +37,12 @@ namespace RalviRio.Tests.Common
             "Content-Transfer-Encoding: base64\r\n" +
             "\r\n" +
             "iVBORw0KGgo=\r\n" +
+            "--b1\r\n" +
+            "Content-Type: image/png\r\n" +
+            "Content-Disposition: attachment; filename=\"image.png\"\r\n" +
+            "Content-Transfer-Encoding: base64\r\n" +
+            "\r\n" +
+            "iVBORw0KGgo=\r\n" +
             "--b1--\r\n";
 
         [Fact]
@@ -64,9 +70,9 @@ namespace RalviRio.Tests.Common
                     Assert.Contains("see the report.", html.ToString());
                 }
 
-                // a real name stays as it is, a generic one gets its type's extension
+                // a real name stays as it is, a generic one gets its type's extension unless it already ends in it
                 IMailAttachment[] attachments = AttachmentHelper.GetAttachmentsWithFileName(mail);
-                Assert.Equal(new[] { "report.pdf", "image1.png" }, System.Array.ConvertAll(attachments, a => a.FileName));
+                Assert.Equal(new[] { "report.pdf", "image1.png", "image.png" }, System.Array.ConvertAll(attachments, a => a.FileName));
                 Assert.Equal("logo@example.com", attachments[1].ContentID);
                 var mime = (MimeEntityReference)System.Array.Find(attachments[0].References, r => r is MimeEntityReference);
                 var output = new MemoryStream();

@@ -212,11 +212,12 @@ namespace RalviRio.Common.Mail
 				else
 				{
 					// A generic name matching s_GarbageFileNameRegex gets the content type's
-					// extension appended when one is known; any other name is kept as it is.
+					// extension appended when one is known and the name does not already end in it;
+					// any other name is kept as it is.
 					if (s_GarbageFileNameRegex.IsMatch(fileName) == true)
 					{
 						string extension = MimeContentTypes.GetExtensionFromContentType(e.ContentType);
-						if (extension != null)
+						if (extension != null && fileName.EndsWith(extension, StringComparison.OrdinalIgnoreCase) == false)
 						{
 							fileName += extension;
 						}
