@@ -109,6 +109,38 @@ namespace RalviRio.Tests.Rebex
 		}
 
 		[Fact]
+		public void AMessageRefusedForItsSequenceNumberLeavesItsUniqueIdFree()
+		{
+			string folder = "RR-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			using (Imap imap = TestDovecot.ConnectImap())
+			{
+				imap.CreateFolder(folder);
+				try
+				{
+					imap.SelectFolder(folder);
+					string first = imap.StoreMessage(folder, new MemoryStream(Encoding.ASCII.GetBytes("Subject: one\r\n\r\n1\r\n")));
+					imap.StoreMessage(folder, new MemoryStream(Encoding.ASCII.GetBytes("Subject: two\r\n\r\n2\r\n")));
+					ImapMessageCollection before = imap.GetMessageList();
+					imap.DeleteMessage(first);
+					imap.Purge();
+					ImapMessageCollection after = imap.GetMessageList();
+
+					// after the purge the second message is number 1, the number the first one had
+					var merged = new ImapMessageCollection();
+					merged.Add(before[0]);
+					Assert.Throws<ArgumentException>(() => merged.Add(after[0]));
+					merged.Add(before[1]);
+					Assert.Equal(2, merged.Count);
+				}
+				finally
+				{
+					imap.SelectFolder("INBOX");
+					imap.DeleteFolder(folder);
+				}
+			}
+		}
+
+		[Fact]
 		public void StartTlsSecuresTheSessionOnlyForAnAcceptedCertificate()
 		{
 			// dovecot's certificate is Debian's self-signed snakeoil one

@@ -1158,8 +1158,6 @@ namespace Rebex.Net
 				{
 					if (_uidTable.ContainsKey(item.UniqueId))
 						throw new ArgumentException(StringUtil.Format("ImapMessageCollection already contains message with unique ID '{0}'.", item.UniqueId), "item");
-
-					_uidTable.Add(item.UniqueId, item);
 				}
 
 				if (item.SequenceNumber != 0)
@@ -1169,6 +1167,10 @@ namespace Rebex.Net
 
 					_numTable.Add(item.SequenceNumber, item);
 				}
+
+				// Only an item that both checks let in enters the unique id table.
+				if (item.UniqueId != null)
+					_uidTable.Add(item.UniqueId, item);
 
 				// A negative index appends; Add passes -1 for that reason.
 				if (index >= 0)
