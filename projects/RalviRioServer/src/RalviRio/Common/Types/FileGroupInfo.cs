@@ -80,7 +80,7 @@ namespace RalviRio.Common.Types
             {
                 // A group counts as open only if it was not requested closed and no error is
                 // recorded, so a group requested open that failed with an error reports false.
-                return this.RequestedState != FileGroupState.Closed && this.Error == null;
+                return this.RequestedState != FileGroupState.Disabled && this.Error == null;
             }
         }
 
