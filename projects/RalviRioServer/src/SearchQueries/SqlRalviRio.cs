@@ -363,8 +363,8 @@ namespace SearchQueries
 				cmd.Parameters.Add(StringLookup.GetString("", 784524598), SqlDbType.Int).Value = DBNull.Value;
 				if (rrEntry != null)
 					cmd.Parameters[StringLookup.GetString("", 780061851)].Value = rrEntry;
-				cmd.Parameters.Add(StringLookup.GetString("", 1562676845), SqlDbType.VarChar).Value = displaySubject;
-				cmd.Parameters.Add(StringLookup.GetString("", 1510197729), SqlDbType.VarChar).Value = displayFromOrTo;
+				cmd.Parameters.Add(StringLookup.GetString("", 1562676845), SqlDbType.NVarChar).Value = displaySubject;
+				cmd.Parameters.Add(StringLookup.GetString("", 1510197729), SqlDbType.NVarChar).Value = displayFromOrTo;
 
 				// execute and collect first parameter value as the inserted message id
 				CheckRowCount(cmd.ExecuteNonQuery());
