@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 using App.Ranges;
 using Xunit;
 
@@ -17,6 +19,19 @@ namespace RalviRio.Tests.Common
             Assert.Equal(0, encoded.Position);
             var rest = new byte[8];
             Assert.Equal("BCDEF", Encoding.ASCII.GetString(rest, 0, decoder.Read(rest, 0, rest.Length)));
+        }
+
+        [Fact]
+        public void AStreamDroppedWithAByteBufferedWritesNothingFromTheFinalizer()
+        {
+            var encoded = new MemoryStream();
+            // dropped on a thread of its own, so no stack still holds it
+            var drop = new Thread(() => new Base64Stream(encoded, false).WriteByte((byte)'A'));
+            drop.Start();
+            drop.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(0, encoded.Length);
         }
     }
 }

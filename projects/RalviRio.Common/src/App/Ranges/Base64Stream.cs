@@ -74,7 +74,7 @@ namespace App.Ranges
 
     ~Base64Stream()
     {
-      Close();
+      disposed = true;
     }
 
     void System.IDisposable.Dispose()
