@@ -14,6 +14,8 @@ internal sealed class ImapListener  // Listener
     private X509Certificate _certificate;
     private readonly bool implicitSsl;
     private readonly bool connectionDebugLogEnabled;
+    private Socket _socket;
+    private volatile bool _stopped;
 
     public X509Certificate Certificate {
         get { return _certificate; }
@@ -37,13 +39,19 @@ internal sealed class ImapListener  // Listener
         threadInfo.Start();
     }
 
+    public void Stop()
+    {
+        _stopped = true;
+        _socket?.Close();
+    }
+
     private void ThreadStart()
     {
         try
         {
             using (IImapLoginClient searcherPool = new StoreService(serviceClient, connectionDebugLogEnabled))
             {
-                using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                using (Socket socket = _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
                 {
                     socket.Bind(new IPEndPoint(ipaddress, port));
                     socket.Listen(8);
@@ -73,7 +81,10 @@ internal sealed class ImapListener  // Listener
         }
         catch (Exception ex)
         {
-            Logger.Exception("ImapServer.ThreadStart", ex);
+            if (!_stopped)
+            {
+                Logger.Exception("ImapServer.ThreadStart", ex);
+            }
         }
     }
 }

@@ -124,5 +124,40 @@ namespace RalviRio.Tests.ServerMail
 				RalviRio.Tests.LetsEncrypt.CertificateRenewalTests.Uninstall(certificate, key);
 			}
 		}
+
+		[Fact]
+		public void StoppingTheServiceFreesTheImapPort()
+		{
+			var certificate = RalviRio.Tests.LetsEncrypt.CertificateRenewalTests.InstallWithKey("localhost", 1, out var key);
+			ServerConfiguration configuration = ServerConfiguration.Instance;
+			EndpointConfiguration endpoint = configuration.EndpointImap;
+			string thumbprint = configuration.TlsCertificateThumbprint;
+			try
+			{
+				using (var behindCheck = new ServiceBehindLicenceCheck())
+				{
+					var imap = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, TestHttp.FreePort());
+					Func<bool> listening = () => System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Contains(imap);
+					configuration.EndpointImap = new EndpointConfiguration(true, imap.Port) { Host = "127.0.0.1" };
+					configuration.TlsCertificateThumbprint = certificate.Thumbprint;
+					var service = new server::RalviRio.Server.WindowsService();
+					FieldInfo instance = typeof(server::RalviRio.Server.WindowsService).GetField("serviceInstance", BindingFlags.NonPublic | BindingFlags.Instance);
+					instance.SetValue(service, behindCheck.Service);
+					typeof(server::RalviRio.Server.WindowsService).GetMethod("InternalStartImapServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+					for (int attempt = 0; !listening() && attempt < 100; attempt++)
+						Thread.Sleep(100);
+					Assert.True(listening());
+					instance.SetValue(service, null); // the service stays behindCheck's to dispose
+					service.Stop();
+					Assert.False(listening());
+				}
+			}
+			finally
+			{
+				configuration.EndpointImap = endpoint;
+				configuration.TlsCertificateThumbprint = thumbprint;
+				RalviRio.Tests.LetsEncrypt.CertificateRenewalTests.Uninstall(certificate, key);
+			}
+		}
 	}
 }

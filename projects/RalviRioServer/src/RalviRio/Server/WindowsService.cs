@@ -808,6 +808,16 @@ namespace RalviRio.Server {
                 this.openIDConnectHost = null;
             }
 
+            if (imapServerWithExplicitTls != null) {
+                imapServerWithExplicitTls.Stop();
+                imapServerWithExplicitTls = null;
+            }
+
+            if (imapServerWithImplicitTls != null) {
+                imapServerWithImplicitTls.Stop();
+                imapServerWithImplicitTls = null;
+            }
+
             // The writer holds the service instance, so it is disposed before the instance.
             DisposeHelper.DisposeAndNull(ref _vssWriter);
 
