@@ -135,7 +135,8 @@ namespace App.ProcessControl {
             public PipeStream(SafeFileHandle handle) : base(handle, FileAccess.ReadWrite) { }
 
             public override void Close() {
-                //Wait for the reader to finish reading.
+                //Write out what is still buffered, then wait for the reader to finish reading.
+                Flush();
                 FlushFileBuffers(this.SafeFileHandle);
                 //Disconnect all the clients
                 DisconnectNamedPipe(this.SafeFileHandle);
