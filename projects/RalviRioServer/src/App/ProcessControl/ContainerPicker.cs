@@ -87,7 +87,7 @@ namespace App.ProcessControl {
                 public Int32 PathLength;
                 public Int32 Flags;
                 public IntPtr Callback;
-                public Int32 CallbackData;
+                public IntPtr CallbackData;
                 public Int32 FilterFlags;
                 public String UserName;
                 public String Password;
