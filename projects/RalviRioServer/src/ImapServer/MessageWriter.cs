@@ -346,6 +346,7 @@ namespace ImapServer
                     }
                 }
             }
+            reader.Dispose();
             writer.WriteLine();
             writer.Flush();
             output.Seek(0L, SeekOrigin.Begin);
