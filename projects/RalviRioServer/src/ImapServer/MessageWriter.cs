@@ -187,11 +187,13 @@ namespace ImapServer
                 writer.Write("");
                 return;
             }
+            DirectoryStore.MimePart outerPart = part;
             DirectoryStore.MimePart embeddedMessage;
             part = FindPart(part, partPath, out embeddedMessage);
             if (part == null)
             {
                 writer.Write("");
+                outerPart.Dispose();
                 return;
             }
             Stream content = null;
@@ -223,9 +225,11 @@ namespace ImapServer
             if (content == null)
             {
                 writer.Write("");
+                outerPart.Dispose();
                 return;
             }
             writer.Write(content, entry.Offset, entry.Length);
+            outerPart.Dispose();
         }
         private void WriteBodyStructure(MailTextWriter writer, DirectoryStore.MimePart part)
         {
