@@ -13,7 +13,8 @@ namespace RalviRio.Tests.Client
 {
     /// <summary>
     /// The administrator's tools of the client, under Xvfb, against the server behind its licence check: the audit log
-    /// export (AuditLogExportLogic, as the export dialog runs it) and the user's properties (UserInfoDialog).
+    /// export (AuditLogExportLogic, as the export dialog runs it), the user's properties (UserInfoDialog) and the
+    /// management shell (PageManagementShell).
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class AdminToolsJobTests
@@ -115,6 +116,37 @@ namespace RalviRio.Tests.Client
                 var after = connection.Intf.UserGetInfo("admin", false, false);
                 Assert.Equal(before.FullName, after.FullName);
                 Assert.Equal(ActivationState.Disabled, after.MFAStatus);
+            }
+        }
+
+        [Fact]
+        public void ACommandEnteredInTheShellWhileOneRunsLeavesTheRunAsItWas()
+        {
+            using (var server = new RpcServerBehindLicenceCheck())
+            using (var connection = server.ConnectAsAdministrator())
+            {
+                client::ClientContext.Current = connection;
+                bool busy = false;
+
+                XvfbDisplay.Run(() =>
+                {
+                    var shell = new client::RalviRio.Client.AdminTools.PageManagementShell();
+                    var form = new Form();
+                    form.Controls.Add(shell);
+                    form.Show();
+                    Control console = shell.Controls.Find("console", true).Single();
+                    var entered = shell.GetType().GetMethod("console_CommandEntered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                    shell.RunWithTerminal(terminalID =>
+                    {
+                        // the user types a second command and Enter while this one runs
+                        shell.Invoke((Action)(() => entered.Invoke(shell, new object[] { console, new client::CommandEventArgs("GetStores") })));
+                        busy = shell.IsBusy;
+                        return null;
+                    });
+                    form.Close();
+                });
+
+                Assert.True(busy);
             }
         }
     }

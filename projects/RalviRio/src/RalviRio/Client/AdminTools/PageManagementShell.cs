@@ -72,6 +72,12 @@ namespace RalviRio.Client.AdminTools
 				return;
 			}
 
+			// Do nothing while a command is still running
+			if (this.IsBusy)
+			{
+				return;
+			}
+
 			if (command == "crashnow")
 			{
 				throw new InvalidOperationException("User has typed crashnow!");
