@@ -13,8 +13,8 @@ namespace RalviRio.Tests.Client
 {
     /// <summary>
     /// The administrator's tools of the client, under Xvfb, against the server behind its licence check: the audit log
-    /// export (AuditLogExportLogic, as the export dialog runs it), the user's properties (UserInfoDialog) and the
-    /// management shell (PageManagementShell).
+    /// export (AuditLogExportLogic, as the export dialog runs it), the user's properties (UserInfoDialog), a PostgreSQL
+    /// file group's properties (CreateAttachFileGroupDialog) and the management shell (PageManagementShell).
     /// </summary>
     [Collection("EmbeddedFirebird")]
     public class AdminToolsJobTests
@@ -116,6 +116,43 @@ namespace RalviRio.Tests.Client
                 var after = connection.Intf.UserGetInfo("admin", false, false);
                 Assert.Equal(before.FullName, after.FullName);
                 Assert.Equal(ActivationState.Disabled, after.MFAStatus);
+            }
+        }
+
+        [Fact]
+        public void TheServerNameTypedOnThePostgreSQLPageLetsTheDialogFinish()
+        {
+            using (var server = new RpcServerBehindLicenceCheck())
+            using (var connection = server.ConnectAsAdministrator())
+            {
+                client::ClientContext.Current = connection;
+                bool before = true, after = false;
+
+                XvfbDisplay.Run(() =>
+                {
+                    var timer = new Timer { Interval = 250 };
+                    timer.Tick += (s, e) =>
+                    {
+                        Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f is client::RalviRio.Client.CreateAttachFilegroup.CreateAttachFileGroupDialog);
+                        if (dialog == null)
+                            return;
+                        timer.Stop();
+                        Control finish = dialog.Controls.Find("btnNext", true).Single();
+                        before = finish.Enabled;
+                        dialog.Controls.Find("edtServername", true).Single().Text = "localhost";
+                        after = finish.Enabled;
+                        dialog.BeginInvoke((Action)dialog.Close);
+                    };
+                    timer.Start();
+                    var properties = new FileGroupProperties { Type = "PostgreSQL", UserName = "rrtest", Password = "rrtest", DatabaseName = "rrdb", IndexPath = "/tmp/pg/Index" };
+                    string name = "pg";
+                    bool current = false;
+                    client::RalviRio.Client.CreateAttachFilegroup.CreateAttachFileGroupDialog.ShowDialog(null, client::RalviRio.Client.AdminTools.CreateAttachFileGroupDialogShowKind.Edit, ref name, ref properties, ref current);
+                    timer.Dispose();
+                });
+
+                Assert.False(before); // no server name yet
+                Assert.True(after);
             }
         }
 

@@ -663,6 +663,7 @@ namespace RalviRio.Client.CreateAttachFilegroup
             localizer.SetResourceName(edtServername, "");
             edtServername.Size = new System.Drawing.Size(270, 21);
             edtServername.TabIndex = 4;
+            edtServername.TextChanged += new EventHandler(edt_TextChanged);
             // 
             // fileGroupNameAndCurrentControl
             // 
