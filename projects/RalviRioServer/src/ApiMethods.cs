@@ -21,7 +21,7 @@ internal static class ApiMethods
 	{
 		var enumValueToCheck = dayOfWeek.Trim();
 		var allNames = Enum.GetNames(typeof(DayOfWeek)).Select(x => x.ToLowerInvariant()).ToArray();
-		if (allNames.Contains(enumValueToCheck, StringComparer.InvariantCulture))
+		if (allNames.Contains(enumValueToCheck, StringComparer.InvariantCultureIgnoreCase))
 		{
 			return (DayOfWeek)Enum.Parse(typeof(DayOfWeek), enumValueToCheck, true);
 		}

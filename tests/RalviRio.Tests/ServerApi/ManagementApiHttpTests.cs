@@ -54,6 +54,19 @@ namespace RalviRio.Tests.ServerApi
         }
 
         [Fact]
+        public void AWeeklyJobTakesACapitalisedDayName()
+        {
+            using (var server = new RalviRio.Tests.Server.ServiceBehindLicenceCheck())
+            {
+                string prefix = "http://127.0.0.1:" + TestHttp.FreePort() + "/api/invoke/";
+                new HttpPrefixListener(new[] { prefix }, new ApiHandlerFactory(new ServiceAdapter(server.Service))).Start();
+                JObject created = Invoke(prefix + "CreateJob", "admin", "admin", "name=weekly&action=GetUsers&owner=admin&timeZoneId=UTC&time=10:00:00&dayOfWeek=Monday");
+                Assert.True((string)created["statusCode"] == "Succeeded", created.ToString());
+                Assert.Equal((int)DayOfWeek.Monday, (int)created["result"]["schedule"]["dayOfWeek"]);
+            }
+        }
+
+        [Fact]
         public void DirectorySyncDryRunListsTheUsersOfAnLdapDirectory()
         {
             // the directory .ci/services/slapd.sh starts on localhost

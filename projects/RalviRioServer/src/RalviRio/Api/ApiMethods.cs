@@ -44,7 +44,7 @@ namespace RalviRio.Api
             var trimmedValue = value.Trim();
             var validNames = Enum.GetNames(typeof(DayOfWeek)).Select((name) => name.ToLowerInvariant());
 
-            if (validNames.Contains(trimmedValue, StringComparer.InvariantCulture))
+            if (validNames.Contains(trimmedValue, StringComparer.InvariantCultureIgnoreCase))
                 return (DayOfWeek)Enum.Parse(typeof(DayOfWeek), trimmedValue, true);
 
             throw new ArgumentOutOfRangeException(parameterName, String.Format("Value of parameter '{0}' is not valid. Valid values are: {1}", parameterName, String.Join(", ", validNames)));
