@@ -112,6 +112,14 @@ public class FileGroupProperties : PropertyBag
 		return result;
 	}
 
+	/// <summary>
+	/// The settings as a session operation's argument (ApiSerializer) go as their JSON text (PropertyBag.Serialize(writer)).
+	/// </summary>
+	public static new FileGroupProperties Deserialize(BinaryReader reader)
+	{
+		return Deserialize(reader.ReadString());
+	}
+
 	public static FileGroupProperties DeserializeAbsolute(string serialized, string basePath)
 	{
 		return Deserialize(serialized).CloneWithResolvedPathesTo(basePath);
