@@ -1,6 +1,6 @@
 namespace RalviRio.Common.Types
 {
-	internal enum FileGroupState
+	public enum FileGroupState
 	{
 		[XmlValue("disabled")]
 		Disabled = 0,
